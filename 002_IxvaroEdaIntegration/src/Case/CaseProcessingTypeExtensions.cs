@@ -1,0 +1,42 @@
+using EdaIntegrationContract.Case;
+using IXVARO.Eda;
+
+namespace Ixvaro.EdaIntegration.Case
+{
+    internal static class CaseProcessingTypeExtensions
+    {
+        /// <summary>
+        /// Throws EdaApiException on any value outside the three known types, so adding a type
+        /// needs a case in both directions.
+        /// </summary>
+        public static CaseProcessingType FromEdaProcessingType(this ProcessingType processingType)
+        {
+            switch (processingType)
+            {
+                case ProcessingType.Eda:
+                    return CaseProcessingType.Eda;
+                case ProcessingType.Gyrfalcon:
+                    return CaseProcessingType.Gyrfalcon;
+                case ProcessingType.Traditional:
+                    return CaseProcessingType.Traditional;
+                default:
+                    throw new EdaIntegrationContract.EdaApiException("Unknown processing type");
+            }
+        }
+
+        public static ProcessingType ToEdaProcessingType(this CaseProcessingType caseProcessingType)
+        {
+            switch (caseProcessingType)
+            {
+                case CaseProcessingType.Eda:
+                    return ProcessingType.Eda;
+                case CaseProcessingType.Gyrfalcon:
+                    return ProcessingType.Gyrfalcon;
+                case CaseProcessingType.Traditional:
+                    return ProcessingType.Traditional;
+                default:
+                    throw new EdaIntegrationContract.EdaApiException("Unknown case processing type");
+            }
+        }
+    }
+}

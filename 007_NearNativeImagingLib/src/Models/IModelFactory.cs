@@ -1,0 +1,10 @@
+namespace NearNativeImagingLib.Models
+{
+  /// <summary>
+  /// Gives access to the session model, built over the storage layer.
+  /// </summary>
+  public interface IModelFactory
+  {
+    IImagingSessionModel ImagingSessionModel { get; }
+  }
+}

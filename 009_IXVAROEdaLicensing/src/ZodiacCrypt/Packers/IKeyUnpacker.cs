@@ -1,0 +1,10 @@
+namespace IXVARO.Eda.Licensing.ZodiacCrypt.Packers
+{
+    internal interface IKeyUnpacker
+    {
+        /// <summary>
+        /// Reverses IKeyPacker.Pack.
+        /// </summary>
+        KeyPack UnpackKey(string value);
+    }
+}

@@ -1,0 +1,16 @@
+namespace IXVARO.Eda
+{
+    public enum CaseDirectories
+    {
+        Logs,
+        Sources,
+        IndexHome,
+        ContentStore,
+        Locks,
+        UserData,
+        EmbeddedMailStores,
+        Annotations,
+        Production,
+        ExtractedNativeFiles
+    }
+}

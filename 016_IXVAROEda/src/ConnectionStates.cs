@@ -1,0 +1,8 @@
+namespace IXVARO.Eda
+{
+    public enum ConnectionStates
+    {
+        Connected,
+        Disconnected
+    }
+}

@@ -1,0 +1,10 @@
+namespace IXVARO.Eda
+{
+    public enum DeduplicationMethods
+    {
+        Md5,
+        Sha1,
+        Md5Custodian,
+        Sha1Custodian
+    }
+}

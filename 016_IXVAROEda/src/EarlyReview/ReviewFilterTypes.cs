@@ -1,0 +1,10 @@
+namespace IXVARO.Eda.EarlyReview
+{
+    public enum ReviewFilterTypes : byte
+    {
+        Session,
+        Mine,
+        Skipped,
+        All
+    }
+}

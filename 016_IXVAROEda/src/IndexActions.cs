@@ -1,0 +1,7 @@
+namespace IXVARO.Eda {
+    //----------------------------------------------------------------------------
+    public enum IndexActions {
+        Add = 0,
+        Delete = 1,
+    }
+}

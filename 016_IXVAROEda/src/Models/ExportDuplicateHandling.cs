@@ -1,0 +1,9 @@
+namespace IXVARO.Eda.Models
+{
+    public enum ExportDuplicateHandling
+    {
+        Update,
+        Skip,
+        Append
+    }
+}

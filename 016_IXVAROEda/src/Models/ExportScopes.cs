@@ -1,0 +1,8 @@
+namespace IXVARO.Eda.Models
+{
+    public enum ExportScopes
+    {
+        Tagged,
+        Filtered
+    }
+}

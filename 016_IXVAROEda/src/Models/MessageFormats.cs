@@ -1,0 +1,14 @@
+namespace IXVARO.Eda.Models
+{
+    /// <summary>
+    /// Output formats for a message; HtmlOrMhtml lets the choice between the two be made per
+    /// message.
+    /// </summary>
+    public enum MessageFormats
+    {
+        Native,
+        Html,
+        HtmlOrMhtml,
+        Mhtml
+    }
+}

@@ -1,0 +1,16 @@
+using IXVARO.Eda.Repositories;
+using IXVARO.EdaData.Bootstrap;
+
+namespace IXVARO.Eda.Models.ReviewProjects.Creation
+{
+    /// <summary>
+    /// Builds batch creators.
+    /// </summary>
+    internal interface IBatchCreatorFactory
+    {
+        /// <summary>
+        /// Creates a batch creator.
+        /// </summary>
+        IBatchCreator CreateFactory(IEdaCaseRepositoryFactory edaCaseRepositoryFactory);
+    }
+}

@@ -1,0 +1,20 @@
+using IXVARO.Eda.Models;
+using IXVARO.EdaData;
+
+namespace IXVARO.Eda.Processes.Analysis
+{
+	/// <summary>
+	/// Same analysis run under the 32-bit activity and processor type.
+	/// </summary>
+	public class AnalyzerProcess32 : AnalyzerProcess
+	{
+		public AnalyzerProcess32(IEdaCase edaCase, ProcessConfig config) 
+			: base(edaCase, config)
+		{
+		}
+
+		protected override Activities Activity => Activities.Analyzing32;
+		
+		protected override ProcessType ProcessType => ProcessType.Analyzer32;
+	}
+}

@@ -1,0 +1,9 @@
+namespace IXVARO.Eda
+{
+    public enum ProcessingType
+    {
+        Eda,
+        TurboImport,
+        DalveVan
+    }
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Web.Http;
+using DiscoveryPortal.Api.Infrastructure;
+using DiscoveryPortal.Domain.Jobs;
+
+
+
+
+namespace DiscoveryPortal.Api.Workflow
+{
+	[RoutePrefix("api/workflow")]
+	public class WorkflowController : PortalController
+	{
+		[HttpGet]
+		public IHttpActionResult GetEnabledWorkflows()
+		{
+            var workflows = new List<WorkflowDefinition>
+            {
+                CreateWorkflowDefinition(SourceApplication.Disk, TargetApplication.Ixvaro, true), 
+                CreateWorkflowDefinition(SourceApplication.Disk, TargetApplication.S3, true),
+                CreateWorkflowDefinition(SourceApplication.Ixvaro, TargetApplication.Review, true),
+                CreateWorkflowDefinition(SourceApplication.Ixvaro, TargetApplication.Disk, true),
+                CreateWorkflowDefinition(SourceApplication.Review, TargetApplication.Ixvaro, true), 
+                CreateWorkflowDefinition(SourceApplication.RipterProject, TargetApplication.Ixvaro, true),
+                CreateWorkflowDefinition(SourceApplication.Relativity, TargetApplication.Structured, true),
+                CreateWorkflowDefinition(SourceApplication.Structured, TargetApplication.Structured, true),
+                CreateWorkflowDefinition(SourceApplication.Nuix, TargetApplication.Ixvaro, true),
+            };
+
+			var response = new GetWorkflowsResponse
+			{
+				Definitions = workflows
+			};
+			return Ok(response);
+		}
+
+
+		private WorkflowDefinition CreateWorkflowDefinition(SourceApplication source, TargetApplication target,
+			bool enabled)
+		{
+			return new WorkflowDefinition
+			{
+				Enabled = enabled,
+				Source = source,
+				Target = target
+			};
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using VELMELIA.Logging;
+using VELMELIA.RelativityApi.Authorizaion;
+using VELMELIA.RelativityApi.Common;
+using VELMELIA.RelativityApi.Fields;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace VELMELIA.RelativityApi.Import
+{
+    /// <summary>
+    /// Image counterpart of ImportApi. The members are the same, but CreateImportJob returns an
+    /// image job.
+    /// </summary>
+    public class ImportImageApi : ApiBase
+    {
+        #region api props
+        /// <summary>
+        /// Created on first use and cached. A failed creation is not cached, so the next access
+        /// tries again.
+        /// </summary>
+        internal kCura.Relativity.ImportAPI.ImportAPI RelImportApi
+        {
+            get
+            {
+                if (AuthInfo == null) { throw new RelativityApiException("Relativity AuthInfo not set"); }
+                if (_importApi != null) { return _importApi; }
+
+                try
+                {
+                    _importApi = new kCura.Relativity.ImportAPI.ImportAPI(Username, Password, WebApiUri);
+                    return _importApi;
+                }
+                catch (Exception ex)
+                {
+                    Log.Critical("Error creating Relativity Import Api: " + ex.ToLogMessage());
+                    throw new RelativityApiException("Error creating Relativity Import Api", ex);
+                }
+            }
+        }
+        #endregion
+
+        #region fields
+        private FieldManagerApi _fieldManagerApi;
+        private kCura.Relativity.ImportAPI.ImportAPI _importApi;
+        #endregion
+
+        #region ctor and and methods
+        public ImportImageApi(RelAuthInfo authInfo) : base(authInfo)
+        {
+            _fieldManagerApi = new FieldManagerApi(authInfo);
+        }
+        #endregion
+
+        #region public methods
+        public ImportImageJob CreateImportJob()
+        {
+            return new ImportImageJob(this);
+        }
+
+        /// <summary>
+        /// ToList runs inside the try so that failures are wrapped here rather than deferred to the
+        /// caller.
+        /// </summary>
+        public IEnumerable<ArtifactType> WorkspaceArtifactTypes(int workspaceArtifactId)
+        {
+            try
+            {
+                return RelImportApi.GetUploadableArtifactTypes(workspaceArtifactId).Select((kCura.Relativity.ImportAPI.Data.ArtifactType artifactType) => ArtifactType.FromRelArtifactType(artifactType)).ToList();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Error getting Relativity workspace artifact types: " + ex.ToLogMessage());
+                throw new RelativityApiException("Error getting Relativity workspace artifact types", ex);
+            }
+        }
+
+        /// <summary>
+        /// artifactTypeId defaults to 10 when not given.
+        /// </summary>
+        public IEnumerable<Field> WorkspaceFields(int workspaceArtifactId, int artifactTypeId = 10)
+        {
+            try
+            {
+                return RelImportApi.GetWorkspaceFields(workspaceArtifactId, artifactTypeId).Select((kCura.Relativity.ImportAPI.Data.Field relField) => Field.FromRelField(relField)).ToList();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Error getting Relativity workspace fields: " + ex.ToLogMessage());
+                throw new RelativityApiException("Error getting Relativity workspace fields", ex);
+            }
+        }
+
+        public IEnumerable<Workspace> Workspaces()
+        {
+            try
+            {
+                return RelImportApi.Workspaces().Select((kCura.Relativity.ImportAPI.Data.Workspace workspace) => Workspace.FromRelWorkspace(workspace)).ToList();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Error getting Relativity workspaces: " + ex.ToLogMessage());
+                throw new RelativityApiException("Error getting Relativity workspaces", ex);
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,6 @@
+namespace System.Runtime.CompilerServices;
+
+/// <summary>
+/// Allows the use of the init keyword.
+/// </summary>
+public class IsExternalInit { }

@@ -1,0 +1,6 @@
+namespace DiscoveryPortal.Domain.Licensing;
+
+public enum WorkflowFeature
+{
+    Wrangler
+}

@@ -1,0 +1,9 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Lets init accessors and records compile on .NET Standard 2.0, which lacks this type.
+    /// </summary>
+    public class IsExternalInit
+    {
+    }
+}

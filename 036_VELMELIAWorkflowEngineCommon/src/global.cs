@@ -1,0 +1,13 @@
+global using System;
+global using System.Collections.Generic;
+global using System.ComponentModel;
+global using System.Diagnostics;
+global using System.IO;
+global using System.Linq;
+global using System.Reflection;
+global using VELMELIA.GenUtils;
+global using VELMELIA.GenUtils.Encryption;
+global using VELMELIA.GenUtils.Sql;
+global using VELMELIA.Logging;
+global using Newtonsoft.Json;
+global using Newtonsoft.Json.Converters;

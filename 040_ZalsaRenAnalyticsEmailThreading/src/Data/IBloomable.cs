@@ -1,0 +1,7 @@
+namespace ZalsaRen.Analytics.EmailThreading.Data
+{
+    public interface IBloomable
+    {
+        string GetBloomString();
+    }
+}

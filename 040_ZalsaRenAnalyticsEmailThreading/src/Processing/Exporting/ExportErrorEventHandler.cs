@@ -1,0 +1,4 @@
+namespace ZalsaRen.Analytics.EmailThreading.Processing.Exporting
+{
+    public delegate void ExportErrorEventHandler(object sender, ExportErrorEventArgs e);
+}

@@ -1,0 +1,67 @@
+namespace Data.Wrangler.API.Enums
+{
+    /// <summary>
+    /// Underscores become spaces through TypeString, so renaming a member changes the display text
+    /// and the parsing. The explicit values cannot be renumbered safely; Invalid marks failed
+    /// parsing and Unknown is zero.
+    /// </summary>
+    public enum Filetype
+    {
+        Apple_iWork = 0x1009,
+        Application_Extension = 0xA7C,
+        Batch_File = 0x16,
+        Bitmap = 0x05,
+        Bzip_Archive = 0x08FE,
+        Cabinet_File = 0x63,
+        Calendar_Item = 0x0818,
+        Configuration_Settings = 0x0160,
+        DAT_File = 0x0161,
+        EML = 0x023F,
+        Empty_File = 0x013C,
+        Executable = 0x4d,
+        Forensic_Image = 0x05A0,
+        GIF = 0x04,
+        GNU_Tar_Archive = 0x0909,
+        Gzip_Archive = 0x2C,
+        Help_File = 0x0152,
+        HTML = 0x013B,
+        Invalid = 0x1869F,
+        JPG = 0xB9,
+        Java_Archive = 0x0598,
+        Log_File = 0x0294,
+        Lotus_Notes_Store = 0x0384,
+        Lzip_Archive = 0x0d5e,
+        MBOX = 0x035E,
+        Microsoft_Access = 0x014A,
+        Microsoft_Excel = 0x0112,
+        Microsoft_OneNote = 0x0948,
+        Microsoft_Power_Point = 0xA4,
+        Microsoft_Project = 0x015C,
+        Microsoft_Publisher = 0x054C,
+        Microsoft_SQL_Server_Database = 0x0207,
+        Microsoft_Visio = 0x046C,
+        Microsoft_Word = 0xE5,
+        Mime = 0x04ee,
+        Miscellaneous = 0x1A0A,
+        MSDOS_Application = 0x1E,
+        MSG = 0x94,
+        None = 0x1869E,
+        Open_Office = 0x05DB,
+        Other_Image = 0x1771,
+        Other_Loose_Email = 0x1772,
+        Other_Plain_Text = 0x1773,
+        PDF = 0x0102,
+        PKZip_Archive = 0x0C,
+        Plain_Text = 0x03,
+        PNG = 0x03C5,
+        PST = 0x0150,
+        RAR_Archive = 0x04E4,
+        RTF = 0x010D,
+        SQL = 0x2A1B,
+        SevenZip_Archive = 0x05EF,
+        Temp_File = 0x017B,
+        TIFF = 0x0141,
+        XML = 0x0156,
+        Unknown = 0
+    }
+}

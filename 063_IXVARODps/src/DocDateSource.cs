@@ -1,0 +1,15 @@
+namespace IXVARO.Dps
+{
+    /// <summary>
+    /// Stored as a byte, so values must stay within 0 to 255.
+    /// </summary>
+    public enum DocDateSource : byte
+    {
+        None = 0,
+        FileSystem = 1,
+        Parent = 2,
+        MapiProperties = 3,
+        ArchiveEntry = 4,
+        Metadata = 5
+    }
+}

@@ -1,0 +1,17 @@
+namespace TalleTia.FileInvestigator {
+	/// <summary>
+	/// Flags: RAM and mode bits combine with ON using bitwise OR.
+	/// </summary>
+	[System.Flags]
+	public enum ProcessFlagsOptions {
+		OFF = 0,
+		ON = 1,
+		PatternsInRAM = 2,
+		NoRegistryWrites = 4,
+		BVDPatternsInRAM = 8,
+		DescAllInRAM = 16,
+		DescPartialInRAM = 32,
+		HashInRAM = 64,
+		ReadOnlyMode = 128
+	}
+}

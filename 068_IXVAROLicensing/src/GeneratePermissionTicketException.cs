@@ -1,0 +1,26 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+
+namespace IXVARO.Licensing
+{
+	[Serializable]
+	[ExcludeFromCodeCoverage]
+	public class GeneratePermissionTicketException : LicensingCoreException
+	{
+		/// <summary>
+		/// Wraps a failure while generating a revocation permission ticket.
+		/// </summary>
+		public GeneratePermissionTicketException(Exception innerException)
+		: base("GenerateRevocationPermissionTicket failed.", innerException)
+		{
+			// Nothing to do.
+		}
+
+		protected GeneratePermissionTicketException(SerializationInfo info, StreamingContext context)
+		: base(info, context)
+		{
+			// Nothing to do.
+		}
+	}
+}

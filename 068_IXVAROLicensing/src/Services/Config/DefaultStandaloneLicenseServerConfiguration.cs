@@ -1,0 +1,16 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace IXVARO.Licensing.Services.Config
+{
+	[ExcludeFromCodeCoverage]
+	internal static class DefaultStandaloneLicenseServerConfiguration
+	{
+		/// <summary>
+		/// This one shared instance is mutable, so changing ContactServer affects every user of it.
+		/// </summary>
+		private static readonly LicenseServerConfiguration s_defaultInstance =
+			new LicenseServerConfiguration { ContactServer = "no-net" };
+
+		public static LicenseServerConfiguration Instance => s_defaultInstance;
+	}
+}

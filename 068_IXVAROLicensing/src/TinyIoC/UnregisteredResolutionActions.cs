@@ -1,0 +1,12 @@
+namespace TinyIoC
+{
+    /// <summary>
+    /// Decides how types that were never registered are resolved.
+    /// </summary>
+    internal enum UnregisteredResolutionActions
+    {
+        AttemptResolve,
+        Fail,
+        GenericsOnly
+    }
+}

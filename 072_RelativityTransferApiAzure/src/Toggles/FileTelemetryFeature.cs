@@ -1,0 +1,15 @@
+using Relativity.TransferApi.Interfaces.Toggles;
+
+namespace Relativity.TransferApi.Azure.Toggles
+{
+	/// <summary>
+	/// Toggle loadable by class name from the config section; its constructor must take one bool.
+	/// </summary>
+	public class FileTelemetryFeature : FeatureToggle
+	{
+		public FileTelemetryFeature(bool enabled)
+		{
+			Enabled = enabled;
+		}
+	}
+}

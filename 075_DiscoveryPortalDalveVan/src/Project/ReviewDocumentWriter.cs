@@ -1,0 +1,147 @@
+using VELMELIA.Communicator;
+using VELMELIA.Communicator.Fields;
+using VELMELIA.Communicator.Parquet;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DiscoveryPortal.Common;
+using DiscoveryPortal.Domain.Jobs;
+using DiscoveryPortal.Domain.Native;
+using DiscoveryPortal.Domain.OutputProductions;
+
+namespace DiscoveryPortal.DalveVan.Project;
+
+/// <summary>
+/// Turns one batch of review documents into a numbered group of three files under a per-job temp
+/// directory: a Parquet metadata file, a zip of natives and a zip of extracted text.
+/// </summary>
+public class ReviewDocumentWriter : IDataProcessor<ReviewTargetDocument[], FileGroup>
+{
+	private readonly IEnumerable<FieldDefinition> fields;
+
+	private readonly DirectoryPath outputDirectory;
+
+	private readonly CommunicatorParquetWriter parquetWriter;
+
+	private int fileNumber = 0;
+
+	public event DocumentPackagedDelegate DocumentPackaged;
+
+	public event LoadFileWriteCompletedDelegate LoadFileWriteCompleted;
+
+	public ReviewDocumentWriter(JobDefinitionId jobDefinitionId, IEnumerable<FieldDefinition> fields)
+	{
+		// Every writer for the same job definition shares one directory, so the batch counter per
+		// writer decides the file names within it.
+		this.outputDirectory = DirectoryPath.TempPath().CombineDirectory(new string[] { jobDefinitionId.ToString() });
+		this.outputDirectory.EnsureExists();
+		this.fields = fields;
+		this.parquetWriter = new CommunicatorParquetWriter(this.fields, (CommunicatorParquetWriterOptions)null);
+	}
+
+	public async Task<FileGroup> Process(ReviewTargetDocument[] input)
+	{
+		// Interlocked makes batch numbers unique when batches run concurrently; the first batch
+		// gets 1, so its files are named 00000001.parquet, 00000001.ntv.zip and 00000001.txt.zip.
+		int num = Interlocked.Add(ref this.fileNumber, 1);
+		// The Parquet file is written before any zip, so LoadFileWriteCompleted fires before any
+		// DocumentPackaged event for the same batch.
+		FilePath filePath = this.WriteParquetFile(num, input);
+		FilePath filePath2 = this.WriteNativeFiles(num, input);
+		FilePath filePath3 = await this.WriteTextFiles(num, input);
+		// The group name is the same eight-digit number as the file names, so batch 42 becomes
+		// group "00000042".
+		FileGroup @group = new FileGroup((FileGroupName)string.Format("{0:D8}", num), (NativeDirectory)"", new NativeFile[]
+		{
+			new NativeFile(filePath.FullPath),
+			new NativeFile(filePath2.FullPath),
+			new NativeFile(filePath3.FullPath)
+		});
+		return @group;
+	}
+
+	private FilePath WriteNativeFiles(int fileId, ReviewTargetDocument[] input)
+	{
+		FilePath filePath = this.outputDirectory.ToFile(new string[] { string.Format("{0:D8}", fileId) + ".ntv.zip" });
+		using (Stream stream = filePath.OpenWrite())
+		{
+			using (ZipArchive zipArchive = new ZipArchive(stream, ZipArchiveMode.Create))
+			{
+				foreach (ReviewTargetDocument reviewTargetDocument in input)
+				{
+					FilePath filePath2 = new FilePath(reviewTargetDocument.NativeFileFullPath);
+					// Entries are named by the bare file name, so two natives with the same name
+					// in one batch produce duplicate entry names in the zip.
+					using (Stream stream2 = zipArchive.CreateEntry(filePath2.FileName).Open())
+					{
+						filePath2.CopyTo(stream2);
+						// The event is raised only after the native bytes have been copied into
+						// its entry.
+						DocumentPackagedDelegate documentPackaged = this.DocumentPackaged;
+						if (documentPackaged != null)
+						{
+							documentPackaged(reviewTargetDocument);
+						}
+					}
+				}
+			}
+		}
+		return filePath;
+	}
+
+	private FilePath WriteParquetFile(int fileId, ReviewTargetDocument[] input)
+	{
+		FilePath filePath = this.outputDirectory.ToFile(new string[] { string.Format("{0:D8}", fileId) + ".parquet" });
+		using (Stream stream = filePath.OpenWrite())
+		{
+			this.parquetWriter.Write(stream, input);
+			// Raised with the batch size while the Parquet stream is still open.
+			LoadFileWriteCompletedDelegate loadFileWriteCompleted = this.LoadFileWriteCompleted;
+			if (loadFileWriteCompleted != null)
+			{
+				loadFileWriteCompleted(input.Length);
+			}
+			return filePath;
+		}
+	}
+
+	private async Task<FilePath> WriteTextFiles(int fileId, ReviewTargetDocument[] input)
+	{
+		FilePath filePath = this.outputDirectory.ToFile(new string[] { string.Format("{0:D8}", fileId) + ".txt.zip" });
+		using (Stream stream = filePath.OpenWrite())
+		{
+			using (ZipArchive zipArchive = new ZipArchive(stream, ZipArchiveMode.Create))
+			{
+				foreach (ReviewTargetDocument reviewTargetDocument in input)
+				{
+					ExtractedTextOnDisk text;
+					// Text held on disk is added straight from its file; text held in memory is
+					// UTF-8 encoded into a new entry. Any other kind of text gets no entry at all.
+					if ((text = reviewTargetDocument.Text as ExtractedTextOnDisk) != null)
+					{
+						zipArchive.CreateEntryFromFile(text.Path, reviewTargetDocument.TextFileName);
+					}
+					else
+					{
+						ExtractedTextInMemory text2;
+						if ((text2 = reviewTargetDocument.Text as ExtractedTextInMemory) != null)
+						{
+							using (Stream stream2 = zipArchive.CreateEntry(reviewTargetDocument.TextFileName, CompressionLevel.Optimal).Open())
+							{
+								using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(text2.Contents)))
+								{
+									await memoryStream.CopyToAsync(stream2);
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+		return filePath;
+	}
+}

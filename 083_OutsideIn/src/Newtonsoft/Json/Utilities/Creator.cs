@@ -1,0 +1,7 @@
+namespace Newtonsoft.Json.Utilities
+{
+    /// <summary>
+    /// Parameterless factory for values of T.
+    /// </summary>
+    internal delegate T Creator<T>();
+}

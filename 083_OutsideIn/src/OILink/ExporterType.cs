@@ -1,0 +1,11 @@
+namespace OILink
+{
+    /// <summary>
+    /// Whether the converter runs locally or remotely.
+    /// </summary>
+    public enum ExporterType
+    {
+        Local,
+        Remote
+    }
+}
