@@ -1,6 +1,5 @@
 using System;
 using Relativity.Services.DataContracts.DTOs.MetricsCollection;
-using Relativity.Telemetry.DataContracts.Shared.Extensions;
 
 namespace Relativity.Telemetry.MetricsCollection
 {

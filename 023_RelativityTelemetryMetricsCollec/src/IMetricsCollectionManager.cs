@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Relativity.Kepler.Services;
-using Relativity.Kepler.Transport;
 using Relativity.Services.DataContracts.DTOs.MetricsCollection;
-using Relativity.Telemetry.DataContracts.Shared.Extensions;
 
 namespace Relativity.Telemetry.MetricsCollection
 {

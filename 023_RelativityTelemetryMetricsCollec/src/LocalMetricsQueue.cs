@@ -139,7 +139,7 @@ namespace Relativity.Telemetry.MetricsCollection
 
 		/// <summary>
 		/// Counters and timers are added up here and sent only at the next flush; gauges,
-		/// histograms, meters and sets go straight to the batch queue. Metrics aimed at neither All
+		/// histograms, meters, sets and point-in-time values go straight to the batch queue. Metrics aimed at neither All
 		/// nor SUM are dropped, and so are unlisted buckets while the white list is on.
 		/// </summary>
 		public void LogMetric(Services.DataContracts.DTOs.MetricsCollection.Metric metric, bool isWhiteListEnabled = true)
@@ -171,6 +171,9 @@ namespace Relativity.Telemetry.MetricsCollection
 					case MetricTypes.Histogram:
 					case MetricTypes.Meter:
 					case MetricTypes.Set:
+					case MetricTypes.PointInTimeString:
+					case MetricTypes.PointInTimeInteger:
+					case MetricTypes.PointInTimeFloat:
 						this.BatchManager.AddMetric(metric);
 						break;
 				}

@@ -1,7 +1,6 @@
 using System;
 using Relativity.Services.DataContracts.DTOs.MetricsCollection;
 using System.Collections.Concurrent;
-using Relativity.Services.Pipeline;
 using Relativity.Services.ServiceProxy;
 using System.Threading;
 using System.Diagnostics;
@@ -124,7 +123,7 @@ namespace Relativity.Telemetry.MetricsCollection
 				{
 					// The timestamp is taken when the call is made, not when the queue sends the
 					// metric.
-					var metric = new Metric(DateTimeOffset.Now, bucket, workspaceGuid, clientDomainGuid, workflowID ?? String.Empty, MetricTypes.Count, count);
+					var metric = new Metric(DateTimeOffset.Now, bucket, workspaceGuid, clientDomainGuid, workflowID ?? String.Empty, MetricTypes.Counter, count);
 					Queue.LogMetric(metric, EnableWhiteList());
 				}
 			}

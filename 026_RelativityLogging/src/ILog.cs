@@ -125,7 +125,7 @@ namespace Relativity.Logging
 		/// Returns a logger that will add contextual information in the propertyName and value parameters.
 		/// </summary>
 		/// <returns>A <see cref="ILog"/> object instance configured with a context label containing the provided context label and log message.</returns>
-        ILog ForContext(string propertyName, object value, bool destructureObjects);
+        ILog ForContext(string propertyName, object value, bool destructureObjects = false);
 
 		/// <summary>
 		/// Returns an IDisposable rather than a new logger, so the property is tied to a scope

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Relativity.Kepler.Transport;
 
 namespace Relativity.Telemetry.Services.Interface
 {

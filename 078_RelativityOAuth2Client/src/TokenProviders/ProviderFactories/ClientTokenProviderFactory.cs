@@ -88,6 +88,16 @@ namespace Relativity.OAuth2Client.TokenProviders.ProviderFactories
             return returnProvider;
         }
 
+        /// <summary>
+        /// Each provider asks the shared token client for a client-credentials token with its
+        /// scopes, sending its request properties along.
+        /// </summary>
+        internal override TokenProvider.HandleTokenRefreshAsync TokenRefreshHandler()
+        {
+            return (scopes, properties, cancellationToken) =>
+                this._tokenClient.RequestClientCredentialsAsync(scopes, properties, cancellationToken);
+        }
+
         #region IDisposable Members
 
         /// <inheritdoc />
