@@ -59,6 +59,8 @@ namespace VELMELIA.Logging
 
 		public static void Debug(string message) => Write(LogLevel.Debug, message);
 
+		public static void Debug(string format, params object[] args) => Logger.Default.Log(LogLevel.Debug, format, args);
+
 		public static void Trace(string message) => Write(LogLevel.Trace, message);
 
 		private static void Write(LogLevel level, string message) => Logger.Default.Log(level, message);

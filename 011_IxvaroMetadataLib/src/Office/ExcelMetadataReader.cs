@@ -118,7 +118,7 @@ namespace IxvaroMetadataLib.Office
                 }
             }
 
-            if ((flags & PropertyFlags.CUSTOM_PROPERTIES) > 0)
+            if ((flags & PropertyFlags.CUSTOM_OFFICE_PROPERTIES) > 0)
             {
                 foreach (Aspose.Cells.Properties.DocumentProperty property in _workbook.Worksheets.CustomDocumentProperties)
                 {
@@ -209,7 +209,7 @@ namespace IxvaroMetadataLib.Office
 
         private void DetectProperties(Workbook workbook, PropertyFlags flags)
         {
-            if ((flags & PropertyFlags.DETECT_TRACKED_CHANGES) > 0)
+            if ((flags & PropertyFlags.DETECT_TRACK_CHANGES) > 0)
             {
                 string data = workbook.HasRevisions ? "Yes" : "No";
                 _items.Add(new DocumentProperty("HasTrackChanges", data, PropertyType.String, "Office Properties", false));
@@ -221,13 +221,13 @@ namespace IxvaroMetadataLib.Office
                 _items.Add(new DocumentProperty("HasComments", data, PropertyType.String, "Office Properties", false));
             }
 
-            if ((flags & PropertyFlags.DETECT_HIDDEN_ROW_COLUMN) > 0)
+            if ((flags & PropertyFlags.DETECT_HIDDEN_ROWCOL) > 0)
             {
                 string data = HasHiddenRowCol(workbook) ? "Yes" : "No";
                 _items.Add(new DocumentProperty("HasHiddenRowCol", data, PropertyType.String, "Office Properties", false));
             }
 
-            if ((flags & PropertyFlags.DETECT_HIDDEN_WORKSHEET) > 0)
+            if ((flags & PropertyFlags.DETECT_HIDDEN_SHEET) > 0)
             {
                 string data = HasHiddenWorksheet(workbook) ? "Yes" : "No";
                 _items.Add(new DocumentProperty("HasHiddenSheet", data, PropertyType.String, "Office Properties", false));

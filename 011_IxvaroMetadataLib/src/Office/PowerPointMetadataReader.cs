@@ -198,7 +198,7 @@ namespace IxvaroMetadataLib.Office
                 _items.Add(new DocumentProperty(LASTPRINTED, props.LastPrinted.ToString() != "1/1/0001 12:00:00 AM" ? props.LastPrinted.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt") : "", PropertyType.DateTime, "", false));
                 _items.Add(new DocumentProperty(APPLICATIONTEMPLATE, props.ApplicationTemplate.ToString(), PropertyType.String, "", false));
             }
-            if ((flags & PropertyFlags.CUSTOM_PROPERTIES) > 0)
+            if ((flags & PropertyFlags.CUSTOM_OFFICE_PROPERTIES) > 0)
             {
                 int countCustomProperties = props.CountOfCustomProperties;
                 for (int i = 0; i < countCustomProperties; i++)

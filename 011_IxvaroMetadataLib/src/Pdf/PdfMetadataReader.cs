@@ -127,7 +127,7 @@ namespace IxvaroMetadataLib.Pdf
                 _items.Add(new DocumentProperty(COMPANY, GetCompanyDetails(pdfFileinfo), PropertyType.String, "", false));
             }
 
-            if ((flags & PropertyFlags.EXTENDED_PROPERTIES) > 0)
+            if ((flags & PropertyFlags.CUSTOM_PDF_PROPERTIES) > 0)
             {
                 // Header entries are stored under their own keys as custom metadata; a value that
                 // parses as a date is reduced to a local "yyyy-MM-dd" string.

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using Aspose.Slides;
-using IxvaroHiddenTextExtractor.Extensions;
 
 namespace IxvaroHiddenTextExtractor.Slides
 {

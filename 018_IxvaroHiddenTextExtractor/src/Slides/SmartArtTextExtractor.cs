@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text;
-using IxvaroHiddenTextExtractor.Extensions;
 using Aspose.Slides;
 using Aspose.Slides.SmartArt;
 
