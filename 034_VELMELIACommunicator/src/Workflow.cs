@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading;
-using VELMELIA.Communicator.Internals;
 
 namespace VELMELIA.Communicator
 {

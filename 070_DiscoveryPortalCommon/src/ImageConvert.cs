@@ -116,7 +116,7 @@ namespace DiscoveryPortal.Common
             }
             catch (Exception e)
             {
-                LastErrorMessage = $"Exception thrown converting '{tiffFilePath}' to JPEG. Exception: {e.Message}";
+                LastErrorMessage = $"Exception thrown converting '{tiffFilePath.FullPath}' to JPEG. Exception: {e.Message}";
                 return ConversionStatus.ConversionFailure;
             }
             finally

@@ -1,0 +1,8 @@
+// Stand-in for Aspose.Imaging.IMultipageImage: an image made of pages.
+namespace Aspose.Imaging
+{
+    public interface IMultipageImage
+    {
+        Image[] Pages { get; }
+    }
+}
