@@ -87,8 +87,8 @@ namespace ZalsaRen.Analytics.NearDuplicate
 
             // Read the full text into IngestionRecords from the provided documents
             var pipe1 = new Mapper<IDocumentInfo, IngestionRecord>(input: documents,
-                map: ReadDocument,
-                exception: null, //don't handle anything specific, the reducer will report any unhandled issue
+                transform: ReadDocument,
+                errorHandler: null, //don't handle anything specific, the reducer will report any unhandled issue
                 concurrencyOptions: new ConcurrencyOptions
                 {
                     CancellationToken = joinedCancelToken,
@@ -99,8 +99,8 @@ namespace ZalsaRen.Analytics.NearDuplicate
 
             // Hash the full text of the documents
             var pipe2 = new Mapper<IngestionRecord, IngestionRecord>(input: pipe1.Output,
-                map: HashDocument,
-                exception: null, //don't handle anything specific, the reducer will report any unhandled issue
+                transform: HashDocument,
+                errorHandler: null, //don't handle anything specific, the reducer will report any unhandled issue
                 concurrencyOptions: new ConcurrencyOptions
                 {
                     CancellationToken = joinedCancelToken,
@@ -111,23 +111,23 @@ namespace ZalsaRen.Analytics.NearDuplicate
 
             // collect these into doc sets
             var pipe3 = new Reducer<IngestionRecord, DocSetRecord>(input: pipe2.Output,
-                partitioner: PartitionDocSets,
-                reduce: (IEnumerable<IngestionRecord> x) =>
+                partition: PartitionDocSets,
+                transform: (IEnumerable<IngestionRecord> x) =>
                 {
                     return new DocSetRecord(x);
                 },
-                exception: (i, ex) =>
+                errorHandler: (i, ex) =>
                 {
                     return ReportError(ex);
                 },
-                cancelToken: joinedCancelToken,
-                maxDegreeOfParallelism: 2);
+                cancellationToken: joinedCancelToken,
+                outputBufferLimit: 2);
             tasks.Add(pipe3.BeginProcessing());
 
             // insert the document sets into the database
             var pipe4 = new Mapper<DocSetRecord, List<string>>(input: pipe3.Output,
-                map: InsertDocumentSet,
-                exception: (record, exception) =>
+                transform: InsertDocumentSet,
+                errorHandler: (record, exception) =>
                 {
                     var returnValue = InsertErrorHandler(record, exception);
                     // Cancellation from an insert failure reaches all stages through the linked
@@ -145,8 +145,8 @@ namespace ZalsaRen.Analytics.NearDuplicate
 
             // report these exceptions
             var pipe5 = new Iterator<List<string>>(input: pipe4.Output,
-                iterator: ReportDuplicates,
-                exception: (List<string> i, Exception ex) =>
+                operation: ReportDuplicates,
+                errorHandler: (List<string> i, Exception ex) =>
                            {
                                return ReportError(ex);
                            },

@@ -15,11 +15,11 @@ namespace IXVARO.Analytics.Common.Database
         /// already open.
         /// </summary>
         SqlConnection CreateConnection();
-        IList<T> ExecuteCollection<T>(string query, ResultParser<T> transformer, CommandType commandType, params SqlParameter[] parameters);
-        IList<T> ExecuteCollection<T>(string query, CommandType commandType, params SqlParameter[] parameters);
+        IList<T> ExecuteCollection<T>(string query, ResultParser<T> transformer, CommandType commandType = CommandType.Text, params SqlParameter[] parameters);
+        IList<T> ExecuteCollection<T>(string query, CommandType commandType = CommandType.Text, params SqlParameter[] parameters);
         IList<T> ExecuteCollection<T>(Query<T> query);
-        T ExecuteScalar<T>(string query, ResultParser<T> transformer, CommandType commandType, params SqlParameter[] parameters);
-        T ExecuteScalar<T>(string query, CommandType commandType, params SqlParameter[] parameters);
-        int ExecuteNonQuery(string query, CommandType commandType, params SqlParameter[] parameters);
+        T ExecuteScalar<T>(string query, ResultParser<T> transformer, CommandType commandType = CommandType.Text, params SqlParameter[] parameters);
+        T ExecuteScalar<T>(string query, CommandType commandType = CommandType.Text, params SqlParameter[] parameters);
+        int ExecuteNonQuery(string query, CommandType commandType = CommandType.Text, params SqlParameter[] parameters);
     }
 }

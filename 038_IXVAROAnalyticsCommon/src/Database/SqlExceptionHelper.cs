@@ -6,11 +6,11 @@ namespace IXVARO.Analytics.Common.Database
     {
         public static SqlError Interpret(SqlException sqlException)
         {
-            // Looks up the exception's ErrorCode, not its SQL error Number, among the SqlError
-            // values; codes not defined there map to Unknown.
-            if (System.Enum.IsDefined(typeof(SqlError), sqlException.ErrorCode))
+            // Looks up the exception's SQL error Number among the SqlError values; numbers not
+            // defined there map to Unknown.
+            if (System.Enum.IsDefined(typeof(SqlError), sqlException.Number))
             {
-                return (SqlError)sqlException.ErrorCode;
+                return (SqlError)sqlException.Number;
             }
 
             return SqlError.Unknown;

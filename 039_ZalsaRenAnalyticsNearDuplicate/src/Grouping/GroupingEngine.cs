@@ -10,7 +10,7 @@ using ZalsaRen.Analytics.NearDuplicate.Clusters;
 using ZalsaRen.Analytics.NearDuplicate.Controller.Grouping;
 using ZalsaRen.Analytics.NearDuplicate.Families;
 using ZalsaRen.Analytics.NearDuplicate.Project.Database;
-using ZalsaRen.Analytics.NearDuplicate.Project.Settings;
+using Family = ZalsaRen.Analytics.NearDuplicate.Families.Family;
 
 namespace ZalsaRen.Analytics.NearDuplicate.Grouping
 {

@@ -9,6 +9,12 @@ namespace ZalsaRen.Analytics.EmailThreading.Data
     /// </summary>
     public class DatabaseDescription
     {
+        private readonly string _server;
+        private readonly string _database;
+        private readonly string _username;
+        private readonly string _password;
+        private readonly bool _sqlAuthentication;
+
         public DatabaseDescription(string server, string database, bool sqlAuthentication, string username, string password)
         {
             if (server == null) throw new ArgumentNullException("server");

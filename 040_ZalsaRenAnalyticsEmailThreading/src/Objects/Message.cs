@@ -36,7 +36,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Objects
         /// <summary>
         /// Construct a Message for use in linear threading algorithm.
         /// </summary>
-        public Message(string docId, Header header, Paragraph body, Message quotation, IEnumerable<string> attachmentHashes = null)
+        public Message(string docId, Header header, Paragraph body, Message quotation = null, IEnumerable<string> attachmentHashes = null)
             : this(null, null, docId, header.Sent, header.Subject, header.From, header.To, header.Cc, header.Bcc, body, null, header.Attachments, quotation, null, -1, attachmentHashes)
         {
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ZalsaRen.Analytics.EmailThreading.Parsing.ParseTree;
 
 namespace ZalsaRen.Analytics.EmailThreading.Parsing
@@ -57,12 +58,12 @@ namespace ZalsaRen.Analytics.EmailThreading.Parsing
             // not anonymous expressions.
             if (parent != null && string.IsNullOrEmpty(match.Name))
             {
-                match = new NonTerminalNode(Name, parent.Children);
+                match = new NonTerminalNode(Name, parent.Children.ToArray());
             }
             else if (match is TerminalNode)
             {
                 // A bare terminal match is wrapped so every non-terminal appears as a named node.
-                match = new NonTerminalNode(Name, match);
+                match = new NonTerminalNode(Name, new[] { match });
             }
 
             if (GenerateTrace)

@@ -765,7 +765,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
         /// </summary>
         public void FinishDeduplication()
         {
-            _database.RebuildIndexes(new[] { "messages", "index_messages_groupid" });
+            _database.RebuildIndexes(new[] { new[] { "messages", "index_messages_groupid" } });
         }
     }
 }

@@ -18,7 +18,6 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
     using ZalsaRen.Analytics.EmailThreading.Processing.Exporting;
     using ZalsaRen.Analytics.EmailThreading.Processing.MessageThreader;
     using ZalsaRen.Analytics.EmailThreading.Processing.MessageThreading;
-    using ZalsaRen.Analytics.EmailThreading.Utility.Extensions;
     using ZalsaRen.Analytics.EmailThreading.Data;
     using Microsoft.SqlServer.Server;
 

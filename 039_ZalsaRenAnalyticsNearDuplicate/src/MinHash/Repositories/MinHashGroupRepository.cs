@@ -119,7 +119,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
             {
                 // Only a uniqueness violation is turned into DuplicateNameException; every other
                 // SQL error is rethrown with its stack intact.
-                if (SqlExceptionHelper.Interpret(ex) == SqlExceptionError.NotUnique)
+                if (SqlExceptionHelper.Interpret(ex) == IXVARO.Analytics.Common.Database.SqlError.PrimaryKeyViolation)
                 {
                     throw new DuplicateNameException(
                         "Result set name (" + name + ") is already in use.", ex);

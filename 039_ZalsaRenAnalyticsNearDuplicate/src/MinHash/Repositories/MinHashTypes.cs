@@ -108,7 +108,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
             // Document ids are passed as a table-valued parameter of type NearDupe.DocIdList, so
             // any number of ids goes in a single statement.
             var list = from id in docIds
-                select id.ToSqlDataRecord();
+                select SqlHelpers.ToSqlDataRecord(id);
 
             _database.ExecuteNonQuery("DELETE FROM NearDupe.Document WHERE docId IN (SELECT docId FROM @input);",
                 System.Data.CommandType.Text,

@@ -14,7 +14,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Sql
         {
             // All three script sets are embedded .sql resources in this assembly, selected by
             // resource directory.
-            _base = new SqlSchemaManager(userSchemaVersion: -1, resourceGroup: "NearDupe");
+            _base = new SqlSchemaManager(currentSchemaVersion: -1, schemaName: "NearDupe");
 
             _base.InstallScripts.Register(
                 Resources.FromThisAssembly()

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using IXVARO.Analytics.Common.Unity;
 using Microsoft.SqlServer.Server;
 using static IXVARO.Analytics.Common.Database.SqlDatabase;
 

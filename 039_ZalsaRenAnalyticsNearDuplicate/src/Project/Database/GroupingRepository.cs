@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using IXVARO.Analytics.Common.Database;
-using IXVARO.Analytics.Common.Unity;
 using ZalsaRen.Analytics.NearDuplicate.Controller.Grouping;
 
 namespace ZalsaRen.Analytics.NearDuplicate.Project.Database
@@ -220,5 +219,7 @@ SELECT CASE
         THEN 1
     ELSE 0 END",
         new ResultParser<int>(reader => reader.GetInt32(0)));
+
+    private readonly IXVARO.Analytics.Common.Database.IDatabase _database;
   }
 }

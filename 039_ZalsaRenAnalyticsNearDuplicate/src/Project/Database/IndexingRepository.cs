@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using IXVARO.Analytics.Common.Database;
 using IXVARO.Analytics.Common.ExtensionMethods;
-using IXVARO.Analytics.Common.Unity;
 using Microsoft.SqlServer.Server;
 using static IXVARO.Analytics.Common.Database.SqlDatabase;
 

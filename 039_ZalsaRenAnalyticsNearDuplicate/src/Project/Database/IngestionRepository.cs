@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using IXVARO.Analytics.Common.Database;
-using IXVARO.Analytics.Common.Unity;
 using ZalsaRen.Analytics.NearDuplicate.Controller.Ingest;
 
 namespace ZalsaRen.Analytics.NearDuplicate.Project.Database

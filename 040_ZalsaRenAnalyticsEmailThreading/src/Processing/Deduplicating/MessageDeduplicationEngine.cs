@@ -6,13 +6,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Framework;
+using static ZalsaRen.Analytics.EmailThreading.Framework;
 using IXVARO.Analytics.Common.Database;
-using IXVARO.Analytics.Common.Database.ExceptionHandling;
 using ZalsaRen.Analytics.EmailThreading.Objects;
 using ZalsaRen.Analytics.EmailThreading.Processing.MessageThreader;
 using ZalsaRen.Analytics.EmailThreading.Processing.MessageThreading;
-using EmailHeader = ZalsaRen.Analytics.EmailThreading.Objects.EmailHeader;
 
 namespace ZalsaRen.Analytics.EmailThreading.Processing.Deduplicating
 {

@@ -275,7 +275,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Ingestion
 				Message message = _parser.Parse(input.DocId, input.Text);
 				// A message is kept unchanged when the index could not be normalised.
 				if (message != null && !String.IsNullOrEmpty(convIndex))
-					message = message.SetValues(bodyYomi: convIndex);
+					message = message.SetValues(conversationIndex: convIndex);
 
 				return new IngestionRecord(input.DocId, input.ParentId, convIndex, message, input.FileHash);
 			}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using IXVARO.Analytics.Common.Database;
-using IXVARO.Analytics.Common.DataController;
 
 namespace ZalsaRen.Analytics.EmailThreading.Processing.MessageThreader {
     public class NameRepository : INameRepository {

@@ -188,7 +188,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.MessageThreading
 				// A timeout or deadlock ends only this worker, and quietly. Its unfinished unit is
 				// released as failed in the finally block, and the other workers keep draining the
 				// queue. Any other SQL error still faults the task.
-				if (sqlError == SqlError.TimeoutExpired || sqlError == SqlError.Deadlock) return;
+				if (sqlError == IXVARO.Analytics.Common.Database.SqlError.CommandTimeout || sqlError == IXVARO.Analytics.Common.Database.SqlError.TransactionDeadlocked) return;
 				throw;
 			}
 			finally

@@ -1,7 +1,7 @@
 using ZalsaRen.Analytics.EmailThreading.Data;
 using ZalsaRen.Analytics.EmailThreading.Objects;
 using ZalsaRen.Analytics.EmailThreading.Parsing;
-using ZalsaRen.Analytics.EmailThreading.Parsing.MessageGrammar;
+using static ZalsaRen.Analytics.EmailThreading.Parsing.MessageGrammar;
 using ZalsaRen.Analytics.EmailThreading.Parsing.ParseTree;
 using ZalsaRen.Analytics.EmailThreading.Processing.Ingestion;
 using System;
@@ -859,7 +859,8 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Parsing
                     orig.Attachments,
                     lastMessage,
                     orig.ConversationIndex,
-                    orig.LoadId);
+                    orig.LoadId,
+                    orig.AttachmentHashes);
             }
             return lastMessage;
         }

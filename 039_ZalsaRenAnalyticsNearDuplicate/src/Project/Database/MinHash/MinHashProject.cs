@@ -4,7 +4,6 @@ using System.Linq;
 
 using IXVARO.Analytics.Common.Database;
 using IXVARO.Analytics.Common.ExtensionMethods;
-using IXVARO.Analytics.Common.IO;
 using IXVARO.Analytics.Common.TextProcessing.Cleaning;
 using ZalsaRen.Analytics.NearDuplicate.MinHash.Algorithm;
 using ZalsaRen.Analytics.NearDuplicate.MinHash.Processing;
