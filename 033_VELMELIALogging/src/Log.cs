@@ -63,6 +63,8 @@ namespace VELMELIA.Logging
 
 		public static void Trace(string message) => Write(LogLevel.Trace, message);
 
+		public static void Trace(string format, params object[] args) => Logger.Default.Log(LogLevel.Trace, format, args);
+
 		private static void Write(LogLevel level, string message) => Logger.Default.Log(level, message);
 	}
 }

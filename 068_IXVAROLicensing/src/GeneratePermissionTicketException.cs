@@ -17,6 +17,12 @@ namespace IXVARO.Licensing
 			// Nothing to do.
 		}
 
+		public GeneratePermissionTicketException(string activationId, string licenseKey, Exception innerException)
+		: this(innerException)
+		{
+			// Nothing to do.
+		}
+
 		protected GeneratePermissionTicketException(SerializationInfo info, StreamingContext context)
 		: base(info, context)
 		{

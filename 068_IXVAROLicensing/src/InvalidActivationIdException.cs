@@ -18,6 +18,12 @@ namespace IXVARO.Licensing
 			// Nothing to do.
 		}
 
+		public InvalidActivationIdException(string activationId, string licenseKey, Exception innerException)
+		: this(innerException)
+		{
+			// Nothing to do.
+		}
+
 		protected InvalidActivationIdException(SerializationInfo info, StreamingContext context)
 		: base(info, context)
 		{

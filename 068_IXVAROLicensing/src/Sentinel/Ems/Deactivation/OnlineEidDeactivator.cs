@@ -3,7 +3,6 @@ namespace IXVARO.Licensing.Sentinel.Ems.Deactivation
     using System.Collections.Generic;
     using VELMELIA.Logging;
     using IXVARO.Licensing.Sentinel.Rms.Deactivation;
-    using IXVARO.Licensing.Services.Helpers;
     using Parsers;
     using Services.Deactivation;
 

@@ -1,6 +1,6 @@
 using System.Linq;
 using VELMELIA.Logging;
-using IXVARO.Licensing.Common;
+using Strings = IXVARO.Licensing.Common.Strings;
 
 namespace IXVARO.Licensing.Sentinel.Rms.Activations;
 

@@ -1,5 +1,4 @@
 using VELMELIA.Logging;
-using IXVARO.Licensing.Core.Activation;
 using IXVARO.Licensing.Sentinel.Rms.LockCode;
 
 namespace IXVARO.Licensing.Sentinel.Rms.Activations;

@@ -7,6 +7,6 @@ namespace IXVARO.Licensing.Sentinel.Rms.Deactivation
     /// </summary>
     internal interface IRevocationRequestFactory
     {
-        RevocationRequest Create(string licenseKey, string activationId, string licenseString);
+        RevocationRequest Create(string licenseKey, string activationId, string licenseString = null);
     }
 }

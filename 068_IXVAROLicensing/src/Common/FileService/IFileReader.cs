@@ -1,0 +1,7 @@
+namespace IXVARO.Licensing.Common.FileService
+{
+    internal interface IFileReader
+    {
+        string ReadAllText(string path);
+    }
+}
