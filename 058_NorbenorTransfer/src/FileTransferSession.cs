@@ -41,7 +41,7 @@ namespace Norbenor.Transfer
             // A null listener is allowed. The session then starts with no listeners registered.
             if (listener != null)
             {
-                this.Logger.Log(TraceEventType.Verbose, id + " - Adding a job listener");
+                Logger.Log(TraceEventType.Verbose, id + " - Adding a job listener");
                 this.addListener(listener);
             }
             Operation = "Transfer";
@@ -291,7 +291,7 @@ namespace Norbenor.Transfer
             // listeners during its callback without upsetting this loop.
             ArrayList currListeners = new ArrayList(_listenersList);
             SessionStats sessionStats = getSessionStats();
-            this.Logger.Log(TraceEventType.Verbose, this.id + " - Invoking listeners. Event: " + evnt.ToString());
+            Logger.Log(TraceEventType.Verbose, this.id + " - Invoking listeners. Event: " + evnt.ToString());
             for (int i = 0; i < currListeners.Count; i++)
             {
                 listener = (FileTransferListener)currListeners[i];
@@ -303,7 +303,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception exc)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Listener [" + listener.ToString() + "] throws exception when invoked. Exception " + exc);
+                        Logger.Log(TraceEventType.Error, "Listener [" + listener.ToString() + "] throws exception when invoked. Exception " + exc);
                     }
                 }
             }
@@ -507,7 +507,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.BWMeasurement = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "BlockInfo":
@@ -532,7 +532,7 @@ namespace Norbenor.Transfer
                         catch (Exception)
                         {
                             this.errNum = 0;
-                            this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                            Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                         }
                     }
                     break;
@@ -547,7 +547,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.Delay = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Description":
@@ -586,7 +586,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.ElapsedUsec = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Encryption":
@@ -608,7 +608,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.FileBytes = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "File":
@@ -627,7 +627,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.totalLostBytes = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "ManifestFile":
@@ -641,7 +641,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.minimumRateKbps = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Operation":
@@ -658,7 +658,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.sourcePathsScanAttempted = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "PathScansExcluded":
@@ -669,7 +669,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.sourcePathsScanExcluded = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "PathScansFailed":
@@ -680,7 +680,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.sourcePathsScanFailed = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "PathScansIrregular":
@@ -691,7 +691,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.sourcePathsScanIrregular = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "PMTU":
@@ -702,7 +702,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.pmtu = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Policy":
@@ -716,7 +716,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.udpPort = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "PreTransferBytes":
@@ -727,7 +727,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.preTransferBytes = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "PreTransferDirs":
@@ -744,7 +744,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.preTransferFiles = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Priority":
@@ -755,7 +755,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.priority = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Progress":
@@ -775,7 +775,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.targetRateKbps = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Remote":
@@ -796,7 +796,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.bandwidthCapKbps = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "SessionId":
@@ -826,7 +826,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.TransferBytes = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "TransfersAttempted":
@@ -837,7 +837,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.transfersAttempted = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "TransfersPassed":
@@ -848,7 +848,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.transfersPassed = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "TransfersSkipped":
@@ -859,7 +859,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         this.transfersSkipped = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Type":
@@ -951,7 +951,7 @@ namespace Norbenor.Transfer
                         // Unparsable Tags become an empty JSON object, so Tags is never left
                         // holding the previous or a partial value.
                         tags = JObject.Parse("{}");
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a JSON.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a JSON.");
                     }
                     break;
                 case "RetryTimeout":
@@ -962,7 +962,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         retryTimeout = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "TCPPort":
@@ -973,7 +973,7 @@ namespace Norbenor.Transfer
                     catch (Exception)
                     {
                         tcpPort = 0;
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "ServerNodeId":
@@ -1015,7 +1015,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Code":
@@ -1025,7 +1025,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Description":
@@ -1041,7 +1041,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "StartByte":
@@ -1051,7 +1051,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "EndByte":
@@ -1061,7 +1061,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "Type":
@@ -1093,7 +1093,7 @@ namespace Norbenor.Transfer
                     }
                     catch (Exception)
                     {
-                        this.Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
+                        Logger.Log(TraceEventType.Error, "Cannot convert received value " + value + " for " + key + " to a number.");
                     }
                     break;
                 case "FileChecksumType":

@@ -7,7 +7,7 @@ namespace Norbenor.Transfer
     /**
      * The states a file transfer can be in.
      */
-    public enum FileState { FAILED, FINISHED, TRANSFERRING, SKIPPED };
+    public enum FileState { FAILED, FINISHED, TRANSFERRING, SKIPPED, Pending };
 
     /**
      * The possible events sent from the library while transfering. The notification can be one of
