@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.XPath;
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Common.IoC;
 using DiscoveryPortal.Ixvaro;
-using DiscoveryPortal.Ixvaro.Data;
 using DiscoveryPortal.Ixvaro.Document;
 using DiscoveryPortal.Ixvaro.Fields;
 using IXVARO.IxvaroInterop.Document;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DiscoveryPortal.Common.Handlers;
 
 namespace DiscoveryPortal.Ixvaro;
 

@@ -1,7 +1,7 @@
 namespace DiscoveryPortal.Domain.Fields;
 
 /// <summary>
-/// Unknown is the last member so the existing members keep their numeric values.
+/// Unknown and the members after it follow the original members, so those keep their numeric values.
 /// </summary>
 public enum FieldType
 {
@@ -22,5 +22,25 @@ public enum FieldType
     AnsiMemo,
     Lookup,
     BigInt,
-    Unknown
+    Unknown,
+    String,
+    Int,
+    Double,
+    Decimal,
+    Time,
+    Coding,
+    File,
+    Image,
+    Icon,
+    Currency,
+    Binary,
+    HTMLText,
+    LongText,
+    MultiLineText,
+    FullText,
+    FileSize,
+    YesNo,
+    SingleChoice,
+    CustomFieldLookup,
+    System
 }

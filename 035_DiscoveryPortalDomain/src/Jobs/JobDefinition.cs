@@ -2,10 +2,6 @@ using System;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Common.Exceptions;
-using DiscoveryPortal.Domain.Models;
-using DiscoveryPortal.Domain.Utils;
-using DiscoveryPortal.Models;
 using VELMELIA.Logging;
 
 namespace DiscoveryPortal.Domain.Jobs {

@@ -1,5 +1,5 @@
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Common.Paths;
+using static DiscoveryPortal.Common.Paths;
 using DiscoveryPortal.Domain.Messages;
 using System;
 using System.Collections.Generic;

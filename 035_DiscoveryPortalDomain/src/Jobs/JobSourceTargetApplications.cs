@@ -14,7 +14,23 @@ public enum SourceApplication
     Relativity,
     LoadFiles,
     CloudConnector,
-    RelativityOne
+    RelativityOne,
+    None,
+    Native,
+    Ixvaro2RelativityOne,
+    CloudExplore,
+    CloudSearch,
+    Disk,
+    ESIAClassic,
+    LAWpre10,
+    Nuix,
+    PriviDor,
+    RelativityStructured,
+    RelativityTenant,
+    RipterProject,
+    SelfServiceLoadFile,
+    SimpleConcordance,
+    Structured
 }
 
 public enum TargetApplication
@@ -26,5 +42,14 @@ public enum TargetApplication
     MoreOptions,
     EsiaDesktop,
     IXVARO,
-    RelativityOne
+    RelativityOne,
+    None,
+    Disk,
+    File,
+    LAWpre10,
+    RelativityServer,
+    RelativityTenant,
+    S3,
+    Structured,
+    ZipFile
 }

@@ -4,7 +4,7 @@ namespace System.Runtime.CompilerServices
     /// Declaring this type lets the compiler accept init accessors on .NET Standard 2.0, which does
     /// not provide it.
     /// </summary>
-    public class IsExternalInit
+    internal class IsExternalInit
     {
         // Used by the `init` accessor
     }

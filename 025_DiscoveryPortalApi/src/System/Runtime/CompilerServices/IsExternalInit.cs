@@ -1,6 +1,6 @@
 namespace System.Runtime.CompilerServices
 {
-    public class IsExternalInit
+    internal class IsExternalInit
     {
     }
 }

@@ -4,7 +4,7 @@ namespace System.Runtime.CompilerServices
   /// Declaring this type lets the compiler accept init accessors and records on .NET Standard 2.0,
   /// where the framework does not define it.
   /// </summary>
-  public class IsExternalInit
+  internal class IsExternalInit
   {
     public IsExternalInit() { }
   }

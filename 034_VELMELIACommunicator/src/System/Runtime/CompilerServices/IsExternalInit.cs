@@ -3,4 +3,4 @@ namespace System.Runtime.CompilerServices;
 /// <summary>
 /// Allows the use of the init keyword.
 /// </summary>
-public class IsExternalInit { }
+internal class IsExternalInit { }

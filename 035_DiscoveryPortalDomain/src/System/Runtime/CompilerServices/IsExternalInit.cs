@@ -3,7 +3,7 @@ namespace System.Runtime.CompilerServices
     /// <summary>
     /// Lets init accessors and records compile on .NET Standard 2.0, which lacks this type.
     /// </summary>
-    public class IsExternalInit
+    internal class IsExternalInit
     {
     }
 }

@@ -1,7 +1,7 @@
 namespace System.Runtime.CompilerServices
 {
     /// <summary> Needed to build .NET Standard records</summary>
-    public class IsExternalInit
+    internal class IsExternalInit
     {
     }
 }

@@ -4,7 +4,7 @@ namespace System.Runtime.CompilerServices
     /// Lets init-only setters and positional records compile on .NET Standard 2.0, which lacks this
     /// type.
     /// </summary>
-    public class IsExternalInit
+    internal class IsExternalInit
     {
     }
 }

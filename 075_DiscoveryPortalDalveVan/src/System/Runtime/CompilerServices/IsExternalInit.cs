@@ -4,6 +4,6 @@ namespace System.Runtime.CompilerServices;
 /// Lets records and init accessors compile on .NET Framework 4.8, whose runtime library lacks this
 /// type.
 /// </summary>
-public class IsExternalInit
+internal class IsExternalInit
 {
 }

@@ -10,4 +10,4 @@ namespace System.Runtime.CompilerServices;
 /// </summary>
 /// <exclude/>
 [EditorBrowsable(EditorBrowsableState.Never)]
-public class IsExternalInit;
+internal class IsExternalInit;

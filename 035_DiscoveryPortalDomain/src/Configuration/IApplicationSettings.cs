@@ -1,0 +1,8 @@
+namespace DiscoveryPortal.Domain.Configuration;
+
+/// <summary>
+/// Marker for a settings type that an <see cref="ISettingsReader{T}"/> reads.
+/// </summary>
+public interface IApplicationSettings
+{
+}
