@@ -11,6 +11,18 @@ namespace VELMELIA.GenUtils.Sql
     public abstract class ScalingExecutorBase<D> : IScalingExecutorBase<D>
         where D : Delegate
     {
+        /// <inheritdoc />
+        public void AddExecutionTarget(D executionTarget, int threshold = int.MaxValue)
+        {
+            // A threshold that already has a target keeps it; the repeat is refused.
+            if (this.Executors.Any(e => e.Threshold == threshold))
+            {
+                throw new DuplicateExecutionTargetException(threshold);
+            }
+
+            this.Executors.Add((threshold, executionTarget));
+        }
+
         /// <summary>
         /// Gets the executor.
         /// </summary>

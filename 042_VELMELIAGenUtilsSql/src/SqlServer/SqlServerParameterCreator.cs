@@ -47,6 +47,37 @@ namespace VELMELIA.GenUtils.Sql.SqlServer
 			return DataUtil.CreateDateTimeNullableSqlParameter(parameterName, parameterValue);
 		}
 
+		/// <summary>
+		/// T is either SqlDbType or DbType; SqlDbType goes through DataUtil like the typed helpers.
+		/// </summary>
+		public DbParameter CreateDbParameter<T>(string parameterName, object parameterValue, T dbType)
+			where T : struct, Enum
+		{
+			switch (dbType)
+			{
+				case SqlDbType sqlType:
+					return DataUtil.CreateSqlParameter(parameterName, parameterValue, sqlType);
+				case DbType genericType:
+					return new Microsoft.Data.SqlClient.SqlParameter(parameterName, parameterValue) { DbType = genericType };
+				default:
+					throw new ArgumentException($"Unsupported parameter type {typeof(T)}.", nameof(dbType));
+			}
+		}
+
+		public DbParameter CreateDbParameter<T>(string parameterName, object parameterValue, T dbType, int size)
+			where T : struct, Enum
+		{
+			switch (dbType)
+			{
+				case SqlDbType sqlType:
+					return DataUtil.CreateSqlParameter(parameterName, parameterValue, sqlType, size);
+				case DbType genericType:
+					return new Microsoft.Data.SqlClient.SqlParameter(parameterName, parameterValue) { DbType = genericType, Size = size };
+				default:
+					throw new ArgumentException($"Unsupported parameter type {typeof(T)}.", nameof(dbType));
+			}
+		}
+
 		public DbParameter CreateDecimalDbParameter(string parameterName, decimal parameterValue)
 		{
 			return DataUtil.CreateDecimalSqlParameter(parameterName, parameterValue);

@@ -1,0 +1,7 @@
+namespace VELMELIA.GenUtils.Util
+{
+    public interface IRandomProvider
+    {
+        int GetRandomNumber(int minValue, int maxValue);
+    }
+}
