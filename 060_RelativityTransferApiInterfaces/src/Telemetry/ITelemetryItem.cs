@@ -6,7 +6,7 @@ namespace Relativity.TransferApi.Interfaces.Telemetry
 	/// <summary>
 	/// Represents an interface of a telemetry item which is used to simulate a telemetry event or metric.
 	/// </summary>
-	public interface ITelemetryItem
+	public interface ITelemetryItem : ITelemetryEvent
 	{
 		/// <summary>
 		/// Gets the name of the item.

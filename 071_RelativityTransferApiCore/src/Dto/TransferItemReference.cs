@@ -7,7 +7,7 @@ using Relativity.TransferApi.Interfaces.Dto;
 /// <summary>
 /// Represents an item transferred or to be transferred.
 /// </summary>
-internal class TransferItemReference : IReadWriteReference
+internal class TransferItemReference : IReadWriteReference, IReadOnlyReference
 {
     internal TransferItemReference(string absolutePath, bool? isFile = null)
         : this(absolutePath, new Dictionary<string, string>(), new Dictionary<string, object>(), isFile)

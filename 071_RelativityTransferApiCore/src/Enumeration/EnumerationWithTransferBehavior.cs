@@ -27,7 +27,7 @@ namespace Relativity.TransferApi.Core.Enumeration
 		{
 			return _enumeratorProvider.GetAsyncEnumerator(nodes, token)
 				.Where((node, _) => new ValueTask<bool>(node is IFile ||
-				               node is IDirectory && _behavior == TransferBehavior.Exact), token);
+				               node is IDirectory && _behavior == TransferBehavior.AllItems), token);
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace Relativity.TransferApi.Core.Logging
 				.ForContext(LoggerProperty.TransferObjectType, transferObjectType)
 				.ForContext(LoggerProperty.RunId, runId)
 				.ForContext(LoggerProperty.CorrelationId, correlationId)
-				.ForContext(name: "job.id", correlationId)
+				.ForContext("job.id", correlationId)
 				.ForContext(LoggerProperty.Component, Operation.TAPI);
 		}
 	}

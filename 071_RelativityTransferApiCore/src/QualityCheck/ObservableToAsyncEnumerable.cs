@@ -41,7 +41,7 @@ namespace Relativity.TransferApi.Core.QualityCheck
 
 		public IAsyncEnumerable<TransferProgress> ExecuteAsync(CancellationToken token)
 		{
-			return _channel.ToAsyncEnumerable();
+			return _channel.ToAsyncEnumerable(token);
 		}
 	}
 }

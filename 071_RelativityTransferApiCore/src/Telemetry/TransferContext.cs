@@ -31,7 +31,7 @@ namespace Relativity.TransferApi.Core.Telemetry
 			IsDefaultExclusionPolicy = transferOptions.IsDefaultExclusionPolicy;
 			IsDefaultOverwritePolicy = transferOptions.IsDefaultOverwritePolicy;
 			// Only the OnlyFiles behavior is recorded; every other behavior value maps to false.
-			OnlyFiles = transferOptions.Behavior == TransferBehavior.OnlyFiles;
+			OnlyFiles = transferOptions.Behavior == TransferBehavior.NoEmptyDirectories;
 			Recursive = transferOptions.Recursive;
 			CalculateShaHashes = transferOptions.CalculateShaHashes;
 			SkipTopLevelDirectory = transferOptions.SkipTopLevelDirectory;

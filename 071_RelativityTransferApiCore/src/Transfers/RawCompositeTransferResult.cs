@@ -151,8 +151,8 @@ namespace Relativity.TransferApi.Core.Transfers
             var secondStateStatusCode = secondState.StatusCode;
             // An internal cancel on either side wins over failed items, for example a failed items
             // state plus an internal cancel state gives failure due to internal cancel.
-            if (firstStateStatusCode == TransferStatusCode.InternalCancel ||
-                secondStateStatusCode == TransferStatusCode.InternalCancel)
+            if (firstStateStatusCode == TransferStatusCode.Interrupted ||
+                secondStateStatusCode == TransferStatusCode.Interrupted)
             {
                 return TransferFailed.FailedDueToInternalCancel();
             }

@@ -1,7 +1,6 @@
 namespace Relativity.TransferApi.Core.Enumeration.Dto;
 
 using System;
-using Relativity.TransferApi.Core.Utility.Extensions;
 
 /// <summary>
 /// Represents a result of data enumeration.

@@ -15,7 +15,6 @@ using Relativity.TransferApi.Core.Enumeration.Native;
 using Relativity.TransferApi.Core.Interfaces.Enumeration;
 using Relativity.TransferApi.Core.Interfaces.Enumeration.Native;
 using Relativity.TransferApi.Core.Properties;
-using Relativity.TransferApi.Core.Utility.Extensions;
 using Relativity.TransferApi.Interfaces.Exceptions;
 using Serilog;
 using Polly;

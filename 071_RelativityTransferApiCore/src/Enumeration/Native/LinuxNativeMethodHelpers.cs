@@ -16,7 +16,7 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
         /// Follows a chain of symbolic links and returns the size of the final target. A dangling
         /// link gives a size of 0.
         /// </summary>
-        public static long ToSize(FileInfo fileInfo)
+        public static long ToSize(this FileInfo fileInfo)
         {
             StringBuilder strBuffer = new StringBuilder(_DEFAULT_READLINK_BUFFER_CAPACITY);
             strBuffer.Append(fileInfo.FullName);
@@ -74,7 +74,7 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
         /// Follows a chain of links and returns the last path reached. For a dangling link, that is
         /// the missing target's path.
         /// </summary>
-        public static string GetSymlinkTarget(FileInfo fileInfo)
+        public static string GetSymlinkTarget(this FileInfo fileInfo)
         {
             StringBuilder strBuffer = new StringBuilder(_DEFAULT_READLINK_BUFFER_CAPACITY);
             strBuffer.Append(fileInfo.FullName);

@@ -21,7 +21,7 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
         /// For a link, the size of the link's destination is reported rather than the link's own
         /// size.
         /// </summary>
-        public static long ToSize(NativeFindData findData, INode parentNode, INozallaNorry nozallaNorry)
+        public static long ToSize(this NativeFindData findData, INode parentNode, INozallaNorry nozallaNorry)
         {
             if (!IsSymbolicLink(findData))
             {
@@ -31,17 +31,17 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
             return ToSymlinkDestinationSize(findData, parentNode, nozallaNorry);
         }
 
-        public static long ToSize(NativeFindData findData)
+        public static long ToSize(this NativeFindData findData)
         {
             return CombineHighLowInts(findData.nFileSizeHigh, findData.nFileSizeLow);
         }
 
-        public static DateTime ToDateTime(NativeFindData findData)
+        public static DateTime ToDateTime(this NativeFindData findData)
         {
             return DateTime.FromFileTime(ToFileTime(findData));
         }
 
-        public static long ToFileTime(NativeFindData findData)
+        public static long ToFileTime(this NativeFindData findData)
         {
             return CombineHighLowInts(findData.ftLastWriteTime_dwHighDateTime,
                 findData.ftLastWriteTime_dwLowDateTime);

@@ -2,7 +2,6 @@ using System;
 using Relativity.TransferApi.Core.Enumeration.Dto;
 using Relativity.TransferApi.Core.Interfaces.Dto;
 using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
-using Relativity.TransferApi.Core.Transfers.TransferStatistic;
 using Relativity.TransferApi.Interfaces.Dto;
 
 namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
@@ -69,7 +68,7 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
                 totalBytes,
                 totalItems,
                 progress,
-                state: null);
+                transferState: null);
         }
 
         /// <summary>

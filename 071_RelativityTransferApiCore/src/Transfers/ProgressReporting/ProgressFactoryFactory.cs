@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Concurrency;
 using Relativity.TransferApi.Core.Interfaces.Dto;
 using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
-using Relativity.TransferApi.Core.Transfers.TransferStatistic;
 
 namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 {

@@ -17,7 +17,7 @@ namespace Relativity.TransferApi.Core.Telemetry.Producers.ProgressReporting
             MetricProducer = observable.Select(ts => new AverageTransferRateTransferStatisticsMetric(ts));
         }
 
-        public IObservable<Interfaces.Telemetry.ITelemetryMetric> MetricProducer { get; }
+        public IObservable<TransferApi.Interfaces.Telemetry.ITelemetryMetric> MetricProducer { get; }
 
         public void Dispose()
         {

@@ -1,0 +1,34 @@
+using Relativity.TransferApi.Interfaces.Policies;
+using Relativity.TransferApi.Core.Interfaces.Dto;
+using Relativity.TransferApi.Core.Dto;
+using Relativity.TransferApi.Core.Transfers;
+using Relativity.TransferApi.Interfaces;
+using Relativity.TransferApi.Interfaces.Dto;
+using Relativity.TransferApi.Interfaces.Telemetry;
+using Relativity.DataTransfer.Nodes;
+using Relativity.TransferApi.Core.Interfaces.Transfers;
+using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
+using Relativity.TransferApi.Core.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Utility;
+using Relativity.TransferApi.Core.Interfaces.QualityCheck;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Relativity.TransferApi.Core.Enumeration.Dto;
+using Relativity.TransferApi.Core;
+using Relativity.TransferApi.Core.Enumeration;
+using Serilog;
+using System;
+
+namespace Relativity.TransferApi.Core.Interfaces.Enumeration
+{
+	internal interface IEnumerationBuilder
+	{
+		IEnumerationBuilder WithFileExclusionPolicy(IFileExclusionPolicy fileExclusionPolicy);
+		IEnumerationBuilder WithStatistics(IObserver<EnumerationStatistic> statisticObserver);
+		IEnumerationBuilder WithDataFragmentationReported(IObserver<IBucketsProvider> bucketsObserver);
+		IEnumerationBuilder WithTransferOptionsBehavior(TransferBehavior behavior);
+		IEnumerationBuilder WithEmptyDirectoriesReported(IObserver<IDirectory> emptyDirectoriesObserver);
+		IEnumerationOrchestrator Create();
+	}
+}

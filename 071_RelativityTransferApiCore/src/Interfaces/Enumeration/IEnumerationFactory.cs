@@ -1,0 +1,34 @@
+using Relativity.TransferApi.Core.Interfaces.Dto;
+using Relativity.TransferApi.Core.Enumeration.Dto;
+using Relativity.TransferApi.Core.Dto;
+using Relativity.TransferApi.Interfaces.Dto;
+using Relativity.TransferApi.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Transfers;
+using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
+using Relativity.TransferApi.Core.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Utility;
+using Relativity.TransferApi.Core.Interfaces.QualityCheck;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Relativity.DataTransfer.Nodes;
+using Relativity.TransferApi.Core;
+using Relativity.TransferApi.Core.Enumeration;
+using Relativity.TransferApi.Core.Enumeration.Adapters;
+using Relativity.TransferApi.Core.Enumeration.Enumerators;
+using Relativity.TransferApi.Core.Enumeration.Enumerators.Selectors;
+using Relativity.TransferApi.Core.Enumeration.Native;
+using Relativity.TransferApi.Core.Interfaces.Enumeration.Enumerators;
+using Relativity.TransferApi.Core.Transfers;
+using Relativity.TransferApi.Core.Utility;
+using Relativity.TransferApi.Interfaces;
+using Serilog;
+using System;
+
+namespace Relativity.TransferApi.Core.Interfaces.Enumeration
+{
+	internal interface IEnumerationFactory
+	{
+		IEnumerationOrchestrator Create(EnumerationRequest enumerationRequest, IObserver<EnumerationStatistic> enumerationSubject, IObserver<IDirectory> emptyDirectoriesSubject, IObserver<IBucketsProvider> bucketsObserver);
+	}
+}

@@ -1,0 +1,31 @@
+using Relativity.TransferApi.Core.Interfaces.Dto;
+using Relativity.TransferApi.Core.Dto;
+using Relativity.TransferApi.Core.Transfers;
+using Relativity.TransferApi.Interfaces;
+using Relativity.TransferApi.Interfaces.Dto;
+using Relativity.TransferApi.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Transfers;
+using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
+using Relativity.TransferApi.Core.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Utility;
+using Relativity.TransferApi.Core.Interfaces.QualityCheck;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Relativity.TransferApi.Core.Enumeration.Dto;
+using Relativity.DataTransfer.Nodes;
+using Relativity.TransferApi.Core;
+using Relativity.TransferApi.Core.Enumeration;
+using Relativity.TransferApi.Core.Enumeration.Adapters;
+using Relativity.TransferApi.Core.Interfaces.Enumeration.Enumerators;
+using Relativity.TransferApi.Core.Interfaces.Enumeration.Native;
+using Serilog;
+using System;
+
+namespace Relativity.TransferApi.Core.Interfaces.Enumeration
+{
+	internal interface IEnumerationStatisticsAdapter
+	{
+		EnumerationResult Adapt(DateTime startTime, DateTime endTime, EnumerationStatistic? enumerationStatistic);
+	}
+}

@@ -1,0 +1,26 @@
+using Relativity.TransferApi.Core.Interfaces.Dto;
+using Relativity.TransferApi.Core.Enumeration.Dto;
+using Relativity.TransferApi.Core.Dto;
+using Relativity.TransferApi.Interfaces;
+using Relativity.TransferApi.Interfaces.Dto;
+using Relativity.TransferApi.Interfaces.Telemetry;
+using Relativity.DataTransfer.Nodes;
+using Relativity.TransferApi.Core.Interfaces.Enumeration;
+using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
+using Relativity.TransferApi.Core.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Utility;
+using Relativity.TransferApi.Core.Interfaces.QualityCheck;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Relativity.TransferApi.Core.Transfers;
+
+namespace Relativity.TransferApi.Core.Interfaces.Transfers
+{
+	internal interface IResultVerificationStrategyManager
+	{
+		long ChooseFilesValue(RawTransferResult transferResult, EnumerationResult enumerationResult);
+		long ChooseBytesValue(RawTransferResult transferResult, EnumerationResult enumerationResult);
+	}
+}

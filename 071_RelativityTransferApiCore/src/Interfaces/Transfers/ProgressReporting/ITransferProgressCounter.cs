@@ -1,0 +1,29 @@
+using Relativity.TransferApi.Core.Interfaces.Dto;
+using Relativity.TransferApi.Core.Enumeration.Dto;
+using Relativity.TransferApi.Core.Dto;
+using Relativity.TransferApi.Interfaces;
+using Relativity.TransferApi.Interfaces.Dto;
+using Relativity.TransferApi.Interfaces.Telemetry;
+using Relativity.DataTransfer.Nodes;
+using Relativity.TransferApi.Core.Interfaces.Enumeration;
+using Relativity.TransferApi.Core.Interfaces.Transfers;
+using Relativity.TransferApi.Core.Interfaces.Telemetry;
+using Relativity.TransferApi.Core.Interfaces.Utility;
+using Relativity.TransferApi.Core.Interfaces.QualityCheck;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Relativity.TransferApi.Core;
+using Relativity.TransferApi.Core.Transfers;
+using Relativity.TransferApi.Core.Transfers.ProgressReporting;
+using System;
+using System.Linq;
+using System.Threading;
+
+namespace Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting
+{
+	internal interface ITransferProgressCounter
+	{
+		void HandleTransferProgress(TransferProgress transferProgress);
+		long CurrentCount { get; }
+	}
+}

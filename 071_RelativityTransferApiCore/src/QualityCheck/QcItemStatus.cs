@@ -1,0 +1,9 @@
+namespace Relativity.TransferApi.Core.QualityCheck
+{
+	internal enum QcItemStatus
+	{
+		Transferred,
+		Failed,
+		Skipped
+	}
+}

@@ -1,0 +1,8 @@
+namespace Relativity.TransferApi.Core.Transfers
+{
+	internal enum TransferDirection
+	{
+		Upload,
+		Download
+	}
+}
