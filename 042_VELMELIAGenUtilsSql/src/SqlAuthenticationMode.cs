@@ -6,6 +6,11 @@ namespace VELMELIA.GenUtils.Sql
 	public enum SqlAuthenticationMode
 	{
 		/// <summary>
+		/// Not chosen yet; settings files store it as -1
+		/// </summary>
+		Undefined = -1,
+
+		/// <summary>
 		/// Sql authentication mode, ideally uses a strong password as well
 		/// </summary>
 		Sql = 0,

@@ -146,7 +146,7 @@ public class CommonIni : ICommonSettings, IConfigurationSettingsContainer
 			if (this.MgmtDbAuthMode == (int)SqlAuthenticationMode.Undefined)
 			{
 				// Anything other than an explicit false selects Windows authentication.
-				this.MgmtDbAuthMode = ixvaroAppSettings.IntegratedSecurity != false ? (int)SqlAuthenticationMode.Windows : (int)SqlAuthenticationMode.SqlServer;
+				this.MgmtDbAuthMode = ixvaroAppSettings.IntegratedSecurity != false ? (int)SqlAuthenticationMode.Windows : (int)SqlAuthenticationMode.Sql;
 			}
 
 			if (string.IsNullOrWhiteSpace(this.MgmtDbServer) && !string.IsNullOrWhiteSpace(ixvaroAppSettings.Server))

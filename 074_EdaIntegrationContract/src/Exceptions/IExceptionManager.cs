@@ -15,7 +15,11 @@ namespace EdaIntegrationContract.Exceptions
         Custodian = 0,
         FileType,
         ImportSet,
-        Source
+        Source,
+        Analysis,
+        Discovery,
+        Processing,
+        Export
     }
 
     /// <summary>

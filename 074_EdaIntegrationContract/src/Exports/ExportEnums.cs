@@ -102,6 +102,15 @@ namespace EdaIntegrationContract.Exports
         /// Export stopped due to an unrecoverable exception.
         /// </summary>
         ExceptionOccurred,
+
+        /// <summary>
+        /// A stop was requested and the export is winding down.
+        /// </summary>
+        Stopping,
+
+        // The names the implementation maps to (same states as Pending and InProgress).
+        New = Pending,
+        Processing = InProgress,
     }
 
     /// <summary>
@@ -115,5 +124,11 @@ namespace EdaIntegrationContract.Exports
         Native = 0,
         IXVARODirect,
         PriviDorDirect,
+        Imaging,
+        Pdf,
+        DalveVan,
+
+        // The spelling the implementation uses.
+        IxvaroDirect = IXVARODirect,
     }
 }

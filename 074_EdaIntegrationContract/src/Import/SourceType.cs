@@ -11,6 +11,9 @@ namespace EdaIntegrationContract.Import
         Folder,
 
         [Description("Files")]
-        Files
+        Files,
+
+        // The spelling the implementation uses.
+        File = Files
     }
 }

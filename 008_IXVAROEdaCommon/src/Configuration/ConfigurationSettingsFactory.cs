@@ -1,0 +1,28 @@
+namespace IXVARO.EdaCommon.Configuration;
+
+using VELMELIA.GenUtils.Configuration;
+using VELMELIA.GenUtils.Encryption;
+using IXVARO.EdaCommon.Encryption;
+
+/// <summary>
+/// Opens the settings files through the INI configuration provider of GenUtils.
+/// </summary>
+public class ConfigurationSettingsFactory : IConfigurationSettingsFactory
+{
+	public static ConfigurationSettingsFactory Instance { get; } = new ConfigurationSettingsFactory();
+
+	public ICommonSettings GetCommonConfig(IEncryptor encryptor)
+	{
+		return this.GetCommonConfig(Paths.CommonSettingsIniFile, encryptor, false);
+	}
+
+	public ICommonSettings GetCommonConfig(string fileName, IEncryptor encryptor, bool forceReload)
+	{
+		return CommonIni.Create(fileName, encryptor, new FileConfigurationFactory(), this, forceReload);
+	}
+
+	public IIxvaroAppSettings GetIxvaroAppConfig()
+	{
+		return new IxvaroAppIni(Paths.IxvaroAppIniFile, new Encryptor(), new FileConfigurationFactory());
+	}
+}

@@ -1,0 +1,12 @@
+namespace IXVARO.EdaCommon.Configuration;
+
+using VELMELIA.GenUtils.Encryption;
+
+public interface IConfigurationSettingsFactory
+{
+	ICommonSettings GetCommonConfig(IEncryptor encryptor);
+
+	ICommonSettings GetCommonConfig(string fileName, IEncryptor encryptor, bool forceReload);
+
+	IIxvaroAppSettings GetIxvaroAppConfig();
+}

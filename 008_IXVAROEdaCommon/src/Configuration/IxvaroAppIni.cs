@@ -1,0 +1,42 @@
+namespace IXVARO.EdaCommon.Configuration;
+
+using System.IO;
+using VELMELIA.GenUtils.Configuration;
+using VELMELIA.GenUtils.Encryption;
+
+/// <summary>
+/// Reads the database values of the IXVARO application settings file (ixvaro50.ini).
+/// </summary>
+public class IxvaroAppIni : IIxvaroAppSettings, IConfigurationSettingsContainer
+{
+	private const string DatabaseSection = "Database";
+
+	private readonly string FilePath;
+	private readonly IConfigurationProvider ConfigurationProvider;
+
+	public IxvaroAppIni(string filePath, IEncryptor encryptor, IFileConfigurationFactory fileConfigurationFactory)
+	{
+		this.FilePath = filePath;
+		this.ConfigurationProvider = fileConfigurationFactory.CreateIniConfigurationProvider(filePath, encryptor, this);
+		if (this.IniFileExists())
+		{
+			this.ConfigurationProvider.Load();
+		}
+	}
+
+	[IniField(DatabaseSection, null)]
+	public bool? IntegratedSecurity { get; set; }
+
+	[IniField(DatabaseSection, "")]
+	public string Server { get; set; }
+
+	public bool IniFileExists()
+	{
+		return File.Exists(this.FilePath);
+	}
+
+	public void Save()
+	{
+		this.ConfigurationProvider.Save();
+	}
+}

@@ -1,0 +1,10 @@
+namespace IXVARO.EdaData;
+
+public enum AnalysisProcessState
+{
+    NotAnalyzed,
+    FullyAnalyzed,
+    PartiallyAnalyzed,
+    ReadyReanalyze,
+    Suspended,
+}

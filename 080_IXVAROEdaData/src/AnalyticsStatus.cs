@@ -1,0 +1,7 @@
+namespace IXVARO.EdaData;
+
+public enum AnalyticsStatus
+{
+    NotProcessed,
+    Processed,
+}

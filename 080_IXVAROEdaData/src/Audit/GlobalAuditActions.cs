@@ -1,0 +1,9 @@
+namespace IXVARO.EdaData.Audit;
+
+public enum GlobalAuditActions
+{
+    Add,
+    Modify,
+    Delete,
+    UpdateDefaults,
+}

@@ -1,0 +1,8 @@
+namespace IXVARO.EdaData;
+
+public enum BatchSortDirection
+{
+    Ascending,
+    DESC,
+    ASC = Ascending,
+}

@@ -1,0 +1,13 @@
+namespace IXVARO.EdaData.Communication;
+
+public enum CommunicationType : byte
+{
+    None,
+    Email,
+    AppointmentItem,
+    Task,
+    Journal,
+    Calendar,
+    Call,
+    Sms,
+}

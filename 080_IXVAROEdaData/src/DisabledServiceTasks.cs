@@ -1,0 +1,7 @@
+namespace IXVARO.EdaData;
+
+[Flags]
+public enum DisabledServiceTasks
+{
+    None = 0,
+}

@@ -1,0 +1,8 @@
+namespace IXVARO.EdaData;
+
+public enum DocumentCacheState
+{
+    NoCache,
+    CachedOK,
+    Error,
+}

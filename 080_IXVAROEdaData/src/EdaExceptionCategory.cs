@@ -1,0 +1,33 @@
+namespace IXVARO.EdaData;
+
+public enum EdaExceptionCategory
+{
+    Unknown,
+    AgentError,
+    Analysis,
+    Analytics,
+    Corrupt,
+    CorruptFile,
+    CriticalFault,
+    DocumentProcessing,
+    Error,
+    Exception,
+    Exceptions,
+    ExpansionError,
+    Fatal,
+    General,
+    Generic,
+    Information,
+    Informational,
+    Inventory,
+    Investigate,
+    NonTextDocument,
+    Normal,
+    Other,
+    ProcessError,
+    StandardEx,
+    System,
+    Text,
+    Warning,
+    Warnings,
+}

@@ -1,0 +1,10 @@
+namespace IXVARO.EdaData;
+
+public enum ExclusiveTo
+{
+    None,
+    OneAgent,
+    OneMachine,
+    ThisAgent = OneAgent,
+    ThisMachine = OneMachine,
+}

@@ -1,0 +1,15 @@
+namespace IXVARO.EdaData;
+
+public enum ExportErrorCategory
+{
+    Unknown,
+    CaseBackwardCompatibility,
+    Conversion,
+    Copy,
+    ExportOperation,
+    FileNotFound,
+    GeneralWarning,
+    MaxAttemptsExceeded,
+    Process,
+    SystemError,
+}

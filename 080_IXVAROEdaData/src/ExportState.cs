@@ -1,0 +1,23 @@
+namespace IXVARO.EdaData;
+
+public enum ExportState
+{
+    New,
+    Cancelling,
+    Complete,
+    CompletedWithErrors,
+    Error,
+    ExportedAssigningControlNumbers,
+    Exporting,
+    Failed,
+    FinalizationComplete,
+    Generating,
+    InProgress,
+    LoadFilesComplete,
+    LoadFilesInProgress,
+    Pending,
+    Processing,
+    Stopped,
+    Stopping,
+    Completed = Complete,
+}

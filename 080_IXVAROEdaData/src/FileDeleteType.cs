@@ -1,0 +1,9 @@
+namespace IXVARO.EdaData;
+
+public enum FileDeleteType
+{
+    Eda,
+    Files,
+    FilesAndDirectories,
+    PhysicalFile,
+}

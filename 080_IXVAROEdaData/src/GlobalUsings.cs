@@ -1,0 +1,2 @@
+// The row classes carry [DebuggerDisplay] with no using line for it.
+global using System.Diagnostics;

@@ -1,0 +1,12 @@
+namespace IXVARO.EdaData;
+
+public enum IndexStates
+{
+    None,
+    Adding,
+    Clearing,
+    Deleting,
+    Indexing,
+    Optimizing,
+    Ready,
+}

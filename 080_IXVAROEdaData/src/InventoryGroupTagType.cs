@@ -1,0 +1,10 @@
+namespace IXVARO.EdaData;
+
+public enum InventoryGroupTagType
+{
+    Exception,
+    ExceptionQuery,
+    SavedSearch,
+    Search,
+    SAVED_SEARCH = SavedSearch,
+}

@@ -1,0 +1,16 @@
+namespace IXVARO.EdaData;
+
+public enum InventoryItemIdGroupSort
+{
+    DocumentCreatedDate,
+    DocumentID,
+    Name,
+    Priority,
+    Random,
+    SortByCustodian,
+    SortByDateSent,
+    SortById,
+    SortByRandom,
+    SortByReviewPriority,
+    Tag,
+}

@@ -1,0 +1,10 @@
+namespace IXVARO.EdaData;
+
+public enum InventoryProcessState
+{
+    None,
+    Initializing,
+    Inventoried,
+    Pending,
+    Ready,
+}

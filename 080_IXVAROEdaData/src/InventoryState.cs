@@ -1,0 +1,11 @@
+namespace IXVARO.EdaData;
+
+public enum InventoryState
+{
+    NotStarted,
+    Aborted,
+    Completed,
+    InProgress,
+    Inventoried,
+    Queued,
+}

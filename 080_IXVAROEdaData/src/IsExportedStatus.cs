@@ -1,0 +1,10 @@
+namespace IXVARO.EdaData;
+
+public enum IsExportedStatus
+{
+    NotExported,
+    Exported,
+    ExportsFinalized,
+    IncompleteItemsOnly,
+    Queued,
+}

@@ -1,0 +1,33 @@
+namespace IXVARO.EdaData;
+
+public enum Processes
+{
+    CommunicationHashing,
+    DocumentDelete,
+    EDLCompatibility,
+    EDLCompatibilityByContainer,
+    EmailHashing,
+    ExportToPriviDor,
+    FileCache,
+    FileCache32,
+    FileExtraction,
+    FileExtraction32,
+    FilePath,
+    Image,
+    LangIdent,
+    LanguageIdentification,
+    Language_Recognition,
+    Local,
+    MD5,
+    OCR,
+    OcrByContainer,
+    OcrContainers,
+    PopulateCaseMap,
+    PopulateDalmemex,
+    PopulateIxvaro,
+    PopulateIxvaroDirect,
+    PopulateLANROZO,
+    Rehash,
+    SHA,
+    Ocr = OCR,
+}

@@ -1,0 +1,10 @@
+namespace IXVARO.EdaData;
+
+public enum ProcessingSessionState
+{
+    Completed,
+    INVENTORY_QUEUED,
+    InProcess,
+    Processing,
+    Running,
+}

@@ -1,0 +1,18 @@
+namespace IXVARO.EdaData;
+
+public enum SavedSearchState
+{
+    New,
+    Cached,
+    Canceled,
+    Completed,
+    Deleted,
+    Error,
+    Executed,
+    Executing,
+    OutOfDate,
+    Pending,
+    Ready,
+    Visible,
+    Complete = Completed,
+}

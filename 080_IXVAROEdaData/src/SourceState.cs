@@ -1,0 +1,18 @@
+namespace IXVARO.EdaData;
+
+public enum SourceState
+{
+    None,
+    Analyzed,
+    CurrentlyInQueue,
+    DeletePending,
+    FailedDelete,
+    Inventoried,
+    InventoryCompleted,
+    NotStarted,
+    OCRComplete,
+    PendingDelete,
+    Processing,
+    ProcessingPending,
+    Unprocessed,
+}

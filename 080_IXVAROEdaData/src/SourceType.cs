@@ -1,0 +1,15 @@
+namespace IXVARO.EdaData;
+
+public enum SourceType
+{
+    Folder,
+    File,
+    Files,
+    FileFolder,
+    Directory,
+    LooseFile,
+    LooseFiles,
+    CollectionFile,
+    ForensicImage,
+    FromLPF,
+}

@@ -1,0 +1,5 @@
+namespace IXVARO.EdaData;
+
+public enum UserAuditAction
+{
+}
