@@ -39,6 +39,7 @@ namespace IXVARO.FileIdentification
 		Ics = 30,
 		Img = 31,
 		Ufdr = 32,
-		Communication = 33
+		Communication = 33,
+		Unknown = 34
 	}
 }

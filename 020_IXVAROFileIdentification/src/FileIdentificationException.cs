@@ -7,7 +7,7 @@ namespace IXVARO.FileIdentification
     /// </summary>
     public class FileIdentificationException : Exception
     {
-        public FileIdentificationException(int errorCode, string message, Exception inner = null)
+        public FileIdentificationException(int errorCode, string message = null, Exception inner = null)
             : base(message, inner)
         {
             ErrorCode = errorCode;

@@ -1,4 +1,4 @@
-using IXVARO.FileIdentification.FiEngine.FileTypeDescriptions;
+using static IXVARO.FileIdentification.FiEngine.FileTypeDescriptions;
 
 namespace IXVARO.FileIdentification
 {

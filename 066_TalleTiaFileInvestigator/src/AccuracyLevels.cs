@@ -7,6 +7,9 @@ namespace TalleTia.FileInvestigator {
 		Unidentified = 0,
 		Low = 1,
 		Medium = 2,
-		High = 3
+		High = 3,
+		Good = 4,
+		Highest = 5,
+		Extremly = 6
 	}
 }

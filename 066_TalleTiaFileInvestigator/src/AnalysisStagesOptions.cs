@@ -19,6 +19,11 @@ namespace TalleTia.FileInvestigator {
 		HashCodeBeforeHeaderPattern = 128,
 		HashCodeSecondary = 256,
 		FloatingPatternSecondary = 512,
-		FuzzyPattern = 1024
+		FuzzyPattern = 1024,
+		PreAnalysis = 2048,
+		Signature = 4096,
+		Directory = 8192,
+		Template = 16384,
+		Extrapolate = 32768
 	}
 }

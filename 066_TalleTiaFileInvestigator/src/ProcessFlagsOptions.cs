@@ -12,6 +12,9 @@ namespace TalleTia.FileInvestigator {
 		DescAllInRAM = 16,
 		DescPartialInRAM = 32,
 		HashInRAM = 64,
-		ReadOnlyMode = 128
+		ReadOnlyMode = 128,
+		Limbo = 256,
+		ExtendedSectionChecks = 512,
+		JustIdentify = 1024
 	}
 }

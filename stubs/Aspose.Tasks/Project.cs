@@ -43,6 +43,7 @@ namespace Aspose.Tasks
     public class ProjectFileInfo
     {
         public ApplicationInfo ProjectApplicationInfo { get; internal set; }
+        public FileFormat ProjectFileFormat { get; internal set; }
     }
 
     public class Project

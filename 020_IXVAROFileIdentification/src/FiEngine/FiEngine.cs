@@ -163,10 +163,10 @@ namespace IXVARO.FileIdentification.FiEngine
         /// <param name="e">FI engine to configure.</param>
         private static void ConfigureEngine(Engine e)
         {
-            e.AddDirectories = AddDirectoriesOptions.None;
+            e.AddDirectories = AddDirectoriesOptions.OFF;
             e.AddChecksumHash = AddChecksumHashOptions.None;
             e.TextFileSearchDepth = 1;
-            e.GetDetails = GetDetailsOptions.None;
+            e.GetDetails = GetDetailsOptions.OFF;
             e.ProcessFlags = ProcessFlagsOptions.Limbo | ProcessFlagsOptions.ExtendedSectionChecks | ProcessFlagsOptions.JustIdentify;
             e.AnalysisStages = StandardStages;
         }
@@ -190,9 +190,9 @@ namespace IXVARO.FileIdentification.FiEngine
                 _engine.AnalysisStages = isSecondRun ? ReducedStages : StandardStages;
                 errCode = (buffer != null) ? _engine.IdentifyFileNET(filePath, buffer, Convert.ToUInt32(buffer.Length)) 
                                            : _engine.IdentifyFileNET(filePath);
-                // Any code other than KEY_VALID throws, and the properties keep results from the
+                // Any code other than Success throws, and the properties keep results from the
                 // previous call.
-                if (errCode != ErrorReturnCodes.KEY_VALID)
+                if (errCode != ErrorReturnCodes.Success)
                 {
                     throw new FileIdentificationException((int)errCode);
                 }

@@ -75,7 +75,7 @@ namespace IXVARO.FileIdentification.FiEngine
 			{
 				fileId++;
 				ErrorReturnCodes status = engine.GetDescriptionNET(fileId, 0);
-				if (status != ErrorReturnCodes.ApiOk) break;
+				if (status != ErrorReturnCodes.Success) break;
 				FileTypeDescriptions._staticDescriptionNameCache.Add(fileId, engine.DescName);
 			}
 
@@ -138,7 +138,7 @@ namespace IXVARO.FileIdentification.FiEngine
 				foreach (int descriptionName in FileTypeDescriptions._staticDescriptionNameCache.Keys)
 				{
 					ErrorReturnCodes result = engine.GetDescriptionNET(descriptionName, 0);
-					if (result == ErrorReturnCodes.ApiOk)
+					if (result == ErrorReturnCodes.Success)
 					{
 						FileTypeDescriptions._extensionsCache.Add(descriptionName, engine.DescValidExtensionsName);
 					}
@@ -159,7 +159,7 @@ namespace IXVARO.FileIdentification.FiEngine
 			if (fileId < ExtendedFileTypesStartAt)
 			{
 				ErrorReturnCodes status = this._engine.GetBackgroundNET(fileId);
-				if (status != ErrorReturnCodes.ApiOk)
+				if (status != ErrorReturnCodes.Success)
 				{
 					throw new FileIdentificationException((int)status);
 				}
@@ -201,7 +201,7 @@ namespace IXVARO.FileIdentification.FiEngine
 			if (fileId < ExtendedFileTypesStartAt)
 			{
 				ErrorReturnCodes status = this._engine.GetDescriptionNET(fileId, 0);
-				if (status != ErrorReturnCodes.ApiOk)
+				if (status != ErrorReturnCodes.Success)
 				{
 					throw new FileIdentificationException((int)status);
 				}

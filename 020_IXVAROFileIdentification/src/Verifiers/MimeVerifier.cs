@@ -1,3 +1,4 @@
+using VELMELIA.GenUtils.Windows;
 using Aspose.Email;
 using Aspose.Email.Mime;
 using System.IO;

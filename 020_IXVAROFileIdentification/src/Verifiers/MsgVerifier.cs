@@ -1,6 +1,7 @@
 namespace IXVARO.FileIdentification.Verifiers
 {
     using Independentsoft.Msg;
+    using VELMELIA.GenUtils.Windows;
 
     internal class MsgVerifier : IFileTypeVerifier
     {

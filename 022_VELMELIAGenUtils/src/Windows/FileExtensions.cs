@@ -15,6 +15,17 @@ namespace VELMELIA.GenUtils.Windows
         /// </summary>
         private const int MaxPath = 260;
 
+        /// <summary>
+        /// The path in the \\?\ (or \\?\UNC\) form that lifts MAX_PATH; a path already in that
+        /// form, or a path off Windows, is returned as it is.
+        /// </summary>
+        public static string AddLongPath(this string path)
+        {
+            if (string.IsNullOrEmpty(path) || Path.DirectorySeparatorChar != '\\' || path.StartsWith(@"\\?\"))
+                return path;
+            return path.StartsWith(@"\\") ? @"\\?\UNC\" + path.Substring(2) : @"\\?\" + path;
+        }
+
         public static void Copy(string sourceFileName, string destFileName, bool overwrite) => File.Copy(sourceFileName, destFileName, overwrite);
 
         public static bool Exists(string fileName) => !string.IsNullOrEmpty(fileName) && File.Exists(fileName);

@@ -20,7 +20,6 @@ using OutsideIn.Annotations;
 using OutsideIn.Common;
 using OutsideIn.Common.Interface;
 using OutsideIn.Options;
-using OutsideIn.OIStatusAPI;
 using static System.BitConverter;
 
 namespace OILink
@@ -30,7 +29,7 @@ namespace OILink
         // Optional way to use Shared Memory between the native oilink and .Net OILink
         // Performance is degraded due to the need to block shared memory access between handle Open and Close
         public static bool UseSharedMemory = true;
-        private static bool _UseSharedMemory = true;
+        private static bool _UseSharedMemory => UseSharedMemory;
         private System.Diagnostics.Process m_nativeProcess;
         private int m_nativeProcessId;
         private static bool m_printDebug = false;
@@ -284,7 +283,7 @@ namespace OILink
         private static bool DirectoryContainsOILinkExe(string DirName)
         {
             if (DirName == null) return false;
-            return File.Exists(Path.Combine(DirName, "oilink.exe"));
+            return File.Exists(Path.Combine(DirName, "OILink.exe"));
         }
 
         public void increaseAge(int count)
@@ -2235,7 +2234,7 @@ namespace OILink
 
             oilinkmessages.ToNative mes = new ToNative();
             mes.Type = ToNative.Types.Type.Createnewfileresponse;
-            mes.CreateNewFileResponse = new CreateNewFileResponse();
+            mes.CreateNewFileResponse = new oilinkmessages.CreateNewFileResponse();
             if (response != null)
             {
                 int ioId = m_MaxFileID++;
@@ -2735,7 +2734,7 @@ namespace OILink
             {
                 foreach (MailHeaders.MailTypeValue mailType in mailhdrs.HiddenCustomHeadersList.Keys)
                 {
-                    HashSet<string> headerNames = mailhdrs.HiddenCustomHeadersList[mailType];
+                    List<string> headerNames = mailhdrs.HiddenCustomHeadersList[mailType];
                     foreach (string hdrName in headerNames)
                     {
                         DASetOption.Types.MailHeaderInfo data = new DASetOption.Types.MailHeaderInfo();

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using OutsideIn.Common.Interface;
 using OutsideIn.Common;
+using OILink.API;
 
 namespace OILink
 {

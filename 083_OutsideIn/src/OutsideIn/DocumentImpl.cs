@@ -634,7 +634,7 @@ namespace OutsideIn
 				IOILinkFileIdResult FileIdResult = m_lnk.DAGetFileId( m_hdoc );
 				// The normalized flag selects the normalized format id; any other flag value
 				// returns the raw id.
-				return ( dwFlags == FileIdInfoFlagValue.FileIdNormalize? FileFormat.ForId(FileIdResult.NormalId) : FileFormat.ForId(FileIdResult.RawId) );
+				return ( dwFlags == FileIdInfoFlagValue.Normal? FileFormat.ForId(FileIdResult.NormalId) : FileFormat.ForId(FileIdResult.RawId) );
 			}
 			catch (OutsideInTestOnlyFeatureException)
 			{

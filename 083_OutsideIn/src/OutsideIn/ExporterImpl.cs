@@ -39,7 +39,7 @@ namespace OutsideIn
 
 		private bool _haveRootFile = false;
 
-		public ExporterImpl( OILink.API.IOILinkFactory oilinkFactory, OILink.IOILinkConfiguration oilinkConfig ) : base( oilinkFactory, oilinkConfig )
+		public ExporterImpl( OILink.API.IOILinkFactory oilinkFactory, OILink.API.IOILinkConfiguration oilinkConfig ) : base( oilinkFactory, oilinkConfig )
 		{
 		}
 
@@ -87,7 +87,7 @@ namespace OutsideIn
 			try
 			{
 
-				BeforeProcess( FIXED_TIMEOUT );
+				BeforeProcess( FIXED_TIMEOUT, IGNORE_PULSETIMEOUT );
 				OpenDocument();
 
 				return new ExporterImpl( this, SubdocId, idType );
@@ -166,7 +166,7 @@ namespace OutsideIn
 					throw new OutsideInException( e );
 				}
 
-				IncreaseOILinkAge();
+				IncreaseOILinkAge( 1 );
 				msg = new OILogMessage(
 					m_cumulativeInfo.exporterOpts.ConversionId,
 					"Export Successful");
@@ -202,12 +202,12 @@ namespace OutsideIn
 				// Unset source and target types default to TransformationRequest.
 				if( m_srcInfoList.Count == 0 && _OILinkConfig.ExpType == ExporterType.Remote )
 				{
-					if( m_srcInfo.m_srcFileType == IO_FILETYPE.Invalid )
+					if( m_srcInfo.m_srcFileType == IO_FILETYPE.None )
 					{
 						m_srcInfo.m_srcFileType = IO_FILETYPE.TransformationRequest;
 					}
 
-					if( m_dstFileType == IO_FILETYPE.Invalid )
+					if( m_dstFileType == IO_FILETYPE.None )
 					{
 						m_dstFileType = IO_FILETYPE.TransformationRequest;
 					}
@@ -567,7 +567,7 @@ namespace OutsideIn
 
 				OpenDocument();
 
-				if( m_dstFileType == IO_FILETYPE.Invalid )
+				if( m_dstFileType == IO_FILETYPE.None )
 				{
 					throw new OutsideInException( "Output file not specified" );
 				}
@@ -596,7 +596,7 @@ namespace OutsideIn
 
 							break;
 						case IO_FILETYPE.Stream:
-							m_hExport = m_lnk.EXOpenExport( m_hdoc, m_dstFileId, m_dstStream,m_cumulativeInfo.m_callback);
+							m_hExport = m_lnk.EXOpenExport( m_hdoc, m_dstFileId, m_dstStream,m_cumulativeInfo.m_callback, true);
 
 							break;
 					}
@@ -963,7 +963,7 @@ namespace OutsideIn
 						if (m_bDirtyFlag)
 						{
 							SetOptions(null, OptionScopeValue.Global);
-							if (m_srcInfo.m_srcFileType == IO_FILETYPE.Invalid)
+							if (m_srcInfo.m_srcFileType == IO_FILETYPE.None)
 							{
 								throw new OutsideInException("No input document currently specified");
 							}
@@ -1084,7 +1084,7 @@ namespace OutsideIn
 		{
 			try
 			{
-				BeforeProcess( FIXED_TIMEOUT );
+				BeforeProcess( FIXED_TIMEOUT, IGNORE_PULSETIMEOUT );
 				OpenDocument();
 				return new ExporterImpl( this, dwRecordNum );
 			}
@@ -1112,7 +1112,7 @@ namespace OutsideIn
 			}
 			try
 			{
-				BeforeProcess( FIXED_TIMEOUT );
+				BeforeProcess( FIXED_TIMEOUT, IGNORE_PULSETIMEOUT );
 				OpenDocument();
 				return new ExporterImpl( this, flags, params1, params2 );
 			}
@@ -1141,7 +1141,7 @@ namespace OutsideIn
 		{
 			try
 			{
-				BeforeProcess( FIXED_TIMEOUT );
+				BeforeProcess( FIXED_TIMEOUT, IGNORE_PULSETIMEOUT );
 				OpenDocument();
 				return new ExporterImpl( this, objType, data1, data2, data3, data4 );
 			}

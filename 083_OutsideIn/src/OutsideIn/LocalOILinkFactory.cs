@@ -1,10 +1,9 @@
 using OutsideIn.Common.Interface;
-using OutsideIn.OILink;
-using OutsideIn.OILink.API;
+using OILink;
+using OILink.API;
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using Trace = OutsideIn.Common.Utility.Trace;
 
 namespace OutsideIn
 {

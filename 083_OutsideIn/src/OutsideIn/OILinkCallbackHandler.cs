@@ -27,7 +27,7 @@ namespace OutsideIn
 
             // The association cast relies on the API enum sharing numeric values with
             // Callback.AssociationValue; an unmatched value passes through unnamed.
-            var cbResponse = m_CBHandler.CreateNewFile(FileFormat.ForId(parentOutputId) , FileFormat.ForId(outputId), (OutsideIn.Callback.AssociationValue)association, path);
+            var cbResponse = m_CBHandler.CreateNewFile(FileFormat.ForId(parentOutputId) , FileFormat.ForId(outputId), (global::OutsideIn.Callback.AssociationValue)association, path);
 
             if (cbResponse != null)
             {
@@ -44,7 +44,7 @@ namespace OutsideIn
         public void newFileInfo(int parentOutputId, int outputId, OILink.API.NewFileAssociation association, string path, string url)
         {
             if (m_CBHandler != null)
-                m_CBHandler.NewFileInfo(FileFormat.ForId(parentOutputId), FileFormat.ForId(outputId), (OutsideIn.Callback.AssociationValue)association, path, url);
+                m_CBHandler.NewFileInfo(FileFormat.ForId(parentOutputId), FileFormat.ForId(outputId), (global::OutsideIn.Callback.AssociationValue)association, path, url);
         }
 
         public IOpenFileResponse OpenFile(OILink.API.OpenFileType fileType, string fileName)
@@ -54,7 +54,7 @@ namespace OutsideIn
             // the named file.
             if (m_CBHandler != null)
             {
-                var cbResponse = m_CBHandler.OpenFile((OutsideIn.Callback.FileTypeValue)fileType, fileName);
+                var cbResponse = m_CBHandler.OpenFile((global::OutsideIn.Callback.FileTypeValue)fileType, fileName);
                 if (cbResponse != null)
                 {
                     if (cbResponse.UsesStreams)

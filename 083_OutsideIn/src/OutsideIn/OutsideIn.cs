@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using OutsideIn.OILink;
+using OILink;
 using System.IO;
 using Relativity.Logging;
 using OutsideIn.Common;
 using System.Runtime.CompilerServices;
-using Timer = OutsideIn.Common.Utility.Timer;
-using Trace = OutsideIn.Common.Utility.Trace;
 
 namespace OutsideIn
 {

@@ -8,14 +8,8 @@ using System.Reflection;
 using System.Xml.Linq;
 using System.Numerics;
 using OutsideIn.Options;
-using OutsideIn.Converter;
-using OutsideIn.DataReporter;
-using OutsideIn.Search;
-using OutsideIn.Native;
-using OI = OutsideIn.Native.OutsideIn8Interop;
 using System.Data;
 using OutsideIn.Common.Interface;
-using static OutsideIn.ArchiveStream;
 namespace OutsideIn
 {
     /**
@@ -504,7 +498,7 @@ namespace OutsideIn.Options
             Name = objinfo.Name;
             OIFormatId = objinfo.OIFormatId;
             // Formats with unknown ids map to UNMAPPEDSCCFI, while OIFormatId keeps the raw id.
-            FormatId = OutsideIn.FileFormat.ForId(objinfo.OIFormatId);
+            FormatId = global::OutsideIn.FileFormat.ForId(objinfo.OIFormatId);
             Flags = objinfo.Flags;
             Compression = objinfo.Compression;
         }
@@ -610,14 +604,14 @@ namespace OutsideIn.Options
                 throw new OutsideInException("Invalid Enumeration value for type " + m_OptionDataType?.ToString());
             }
 
-            ((OptionsCacheImpl)Exporter).AddOptionToCache(this, objCastedValue);
+            ((OptionsCacheImpl)Exporter).AddOptionToCache((Options)this, objCastedValue);
         }
 
         public Object Get(OptionsCache Exporter)
         {
             // Exporter must be an OptionsCacheImpl, or the cast throws InvalidCastException; Set
             // requires the same.
-            return ((OptionsCacheImpl)Exporter).GetOptionFromCache(this);
+            return ((OptionsCacheImpl)Exporter).GetOptionFromCache((Options)this);
         }
 
         public override String ToString()

@@ -317,7 +317,7 @@ namespace oilinkmessages {
     /// IoTypeUnknown is the default and is never written. The receiver cannot tell "not sent" from
     /// an explicit IoTypeUnknown.
     /// </summary>
-    private global::oilinkmessages.IOType ioType_ = global::oilinkmessages.IOType.IoTypeUnknown;
+    private global::oilinkmessages.IOType ioType_ = global::oilinkmessages.IOType.Iofile;
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("protoc", null)]
     public global::oilinkmessages.IOType IoType {
@@ -358,7 +358,7 @@ namespace oilinkmessages {
       if (FiId != 0) hash ^= FiId.GetHashCode();
       // Compared against IoTypeUnknown rather than 0, in step with WriteTo, CalculateSize and
       // MergeFrom below.
-      if (IoType != global::oilinkmessages.IOType.IoTypeUnknown) hash ^= IoType.GetHashCode();
+      if (IoType != global::oilinkmessages.IOType.Iofile) hash ^= IoType.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -388,7 +388,7 @@ namespace oilinkmessages {
         output.WriteRawTag(24);
         output.WriteInt32(FiId);
       }
-      if (IoType != global::oilinkmessages.IOType.IoTypeUnknown) {
+      if (IoType != global::oilinkmessages.IOType.Iofile) {
         output.WriteRawTag(32);
         // An enum goes on the wire as its integer value. A negative value is sign-extended to ten
         // bytes, just like an int32.
@@ -414,7 +414,7 @@ namespace oilinkmessages {
       if (FiId != 0) {
         size += 1 + pb::CodedOutputStream.ComputeInt32Size(FiId);
       }
-      if (IoType != global::oilinkmessages.IOType.IoTypeUnknown) {
+      if (IoType != global::oilinkmessages.IOType.Iofile) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) IoType);
       }
       if (_unknownFields != null) {
@@ -438,7 +438,7 @@ namespace oilinkmessages {
       if (other.FiId != 0) {
         FiId = other.FiId;
       }
-      if (other.IoType != global::oilinkmessages.IOType.IoTypeUnknown) {
+      if (other.IoType != global::oilinkmessages.IOType.Iofile) {
         IoType = other.IoType;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);

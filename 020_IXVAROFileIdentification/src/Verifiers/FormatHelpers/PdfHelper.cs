@@ -22,7 +22,7 @@ namespace IXVARO.FileIdentification.Verifiers.FormatHelpers
         {
             // Portfolios keep attachments under the catalog's Names/EmbeddedFiles entry; a
             // document with no Names dictionary returns false.
-            PdfDictionary names = (PdfDictionary) PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.NAMES));
+            PdfDictionary names = (PdfDictionary) PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.Names));
             return names != null && (PdfDictionary)PdfReader.GetPdfObject(names.Get(new PdfName("EmbeddedFiles"))) != null;
         }
 
@@ -32,14 +32,14 @@ namespace IXVARO.FileIdentification.Verifiers.FormatHelpers
             {
                 // Pages are numbered from 1 in iTextSharp, hence the inclusive loop to
                 // NumberOfPages.
-                PdfArray annots = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(i).Get(PdfName.ANNOTS));
+                PdfArray annots = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(i).Get(PdfName.Annots));
                 if (annots != null)
                 {
                     foreach (object a in annots.ArrayList)
                     {
                         PdfDictionary annotationObj = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)a);
-                        PdfName type = (PdfName)PdfReader.GetPdfObject(annotationObj.Get(PdfName.SUBTYPE));
-                        if (type.Equals(PdfName.FILEATTACHMENT))
+                        PdfName type = (PdfName)PdfReader.GetPdfObject(annotationObj.Get(PdfName.Subtype));
+                        if (type.Equals(PdfName.Fileattachment))
                         {
                             return true;
                         }
@@ -185,7 +185,7 @@ namespace IXVARO.FileIdentification.Verifiers.FormatHelpers
         public static bool IsPortfolio(iTextSharp.text.pdf.PdfReader reader)
         {
             // The Collection dictionary marks a portfolio; any one of View, D or Schema is enough.
-            PdfDictionary catalog = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.COLLECTION));
+            PdfDictionary catalog = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.Collection));
             if (catalog != null)
             {
                 PdfName view = PdfReader.GetPdfObject(catalog.Get(new PdfName("View"))) as PdfName;

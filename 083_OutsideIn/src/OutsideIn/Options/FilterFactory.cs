@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using OutsideIn;
-using dashboardMetrics;
 using OutsideIn.Common.Interface;
 using OutsideIn.Options;
 

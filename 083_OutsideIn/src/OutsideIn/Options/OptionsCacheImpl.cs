@@ -44,7 +44,7 @@ namespace OutsideIn.Options
                                                             // Name of the export time limit function feature toggle
 
         protected PageInformationValues _EndPageInfoRequirements;
-        protected OILink.IOILinkConfiguration _OILinkConfig = null;
+        protected OILink.API.IOILinkConfiguration _OILinkConfig = null;
         /// <summary>
         /// Passing this value as TimeZoneOffset asks the engine to use the time zone stored in the
         /// document.
@@ -3668,6 +3668,7 @@ namespace OutsideIn.Options
         {
             m_dstFileId = orig.m_dstFileId;
             m_templateio = orig.m_templateio;
+            _OILinkConfig = orig._OILinkConfig;
             m_srcInfo.InheritSourceFileInfo(orig.m_cumulativeInfo);
             m_cumulativeInfo.InheritSourceFileInfo(orig.m_cumulativeInfo);
         }

@@ -31,8 +31,8 @@ namespace OutsideIn.Options
         //ExporterOpts as well.
         public Dictionary<Options, object> m_optionsCache = new Dictionary<Options, object>();
 		public System.IO.FileInfo m_srcFile = null;
-		public OutsideIn.Common.Interface.IBasicIO m_srcStream = null;
-		public OutsideIn.Common.Interface.IOIMemMapFile m_srcMemMapFile = null;
+		public global::OutsideIn.Common.Interface.IBasicIO m_srcStream = null;
+		public global::OutsideIn.Common.Interface.IOIMemMapFile m_srcMemMapFile = null;
 		public SpecialOptionsValue m_SpecialOptionsSetFlag = SpecialOptionsValue.None;
 		public OILinkCallbackHandler m_callback = null;
 		public bool m_bOpenForNonSequentialAccess = false;
