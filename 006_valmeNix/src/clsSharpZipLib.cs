@@ -33,7 +33,7 @@ namespace valmeNix
             this.bUseZip32 = false;
             // This is the code page for entry names that are not flagged as Unicode. It is a
             // static setting, so it affects every ZIP operation in the process.
-            ZipConstants.DefaultCodePage = 850;  // Western Europe (DOS: Latin 1)
+            ZipStrings.CodePage = 850;  // Western Europe (DOS: Latin 1)
             this.ExclustionFileList.Add("Thumbs.db");
         }
 
@@ -275,7 +275,7 @@ namespace valmeNix
 
             // All files in the tree are listed up front and processed in reverse order.
             // ExclustionFileList and ExclustionFolderList are not applied in this overload.
-            var fileList = Directory.GetFiles(folderToCompress, "*.*", SearchOption.AllDirectories).Reverse();
+            var fileList = Enumerable.Reverse(Directory.GetFiles(folderToCompress, "*.*", SearchOption.AllDirectories));
             foreach (string fileName in fileList)
             {
                 if (!fileName.EndsWith("Thumbs.db"))

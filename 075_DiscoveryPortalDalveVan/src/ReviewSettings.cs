@@ -22,7 +22,7 @@ public record ReviewSettings()
     /// Kept as a string beside UploadType; setting one does not change the other.
     /// </summary>
     public string UploadDestination { get; init; } = "FTP";
-    public UploadType UploadType { get; init; } = UploadType.FTP;
+    public UploadType UploadType { get; init; } = UploadType.Ftp;
     /// <summary>
     /// Milliseconds, so 300000 is five minutes.
     /// </summary>

@@ -36,6 +36,6 @@ public sealed record UploadSettings()
     public string UploadName { get; init; } = string.Empty;
     public string CustodianName { get; init; } = string.Empty;
     public UploadSource UploadSource { get; init; } = UploadSource.NativeFiles;
-    public UploadTarget UploadTarget { get; init; } = UploadTarget.FTP;
+    public UploadTarget UploadTarget { get; init; } = UploadTarget.Review;
     public string PasswordFile { get; init; } = string.Empty;
 }

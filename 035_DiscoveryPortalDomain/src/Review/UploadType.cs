@@ -8,5 +8,6 @@ public enum UploadType
     Smb,
     Ftp,
     Local,
-    LanrozoInternal
+    LanrozoInternal,
+    Sftp
 }

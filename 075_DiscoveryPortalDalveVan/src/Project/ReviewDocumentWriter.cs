@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using DiscoveryPortal.Common;
 using DiscoveryPortal.Domain.Jobs;
 using DiscoveryPortal.Domain.Native;
-using DiscoveryPortal.Domain.OutputProductions;
 
 namespace DiscoveryPortal.DalveVan.Project;
 

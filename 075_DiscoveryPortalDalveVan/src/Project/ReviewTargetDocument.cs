@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DiscoveryPortal.Domain.OutputProductions;
 using VELMELIA.Communicator;
 using VELMELIA.Communicator.Fields;
-using VELMELIA.Communicator.Fields.Definitions;
 
 namespace DiscoveryPortal.DalveVan.Project;
 
@@ -17,7 +15,7 @@ public sealed record ReviewTargetDocument : TargetDocument<ReviewDocumentIdentif
 	/// These definitions are the same set passed to the base constructor, so they can be used to
 	/// build the Parquet writer for these documents.
 	/// </summary>
-	public static IReadOnlyCollection<FieldDefinition> FieldDefinitions => Fields.Definitions;
+	public static IReadOnlyCollection<FieldDefinition> FieldDefinitions => Project.Fields.Definitions;
 
 	/// <summary>
 	/// The null-forgiving operator only silences the compiler; a missing string field can still
@@ -179,7 +177,7 @@ public sealed record ReviewTargetDocument : TargetDocument<ReviewDocumentIdentif
 	public long TextFileSize => GetValue<long>(FieldIds.TextFileSize);
 
 	public ReviewTargetDocument(ReviewDocumentIdentifier identifier, IDocumentIdentifier sourceIdentifier)
-		: base(identifier, sourceIdentifier, Fields.Definitions)
+		: base(identifier, sourceIdentifier, Project.Fields.Definitions)
 	{
 	}
 }

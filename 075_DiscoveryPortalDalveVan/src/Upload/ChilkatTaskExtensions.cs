@@ -10,7 +10,7 @@ internal static class ChilkatTaskExtensions
     /// Joins the text of every error element with spaces; throws on malformed XML, and yields an
     /// empty string when none are present.
     /// </summary>
-    public static string ParseError(string lastErrorXml)
+    public static string ParseError(this string lastErrorXml)
     {
         var doc = XDocument.Parse(lastErrorXml);
 

@@ -56,7 +56,7 @@ namespace DiscoveryPortal.DalveVan.Upload
         public async Task Complete()
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (settings.UploadType == (UploadType)UploadApi.SingleFile)
+            if (settings.UploadType == UploadType.Local)
             {
                 return;
             }
@@ -107,7 +107,7 @@ namespace DiscoveryPortal.DalveVan.Upload
 
 
             uploadData.manifest = CreateManifest(uploadSettings, userData);
-            if (settings.UploadType != (UploadType)UploadApi.SingleFile)
+            if (settings.UploadType != UploadType.Local)
             {
                 uploadData.receipt = await CreateReciptAsync(uploadData.manifest);
             }
@@ -124,7 +124,7 @@ namespace DiscoveryPortal.DalveVan.Upload
             // Falls back to the archive path when the source file no longer exists. In single-file
             // mode this means the destination is a local directory.
             string uploadFilePath = FileUtils.Exists(input.SourceFilePath) ? PathUtils.GetDirectoryName(input.SourceFilePath): input.ArchivePath.FullPath;
-            string baseUploadUri = settings.UploadType == (UploadType)UploadApi.SingleFile
+            string baseUploadUri = settings.UploadType == UploadType.Local
                                   ? uploadFilePath
                                   : uploadData.receipt.FtpURL;
 
@@ -134,7 +134,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                 ? new Uri(settings.UploadDestination)
                 : new Uri(baseUploadUri);
 
-            if (settings.UploadType == (UploadType)UploadApi.FTP)
+            if (settings.UploadType == UploadType.Ftp)
             {
                 // The result is root, optionally "_ImportsBeta", then the user name, then the
                 // receipt's upload path with its slashes trimmed. For example, beta user "jdoe"
@@ -146,7 +146,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                     uploadData.receipt.uploadPath.Trim(new char[] { '/' }));
                 uploadUri = new Uri(uploadUri, path.FullPath);
             }
-            else if (settings.UploadType == (UploadType)UploadApi.Staged)
+            else if (settings.UploadType == UploadType.Smb)
             {
                 var path = new DirectoryPath(uploadUri.LocalPath).CombineDirectory(
                     uploadUri.LocalPath,
@@ -155,7 +155,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                     uploadData.receipt.uploadPath.Trim(new char[] { '/' }));
                 uploadUri = new Uri(uploadUri, path.FullPath);
             }
-            else if (settings.UploadType == (UploadType)UploadApi.SingleFile)
+            else if (settings.UploadType == UploadType.Local)
             {
                 lock(stopMultiples)
                 {
@@ -166,7 +166,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                         if (!string.IsNullOrWhiteSpace(input.SourceFilePath) && FileUtils.Exists(input.SourceFilePath))
                         {
                             var uploadJsonPath = PathUtils.GetDirectory(input.SourceFilePath).ToFile("upload.json");
-                            FileUtils.WriteAllText(uploadJsonPath.FullPath, JsonConvert.SerializeObject(uploadData));
+                            FileUtils.WriteAllText(uploadJsonPath.FullPath, Newtonsoft.Json.JsonConvert.SerializeObject(uploadData));
                         }
                     }
                     catch(Exception ex)
@@ -232,7 +232,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                 userID = userData.userID,
                 userName = userData.userName,
                 phoneNumber = userData.phone,
-                contactType = clsClientUploaderContactType.Undefined
+                contactType = clsClientUploaderContactType.UNDEFINED
             };
             if(uploadSettings.UploadSource == UploadSource.NativeFiles && uploadSettings.UploadTarget == UploadTarget.EsiaDesktop)
             {
@@ -250,57 +250,57 @@ namespace DiscoveryPortal.DalveVan.Upload
                 case UploadProjectType.New:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.New;
+                    manifest.projectType = clsClientUploaderProjectType.NEW_PROJECT;
                     break;
                 case UploadProjectType.Existing:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.Existing;
+                    manifest.projectType = clsClientUploaderProjectType.EXISTING_PROJECT;
                     break;
                 case UploadProjectType.Contact:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.Contact;
+                    manifest.projectType = clsClientUploaderProjectType.CONTACT_PM;
                     break;
                 case UploadProjectType.AutoSlack:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.Slack;
+                    manifest.projectType = clsClientUploaderProjectType.ESIA_SLACK;
                     break;
                 case UploadProjectType.AutoLoadFile:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.AutoLoadFile;
+                    manifest.projectType = clsClientUploaderProjectType.LOAD_FILES;
                     break;
                 case UploadProjectType.AutoUfdr:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.AutoUfdr;
+                    manifest.projectType = clsClientUploaderProjectType.LOAD_UFDR;
                     break;
                 case UploadProjectType.AutoQuaroVikUfdr:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.AutoQuaroVikUfdr;
+                    manifest.projectType = clsClientUploaderProjectType.QUAROVIK_UFDR;
                     break;
                 case UploadProjectType.AutoQuaroVikSlack:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.AutoQuaroVikSlack;
+                    manifest.projectType = clsClientUploaderProjectType.QUAROVIK_SLACK;
                     break;
                 case UploadProjectType.AutoQuaroVikLoadFile:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.AutoQuaroVikLoadFile;
+                    manifest.projectType = clsClientUploaderProjectType.QUAROVIK_LOAD_FILE;
                     break;
                 case UploadProjectType.CloudConnectorM365:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.CloudConnectorM365;
+                    manifest.projectType = clsClientUploaderProjectType.CLOUD_CONNECTOR_M365;
                     break;
                 case UploadProjectType.CloudConnectorPurview:
                     manifest.projectID = projectId;
                     manifest.projectName = projectName;
-                    manifest.projectType = clsClientUploaderProjectType.CloudConnectorPurview;
+                    manifest.projectType = clsClientUploaderProjectType.CLOUD_CONNECTOR_PURVIEW;
                     break;
                 default:
                     throw new NotSupportedException("Project type is unsupported");
@@ -310,7 +310,7 @@ namespace DiscoveryPortal.DalveVan.Upload
             manifest.targetTimeZone = settings.TimeZone.Id;
             manifest.uploadName = settings.UploadName;
             manifest.uploadNotes = settings.Notes;
-            manifest.uploadType = clsClientUploaderUploadType.Manifest;
+            manifest.uploadType = clsClientUploaderUploadType.EXPORT;
             manifest.custodianName = settings.CustodianName;
             manifest.passwordList = ReadPasswordList(settings.PasswordFile);
             return manifest;
@@ -379,7 +379,7 @@ namespace DiscoveryPortal.DalveVan.Upload
         /// Returns -1 and an empty name when there is no project, or when it has no Id or Name. A
         /// project that has a Name but no Id still reports id -1.
         /// </summary>
-        private (int id, string name) GetProjectInfo(Project project)
+        private (int id, string name) GetProjectInfo(DiscoveryPortal.Domain.Review.Project project)
         {
             int projectId = -1;
             string projectName = "";

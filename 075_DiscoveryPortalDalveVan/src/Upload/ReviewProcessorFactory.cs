@@ -7,8 +7,8 @@ using System.Threading;
 namespace DiscoveryPortal.DalveVan.Upload
 {
     /// <summary>
-    /// Chooses the container writer from ReviewSettings.UploadType. Samba and Sftp both use the
-    /// share copier, LocalRun runs an engine locally, and any other value, including unknown ones,
+    /// Chooses the container writer from ReviewSettings.UploadType. Smb and Sftp both use the
+    /// share copier, Local runs an engine locally, and any other value, including unknown ones,
     /// falls back to FTP.
     /// </summary>
     internal sealed class ReviewProcessorFactory : IReviewProcessorFactory
@@ -39,12 +39,12 @@ namespace DiscoveryPortal.DalveVan.Upload
             IContainerWriter reviewWriter;
             switch (settings.UploadType)
             {
-                case UploadType.Samba:
+                case UploadType.Smb:
                 case UploadType.Sftp:
                     reviewWriter = CreateSmbContainerWriter(uploadSettings, cancellationToken);
                     break;
 
-                case UploadType.LocalRun:
+                case UploadType.Local:
                     reviewWriter = CreateLocalContainerWriter(uploadSettings, cancellationToken);
                     break;
 

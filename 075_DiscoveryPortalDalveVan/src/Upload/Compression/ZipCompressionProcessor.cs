@@ -16,7 +16,7 @@ namespace DiscoveryPortal.DalveVan.Upload.Compression;
 /// Turns each file group into one or more zip containers, starting a new container whenever the
 /// active one reports full, so one group can yield several containers.
 /// </summary>
-internal sealed class ZipCompressionProcessor : ICompressionProcessor
+internal sealed class ZipCompressionProcessor : ICompressionProcessor, IRequireInitialization
 {
     /// <summary>
     /// One writer per group name, so calling Process again with a group name already seen keeps
