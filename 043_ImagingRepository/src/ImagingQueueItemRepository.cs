@@ -238,33 +238,35 @@ SELECT @@ROWCOUNT";
 
         private static ProductionImagingQueueItem ParseProductionImagingQueueItem(System.Data.Common.DbDataReader reader)
         {
-            var input = new ProductionImagingQueueItem();
-            input.Id = reader.GetInt32("Id");
-            input.ImagingSessionId = reader.GetInt32("ImagingSessionId");
-            input.ImagingItemId = reader.GetInt32("ImagingItemId");
-            input.Locked = reader.GetBoolean("Locked");
-            input.AgentUid = reader.GetString("AgentUid");
-            input.Attempts = reader.GetInt32("Attempts");
-            input.ErrorMessage = reader.GetString("ErrorMessage");
-            input.SessionName = reader.GetString("SessionName");
-            input.Creator = reader.GetString("Creator");
-            input.OutputLocation = reader.GetStringNullable("OutputLocation");
-            input.State = (ImagingSessionState)reader.GetByte("StateId");
-            input.OutputType = (ImageOutputType)reader.GetByte("OutputTypeId");
-            input.ColorType = (ColorType)reader.GetByte("ColorTypeId");
-            input.OutputFormat = (ImageOutputFormat)reader.GetByte("OutputFormatId");
-            input.HorizontalResolution = reader.GetInt32("HorizontalResolution");
-            input.VerticalResolution = reader.GetInt32("VerticalResolution");
-            input.TimeOut = reader.GetInt32("TimeOut", 0);
-            input.PixelFormat = (PixelFormat)reader.GetByte("PixelFormatId");
-            // Passwords are stored as one string split on char 11; empty pieces are dropped.
-            input.Passwords = GetPasswords(reader.GetString("Passwords").Split(new string[] { ListSeparator }, StringSplitOptions.RemoveEmptyEntries).ToList(), reader.GetString("Password"));
-            input.DocumentIdentifier = reader.GetGuid("DocumentIdentifier");
-            input.ProducedImageFileName = reader.GetStringNullable("ProducedImageFileName");
-            input.SourceFile = reader.GetString("SourceFile");
-            input.SourceFileTypeId = reader.GetInt32("SourceFileTypeId");
-            input.TimeZoneId = reader.GetString("TimeZoneId");
-            input.PowerPointType = (PowerPointImagingType)reader.GetByte("PowerPointImagingTypeId");
+            var input = new ProductionImagingQueueItem
+            {
+                Id = reader.GetInt32("Id"),
+                ImagingSessionId = reader.GetInt32("ImagingSessionId"),
+                ImagingItemId = reader.GetInt32("ImagingItemId"),
+                Locked = reader.GetBoolean("Locked"),
+                AgentUid = reader.GetString("AgentUid"),
+                Attempts = reader.GetInt32("Attempts"),
+                ErrorMessage = reader.GetString("ErrorMessage"),
+                SessionName = reader.GetString("SessionName"),
+                Creator = reader.GetString("Creator"),
+                OutputLocation = reader.GetStringNullable("OutputLocation"),
+                State = (ImagingSessionState)reader.GetByte("StateId"),
+                OutputType = (ImageOutputType)reader.GetByte("OutputTypeId"),
+                ColorType = (ColorType)reader.GetByte("ColorTypeId"),
+                OutputFormat = (ImageOutputFormat)reader.GetByte("OutputFormatId"),
+                HorizontalResolution = reader.GetInt32("HorizontalResolution"),
+                VerticalResolution = reader.GetInt32("VerticalResolution"),
+                TimeOut = reader.GetInt32("TimeOut", 0),
+                PixelFormat = (PixelFormat)reader.GetByte("PixelFormatId"),
+                // Passwords are stored as one string split on char 11; empty pieces are dropped.
+                Passwords = GetPasswords(reader.GetString("Passwords").Split(new string[] { ListSeparator }, StringSplitOptions.RemoveEmptyEntries).ToList(), reader.GetString("Password")),
+                DocumentIdentifier = reader.GetGuid("DocumentIdentifier"),
+                ProducedImageFileName = reader.GetStringNullable("ProducedImageFileName"),
+                SourceFile = reader.GetString("SourceFile"),
+                SourceFileTypeId = reader.GetInt32("SourceFileTypeId"),
+                TimeZoneId = reader.GetString("TimeZoneId"),
+                PowerPointType = (PowerPointImagingType)reader.GetByte("PowerPointImagingTypeId"),
+            };
             return input;
         }
 

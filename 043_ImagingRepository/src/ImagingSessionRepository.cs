@@ -58,7 +58,7 @@ VALUES  (
                 .AddStringParameter("@creator", imgSession.Creator)
                 .AddStringParameter("@outputLocation", imgSession.OutputLocation)
                 .AddStringParameter("@caseIdentifier", imgSession.CaseIdentifier)
-                .AddByteParameter("@state", (byte)ImagingSessionState.Creating)
+                .AddByteParameter("@state", (byte)ImagingSessionState.Created)
                 .AddByteParameter("@outputType", (byte)imgSession.OutputType)
                 .AddByteParameter("@colorType", (byte)imgSession.ColorType)
                 .AddByteParameter("@outputFormat", (byte)imgSession.OutputFormat)
@@ -139,7 +139,7 @@ FROM [img].[ImagingSessions]
 WHERE [StateId] = @state 
 ORDER BY [Id]
 ")
-                        .AddByteParameter("@state", (byte)ImagingSessionState.PendingResizing)
+                        .AddByteParameter("@state", (byte)ImagingSessionState.ResizingPending)
                         .Execute();
         }
 
@@ -224,7 +224,7 @@ ISP.Created, ISP.SessionStartTime, ISP.Creator, CTE.TotalFailures, ISP.LastUpdat
 
             return Qex.ReturnsCollection(ParseStatusInfo)
                 .WithText(sql)
-                .AddIntParameter("@itemState", (int)ImagingItemState.Failed) // In both cases, we will count only failed items
+                .AddIntParameter("@itemState", (int)ImagingItemState.Fail) // In both cases, we will count only failed items
                 .WithEstimatedNumberReturnedRows(states.Count()) // Define results buffer here based on expected results (basically the amount of sessions).
                 .If(sessionId != 0, q => q.AddIntParameter("@sessionId", sessionId))
                 .Execute();   
@@ -269,7 +269,7 @@ FROM [img].[ImagingSessions] session, ItemCount
 WHERE session.[Id] = @sessionId
 ")
             .AddIntParameter("@sessionId", sessionId)
-            .AddByteParameter("@state", (byte)ImagingSessionState.PendingResizing)
+            .AddByteParameter("@state", (byte)ImagingSessionState.ResizingPending)
             .Execute();
         }
 
@@ -299,10 +299,10 @@ WHERE [Id] = @sessionId
             // All other states leave both start times untouched.
             switch (state)
             {
-                case ImagingSessionState.Resizing:
+                case ImagingSessionState.ResizingInProgress:
                     updateStartTimeSql = " , [ResizingStartTime] = GETUTCDATE()";
                     break;
-                case ImagingSessionState.Imaging:
+                case ImagingSessionState.InProgress:
                     updateStartTimeSql = " , [SessionStartTime] = GETUTCDATE()";
                     break;
                 default:
@@ -418,6 +418,18 @@ WHERE [Id] = @sessionId
                 PageThroughput = reader.GetDouble("PageThroughput"),
                 TimeRemainingInSeconds = reader.GetDouble("TimeRemainingInSeconds")
             };
+        }
+
+        /// <inheritdoc />
+        public int GetSessionIdToFinalizeImaging()
+        {
+            return GetSessionIdToFinalize(new[] { ImagingSessionState.InProgress }, "ImagingQueueItems");
+        }
+
+        /// <inheritdoc />
+        public int GetSessionIdToFinalizeResizing()
+        {
+            return GetSessionIdToFinalize(new[] { ImagingSessionState.ResizingInProgress }, "ResizingQueueItems");
         }
 
         /// <summary>

@@ -234,25 +234,27 @@ SELECT @@ROWCOUNT";
 
         private static ProductionImagingQueueItem ParseProductionResizingQueueItem(DbDataReader reader)
         {
-            var item = new ProductionImagingQueueItem();
-            item.Id = reader.GetInt32("Id");
-            item.ImagingSessionId = reader.GetInt32("ImagingSessionId");
-            item.ImagingItemId = reader.GetInt32("ImagingItemId");
-            item.Locked = reader.GetBoolean("Locked");
-            item.AgentUid = reader.GetString("AgentUid");
-            item.Attempts = reader.GetInt32("Attempts");
-            item.ErrorMessage = reader.GetString("ErrorMessage");
-            item.SessionName = reader.GetString("SessionName");
-            item.Creator = reader.GetString("Creator");
-            // OutputLocation may be null; the other string columns are read as non-null.
-            item.OutputLocation = reader.GetStringNullable("OutputLocation");
-            // StateId, ResizingItemStateId and ResizingTypeId are read as bytes, so they must be
-            // tinyint columns.
-            item.State = (NearNativeImagingContract.ImagingSessionState)reader.GetByte("StateId");
-            item.ResizingState = (NearNativeImagingContract.ResizingItemState)reader.GetByte("ResizingItemStateId");
-            item.ResizingType = (NearNativeImagingContract.ResizingTypes)reader.GetByte("ResizingTypeId");
-            item.DocumentIdentifier = reader.GetGuid("DocumentIdentifier");
-            item.SourceFile = reader.GetString("SourceFile");
+            var item = new ProductionImagingQueueItem
+            {
+                Id = reader.GetInt32("Id"),
+                ImagingSessionId = reader.GetInt32("ImagingSessionId"),
+                ImagingItemId = reader.GetInt32("ImagingItemId"),
+                Locked = reader.GetBoolean("Locked"),
+                AgentUid = reader.GetString("AgentUid"),
+                Attempts = reader.GetInt32("Attempts"),
+                ErrorMessage = reader.GetString("ErrorMessage"),
+                SessionName = reader.GetString("SessionName"),
+                Creator = reader.GetString("Creator"),
+                // OutputLocation may be null; the other string columns are read as non-null.
+                OutputLocation = reader.GetStringNullable("OutputLocation"),
+                // StateId, ResizingItemStateId and ResizingTypeId are read as bytes, so they must be
+                // tinyint columns.
+                State = (NearNativeImagingContract.ImagingSessionState)reader.GetByte("StateId"),
+                ResizingState = (NearNativeImagingContract.ResizingItemState)reader.GetByte("ResizingItemStateId"),
+                ResizingType = (NearNativeImagingContract.ResizingTypes)reader.GetByte("ResizingTypeId"),
+                DocumentIdentifier = reader.GetGuid("DocumentIdentifier"),
+                SourceFile = reader.GetString("SourceFile"),
+            };
             return item;
         }
     }

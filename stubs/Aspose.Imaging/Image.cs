@@ -10,9 +10,9 @@ using Aspose.Imaging.ImageOptions;
 
 namespace Aspose.Imaging
 {
-    public class Image : IDisposable
+    public partial class Image : IDisposable
     {
-        private readonly Bitmap bitmap;
+        internal Bitmap bitmap;
 
         internal Image(Bitmap bitmap, int bitsPerPixel)
         {
@@ -46,7 +46,9 @@ namespace Aspose.Imaging
                     for (int i = 0; i < pages.Length; i++)
                     {
                         decoded.SelectActiveFrame(FrameDimension.Page, i);
-                        pages[i] = new Image(new Bitmap(decoded), i < pageBits.Length ? pageBits[i] : System.Drawing.Image.GetPixelFormatSize(decoded.PixelFormat));
+                        pages[i] = new TiffFrame(new Bitmap(decoded), i < pageBits.Length ? pageBits[i] : System.Drawing.Image.GetPixelFormatSize(decoded.PixelFormat));
+                        if (decoded.HorizontalResolution > 0 && decoded.VerticalResolution > 0)
+                            pages[i].bitmap.SetResolution(decoded.HorizontalResolution, decoded.VerticalResolution);
                     }
                     return new TiffImage(pages);
                 }
@@ -77,9 +79,9 @@ namespace Aspose.Imaging
                 case JpegOptions _:
                     using (var rgb = new Bitmap(bitmap.Width, bitmap.Height, PixelFormat.Format24bppRgb))
                     {
-                        using (var graphics = Graphics.FromImage(rgb))
+                        using (var graphics = System.Drawing.Graphics.FromImage(rgb))
                         {
-                            graphics.Clear(Color.White);
+                            graphics.Clear(System.Drawing.Color.White);
                             graphics.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
                         }
                         rgb.Save(stream, ImageFormat.Jpeg);

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace Aspose.Imaging
 {
-    public class License
+    public partial class License
     {
         public void SetLicense(Stream stream)
         {

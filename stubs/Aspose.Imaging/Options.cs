@@ -15,7 +15,7 @@ namespace Aspose.Imaging.ImageOptions
     {
     }
 
-    public class TiffOptions : ImageOptionsBase
+    public partial class TiffOptions : ImageOptionsBase
     {
         public TiffOptions(TiffExpectedFormat expectedFormat)
         {

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Aspose.Imaging.FileFormats.Tiff
 {
-    public class TiffImage : Image, IMultipageImage
+    public partial class TiffImage : Image, IMultipageImage
     {
         private readonly Image[] pages;
 

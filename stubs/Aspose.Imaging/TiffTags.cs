@@ -62,7 +62,7 @@ namespace Aspose.Imaging
             {
                 for (int x = 0; x < width; x++)
                 {
-                    Color c = bitmap.GetPixel(x, y);
+                    System.Drawing.Color c = bitmap.GetPixel(x, y);
                     if (c.A > 0 && (c.R * 299 + c.G * 587 + c.B * 114) / 1000 < 128)
                     {
                         pixels[y * rowBytes + x / 8] |= (byte)(0x80 >> (x % 8));

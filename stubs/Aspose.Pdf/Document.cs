@@ -143,13 +143,13 @@ namespace Aspose.Pdf
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Page
+    public partial class Page
     {
         internal Page(List<Annotation> annotations) { Annotations = new AnnotationCollection(annotations); }
         public AnnotationCollection Annotations { get; }
     }
 
-    public class PageCollection : IEnumerable<Page>
+    public partial class PageCollection : IEnumerable<Page>
     {
         private readonly List<Page> _pages;
         internal PageCollection(List<Page> pages) { _pages = pages; }
@@ -158,7 +158,7 @@ namespace Aspose.Pdf
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Document : IDisposable
+    public partial class Document : IDisposable
     {
         public Document(Stream stream) : this(new PdfText(stream))
         {
@@ -190,7 +190,7 @@ namespace Aspose.Pdf
                         if (a != null) annotations.Add(Annotation.Create(a));
                     }
                 }
-                pages.Add(new Page(annotations));
+                pages.Add(new Page(annotations) { Dictionary = obj, Source = pdf });
             }
             Pages = new PageCollection(pages);
             EmbeddedFiles = new EmbeddedFileCollection(pdf.Objects.Values.Count(o => Regex.IsMatch(o, @"/Type\s*/EmbeddedFile\b")));

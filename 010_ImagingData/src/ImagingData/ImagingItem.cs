@@ -20,6 +20,7 @@ public sealed class ImagingItem : NewImagingItem, IImagingItem
     /// </summary>
     int IImagingItem.Id
     {
+        get => Id;
         init => Id = value;
     }
 

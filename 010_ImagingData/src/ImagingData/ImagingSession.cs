@@ -15,6 +15,7 @@ namespace ImagingData
         /// </summary>
         int IImagingSession.Id
         {
+            get => Id;
             init => Id = value;
         }
 

@@ -27,7 +27,8 @@ public sealed class ProductionImagingQueueItem
     /// </summary>
     Guid INewImagingItem.DocumentIdentifier
     {
-        set => DocumentIdentifier = value;
+        get => DocumentIdentifier;
+        init => DocumentIdentifier = value;
     }
     /// <summary>
     /// HorizontalResolution and VerticalResolution are set independently, so nothing here keeps
@@ -41,7 +42,8 @@ public sealed class ProductionImagingQueueItem
     /// </summary>
     string? INewImagingItem.ProducedImageFileName
     {
-        set => ProducedImageFileName = value;
+        get => ProducedImageFileName;
+        init => ProducedImageFileName = value;
     }
 
     public IList<string> ImageFilePaths { get; set; }
@@ -52,6 +54,7 @@ public sealed class ProductionImagingQueueItem
     /// </summary>
     int INewImagingItem.ImagingSessionId
     {
+        get => ImagingSessionId;
         init => ImagingSessionId = value;
     }
 
@@ -67,6 +70,7 @@ public sealed class ProductionImagingQueueItem
     /// </summary>
     string INewImagingItem.Password
     {
+        get => Password;
         init => Password = value;
     }
 
@@ -86,13 +90,15 @@ public sealed class ProductionImagingQueueItem
 
     string INewImagingItem.SourceFile
     {
-        set => SourceFile = value;
+        get => SourceFile;
+        init => SourceFile = value;
     }
     public string SourceFile { get; set; }
 
     int INewImagingItem.SourceFileTypeId
     {
-        set => SourceFileTypeId = value;
+        get => SourceFileTypeId;
+        init => SourceFileTypeId = value;
     }
     public int SourceFileTypeId { get; set; }
 
@@ -105,7 +111,8 @@ public sealed class ProductionImagingQueueItem
 
     string INewImagingItem.TimeZoneId
     {
-        set => TimeZoneId = value;
+        get => TimeZoneId;
+        init => TimeZoneId = value;
     }
     public string TimeZoneId { get; set; }
 

@@ -15,6 +15,7 @@ namespace ImagingData.Status
         /// </summary>
         int NearNativeImagingContract.DataObjects.IImagingSession.Id
         {
+            get => Id;
             init => Id = value;
         }
         /// <summary>
