@@ -9,9 +9,14 @@ namespace VELMELIA.RelativityApi.Fields;
 /// <summary>
 /// The field manager proxy is created once in the field initializer and lives until Dispose.
 /// </summary>
-internal class FieldManagerApi(RelAuthInfo authInfo) : ServiceApiBase(authInfo), IDisposable
+internal class FieldManagerApi : ServiceApiBase, IDisposable
 {
-    private readonly IFieldManager _fieldManager = ServiceFactory.CreateProxy<IFieldManager>();
+    private readonly IFieldManager _fieldManager;
+
+    public FieldManagerApi(RelAuthInfo authInfo) : base(authInfo)
+    {
+        _fieldManager = ServiceFactory.CreateProxy<IFieldManager>();
+    }
 
     private bool _disposedValue;
 

@@ -14,7 +14,7 @@ namespace VELMELIA.RelativityApi.Import
     /// </summary>
     public class FieldMapEntry
     {
-        internal static FieldMapEntry FromRelFieldMapEntry(JobReport.FieldMapEntry fieldMapEntry)
+        internal static FieldMapEntry FromRelFieldMapEntry(kCura.Relativity.DataReaderClient.JobReport.FieldMapEntry fieldMapEntry)
         {
             return new FieldMapEntry(fieldMapEntry.SourceField, fieldMapEntry.WorkspaceField);
         }
