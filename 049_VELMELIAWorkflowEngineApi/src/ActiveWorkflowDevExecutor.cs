@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
+using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Sql;
 using VELMELIA.WorkflowEngine.Common;
 using VELMELIA.WorkflowEngine.DatabaseRepository;
@@ -102,15 +103,15 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
         // Task instance I need to fail.  Cancel it.
         if (previousActiveTaskInstanceId != TaskInstanceId.NoId)
         {
-            // Failure is recorded as UserSkipped and the step index is not advanced, so
+            // Failure is recorded as Failed and the step index is not advanced, so
             // RetryCurrentStep can rerun the same task.
-            JobsRepo.TaskInstances.UpdateTaskInstanceStatus(previousActiveTaskInstanceId, TaskWorkStatus.UserSkipped, string.Empty);
+            JobsRepo.TaskInstances.UpdateTaskInstanceStatus(previousActiveTaskInstanceId, TaskWorkStatus.Failed, string.Empty);
         }
 
         // Task id I need to fail. Cancel it.
         if (previousActiveTask is not null && previousActiveTask.Id != TaskId.NoId)
         {
-            JobsRepo.Tasks.UpdateTaskStatus(previousActiveTask.Id, TaskWorkStatus.UserSkipped, string.Empty);
+            JobsRepo.Tasks.UpdateTaskStatus(previousActiveTask.Id, TaskWorkStatus.Failed, string.Empty);
         }
     }
 
@@ -123,6 +124,103 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
     {
         // Start a new task instance with the same task we already had.
         return StartNewTaskInstance(previousActiveTask!.Id);
+    }
+
+
+    /// <summary>
+    /// Connects to an active workflow that was started earlier. The root and its descendant
+    /// workflows and their tasks are read back, each step's status is reported, and the executor
+    /// is placed on the first started task that is not completed (so it can be completed, failed or
+    /// retried), or else on the step after the last one that was started.
+    /// </summary>
+    /// <param name="activeWorkflowData">The root active workflow to connect to.</param>
+    /// <returns>The status of every step of the workflow definition, in execution order.</returns>
+    public IList<ActiveStepStatusInfo> InitializeForExistingWorkflow(ActiveWorkflowData activeWorkflowData)
+    {
+        RootActiveWorkflowId = activeWorkflowData.Id;
+        currentWorkflowId = RootActiveWorkflowId;
+        workspaceToUse = activeWorkflowData.Workspace;
+        taskInformationToUse = activeWorkflowData.TaskInformation;
+        rootWorkflowDefinition = WorkflowStepsTree.GetRootWorkflow();
+        desiredAppVersionKeys = activeWorkflowData.ApplicationVersions.ToList();
+
+        workflowSteps = WorkflowStepsTree.GetAllStepsForWorkflowInOrder();
+        // The root comes first, then its descendants, each parent before its children.
+        allActiveWorkflows = JobsRepo.Workflows.GetDescendentWorkflowsInOrder(RootActiveWorkflowId).ToList();
+        var activeTasks = JobsRepo.Tasks.GetChildTasks(allActiveWorkflows);
+
+        previousActiveTask = null;
+        previousActiveTaskInstanceId = TaskInstanceId.NoId;
+        currentStepIndex = 0;
+
+        var stepStatuses = new List<ActiveStepStatusInfo>();
+        for (var stepIndex = 0; stepIndex < workflowSteps.Count; stepIndex++)
+        {
+            var step = workflowSteps[stepIndex];
+            var stepStatus = new ActiveStepStatusInfo { StepInfo = step, Status = string.Empty, StatusComment = string.Empty };
+            stepStatuses.Add(stepStatus);
+
+            // A step's records hang under a workflow that runs the step's parent definition, at the
+            // step's sequence.
+            var parentWorkflowIds = allActiveWorkflows.Where(x => x.WorkflowDefinitionId == step.ParentWorkflowDefinitionId)
+                                                      .Select(x => x.Id)
+                                                      .ToList();
+            if (step.IsWorkflowStep)
+            {
+                var childWorkflow = allActiveWorkflows.LastOrDefault(x => parentWorkflowIds.Contains(x.ParentWorkflowId)
+                                                                          && x.WorkflowStep == step.Sequence
+                                                                          && x.WorkflowDefinitionId == step.StepDefinitionId);
+                if (childWorkflow is null)
+                    continue;
+
+                stepStatus.Status = childWorkflow.Status.GetDescription();
+                stepStatus.IsCompleted = childWorkflow.Status == WorkflowStatus.Completed;
+                if (previousActiveTask is null)
+                    currentStepIndex = stepIndex + 1;
+            }
+            else
+            {
+                var task = activeTasks.LastOrDefault(x => parentWorkflowIds.Contains(x.ParentWorkflowId)
+                                                          && x.WorkflowStep == step.Sequence
+                                                          && x.TaskDefinitionId == step.StepDefinitionId);
+                if (task is null)
+                    continue;
+
+                stepStatus.Status = task.Status.GetDescription();
+                stepStatus.StatusComment = task.StatusComment;
+                stepStatus.IsCompleted = task.Status == TaskWorkStatus.Completed;
+                if (previousActiveTask is not null)
+                    continue;
+
+                if (stepStatus.IsCompleted)
+                {
+                    currentStepIndex = stepIndex + 1;
+                }
+                else
+                {
+                    // The unfinished task stays current, with its newest instance.
+                    currentStepIndex = stepIndex;
+                    previousActiveTask = task;
+                    previousActiveTaskInstanceId = JobsRepo.TaskInstances.GetChildTaskInstances(task.Id)
+                                                           .Select(x => x.Id)
+                                                           .DefaultIfEmpty(TaskInstanceId.NoId)
+                                                           .Max();
+                    currentWorkflowId = task.ParentWorkflowId;
+                }
+            }
+        }
+
+        // The next task goes under the executable workflow that runs its step's parent definition,
+        // the same match HandleChildWorkflows makes.
+        if (previousActiveTask is null && currentStepIndex < workflowSteps.Count)
+        {
+            var nextStep = workflowSteps[currentStepIndex];
+            currentWorkflowId = allActiveWorkflows.LastOrDefault(x => x.IsCurrentlyExecutableWorkflow
+                                                                      && x.WorkflowDefinitionId == nextStep.ParentWorkflowDefinitionId)?.Id
+                                ?? RootActiveWorkflowId;
+        }
+
+        return stepStatuses;
     }
 
 
@@ -155,7 +253,7 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
         currentWorkflowId = RootActiveWorkflowId;
 
         // Update workflow status
-        JobsRepo.Workflows.UpdateWorkflowStatus(RootActiveWorkflowId, WorkflowStatus.Executing);
+        JobsRepo.Workflows.UpdateWorkflowStatus(RootActiveWorkflowId, WorkflowStatus.InProgress);
 
         workflowSteps = WorkflowStepsTree.GetAllStepsForWorkflowInOrder();
         allActiveWorkflows = [];
@@ -238,7 +336,7 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
             currentWorkflowId = JobsRepo.Workflows.AddWorkflow(workflowData);
 
             // Update workflow status
-            JobsRepo.Workflows.UpdateWorkflowStatus(currentWorkflowId, WorkflowStatus.Executing);
+            JobsRepo.Workflows.UpdateWorkflowStatus(currentWorkflowId, WorkflowStatus.InProgress);
 
             // Store the data in memory for continued use. Get by ID ensures all values are correctly set.
             workflowData = JobsRepo.Workflows.GetWorkflow(currentWorkflowId);
@@ -297,7 +395,7 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
                            ParentWorkflowId = currentWorkflowId,
                            WorkflowStep = currentStep.Sequence,
                            Workspace = workspaceToUse,
-                           Status = TaskWorkStatus.Executing,
+                           Status = TaskWorkStatus.InProgress,
                            TaskInformation = taskInformationToUse,
                        };
         var taskId = JobsRepo.Tasks.AddTask(taskData);
@@ -308,7 +406,7 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
         // Set the task as executing.  Update the parent workflow's progress.
         IncrementActiveWorkflowProgress(currentWorkflowId);
 
-        // The task and its first instance share the Executing status from the start.
+        // The task and its first instance share the InProgress status from the start.
         return StartNewTaskInstance(taskId);
     }
 
@@ -321,7 +419,7 @@ internal sealed class ActiveWorkflowDevExecutor : IActiveWorkflowDevExecutor
         // Task instance that executes the task to process.
         var taskInstanceData = new ActiveTaskInstanceData(taskId)
                                {
-                                   Status = TaskWorkStatus.Executing,
+                                   Status = TaskWorkStatus.InProgress,
                                    Servername = Environment.MachineName,
                                };
         var taskInstanceId = JobsRepo.TaskInstances.AddTaskInstance(taskInstanceData);

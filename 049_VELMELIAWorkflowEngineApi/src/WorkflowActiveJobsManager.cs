@@ -525,9 +525,18 @@ namespace VELMELIA.WorkflowEngine.Api
         /// <returns>Workpace names.</returns>
         public async Task<ICollection<string>> GetWorkspacesWithWorkAsync()
         {
-            // There is no synchronous counterpart of this method in this class.
             return await ExecuteRepositoryActionAsync(() => Workflows.GetWorkspacesWithWorkAsync(),
                                                       "Error reading workspaces with work queued").ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Get all workspaces that currently have active jobs.
+        /// </summary>
+        /// <returns>Workpace names.</returns>
+        public ICollection<string> GetWorkspacesWithWork()
+        {
+            return ExecuteRepositoryAction(() => Workflows.GetWorkspacesWithWork(),
+                                           "Error reading workspaces with work queued");
         }
 
         /// <summary>
@@ -536,10 +545,10 @@ namespace VELMELIA.WorkflowEngine.Api
         /// <param name="activeWorkflowId">ID of the workflow to retry.</param>
         public void RetryWorkflow(WorkflowId activeWorkflowId)
         {
-            // Retrying sets the status back to WaitingWork rather than to a dedicated retry state.
+            // Retrying sets the status back to InProgress rather than to a dedicated retry state.
             // The engine then treats the workflow like one waiting for new work. Calling it twice
             // just writes the same status again.
-            ExecuteRepositoryAction(() => Workflows.UpdateWorkflowStatus(activeWorkflowId, WorkflowStatus.WaitingWork),
+            ExecuteRepositoryAction(() => Workflows.UpdateWorkflowStatus(activeWorkflowId, WorkflowStatus.InProgress),
                                     "Error trying to retry workflow: " + activeWorkflowId.ToString());
         }
 
@@ -549,7 +558,7 @@ namespace VELMELIA.WorkflowEngine.Api
         /// <param name="activeWorkflowId">ID of the workflow to retry.</param>
         public async Task RetryWorkflowAsync(WorkflowId activeWorkflowId)
         {
-            await ExecuteRepositoryActionAsync(() => Workflows.UpdateWorkflowStatusAsync(activeWorkflowId, WorkflowStatus.WaitingWork),
+            await ExecuteRepositoryActionAsync(() => Workflows.UpdateWorkflowStatusAsync(activeWorkflowId, WorkflowStatus.InProgress),
                                                "Error trying to retry workflow: " + activeWorkflowId.ToString()).ConfigureAwait(false);
         }
 

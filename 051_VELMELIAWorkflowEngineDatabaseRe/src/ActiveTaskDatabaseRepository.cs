@@ -67,7 +67,7 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
         /// Numeric status values are written into the SQL text once, so GetAllActiveTasksSql can
         /// filter standalone tasks by status without extra parameters.
         /// </summary>
-        private static readonly string ActiveTaskStatusesString = $"{(int)TaskWorkStatus.Ready},{(int)TaskWorkStatus.AssignedToServer},{(int)TaskWorkStatus.Cancelled}";
+        private static readonly string ActiveTaskStatusesString = $"{(int)TaskWorkStatus.Queued},{(int)TaskWorkStatus.InProgress},{(int)TaskWorkStatus.Cancelled}";
 
         private readonly QueryExecutor Qex;
         private readonly IAuditLogRepository AuditLog;
@@ -80,7 +80,7 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
             AuditLog = auditLogRepository;
 
             // The filter keeps every task of a listed child workflow whatever its status, but
-            // standalone tasks only while Ready, AssignedToServer or Cancelled;
+            // standalone tasks only while Queued, InProgress or Cancelled;
             // WorkflowId.NotChildWorkflowId is always in @workflowIds, so standalone rows join
             // even when no workflows are passed.
             GetAllActiveTasksSql = $@"

@@ -364,7 +364,7 @@ WHERE [ID] IN (SELECT [Value] FROM @ids)
             var serversIn = string.Join(",", serverList.Select((x, i) => $"@server{i}"));
 
             // The two status values are inlined as integer literals taken from the enum. Only
-            // Ready or Aborted instances on the given servers are returned.
+            // Queued or Killed instances on the given servers are returned.
             var query = $@"
 SELECT TI.[ID] AS [TaskInstanceId]
 , TI.[ParentTaskID]
@@ -397,7 +397,7 @@ SELECT TI.[ID] AS [TaskInstanceId]
 FROM [dbo].[ActiveTaskInstances] TI 
     LEFT JOIN [dbo].[ActiveTasks] AT ON TI.[ParentTaskID] = AT.[ID]
     LEFT JOIN [dbo].[AgentApplicationVersion] AAV ON AT.[ApplicationVersion] = AAV.[ID] 
-WHERE (TI.[Status] = {(int) Common.TaskWorkStatus.Ready} OR TI.[Status] = {(int) Common.TaskWorkStatus.Aborted}) AND TI.[ServerName] IN ({serversIn})";
+WHERE (TI.[Status] = {(int) Common.TaskWorkStatus.Queued} OR TI.[Status] = {(int) Common.TaskWorkStatus.Killed}) AND TI.[ServerName] IN ({serversIn})";
 
 
 

@@ -28,7 +28,7 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
         /// (...) clauses. Only enum integers go in here, never caller input. Every "active" query
         /// shares this string, so changing the set changes all of them together.
         /// </summary>
-        private static readonly string ActiveWorkflowStatusesString = $"{(int)WorkflowStatus.NotStarted},{(int)WorkflowStatus.InProgress},{(int)WorkflowStatus.CancelRequested}";
+        private static readonly string ActiveWorkflowStatusesString = $"{(int)WorkflowStatus.Queued},{(int)WorkflowStatus.InProgress},{(int)WorkflowStatus.Cancel}";
 
         private readonly string GetInProgressWorkflowsQueryText;
         private readonly string GetActiveAndChildWorkflowSql;
@@ -43,7 +43,7 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
             this.AuditLog = auditLogRepository;
 
             // Recursive CTE seeded from top-level workflows (ParentWorkflowID 0) whose status is
-            // NotStarted, InProgress or CancelRequested. It then pulls in all of their descendants
+            // Queued, InProgress or Cancel. It then pulls in all of their descendants
             // whatever the descendants' own status is, so finished children of an active root are
             // still returned.
             this.GetActiveAndChildWorkflowSql = $@"
@@ -105,7 +105,7 @@ VALUES (
                   .AddIntParameter("@workflowDefinitionID", (int)newWorkflow.WorkflowDefinitionId)
                   .AddIntParameter("@workflowStep", (int)newWorkflow.WorkflowStep)
                   .AddStringParameter("@workspace", newWorkflow.Workspace ?? String.Empty)
-                  .AddByteParameter("@status", (byte)WorkflowStatus.NotStarted)
+                  .AddByteParameter("@status", (byte)WorkflowStatus.Queued)
                   .AddIntParameter("@currentExecutingStep", (int)newWorkflow.CurrentExecutingStep)
                   .AddStringParameter("@progressInfo", newWorkflow.ProgressInfo)
                   .AddIntParameter("@priority", newWorkflow.Priority)
@@ -124,8 +124,8 @@ VALUES (
         }
 
         /// <summary>
-        /// Marks the given workflows CancelComplete directly, without passing through
-        /// CancelRequested, and writes no audit entry. A null or empty input returns without
+        /// Marks the given workflows Cancelled directly, without passing through
+        /// Cancel, and writes no audit entry. A null or empty input returns without
         /// touching the database.
         /// </summary>
         public void CancelWorkflows(IEnumerable<WorkflowId> workflowIds)
@@ -142,7 +142,7 @@ VALUES (
             this.Qex.ReturnsNothing()
                 .WithText(queryText)
                 .AddIntListParameter("@workflowIds", workflowIds.Select(x => (int)x))
-                .AddByteParameter("@status", (byte)WorkflowStatus.CancelComplete)
+                .AddByteParameter("@status", (byte)WorkflowStatus.Cancelled)
                 .AddDateTimeParameter("@lastUpdate", DateTime.UtcNow)
                 .Execute();
         }
@@ -349,7 +349,7 @@ ORDER BY WFH.[StepOrder]
         }
 
         /// <summary>
-        /// Lists each workspace that has at least one NotStarted, InProgress or CancelRequested
+        /// Lists each workspace that has at least one Queued, InProgress or Cancel
         /// workflow at any level, once per distinct workspace value.
         /// </summary>
         public async Task<ICollection<string>> GetWorkspacesWithWorkAsync()
@@ -449,7 +449,7 @@ WHERE [Status] IN ({ActiveWorkflowStatusesString})
             // Only a cancel request is audited. Other status changes, and the bulk status updates,
             // leave no audit entry. The audit write happens after the update succeeds, so a failed
             // update is never logged.
-            if (newStatus == WorkflowStatus.CancelRequested)
+            if (newStatus == WorkflowStatus.Cancel)
             {
                 await this.AuditLog.AddLogEntryAsync($"{AuditLogPrefix}Setting Workflow to Cancel: {workflowId.ToString()}");
             }

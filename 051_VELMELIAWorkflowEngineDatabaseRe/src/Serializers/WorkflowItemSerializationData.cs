@@ -12,7 +12,7 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository.Serializers
     internal sealed class WorkflowItemSerializationData
     {
         /// <summary>
-        /// With DefaultValueHandling.Ignore, an empty string or CreateOrRead is left out of the
+        /// With DefaultValueHandling.Ignore, an empty string or AddOrUpdate is left out of the
         /// JSON and comes back as the default value when read.
         /// </summary>
         [DefaultValue("")]
@@ -23,10 +23,10 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository.Serializers
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         internal string TableName { get; set; }
 
-        [DefaultValue(SerializationEntryOption.CreateOrRead)]
+        [DefaultValue(SerializationEntryOption.AddOrUpdate)]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         [JsonConverter(typeof(StringEnumConverter))]
-        internal SerializationEntryOption ActionType { get; set; } = SerializationEntryOption.CreateOrRead;
+        internal SerializationEntryOption ActionType { get; set; } = SerializationEntryOption.AddOrUpdate;
 
         /// <summary>
         /// A row is valid only when both the table name and the data contain something other than
