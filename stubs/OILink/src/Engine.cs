@@ -301,9 +301,18 @@ namespace OILinkStandIn
             {
                 Name = entry.FullName,
                 Size = (int)entry.Length,
-                Time = (int)entry.LastWriteTime.ToUnixTimeSeconds(),
+                Time = DosTime(entry.LastWriteTime.DateTime),
                 IsDirectory = entry.FullName.EndsWith("/")
             };
+        }
+
+        /// <summary>
+        /// The DOS packed date and time that archive nodes carry: years since 1980, month, day,
+        /// hour, minute and seconds halved.
+        /// </summary>
+        private static int DosTime(DateTime t)
+        {
+            return ((t.Year - 1980) << 25) | (t.Month << 21) | (t.Day << 16) | (t.Hour << 11) | (t.Minute << 5) | (t.Second / 2);
         }
 
         private static string Text(Doc doc)
