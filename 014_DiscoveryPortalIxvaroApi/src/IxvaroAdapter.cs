@@ -5,7 +5,6 @@ namespace DiscoveryPortal.Ixvaro.Api
     using System.Linq;
     using System.Threading.Tasks;
     using DiscoveryPortal.Ixvaro.Document;
-    using DiscoveryPortal.Ixvaro.Exceptions;
     using DiscoveryPortal.Ixvaro.Fields;
     using VELMELIA.Logging;
     using IXVARO.EdaCommon.Encryption;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DiscoveryPortal.Common.Extensions;
 using DiscoveryPortal.Ixvaro.Document;
 using DiscoveryPortal.Ixvaro.Fields;
 using IXVARO.IxvaroInterop.Document;

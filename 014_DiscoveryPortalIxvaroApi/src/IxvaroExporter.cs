@@ -162,8 +162,8 @@ public class IxvaroExporter : IIxvaroExporter
               var conversionStatus = imageConverter.ConvertTiff(path, destination, fileNameWithoutExtension, 1);
               switch (conversionStatus)
               {
-                case ConversionStatus.IsNotTiff:
-                case ConversionStatus.IsNotMultiFrameTiff:
+                case ConversionStatus.IncorrectInputType:
+                case ConversionStatus.NotConverted:
                 {
                   Log.Info($"Image file '{path.FullPath}' was not converted.");
                   destinationPath = new FilePath(PathUtils.Combine(destination.FullPath, $"{fileNameWithoutExtension}{extension}"));
@@ -174,14 +174,14 @@ public class IxvaroExporter : IIxvaroExporter
                   ++totalFilesExported;
                   break;
                 }
-                case ConversionStatus.Unsuccessful:
+                case ConversionStatus.ConversionFailure:
                   Log.Error(imageConverter.LastErrorMessage);
                   break;
-                case ConversionStatus.Success:
+                case ConversionStatus.SinglePageSuccess:
                   exportableDocument.UpdateImageFilePath(imageConverter.LastOutputFilePath);
                   ++totalFilesExported;
                   break;
-                case ConversionStatus.SuccessMultiple:
+                case ConversionStatus.MultiPageSuccess:
                 {
                   // A multi-frame result adds one path and one count per output file.
                   foreach (var filePath in imageConverter.LastOutputMultipleFilePaths)
@@ -338,8 +338,8 @@ public class IxvaroExporter : IIxvaroExporter
                 var conversionStatus = imageConverter.ConvertTiff(path, expDestination, fileNameWithoutExtension, 1);
                 switch (conversionStatus)
                 {
-                  case ConversionStatus.IsNotTiff:
-                  case ConversionStatus.IsNotMultiFrameTiff:
+                  case ConversionStatus.IncorrectInputType:
+                  case ConversionStatus.NotConverted:
                   {
                     Log.Info($"Image file '{path.FullPath}' was not converted.");
                     destinationPath = new FilePath(PathUtils.Combine(expDestination.FullPath, $"{fileNameWithoutExtension}{extension}"));
@@ -349,14 +349,14 @@ public class IxvaroExporter : IIxvaroExporter
                     ++totalFilesExported;
                     break;
                   }
-                  case ConversionStatus.Unsuccessful:
+                  case ConversionStatus.ConversionFailure:
                     Log.Error(imageConverter.LastErrorMessage);
                     break;
-                  case ConversionStatus.Success:
+                  case ConversionStatus.SinglePageSuccess:
                     exportableDocument.UpdateImageFilePath(imageConverter.LastOutputFilePath);
                     ++totalFilesExported;
                     break;
-                  case ConversionStatus.SuccessMultiple:
+                  case ConversionStatus.MultiPageSuccess:
                   {
                     foreach (var filePath in imageConverter.LastOutputMultipleFilePaths)
                     {

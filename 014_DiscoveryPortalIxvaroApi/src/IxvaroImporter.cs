@@ -4,9 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Common.Exceptions;
 using DiscoveryPortal.Ixvaro.Document;
-using DiscoveryPortal.Ixvaro.FileRouter;
 using VELMELIA.Logging;
 using IXVARO.FileIdentification;
 using IXVARO.IxvaroInterop;
@@ -40,7 +38,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             if (field is not null)
                 return false;
 
-            ixvaroCase.Fields.Create(new FieldDefinition(tagName, FieldType.YesNo, 0, false, string.Empty, string.Empty));
+            ixvaroCase.Fields.Create(new FieldDefinition(tagName, FieldType.Tag, 0, false, string.Empty, string.Empty));
             return true;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using VELMELIA.GenUtils.Extensions.Disposables;
 using VELMELIA.GenUtils.Sql;
 using IXVARO.IxvaroInterop.Configuration;
 using IXVARO.IxvaroInterop.Custodians;
@@ -219,12 +218,12 @@ namespace IXVARO.IxvaroInterop
         {
             // Access and unknown engines are rejected before any connection is tried, because only
             // SQL Server is queried below.
-            if (_config.Database.EngineType == DatabaseEngine.MicrosoftAccess)
+            if (_config.Database.EngineType == DatabaseEngine.MSAccess)
             {
                 throw new CaseNotSupportedException("Microsoft Access cases are not supported.");
             }
 
-            if (_config.Database.EngineType == DatabaseEngine.Unknown)
+            if (_config.Database.EngineType == DatabaseEngine.None)
             {
                 throw new CaseNotSupportedException(
                     "Cannot access case: Database engine type not recognized or not set");

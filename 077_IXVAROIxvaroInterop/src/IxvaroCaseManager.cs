@@ -152,7 +152,7 @@ namespace IXVARO.IxvaroInterop
                 var custodians = new CustodianManager(cr);
 
                 var efr = new EdFolderRepository(db);
-                var edFolders = new EdFolderManager(edFolderRepository: efr);
+                var edFolders = new EdFolderManager(repository: efr);
 
 
                 var esr = new EdSessionRepository(db);

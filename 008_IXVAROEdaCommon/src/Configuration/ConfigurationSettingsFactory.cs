@@ -25,4 +25,20 @@ public class ConfigurationSettingsFactory : IConfigurationSettingsFactory
 	{
 		return new IxvaroAppIni(Paths.IxvaroAppIniFile, new Encryptor(), new FileConfigurationFactory());
 	}
+
+	// The system settings are the [Path] section of the same file as the application settings.
+	public IIxvaroSystemSettings GetIxvaroSystemConfig()
+	{
+		return new IxvaroAppIni(Paths.IxvaroAppIniFile, new Encryptor(), new FileConfigurationFactory());
+	}
+
+	public IProjectSettings GetProjectConfig(string fileName)
+	{
+		return this.GetProjectConfig(fileName, new Encryptor());
+	}
+
+	public IProjectSettings GetProjectConfig(string fileName, IEncryptor encryptor)
+	{
+		return new ProjectIni(fileName, encryptor, new FileConfigurationFactory());
+	}
 }

@@ -9,4 +9,10 @@ public interface IConfigurationSettingsFactory
 	ICommonSettings GetCommonConfig(string fileName, IEncryptor encryptor, bool forceReload);
 
 	IIxvaroAppSettings GetIxvaroAppConfig();
+
+	IIxvaroSystemSettings GetIxvaroSystemConfig();
+
+	IProjectSettings GetProjectConfig(string fileName);
+
+	IProjectSettings GetProjectConfig(string fileName, IEncryptor encryptor);
 }

@@ -5,11 +5,13 @@ using VELMELIA.GenUtils.Configuration;
 using VELMELIA.GenUtils.Encryption;
 
 /// <summary>
-/// Reads the database values of the IXVARO application settings file (ixvaro50.ini).
+/// Reads the database values and the install folder of the IXVARO application settings file
+/// (ixvaro50.ini).
 /// </summary>
-public class IxvaroAppIni : IIxvaroAppSettings, IConfigurationSettingsContainer
+public class IxvaroAppIni : IIxvaroAppSettings, IIxvaroSystemSettings, IConfigurationSettingsContainer
 {
 	private const string DatabaseSection = "Database";
+	private const string PathSection = "Path";
 
 	private readonly string FilePath;
 	private readonly IConfigurationProvider ConfigurationProvider;
@@ -29,6 +31,9 @@ public class IxvaroAppIni : IIxvaroAppSettings, IConfigurationSettingsContainer
 
 	[IniField(DatabaseSection, "")]
 	public string Server { get; set; }
+
+	[IniField(PathSection, "")]
+	public string Install { get; set; }
 
 	public bool IniFileExists()
 	{

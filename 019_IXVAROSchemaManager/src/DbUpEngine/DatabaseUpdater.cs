@@ -69,11 +69,17 @@ internal class DatabaseUpdater : IUpgradeLog
     }
 
     /// DB-UP log
-    public void WriteError(string format, params object[] args) { Log.Error(format, args); }
+    public void LogError(string format, params object[] args) { Log.Error(format, args); }
 
-    public void WriteInformation(string format, params object[] args) { Log.Info(format, args); }
+    public void LogError(Exception ex, string format, params object[] args) { Log.Error($"{string.Format(format, args)} {ex.ToLogMessage()}"); }
 
-    public void WriteWarning(string format, params object[] args) { Log.Warning(format, args); }
+    public void LogInformation(string format, params object[] args) { Log.Info(format, args); }
+
+    public void LogWarning(string format, params object[] args) { Log.Warning(format, args); }
+
+    public void LogDebug(string format, params object[] args) { Log.Debug(format, args); }
+
+    public void LogTrace(string format, params object[] args) { Log.Trace(format, args); }
 
     /// <summary>
     /// Builds a throwaway engine with logging off and asks only whether any script is still
@@ -95,7 +101,7 @@ internal class DatabaseUpdater : IUpgradeLog
         // journaled. A zero timeout is passed so long scripts are not cut off by a fixed limit.
         var engineBuilder = DeployChanges.To.SqlDatabase(connector.GenerateConnectionString()).JournalToSqlTable(schemaName, journalName)
             .WithScripts(scriptCollection).WithTransactionPerScript().WithExecutionTimeout(TimeSpan.Zero);
-        engineBuilder.Configure(c => c.Log = this);
+        engineBuilder.Configure(c => c.AddLog(this));
         // Wrapping the journal lets scripts opt out of being recorded; see OptionalJournal.
         engineBuilder.Configure(c => c.Journal = new OptionalJournal(c.Journal));
 
@@ -133,6 +139,7 @@ internal class DatabaseUpdater : IUpgradeLog
 
     private void NoLog(UpgradeEngineBuilder builder)
     {
-        builder.Configure(c => c.Log = new NoOpUpgradeLog());
+        // DbUp's log is a set of loggers; drop the ones added before and log nowhere.
+        builder.ResetConfiguredLoggers().LogToNowhere();
     }
 }

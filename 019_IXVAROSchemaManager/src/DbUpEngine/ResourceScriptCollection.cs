@@ -13,7 +13,7 @@ internal class ResourceScriptCollection : ScriptCollection
     private readonly bool logScripts;
     private readonly string resourcePath;
 
-    public ResourceScriptCollection(string resourcePath, bool logScripts)
+    public ResourceScriptCollection(string resourcePath, bool logScripts = true)
     {
         this.resourcePath = resourcePath;
         this.logScripts = logScripts;

@@ -12,7 +12,7 @@ namespace IXVARO.SchemaManager.FileTypeManagement
         private readonly IDatabaseManager databaseManager;
         private static readonly ScriptCollection CreateCollection = new ResourceScriptCollection("IXVARO.SchemaManager.FileTypeManagement.Scripts.Create");
         private static readonly ScriptCollection MigrationCollection =
-            new ResourceScriptCollection("IXVARO.SchemaManager.FileTypeManagement.Scripts.Migration", allowCodeMigrations: true);
+            new ResourceScriptCollection("IXVARO.SchemaManager.FileTypeManagement.Scripts.Migration", logScripts: true);
 
 
         public FileTypeManagementMigrationManager(IDatabaseManager databaseManager)

@@ -21,14 +21,14 @@ namespace IXVARO.SchemaManager.Management
 
         internal static readonly ScriptCollection ExploreMigrationScriptCollection =
             new ResourceScriptCollection("IXVARO.SchemaManager.Management.Scripts.Migration.Explore",
-                allowCodeMigrations: true);
+                logScripts: true);
 
         internal static readonly ScriptCollection IxvaroCreateScriptCollection =
             new ResourceScriptCollection("IXVARO.SchemaManager.Management.Scripts.Create.IXVARO");
 
         internal static readonly ScriptCollection IxvaroMigrationScriptCollection =
             new ResourceScriptCollection("IXVARO.SchemaManager.Management.Scripts.Migration.IXVARO",
-                allowCodeMigrations: true);
+                logScripts: true);
         
         /// <summary>
         /// Either of these tables counts as the IXVARO management schema existing.

@@ -52,6 +52,6 @@ namespace IXVARO.SchemaManager.NearNativeImaging
         /// run them.
         /// </summary>
         private static readonly ScriptCollection MigrationCollection =
-            new ResourceScriptCollection("IXVARO.SchemaManager.NearNativeImaging.Scripts.Migration", allowCodeMigrations: true);
+            new ResourceScriptCollection("IXVARO.SchemaManager.NearNativeImaging.Scripts.Migration", logScripts: true);
     }
 }

@@ -27,9 +27,9 @@ namespace IXVARO.IxvaroInterop.Configuration
 			{
 				switch (EngineType)
 				{
-					case DatabaseEngine.Access:
+					case DatabaseEngine.MSAccess:
 						throw new CaseNotSupportedException("Access cases are not supported. INI: " + _projectSettings.StoragePath);
-					case DatabaseEngine.MicrosoftSqlServer:
+					case DatabaseEngine.SqlServer:
 						return GetSqlServerConnectionString();
 					default:
 						throw new System.InvalidOperationException("Cannot get connection string: Engine type is set to None. INI: " + _projectSettings.StoragePath);

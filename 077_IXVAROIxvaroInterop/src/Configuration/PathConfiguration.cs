@@ -26,7 +26,7 @@ namespace IXVARO.IxvaroInterop.Configuration
 			UpdateDeduplicationStatus = projectSettings.UpdateDeduplicationStatus;
 
 			FileTypeManagementDatabase = GetDefaultFileTypeManagerDatabasePath(HomeDirectory);
-			FileTypeManagementDbType = DatabaseEngine.Access;
+			FileTypeManagementDbType = DatabaseEngine.MSAccess;
 		}
 
 		/// <summary>

@@ -150,7 +150,7 @@ namespace IXVARO.IxvaroInterop.Document
         /// internal are returned. A Tag-typed field that is not a TagField instance comes out as
         /// null, because of the "as" cast.
         /// </summary>
-        public IEnumerable<TagField> Tags { get { return _fields.Values.Select(x => new { f = x, t = x as IFieldsTableField }).Where(a => a.f != null && a.f.Definition.Type == FieldType.Tag && !a.f.Definition.IsInternalField).Select(a => a.f as TagField); } }
+        public IEnumerable<TagField> Tags { get { return _fields.Values.Select(x => new { f = x, t = x as IFieldsTableField }).Where(a => a.t != null && a.t.Definition.Type == FieldType.Tag && !a.t.Definition.IsInternalField).Select(a => a.f as TagField); } }
         public string Template { get { return ((TextField)Fields["Template"]).Value; } set { ((TextField)Fields["Template"]).Value = value; } }
         public string TextPStatus { get { return ((TextField)Fields["TextPStatus"]).Value; } set { ((TextField)Fields["TextPStatus"]).Value = value; } }
         public string TextXStatus { get { return ((TextField)Fields["TextXStatus"]).Value; } set { ((TextField)Fields["TextXStatus"]).Value = value; } }

@@ -49,13 +49,13 @@ namespace IXVARO.IxvaroInterop.Fields
 		public IEnumerable<FieldDefinition> InternalFields => new FieldDefinition[8]
 		{
 			new FieldDefinition("AttachLvl", FieldType.TinyInt, 0, system: true, locked: true, isInternal: true),
-			new FieldDefinition("AttachPID", FieldType.Int, 0, system: true, locked: true),
+			new FieldDefinition("AttachPID", FieldType.Numeric, 0, system: true, locked: true),
 			new FieldDefinition("Path", FieldType.Text, 255, system: true, locked: true),
-			new FieldDefinition("OcrStatus", FieldType.Timestamp, 1, system: true, locked: true),
+			new FieldDefinition("OcrStatus", FieldType.AnsiText, 1, system: true, locked: true),
 			new FieldDefinition("ImageExt", FieldType.Text, 4, system: true, locked: true, isInternal: true),
 			new FieldDefinition("Volume", FieldType.Lookup, 0, system: true, locked: true, isInternal: true),
-			new FieldDefinition("DocOrder", FieldType.Int, 0, system: true, locked: true, isInternal: true),
-			new FieldDefinition("BegDoc#", FieldType.Timestamp, 50, system: true, locked: true, isInternal: true)
+			new FieldDefinition("DocOrder", FieldType.Numeric, 0, system: true, locked: true, isInternal: true),
+			new FieldDefinition("BegDoc#", FieldType.AnsiText, 50, system: true, locked: true, isInternal: true)
 		};
 
 		private IEnumerable<FieldDefinition> DocFilesFieldDefinitions
@@ -83,8 +83,8 @@ namespace IXVARO.IxvaroInterop.Fields
 		/// </summary>
 		private IEnumerable<FieldDefinition> DocFileFields => new FieldDefinition[8]
 		{
-			new FieldDefinition("ID", FieldType.Int, 0, system: true, locked: true),
-			new FieldDefinition("EdaId", FieldType.Int, 0, system: true, locked: true),
+			new FieldDefinition("ID", FieldType.Numeric, 0, system: true, locked: true),
+			new FieldDefinition("EdaId", FieldType.Numeric, 0, system: true, locked: true),
 			new FieldDefinition("Path", FieldType.Text, 255, system: true, locked: true),
 			new FieldDefinition("OcrStatus", FieldType.Text, 1, system: true, locked: true),
 			new FieldDefinition("Volume", FieldType.Lookup, 0, system: true, locked: true, isInternal: true),

@@ -12,21 +12,21 @@ namespace IXVARO.IxvaroInterop.Fields
 	{
 		/// <summary>
 		/// Each type may appear only once, because SingleOrDefault throws if a type is found twice.
-		/// Several field types share a SQL type; for example Lookup and Int both map to INT.
+		/// Several field types share a SQL type; for example Lookup and Numeric both map to INT.
 		/// </summary>
 		private static readonly Tuple<FieldType, string, SqlDbType>[] SupportedFieldTypes = new Tuple<FieldType, string, SqlDbType>[11]
 		{
 			new Tuple<FieldType, string, SqlDbType>(FieldType.List, "VARCHAR", SqlDbType.VarChar),
 			new Tuple<FieldType, string, SqlDbType>(FieldType.Memo, "NVARCHAR", SqlDbType.NVarChar),
-			new Tuple<FieldType, string, SqlDbType>(FieldType.Int, "INT", SqlDbType.Int),
+			new Tuple<FieldType, string, SqlDbType>(FieldType.Numeric, "INT", SqlDbType.Int),
 			new Tuple<FieldType, string, SqlDbType>(FieldType.TinyInt, "TINYINT", SqlDbType.TinyInt),
-			new Tuple<FieldType, string, SqlDbType>(FieldType.Timestamp, "VARCHAR", SqlDbType.VarChar),
+			new Tuple<FieldType, string, SqlDbType>(FieldType.AnsiText, "VARCHAR", SqlDbType.VarChar),
 			new Tuple<FieldType, string, SqlDbType>(FieldType.Text, "NVARCHAR", SqlDbType.NVarChar),
 			new Tuple<FieldType, string, SqlDbType>(FieldType.BigInt, "BIGINT", SqlDbType.BigInt),
-			new Tuple<FieldType, string, SqlDbType>(FieldType.DateTime, "DATETIME", SqlDbType.DateTime),
+			new Tuple<FieldType, string, SqlDbType>(FieldType.Date, "DATETIME", SqlDbType.DateTime),
 			new Tuple<FieldType, string, SqlDbType>(FieldType.Lookup, "INT", SqlDbType.Int),
 			new Tuple<FieldType, string, SqlDbType>(FieldType.Tag, "NVARCHAR", SqlDbType.NVarChar),
-			new Tuple<FieldType, string, SqlDbType>(FieldType.Trilogy, "TINYINT", SqlDbType.TinyInt)
+			new Tuple<FieldType, string, SqlDbType>(FieldType.AnsiMemo, "VARCHAR", SqlDbType.VarChar)
 		};
 
 		private static bool TryGetRecord(FieldType type, out Tuple<FieldType, string, SqlDbType> result)
@@ -56,7 +56,7 @@ namespace IXVARO.IxvaroInterop.Fields
 			return GetRecord(type).Item2;
 		}
 
-		internal static SqlDbType GetSqlDbType(FieldType type)
+		internal static SqlDbType GetSqlDbType(this FieldType type)
 		{
 			return GetRecord(type).Item3;
 		}

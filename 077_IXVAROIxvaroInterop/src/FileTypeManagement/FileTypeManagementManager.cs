@@ -18,7 +18,7 @@ namespace IXVARO.IxvaroInterop.FileTypeManagement
 
         public MigrationStatus GetMigrationStatus(string connectionString)
         {
-            return GetSchemaManager(connectionString).GetMigrationStatus();
+            return (MigrationStatus)GetSchemaManager(connectionString).GetMigrationStatus();
         }
 
         public void Migrate(string connectionString)
@@ -77,8 +77,8 @@ namespace IXVARO.IxvaroInterop.FileTypeManagement
         {
             var manager = GetSchemaManager(connectionString);
             var status = manager.GetMigrationStatus();
-            // The schema is upgraded only when the status is exactly MigrationNeeded.
-            if (status.Equals(MigrationStatus.MigrationNeeded))
+            // The schema is upgraded only when the status is exactly MigrationRequired.
+            if (status == SchemaManager.MigrationStatus.MigrationRequired)
             {
                 manager.Migrate();
             }

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Linq;
 using IXVARO.IxvaroInterop.EdFolders;
 using VELMELIA.GenUtils.Sql;
-using VELMELIA.GenUtils.Sql.Exceptions;
 using Microsoft.Data.SqlClient;
 
 namespace IXVARO.IxvaroInterop.Repositories

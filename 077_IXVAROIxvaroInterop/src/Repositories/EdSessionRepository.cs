@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using IXVARO.IxvaroInterop.EdSessions;
 using VELMELIA.GenUtils.Sql;
-using VELMELIA.GenUtils.Sql.Exceptions;
 using Microsoft.Data.SqlClient;
 using System.Data.SqlTypes;
 

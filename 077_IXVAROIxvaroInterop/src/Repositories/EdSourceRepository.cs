@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Text;
 using VELMELIA.GenUtils.Sql;
-using VELMELIA.GenUtils.Sql.Exceptions;
 using IXVARO.IxvaroInterop.EdSessions;
 using IXVARO.IxvaroInterop.EdSources;
 using Microsoft.Data.SqlClient;

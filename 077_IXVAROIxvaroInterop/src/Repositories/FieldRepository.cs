@@ -53,8 +53,7 @@ namespace IXVARO.IxvaroInterop.Repositories
 
         public IList<FieldDefinition> GetAllFields()
         {
-            // The indexed flag is always false here because the query does not select it. Null
-            // Category or DisplayAs values become empty strings.
+            // Null Category or DisplayAs values become empty strings.
             static FieldDefinition ParseFieldDefinition(DbDataReader r)
             {
                 return new FieldDefinition(
@@ -63,10 +62,9 @@ namespace IXVARO.IxvaroInterop.Repositories
                     length: r.GetInt16("length"),
                     system: r.GetByte("system") > 0,
                     locked: r.GetByte("locked") > 0,
-                    indexed: false,
-                    isExtendedProp: r.GetByte("IsExtendedProp") > 0,
+                    isExtended: r.GetByte("IsExtendedProp") > 0,
                     category: r.GetString("Category", string.Empty), 
-                    displayName: r.GetString("DisplayAs", string.Empty));
+                    displayAs: r.GetString("DisplayAs", string.Empty));
             }
 
             // Only document-level fields are returned, since rows with a nonzero PageLevel are
