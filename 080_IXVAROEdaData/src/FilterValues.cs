@@ -3,6 +3,17 @@ namespace IXVARO.EdaData;
 public static class FilterValues
 {
     /// <summary>
+    /// The FilterType names stored in FilterDefinitions; each equals the FilterName of its filter.
+    /// </summary>
+    public const string CustomFileHashFilter = "CustomFileHashFilter";
+    public const string DateRangeFilter = "DateRangeFilter";
+    public const string DuplicatesFilter = "DuplicatesFilter";
+    public const string FileTypeFilter = "FileTypeFilter";
+    public const string LanguageFilter = "LanguageFilter";
+    public const string NistFilter = "NistFilter";
+    public const string SenderDomainFilter = "SenderDomainFilter";
+
+    /// <summary>
     /// Filter dates are clamped to this range; the string forms use yyyy-MM-dd so they match
     /// date-only filter text.
     /// </summary>

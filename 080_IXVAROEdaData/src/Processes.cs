@@ -7,6 +7,7 @@ public enum Processes
     EDLCompatibility,
     EDLCompatibilityByContainer,
     EmailHashing,
+    ExportProcess,
     ExportToPriviDor,
     FileCache,
     FileCache32,

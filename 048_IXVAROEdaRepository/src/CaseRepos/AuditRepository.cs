@@ -78,6 +78,7 @@ FROM [dbo].[Audits]
     {
         AuditEntry entry = new AuditEntry
         {
+            Timestamp = DateTime.UtcNow,
             Action = action,
             ReportingType = type,
             AffectedId = affectedId,
@@ -97,6 +98,7 @@ FROM [dbo].[Audits]
         Qex.AsBulkCopy()
             .WithDestinationTableName("Audits")
             .Execute(new AuditCustomDataReader(queuedAuditItems));
+        queuedAuditItems = new List<AuditEntry>();
     }
 
     private IList<AuditEntry> queuedAuditItems = new List<AuditEntry>();

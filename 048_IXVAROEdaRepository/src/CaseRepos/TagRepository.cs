@@ -225,7 +225,7 @@ SELECT @TotalRows;
             ValidateTagIsValid(tag);
             if (inventoryItemIds.IsNullOrEmpty())
             {
-                return new AddTagResults(inventoryItemIds: 0, affectedItems: 0, taggedItems: 0);
+                return new AddTagResults(totalNumberOfIds: 0, numberOfValidIds: 0, numberOfNewlyTaggedIds: 0);
             }
 
             VELMELIA.Logging.Log.Info(
@@ -285,7 +285,7 @@ OUTPUT INSERTED.InventoryItemID;
                 foreach (var inventoryId in itemsGettingTaggedList)
                 {
                     Audit.QueueAudit(AuditAction.InventoryItemTaggedAdd, "InventoryItem", inventoryId, string.Empty,
-                        sTagId, secondaryValue: tag.Name);
+                        sTagId, valueData: tag.Name);
                 }
             }
 
@@ -296,7 +296,7 @@ OUTPUT INSERTED.InventoryItemID;
             Audit.SaveAll();
             VELMELIA.Logging.Log.Info("Tagging - Finished auditing affected documents");
 
-            return new AddTagResults(inventoryItemIds: inventoryTotal, affectedItems: affectedItems, taggedItems: taggedItems);
+            return new AddTagResults(totalNumberOfIds: inventoryTotal, numberOfValidIds: affectedItems, numberOfNewlyTaggedIds: taggedItems);
         }
 
         /// <summary>
@@ -1305,7 +1305,7 @@ WHERE TagID = @tagId
             foreach (var item in itemsGettingTagged)
             {
                 Audit.QueueAudit(AuditAction.InventoryItemTaggedRemove, "InventoryItem", item.InventoryItemID, string.Empty, item.TagID.ToString()
-                    , secondaryValue: tag.Name);
+                    , valueData: tag.Name);
             }
 
             Audit.SaveAll();
@@ -1466,7 +1466,7 @@ WHERE ID = @id
         {
             // This only converts duplicate-key errors. For any other error it returns, and the
             // caller rethrows the original exception.
-            if (ex.Interpret().IsDuplicateError())
+            if (SqlExceptionHelper.Interpret(ex).IsDuplicateError())
             {
                 throw new DuplicateTagNameException("Tag name already exists.", ex);
             }
@@ -1493,7 +1493,7 @@ WHERE ID = @id
             var it = new InventoryGroupTag
             {
                 ID = id,
-                GroupType = EnumExtensions.ToEnum<InventoryGroupTagType>(groupType),
+                GroupType = VELMELIA.GenUtils.Extensions.EnumExtensions.ToEnum<InventoryGroupTagType>(groupType),
                 TagID = tagId,
                 GroupID = groupId,
                 GroupName = groupName

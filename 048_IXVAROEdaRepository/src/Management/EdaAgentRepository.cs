@@ -201,7 +201,7 @@ SELECT COUNT(*)
 FROM [dbo].[EdaAgents] a
 INNER JOIN @caseUuids ids ON ids.[Value] = a.[CaseUuid]
 ")
-                .AddStringListParameter("@caseUuids", caseUuids, maxListLength: 4000)
+                .AddStringListParameter("@caseUuids", caseUuids, maxLength: 4000)
                 .Execute();
         }
 
@@ -348,7 +348,7 @@ UPDATE [dbo].[EdaAgents]
 SET [Running] = 0, [LastUpdated] = @newLastUpdated
 WHERE [Uid] IN (SELECT [Value] FROM @agentUids)
 ")
-                .AddStringListParameter("@agentUids", agentUids, maxListLength: 4000)
+                .AddStringListParameter("@agentUids", agentUids, maxLength: 4000)
                 .AddDateTimeParameter("@newLastUpdated", DateTime.UtcNow)
                 .Execute();
         }

@@ -55,7 +55,7 @@ VALUES {allEntries}
         /// call. Filters are applied only when given: a date range needs both bounds, and empty
         /// lists add no join.
         /// </summary>
-        public (int Count, Func<int, int, ICollection<EdaServiceClientLog>> Query)
+        public (int totalRecords, Func<int, int, ICollection<EdaServiceClientLog>> nextPage)
             GetLogEntriesQuery(DateTime? startTime, DateTime? endTime, IEnumerable<string> eventTypes, IEnumerable<string> serviceClients)
         {
             var countQuery = Qex.ReturnsScalar<int>();

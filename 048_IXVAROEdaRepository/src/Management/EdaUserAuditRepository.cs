@@ -1,7 +1,6 @@
 using VELMELIA.GenUtils.Sql;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Management;
-using IXVARO.EdaRepository.EdaUserAudits;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;

@@ -1,7 +1,6 @@
 using VELMELIA.GenUtils.Sql;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Management;
-using IXVARO.EdaRepository.EmailNotifications;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -163,7 +162,7 @@ WHERE [Id] = @Id
 
       // The @Scope parameter is added only when the SQL text references it, so the parameters
       // always match the chosen statement.
-      QueryExecutorBase<NonQueryExecutor> q 
+      NonQueryExecutor q 
         = Qex.ReturnsNothing()
             .WithText(sql)
             .AddIntParameter("@Id", notification.Id)

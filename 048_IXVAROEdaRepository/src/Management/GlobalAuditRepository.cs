@@ -30,7 +30,7 @@ namespace IXVARO.EdaRepository.Management
 
       // The timestamp comes from the database server's UTC clock, not the caller's. Action is
       // stored as the enum name, so renaming a member changes what new rows record.
-      QueryExecutorBase<NonQueryExecutor> q
+      NonQueryExecutor q
         = Qex.ReturnsNothing()
             .WithText(@"
 INSERT INTO [dbo].[GlobalAudits]

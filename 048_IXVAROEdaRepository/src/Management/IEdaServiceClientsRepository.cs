@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Ralvelia.Common.Data.Enums;
 using IXVARO.EdaData.Management;
 
 
@@ -26,7 +25,7 @@ namespace IXVARO.EdaRepository.Management
 
 		EdaServiceClientConfig GetServiceClientConfig(string serviceUid);
 
-		EdaServiceClient InitializeServiceClient(string serviceUid, bool runningState, ServiceState serviceState,
+		EdaServiceClient InitializeServiceClient(string serviceUid, bool runningState, int serviceState,
 		                                         Version serviceVersion, Version agentVersion, string loggedOnAs,
 		                                         int cpuCores, ulong ramGb);
 

@@ -1,15 +1,8 @@
 using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Extensions;
-using VELMELIA.GenUtils.Files;
 using VELMELIA.GenUtils.Sql;
-using VELMELIA.Logging.Log4Net;
-using IXVARO.EdaDataObjects.BatesLabels;
-using IXVARO.EdaDataObjects.Cases;
 using IXVARO.EdaData;
-using IXVARO.EdaData.DataFilter;
-using IXVARO.EdaData.FileConversion;
 using IXVARO.EdaData.Inventory;
-using IXVARO.EdaData.Stats;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
@@ -386,8 +379,8 @@ Order by cust.Name, DateYM;
                 return new InventoryItem
                 {
                     MetaType = r.GetByte("MetaType"),
-                    FamilyCount = r.GetInt32("FamilyCount", defaultNullValue: 0),
-                    FamilySize = r.GetInt64("FamilySize", defaultNullValue: 0),
+                    FamilyCount = r.GetInt32("FamilyCount", defaultValueIfNull: 0),
+                    FamilySize = r.GetInt64("FamilySize", defaultValueIfNull: 0),
                     DateFilterUpperBound = r.GetDateTime("DateFilterUpperBound") // not nullable since we filter null dates out of results
                 };
             }

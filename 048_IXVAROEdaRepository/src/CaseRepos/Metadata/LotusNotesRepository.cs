@@ -1,7 +1,6 @@
 using System.Data.Common;
 using System.Diagnostics.CodeAnalysis;
 using VELMELIA.GenUtils.Sql;
-using VELMELIA.GenUtils.Validation;
 using IXVARO.EdaData.Emails;
 
 namespace IXVARO.EdaRepository.CaseRepos.Metadata

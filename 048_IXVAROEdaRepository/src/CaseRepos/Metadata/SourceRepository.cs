@@ -101,7 +101,7 @@ SELECT [Label],[Type],[Creator],[InventoryCstdnId],[Input],[Description],[Import
             var newQuery = queryText.Replace("===(InsertedCommaSeparatedValues)===", allSourceValues);
 
             IList<Source> sources = this.Qex
-                .ReturnsCollection(this.ParseAddedSource)
+                .ReturnsCollection(ParseAddedSource)
                 .WithText(newQuery)
                 .AddParameters(parameters)
                 .WithEstimatedNumberReturnedRows(newSources.Count())

@@ -97,7 +97,7 @@ WHERE [ActivityId] = @ActivityId
                 var error = SqlExceptionHelper.Interpret(ex);
                 // A gap too large for DATEDIFF in seconds is reported as int.MaxValue seconds
                 // (about 68 years), so callers see it as long overdue.
-                if (error == DataAccessError.DateDiffOverflow)
+                if (error == SqlErrorCode.DateDiffOverflow)
                     return new TimeSpan(0, 0, int.MaxValue);
 
                 // Any other database error reaches the caller unchanged.

@@ -5,7 +5,6 @@ using System.Linq;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exceptions;
 using IXVARO.EdaData.Exports;
-using IXVARO.EdaRepository.CaseRepos.Utilities;
 using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Sql;

@@ -105,7 +105,7 @@ DELETE FROM [dbo].[ExportItems] WHERE [ExportId]=@exportId;
 SELECT @@ROWCOUNT
 ")
 				.AddIntParameter("@exportId", exportId)
-				.AddIntParameter("@processId", (int)Process.ExportProcess)
+				.AddIntParameter("@processId", (int)Processes.ExportProcess)
 				.WithTimeout(0)
 				.Execute();
 		}
@@ -140,7 +140,7 @@ DECLARE @IdsToDelete TABLE (InventoryId int, FamilyPid int)
 SELECT @@ROWCOUNT
 ")
 				.AddIntParameter("@exportId", exportId)
-				.AddIntParameter("@processId", (int)Process.ExportProcess)
+				.AddIntParameter("@processId", (int)Processes.ExportProcess)
 				.WithTimeout(0)
 				.Execute();
 		}

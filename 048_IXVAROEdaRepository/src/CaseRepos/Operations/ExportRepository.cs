@@ -94,9 +94,8 @@ DELETE FROM [dbo].[Exports] WHERE [ID] = @exportID;
                     .WithTimeout(EdaCaseRepository.LongCommandTimeout)
                     .Execute();
             };
-            // suppressException is false, so a failing delete rolls back and the exception reaches
-            // the caller.
-            Qex.AsTransaction().Execute(action, suppressException: false);
+            // A failing delete rolls back and the exception reaches the caller.
+            Qex.AsTransaction().Execute(action);
         }
 
         public void DeleteExportQueueItems(int exportId)
@@ -119,7 +118,7 @@ DELETE FROM [dbo].[Exports] WHERE [ID] = @exportID;
                     .WithTimeout(EdaCaseRepository.LongCommandTimeout)
                     .Execute();
             };
-            Qex.AsTransaction().Execute(action, suppressException: false);
+            Qex.AsTransaction().Execute(action);
         }
 
         public void ExportFailed(int exportId, string error)

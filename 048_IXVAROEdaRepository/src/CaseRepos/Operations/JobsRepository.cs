@@ -1,7 +1,6 @@
 namespace IXVARO.EdaRepository.CaseRepos.Operations
 {
     using VELMELIA.GenUtils.Sql;
-    using IXVARO.EdaDataObjects.Abstractions;
     using System;
     using System.Collections.Generic;
     using System.Data;
