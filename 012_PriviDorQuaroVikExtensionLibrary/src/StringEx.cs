@@ -173,7 +173,7 @@ public static class StringEx
     /// at least 7 characters, count as phone numbers. These are reduced to digits only, so "+1
     /// (555) 123-4567" gives "15551234567".
     /// </summary>
-    public static string CleanContactIfPhoneNumber(string contactValue)
+    public static string CleanContactIfPhoneNumber(this string contactValue)
     {
         var regexVal = @"^\+?[0-9()\s-]{7,}$";
         var isMatch  = Regex.IsMatch(contactValue, regexVal);
@@ -183,7 +183,7 @@ public static class StringEx
         return Regex.Replace(contactValue, @"[^0-9]", "");
     }
 
-    public static string CleanFieldForDAT(string value)
+    public static string CleanFieldForDAT(this string value)
     {
         // Normalize all linebreaks to carriage returns, then replace them with <br>
         var cleanValue = value
@@ -197,7 +197,7 @@ public static class StringEx
     /// <summary>
     /// Line breaks are removed, not replaced, so words on either side of a break run together.
     /// </summary>
-    public static string StripCharactersForDAT(string value)
+    public static string StripCharactersForDAT(this string value)
     {
         var cleanValue = value
             .Replace("\r\n", "")

@@ -15,7 +15,7 @@ public static class XElementExtensions
         return result;
     }
 
-    public static string SafeMultiLineValue(this XElement e, string fieldName)
+    public static string SafeMultiLineValue(this XElement e, string fieldName = "value")
     {
         var result = "";
 
@@ -26,6 +26,11 @@ public static class XElementExtensions
         return result;
     }
     
+    /// <summary>
+    /// The element's own text (all descendant text joined), "" for a null element.
+    /// </summary>
+    public static string SafeValue(this XElement e) => e?.Value ?? "";
+
     /// <summary>
     /// The value is read only when the first child node is CDATA. Plain text content gives "".
     /// </summary>

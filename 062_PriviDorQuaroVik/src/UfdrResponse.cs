@@ -18,5 +18,27 @@ namespace PriviDor.QuaroVik
         NotImplemented = 8,
         Exception = 9,
         SkippedForResume = 10,
+
+        // Outcomes the model and extractor code reports besides the ones above.
+        Default = 11,
+        ExtractingZip = 12,
+        Failed = 13,
+        Error = 14,
+        ExceptionProcessing = 15,
+        GeneralException = 16,
+        FieldParsingError = 17,
+        ModelEmpty = 18,
+        NoInputFromCaller = 19,
+
+        // Other names the callers use for the outcomes above: a record or attachment read well is
+        // Success, whichever of these names the reader returns, and is compared as Success.
+        OK = Success,
+        Processed = Success,
+        ItemParsed = Success,
+        Skipped = Filtered,
+        FilteredClean = Filtered,
+        WritingStatus = FailedWrite,
+        ExtractionFailed = FailedExtract,
+        NativeHashingFailed = FailedHashing,
     }
 }

@@ -29,7 +29,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
 
         internal string OutputFolder => Options.OutputFolder;
         internal string TempFolder => Options.FileSystem.TempFolder;
-        internal string ReportXmlPath => TempFolder + @"\report.xml";
+        internal string ReportXmlPath => Path.Combine(TempFolder, "report.xml");
 
         internal UfdrOptions Options { get; }
         private bool PreParseMode { get; }
@@ -373,7 +373,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
             }
         }
 
-        private string PreParserOptionsFilePath => OutputFolder + @"\options.json";
+        private string PreParserOptionsFilePath => Path.Combine(OutputFolder, "options.json");
 
         public void Initialize()
         {
@@ -548,7 +548,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                     case "INSTANTMESSAGE":
                         if (offsetIncrementCountOnly)
                         {
-                            IncrementCountReport(ICountReporter.CounterTypes.Message);
+                            IncrementCountReport(ICountReporter.CounterTypes.InstantMessage);
                         }
                         else
                         {
@@ -579,7 +579,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                             {
                                 for (int x = 0; x < (int)tmpCount; ++x)
                                 {
-                                    IncrementCountReport(ICountReporter.CounterTypes.ChatMessages);
+                                    IncrementCountReport(ICountReporter.CounterTypes.ChatMessage);
                                 }
 
                                 break;
@@ -606,7 +606,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                                 if (innerItem is ISupportChunkOffsets offset)
                                     currentChunkItemOffset = offset.SetChunkOffset(ChunkForSearchingRecords, currentChunkItemOffset);
                                 else
-                                    IncrementCountReport(ICountReporter.CounterTypes.ChatMessages);
+                                    IncrementCountReport(ICountReporter.CounterTypes.ChatMessage);
 
                                 //Check if this part starts within the parsing bounds (Checkpoint In Chat Functionality)
                                 if (currentChunkItemOffset <= chunkFilePathItemStart) continue;
@@ -622,7 +622,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                             // A corrupted chat still advances the offset by one, so later offsets
                             // stay consistent with each other even though its real message count
                             // is unknown.
-                            IncrementCountReport(ICountReporter.CounterTypes.ChatMessages);
+                            IncrementCountReport(ICountReporter.CounterTypes.ChatMessage);
                             yield return new ErrorModel()
                             {
                                 ModelId = im.ModelId,

@@ -207,10 +207,10 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
             // the names and paths.
             if (!string.IsNullOrEmpty(FileId) && Guid.TryParse(FileId, out Guid fileGuid))
             {
-                LocationFlags |= LocationResolutions.FileId;
+                LocationFlags |= LocationResolutions.FileIdPresent;
                 if (ufdr.TaggedFilesMap.TryGetValue(fileGuid, out string? localPath))
                 {
-                    LocationFlags |= LocationResolutions.TaggedFileMap;
+                    LocationFlags |= LocationResolutions.FileIdMappedToLocalPath;
                     LocalPath = localPath;
                 }
             }

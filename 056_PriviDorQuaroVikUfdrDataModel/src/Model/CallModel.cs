@@ -121,7 +121,7 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
         public UfdrResponse ReadXmlToObject(XElement modelElement, CellebriteChunkFile chunkFile, UfdrOptions options, System.Threading.CancellationToken processCancel)
         {
             // With the Contents filter off, the XML is not read at all and nothing is set.
-            if (!options.Filters.Has(ParsingFilters.Contents))
+            if (!options.Filters.Has(ParsingFilters.CallLogs))
             {
                 return UfdrResponse.Skipped;
             }

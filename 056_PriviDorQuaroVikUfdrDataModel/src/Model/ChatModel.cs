@@ -5,7 +5,7 @@ using System.Threading;
 using System.Xml.Linq;
 using PriviDor.QuaroVik.ExtensionLibrary;
 using PriviDor.QuaroVik.FileSystems.Cellebrite;
-using PriviDor.QuaroVik.FileSystems.Cellebrite.Model;
+using PriviDor.QuaroVik.FileSystems;
 using PriviDor.QuaroVik.FileSystems.Interfaces;
 using PriviDor.QuaroVik.UfdrDataModel.Configuration;
 using PriviDor.QuaroVik.UfdrDataModel.Interfaces;
@@ -74,7 +74,7 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
             UfdrOptions options, CancellationToken processCancel)
         {
             // Filtered?
-            if (!options.Filters.Has(ParsingFilters.GroupChats))
+            if (!options.Filters.Has(ParsingFilters.Chats))
             {
                 // The group-chats filter is checked before anything is read, so a filtered chat
                 // keeps an empty ModelId and no messages.

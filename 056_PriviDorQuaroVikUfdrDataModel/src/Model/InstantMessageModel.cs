@@ -5,7 +5,7 @@ using System.Threading;
 using System.Xml.Linq;
 using PriviDor.QuaroVik.ExtensionLibrary;
 using PriviDor.QuaroVik.FileSystems.Cellebrite;
-using PriviDor.QuaroVik.FileSystems.Cellebrite.Model;
+using PriviDor.QuaroVik.FileSystems;
 using PriviDor.QuaroVik.FileSystems.Interfaces;
 using PriviDor.QuaroVik.UfdrDataModel.Configuration;
 using PriviDor.QuaroVik.UfdrDataModel.Interfaces;

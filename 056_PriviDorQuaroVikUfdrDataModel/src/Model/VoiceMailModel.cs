@@ -115,7 +115,7 @@ public class VoiceMailModel : ICellebriteModelIdentifier, ICellebriteModelConver
         CancellationToken processCancel)
     {
         //if voicemails are not selected in the filters we skip
-        if (!options.Filters.Has(ParsingFilters.FilterVoiceMails)) return UfdrResponse.FilteredClean;
+        if (!options.Filters.Has(ParsingFilters.VoiceMail)) return UfdrResponse.FilteredClean;
 
         if (modelElement == null)
         {

@@ -39,7 +39,7 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
             var chunkFile = new CellebriteChunkFile
             {
                 ModelType = modelType,
-                Chunk = new XmlChunkInfo { FilePath = $"{baseDir}\\{modelType}.xml" }
+                Chunk = new XmlChunkInfo { FilePath = Path.Combine(baseDir, $"{modelType}.xml") }
             };
 
             Log.Info($"Locating '{modelType}'");
@@ -133,9 +133,7 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
         /// <returns>The file path for the tagged files lookup</returns>
         public static string GetTaggedFilesLookupPath(string outputFolder)
         {
-            // The path is joined with a backslash rather than Path.Combine, so the folder must be
-            // given without a trailing separator to avoid a doubled one.
-            return outputFolder + "\\taggedFilesLookup.json";
+            return Path.Combine(outputFolder, "taggedFilesLookup.json");
         }
 
         /// <summary>
@@ -179,7 +177,7 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
 
             // Create taggedFiles chunk
             taggedFilesEndFound += (ulong)"</taggedFiles>".Length;
-            var taggedFilesPath = tempFolder + "\\taggedFiles.xml";
+            var taggedFilesPath = Path.Combine(tempFolder, "taggedFiles.xml");
             
             if (FileEx.ExtractSectionOfFile(FilePath, taggedFilesPath, 
                     readerOffsetFound.Value, taggedFilesEndFound.Value, processCancel) == 0)
