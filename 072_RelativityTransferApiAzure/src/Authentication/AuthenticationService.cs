@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Nito.AsyncEx;
 using Polly;
-using Relativity.TransferApi.Azure.Configuration;
 using Relativity.TransferApi.Azure.Interfaces.Authentication;
 using Relativity.TransferApi.Azure.Properties;
 using Relativity.TransferApi.Core.Interfaces.Authentication.Validation;

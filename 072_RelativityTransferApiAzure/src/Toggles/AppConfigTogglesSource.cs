@@ -70,7 +70,7 @@ namespace Relativity.TransferApi.Azure.Toggles
 		{
 			// Opens the named file rather than the application's own config.
 			var fileMap = new ExeConfigurationFileMap { ExeConfigFilename = _configFile };
-			Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+			System.Configuration.Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
 			return (AppSettingsSection)config.GetSection(sectionName);
 		}
 	}

@@ -19,10 +19,10 @@ namespace Relativity.TransferApi.Azure.Transfers
         protected override RawTransferResult CreateRawTransferResult(TransferProgress progress)
         {
             return new RawTransferResult(
-                bytesTransferred: progress.BytesTransferred,
-                itemsTransferred: progress.ItemsTransferred,
-                itemsSkipped: progress.ItemsSkipped,
-                itemsFailed: progress.ItemsFailed
+                progress.BytesTransferred,
+                progress.ItemsTransferred,
+                progress.ItemsSkipped,
+                progress.ItemsFailed
             );
         }
     }

@@ -20,7 +20,6 @@ using Relativity.TransferApi.Core.Telemetry;
 using Relativity.TransferApi.Core.Telemetry.Metrics.Export;
 using Relativity.TransferApi.Core.Telemetry.Providers;
 using Relativity.TransferApi.Core.Transfers;
-using Relativity.TransferApi.Core.Transfers.Aggregate;
 using Relativity.TransferApi.Core.Transfers.ProgressReporting;
 using Relativity.TransferApi.Core.Utility;
 using Relativity.TransferApi.Core.Utility.Machine;

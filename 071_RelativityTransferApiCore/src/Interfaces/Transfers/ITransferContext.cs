@@ -22,7 +22,7 @@ using System.Threading.Tasks;
 
 namespace Relativity.TransferApi.Core.Interfaces.Transfers
 {
-	internal interface ITransferContext
+	internal interface ITransferContext : IObservable<Relativity.TransferApi.Core.Interfaces.Dto.TransferProgress>, IDisposable
 	{
 		Task<RawTransferResult> GetResultAsync();
 		Task ReportTransferredAsync(IReadOnlyReference source, IReadOnlyReference destination);

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Relativity.TransferApi.Core.Interfaces.Transfers
 {
-	internal interface ITransferExecutor
+	internal interface ITransferExecutor : IDisposable
 	{
 		Task<TransferResult> ExecuteAsync(ITransfer transfer, CancellationToken cancellationToken);
 	}

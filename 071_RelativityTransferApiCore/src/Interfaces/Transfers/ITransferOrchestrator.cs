@@ -30,7 +30,7 @@ using System.Threading.Tasks;
 
 namespace Relativity.TransferApi.Core.Interfaces.Transfers
 {
-	internal interface ITransferOrchestrator : IDisposable, IObservable<TransferResult>
+	internal interface ITransferOrchestrator : IDisposable, IObservable<TransferResult>, IObservable<Relativity.TransferApi.Core.Enumeration.Dto.EnumerationResult>
 	{
 		Task<TransferResult> ExecuteTransferAsync(ITransfer transfer, CancellationToken cancellationToken);
 	}

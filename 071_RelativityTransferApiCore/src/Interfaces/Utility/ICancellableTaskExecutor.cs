@@ -9,5 +9,7 @@ namespace Relativity.TransferApi.Core.Interfaces.Utility
 {
 	internal interface ICancellableTaskExecutor
 	{
+		Task<T> ExecuteAsync<T, TException>(Func<CancellationToken, Task<T>> cancellableTaskCreator)
+			where TException : Exception, new();
 	}
 }

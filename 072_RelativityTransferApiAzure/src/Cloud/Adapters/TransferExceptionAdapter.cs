@@ -16,7 +16,7 @@ using Relativity.TransferApi.Azure.Logging;
 using Relativity.TransferApi.Core.Logging;
 using Relativity.TransferApi.Interfaces.Exceptions.Authentication;
 using Serilog;
-using ErrorCode = Microsoft.Azure.Storage.DataMovement.TransferErrorCode;
+using ErrorCode = Microsoft.Azure.Storage.DataMovement.ForkTransferErrorCode;
 using Resources = Relativity.TransferApi.Core.Properties.Resources;
 using AzureResources = Relativity.TransferApi.Azure.Properties.Resources;
 
@@ -493,7 +493,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters
 			return MarkExceptionToBeRedacted(new FileSkippedException("The file was skipped.", skippedException));
 		}
 
-		private void LogException(TransferException ex, string message, ErrorCode errorCode)
+		private void LogException(TransferException ex, string message, TransferErrorCode errorCode)
 		{
 			var logger = _logger.ForContext(LoggerProperty.ErrorCode, errorCode);
 			LogTransferExceptionSensitiveData(logger, ex).Error(ex, message);
@@ -502,7 +502,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters
 		/// <summary>
 		/// The extra log runs after the main error entry, so the detailed entry always follows it.
 		/// </summary>
-		private void LogException(TransferException ex, string message, ErrorCode errorCode, Action additionalLog)
+		private void LogException(TransferException ex, string message, TransferErrorCode errorCode, Action additionalLog)
 		{
 			var logger = _logger.ForContext(LoggerProperty.ErrorCode, errorCode);
 			LogTransferExceptionSensitiveData(logger, ex).Error(ex, message);

@@ -43,9 +43,8 @@ namespace Relativity.TransferApi.Azure.Cloud.Context
             // its lifetime follows the context.
             var journalStream = _journalStreamProvider.CreateStream(correlationId);
 
-            // The true argument is passed to the context constructor together with the journal
-            // stream.
-            var directoryTransferContext = new DirectoryTransferContext(journalStream, true)
+            // The public DataMovement package has no journal constructor with a second argument.
+            var directoryTransferContext = new DirectoryTransferContext(journalStream)
             {
                 ClientRequestId = _clientRequestIdProvider.GetClientRequestId(correlationId),
                 ShouldOverwriteCallbackAsync = _overwritePolicyAdapter.AdaptPolicy(configuration.OverwritePolicy),

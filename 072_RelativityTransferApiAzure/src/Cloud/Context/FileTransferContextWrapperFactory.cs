@@ -39,9 +39,8 @@ namespace Relativity.TransferApi.Azure.Cloud.Context
             // to the wrapper as well as the context.
             var journalStream = _journalStreamProvider.CreateStream(correlationId);
 
-            // The true argument is passed to the context constructor along with the journal
-            // stream.
-            var transferContext = new SingleTransferContext(journalStream, true)
+            // The public DataMovement package has no journal constructor with a second argument.
+            var transferContext = new SingleTransferContext(journalStream)
             {
                 ClientRequestId = _clientRequestIdProvider.GetClientRequestId(correlationId),
                 ShouldOverwriteCallbackAsync = _overwritePolicyAdapter.AdaptPolicy(configuration.OverwritePolicy),

@@ -16,6 +16,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Context
     using Relativity.TransferApi.Core.Interfaces.Dto;
     using Relativity.TransferApi.Core.Interfaces.Utility;
     using Relativity.TransferApi.Core.Logging;
+    using Relativity.TransferApi.Core.Transfers;
     using Relativity.TransferApi.Core.Utility;
     using Relativity.TransferApi.Interfaces;
     using Relativity.TransferApi.Interfaces.Dto;
@@ -164,7 +165,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Context
         {
             return status switch
             {
-                TransferItemStatus.Copied => ItemWritingStatus.Added,
+                TransferItemStatus.Copied => ItemWritingStatus.Created,
                 TransferItemStatus.Overwritten => ItemWritingStatus.Overwritten,
                 _ => null
             };

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Microsoft.Azure.Storage.DataMovement;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Context;
+using Relativity.TransferApi.Core.Transfers;
 using Relativity.TransferApi.Core.Utility;
 
 namespace Relativity.TransferApi.Azure.Cloud.Context

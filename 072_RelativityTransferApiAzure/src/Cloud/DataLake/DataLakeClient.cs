@@ -7,7 +7,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using DataLakeToken = Azure.Core.TokenCredential;
-using LegacyToken = LegacyTokenCredential;
+using LegacyToken = Relativity.TransferApi.Azure.Cloud.DataLake.LegacyTokenCredential;
 
 namespace Relativity.TransferApi.Azure.Cloud.DataLake
 {

@@ -94,7 +94,7 @@ namespace Relativity.TransferApi.Azure.Cloud.HttpHandlers
 			return response;
         }
 
-		private async Task RefreshCredentialsAsync(Context context, CancellationToken cancellationToken)
+		private async Task RefreshCredentialsAsync(Polly.Context context, CancellationToken cancellationToken)
 		{
 			TapiStorageCredentials oldCredentials = context["TapiStorageCredentials"] as TapiStorageCredentials;
 			TapiStorageCredentials newCredentials = await GetRefreshedCredentialsAsync(oldCredentials, cancellationToken).ConfigureAwait(false);
@@ -200,7 +200,7 @@ namespace Relativity.TransferApi.Azure.Cloud.HttpHandlers
 		private static bool IsQueryNonRestypeContainer(Uri requestMessageUri)
 		{
 			NameValueCollection requestQuery = HttpUtility.ParseQueryString(requestMessageUri.Query);
-			Dictionary<string, string> dictQuery = requestQuery.ToDictionary();
+			IDictionary<string, string> dictQuery = requestQuery.ToDictionary();
 
 			// Only the exact pair restype=container passes. A missing restype or any other value
 			// counts as a failure.
@@ -261,7 +261,7 @@ namespace Relativity.TransferApi.Azure.Cloud.HttpHandlers
 
             NameValueCollection equeryString =
                 HttpUtility.ParseQueryString(request.RequestUri.Query);
-            Dictionary<string, string> dictQuery = equeryString.ToDictionary();
+            IDictionary<string, string> dictQuery = equeryString.ToDictionary();
             // Parameters from the new SAS token win, and other original query parameters are kept.
             // For example, an old sig is dropped, but restype is preserved.
             foreach (KeyValuePair<string, string> kvp in dictQuery)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Relativity.TransferApi.Azure.Interfaces.Authentication;
 using Relativity.TransferApi.Core.Enumeration;
+using Relativity.TransferApi.Core.Interfaces.Enumeration;
 using Relativity.TransferApi.Core.Interfaces.Toggles;
 using Relativity.TransferApi.Core.Interfaces.Transfers;
 using Relativity.TransferApi.Interfaces;

@@ -146,8 +146,8 @@ namespace Relativity.TransferApi.Azure.Transfers.Blob
 		private static RawTransferResult CreateTransferResult(
 			Core.Interfaces.Dto.TransferProgress result)
 		{
-			return new RawTransferResult(result.BytesTransferred, result.ItemsTransferred, skippedItems: 0,
-				failedItems: 0);
+			return new RawTransferResult(result.BytesTransferred, result.ItemsTransferred, 0,
+				0);
 		}
 	}
 }

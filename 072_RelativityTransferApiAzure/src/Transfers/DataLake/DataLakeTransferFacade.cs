@@ -11,7 +11,6 @@ using Relativity.TransferApi.Azure.Cloud.HttpPipelines;
 using Relativity.TransferApi.Azure.Cloud.Adapters.DataLake;
 using Relativity.TransferApi.Azure.Clients;
 using Relativity.TransferApi.Azure.Enumeration;
-using Relativity.TransferApi.Azure.Extensions;
 using Relativity.TransferApi.Azure.Interfaces.Authentication;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Adapters;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Adapters.Blob;
@@ -39,7 +38,6 @@ using Relativity.TransferApi.Core.Interfaces.Utility;
 using Relativity.TransferApi.Core.Utility;
 using Relativity.TransferApi.Interfaces;
 using Relativity.TransferApi.Interfaces.Policies;
-using Relativity.TransferApi.Interfaces.Transfers;
 using Relativity.TransferApi.Interfaces.Utility.Adapters;
 using Serilog;
 using Relativity.TransferApi.Interfaces.Journal;
@@ -47,7 +45,6 @@ using System.IO.Abstractions;
 using Relativity.TransferApi.Core.Enumeration.Native;
 using Polly;
 using Relativity.FilePaaS.PathValidator.Validators;
-using Relativity.TransferApi.Core.Enumeration.Observers;
 using System.Reactive.Subjects;
 using Relativity.DataTransfer.Nodes;
 using Relativity.TransferApi.Core.Enumeration.Enumerators.Selectors;
@@ -278,7 +275,7 @@ namespace Relativity.TransferApi.Azure.Transfers.DataLake
             var httpPipelineBuilder = new EmptyDirectoriesHttpPipelineProvider(
                     new HttpPipelineBuilderDecorator(new HttpPipelineBuilder()),
                     authenticationService, logger, correlationId);
-            var client = new DataLakeClient(httpPipelineBuilder);
+            var client = new Cloud.DataLake.DataLakeClient(httpPipelineBuilder);
             // The creator is wrapped so each directory creation goes through the async retry
             // policy built from the caller's RetryPolicy; the inner creator makes a single
             // attempt.

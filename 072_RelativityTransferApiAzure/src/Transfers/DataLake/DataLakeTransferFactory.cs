@@ -3,7 +3,6 @@ using Relativity.TransferApi.Azure.Interfaces.Authentication;
 using Relativity.TransferApi.Azure.Interfaces.Cloud;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Adapters;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Adapters.Blob;
-using Relativity.TransferApi.Azure.Interfaces.Constants;
 using Relativity.TransferApi.Azure.Interfaces.Transfers;
 using Relativity.TransferApi.Azure.Interfaces.Transfers.DataLake;
 using Relativity.TransferApi.Azure.Interfaces.Transfers.EmptyDirectories;
@@ -89,9 +88,9 @@ namespace Relativity.TransferApi.Azure.Transfers.DataLake
 			IObservableTransferContext blobTransferContext = _blobTransferContextFactory.CreateForDirectoryTransfer();
 			var transferDirectoryToBlob = CreateUploadDirectoryToBlob(transferRequest, blobTransferContext);
 
-			// With FilesOnly the blob transfer is returned alone, so no Data Lake context is
+			// With NoEmptyDirectories the blob transfer is returned alone, so no Data Lake context is
 			// created and no empty folders are carried over.
-			if (transferRequest.Configuration.Behavior == TransferBehavior.FilesOnly)
+			if (transferRequest.Configuration.Behavior == TransferBehavior.NoEmptyDirectories)
 			{
 				return transferDirectoryToBlob;
 			}
@@ -111,7 +110,7 @@ namespace Relativity.TransferApi.Azure.Transfers.DataLake
 			IObservableTransferContext blobTransferContext = _blobTransferContextFactory.CreateForDirectoryTransfer();
 			var transferDirectoryFromBlob = CreateDownloadDirectoryFromBlob(transferRequest, blobTransferContext);
 
-			if (transferRequest.Configuration.Behavior == TransferBehavior.FilesOnly)
+			if (transferRequest.Configuration.Behavior == TransferBehavior.NoEmptyDirectories)
 			{
 				return transferDirectoryFromBlob;
 			}

@@ -22,7 +22,7 @@ namespace Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting
 {
 	internal interface IProgressFactory
 	{
-		TransferStatistics CreateStatistics(Guid correlationId, DateTime? timestamp, long currentBytes, long currentItems, long itemsFailed, long itemsSkipped, double? currentTransferRate, long? totalBytes, long? totalItems);
+		TransferStatistics CreateStatistics(Guid correlationId, DateTime? timestamp, long currentBytes, long currentItems, long itemsFailed, long itemsSkipped, double? currentTransferRate, long? totalBytes = null, long? totalItems = null);
 		TransferStatistics CreateStatistics(TransferResult transferResult, TransferStatistics transferStatistics);
 		TransferElementState CreateElementState(TransferProgress progress);
 	}

@@ -30,7 +30,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters.Blob
 		/// </summary>
 		public TapiException Adapt(TransferException ex, string destinationPath = null, int authenticationTokenHashCode = 0)
 		{
-			if (ex.ErrorCode == TransferErrorCode.TransferExceptionInAsyncOperations &&
+			if (ex.ErrorCode == ForkTransferErrorCode.TransferExceptionInAsyncOperations &&
 				ex.InnerException is StorageException storageException &&
 				storageException.RequestInformation.HttpStatusCode == 404)
 			{

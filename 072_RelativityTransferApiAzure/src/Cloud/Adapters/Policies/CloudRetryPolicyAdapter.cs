@@ -22,7 +22,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters.Policies
 		{
 			switch (policyDefinition.PolicyType)
 			{
-				case RetryPolicyType.None:
+				case RetryPolicyType.NoRetry:
 					return new NoRetry();
 				case RetryPolicyType.Linear:
 					return new LinearRetryPolicy(policyDefinition.DeltaBackoff, policyDefinition.MaxAttempts, _logger);

@@ -8,7 +8,6 @@ using Relativity.TransferApi.Azure.Interfaces.Cloud.Adapters;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Adapters.Blob;
 using Relativity.TransferApi.Azure.Interfaces.Cloud.Context;
 using Relativity.TransferApi.Azure.Interfaces.Transfers;
-using Relativity.TransferApi.Azure.Transfers.Base;
 using Relativity.TransferApi.Core.Interfaces.Transfers;
 using Relativity.TransferApi.Core.Interfaces.Transfers.ProgressReporting;
 using Relativity.TransferApi.Core.Transfers;
