@@ -48,6 +48,12 @@ namespace IXVARO.PstMsgProcessor
         /// <summary>
         /// Signature for Reserved; MUST NOT be used.
         /// </summary>
-        bTypeReserved6 = 0xCC
+        bTypeReserved6 = 0xCC,
+
+        /// <summary>
+        /// The bSig byte of a heap-on-node header (the byte before the client signature), which
+        /// every heap block carries.
+        /// </summary>
+        BTreeOnHeapNode = 0xEC
     }
 }

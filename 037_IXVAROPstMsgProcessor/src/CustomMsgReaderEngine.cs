@@ -455,7 +455,7 @@ namespace IXVARO.PstMsgProcessor
                 // Always do at least one iteration of do-while
                 nextInChain = _fatEntries[(int)nextInChain];
 
-            } while (nextInChain != SectorType.EndOfChain);
+            } while (nextInChain != (uint)SectorName.EndOfChain);
         }
 
         private List<DirectoryEntry> CreateRootAndAttachmentObjects()
@@ -496,7 +496,7 @@ namespace IXVARO.PstMsgProcessor
                 // Always do at least one iteration of do-while
                 nextInChain = _fatEntries[(int)nextInChain];
 
-            } while (nextInChain != SectorType.EndOfChain);
+            } while (nextInChain != (uint)SectorName.EndOfChain);
 
             SetParent(_mainList[0], ParentDirection.None, uint.MaxValue);
             return summaryList;
@@ -860,7 +860,7 @@ namespace IXVARO.PstMsgProcessor
                         break;
                 }
                 nextInChain = _fatEntries[(int)nextInChain];
-            } while (nextInChain != SectorType.EndOfChain);
+            } while (nextInChain != (uint)SectorName.EndOfChain);
         }
 
         private NamedProperty GetNamedProperty(ushort propertyValue)
@@ -1047,7 +1047,7 @@ namespace IXVARO.PstMsgProcessor
 
         private byte[] GetStreamData(uint startingSectorLocation, ulong streamSize)
         {
-            if (startingSectorLocation == SectorType.EndOfChain)
+            if (startingSectorLocation == (uint)SectorName.EndOfChain)
                 return null;
 
             var isMiniStream = streamSize < _header.MiniStreamCutoffSize;
@@ -1076,7 +1076,7 @@ namespace IXVARO.PstMsgProcessor
                 // Always do at least one iteration of do-while
                 nextInChain = isMiniStream ? _miniFatEntries[(int)nextInChain] : _fatEntries[(int)nextInChain];
 
-            } while (nextInChain != SectorType.EndOfChain);
+            } while (nextInChain != (uint)SectorName.EndOfChain);
             return streamData;
         }
 

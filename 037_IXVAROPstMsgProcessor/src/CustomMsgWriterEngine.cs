@@ -176,7 +176,9 @@ namespace IXVARO.PstMsgProcessor
             if (messageStructure.IsRootStructure)
             {
                 LinkStorageObjects(entries, messageStructure.NameIdEntries[0], false);
-                LinkEntries(messageStructure.NameIdEntries, true);
+                // With no named properties the storage holds no streams, so there is nothing to link under it.
+                if (messageStructure.NameIdEntries.Count > 1)
+                    LinkEntries(messageStructure.NameIdEntries, true);
             }
 
             for (int i = 0; i < messageStructure.Recipients.Count; i++)
@@ -531,7 +533,7 @@ namespace IXVARO.PstMsgProcessor
             newStructure.DirectoryEntries.Add(objectEntry);
             // The embedded storage is tagged as the attachment's data-object property of object
             // type.
-            objectEntry.PropertyValue = (int)PropertyIdentifier.AttachDataObject;
+            objectEntry.PropertyValue = (int)PropertyIdentifier.PidTagAttachDataBinary;
             objectEntry.PropertyType = PropertyType.PtypObject;
 
             currentStructure.Attachments[indexes.Last()].EmbeddedMessage = newStructure;
@@ -635,7 +637,7 @@ namespace IXVARO.PstMsgProcessor
             {
                 byte[] newFatSector = new byte[Sizes.SectorSize];
 
-                for (int i = 0; i < 128; i++) Array.Copy(BitConverter.GetBytes((uint)ReservedFatEntry.FreeSect), 0, newFatSector, i * 4, 4);
+                for (int i = 0; i < 128; i++) Array.Copy(BitConverter.GetBytes((uint)SectorName.FreeSect), 0, newFatSector, i * 4, 4);
 
                 _fatSectors.Add(newFatSector);
                 totalSectors -= 128;
@@ -655,7 +657,7 @@ namespace IXVARO.PstMsgProcessor
                 byte[] sectors = _fatSectors[sectorIndex];
 
                 Array.Copy(
-                    BitConverter.GetBytes((uint)ReservedFatEntry.FatSect),
+                    BitConverter.GetBytes((uint)SectorName.FatSect),
                     0,
                     sectors,
                     sectorPosition * 4,
@@ -678,7 +680,7 @@ namespace IXVARO.PstMsgProcessor
                 byte[] sectors = _fatSectors[sectorIndex];
 
                 Array.Copy(
-                    i == fatEnd ? BitConverter.GetBytes((uint)ReservedFatEntry.EndOfChain) : BitConverter.GetBytes(i + 1),
+                    i == fatEnd ? BitConverter.GetBytes((uint)SectorName.EndOfChain) : BitConverter.GetBytes(i + 1),
                     0,
                     sectors,
                     sectorPosition * 4,
@@ -698,7 +700,7 @@ namespace IXVARO.PstMsgProcessor
                 byte[] sectors = _fatSectors[sectorIndex];
 
                 Array.Copy(
-                    i == fatEnd ? BitConverter.GetBytes((uint)ReservedFatEntry.EndOfChain) : BitConverter.GetBytes(i + 1),
+                    i == fatEnd ? BitConverter.GetBytes((uint)SectorName.EndOfChain) : BitConverter.GetBytes(i + 1),
                     0,
                     sectors,
                     sectorPosition * 4,
@@ -717,7 +719,7 @@ namespace IXVARO.PstMsgProcessor
                 byte[] sectors = _fatSectors[sectorIndex];
 
                 Array.Copy(
-                    i == fatEnd ? BitConverter.GetBytes((uint)ReservedFatEntry.EndOfChain) : BitConverter.GetBytes(i + 1),
+                    i == fatEnd ? BitConverter.GetBytes((uint)SectorName.EndOfChain) : BitConverter.GetBytes(i + 1),
                     0,
                     sectors,
                     sectorPosition * 4,
@@ -751,7 +753,7 @@ namespace IXVARO.PstMsgProcessor
                     byte[] sectors = _fatSectors[sectorIndex];
 
                     Array.Copy(
-                        j == fatEnd ? BitConverter.GetBytes((uint)ReservedFatEntry.EndOfChain) : BitConverter.GetBytes(j + 1),
+                        j == fatEnd ? BitConverter.GetBytes((uint)SectorName.EndOfChain) : BitConverter.GetBytes(j + 1),
                         0,
                         sectors,
                         sectorPosition * 4,
@@ -793,7 +795,7 @@ namespace IXVARO.PstMsgProcessor
             byte[] endOfChains = new byte[Sizes.SectorSize];
 
             for (int i = 0; i < 128; i++)
-                Array.Copy(BitConverter.GetBytes((uint)ReservedFatEntry.FreeSect), 0, endOfChains, i * 4, 4);
+                Array.Copy(BitConverter.GetBytes((uint)SectorName.FreeSect), 0, endOfChains, i * 4, 4);
 
             _miniFatSectors.Add(endOfChains);
         }
@@ -1400,7 +1402,7 @@ namespace IXVARO.PstMsgProcessor
             if (attachment.Attachment != null)
                 CreateStreamEntry(
                     attachment.Attachment,
-                    PropertyIdentifier.AttachDataObject,
+                    PropertyIdentifier.PidTagAttachDataBinary,
                     PropertyType.PtypBinary,
                     EntryType.Attachment,
                     itemPos,
@@ -1409,7 +1411,7 @@ namespace IXVARO.PstMsgProcessor
             if (attachment.Size > 0)
                 CreatePropertyEntry(
                     BitConverter.GetBytes(attachment.Size),
-                    PropertyIdentifier.AttachSize,
+                    PropertyIdentifier.PidTagAttachSize,
                     PropertyType.PtypInteger32,
                     EntryType.Attachment,
                     itemPos,
@@ -1418,7 +1420,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.Filename))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.Filename),
-                    PropertyIdentifier.AttachFileName,
+                    PropertyIdentifier.PidTagAttachFilename,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1427,7 +1429,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.LongFilename))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.LongFilename),
-                    PropertyIdentifier.AttachLongFileName,
+                    PropertyIdentifier.PidTagAttachLongFilename,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1436,7 +1438,7 @@ namespace IXVARO.PstMsgProcessor
             if (attachment.Size > 0)
                 CreatePropertyEntry(
                     BitConverter.GetBytes(attachment.Size),
-                    PropertyIdentifier.AttachSize,
+                    PropertyIdentifier.PidTagAttachSize,
                     PropertyType.PtypInteger32,
                     EntryType.Attachment,
                     itemPos,
@@ -1450,7 +1452,7 @@ namespace IXVARO.PstMsgProcessor
 
                 CreatePropertyEntry(
                     BitConverter.GetBytes(flagValue),
-                    PropertyIdentifier.AttachFlags,
+                    PropertyIdentifier.PidTagAttachFlags,
                     PropertyType.PtypInteger32,
                     EntryType.Attachment,
                     itemPos,
@@ -1460,7 +1462,7 @@ namespace IXVARO.PstMsgProcessor
             if (attachment.AttachmentMethod != AttachmentMethod.None)
                 CreatePropertyEntry(
                     BitConverter.GetBytes((int)attachment.AttachmentMethod),
-                    PropertyIdentifier.AttachMethod,
+                    PropertyIdentifier.PidTagAttachMethod,
                     PropertyType.PtypInteger32,
                     EntryType.Attachment,
                     itemPos,
@@ -1469,7 +1471,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.Pathname))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.Pathname),
-                    PropertyIdentifier.AttachPathName,
+                    PropertyIdentifier.PidTagAttachPathname,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1478,7 +1480,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.LongPathname))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.LongPathname),
-                    PropertyIdentifier.AttachLongPathName,
+                    PropertyIdentifier.PidTagAttachLongPathname,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1487,7 +1489,7 @@ namespace IXVARO.PstMsgProcessor
             if (attachment.RenderingPosition > 0)
                 CreatePropertyEntry(
                     BitConverter.GetBytes(attachment.RenderingPosition),
-                    PropertyIdentifier.RenderingPosition,
+                    PropertyIdentifier.PidTagRenderingPosition,
                     PropertyType.PtypInteger32,
                     EntryType.Attachment,
                     itemPos,
@@ -1496,7 +1498,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.ContentId))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.ContentId),
-                    PropertyIdentifier.AttachContentId,
+                    PropertyIdentifier.PidTagAttachContentId,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1505,7 +1507,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.ContentLocation))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.ContentLocation),
-                    PropertyIdentifier.AttachContentLocation,
+                    PropertyIdentifier.PidTagAttachContentLocation,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1514,7 +1516,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(attachment.MimeTag))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(attachment.MimeTag),
-                    PropertyIdentifier.AttachMimeTag,
+                    PropertyIdentifier.PidTagAttachMimeTag,
                     PropertyType.PtypString,
                     EntryType.Attachment,
                     itemPos,
@@ -1538,7 +1540,7 @@ namespace IXVARO.PstMsgProcessor
 
                 CreateStreamEntry(
                     tagValue,
-                    PropertyIdentifier.AttachTag,
+                    PropertyIdentifier.PidTagAttachTag,
                     PropertyType.PtypBinary,
                     EntryType.Attachment,
                     itemPos,
@@ -1549,31 +1551,31 @@ namespace IXVARO.PstMsgProcessor
         private void WalkEmailProperties(Email email, EntryType type, int itemPos, params int[] indexes)
         {
             if (!string.IsNullOrEmpty(email.Content))
-                CreateStreamEntry(Encoding.Unicode.GetBytes(email.Content), PropertyIdentifier.Body,
+                CreateStreamEntry(Encoding.Unicode.GetBytes(email.Content), PropertyIdentifier.PidTagBody,
                     PropertyType.PtypString, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.HtmlContent))
-                CreateStreamEntry(Encoding.Unicode.GetBytes(email.HtmlContent), PropertyIdentifier.BodyHtml,
+                CreateStreamEntry(Encoding.Unicode.GetBytes(email.HtmlContent), PropertyIdentifier.PidTagBodyHtml,
                     PropertyType.PtypString, type, itemPos, indexes);
 
             if (email.Sent > DateTime.MinValue)
-                CreatePropertyEntry(email.Sent.ToDateTimeBytes(), PropertyIdentifier.ClientSubmitTime,
+                CreatePropertyEntry(email.Sent.ToDateTimeBytes(), PropertyIdentifier.PidTagClientSubmitTime,
                     PropertyType.PtypTime, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.ConversationIndex))
-                CreateStreamEntry(Bytes.ToByteArray(email.ConversationIndex), PropertyIdentifier.ConversationIndex,
+                CreateStreamEntry(Bytes.ToByteArray(email.ConversationIndex), PropertyIdentifier.PidTagConversationIndex,
                     PropertyType.PtypBinary, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.ConversationTopic))
                 CreateStreamEntry(Encoding.Unicode.GetBytes(email.ConversationTopic),
-                    PropertyIdentifier.ConversationTopic, PropertyType.PtypString, type, itemPos, indexes);
+                    PropertyIdentifier.PidTagConversationTopic, PropertyType.PtypString, type, itemPos, indexes);
 
             if (email.Created > DateTime.MinValue)
-                CreatePropertyEntry(email.Created.ToDateTimeBytes(), PropertyIdentifier.CreationTime,
+                CreatePropertyEntry(email.Created.ToDateTimeBytes(), PropertyIdentifier.PidTagCreationTime,
                     PropertyType.PtypTime, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.Author))
-                CreateStreamEntry(Encoding.Unicode.GetBytes(email.Author), PropertyIdentifier.Creator,
+                CreateStreamEntry(Encoding.Unicode.GetBytes(email.Author), PropertyIdentifier.PidTagCreatorName,
                     PropertyType.PtypString, type, itemPos, indexes);
 
             // Follow-up icon: "Complete" maps to 1, "Marked" to 2. Any other status writes
@@ -1581,83 +1583,83 @@ namespace IXVARO.PstMsgProcessor
             int followUpFlag = email.FlagStatus == "Complete" ? 1 : email.FlagStatus == "Marked" ? 2 : 0;
 
             if (followUpFlag > 0)
-                CreatePropertyEntry(BitConverter.GetBytes(followUpFlag), PropertyIdentifier.FollowupIcon,
+                CreatePropertyEntry(BitConverter.GetBytes(followUpFlag), PropertyIdentifier.PidTagFollowupIcon,
                     PropertyType.PtypInteger32, type, itemPos, indexes);
 
             // Icon, importance, delivery and read receipt and sensitivity are always written, even
             // when zero.
-            CreatePropertyEntry(BitConverter.GetBytes((int)email.IconIndex), PropertyIdentifier.Icon,
+            CreatePropertyEntry(BitConverter.GetBytes((int)email.IconIndex), PropertyIdentifier.PidTagIcon,
                 PropertyType.PtypInteger32, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.InReplyToId))
-                CreateStreamEntry(Encoding.Unicode.GetBytes(email.InReplyToId), PropertyIdentifier.InReplyToId,
+                CreateStreamEntry(Encoding.Unicode.GetBytes(email.InReplyToId), PropertyIdentifier.PidTagInReplyToId,
                     PropertyType.PtypString, type, itemPos, indexes);
 
-            CreatePropertyEntry(BitConverter.GetBytes(email.Importance), PropertyIdentifier.Importance,
+            CreatePropertyEntry(BitConverter.GetBytes(email.Importance), PropertyIdentifier.PidTagImportance,
                 PropertyType.PtypInteger32, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.InternetMessageId))
                 CreateStreamEntry(Encoding.Unicode.GetBytes(email.InternetMessageId),
-                    PropertyIdentifier.InternetMessageId, PropertyType.PtypString, type, itemPos, indexes);
+                    PropertyIdentifier.PidTagInternetMessageId, PropertyType.PtypString, type, itemPos, indexes);
 
             if (email.LastModified > DateTime.MinValue)
-                CreatePropertyEntry(email.LastModified.ToDateTimeBytes(), PropertyIdentifier.LastModificationTime,
+                CreatePropertyEntry(email.LastModified.ToDateTimeBytes(), PropertyIdentifier.PidTagLastModificationTime,
                     PropertyType.PtypTime, type, itemPos, indexes);
 
             if (email.LastVerbExecuted > -1)
                 CreatePropertyEntry(BitConverter.GetBytes(email.LastVerbExecuted),
-                    PropertyIdentifier.LastVerbExecuted, PropertyType.PtypInteger32, type, itemPos, indexes);
+                    PropertyIdentifier.PidTagLastVerbExecuted, PropertyType.PtypInteger32, type, itemPos, indexes);
 
             if (email.LastVerbExecutionTime > DateTime.MinValue)
                 CreatePropertyEntry(email.LastVerbExecutionTime.ToDateTimeBytes(),
-                    PropertyIdentifier.LastVerbExecutionTime, PropertyType.PtypTime, type, itemPos, indexes);
+                    PropertyIdentifier.PidTagLastVerbExecutionTime, PropertyType.PtypTime, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.MessageClass))
-                CreateStreamEntry(Encoding.Unicode.GetBytes(email.MessageClass), PropertyIdentifier.MessageClass,
+                CreateStreamEntry(Encoding.Unicode.GetBytes(email.MessageClass), PropertyIdentifier.PidTagMessageClass,
                     PropertyType.PtypString, type, itemPos, indexes);
 
             if (email.MessageCodePage != 0)
-                CreatePropertyEntry(BitConverter.GetBytes(email.MessageCodePage), PropertyIdentifier.MessageCodePage,
+                CreatePropertyEntry(BitConverter.GetBytes(email.MessageCodePage), PropertyIdentifier.PidTagMessageCodepage,
                     PropertyType.PtypInteger32, type, itemPos, indexes);
 
             if (email.Received > DateTime.MinValue)
                 CreatePropertyEntry(
                     email.Received.ToDateTimeBytes(),
-                    PropertyIdentifier.MessageDeliveryTime,
+                    PropertyIdentifier.PidTagMessageDeliveryTime,
                     PropertyType.PtypTime,
                     type,
                     itemPos,
                     indexes);
 
             if (email.MessageFlags > 0)
-                CreatePropertyEntry(BitConverter.GetBytes(email.MessageFlags), PropertyIdentifier.MessageFlags,
+                CreatePropertyEntry(BitConverter.GetBytes(email.MessageFlags), PropertyIdentifier.PidTagMessageFlags,
                     PropertyType.PtypInteger32, type, itemPos, indexes);
 
             if (email.Size > 0)
-                CreatePropertyEntry(BitConverter.GetBytes(email.Size), PropertyIdentifier.MessageSize,
+                CreatePropertyEntry(BitConverter.GetBytes(email.Size), PropertyIdentifier.PidTagMessageSize,
                     PropertyType.PtypInteger32, type, itemPos, indexes);
 
-            if (email.BodyType != BodyType.Undefined)
-                CreatePropertyEntry(BitConverter.GetBytes((int)email.BodyType), PropertyIdentifier.NativeBody,
+            if (email.BodyType != NativeBodyType.Undefined)
+                CreatePropertyEntry(BitConverter.GetBytes((int)email.BodyType), PropertyIdentifier.PidTagNativeBody,
                     PropertyType.PtypInteger32, type, itemPos, indexes);
 
-            CreatePropertyEntry(BitConverter.GetBytes(email.DeliveryReceipt), PropertyIdentifier.DeliveryReceipt,
+            CreatePropertyEntry(BitConverter.GetBytes(email.DeliveryReceipt), PropertyIdentifier.PidTagOriginatorDeliveryReportRequested,
                 PropertyType.PtypBoolean, type, itemPos, indexes);
 
-            CreatePropertyEntry(BitConverter.GetBytes(email.ReadReceipt), PropertyIdentifier.ReadReceipt,
+            CreatePropertyEntry(BitConverter.GetBytes(email.ReadReceipt), PropertyIdentifier.PidTagReadReceiptRequested,
                 PropertyType.PtypBoolean, type, itemPos, indexes);
 
             if (!string.IsNullOrEmpty(email.RtfContent))
             {
                 // The RTF body is stored compressed as a binary stream.
                 byte[] rtfData = RtfInMsgCompresserDecompresser.GetInstance().CompressRtf(email.RtfContent);
-                CreateStreamEntry(rtfData, PropertyIdentifier.RtfCompressed, PropertyType.PtypBinary, type, itemPos,
+                CreateStreamEntry(rtfData, PropertyIdentifier.PidTagRtfCompressed, PropertyType.PtypBinary, type, itemPos,
                     indexes);
             }
 
             CreatePropertyEntry(
                 BitConverter.GetBytes(email.Sensitivity),
-                PropertyIdentifier.Sensitivity,
+                PropertyIdentifier.PidTagSensitivity,
                 PropertyType.PtypInteger32,
                 type,
                 itemPos,
@@ -1668,7 +1670,7 @@ namespace IXVARO.PstMsgProcessor
             // zero-length stream.
             CreateStreamEntry(
                 Encoding.Unicode.GetBytes(email.Subject),
-                PropertyIdentifier.Subject,
+                PropertyIdentifier.PidTagSubject,
                 PropertyType.PtypString,
                 type,
                 itemPos,
@@ -1676,7 +1678,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreateStreamEntry(
                 Encoding.Unicode.GetBytes(email.SubjectPrefix),
-                PropertyIdentifier.SubjectPrefix,
+                PropertyIdentifier.PidTagSubjectPrefix,
                 PropertyType.PtypString,
                 type,
                 itemPos,
@@ -1684,7 +1686,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreateStreamEntry(
                 Encoding.Unicode.GetBytes(email.DisplayTo),
-                PropertyIdentifier.DisplayTo,
+                PropertyIdentifier.PidTagDisplayTo,
                 PropertyType.PtypString,
                 type,
                 itemPos,
@@ -1692,7 +1694,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreateStreamEntry(
                 Encoding.Unicode.GetBytes(email.DisplayCc),
-                PropertyIdentifier.DisplayCc,
+                PropertyIdentifier.PidTagDisplayCc,
                 PropertyType.PtypString,
                 type,
                 itemPos,
@@ -1700,7 +1702,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreateStreamEntry(
                 Encoding.Unicode.GetBytes(email.DisplayBcc),
-                PropertyIdentifier.DisplayBcc,
+                PropertyIdentifier.PidTagDisplayBcc,
                 PropertyType.PtypString,
                 type,
                 itemPos,
@@ -1709,7 +1711,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.MessageHeaders))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.MessageHeaders),
-                    PropertyIdentifier.TransportMessageHeaders,
+                    PropertyIdentifier.PidTagTransportMessageHeaders,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1718,7 +1720,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.AddressType))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.AddressType),
-                    PropertyIdentifier.SenderAddressType,
+                    PropertyIdentifier.PidTagSenderAddrType,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1727,7 +1729,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.EmailAddress))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.EmailAddress),
-                    PropertyIdentifier.SenderEmailAddress,
+                    PropertyIdentifier.PidTagSenderEmailAddress,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1736,7 +1738,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.EntryId))
                 CreateStreamEntry(
                     Bytes.ToByteArray(email.From.EntryId),
-                    PropertyIdentifier.SenderEntryId,
+                    PropertyIdentifier.PidTagSenderEntryId,
                     PropertyType.PtypBinary,
                     type,
                     itemPos,
@@ -1745,7 +1747,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.Name))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.Name),
-                    PropertyIdentifier.SenderName,
+                    PropertyIdentifier.PidTagSenderName,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1754,7 +1756,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SearchKey))
                 CreateStreamEntry(
                     Bytes.ToByteArray(email.From.SearchKey),
-                    PropertyIdentifier.SenderSearchKey,
+                    PropertyIdentifier.PidTagSenderSearchKey,
                     PropertyType.PtypBinary,
                     type,
                     itemPos,
@@ -1763,7 +1765,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SmtpAddress))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.SmtpAddress),
-                    PropertyIdentifier.SenderSmtpAddress,
+                    PropertyIdentifier.PidTagSenderSmtpAddress,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1772,7 +1774,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SentRepresentingAddressType))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.SentRepresentingAddressType),
-                    PropertyIdentifier.SentRepresentingAddressType,
+                    PropertyIdentifier.PidTagSentRepresentingAddrType,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1781,7 +1783,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SentRepresentingEmailAddress))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.SentRepresentingEmailAddress),
-                    PropertyIdentifier.SentRepresentingEmailAddress,
+                    PropertyIdentifier.PidTagSentRepresentingEmailAddress,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1790,7 +1792,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SentRepresentingEntryId))
                 CreateStreamEntry(
                     Bytes.ToByteArray(email.From.SentRepresentingEntryId),
-                    PropertyIdentifier.SentRepresentingEntryId,
+                    PropertyIdentifier.PidTagSentRepresentingEntryId,
                     PropertyType.PtypBinary,
                     type,
                     itemPos,
@@ -1799,7 +1801,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SentRepresentingName))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.SentRepresentingName),
-                    PropertyIdentifier.SentRepresentingName,
+                    PropertyIdentifier.PidTagSentRepresentingName,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -1808,7 +1810,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SentRepresentingSearchKey))
                 CreateStreamEntry(
                     Bytes.ToByteArray(email.From.SentRepresentingSearchKey),
-                    PropertyIdentifier.SentRepresentingSearchKey,
+                    PropertyIdentifier.PidTagSentRepresentingSearchKey,
                     PropertyType.PtypBinary,
                     type,
                     itemPos,
@@ -1817,7 +1819,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(email.From.SentRepresentingSmtpAddress))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(email.From.SentRepresentingSmtpAddress),
-                    PropertyIdentifier.SentRepresentingSmtpAddress,
+                    PropertyIdentifier.PidTagSentRepresentingSmtpAddress,
                     PropertyType.PtypString,
                     type,
                     itemPos,
@@ -2098,7 +2100,7 @@ namespace IXVARO.PstMsgProcessor
                     type, itemPos, indexes);
             }
 
-            if (email.TaskData.Ownership != TaskOwnership.None)
+            if (email.TaskData.Ownership != TaskOwnership.NotAssigned)
             {
                 newPropTag = SaveNumericalNamedPropertyData(PsTask, 0x8129);
                 CreatePropertyEntry(BitConverter.GetBytes((int)email.TaskData.Ownership), newPropTag,
@@ -2139,7 +2141,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(recipient.AddressType))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(recipient.AddressType),
-                    PropertyIdentifier.RecipientAddressType,
+                    PropertyIdentifier.PidTagAddrType,
                     PropertyType.PtypString,
                     EntryType.Recipient,
                     itemPos,
@@ -2148,7 +2150,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(recipient.DisplayName))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(recipient.DisplayName),
-                    PropertyIdentifier.RecipientDisplayName,
+                    PropertyIdentifier.PidTagDisplayName,
                     PropertyType.PtypString,
                     EntryType.Recipient,
                     itemPos,
@@ -2158,7 +2160,7 @@ namespace IXVARO.PstMsgProcessor
             // for every recipient.
             CreatePropertyEntry(
                 BitConverter.GetBytes(recipient.DisplayType),
-                PropertyIdentifier.RecipientDisplayType,
+                PropertyIdentifier.PidTagDisplayType,
                 PropertyType.PtypInteger32,
                 EntryType.Recipient,
                 itemPos,
@@ -2167,7 +2169,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(recipient.EntryId))
                 CreateStreamEntry(
                     Bytes.ToByteArray(recipient.EntryId),
-                    PropertyIdentifier.RecipientEntryId,
+                    PropertyIdentifier.PidTagEntryId,
                     PropertyType.PtypBinary,
                     EntryType.Recipient,
                     itemPos,
@@ -2176,7 +2178,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(recipient.EmailAddress))
                 CreateStreamEntry(
                     Encoding.Unicode.GetBytes(recipient.EmailAddress),
-                    PropertyIdentifier.RecipientEmailAddress,
+                    PropertyIdentifier.PidTagEmailAddress,
                     PropertyType.PtypString,
                     EntryType.Recipient,
                     itemPos,
@@ -2185,7 +2187,7 @@ namespace IXVARO.PstMsgProcessor
             if (recipient.ObjectType > 0)
                 CreatePropertyEntry(
                     BitConverter.GetBytes(recipient.ObjectType),
-                    PropertyIdentifier.RecipientObjectType,
+                    PropertyIdentifier.PidTagObjectType,
                     PropertyType.PtypInteger32,
                     EntryType.Recipient,
                     itemPos,
@@ -2193,7 +2195,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreatePropertyEntry(
                 BitConverter.GetBytes(recipient.Responsibility),
-                PropertyIdentifier.RecipientReserved,
+                PropertyIdentifier.PidTagResponsibility,
                 PropertyType.PtypBoolean,
                 EntryType.Recipient,
                 itemPos,
@@ -2201,7 +2203,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreatePropertyEntry(
                 BitConverter.GetBytes((int)recipient.Type),
-                PropertyIdentifier.RecipientType,
+                PropertyIdentifier.PidTagRecipientType,
                 PropertyType.PtypInteger32,
                 EntryType.Recipient,
                 itemPos,
@@ -2210,7 +2212,7 @@ namespace IXVARO.PstMsgProcessor
             if (!string.IsNullOrEmpty(recipient.SearchKey))
                 CreateStreamEntry(
                     Bytes.ToByteArray(recipient.SearchKey),
-                    PropertyIdentifier.SearchKey,
+                    PropertyIdentifier.PidTagSearchKey,
                     PropertyType.PtypBinary,
                     EntryType.Recipient,
                     itemPos,
@@ -2218,7 +2220,7 @@ namespace IXVARO.PstMsgProcessor
 
             CreatePropertyEntry(
                 BitConverter.GetBytes(recipient.SendRichInfo),
-                PropertyIdentifier.SendRichInfo,
+                PropertyIdentifier.PidTagSendRichInfo,
                 PropertyType.PtypBoolean,
                 EntryType.Recipient,
                 itemPos,
@@ -2226,12 +2228,12 @@ namespace IXVARO.PstMsgProcessor
 
             if (!string.IsNullOrEmpty(recipient.SevenBitDisplayName))
                 CreateStreamEntry(Encoding.Unicode.GetBytes(recipient.SevenBitDisplayName),
-                    PropertyIdentifier.SevenBitDisplayName, PropertyType.PtypString, EntryType.Recipient, itemPos,
+                    PropertyIdentifier.PidTag7BitDisplayName, PropertyType.PtypString, EntryType.Recipient, itemPos,
                     indexes);
 
             if (!string.IsNullOrEmpty(recipient.SmtpAddress))
                 CreateStreamEntry(Encoding.Unicode.GetBytes(recipient.SmtpAddress),
-                    PropertyIdentifier.RecipientSmtpAddress, PropertyType.PtypString, EntryType.Recipient, itemPos,
+                    PropertyIdentifier.PidTagSmtpAddress, PropertyType.PtypString, EntryType.Recipient, itemPos,
                     indexes);
         }
 
@@ -2259,7 +2261,7 @@ namespace IXVARO.PstMsgProcessor
 
                 PropertyTypeCategory namedPropCatagory = Support.GetPropertyTypeCategory(namedType);
 
-                if (namedPropCatagory == PropertyTypeCategory.FixedSizedProperty)
+                if (namedPropCatagory == PropertyTypeCategory.FixedLength)
                     CreatePropertyEntry(namedData, namedPropTag, namedType, type, itemPos, indexes);
                 else if (namedPropCatagory != PropertyTypeCategory.Null)
                     CreateStreamEntry(namedData, namedPropTag, namedType, type, itemPos, indexes);
@@ -2280,7 +2282,7 @@ namespace IXVARO.PstMsgProcessor
                 byte[] propData = Support.GetBytesForObject(properties[propCode], propType);
                 PropertyTypeCategory propCategory = Support.GetPropertyTypeCategory(propType);
 
-                if (propCategory == PropertyTypeCategory.FixedSizedProperty)
+                if (propCategory == PropertyTypeCategory.FixedLength)
                     CreatePropertyEntry(propData, propCode, type, itemPos, indexes);
                 else if (propCategory != PropertyTypeCategory.Null)
                     CreateStreamEntry(propData, id, propType, type, itemPos, indexes);

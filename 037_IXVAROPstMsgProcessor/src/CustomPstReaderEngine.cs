@@ -289,11 +289,11 @@ namespace IXVARO.PstMsgProcessor
 
             // Is the full contents of the data block. MS-PST 2.3.1.4
             // PC: Property Case type block
-            if (wSig == (byte)TableContextClientType.PC && blockData.Allocations[hid.ZeroIndex].Length == 8)
+            if (wSig == (byte)ClientSignature.bTypePC && blockData.Allocations[hid.ZeroIndex].Length == 8)
                 BlockProcessor_Data_PropertyContext(blockData, subPointer, bidData, bidSub, nid, parentNid, false);
 
             // TC: Table Context type block
-            if (wSig != (byte)TableContextClientType.TC)
+            if (wSig != (byte)ClientSignature.bTypeTC)
                 return;
             if (hid.BlockIndex > 0)
                 return;
@@ -595,10 +595,10 @@ namespace IXVARO.PstMsgProcessor
             }
             switch (wSig)
             {
-                case (byte)TableContextClientType.PC:
+                case (byte)ClientSignature.bTypePC:
                     BlockProcessor_Data_PropertyContext(allocationSets, subPointer, bidData, bidSub, nid, parentNid, false);
                     break;
-                case (byte)TableContextClientType.TC:
+                case (byte)ClientSignature.bTypeTC:
                     DataWriter_TableContext(allocationSets, subPointer, structureLocation, bidData, bidSub, nid, parentNid, isRoot);
                     break;
             }
@@ -791,13 +791,13 @@ namespace IXVARO.PstMsgProcessor
             if (!testTableFormat || wSig != 188 && wSig != 124)
                 return DataStructure.AllocatedData;
             // PC: Property Case type block
-            if (wSig == (byte)TableContextClientType.PC && blockData.Allocations[hid.ZeroIndex].Length == 8)
+            if (wSig == (byte)ClientSignature.bTypePC && blockData.Allocations[hid.ZeroIndex].Length == 8)
             {
                 structureLocation = BlockReader_Data_PropertyContext(blockData, hid.ZeroIndex);
                 return DataStructure.PropertyContext;
             }
             // TC: Table Context type block
-            if (wSig != (byte)TableContextClientType.TC)
+            if (wSig != (byte)ClientSignature.bTypeTC)
                 return DataStructure.UnallocatedData;
             structureLocation = hid;
             return DataStructure.TableContext;
@@ -820,10 +820,10 @@ namespace IXVARO.PstMsgProcessor
             var blockData = new BlockData(data);
 
             // Is the full contents of the data block. MS-PST 2.3.1.4
-            if (wSig == (byte)TableContextClientType.PC && blockData.Allocations[hid.ZeroIndex].Length == 8)
+            if (wSig == (byte)ClientSignature.bTypePC && blockData.Allocations[hid.ZeroIndex].Length == 8)
                 BlockProcessor_Data_PropertyContext(blockData, subPointer, bidData, bidSub, nid, parentNid, false);
 
-            if (wSig == (byte)TableContextClientType.TC)
+            if (wSig == (byte)ClientSignature.bTypeTC)
             {
                 // Multiple block persistent storage
                 if (hid.BlockIndex > 0)
@@ -1861,7 +1861,7 @@ namespace IXVARO.PstMsgProcessor
                 }
 
                 // Assign a body type if it isn't already assigned
-                if (CurrentMessage.BodyType == NativeBodyType.Unknown)
+                if (CurrentMessage.BodyType == NativeBodyType.Undefined)
                 {
                     if (!string.IsNullOrEmpty(CurrentMessage.HtmlContent))
                         CurrentMessage.BodyType = NativeBodyType.Html;
