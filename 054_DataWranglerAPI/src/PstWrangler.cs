@@ -17,6 +17,7 @@ using Data.Wrangler.API.Interfaces.MessageFilters;
 using Data.Wrangler.API.Interfaces.Monitors;
 using Data.Wrangler.API.Interfaces.Options;
 using Data.Wrangler.API.Interfaces.Tools;
+using Data.Wrangler.API.Options;
 using Data.Wrangler.API.Results;
 using Data.Wrangler.API.Status;
 using Data.Wrangler.API.Tools;
@@ -1722,8 +1723,8 @@ namespace Data.Wrangler.API
 
                     Log.Info($"{nameof(PstWrangler)}.{nameof(SetScanPstInstallationPath)}(). The file scanpst.exe was found in the directory '{Path.GetDirectoryName(scanPstInstalledPath)}'.");
                     // Only version 16 counts as Installed. An older scanpst.exe is recorded as
-                    // NotRecommendedVersion, and the scan methods then refuse to run.
-                    ScanPstInstallationStatus = (version == CommandLineVersion) ? ScanPstInstallationStatus.Installed : ScanPstInstallationStatus.NotRecommendedVersion;
+                    // OlderVersion, and the scan methods then refuse to run.
+                    ScanPstInstallationStatus = (version == CommandLineVersion) ? ScanPstInstallationStatus.Installed : ScanPstInstallationStatus.OlderVersion;
                     break;
                 }
 

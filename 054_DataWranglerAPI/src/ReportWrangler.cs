@@ -4,7 +4,6 @@ using Data.Wrangler.API.Common;
 using Data.Wrangler.API.DataObjects;
 using Data.Wrangler.API.Enums;
 using Data.Wrangler.API.Exceptions;
-using Data.Wrangler.API.Exceptions.DataObjects;
 using Data.Wrangler.API.Interfaces;
 using Data.Wrangler.API.Interfaces.DataObjects;
 using Data.Wrangler.API.Results;
@@ -807,7 +806,7 @@ namespace Data.Wrangler.API
                 // these two are checked above but never written.
                 for (var i = 0; i < 2; i++)
                 {
-                    var status = (i == 0) ? PstStatus.Corrupt : PstStatus.Inaccessible;
+                    var status = (i == 0) ? PstStatus.Corrupted : PstStatus.InUse;
                     var statusText = (i == 0) ? "Corrupt" : "Inaccessible";
 
                     if (unusablePsts.ContainsKey(status))

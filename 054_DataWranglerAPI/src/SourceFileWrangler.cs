@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Data.Wrangler.API.Common;
 using Data.Wrangler.API.DataObjects;
-using Data.Wrangler.API.DataObjects.Messages;
 using Data.Wrangler.API.Enums;
 using Data.Wrangler.API.FileIdentification;
 using Data.Wrangler.API.Interfaces;

@@ -13,7 +13,7 @@ using Aspose.Pdf.Annotations;
 
 namespace Aspose.Pdf
 {
-    public class License
+    public partial class License
     {
         /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
         public void SetLicense(string licenseName)

@@ -278,7 +278,7 @@ namespace Aspose.Pdf
         public MarginInfo Margin { get; set; }
     }
 
-    public class Paragraphs
+    public partial class Paragraphs
     {
         private readonly List<object> items = new List<object>();
 
@@ -288,7 +288,7 @@ namespace Aspose.Pdf
         }
     }
 
-    public class Image
+    public partial class Image
     {
         public Stream ImageStream { get; set; }
     }

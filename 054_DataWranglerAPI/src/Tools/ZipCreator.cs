@@ -225,6 +225,26 @@ namespace Data.Wrangler.API.Tools
 
 
 		/// <summary>
+		/// Writes the message as a .msg into the stream and adds it to the archive under the given
+		/// name. The stream is kept in _messageStreamList until archive.Save has read it. Returns the
+		/// number of bytes written.
+		/// </summary>
+		private long SaveMessage(Archive archive, MapiMessage msg, MemoryStream memoryStream, string messageName,
+			CreatorInputDetails inputDetails, ref int messagesProcessed)
+		{
+			// A retry after a failed save reuses the stream, so it starts empty.
+			memoryStream.SetLength(0);
+			msg.Save(memoryStream);
+			memoryStream.Position = 0;
+			archive.CreateEntry(messageName, memoryStream);
+			_messageStreamList.Add(memoryStream);
+			messagesProcessed++;
+			inputDetails.MessagesWritten++;
+			return memoryStream.Length;
+		}
+
+
+		/// <summary>
 		/// Colons are removed first, then each remaining invalid character becomes "_". Example:
 		/// "Re: a/b" becomes "Re a_b" on Windows.
 		/// </summary>

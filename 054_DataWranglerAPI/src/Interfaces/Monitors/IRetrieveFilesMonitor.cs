@@ -1,0 +1,8 @@
+using Data.Wrangler.API.Status;
+
+namespace Data.Wrangler.API.Interfaces.Monitors
+{
+    public interface IRetrieveFilesMonitor : IProgressMonitor<RetrieveFilesStatus>
+    {
+    }
+}
