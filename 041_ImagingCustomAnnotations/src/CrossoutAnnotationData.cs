@@ -150,7 +150,7 @@ namespace Imaging.CustomAnnotations
             AnnotationsMath.TranslatePoints(pts, this.Location.X, this.Location.Y);
 
             // get transformation matrix
-            Matrix transform = VintasoftHelper.GetTransformFromDipSpaceToPdfPageSpace(image);
+            PointFTransform transform = VintasoftHelper.GetTransformFromDipSpaceToPdfPageSpace(image);
 
             // transform points to the PDF space
             transform.TransformPoints(pts);

@@ -8,7 +8,6 @@ using Vintasoft.Imaging.Annotation;
 using Vintasoft.Imaging.Annotation.Pdf;
 using Vintasoft.Imaging.Codecs.Decoders;
 using Vintasoft.Imaging.ImageProcessing;
-using Vintasoft.Imaging.ImageProcessing.Brightness;
 using Vintasoft.Imaging.Pdf;
 using Vintasoft.Imaging.Pdf.Drawing;
 using Vintasoft.Imaging.Pdf.Tree;
@@ -530,6 +529,15 @@ namespace Imaging.CustomAnnotations.Helpers
             float scaledFontSize = (float)Math.Max(Math.Sqrt(imageDipWidth * imageDipHeight) / unitScalingFactor * font.Size, 8);
             var result = new Font(font.FontFamily, scaledFontSize);
             return result;
+        }
+
+        /// <summary>
+        /// Converts a raster image to 8-bit gray (ProducerBase's gray production of a page that is
+        /// not drawn through PDF colour blending).
+        /// </summary>
+        public static void ConvertToGray(this VintasoftImage image)
+        {
+            new ChangePixelFormatToGrayscaleCommand(PixelFormat.Gray8).ExecuteInPlace(image);
         }
 
         /// <summary>
