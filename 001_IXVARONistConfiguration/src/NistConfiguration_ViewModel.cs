@@ -276,8 +276,8 @@ namespace IXVARO.NistConfiguration
 
         public bool IsWindowsAuthentication
         {
-            get => this.DbAuthMode == SqlAuthenticationMode.WindowsAuth;
-            set => this.DbAuthMode = value ? SqlAuthenticationMode.WindowsAuth : SqlAuthenticationMode.Sql;
+            get => this.DbAuthMode == SqlAuthenticationMode.Windows;
+            set => this.DbAuthMode = value ? SqlAuthenticationMode.Windows : SqlAuthenticationMode.Sql;
         }
 
         public string LastNistLoadedDate

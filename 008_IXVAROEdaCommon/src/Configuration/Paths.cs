@@ -9,6 +9,11 @@ using IXVARO.EdaCommon.Configuration;
 /// </summary>
 public static class Paths
 {
+	/// <summary>
+	/// The engine's scratch folder under the user's temp folder.
+	/// </summary>
+	public static string EdaTempDir => Path.Combine(Path.GetTempPath(), "EdaTemp");
+
 	public static string CommonSettingsDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "IXVARO", "EDA");
 
 	public static string CommonSettingsIniFile => Path.Combine(CommonSettingsDir, IXVARONames.CommonIniSettingsFilename);
