@@ -14,6 +14,8 @@ namespace DiscoveryPortal.Ixvaro.Api
     using IXVARO.IxvaroInterop.Files;
     using IXVARO.IxvaroInterop.Fields;
     using Microsoft.Data.SqlClient;
+    using VELMELIA.GenUtils.Sql;
+    using IxvaroCase = DiscoveryPortal.Ixvaro.IxvaroCase;
     using DiscoveryPortal.Common;
 
     /// <summary>
@@ -124,7 +126,7 @@ namespace DiscoveryPortal.Ixvaro.Api
                 // false value.
                 return count ?? false
                     ? IxvaroTestResult.Valid
-                    : IxvaroTestResult.Invalid(new IxvaroException($"Database '{GenerateRedactedDatabaseConnectionString(configuration.Database)}' does not contain any IXVARO cases."));
+                    : IxvaroTestResult.Invalid(new DiscoveryPortal.Ixvaro.IxvaroException($"Database '{GenerateRedactedDatabaseConnectionString(configuration.Database)}' does not contain any IXVARO cases."));
             }
             catch (System.Exception exception)
             {
@@ -225,11 +227,11 @@ namespace DiscoveryPortal.Ixvaro.Api
             var stopwatch = System.Diagnostics.Stopwatch.StartNew();
             try
             {
-                // Inaccessible means the ini file is missing. Invalid means opening the case
-                // threw.
+                // CaseFileNotFound means the ini file is missing. UnknownException means opening
+                // the case threw.
                 var status = GetIxvaroCase(checkCaseFileExistence: true, caseConfigurationPath: ref caseConfigurationPath) == null
-                    ? IxvaroDatabaseStatus.Inaccessible
-                    : IxvaroDatabaseStatus.Valid;
+                    ? IxvaroDatabaseStatus.CaseFileNotFound
+                    : IxvaroDatabaseStatus.Ok;
 
                 return new IxvaroCaseStatus
                 {
@@ -240,7 +242,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             {
                 return new IxvaroCaseStatus
                 {
-                    DatabaseStatus = IxvaroDatabaseStatus.Invalid,
+                    DatabaseStatus = IxvaroDatabaseStatus.UnknownException,
                     Exception = exception,
                 };
             }
@@ -383,9 +385,9 @@ namespace DiscoveryPortal.Ixvaro.Api
                 // fields look up family members and folder neighbours only within this set.
                 var chosenDocuments = selectedDocuments.Where(d => batchDocumentIds.Contains(d.Id) || batchDocumentIds.Contains(d.AttachmentParentID.GetValueOrDefault(-1))).Distinct().ToList();
 
-                var allExtendedFieldNames = this.GetExtendedFields(ixvaroCase).Select(f => f.Name).ToList();
+                var allExtendedFieldNames = GetExtendedFields(ixvaroCase).Select(f => f.Name).ToList();
                 var allExtendedFieldData = IxvaroAdapter.GetAllExtendedFieldData(chosenDocuments, allExtendedFieldNames);
-                var allTagFieldNames = this.GetTagFields(ixvaroCase).Select(f => f.Name).ToList();
+                var allTagFieldNames = GetTagFields(ixvaroCase).Select(f => f.Name).ToList();
 
                 // One SQL query fetches the tblDoc columns the interop document does not expose,
                 // for every chosen document. The result is keyed by document id.
@@ -500,7 +502,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             try
             {
                 var ixvaroCase = this.GetIxvaroCase(checkCaseFileExistence: false, caseConfigurationPath: ref caseConfigurationPath);
-                return this.GetExtendedFields(ixvaroCase);
+                return GetExtendedFields(ixvaroCase);
             }
             finally
             {
@@ -586,7 +588,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             try
             {
                 var ixvaroCase = this.GetIxvaroCase(checkCaseFileExistence: false, caseConfigurationPath: ref caseConfigurationPath);
-                return this.GetTagFields(ixvaroCase);
+                return GetTagFields(ixvaroCase);
             }
             finally
             {
@@ -606,7 +608,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             try
             {
                 var ixvaroCase = this.GetIxvaroCase(checkCaseFileExistence: false, caseConfigurationPath: ref caseConfigurationPath);
-                return this.GetSystemFields(ixvaroCase);
+                return GetSystemFields(ixvaroCase);
             }
             finally
             {
@@ -626,7 +628,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             try
             {
                 var ixvaroCase = this.GetIxvaroCase(checkCaseFileExistence: false, caseConfigurationPath: ref caseConfigurationPath);
-                return this.GetTags(ixvaroCase);
+                return GetTags(ixvaroCase);
             }
             finally
             {
@@ -854,7 +856,7 @@ namespace DiscoveryPortal.Ixvaro.Api
                     ExportDirectory = definition.ExportPath,
                     ExportId = ixvaroExportId,
                     Name = definition.Name,
-                    State = ExportState.None,
+                    State = ExportState.Pending,
                     IncludeImages = definition.IncludeImages,
                     IncludeNatives = definition.IncludeNatives,
                     IncludeTextFiles = definition.IncludeFullText,
@@ -874,7 +876,7 @@ namespace DiscoveryPortal.Ixvaro.Api
 
                 var caseRoot = ixvaroCase.HomeDirectory;
                 new DirectoryPath(PathUtils.Combine(definition.ExportPath, ixvaroExportId)).EnsureExists();
-                export.State = ExportState.CountingRecords;
+                export.State = ExportState.InProgress;
 
                 if (selectedDocuments == null || !selectedDocuments.Any())
                 {
@@ -1032,7 +1034,7 @@ namespace DiscoveryPortal.Ixvaro.Api
                     ExportDirectory = definition.ExportPath,
                     ExportId = ixvaroExportId,
                     Name = definition.Name,
-                    State = ExportState.None,
+                    State = ExportState.Pending,
                     IncludeImages = definition.IncludeImages,
                     IncludeNatives = definition.IncludeNatives,
                     IncludeTextFiles = definition.IncludeFullText,
@@ -1327,18 +1329,18 @@ namespace DiscoveryPortal.Ixvaro.Api
             // throws for them.
             var fieldType = field.Type switch
             {
-                IXVARO.IxvaroInterop.FieldType.String => DiscoveryPortal.Domain.Fields.FieldType.String,
-                IXVARO.IxvaroInterop.FieldType.Int => DiscoveryPortal.Domain.Fields.FieldType.Int,
-                IXVARO.IxvaroInterop.FieldType.Double => DiscoveryPortal.Domain.Fields.FieldType.Double,
+                IXVARO.IxvaroInterop.FieldType.Text => DiscoveryPortal.Domain.Fields.FieldType.Text,
+                IXVARO.IxvaroInterop.FieldType.AutoIncrement => DiscoveryPortal.Domain.Fields.FieldType.AutoIncrement,
+                IXVARO.IxvaroInterop.FieldType.List => DiscoveryPortal.Domain.Fields.FieldType.List,
+                IXVARO.IxvaroInterop.FieldType.Memo => DiscoveryPortal.Domain.Fields.FieldType.Memo,
                 IXVARO.IxvaroInterop.FieldType.Date => DiscoveryPortal.Domain.Fields.FieldType.Date,
-                IXVARO.IxvaroInterop.FieldType.Time => DiscoveryPortal.Domain.Fields.FieldType.Time,
-                IXVARO.IxvaroInterop.FieldType.Coding => DiscoveryPortal.Domain.Fields.FieldType.Coding,
+                IXVARO.IxvaroInterop.FieldType.Numeric => DiscoveryPortal.Domain.Fields.FieldType.Numeric,
                 IXVARO.IxvaroInterop.FieldType.Tag => DiscoveryPortal.Domain.Fields.FieldType.Tag,
-                IXVARO.IxvaroInterop.FieldType.File => DiscoveryPortal.Domain.Fields.FieldType.File,
-                IXVARO.IxvaroInterop.FieldType.Image => DiscoveryPortal.Domain.Fields.FieldType.Image,
-                IXVARO.IxvaroInterop.FieldType.Icon => DiscoveryPortal.Domain.Fields.FieldType.Icon,
-                IXVARO.IxvaroInterop.FieldType.Currency => DiscoveryPortal.Domain.Fields.FieldType.Currency,
-                IXVARO.IxvaroInterop.FieldType.Binary => DiscoveryPortal.Domain.Fields.FieldType.Binary,
+                IXVARO.IxvaroInterop.FieldType.TinyInt => DiscoveryPortal.Domain.Fields.FieldType.TinyInt,
+                IXVARO.IxvaroInterop.FieldType.AnsiText => DiscoveryPortal.Domain.Fields.FieldType.AnsiText,
+                IXVARO.IxvaroInterop.FieldType.AnsiMemo => DiscoveryPortal.Domain.Fields.FieldType.AnsiMemo,
+                IXVARO.IxvaroInterop.FieldType.Lookup => DiscoveryPortal.Domain.Fields.FieldType.Lookup,
+                IXVARO.IxvaroInterop.FieldType.BigInt => DiscoveryPortal.Domain.Fields.FieldType.BigInt,
                 _ => DiscoveryPortal.Domain.Fields.FieldType.HTMLText,
             };
 
@@ -1369,10 +1371,10 @@ namespace DiscoveryPortal.Ixvaro.Api
                 {
                     filePath = textPriority switch
                     {
-                        TextPriority.Extracted => fileManager.ExtractedText?.Path ?? string.Empty,
-                        TextPriority.Linked => fileManager.LinkedText?.Path ?? string.Empty,
-                        TextPriority.OCR => GetOcrTextFilePath(document, caseRoot),
-                        TextPriority.Printed => fileManager.PrintedText?.Path ?? string.Empty,
+                        TextPriority.ExtractedText => fileManager.ExtractedText?.Path ?? string.Empty,
+                        TextPriority.LinkedText => fileManager.LinkedText?.Path ?? string.Empty,
+                        TextPriority.OcrText => GetOcrTextFilePath(document, caseRoot),
+                        TextPriority.PrintedText => fileManager.PrintedText?.Path ?? string.Empty,
                         _ => string.Empty
                     };
                 }
@@ -1594,18 +1596,18 @@ namespace DiscoveryPortal.Ixvaro.Api
         {
             return source switch
             {
-                IXVARO.IxvaroInterop.FieldType.String => DiscoveryPortal.Domain.Fields.FieldType.String,
-                IXVARO.IxvaroInterop.FieldType.Int => DiscoveryPortal.Domain.Fields.FieldType.Int,
-                IXVARO.IxvaroInterop.FieldType.Double => DiscoveryPortal.Domain.Fields.FieldType.Double,
+                IXVARO.IxvaroInterop.FieldType.Text => DiscoveryPortal.Domain.Fields.FieldType.Text,
+                IXVARO.IxvaroInterop.FieldType.AutoIncrement => DiscoveryPortal.Domain.Fields.FieldType.AutoIncrement,
+                IXVARO.IxvaroInterop.FieldType.List => DiscoveryPortal.Domain.Fields.FieldType.List,
+                IXVARO.IxvaroInterop.FieldType.Memo => DiscoveryPortal.Domain.Fields.FieldType.Memo,
                 IXVARO.IxvaroInterop.FieldType.Date => DiscoveryPortal.Domain.Fields.FieldType.Date,
-                IXVARO.IxvaroInterop.FieldType.Time => DiscoveryPortal.Domain.Fields.FieldType.Time,
-                IXVARO.IxvaroInterop.FieldType.Coding => DiscoveryPortal.Domain.Fields.FieldType.Coding,
+                IXVARO.IxvaroInterop.FieldType.Numeric => DiscoveryPortal.Domain.Fields.FieldType.Numeric,
                 IXVARO.IxvaroInterop.FieldType.Tag => DiscoveryPortal.Domain.Fields.FieldType.Tag,
-                IXVARO.IxvaroInterop.FieldType.File => DiscoveryPortal.Domain.Fields.FieldType.File,
-                IXVARO.IxvaroInterop.FieldType.Image => DiscoveryPortal.Domain.Fields.FieldType.Image,
-                IXVARO.IxvaroInterop.FieldType.Icon => DiscoveryPortal.Domain.Fields.FieldType.Icon,
-                IXVARO.IxvaroInterop.FieldType.Currency => DiscoveryPortal.Domain.Fields.FieldType.Currency,
-                IXVARO.IxvaroInterop.FieldType.Binary => DiscoveryPortal.Domain.Fields.FieldType.Binary,
+                IXVARO.IxvaroInterop.FieldType.TinyInt => DiscoveryPortal.Domain.Fields.FieldType.TinyInt,
+                IXVARO.IxvaroInterop.FieldType.AnsiText => DiscoveryPortal.Domain.Fields.FieldType.AnsiText,
+                IXVARO.IxvaroInterop.FieldType.AnsiMemo => DiscoveryPortal.Domain.Fields.FieldType.AnsiMemo,
+                IXVARO.IxvaroInterop.FieldType.Lookup => DiscoveryPortal.Domain.Fields.FieldType.Lookup,
+                IXVARO.IxvaroInterop.FieldType.BigInt => DiscoveryPortal.Domain.Fields.FieldType.BigInt,
                 _ => throw new System.ArgumentOutOfRangeException(nameof(source), source, $"No mapping defined for {source}")
             };
         }

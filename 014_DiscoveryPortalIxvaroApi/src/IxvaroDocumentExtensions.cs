@@ -76,7 +76,7 @@ namespace DiscoveryPortal.Ixvaro.Api
                                                             CalculatedIxvaroFields calculatedFields,
                                                             IReadOnlyCollection<(IxvaroFieldId FieldId, string Value)> extendedFields,
                                                             IReadOnlyCollection<(IxvaroFieldId FieldId, bool? Value)> tagFields,
-                                                            IxvaroCase ixvaroCase,
+                                                            IXVARO.IxvaroInterop.IxvaroCase ixvaroCase,
                                                             string importSet,
                                                             bool includeTextFile)
         {
@@ -304,7 +304,7 @@ namespace DiscoveryPortal.Ixvaro.Api
         {
             // A mail store path is reported only for Outlook sources that name a source file; all
             // other cases give an empty string.
-            if (document.EdSource?.SourceType == EdSourceType.MicrosoftOutlook || document.EdSource?.SourceType == EdSourceType.MicrosoftOutlookArchive)
+            if (document.EdSource?.SourceType == IXVARO.IxvaroInterop.EdSources.EdSourceType.OutlookMailFolder || document.EdSource?.SourceType == IXVARO.IxvaroInterop.EdSources.EdSourceType.OutlookMailStore)
             {
                 if (!string.IsNullOrEmpty(document.EdSource.SourceFilename))
                 {
@@ -318,7 +318,7 @@ namespace DiscoveryPortal.Ixvaro.Api
         private static string GetRecordType(this ConcreteIxvaroDocument document,
                                             ConcreteIxvaroDocument parentDocument,
                                             IxvaroExportableDocument parentExportableDoc,
-                                            IxvaroCase ixvaroCase)
+                                            IXVARO.IxvaroInterop.IxvaroCase ixvaroCase)
         {
             // A document with no native file path is classed as an image before anything else is
             // checked, so an attachment without a native file is reported as "IMAGE" and never as

@@ -198,7 +198,7 @@ public class IxvaroExporter : IIxvaroExporter
         }
         else
         {
-          Log.Error($"The export file '{sourceFilePath}' does not exist.");
+          Log.Error($"The export file '{sourceFilePath.FullPath}' does not exist.");
         }
       }      
       
@@ -240,7 +240,7 @@ public class IxvaroExporter : IIxvaroExporter
       // Must exist before any copy or conversion writes into it.
       expDestination.EnsureExists();
 
-      ixvaroExport.State = ExportState.Initialized;
+      ixvaroExport.State = ExportState.InProgress;
 
       // Attachments processed after their parents.
       var selectedDocuments = ixvaroAdapter.GetSelectedDocuments(ixvaroCase, ixvaroExport.SelectedTagName, batchIds).OrderBy(d => d.AttachmentParentID).ThenBy(d => d.IsAttachment).ToList();
@@ -250,7 +250,7 @@ public class IxvaroExporter : IIxvaroExporter
       var exportableDocuments = ixvaroExport.ExportableDocuments.Where(d => selectedDocumentIds.Contains((int)d.DocumentId)).ToList();
 
       // A metadata-only export is completed without copying any files. The directory is still
-      // created and the state is still set to Initialized first.
+      // created and the state is still set to InProgress first.
       if (ixvaroExport.FileCount == 0 && ixvaroExport.MetadataCount > 0)
       {
         CompleteExport(ixvaroCaseId, ixvaroExport, ixvaroExport.MetadataCount);
@@ -376,7 +376,7 @@ public class IxvaroExporter : IIxvaroExporter
           }
           else
           {
-            Log.Error($"The export file '{sourceFilePath}' does not exist.");
+            Log.Error($"The export file '{sourceFilePath.FullPath}' does not exist.");
           }
         }    
         
@@ -476,6 +476,7 @@ public class IxvaroExporter : IIxvaroExporter
     // gathered during the run.
     ixvaroExport.State = ExportState.Complete;
     ixvaroAdapter.UpdateExport(ixvaroCaseId, ixvaroExport);
+    ExportComplete?.Invoke(totalFilesExported);
   }
 
   /// <summary>

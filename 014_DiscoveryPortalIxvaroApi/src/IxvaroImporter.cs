@@ -31,7 +31,7 @@ namespace DiscoveryPortal.Ixvaro.Api
 
         #region Private Methods
 
-        private bool CreateTag(IxvaroCase ixvaroCase, string tagName)
+        private bool CreateTag(IXVARO.IxvaroInterop.IxvaroCase ixvaroCase, string tagName)
         {
             // Field names are compared ignoring case under the current culture.
             var field = ixvaroCase.Fields.FirstOrDefault(x => string.Equals(x.Name, tagName, StringComparison.CurrentCultureIgnoreCase));

@@ -85,6 +85,12 @@ public sealed record FilePath
     public string OriginalPath => originalPath;
 
     /// <summary>
+    /// The full path: the record's generated text would read every property, and the version info
+    /// of a missing file throws.
+    /// </summary>
+    public override string ToString() => FullPath;
+
+    /// <summary>
     /// Gets the size of the file in bytes.
     /// </summary>
     /// <value>The size in bytes.</value>

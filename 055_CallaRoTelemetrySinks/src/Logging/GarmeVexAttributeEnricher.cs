@@ -4,6 +4,7 @@ using CallaRo.TelemetrySinks.Utility;
 using Serilog.Core;
 using Serilog.Events;
 using Resources = CallaRo.Core.Properties.Resources;
+using Constants = CallaRo.TelemetrySinks.OpenTelemetry.Constants;
 
 namespace CallaRo.TelemetrySinks.Logging
 {

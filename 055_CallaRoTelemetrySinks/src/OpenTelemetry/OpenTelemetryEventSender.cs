@@ -28,7 +28,7 @@ namespace CallaRo.TelemetrySinks.OpenTelemetry
 			_serilogWrapper?.Dispose();
 		}
 
-		private IOpenTelemetrySerilogWrapper GetLoggerWithEnrichedDimensions(ITelemetryItem telemetryEvent)
+		private IOpenTelemetrySerilogWrapper GetLoggerWithEnrichedDimensions(ITelemetryEvent telemetryEvent)
 		{
 			// Each AddAttribute returns a new wrapper, so the shared wrapper stays free of this
 			// event's attributes.

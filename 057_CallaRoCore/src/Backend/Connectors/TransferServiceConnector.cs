@@ -269,10 +269,17 @@ namespace CallaRo.Core.Backend.Connectors
 				throw new BackendServiceException(ResourceExtensions.FormatArgs(Resources.TransferServiceCommunicationException, Array.Empty<object>()));
 			}
 
+			// Refit hands an exception thrown by the handlers back inside the response; Transfer SDK
+			// exceptions (status codes, unauthorized, credentials) pass through unwrapped.
+			if (response.Error?.InnerException is TransferSdkException transferSdkException)
+			{
+				throw transferSdkException;
+			}
+
 			if (response.Error != null)
 			{
 				throw new BackendServiceException(ResourceExtensions.FormatArgs(Resources.TransferServiceCommunicationException,
-					new object[] { "Error content: " + response.Error.Content }), response.Error);
+					new object[] { "Error content: " + (response.Error as ApiException)?.Content }), response.Error);
 			}
 		}
 	}

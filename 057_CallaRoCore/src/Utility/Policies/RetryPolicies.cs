@@ -33,9 +33,9 @@ internal static class RetryPolicies
     /// inside core's Constants class).
     /// </summary>
     /// <returns>
-    /// The created <see cref="RetryPolicy{HttpResponseMessage}"/>.
+    /// The created <see cref="AsyncRetryPolicy{HttpResponseMessage}"/>.
     /// </returns>
-    public static RetryPolicy<HttpResponseMessage> OnTransientHttpError(ILogger logger, int exponentialBaseForSleepProvider)
+    public static AsyncRetryPolicy<HttpResponseMessage> OnTransientHttpError(ILogger logger, int exponentialBaseForSleepProvider)
     {
         // Network socket failures surface as TaskCanceledException with a SocketException inside;
         // other cancellations are not retried.
@@ -55,9 +55,9 @@ internal static class RetryPolicies
     /// so that the service is not flooded with requests in a short interval.
     /// </summary>
     /// <returns>
-    /// The created <see cref="RetryPolicy{HttpResponseMessage}"/>.
+    /// The created <see cref="AsyncRetryPolicy{HttpResponseMessage}"/>.
     /// </returns>
-    public static RetryPolicy<HttpResponseMessage> OnServiceUnavailable(ILogger logger, TimeSpan[] delays)
+    public static AsyncRetryPolicy<HttpResponseMessage> OnServiceUnavailable(ILogger logger, TimeSpan[] delays)
     {
         // The delays array must hold at least four entries, because retry n reads delays[n - 1]
         // and the index would otherwise be out of range.
