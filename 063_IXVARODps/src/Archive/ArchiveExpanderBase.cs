@@ -5,7 +5,6 @@ using VELMELIA.Logging;
 using IXVARO.FileIdentification;
 using IXVARO.HashingLib;
 using IXVARO.HiddenTextExtractor;
-using Ixvaro.SevenZipUtils;
 using IXVARO.Lit.FileIdentification;
 using IXVARO.MetadataExtraction;
 using IXVARO.TextExtraction;

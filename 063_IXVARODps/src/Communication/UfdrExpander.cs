@@ -1,7 +1,6 @@
 using PriviDor.QuaroVik.ExtensionLibrary;
 using PriviDor.QuaroVik.FileSystems;
 using PriviDor.QuaroVik.FileSystems.Cellebrite;
-using PriviDor.QuaroVik.FileSystems.FileSystemStreams;
 using PriviDor.QuaroVik.FileSystems.Interfaces;
 using PriviDor.QuaroVik.UfdrDataModel.Configuration;
 using PriviDor.QuaroVik.UfdrDataModel.Model;

@@ -8,7 +8,6 @@ using IXVARO.Dps.FormatHelpers;
 using IXVARO.Dps.TimeoutExtractor;
 using Independentsoft.IO.StructuredStorage;
 using VELMELIA.GenUtils.Windows;
-using VELMELIA.GenUtils.Util.Compress;
 using VELMELIA.GenUtils.Util;
 
 

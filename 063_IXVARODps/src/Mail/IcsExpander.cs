@@ -4,14 +4,12 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.FileIdentification;
 using IXVARO.Logging;
-using IxvaroOcrServer;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Attachment = Aspose.Email.Attachment;
 using Extensions = VELMELIA.GenUtils.Windows.FileExtensions;
-using Util = IXVARO.Dps.Cave.Business.TreeUtil;
 
 namespace IXVARO.Dps.Mail
 {

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using Extensions = VELMELIA.GenUtils.Windows.FileExtensions;
-using Util = IXVARO.Dps.Cave.Business.TreeUtil;
 
 namespace IXVARO.Dps.Mail
 {
