@@ -7,6 +7,7 @@ using Serilog;
 using Serilog.Events;
 using Serilog.Exceptions;
 using Serilog.Exceptions.Core;
+using Serilog.Exceptions.Destructurers;
 using Serilog.Exceptions.Filters;
 using TransferLogger = Relativity.TransferApi.Core.Interfaces.Logging.ILogger;
 
@@ -36,7 +37,9 @@ namespace Relativity.TransferApi.Core.Logging
 		{
 			var configurationBuilder =
 				new DestructuringOptionsBuilder()
-					.WithDefaultDestructurers()
+					// The plain ExceptionDestructurer lists the event-log exception types, which Mono's
+					// System.Core lacks; exceptions it would take are destructured by reflection instead.
+					.WithDestructurers(DestructuringOptionsBuilder.DefaultDestructurers.Where(x => x.GetType() != typeof(ExceptionDestructurer)))
 					.WithFilter(
 						new CompositeExceptionPropertyFilter(_propertiesContainingPii.Select(
 							x => new IgnorePropertyByNameExceptionFilter(x)).ToArray()));

@@ -5,17 +5,21 @@ namespace Relativity.TransferApi.Core.Interfaces.Dto
 	/// </summary>
 	internal enum TransferProgressType
 	{
-		Started,
-		StartFailed,
 		Statistics,
-		StatsOnly,
 		ItemSucceeded,
 		ItemFailed,
 		ItemSkipped,
 		TransferRestarted,
-		BatchTransferRestarted,
-		Completed,
-		Failed,
-		Skipped
+
+		// The storage client's code names the same kinds as follows. Its statistics aggregator
+		// counts failures itself, replaces the totals on each statistics record, resets failures on
+		// a restart and passes succeeded and skipped items on without counting them.
+		StatsOnly = Statistics,
+		Completed = Statistics,
+		Started = ItemSucceeded,
+		StartFailed = ItemSkipped,
+		Failed = ItemFailed,
+		Skipped = ItemSkipped,
+		BatchTransferRestarted = TransferRestarted
 	}
 }
