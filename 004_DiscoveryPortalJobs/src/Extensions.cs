@@ -20,22 +20,22 @@ internal static class Extensions
 
     public static bool IsCloudExploreUpload(this JobDefinition job)
     {
-        // CloudExplore appears as a source in several checks; the target alone decides which one
-        // matches, e.g. LAWpre10 here, ESIADesktop or Relativity below.
-        return job.SourceApplication == SourceApplication.CloudExplore
-               && job.TargetApplication == TargetApplication.LAWpre10;
+        // RelativityStructured appears as a source in several checks; the target alone decides which
+        // one matches, e.g. ZipFile here, File or Review below.
+        return job.SourceApplication == SourceApplication.RelativityStructured
+               && job.TargetApplication == TargetApplication.ZipFile;
     }
 
     public static bool IsEsiaToReviewJob(this JobDefinition job)
     {
-        return job.SourceApplication == SourceApplication.ESIAClassic
-               && job.TargetApplication == TargetApplication.Relativity;
+        return job.SourceApplication == SourceApplication.ESIA
+               && job.TargetApplication == TargetApplication.Review;
     }
 
     public static bool IsEsiaDesktopJob(this JobDefinition job)
     {
-        return job.SourceApplication == SourceApplication.CloudExplore
-               && job.TargetApplication == TargetApplication.ESIADesktop;
+        return job.SourceApplication == SourceApplication.RelativityStructured
+               && job.TargetApplication == TargetApplication.File;
     }
 
     public static bool IsExploreToReviewJob(this JobDefinition job)
@@ -46,10 +46,10 @@ internal static class Extensions
 
     public static bool IsIxvaroToRelativityJob(this JobDefinition job)
     {
-        // RelativityServer is a different target from Relativity, so this does not overlap
+        // RelativityTenant is a different target from Review, so this does not overlap
         // IsSimpleIxvaroToReview.
         return job.SourceApplication == SourceApplication.IXVARO &&
-               job.TargetApplication == TargetApplication.RelativityServer;
+               job.TargetApplication == TargetApplication.RelativityTenant;
     }
 
     public static bool IsIxvaroToRelativityOneJob(this JobDefinition job)
@@ -60,20 +60,20 @@ internal static class Extensions
 
     public static bool IsLoadFilesToReview(this JobDefinition job)
     {
-        return job.SourceApplication == SourceApplication.LoadFile &&
-               job.TargetApplication == TargetApplication.Relativity;
+        return job.SourceApplication == SourceApplication.SelfServiceLoadFile &&
+               job.TargetApplication == TargetApplication.Review;
     }
 
     public static bool IsNativeToReview(this JobDefinition job)
     {
-        return job.SourceApplication == SourceApplication.CloudExplore &&
-               job.TargetApplication == TargetApplication.Relativity;
+        return job.SourceApplication == SourceApplication.RelativityStructured &&
+               job.TargetApplication == TargetApplication.Review;
     }
 
     public static bool IsCloudConnectorToReview(this JobDefinition job)
     {
-        return job.SourceApplication == SourceApplication.PriviDor &&
-               job.TargetApplication == TargetApplication.Relativity;
+        return job.SourceApplication == SourceApplication.CloudSearch &&
+               job.TargetApplication == TargetApplication.Review;
     }
 
     public static bool IsPaused(this JobDefinition job)
@@ -83,7 +83,7 @@ internal static class Extensions
 
     public static bool IsRelativityToIxvaro(this JobDefinition job)
     {
-        return job.SourceApplication == SourceApplication.Relativity &&
+        return job.SourceApplication == SourceApplication.RelativityTenant &&
                job.TargetApplication == TargetApplication.IXVARO;
     }
 
@@ -96,13 +96,13 @@ internal static class Extensions
     public static bool IsSimpleConcordanceToReview(this JobDefinition job)
     {
         return job.SourceApplication == SourceApplication.SimpleConcordance &&
-               job.TargetApplication == TargetApplication.Relativity;
+               job.TargetApplication == TargetApplication.Review;
     }
 
     public static bool IsSimpleIxvaroToReview(this JobDefinition job)
     {
         return job.SourceApplication == SourceApplication.IXVARO &&
-               job.TargetApplication == TargetApplication.Relativity;
+               job.TargetApplication == TargetApplication.Review;
     }
 
     /// <summary>

@@ -87,30 +87,30 @@ namespace DiscoveryPortal.Jobs
             var inner = ActivatorUtilities.CreateInstance<IxvaroToRelativityJob>(services, jobDefinition, config);
             // ActivatorUtilities fills the remaining constructor parameters from the container;
             // the explicit arguments must match LicensedJob's constructor parameter types.
-            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.Import, inner);
+            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.IxvaroToRelativity, inner);
         }
 
         private IJob CreateIxvaroToRelativityOneJob(JobDefinition jobDefinition)
         {
             var config = jobManager.GetConfiguration<IxvaroToRelativityOneConfiguration>(jobDefinition.Id);
             var inner = ActivatorUtilities.CreateInstance<IxvaroToRelativityOneJob>(services, jobDefinition, config);
-            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.ImportOnline, inner);
+            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.IxvaroToRelativityOne, inner);
         }
 
         private IJob CreateRelativityToIxvaroJob(JobDefinition jobDefinition)
         {
             var config = jobManager.GetConfiguration<RelativityToIxvaroConfiguration>(jobDefinition.Id);
             var inner = ActivatorUtilities.CreateInstance<RelativityToIxvaroJob>(services, jobDefinition, config);
-            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.Export, inner);
+            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.RelativityToIxvaro, inner);
         }
 
         private IJob CreateRelativityOneToIxvaroJob(JobDefinition jobDefinition)
         {
             var config = jobManager.GetConfiguration<RelativityOneToIxvaroConfiguration>(jobDefinition.Id);
             var inner = ActivatorUtilities.CreateInstance<RelativityOneToIxvaroJob>(services, jobDefinition, config);
-            // Both export directions use LicenseType.Export; only the import side distinguishes
+            // Both export directions use LicenseType.RelativityToIxvaro; only the import side distinguishes
             // the online target.
-            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.Export, inner);
+            return ActivatorUtilities.CreateInstance<LicensedJob>(services, LicenseType.RelativityToIxvaro, inner);
         }
 
         private IJob CreateReviewDirectoryGroupUploadJob<T>(JobDefinition job) where T : ReviewUploadConfiguration<Domain.Native.DirectoryGroup>

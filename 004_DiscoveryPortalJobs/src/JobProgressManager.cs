@@ -64,7 +64,7 @@ namespace DiscoveryPortal.Jobs
             // FatalExceptionMessage falls back to a fixed text.
             UpdateWithErrorCount(jobDefinitionId, def => def with
             {
-                Status = JobStatusEnum.Failed, StatusMessage = "Job failed to execute, error: " + ex?.Message,
+                Status = JobStatusEnum.Fatal, StatusMessage = "Job failed to execute, error: " + ex?.Message,
                 FatalExceptionMessage = ex?.ToLogMessage() ?? "Job failed to execute"
             });
             WriteSummaryLog(jobDefinitionId);
@@ -109,7 +109,7 @@ namespace DiscoveryPortal.Jobs
         {
             Update(jobDefinitionId, job => job with
             {
-                Status = JobStatusEnum.WaitingForExternal,
+                Status = JobStatusEnum.Waiting,
                 StatusMessage = status.WaitingMessage,
                 DocumentCount = status.DocumentCount
             });
@@ -123,11 +123,11 @@ namespace DiscoveryPortal.Jobs
         {
             switch (status)
             {
-                case JobStatusEnum.Completed:
+                case JobStatusEnum.Complete:
                 case JobStatusEnum.CompletedWithErrors:
                 case JobStatusEnum.Cancelling:
                 case JobStatusEnum.Cancelled:
-                case JobStatusEnum.Failed:
+                case JobStatusEnum.Fatal:
                     return false;
                 default:
                     return true;
@@ -143,11 +143,11 @@ namespace DiscoveryPortal.Jobs
             switch (job.Status)
             {
                 case JobStatusEnum.Running:
-                    return job.Errors > 0 ? JobStatusEnum.CompletedWithErrors : JobStatusEnum.Completed;
+                    return job.Errors > 0 ? JobStatusEnum.CompletedWithErrors : JobStatusEnum.Complete;
                 case JobStatusEnum.Cancelling:
-                case JobStatusEnum.WaitingForExternal:
+                case JobStatusEnum.Waiting:
                 case JobStatusEnum.Editing:
-                case JobStatusEnum.Queued:
+                case JobStatusEnum.Created:
                     return JobStatusEnum.Cancelled;
                 default:
                     return job.Status;
@@ -158,7 +158,7 @@ namespace DiscoveryPortal.Jobs
         {
             if (jobStatus == JobStatusEnum.CompletedWithErrors)
                 return "Completed with errors";
-            if (jobStatus == JobStatusEnum.Completed)
+            if (jobStatus == JobStatusEnum.Complete)
                 return "Completed";
             // For non-completed outcomes the existing message is kept, e.g. the text set by
             // LicenseDisconnected.

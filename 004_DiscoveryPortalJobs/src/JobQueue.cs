@@ -10,7 +10,7 @@ namespace DiscoveryPortal.Jobs
 {
     /// <summary>
     /// Holds waiting jobs in jobs and started ones in activeJobs; a job moves from the first to the
-    /// second only on JobStarted, and any end event drops it from both.
+    /// second only on JobStarted, and any end event or a pause drops it from both.
     /// </summary>
     internal sealed class JobQueue : IMessageListener<JobCreated>,
         IMessageListener<JobStarted>,
@@ -18,6 +18,7 @@ namespace DiscoveryPortal.Jobs
         IMessageListener<JobAborted>,
         IMessageListener<JobFailed>,
         IMessageListener<JobCompleted>,
+        IMessageListener<JobPaused>,
         IMessageListener<JobResumed>
     {
         /// <summary>
@@ -101,6 +102,11 @@ namespace DiscoveryPortal.Jobs
         }
 
         public void Handle(JobFailed message)
+        {
+            RemoveJob(message.Id);
+        }
+
+        public void Handle(JobPaused message)
         {
             RemoveJob(message.Id);
         }

@@ -22,7 +22,7 @@ namespace DiscoveryPortal.Jobs
             // Running jobs are reloaded as waiting, not active, so they take no slot until a
             // JobStarted event arrives for them.
             var queuedJobs = jobRepository.GetAllJobs()
-                .Where(j => j.Status == JobStatusEnum.Queued || j.Status == JobStatusEnum.Running || j.Status == JobStatusEnum.Pending)
+                .Where(j => j.Status == JobStatusEnum.Created || j.Status == JobStatusEnum.Running || j.Status == JobStatusEnum.Resuming)
                 .OrderBy(j => j.Priority)
                 .ThenBy(j => j.Created)
                 .ToList();

@@ -120,7 +120,7 @@ namespace DiscoveryPortal.Jobs
             var job = new NewJobDefinition
             {
                 DocumentCount = configuration.EsiaRecordCount,
-                SourceApplication = SourceApplication.Esia,
+                SourceApplication = SourceApplication.ESIA,
                 SourceProjectName = configuration.EsiaProjectName,
                 TargetApplication = TargetApplication.Review,
                 TargetProjectName = configuration.Project.Name,
@@ -235,7 +235,7 @@ namespace DiscoveryPortal.Jobs
                     => new NewJobDefinition
                     {
                         DocumentCount = 0,
-                        SourceApplication = SourceApplication.Ixvaro,
+                        SourceApplication = SourceApplication.IXVARO,
                         SourceProjectName = c.UploadName,
                         TargetApplication = TargetApplication.Review,
                         TargetProjectName = c.Project.Name,
@@ -285,7 +285,7 @@ namespace DiscoveryPortal.Jobs
             {
                 // actual count will be filled when we run the job
                 DocumentCount = 0,
-                SourceApplication = SourceApplication.Ixvaro,
+                SourceApplication = SourceApplication.IXVARO,
                 SourceProjectName = configuration.IxvaroExportDefinition.Name,
                 TargetApplication = TargetApplication.RelativityTenant,
                 TargetProjectName = workspace.Name,
@@ -325,7 +325,7 @@ namespace DiscoveryPortal.Jobs
             {
                 // actual count will be filled when we run the job
                 DocumentCount = 0,
-                SourceApplication = SourceApplication.Ixvaro,
+                SourceApplication = SourceApplication.IXVARO,
                 SourceProjectName = configuration.IxvaroExportDefinition.Name,
                 TargetApplication = TargetApplication.RelativityOne,
                 TargetProjectName = workspace.Name,
@@ -360,7 +360,7 @@ namespace DiscoveryPortal.Jobs
                 DocumentCount = configuration.DocumentCount,
                 SourceApplication = SourceApplication.RelativityTenant,
                 SourceProjectName = configuration.WorkspaceName,
-                TargetApplication = TargetApplication.Ixvaro,
+                TargetApplication = TargetApplication.IXVARO,
                 TargetProjectName = configuration.IxvaroCaseName,
                 UploadName = configuration.FolderStructure,
             };
@@ -398,7 +398,7 @@ namespace DiscoveryPortal.Jobs
                 DocumentCount = configuration.DocumentCount,
                 SourceApplication = SourceApplication.RelativityOne,
                 SourceProjectName = configuration.WorkspaceName,
-                TargetApplication = TargetApplication.Ixvaro,
+                TargetApplication = TargetApplication.IXVARO,
                 TargetProjectName = configuration.IxvaroCaseName,
                 UploadName = configuration.FolderStructure,
             };

@@ -12,7 +12,7 @@ namespace VELMELIA.Communicator
         /// <summary>
         /// Items are grouped into arrays of batchSize before reaching the next stage.
         /// </summary>
-        public static IOutputTo<T[]> WithBatchDataSource<T>(IDataReader<T> dataSource, int batchSize, CancellationToken cancellationToken)
+        public static IOutputTo<T[]> WithBatchDataSource<T>(this IDataReader<T> dataSource, int batchSize, CancellationToken cancellationToken)
         {
             return DataBlock.Create(dataSource, batchSize, cancellationToken);
         }
@@ -25,7 +25,7 @@ namespace VELMELIA.Communicator
             return DataBlock.Create<T>([dataReader], cancellationToken);
         }
 
-        public static IOutputTo<T> WithMultipleDataSources<T>(IEnumerable<IDataReader<T>> dataReaders, CancellationToken cancellationToken)
+        public static IOutputTo<T> WithMultipleDataSources<T>(this IEnumerable<IDataReader<T>> dataReaders, CancellationToken cancellationToken)
         {
             return DataBlock.Create(dataReaders, cancellationToken);
         }

@@ -129,16 +129,16 @@ namespace DiscoveryPortal.Jobs.EsiaDesktop
             var esiaCredentials = credentialManager.GetJobCredentials<EsiaCredentials>(JobDefinitionId);
             var reviewCredentials = credentialManager.GetJobCredentials<ReviewCredentials>(JobDefinitionId);
 
-            // Unlisted document types fall back to ESI, as do Edrm and Native.
+            // Unlisted document types fall back to the ESIA project type, as do LoadFiles and Others.
             UploadProjectType projectType = configuration.DocumentType switch
             {
-                DocumentType.Edrm => UploadProjectType.ESI,
-                DocumentType.Json => UploadProjectType.Concordance,
-                DocumentType.Native => UploadProjectType.ESI,
-                DocumentType.UFDR => UploadProjectType.UFDR,
-                DocumentType.SlackThroughReview => UploadProjectType.SlackThroughReview,
-                DocumentType.UfdrThroughReview => UploadProjectType.UFDRThroughReview,
-                _ => UploadProjectType.ESI
+                DocumentType.LoadFiles => UploadProjectType.AutoSlack,
+                DocumentType.Json => UploadProjectType.AutoLoadFile,
+                DocumentType.Others => UploadProjectType.AutoSlack,
+                DocumentType.UFDR => UploadProjectType.AutoUfdr,
+                DocumentType.SlackThroughReview => UploadProjectType.AutoQuaroVikSlack,
+                DocumentType.UfdrThroughReview => UploadProjectType.AutoQuaroVikUfdr,
+                _ => UploadProjectType.AutoSlack
             };
 
             var uploadSettings = new UploadSettings
@@ -155,10 +155,10 @@ namespace DiscoveryPortal.Jobs.EsiaDesktop
                 UploadName = config.UploadName,
                 Notes = config.Notes,
                 UploadTarget = configuration.DocumentType is DocumentType.UFDR or DocumentType.UfdrThroughReview
-                    ? UploadTarget.InReview
-                    : UploadTarget.Filesystem,
-                UploadSource = UploadSource.GovernmentCustodian,
-                UploadDataType = UploadDataType.ESI,
+                    ? UploadTarget.Review
+                    : UploadTarget.EsiaDesktop,
+                UploadSource = UploadSource.NativeFiles,
+                UploadDataType = UploadDataType.Native,
                 Credentials = reviewCredentials,
                 EsiaCredentials = esiaCredentials
             };

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DiscoveryPortal.DalveVan;
 using DiscoveryPortal.DalveVan.Upload;
 using DiscoveryPortal.DalveVan.Upload.Compression;
-using DiscoveryPortal.DalveVan.Upload.Containers;
 using DiscoveryPortal.Common;
 using DiscoveryPortal.Domain;
 using DiscoveryPortal.Domain.Esia;
@@ -118,7 +117,7 @@ internal sealed class EsiaToReviewJob : IJob
     private UploadSettings GetUploadSettings(EsiaToReviewConfiguration config)
     {
         var credentials = this.credentialManager.GetJobCredentials<ReviewCredentials>(this.JobDefinitionId);
-        var uploadProjectType = UploadProjectType.Relativity;
+        var uploadProjectType = UploadProjectType.AutoSlack;
 
         return new UploadSettings
         {
@@ -129,9 +128,9 @@ internal sealed class EsiaToReviewJob : IJob
                 : TimeZoneInfo.FindSystemTimeZoneById(config.TimeZone.Id),
             UploadName = config.UploadName,
             Notes = config.Notes,
-            UploadTarget = UploadTarget.File,
-            UploadSource = UploadSource.Esia,
-            UploadDataType = UploadDataType.File,
+            UploadTarget = UploadTarget.Review,
+            UploadSource = UploadSource.ESIA,
+            UploadDataType = UploadDataType.Native,
             Credentials = credentials
         };
     }

@@ -1,10 +1,8 @@
 using DiscoveryPortal.Ixvaro;
 using DiscoveryPortal.Ixvaro.Document;
 using DiscoveryPortal.Ixvaro.Fields;
-using DiscoveryPortal.Ixvaro.IxvaroProcessing;
-using DiscoveryPortal.Ixvaro.IxvaroProcessing.Writing;
 using System.Threading;
-using static IXVARO.IxvaroInterop.Document;
+using IXVARO.IxvaroInterop.Document;
 
 namespace DiscoveryPortal.Jobs.Ixvaro;
 
@@ -50,7 +48,7 @@ internal interface IIxvaroJobRepository
        int batchSize,
        IReadOnlyCollection<IxvaroDocumentId> ignoredDocuments,
        CancellationToken cancellationToken,
-       out IList<(IxvaroDocumentId DocId, string Error)> unprocessedDocs,
+       out IList<(IxvaroDocumentId DocumentId, string ErrorDetails)> unprocessedDocs,
        List<ConcreteIxvaroDocument> selectedDocuments);
 
     IEnumerable<IxvaroField> GetFields(IxvaroCaseId ixvaroCaseId);

@@ -147,7 +147,7 @@ namespace DiscoveryPortal.Jobs.Ixvaro
             int batchSize,
             IReadOnlyCollection<IxvaroDocumentId>? ignoredDocuments,
             CancellationToken cancellationToken,
-            out IList<(IxvaroDocumentId id, string reason)> unprocessedDocs,
+            out IList<(IxvaroDocumentId DocumentId, string ErrorDetails)> unprocessedDocs,
             List<ConcreteIxvaroDocument>? selectedDocuments)
         {
             var configurationPath = ixvaroManager.GetCaseConfigurationPath(ixvaroCaseId);

@@ -49,22 +49,24 @@ public class IxvaroRelativityConfiguration
 	/// <param name="exportJob">When true, the export goes to a new temporary folder; otherwise the export path is left empty.</param>
 	public IxvaroExportDefinition ToIxvaroExportApi(IxvaroCaseId caseId, bool exportJob = false)
 	{
-		IxvaroExportDefinition ixvaroExportDefinition = new IxvaroExportDefinition();
-		ixvaroExportDefinition.SelectedTagName = SelectedTagName;
-		ixvaroExportDefinition.CaseId = caseId;
-		// Images are always requested as multipage LZW TIFF. IncludeImages only decides whether
-		// they are exported.
-		ixvaroExportDefinition.ImagesOutputFormat = ImagesOutputFormat.MultipageTIFF_LZW;
-		// RelativityDocumentsOptions must be set before this is called.
-		ixvaroExportDefinition.IncludeFullText = RelativityDocumentsOptions.IncludeFullText;
-		ixvaroExportDefinition.IncludeImages = RelativityDocumentsOptions.IncludeImages;
-		ixvaroExportDefinition.IncludeNatives = RelativityDocumentsOptions.IncludeNatives;
-		ixvaroExportDefinition.IncludeRecordsForTaggedDocumentsTag = IncludeRecordTag;
-		// Every call with exportJob true creates another temporary folder.
-		ixvaroExportDefinition.ExportPath = (exportJob ? CreateTempIxvaroExportFolder() : "");
-		ixvaroExportDefinition.Name = Name;
-		ixvaroExportDefinition.IncludeRecordsWithoutAFile = IncludeRecordsWithoutAFile;
-		ixvaroExportDefinition.TextPriorities = TextPriorities;
+		IxvaroExportDefinition ixvaroExportDefinition = new IxvaroExportDefinition
+		{
+			SelectedTagName = SelectedTagName,
+			CaseId = caseId,
+			// Images are always requested as multipage TIFF. IncludeImages only decides whether
+			// they are exported.
+			ImagesOutputFormat = ImagesOutputFormat.Tiff,
+			// RelativityDocumentsOptions must be set before this is called.
+			IncludeFullText = RelativityDocumentsOptions.IncludeFullText,
+			IncludeImages = RelativityDocumentsOptions.IncludeImages,
+			IncludeNatives = RelativityDocumentsOptions.IncludeNatives,
+			IncludeRecordsForTaggedDocumentsTag = IncludeRecordTag,
+			// Every call with exportJob true creates another temporary folder.
+			ExportPath = (exportJob ? CreateTempIxvaroExportFolder() : ""),
+			Name = Name,
+			IncludeRecordsWithoutAFile = IncludeRecordsWithoutAFile,
+			TextPriorities = TextPriorities
+		};
 		return ixvaroExportDefinition;
 	}
 
@@ -73,10 +75,12 @@ public class IxvaroRelativityConfiguration
 	/// </summary>
 	public RelativityJobConfiguration ToRelConfigApi()
 	{
-		RelativityJobConfiguration relativityJobConfiguration = new RelativityJobConfiguration();
-		relativityJobConfiguration.ErrorRecoveryMode = ErrorRecoveryMode;
-		relativityJobConfiguration.NativeFileMode = NativeFileMode;
-		relativityJobConfiguration.OverwriteMode = OverwriteMode;
+		RelativityJobConfiguration relativityJobConfiguration = new RelativityJobConfiguration
+		{
+			ErrorRecoveryMode = ErrorRecoveryMode,
+			NativeFileMode = NativeFileMode,
+			OverwriteMode = OverwriteMode
+		};
 		return relativityJobConfiguration;
 	}
 

@@ -121,8 +121,8 @@ internal sealed class IxvaroToRelativityJob : IJob, IFilteredMessageListener<Job
                                                            .Select(f => f.Source)
                                                            .First();
 
-        // A rerun after a fatal error reads in production mode, unless that error was a duplicate
-        // identity value.
+        // A rerun after a fatal error retries only the errored documents, unless that error was a
+        // duplicate identity value.
         IIxvaroDataReader ixvaroDocumentReader = ixvaroDataSourceFactory.Create(JobDefinitionId,
                                                                         new IxvaroDataSourceConfiguration
                                                                         {
@@ -131,11 +131,12 @@ internal sealed class IxvaroToRelativityJob : IJob, IFilteredMessageListener<Job
                                                                             ExportId           = configuration.IxvaroExportId,
                                                                             FieldsToRead       = configuration.MappedFields.Select(f => f.Source.Id).ToList(),
                                                                             IdentityField      = identityField,
-                                                                            ExportNativesAsLinks = configuration.RelativityConfiguration.NativeFileMode == RelativityNativeFileCopyModeEnum.NativeFileLinkOnly,
+                                                                            ExportNativesAsLinks = configuration.RelativityConfiguration.NativeFileMode == RelativityEnums.RelativityNativeFileCopyModeEnum.SetFileLinks,
                                                                             IncludeFullText    = configuration.IxvaroExportDefinition.IncludeFullText,
-                                                                            ProductionMode     = jobDefinition.Status.Equals(JobStatusEnum.FatalError) && !jobDefinition.FatalExceptionMessage.Contains(typeof(NonUniqueIdentityValueException).FullName ?? "") ? IxvaroProductionMode.ProductionMode : IxvaroProductionMode.NotProductionMode,
+                                                                            ProductionMode     = jobDefinition.Status.Equals(JobStatusEnum.Fatal) && !jobDefinition.FatalExceptionMessage.Contains(typeof(NonUniqueIdentityValueException).FullName ?? "") ? IxvaroProductionMode.RetryErrors : IxvaroProductionMode.AllDocuments,
                                                                             VirtualPathRoot    = configuration.RelativityFolder,
-                                                                            IxvaroExportDefinition = configuration.IxvaroExportDefinition, 
+                                                                            IxvaroExportDefinition = configuration.IxvaroExportDefinition,
+                                                                            KeepOriginalFolderStructure = configuration.IxvaroExportDefinition.KeepOriginalFolderStructure
                                                                         },
                                                                         ixvaroExporter,
                                                                         cancellationToken);
@@ -223,7 +224,7 @@ internal sealed class IxvaroToRelativityJob : IJob, IFilteredMessageListener<Job
                                 NativeFileMode = this.configuration.RelativityConfiguration.NativeFileMode,
                                 OverwriteMode = this.configuration.RelativityConfiguration.OverwriteMode,
                                 RelativityWorkspaceId = (int)this.configuration.RelativityWorkspaceId,
-                                Source = SourceApplication.Ixvaro
+                                Source = SourceApplication.IXVARO
                             };
         return relativityWriterFactory.Create(jobDefinition, configuration, cancellationToken);
     }

@@ -103,9 +103,9 @@ internal sealed class IxvaroToRelativityOneJob : IJob, IFilteredMessageListener<
 			                  .Where(f => f.Target.IsIdentifier)
 			                  .Select(f => f.Source)
 			                  .First();
-		// A rerun of a failed job reads in exclusive production mode, unless the failure was a
-		// non-unique identity value. Natives are exported as links only when files are copied from
-		// Relativity storage.
+		// A rerun of a failed job retries only the errored documents, unless the failure was a
+		// non-unique identity value. Natives are exported as links only when the native file mode
+		// sets file links.
 		var dataSource = ixvaroDataSourceFactory.Create(JobDefinitionId, new IxvaroDataSourceConfiguration
 		{
 			DocumentBatchSize = configuration.IxvaroDocumentBatchSize,
@@ -116,12 +116,12 @@ internal sealed class IxvaroToRelativityOneJob : IJob, IFilteredMessageListener<
 			IdentityField = familyField,
 			IncludeFullText = configuration.IxvaroExportDefinition.IncludeFullText,
 			ExportNativesAsLinks = configuration.RelativityConfiguration.NativeFileMode ==
-			                       Domain.Relativity.RelativityEnums.RelativityNativeFileCopyModeEnum.CopyFilesFromRelativityStorage,
-			ProductionMode = jobDefinition.Status.Equals(JobStatusEnum.Failed) &&
+			                       Domain.Relativity.RelativityEnums.RelativityNativeFileCopyModeEnum.SetFileLinks,
+			ProductionMode = jobDefinition.Status.Equals(JobStatusEnum.Fatal) &&
 			                 !jobDefinition.FatalExceptionMessage.Contains(
 				                 "DiscoveryPortal.Ixvaro.NonUniqueIdentityValueException")
-				                 ? Ixvaro.IxvaroProductionMode.Exclusive
-				                 : Ixvaro.IxvaroProductionMode.None,
+				                 ? Ixvaro.IxvaroProductionMode.RetryErrors
+				                 : Ixvaro.IxvaroProductionMode.AllDocuments,
 			VirtualPathRoot = configuration.RelativityFolder,
 			IxvaroExportDefinition = configuration.IxvaroExportDefinition,
 			KeepOriginalFolderStructure = configuration.IxvaroExportDefinition.KeepOriginalFolderStructure

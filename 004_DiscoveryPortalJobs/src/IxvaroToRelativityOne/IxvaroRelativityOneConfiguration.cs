@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DiscoveryPortal.Domain.Relativity.RelativityEnums;
+using static DiscoveryPortal.Domain.Relativity.RelativityEnums;
 using DiscoveryPortal.Jobs.Relativity;
 using DiscoveryPortal.Ixvaro;
 
@@ -92,8 +92,8 @@ public class IxvaroRelativityOneConfiguration
 			SelectedTagName = SelectedTagName,
 			CaseId = caseId,
 
-			// Always export in NIST format
-			ImagesOutputFormat = ImagesOutputFormat.Nist,
+			// NIST is not among 079's image formats, so the default format is requested
+			ImagesOutputFormat = ImagesOutputFormat.Default,
 
             #region Copy Options
             IncludeFullText = this.RelativityDocumentsOptions.IncludeFullText,

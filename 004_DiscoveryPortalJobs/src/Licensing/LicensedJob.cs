@@ -105,9 +105,9 @@ namespace DiscoveryPortal.Jobs.Licensing
         private static string GetLicenseJobName(LicenseType type)
             => type switch
             {
-                LicenseType.DataWranglerJob => "Data Wrangler",
-                LicenseType.IxvaroToLegacyRelativity => "IXVARO to Relativity",
-                LicenseType.LegacyRelativityToIxvaro => "Relativity to IXVARO",
+                LicenseType.Wrangler => "Data Wrangler",
+                LicenseType.IxvaroToRelativity => "IXVARO to Relativity",
+                LicenseType.RelativityToIxvaro => "Relativity to IXVARO",
                 LicenseType.IxvaroToRelativityOne => "IXVARO to Relativity One",
                 LicenseType.RelativityOneToIxvaro => "Relativity One to IXVARO",
                 _ => "unknown",

@@ -24,9 +24,9 @@ namespace DiscoveryPortal.Jobs.Relativity
         {
             return nativeFileCopyMode switch
             {
-                RelativityEnums.RelativityNativeFileCopyModeEnum.copyFiles => NativeFileCopyModeEnum.copyFiles,
-                RelativityEnums.RelativityNativeFileCopyModeEnum.doNotImportNativeFiles => NativeFileCopyModeEnum.doNotImportNativeFiles,
-                RelativityEnums.RelativityNativeFileCopyModeEnum.setFileLinks => NativeFileCopyModeEnum.setFileLinks,
+                RelativityEnums.RelativityNativeFileCopyModeEnum.CopyFiles => NativeFileCopyModeEnum.CopyFiles,
+                RelativityEnums.RelativityNativeFileCopyModeEnum.DoNotImportNativeFiles => NativeFileCopyModeEnum.DoNotImportNativeFiles,
+                RelativityEnums.RelativityNativeFileCopyModeEnum.SetFileLinks => NativeFileCopyModeEnum.SetFileLinks,
                 _ => throw new ArgumentOutOfRangeException(nameof(nativeFileCopyMode))
             };
         }
@@ -39,9 +39,9 @@ namespace DiscoveryPortal.Jobs.Relativity
         {
             return overwriteMode switch
             {
-                RelativityEnums.RelativityOverwriteModeEnum.appendOnly => OverwriteModeEnum.appendOnly,
-                RelativityEnums.RelativityOverwriteModeEnum.overlayOnly => OverwriteModeEnum.overlayOnly,
-                RelativityEnums.RelativityOverwriteModeEnum.appendOverlay => OverwriteModeEnum.appendOverlay,
+                RelativityEnums.RelativityOverwriteModeEnum.Append => OverwriteModeEnum.Append,
+                RelativityEnums.RelativityOverwriteModeEnum.Overlay => OverwriteModeEnum.Overlay,
+                RelativityEnums.RelativityOverwriteModeEnum.AppendOverlay => OverwriteModeEnum.AppendOverlay,
                 _ => throw new ArgumentOutOfRangeException(nameof(overwriteMode))
             };
         }

@@ -42,7 +42,7 @@ namespace DiscoveryPortal.Jobs.Review
 
             yield return new FileGroup(
                 (FileGroupName)"FIELDMAPPING",
-                directory: null,
+                Path: null,
                 new[] { new NativeFile(fieldMappingFile.FullPath) });
         }
     }

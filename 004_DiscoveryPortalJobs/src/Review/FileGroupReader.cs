@@ -54,7 +54,7 @@ namespace DiscoveryPortal.Jobs.Review
                     // empty, the parent folder becomes the source directory. Otherwise the folder
                     // itself is used. The file listing is enumerated again here and once more
                     // below.
-                    var sourceDirectory = filesInDirectory.All(d => d.DirectoryName == directory.Value)
+                    var sourceDirectory = filesInDirectory.All(d => d.DirectoryName == (string)directory)
                         ? new NativeDirectory(directoryInfo.Parent.FullName) 
                         : directory;
 

@@ -50,7 +50,7 @@ namespace DiscoveryPortal.Jobs.Review
         {
             // The manifest is excluded so the document count matches what the review platform
             // receives.
-            Interlocked.Add(ref totalDocuments, input.Files.Count(x => !x.Value.EndsWith(ManifestFileName, StringComparison.InvariantCultureIgnoreCase)));
+            Interlocked.Add(ref totalDocuments, input.Files.Count(x => !((string)x).EndsWith(ManifestFileName, StringComparison.InvariantCultureIgnoreCase)));
             messageBus.JobProgress(jobDefinitionId, new JobUploadProgress { DocumentCount = totalDocuments });
 
             if (totalDocuments > 100)

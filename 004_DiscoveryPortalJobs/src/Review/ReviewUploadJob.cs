@@ -207,19 +207,19 @@ namespace DiscoveryPortal.Jobs.Review
 					// when a project is set. Only the other types fall through to the project
 					// check, where a null project or the NewProject id means a new project is
 					// created.
-					return config.UploadType == ReviewUploadType.LoadReadyAutoProcessing ? UploadProjectType.AutoProcessRecords 
-						: config.UploadType == ReviewUploadType.QuaroVikLoadFile ? UploadProjectType.QuickLoad
-						: config.UploadType == ReviewUploadType.CloudConnector_M365 ? UploadProjectType.Office365
-						: config.UploadType == ReviewUploadType.CloudConnector_Purview ? UploadProjectType.Purview
+					return config.UploadType == ReviewUploadType.LoadReadyAutoProcessing ? UploadProjectType.AutoLoadFile 
+						: config.UploadType == ReviewUploadType.QuaroVikLoadFile ? UploadProjectType.AutoQuaroVikLoadFile
+						: config.UploadType == ReviewUploadType.CloudConnector_M365 ? UploadProjectType.CloudConnectorM365
+						: config.UploadType == ReviewUploadType.CloudConnector_Purview ? UploadProjectType.CloudConnectorPurview
 						: priviDorProjectConfig.Project == null || priviDorProjectConfig.Project.Id == ProjectId.NewProject 
-							? UploadProjectType.CreateNewProject 
-							: UploadProjectType.AddToExistingProject;
-				// Directory-based configurations and CloudExplore uploads always use the Basic
+							? UploadProjectType.New 
+							: UploadProjectType.Existing;
+				// Directory-based configurations and CloudExplore uploads always use the New
 				// project type, whatever the upload type.
 				case ReviewProjectUploadConfiguration<DirectoryGroup> _:
-					return UploadProjectType.Basic;
+					return UploadProjectType.New;
 				case CloudExploreUploadConfiguration _:
-					return UploadProjectType.Basic;
+					return UploadProjectType.New;
 				// Configuration types not listed above are rejected with NotImplementedException.
 				default:
 					throw new NotImplementedException();
@@ -245,9 +245,9 @@ namespace DiscoveryPortal.Jobs.Review
 				case ReviewUploadType.QuaroVikLoadFile:
 					return UploadDataType.QuaroVikLoadFile;
 				case ReviewUploadType.CloudConnector_M365:
-					return UploadDataType.CloudConnector__M365;
+					return UploadDataType.CloudConnectorM365;
 				case ReviewUploadType.CloudConnector_Purview:
-					return UploadDataType.CloudConnector_Purview;
+					return UploadDataType.CloudConnectorPurview;
 				default:
 					throw new NotImplementedException();
 			}
@@ -301,7 +301,7 @@ namespace DiscoveryPortal.Jobs.Review
 						UploadName = cloudExploreUploadConfiguration.CaseName,
 						Notes = cloudExploreUploadConfiguration.Notes,
 						UploadTarget = UploadTarget.CloudExplore,
-						UploadSource = UploadSource.VolumeShadowCopy,
+						UploadSource = UploadSource.NativeFiles,
 						CloudExploreCaseName = cloudExploreUploadConfiguration.CaseName,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials
@@ -318,8 +318,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(nativeConfiguration.TimeZone.Id),
 						UploadName = nativeConfiguration.UploadName,
 						Notes = nativeConfiguration.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.VolumeShadowCopy,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.NativeFiles,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials,
 						CustodianName = nativeConfiguration.CustodianName,
@@ -335,8 +335,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(cloudConfiguration.TimeZone.Id),
 						UploadName = cloudConfiguration.UploadName,
 						Notes = cloudConfiguration.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.CloudConnector,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.CloudConnectorM365,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials,
 						CustodianName = cloudConfiguration.CustodianName,
@@ -352,8 +352,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(purviewConfiguration.TimeZone.Id),
 						UploadName = purviewConfiguration.UploadName,
 						Notes = purviewConfiguration.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.Purview,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.CloudConnectorPurview,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials,
 						CustodianName = purviewConfiguration.CustodianName,
@@ -369,8 +369,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(directoryConfiguration.TimeZone.Id),
 						UploadName = directoryConfiguration.UploadName,
 						Notes = directoryConfiguration.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.NativeDirectory,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.Concordance,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials
 					};
@@ -385,8 +385,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(directoryConfiguration.TimeZone.Id),
 						UploadName = directoryConfiguration.UploadName,
 						Notes = directoryConfiguration.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.LocalFile,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.LoadFiles,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials
 					};
@@ -400,8 +400,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(loadFileConfig.TimeZone.Id),
 						UploadName = loadFileConfig.UploadName,
 						Notes = loadFileConfig.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.LocalFile,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.LoadFiles,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials
 					};
@@ -416,8 +416,8 @@ namespace DiscoveryPortal.Jobs.Review
 							: TimeZoneInfo.FindSystemTimeZoneById(selfServiceLoadFileConfig.TimeZone.Id),
 						UploadName = selfServiceLoadFileConfig.UploadName,
 						Notes = selfServiceLoadFileConfig.Notes,
-						UploadTarget = UploadTarget.ConcordanceLoadFile,
-						UploadSource = UploadSource.SelfServiceLoadFile,
+						UploadTarget = UploadTarget.Review,
+						UploadSource = UploadSource.LoadFiles,
 						UploadDataType = GetUploadDataType(config.UploadType),
 						Credentials = credentials
 					};

@@ -4,10 +4,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using DiscoveryPortal.Domain.DataWrangling;
 using DiscoveryPortal.Domain.Native;
-using DiscoveryPortal.Domain.Search.Context;
 using DiscoveryPortal.Ixvaro.Api;
-using DiscoveryPortal.Ixvaro.Api.PropertyList;
-using DiscoveryPortal.Ixvaro.Api.Search;
 using VELMELIA.Communicator;
 
 namespace DiscoveryPortal.Jobs.Review

@@ -14,5 +14,7 @@ public enum JobStatusEnum
     Cancelled,
     Waiting,
     Paused,
-    Resuming
+    Resuming,
+    Cancelling,
+    Editing
 }

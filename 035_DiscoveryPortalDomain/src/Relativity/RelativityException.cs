@@ -17,6 +17,13 @@ namespace DiscoveryPortal.Domain.Relativity
             this.stackTrace = stackTrace;
         }
 
+        /// <summary>
+        /// Raised by the import jobs themselves; the trace is taken where the exception is made.
+        /// </summary>
+        public RelativityException(string message) : this(message, Environment.StackTrace)
+        {
+        }
+
         protected RelativityException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }

@@ -130,7 +130,7 @@ internal sealed class IxvaroDataReader(
 
         // cursor and offset are advanced by reference, so each call returns the next page; an
         // empty page ends the loop.
-        var batch = ixvaroRepository.GetSelectedDocumentsBatch(ixvaroCase.CaseId, configuration.IxvaroExportDefinition.SelectedTagName, configuration.DocumentBatchSize, ref cursor, ref offset, outputCursor: true);
+        var batch = ixvaroRepository.GetSelectedDocumentsBatch(ixvaroCase.CaseId, configuration.IxvaroExportDefinition.SelectedTagName, configuration.DocumentBatchSize, ref cursor, ref offset, includeFamily: true);
 
         while(batch.Any())
         {
@@ -148,7 +148,7 @@ internal sealed class IxvaroDataReader(
             PreLoadDocuments(docs);
             stopWatch.Restart();
 
-            if (configuration.ProductionMode == IxvaroProductionMode.NewExport)
+            if (configuration.ProductionMode == IxvaroProductionMode.AllDocuments)
             {
                 InitializationMessage?.Invoke("Identifying documents");
                 ixvaroRepository.ResetExportedDocuments(configuration.CaseId, modifiedExport);
@@ -200,7 +200,7 @@ internal sealed class IxvaroDataReader(
                 exportedDocumentsCount += 1;
             }
 
-            batch = ixvaroRepository.GetSelectedDocumentsBatch(ixvaroCase.CaseId, configuration.IxvaroExportDefinition.SelectedTagName, configuration.DocumentBatchSize, ref cursor, ref offset, outputCursor: true);
+            batch = ixvaroRepository.GetSelectedDocumentsBatch(ixvaroCase.CaseId, configuration.IxvaroExportDefinition.SelectedTagName, configuration.DocumentBatchSize, ref cursor, ref offset, includeFamily: true);
         }
 
         // export stays null when the first page is empty, so no completion is reported and
@@ -208,7 +208,7 @@ internal sealed class IxvaroDataReader(
         if (export != null)
         {
             MessageBusExceptions.IxvaroExportComplete(messageBus, jobDefinitionId, exportedDocumentsCount);
-            ixvaroExporter.CompleteExport(configuration.CaseId, export);
+            ixvaroExporter.CompleteExport(configuration.CaseId, export, exportedDocumentsCount);
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using DiscoveryPortal.Domain.Jobs;
-using DiscoveryPortal.Ixvaro.Export;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DiscoveryPortal.Jobs.Ixvaro.DataSource

@@ -30,10 +30,10 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource
 
         public required IxvaroProductionMode ProductionMode { get; init; }
 
-        public required DirectoryPath TempTextDirectory { get; init; }
+        public DirectoryPath TempTextDirectory { get; init; }
 
         /// <summary>
-        /// Optional; the only member without required, so it may be left null.
+        /// Optional, so it may be left null.
         /// </summary>
         public string? VirtualPathRoot { get; init; }
 

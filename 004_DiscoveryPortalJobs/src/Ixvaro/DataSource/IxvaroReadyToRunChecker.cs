@@ -32,7 +32,7 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource
             {
                 // The completed status reports FileCount, while the waiting status below reports
                 // the Documents count.
-                case ExportState.Completed:
+                case ExportState.Complete:
                     Log.Info($"IXVARO export {export.ExportId} has completed, job is now ready to run");
                     var completed = new JobWaitingExternalStatus
                     {
@@ -44,7 +44,7 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource
                 case ExportState.Pending:
                     waitingMessage = "Waiting for IXVARO export to start";
                     break;
-                case ExportState.Failed:
+                case ExportState.ExceptionOccurred:
                     waitingMessage = "Cannot start IXVARO to Relativity job, IXVARO export failed.";
                     break;
                 // Any state other than Completed, Pending or Failed is treated as still in
@@ -62,7 +62,7 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource
             MessageBusExceptions.JobWaitingForExternal(messageBus, jobDefinitionId, waiting);
 
             // The failed status is published before throwing so the job shows why it cannot start.
-            if (export.State != ExportState.Failed)
+            if (export.State != ExportState.ExceptionOccurred)
             {
                 return false;
             }

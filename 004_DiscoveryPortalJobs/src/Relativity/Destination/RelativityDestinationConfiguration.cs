@@ -1,5 +1,5 @@
 using DiscoveryPortal.Domain.Jobs;
-using DiscoveryPortal.Domain.Relativity.RelativityEnums;
+using static DiscoveryPortal.Domain.Relativity.RelativityEnums;
 using System;
 
 namespace DiscoveryPortal.Jobs.Relativity.Destination

@@ -815,7 +815,7 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 Log.Info($"Writing Relativity batch with {documents.Count} and batch type {batchType}");
                 // Empty columns are excluded only for documents from Ixvaro. Other sources keep every
                 // mapped column.
-                IReadOnlyCollection<FieldId> fieldsToExclude = this.configuration.Source != SourceApplication.Ixvaro ? new List<FieldId>() : GetFieldsToExclude(documents);
+                IReadOnlyCollection<FieldId> fieldsToExclude = this.configuration.Source != SourceApplication.IXVARO ? new List<FieldId>() : GetFieldsToExclude(documents);
                 var first = documents.First();
                 // The first document's fields decide the columns for the whole batch.
                 var dataTable = CreateDataTable(first, fieldsToExclude);

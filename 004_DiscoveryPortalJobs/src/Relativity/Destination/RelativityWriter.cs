@@ -8,12 +8,10 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Communication;
 using DiscoveryPortal.Domain.Jobs;
 using DiscoveryPortal.Domain.Messages;
 using DiscoveryPortal.Domain.Relativity;
-using DiscoveryPortal.Domain.Relativity.RelativityEnums;
-using DiscoveryPortal.Jobs.Relativity.Destination.Exceptions;
+using static DiscoveryPortal.Domain.Relativity.RelativityEnums;
 using VELMELIA.Communicator;
 using VELMELIA.Communicator.Fields;
 using VELMELIA.Logging;
@@ -530,7 +528,7 @@ namespace DiscoveryPortal.Jobs.Relativity.Destination
             // When native files are not imported, no native path column is named, even if the
             // column is present in the table.
             bool forceFileLinks = configuration.NativeFileMode == RelativityNativeFileCopyModeEnum.DoNotImportNativeFiles;
-            bool doNotOverwriteFolders = configuration.OverwriteMode == RelativityOverwriteModeEnum.AppendOnly;
+            bool doNotOverwriteFolders = configuration.OverwriteMode == RelativityOverwriteModeEnum.Append;
             var settings = new ImportJobSettings
             {
                 WorkspaceArtifactId = configuration.RelativityWorkspaceId,

@@ -1,8 +1,8 @@
 using DiscoveryPortal.Domain.Jobs;
-using DiscoveryPortal.Domain.Relativity.RelativityEnums;
+using static DiscoveryPortal.Domain.Relativity.RelativityEnums;
 using System;
 
-namespace DiscoveryPortal.Jobs.RelativityOne.Destination
+namespace DiscoveryPortal.Jobs.Relativity.Destination
 {
     /// <summary>
     /// Same shape as the on-premises settings, plus a target folder name.

@@ -1,4 +1,3 @@
-using DiscoveryPortal.Domain.Load.Dat;
 using DiscoveryPortal.Domain.Native;
 
 namespace DiscoveryPortal.Jobs.Review.Configuration

@@ -166,10 +166,10 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource.FieldReaders
 
 			FieldReader baseFieldReader = new CoalescingFieldReader(ixvaroCustomField.Id, fieldsToCoalesce, type);
 
-			// Only single choice custom fields are supported; any other type throws.
+			// Only coalescing custom fields are supported; any other type throws.
 			switch (ixvaroCustomField.CustomFieldType)
 			{
-				case IxvaroCustomFieldType.SingleChoice:
+				case IxvaroCustomFieldType.Coalescing:
 					if (ixvaroCustomField.UseParentValue)
 					{
 						// Family members take the value that was read for their parent document.

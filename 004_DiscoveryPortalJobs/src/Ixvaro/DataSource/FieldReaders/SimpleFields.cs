@@ -25,7 +25,7 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource.FieldReaders
         /// changes the reader's declared type with it. Listing the same IxvaroFields member twice is
         /// not rejected here and would yield two readers with the same field id.
         /// </summary>
-        private static IEnumerable<FieldReader> IxvaroFieldList { get; } = new[]
+        private static IEnumerable<FieldReader> IxvaroFieldList { get; } = new FieldReader[]
                 {
                     CreateDocumentField(IxvaroFields.Accessed, (document, _) => document.Accessed),
                     CreateDocumentField(IxvaroFields.AppointmentEnd, (document, _) => document.AppointmentEnd),

@@ -1,0 +1,7 @@
+using DiscoveryPortal.Domain.Configuration;
+
+namespace DiscoveryPortal.Jobs;
+
+public interface IJobRunnerSettingsReader : ISettingsReader<JobRunnerSettings>
+{
+}

@@ -1,0 +1,7 @@
+using DiscoveryPortal.Domain.Configuration;
+
+namespace DiscoveryPortal.Jobs.IxvaroToRelativity;
+
+public interface IIxvaroToRelativityJobSettingsReader : ISettingsReader<IxvaroToRelativityJobSettings>
+{
+}

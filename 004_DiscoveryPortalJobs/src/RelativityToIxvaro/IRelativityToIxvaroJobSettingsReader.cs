@@ -1,0 +1,8 @@
+using DiscoveryPortal.Domain.Configuration;
+
+namespace DiscoveryPortal.Jobs.RelativityToIxvaro
+{
+    public interface IRelativityToIxvaroJobSettingsReader : ISettingsReader<RelativityToIxvaroJobSettings>
+    {
+    }
+}
