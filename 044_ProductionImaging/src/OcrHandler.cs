@@ -16,10 +16,10 @@ namespace Production.Imaging
     {
         internal static ResultStatus Execute(OcrOptions options)
         {
-            var status = new ResultStatus(ErrorCodes.SUCCESS);
+            var status = new ResultStatus(ErrorCodes.Success);
             IOcrTarget target;
             // Only PDF gets the PDF target. Every other target type falls back to text output.
-            if (options.TargetFileType == TargetFileTypes.PDF)
+            if (options.TargetFileType == TargetFileTypes.Pdf)
                 target = new OcrTargetPdf();
             else
                 target = new OcrTargetText();

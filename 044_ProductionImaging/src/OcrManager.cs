@@ -94,7 +94,7 @@ namespace Production.Imaging
                 // here. An OperationCanceledException takes the generic error path.
                 if (e is AggregateException ag && ag.InnerExceptions.Count > 0 && ag.InnerExceptions.Any(ie => ie is ThreadAbortException )
                     )
-                    status.SetStatus(Common.Results.ErrorCodes.CANCELLED, "Task Cancelled");
+                    status.SetStatus(Common.Results.ErrorCodes.Cancelled, "Task Cancelled");
                 else
                     status.SetException(e, null);
             }

@@ -78,17 +78,17 @@ namespace Production.Imaging
                         disposeEncapsulatedObjects: false);
                 }
 
-                if (targetOptions.FileType == TargetFileTypes.PDF)
+                if (targetOptions.FileType == TargetFileTypes.Pdf)
                 {
                     producer = new PdfProducer(options, imageCollection);
                 }
 
-                else if (targetOptions.FileType == TargetFileTypes.TIFF)
+                else if (targetOptions.FileType == TargetFileTypes.Tif)
                 {
                     producer = new TiffProducer(options, imageCollection);
                 }
 
-                else if (targetOptions.FileType == TargetFileTypes.JPEG)
+                else if (targetOptions.FileType == TargetFileTypes.Jpeg)
                 {
                     producer = new JpegProducer(options, imageCollection);
                 }

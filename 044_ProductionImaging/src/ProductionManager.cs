@@ -201,7 +201,7 @@ namespace Production.Imaging
             {
                 if (e is AggregateException ae && ae.InnerExceptions.Count > 0 && ae.InnerExceptions.Any(ie => ie is ThreadAbortException) ||
                     e is OperationCanceledException)
-                    status.SetStatus(ErrorCodes.CANCELLED, "Task Cancelled.\n" + e.Message);
+                    status.SetStatus(ErrorCodes.Cancelled, "Task Cancelled.\n" + e.Message);
                 else
                     status.SetException(e, null);
             }

@@ -16,7 +16,7 @@ using Aspose.Cells.Properties;
 
 namespace Aspose.Cells
 {
-    public class License
+    public partial class License
     {
         /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
         public void SetLicense(string licenseName)
@@ -34,14 +34,14 @@ namespace Aspose.Cells
         public void Interrupt() { Interrupted = true; }
     }
 
-    public class LoadOptions
+    public partial class LoadOptions
     {
         public MemorySetting MemorySetting { get; set; }
         public bool ParsingFormulaOnOpen { get; set; } = true;
         public InterruptMonitor InterruptMonitor { get; set; }
     }
 
-    public class Workbook : IDisposable
+    public partial class Workbook : IDisposable
     {
         internal static readonly XNamespace S = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
 
@@ -109,7 +109,7 @@ namespace Aspose.Cells
         public int Count { get; }
     }
 
-    public class Worksheet
+    public partial class Worksheet
     {
         internal Worksheet(OoxmlPackage package, string part, string name, VisibilityType visibility, StyleTable styles, List<string> sharedStrings)
         {

@@ -8,7 +8,7 @@ using System.IO;
 
 namespace Aspose.Diagram
 {
-    public class License
+    public partial class License
     {
         /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
         public void SetLicense(string licenseName)
@@ -53,7 +53,7 @@ namespace Aspose.Diagram
         public CustomPropCollection CustomProps { get; } = new CustomPropCollection();
     }
 
-    public class Diagram
+    public partial class Diagram
     {
         public Diagram(Stream stream)
         {

@@ -26,7 +26,7 @@ namespace Aspose.Email
         public bool PreserveTnefAttachments { get; set; }
     }
 
-    public class MailMessage : IDisposable
+    public partial class MailMessage : IDisposable
     {
         private MailMessage(MimeKit.MimeMessage message)
         {

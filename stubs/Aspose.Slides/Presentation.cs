@@ -15,7 +15,7 @@ using AsposeStandIn;
 
 namespace Aspose.Slides
 {
-    public class License
+    public partial class License
     {
         /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
         public void SetLicense(string licenseName)
@@ -25,20 +25,20 @@ namespace Aspose.Slides
 
     public enum FillType { NotDefined = -1, NoFill, Solid, Gradient, Pattern, Picture, Group }
 
-    public interface IColorFormat { Color Color { get; } }
+    public interface IColorFormat { Color Color { get; set; } }
     public interface IGradientStop { IColorFormat Color { get; } }
     public interface IGradientFormat { IList<IGradientStop> GradientStops { get; } }
     public interface IFillFormat
     {
-        FillType FillType { get; }
+        FillType FillType { get; set; }
         IColorFormat SolidFillColor { get; }
         IGradientFormat GradientFormat { get; }
     }
     public interface IPortionFormat { IFillFormat FillFormat { get; } }
     public interface IPortion { string Text { get; } IPortionFormat PortionFormat { get; } }
-    public interface IParagraph { IEnumerable<IPortion> Portions { get; } }
+    public partial interface IParagraph { IEnumerable<IPortion> Portions { get; } }
     public interface IParagraphCollection : IEnumerable<IParagraph> { }
-    public interface ITextFrame { string Text { get; } IParagraphCollection Paragraphs { get; } }
+    public partial interface ITextFrame { string Text { get; } IParagraphCollection Paragraphs { get; } }
     public interface IShapeStyle { IColorFormat FillColor { get; } }
     public interface IPresentationComponent { }
     public interface IShape : IPresentationComponent
@@ -47,7 +47,7 @@ namespace Aspose.Slides
         bool IsGrouped { get; }
         IGroupShape ParentGroup { get; }
     }
-    public interface IAutoShape : IShape
+    public partial interface IAutoShape : IShape
     {
         ITextFrame TextFrame { get; }
         IFillFormat FillFormat { get; }
@@ -61,13 +61,13 @@ namespace Aspose.Slides
     public interface ICell { ICellFormat CellFormat { get; } ITextFrame TextFrame { get; } }
     public interface IRow : IEnumerable<ICell> { }
     public interface ITable : IShape { IEnumerable<IRow> Rows { get; } }
-    public interface IShapeCollection : IEnumerable<IShape>
+    public partial interface IShapeCollection : IEnumerable<IShape>
     {
         int Count { get; }
         IShape this[int index] { get; }
     }
-    public interface IBackground { IFillFormat FillFormat { get; } }
-    public interface INotesSlide { IShapeCollection Shapes { get; } }
+    public partial interface IBackground { IFillFormat FillFormat { get; } }
+    public partial interface INotesSlide { IShapeCollection Shapes { get; } }
     public interface INotesSlideManager { INotesSlide NotesSlide { get; } }
     public interface ISlide
     {
@@ -77,7 +77,7 @@ namespace Aspose.Slides
         IBackground Background { get; }
         INotesSlideManager NotesSlideManager { get; }
     }
-    public interface ISlideCollection : IEnumerable<ISlide>
+    public partial interface ISlideCollection : IEnumerable<ISlide>
     {
         int Count { get; }
         ISlide this[int index] { get; }
@@ -105,14 +105,14 @@ namespace Aspose.Slides
         string GetCustomPropertyName(int index);
         object this[string name] { get; }
     }
-    public interface IPresentation : IDisposable
+    public partial interface IPresentation : IDisposable
     {
         ISlideCollection Slides { get; }
         IDocumentProperties DocumentProperties { get; }
         IEnumerable<ICommentAuthor> CommentAuthors { get; }
     }
 
-    public class Presentation : IPresentation
+    public partial class Presentation : IPresentation
     {
         internal static readonly XNamespace P = "http://schemas.openxmlformats.org/presentationml/2006/main";
         internal static readonly XNamespace A = "http://schemas.openxmlformats.org/drawingml/2006/main";
@@ -156,7 +156,7 @@ namespace Aspose.Slides
         public int Count { get; }
     }
 
-    internal class SlideCollection : ISlideCollection
+    internal partial class SlideCollection : ISlideCollection
     {
         private readonly List<ISlide> _slides;
         public SlideCollection(List<ISlide> slides) { _slides = slides; }
@@ -166,7 +166,7 @@ namespace Aspose.Slides
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    internal class ShapeCollection : IShapeCollection
+    internal partial class ShapeCollection : IShapeCollection
     {
         private readonly List<IShape> _shapes;
         public ShapeCollection(List<IShape> shapes) { _shapes = shapes; }
@@ -176,7 +176,7 @@ namespace Aspose.Slides
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    internal class Slide : ISlide, IBackground, INotesSlideManager, INotesSlide
+    internal partial class Slide : ISlide, IBackground, INotesSlideManager, INotesSlide
     {
         private readonly IShapeCollection _notesShapes;
 

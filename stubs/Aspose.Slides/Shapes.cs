@@ -104,13 +104,13 @@ namespace Aspose.Slides
         public IFillFormat FillFormat { get; }
     }
 
-    internal class Paragraph : IParagraph
+    internal partial class Paragraph : IParagraph
     {
         public Paragraph(XElement p) { Portions = p.Elements(Presentation.A + "r").Select(r => (IPortion)new Portion(r)).ToList(); }
         public IEnumerable<IPortion> Portions { get; }
     }
 
-    internal class TextFrame : ITextFrame, IParagraphCollection
+    internal partial class TextFrame : ITextFrame, IParagraphCollection
     {
         private readonly List<IParagraph> _paragraphs;
         public TextFrame(XElement body)
@@ -142,17 +142,18 @@ namespace Aspose.Slides
         public IGroupShape ParentGroup { get; set; }
     }
 
-    internal class AutoShape : ShapeBase, IAutoShape
+    internal partial class AutoShape : ShapeBase, IAutoShape
     {
         public AutoShape(XElement el) : base(el)
         {
             TextFrame = Drawing.Text(el.Element(Presentation.P + "txBody"));
+            PlaceholderType = (string)el.Descendants(Presentation.P + "ph").FirstOrDefault()?.Attribute("type");
             FillFormat = Drawing.Fill(el.Element(Presentation.P + "spPr"));
             var fillRef = el.Element(Presentation.P + "style")?.Element(Presentation.A + "fillRef");
             if (fillRef != null)
                 ShapeStyle = new ShapeStyle(Drawing.ColorOf(fillRef));
         }
-        public ITextFrame TextFrame { get; }
+        public ITextFrame TextFrame { get; private set; }
         public IFillFormat FillFormat { get; }
         public IShapeStyle ShapeStyle { get; }
     }
@@ -233,6 +234,7 @@ namespace Aspose.Slides.Export
     /// <summary>Callers name this namespace in a using line; the stand-in saves nothing.</summary>
     public enum SaveFormat
     {
-        Pptx
+        Pptx,
+        Pdf
     }
 }

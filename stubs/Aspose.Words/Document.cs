@@ -18,7 +18,7 @@ using Aspose.Words.Tables;
 
 namespace Aspose.Words
 {
-    public class License
+    public partial class License
     {
         /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
         public void SetLicense(string licenseName)
@@ -30,7 +30,7 @@ namespace Aspose.Words
 
     public enum NumberStyle { Arabic, UppercaseRoman, LowercaseRoman, UppercaseLetter, LowercaseLetter }
 
-    public class PageSetup
+    public partial class PageSetup
     {
         public NumberStyle PageNumberStyle { get; set; }
         public bool RestartPageNumbering { get; set; }
@@ -113,7 +113,7 @@ namespace Aspose.Words
         public override NodeType NodeType => NodeType.Body;
     }
 
-    public class Paragraph : CompositeNode
+    public partial class Paragraph : CompositeNode
     {
         public override NodeType NodeType => NodeType.Paragraph;
         internal bool BreaksPageBefore { get; set; }
@@ -140,7 +140,7 @@ namespace Aspose.Words
         public override NodeType NodeType => NodeType.Comment;
     }
 
-    public class Document : CompositeNode
+    public partial class Document : CompositeNode
     {
         private static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
         private static readonly XNamespace A = "http://schemas.openxmlformats.org/drawingml/2006/main";

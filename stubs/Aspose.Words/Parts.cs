@@ -13,7 +13,7 @@ namespace Aspose.Words.Drawing
         public double Opacity { get; set; } = 1.0;
     }
 
-    public class Shape : CompositeNode
+    public partial class Shape : CompositeNode
     {
         public override NodeType NodeType => NodeType.Shape;
         public bool Filled { get; set; }
@@ -33,7 +33,7 @@ namespace Aspose.Words.Tables
         public Shading Shading { get; } = new Shading();
     }
 
-    public class Table : CompositeNode
+    public partial class Table : CompositeNode
     {
         public override NodeType NodeType => NodeType.Table;
     }

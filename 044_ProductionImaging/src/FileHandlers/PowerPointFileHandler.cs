@@ -43,7 +43,7 @@ namespace Production.Imaging.FileHandlers
                 ProgressCallback = callback
             };
             
-            if (Options.PowerPointImagingType == Common.Enums.PowerPointImagingTypes.Notes)
+            if (Options.PowerPointImagingType == Common.Enums.PowerPointImagingTypes.SlidesAndNotes)
             {
                 //We have notes so use this to tweak output.                
                 pdfOptions.SlidesLayoutOptions = new NotesCommentsLayoutingOptions
@@ -59,7 +59,7 @@ namespace Production.Imaging.FileHandlers
                     throw callback.ProgressError;
                 }
             }
-            else if (Options.PowerPointImagingType == Common.Enums.PowerPointImagingTypes.Text)
+            else if (Options.PowerPointImagingType == Common.Enums.PowerPointImagingTypes.SlidesAndNotesFullPage)
             {                                                
                 var slideSize = ppt.SlideSize.Size;                
                 // Each page of notes fills up to 95% of the slide height minus 20, e.g. a 540 high

@@ -1,9 +1,7 @@
 using Aspose.Words.Loading;
 using Aspose.Words.Saving;
-using Production.Imaging.ExceptionLogging;
 using Production.Imaging.Helpers;
 using Production.Imaging.Models;
-using Production.Imaging.TaskController;
 using System;
 
 namespace Production.Imaging.FileHandlers

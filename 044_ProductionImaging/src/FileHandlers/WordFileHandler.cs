@@ -1,7 +1,6 @@
 using Aspose.Words;
 using Aspose.Words.Loading;
 using Aspose.Words.Saving;
-using Production.Imaging.ExceptionLogging;
 using Production.Imaging.Helpers;
 using Production.Imaging.Models;
 using System;

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using Imaging.CustomAnnotations.Helpers;
-using Imaging.CustomAnnotations.Handlers;
 using Production.Imaging.Helpers;
 using Production.Imaging.Models;
 using Vintasoft.Imaging;

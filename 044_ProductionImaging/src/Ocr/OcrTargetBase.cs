@@ -108,7 +108,7 @@ namespace Production.Imaging.Ocr
             _engineManager = new OcrEngineManager(_ocrEngines.First(), _ocrEngines.Count > 1 ? _ocrEngines.Cast<OcrEngine>().Skip(1).ToArray() : null);
             _processingEventArgs = new OcrProcessingEventArgs
             {
-                State = Common.Enums.OcrEventStates.Preparing
+                State = Common.Enums.OcrEventStates.Init
             };
         }
 
@@ -150,7 +150,7 @@ namespace Production.Imaging.Ocr
 
             _imageOcrRecognitionSettings = new List<ImageOcrRecognitionSettings>();
 
-            SendProgress(Common.Enums.OcrEventStates.Preparing);
+            SendProgress(Common.Enums.OcrEventStates.Init);
 
             foreach (var image in images)
             {
@@ -179,7 +179,7 @@ namespace Production.Imaging.Ocr
                 _engineManager.Progress -= EngineManager_Progress;
             }
 
-            SendProgress(Common.Enums.OcrEventStates.Packaging);
+            SendProgress(Common.Enums.OcrEventStates.End);
             return ocrResult;
         }
         #endregion
@@ -229,7 +229,7 @@ namespace Production.Imaging.Ocr
         private void EngineManager_Progress(object sender, Vintasoft.Imaging.ProgressEventArgs e)
         {
             _processingEventArgs.Progress = e.Progress;
-            SendProgress(Common.Enums.OcrEventStates.Recognizing);
+            SendProgress(Common.Enums.OcrEventStates.Process);
         }
 
         /// <summary>

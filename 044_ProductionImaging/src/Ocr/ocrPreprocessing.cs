@@ -30,10 +30,10 @@ namespace Production.Imaging.Ocr
 			if (options == null)
 				return;
 
-			var ocrImagesProgress = new OcrImagesProgress(0, images.Count) { State = OcrEventStates.Start };
+			var ocrImagesProgress = new OcrImagesProgress(0, images.Count) { State = OcrEventStates.Init };
 			options.ImageProcessingProgress?.Invoke(ocrImagesProgress);
 
-			ocrImagesProgress.State = OcrEventStates.Processing;
+			ocrImagesProgress.State = OcrEventStates.Process;
 
 			var ocrPreprocValue = new OcrPreprocessingCommand();
 
@@ -80,7 +80,7 @@ namespace Production.Imaging.Ocr
 			ChangePixelFormatToBlackWhiteCommand blackAndWhiteCommand = null;
 
 			// Text-file output also binarizes the pages after cleanup.
-			if (ocrOptions.TargetFileType == TargetFileTypes.TextFile)
+			if (ocrOptions.TargetFileType == TargetFileTypes.Txt)
 				blackAndWhiteCommand = new ChangePixelFormatToBlackWhiteCommand();
 
 			ProcessingCommandBase[] commands = { ocrPreprocValue, lineRemovalCommand };
@@ -110,7 +110,7 @@ namespace Production.Imaging.Ocr
 				ocrOptions.CancelToken.ThrowIfCancellationRequested();
 			}
 
-			ocrImagesProgress.State = OcrEventStates.Finish;
+			ocrImagesProgress.State = OcrEventStates.End;
 			options.ImageProcessingProgress?.Invoke(ocrImagesProgress);
 		}
 	}

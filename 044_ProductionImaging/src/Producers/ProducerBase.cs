@@ -122,7 +122,7 @@ namespace Production.Imaging.Producers
 						{
 							// PDF sources that are not aimed at 1-bit output use colour blending,
 							// which keeps tone better than plain gray conversion.
-							if (image.SourceInfo.Decoder is PdfDecoder && TargetOptions.ColorBitDepth != ProductionImagingPixelFormat.BlackAndWhite1Bit)
+							if (image.SourceInfo.Decoder is PdfDecoder && TargetOptions.ColorBitDepth != ProductionImagingPixelFormat.BlackWhite)
 								image.ConvertToGrayUseColorBlending();
 							else
 								image.ConvertToGray();
@@ -135,7 +135,7 @@ namespace Production.Imaging.Producers
 						}
 
 						// Change pixelformat
-						if (TargetOptions.ColorBitDepth != ProductionImagingPixelFormat.Default && TargetOptions.FileType == TargetFileTypes.Image)
+						if (TargetOptions.ColorBitDepth != ProductionImagingPixelFormat.UseSourceSettings && (TargetOptions.FileType == TargetFileTypes.Tif || TargetOptions.FileType == TargetFileTypes.Jpeg))
 						{
 							PixelFormat newPixelFormat = ToVintasoftPixelFormatEnum(TargetOptions.ColorBitDepth, image.PixelFormat);
 							if (newPixelFormat != PixelFormat.Undefined && newPixelFormat != image.PixelFormat)
@@ -146,7 +146,7 @@ namespace Production.Imaging.Producers
 						annList.ClearAndDisposeItems();
 					}
 
-					if (TargetOptions.PageType == TargetFilePagesType.OnPagePerFile)
+					if (TargetOptions.PageType == TargetFilePagesType.SinglePage)
 					{
 						var fileName = TargetOptions.GetFileName(currentSourcePageNumber);
 
@@ -237,9 +237,9 @@ namespace Production.Imaging.Producers
 				!_options.TargetFileOptions.IsColor,
 				!_options.TargetFileOptions.BurnRedactionTransparent);
 
-			// Only the LowerRedaction error stops production; other result errors are ignored
+			// Only the Exception error stops production; other result errors are ignored
 			// here.
-			if (result.ErrorType == RedactionHandler.Result.ErrorTypes.LowerRedaction)
+			if (result.ErrorType == RedactionHandler.Result.ErrorTypes.Exception)
 				throw new Exception(result.Exception.Message);
 		}
 
@@ -248,35 +248,35 @@ namespace Production.Imaging.Producers
 			// The VintasoftImagingPixelFormat cannot exceed source pixel format.
 			switch (productionImagingPixelFormatEnum)
 			{
-				case ProductionImagingPixelFormat.Default:
+				case ProductionImagingPixelFormat.UseSourceSettings:
 					return PixelFormat.Undefined;
-				case ProductionImagingPixelFormat.Indexed1Bit:
+				case ProductionImagingPixelFormat.Indexed1:
 					return PixelFormat.Indexed1;
-				case ProductionImagingPixelFormat.BlackAndWhite1Bit:
+				case ProductionImagingPixelFormat.BlackWhite:
 					return PixelFormat.BlackWhite;
-				case ProductionImagingPixelFormat.Indexed4Bit:
+				case ProductionImagingPixelFormat.Indexed4:
 					return PixelFormat.Indexed4;
-				case ProductionImagingPixelFormat.Indexed8Bit:
+				case ProductionImagingPixelFormat.Indexed8:
 					return PixelFormat.Indexed8;
-				case ProductionImagingPixelFormat.Grayscale8Bit:
+				case ProductionImagingPixelFormat.Gray8:
 					return PixelFormat.Gray8;
-				case ProductionImagingPixelFormat.RGB555:
+				case ProductionImagingPixelFormat.Bgr555:
 					return PixelFormat.Bgr555;
-				case ProductionImagingPixelFormat.RGB565:
+				case ProductionImagingPixelFormat.Bgr565:
 					return PixelFormat.Bgr565;
-				case ProductionImagingPixelFormat.Grayscale16Bit:
+				case ProductionImagingPixelFormat.Gray16:
 					return PixelFormat.Gray16;
-				case ProductionImagingPixelFormat.RGB24Bit:
+				case ProductionImagingPixelFormat.Bgr24:
 					return PixelFormat.Bgr24;
-				case ProductionImagingPixelFormat.RGB32Bit:
+				case ProductionImagingPixelFormat.Bgr32:
 					return PixelFormat.Bgr32;
-				case ProductionImagingPixelFormat.RGBA32Bit:
+				case ProductionImagingPixelFormat.Bgra32:
 					return PixelFormat.Bgra32;
-				case ProductionImagingPixelFormat.RGB48Bit:
+				case ProductionImagingPixelFormat.Bgr48:
 					return PixelFormat.Bgr48;
-				case ProductionImagingPixelFormat.RGBA64Bit:
+				case ProductionImagingPixelFormat.Bgra64:
 					return PixelFormat.Bgra64;
-				case ProductionImagingPixelFormat.SmartColorDepth:
+				case ProductionImagingPixelFormat.Max24:
 					// SmartColorDepth caps the depth at Bgr24 by comparing enum values, so it
 					// depends on the numeric order of PixelFormat.
 					return (PixelFormat)(Math.Min((int)sourcePixelFormat, (int)PixelFormat.Bgr24));

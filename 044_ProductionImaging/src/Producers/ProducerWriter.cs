@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 
+using Production.Imaging.Common.Enums;
 using Production.Imaging.Common.Models;
 using Production.Imaging.Common.Results;
+using Production.Imaging.Helpers;
 
 using Vintasoft.Imaging;
 using Vintasoft.Imaging.Codecs.Encoders;
@@ -39,7 +41,7 @@ namespace Production.Imaging.Producers
 
 		public void WriteSync(VintasoftImage image, string filName, int pageNumber)
 		{
-			if (_targetOptions.PageType == TargetFilePagesType.AllPagesInOneFile)
+			if (_targetOptions.PageType == TargetFilePagesType.AllPages)
 				WriteAllPages(image);
 			else
 				WriteSinglePage(image, _encoder, filName, pageNumber);

@@ -38,7 +38,7 @@ namespace Production.Imaging.Common.Results
         /// <summary>
         /// Parameterless constructor used by JSON deserialization; Error defaults to Success.
         /// </summary>
-        private ResultStatus()
+        internal ResultStatus()
         {
         }
 
