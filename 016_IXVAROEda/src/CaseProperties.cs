@@ -2,7 +2,6 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.Dps;
 using IXVARO.Eda.Config;
-using IXVARO.Eda.Enum;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Search;
 using IXVARO.Eda.Util;
@@ -11,7 +10,6 @@ using IXVARO.EdaCommon.Util;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Indexing;
 using IXVARO.EdaRepository.CaseRepos.Operations;
-using QuaroVik.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,7 +17,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using ThreadingFramework.Contracts;
 using System.IO;
 
 namespace IXVARO.Eda

@@ -576,7 +576,7 @@ namespace IXVARO.Eda
             jObj.AddJob(Activities.WordIndexer, 0, "", procSessId);
         }
 
-        internal void QueueForReHashing(int inventoryId, Processes process, int procSessId)
+        internal void QueueForReHashing(int inventoryId, IXVARO.EdaData.Processes process, int procSessId)
         {
             // Rehashes one item, then reruns deduplication and word indexing, since a new hash can
             // change duplicate groups.

@@ -192,7 +192,7 @@ namespace IXVARO.Eda.Analytics
 
                 foreach (var item in batch)
                 {
-                    yield return new ZalsaRen.Analytics.EmailThreading.Processing.Exporting.ThreadingDocumentInfo(item.InventoryId, 
+                    yield return new ThreadingDocumentInfo(item.InventoryId, 
                         item.FamilyPid, item.ConversationIndex, item.FileHash, item.Content);
                 }
             }

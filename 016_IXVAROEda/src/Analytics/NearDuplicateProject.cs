@@ -19,7 +19,7 @@ using Framework = ZalsaRen.Analytics.NearDuplicate.Framework;
 
 namespace IXVARO.Eda.Analytics
 {
-    public class NearDuplicateProject : INearDuplicateProject
+    public partial class NearDuplicateProject : INearDuplicateProject
     {
         private const int DocumentsPerBatch = 250;
         private readonly int _maxDocumentsPerBatch;

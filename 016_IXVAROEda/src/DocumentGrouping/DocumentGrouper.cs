@@ -6,11 +6,7 @@ namespace IXVARO.Eda.DocumentGrouping {
     using System.Linq;
     using IXVARO.Eda.Filters;
     using IXVARO.Eda.Models;
-    using IXVARO.Eda.Models.Contracts;
-    using IXVARO.Eda.Models.SavedSearches;
     using IXVARO.Eda.Models.Tagging;
-    using IXVARO.Eda.Models.Tags;
-    using IXVARO.Eda.QueryingAPI;
     using IXVARO.Eda.Search;
     using IXVARO.EdaData;
     using IXVARO.EdaData.PeopleMonikers;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using IXVARO.EdaData;
-using IXVARO.EdaData.Common;
 using IXVARO.EdaData.Filtering;
 using IXVARO.EdaData.Inventory;
-using IXVARO.EdaData.Retention;
 using IXVARO.Eda.Models;
 using IXVARO.EdaCommon;
 

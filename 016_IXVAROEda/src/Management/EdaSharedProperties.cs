@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using PriviDor.Shared.Extensions;
 using VELMELIA.GenUtils.Encryption;
 using VELMELIA.GenUtils.Sql;
 using VELMELIA.Logging;
@@ -14,10 +13,8 @@ using IXVARO.Eda.Models;
 using IXVARO.Eda.Util;
 using IXVARO.EdaCommon;
 using IXVARO.EdaCommon.Encryption;
-using IXVARO.EdaCommon.LicensingHelpers;
 using IXVARO.EdaData.Indexing;
 using IXVARO.EdaData.Management;
-using IXVARO.EdaData.SqlServices;
 using IXVARO.EdaRepository;
 using IXVARO.EdaRepository.Management;
 

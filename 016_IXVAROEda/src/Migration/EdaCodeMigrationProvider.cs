@@ -3,7 +3,6 @@ using IXVARO.Eda.Models;
 using IXVARO.Eda.Repositories;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Search;
-using IXVARO.EdaDataObjects;
 using IXVARO.SchemaManager;
 using System;
 using System.Collections.Generic;

@@ -287,7 +287,7 @@ namespace IXVARO.Eda.Models
 		/// <summary>
 		/// Not cached: each access creates a new SavedSearches.
 		/// </summary>
-		public SavedSearches.SavedSearches SavedSearches => new SavedSearches.SavedSearches( this );
+		public IXVARO.Eda.SavedSearches.SavedSearches SavedSearches => new IXVARO.Eda.SavedSearches.SavedSearches( this );
 
 		public ISavedSearchFilterModel SavedSearchFilterModel =>
 			savedSearchFilterModel

@@ -127,7 +127,7 @@ namespace IXVARO.Eda.Models
 
         ISavedSearchFilterModel SavedSearchFilterModel { get; }
 
-        SavedSearches SavedSearches { get; }
+        IXVARO.Eda.SavedSearches.SavedSearches SavedSearches { get; }
 
         ISourceModel SourceModel { get; }
 

@@ -25,7 +25,9 @@ namespace IXVARO.Eda.Processes
 		/// </summary>
 		/// <exception cref="ArgumentNullException">One of the required properties was not initialized</exception>
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0")]
-		public abstract void Execute();
+		public virtual void Execute()
+		{
+		}
 
 		/// <summary>
 		///     The SQL ID of the agent instance

@@ -8,7 +8,6 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Sql;
 using VELMELIA.GenUtils.Windows;
 using VELMELIA.Logging;
-using VELMELIA.Logging.ExtensionMethods;
 using IXVARO.Eda.Models;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Management;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using IXVARO.Eda.Models.Extensions;
 
 namespace IXVARO.Eda.Review
 {

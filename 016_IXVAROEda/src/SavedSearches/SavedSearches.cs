@@ -22,7 +22,6 @@ using IXVARO.EdaData.Audit;
 using IXVARO.EdaData.Inventory;
 using IXVARO.EdaData.Search;
 using IXVARO.EdaData.Tagging;
-using IXVARO.EdaDataObjects;
 using IXVARO.EdaRepository;
 using IXVARO.EdaCommon.Util;
 using VELMELIA.GenUtils.Sql;
@@ -2988,18 +2987,4 @@ FROM SearchTotals
 		}
 	}
 
-	/// <summary>
-	/// Case-wide search totals from GetSearchGrandTotals. Counts are items and sizes are bytes.
-	/// </summary>
-	public class SearchStat
-	{
-		public int UniqueCount { get; set; }
-		public long UniqueSize { get; set; }
-		public int ParentCount { get; set; }
-		public int AttachmentCount { get; set; }
-		public int Count { get; set; }
-		public long Size { get; set; }
-		public int FamilyCount { get; set; }
-		public long FamilySize { get; set; }
-	}
 }

@@ -1,6 +1,7 @@
 namespace IXVARO.Eda.Searches
 {
     using System;
+    using IXVARO.EdaCommon.Util;
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Linq;

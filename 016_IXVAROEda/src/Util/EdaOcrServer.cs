@@ -6,7 +6,6 @@ using IXVARO.Eda.Processes.Export;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exceptions;
 using IXVARO.EdaData.Inventory;
-using IXVARO.EdaData.Ocr;
 using IXVARO.Eda.Models;
 using IXVARO.FileIdentification;
 using System;

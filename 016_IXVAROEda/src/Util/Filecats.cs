@@ -1,8 +1,6 @@
 using IXVARO.Dps;
 using IXVARO.Eda;
-using IXVARO.EdaDataObjects.Files;
 using IXVARO.FileIdentification;
-using IXVARO.FileIdentification.Formats.Archives;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,4 @@
 using System;
-using IXVARO.EdaData.Backup;
 
 namespace IXVARO.Eda.Util {
 	public static class SerializationHelper {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXVARO.Eda.Exceptions;
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Management;

@@ -40,7 +40,7 @@ namespace IXVARO.Eda.Models.Management
         }
 
         /// <inheritdoc />
-        public (int totalNumberOfEntries, Func<int, int, ICollection<EdaServiceClientLog>> pagedQuery) GetLogEntriesQuery(DateTime? startTime,
+        public (int total, Func<int, int, ICollection<EdaServiceClientLog>> pager) GetLogEntriesQuery(DateTime? startTime,
             DateTime? endTime, IEnumerable<string>? eventTypes, IEnumerable<string>? serviceClients)
         {
             // Returns the total count together with a paging delegate taking two ints; the query

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using IXVARO.Dps.Hashing;
-using IXVARO.Dps.Hashing.Utility;
 using IXVARO.EdaData.Audit;
 using IXVARO.EdaData.Emails;
 using IXVARO.EdaRepository.Management;

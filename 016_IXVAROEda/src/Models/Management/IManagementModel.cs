@@ -1,4 +1,3 @@
-using IXVARO.EdaData.Sql;
 
 namespace IXVARO.Eda.Models.Management
 {

@@ -4,7 +4,6 @@ using VELMELIA.WorkflowEngine.Api;
 using VELMELIA.WorkflowEngine.Common;
 using VELMELIA.WorkflowEngine.DatabaseRepository;
 using VELMELIA.WorkflowEngine.Repository;
-using IXVARO.EdaCommon.Workflow;
 using IXVARO.EdaData;
 using System.Collections.Generic;
 using System.Linq;

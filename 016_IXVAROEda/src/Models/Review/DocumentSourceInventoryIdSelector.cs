@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXVARO.Eda.Models.CaseModels.Operations;
-using IXVARO.Eda.Models.InventoryItem;
 using IXVARO.Eda.Models.Tagging;
 using IXVARO.Eda.Review;
 using IXVARO.EdaData;

@@ -1,5 +1,4 @@
 using System;
-using IXVARO.EdaData.BatchReview;
 
 namespace IXVARO.Eda.Models.ReviewProjects
 {

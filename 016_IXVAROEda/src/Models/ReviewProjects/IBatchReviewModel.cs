@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IXVARO.EdaData.BatchReview;
 using IXVARO.Eda.EarlyReview;
 
 namespace IXVARO.Eda.Models.ReviewProjects

@@ -126,7 +126,7 @@ namespace IXVARO.Eda.Models.ReviewProjects
 		/// Inventory items must be stored before processing, because the processor builds batches
 		/// from these ids. Passing true marks this as an update.
 		/// </summary>
-		private void CreateBatches(int reviewId, ReviewDocumentSelectionResults reviewDocumentSelectionResults, Creation.Review review)
+		private void CreateBatches(int reviewId, ReviewDocumentSelectionResults reviewDocumentSelectionResults, Review review)
 		{
 			_reviewInventoryItemsRepository.Create(reviewId, reviewDocumentSelectionResults.IncludedInventoryItemIds);
 			_reviewCreationProcessor.Process(reviewId, review, reviewDocumentSelectionResults, true);
@@ -136,9 +136,9 @@ namespace IXVARO.Eda.Models.ReviewProjects
 		/// Rebuilds a creation request from the stored review so the creation validator, selector
 		/// and processor can be reused. A null groupItemIds becomes an empty list.
 		/// </summary>
-		private Creation.Review RetrieveReview(ReviewObject review, ICollection<int> groupItemIds)
+		private Review RetrieveReview(ReviewObject review, ICollection<int> groupItemIds)
 		{
-			var createReview = new Creation.Review()
+			var createReview = new Review()
 			{
 				ReviewType = review.ReviewType,
 				DocumentSourceIds = groupItemIds ?? new List<int>(),
@@ -182,7 +182,7 @@ namespace IXVARO.Eda.Models.ReviewProjects
 			}
 		}
 
-		private ICollection<int> GetDocumentSourceIds(Creation.Review review)
+		private ICollection<int> GetDocumentSourceIds(Review review)
 		{
 			return _documentSourceRepository.GetDocumentSourceInfos(new[] { review.Id }).Select(d => d.DocumentSourceId).ToList();
 		}

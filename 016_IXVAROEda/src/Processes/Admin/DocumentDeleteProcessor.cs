@@ -6,7 +6,6 @@ using IXVARO.Eda.Repositories;
 using System;
 using System.Linq;
 using VELMELIA.Logging;
-using VELMELIA.Logging.Configuration;
 using System.Collections.Generic;
 
 namespace IXVARO.Eda.Processes.Admin

@@ -16,7 +16,6 @@ using IXVARO.EdaData;
 using IXVARO.EdaData.Exceptions;
 using IXVARO.EdaData.Inventory;
 using IXVARO.EdaData.Queues;
-using IXVARO.EdaRepository.Util;
 using VELMELIA.WorkflowEngine;
 using Microsoft.Data.SqlClient;
 using IXVARO.Eda.Filters;

@@ -1,6 +1,5 @@
 using IXVARO.EdaData;
 using IXVARO.EdaCommon.Util;
-using IXVARO.EdaCommon.Helpers;
 using IXVARO.Eda.Repositories;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,11 +1,8 @@
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels.Metadata;
-using IXVARO.Eda.Models.CaseModels.Retrieval;
-using IXVARO.Eda.ProjectCopies.Parameters;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Management;
-using IXVARO.EdaData.Metadata;
 using VELMELIA.Logging;
 
 namespace IXVARO.Eda.Processes.EDLCompatibility

@@ -2,7 +2,6 @@ using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.Dps;
 using IXVARO.Dps.Meta;
-using IXVARO.Eda.Processes.Meta;
 using System;
 using System.Collections.Generic;
 using System.Linq;

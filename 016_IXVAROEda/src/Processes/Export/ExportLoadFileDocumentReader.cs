@@ -10,24 +10,15 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Util;
 using VELMELIA.GenUtils.Windows;
 using VELMELIA.Logging;
-using VELMELIA.Logging.LogUtil.Formatters;
-using IXVARO.Dps.Config;
 using IXVARO.Dps.Meta;
 using IXVARO.Eda.Analytics;
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.Pdf;
-using IXVARO.EdaCommon.Exceptions;
-using IXVARO.Dps.Resources;
-using IXVARO.Dps.Utils;
 using IXVARO.EdaData;
-using IXVARO.EdaData.Analysis;
-using IXVARO.EdaData.Binders;
 using IXVARO.EdaData.Exports;
 using IXVARO.FileIdentification;
 using IXVARO.SchemaManager;
 using Microsoft.Data.SqlClient;
 using static IXVARO.Dps.Context;
-using static IXVARO.EdaRepository.Util.SqlConnectionExtensions;
 
 namespace IXVARO.Eda.Processes.Export
 {

@@ -1,6 +1,5 @@
 namespace IXVARO.Eda.Processes.Export
 {
-	using Code.CLinx.Interop.LitAPI;
 	using IXVARO.Eda.Models;
 	using IXVARO.EdaData;
 

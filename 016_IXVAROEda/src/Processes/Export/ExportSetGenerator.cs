@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Web;
-using IXVARO.Data;
-using IXVARO.Enums;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels.Metadata;
 using IXVARO.Eda.Models.CaseModels.Operations;

@@ -1,6 +1,5 @@
 using System;
 using VELMELIA.Logging;
-using IXVARO.Eda.BackOffice.Export;
 using IXVARO.Eda.Models;
 using IXVARO.EdaData;
 

@@ -1,18 +1,15 @@
 using System;
 using VELMELIA.Logging;
-using IXVARO.Eda.Filters.RuleEngine;
 using IXVARO.Eda.Models;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exports;
-using IXVARO.Eda.BackOffice.Export;
-using IXVARO.Eda.DataObjects;
-using IXVARO.Eda.Filters.FilterObjects;
 using IXVARO.Eda.Models.CaseModels;
 using IXVARO.Eda.Processes.Export.IxvaroDirect.Interop;
-using IXVARO.IxvaroStructure;
 
 namespace IXVARO.Eda.Processes.Export
 {
+    using Export = IXVARO.EdaData.Exports.Export;
+
     public class FinalizeExportProcessor : AgentProcessorBase
     {
         /// <summary>

@@ -7,17 +7,14 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.Logging;
 using IXVARO.Eda.Analytics;
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.CaseModels.Search;
 using IXVARO.Eda.Models.Tagging;
 using IXVARO.Eda.Processes.Search;
 using IXVARO.EdaCommon;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exports;
-using IXVARO.EdaData.Infrastructure.Session;
 using IXVARO.EdaData.Management;
 using IXVARO.EdaData.Search;
 using IXVARO.EdaData.Tagging;
-using IXVARO.EdaRepository.Models;
 
 namespace IXVARO.Eda.Processes.Export
 {

@@ -1,5 +1,4 @@
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.CaseModels.Export;
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.Eda.Processes.Export.IxvaroDirect;
 using IXVARO.EdaData;

@@ -4,7 +4,6 @@ using IXVARO.EdaData;
 using System;
 using VELMELIA.Logging;
 using VELMELIA.GenUtils.Extensions;
-using IXVARO.Eda.Models.CaseModels.Features;
 using IXVARO.Eda.Util;
 using IXVARO.EdaData.Exports;
 

@@ -1,6 +1,5 @@
 using VELMELIA.Logging;
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.CaseModels.Features;
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.Eda.Processes.Export.IxvaroDirect;
 using IXVARO.Eda.Util;

@@ -3,13 +3,11 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels;
-using IXVARO.Eda.Models.CaseModels.Features;
 using IXVARO.Eda.Processes.Export.IxvaroDirect;
 using IXVARO.Eda.Processes.Export.IxvaroDirect.Interop;
 using IXVARO.Eda.Util;
 using IXVARO.EdaData;
 using IXVARO.IxvaroInterop.EdSessions;
-using Ixvaro.Lit.IxvaroInterop;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

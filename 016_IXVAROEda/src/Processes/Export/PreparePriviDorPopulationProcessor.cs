@@ -1,10 +1,7 @@
 using IXVARO.Eda.Models;
 using IXVARO.EdaData;
 using IXVARO.Eda.Models.CaseModels.Operations;
-using IXVARO.Eda.Models.CaseModels.Features;
-using Ixvaro.Lit.FileIdentification;
 using IXVARO.Eda.Util;
-using IXVARO.Eda.Processes.Configuration;
 using IXVARO.EdaData.Exports;
 using IXVARO.Eda.Processes.SessionProcessing;
 

@@ -1,12 +1,10 @@
-using IXVARO.Eda.Agents;
-using EdaException = IXVARO.Eda.Exceptions.EdaProcessAbortException;
+using EdaException = IXVARO.Eda.EdaProcessAbortException;
 using IXVARO.Eda.Processes.Export;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Inventory;
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using IXVARO.Eda.Exceptions;
 using IXVARO.EdaCommon;
 using VELMELIA.Logging;
 using IXVARO.Eda.Models;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VELMELIA.Logging;
-using IXVARO.Eda.Agents;
 using IXVARO.Eda.Filters;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exceptions;

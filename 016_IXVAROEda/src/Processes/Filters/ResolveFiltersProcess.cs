@@ -1,7 +1,6 @@
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Agents;
 using IXVARO.EdaData;
-using EdaException = IXVARO.Eda.Exceptions.EdaProcessAbortException;
+using EdaException = IXVARO.Eda.EdaProcessAbortException;
 using IXVARO.EdaData.Exceptions;
 using VELMELIA.Logging;
 

@@ -2,10 +2,7 @@ using IXVARO.IxvaroInterop;
 using IXVARO.IxvaroInterop.Document;
 using IXVARO.IxvaroInterop.Pages;
 using IXVARO.IxvaroInterop.Volume;
-using Ixvaro.Lit.IxvaroInterop.Settings;
 using NearNativeImagingContract.DataObjects;
-using NearNativeImagingContract.Extensions;
-using NearNativeImagingContract.States;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -17,7 +14,6 @@ using IXVARO.EdaCommon;
 using VELMELIA.Logging;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
-using ImageFileIdentification = Ixvaro.Lit.FileIdentification.ImageFileIdentification;
 using IxvaroPage = IXVARO.IxvaroInterop.Pages.Page;
 using IXVARO.Eda.Models;
 

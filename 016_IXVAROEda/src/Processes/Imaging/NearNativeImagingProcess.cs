@@ -1,5 +1,4 @@
 using IXVARO.EdaData;
-using IXVARO.EdaRepository.DataObjects;
 using IXVARO.Eda.Models;
 using VELMELIA.Logging;
 

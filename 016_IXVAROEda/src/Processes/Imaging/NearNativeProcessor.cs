@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using VELMELIA.Logging;
-using IXVARO.Eda.Agents;
-using IXVARO.Eda.Exceptions;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exceptions;
 using NearNativeImagingContract;

@@ -1,7 +1,6 @@
 using VELMELIA.Logging;
-using IXVARO.Eda.Agents;
 using IXVARO.EdaData;
-using EdaException = IXVARO.Eda.Exceptions.EdaProcessAbortException;
+using EdaException = IXVARO.Eda.EdaProcessAbortException;
 
 namespace IXVARO.Eda.Processes.Imaging
 {

@@ -1,6 +1,5 @@
 using System;
 using IXVARO.EdaData;
-using IXVARO.EdaData.Agents;
 using IXVARO.EdaData.Exceptions;
 using IXVARO.Eda.Models;
 

@@ -2,7 +2,6 @@ using VELMELIA.GenUtils.Windows;
 using VELMELIA.Logging;
 using IXVARO.Eda.Data;
 using IXVARO.Eda.Processes.Inventory.Crawlers;
-using IXVARO.EdaCommon.Common;
 using IXVARO.EdaCommon.Util;
 using IXVARO.EdaData;
 using IXVARO.FileIdentification;

@@ -1,6 +1,5 @@
 using VELMELIA.Logging;
 using IXVARO.Eda.Models;
-using IXVARO.EdaCommon.Common;
 using IXVARO.EdaData.Inventory;
 using IXVARO.EdaData.Management;
 using IXVARO.EdaData.Sources;

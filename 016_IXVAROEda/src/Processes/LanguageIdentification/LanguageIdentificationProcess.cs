@@ -1,7 +1,6 @@
 using IXVARO.EdaData;
 using IXVARO.EdaData.Inventory;
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.CaseModels.Processing;
 
 namespace IXVARO.Eda.Processes.LanguageIdentification
 {

@@ -3,7 +3,6 @@ using IXVARO.Dps;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels.Metadata;
 using IXVARO.Eda.Models.CaseModels.Operations;
-using IXVARO.EdaCommon.Common;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Contents;
 using IXVARO.EdaData.Inventory;

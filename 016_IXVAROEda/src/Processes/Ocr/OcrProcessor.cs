@@ -13,11 +13,9 @@ using IXVARO.EdaData.Inventory;
 using IXVARO.EdaData.Queues;
 using IXVARO.Eda.Config;
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.CaseModels.Inventory;
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.Eda.Repositories;
 using IXVARO.Eda.Util;
-using ILogger = VELMELIA.Logging.ILogger;
 using Log = VELMELIA.Logging.Log;
 
 namespace IXVARO.Eda.Processes.Ocr

@@ -6,11 +6,9 @@ using VELMELIA.Logging;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exceptions;
 using IXVARO.Eda.Models;
-using IXVARO.Eda.Models.CaseModels.Imaging;
 using NearNativeImagingContract;
 using NearNativeImagingContract.DataObjects;
 using NearNativeImagingContract.Processing;
-using ILogger = VELMELIA.Logging.ILogger;
 using Log = VELMELIA.Logging.Log;
 using NearNativeProcessingConfig = NearNativeImagingContract.Processing.NearNativeProcessingConfig;
 

@@ -1,6 +1,5 @@
 using System;
 using VELMELIA.Logging;
-using VELMELIA.Logging.ExtensionMethods;
 using IXVARO.EdaData;
 
 namespace IXVARO.Eda.Processes.SessionProcessing

@@ -1,5 +1,4 @@
 using VELMELIA.Logging;
-using VELMELIA.Logging.ExtensionMethods;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.EdaData;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VELMELIA.Logging;
-using IXVARO.Eda.SessionProcessing;
-using IXVARO.Eda.WorkManagement;
 using IXVARO.EdaCommon;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Exports;

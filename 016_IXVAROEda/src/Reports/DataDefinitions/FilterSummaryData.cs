@@ -216,7 +216,7 @@ namespace IXVARO.Eda.Reports.DataDefinitions
 
             // The date range, file type, sender domain and language sections exist only at filter
             // processing level Tier1; at any other level their Show flags are cleared instead.
-            if (ParentCase.Properties.FilterProcessingLevel == Case.FilterTiers.Tier1)
+            if (ParentCase.Properties.FilterProcessingLevel == FilterProcessingLevels.Full)
             {
                 var tblDateRangeFilter = new DataTable("tblDateRangeFilter");
                 tblDateRangeFilter.Columns.Add("StartDate", typeof(string));

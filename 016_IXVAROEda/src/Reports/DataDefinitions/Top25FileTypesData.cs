@@ -3,7 +3,6 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using System.Linq;
 using IXVARO.Eda.Models;
-using IXVARO.EdaData.Reports;
 using IXVARO.FileIdentification;
 
 namespace IXVARO.Eda.Reports.DataDefinitions

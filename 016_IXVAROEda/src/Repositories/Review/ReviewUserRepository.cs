@@ -7,7 +7,6 @@ using IXVARO.Eda.Repositories.Objects;
 using IXVARO.Eda.Models;
 using Dapper;
 
-using IXVARO.EdaDataObjects.Repositories;
 
 namespace IXVARO.Eda.Repositories.Review
 {

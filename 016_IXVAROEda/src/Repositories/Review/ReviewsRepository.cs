@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static IXVARO.Eda.Review;
+using IXVARO.Eda.Review;
 
 namespace IXVARO.Eda.Repositories.Review
 {

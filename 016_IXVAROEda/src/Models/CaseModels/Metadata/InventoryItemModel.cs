@@ -11,7 +11,6 @@ using IXVARO.EdaCommon.Util;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Contents;
 using IXVARO.EdaData.Inventory;
-using IXVARO.EdaDataObjects;
 using IXVARO.EdaRepository.CaseRepos.Metadata;
 using IXVARO.FileIdentification;
 using System;

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using IXVARO.Eda.Constants.Services.Search.Models;
-using IXVARO.Eda.Models.CaseModels.Operations.SearchModels;
 using IXVARO.EdaData;
 using IXVARO.EdaData.Audit;
 using IXVARO.EdaData.Exports;
-using IXVARO.EdaData.Jobs;
 using IXVARO.EdaData.Sources;
 using VELMELIA.GenUtils.Extensions;
 using IXVARO.EdaRepository.CaseRepos;

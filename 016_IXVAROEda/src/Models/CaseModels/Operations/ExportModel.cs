@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 
-using IXVARO.Eda.Exceptions;
 using IXVARO.Eda.Util;
 
 using IXVARO.EdaData;
@@ -15,7 +14,6 @@ using IXVARO.EdaData.Exports;
 using IXVARO.EdaRepository;
 using IXVARO.EdaRepository.CaseRepos;
 using IXVARO.EdaRepository.CaseRepos.Operations;
-using IXVARO.EdaData.InventoryItems;
 using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Extensions;
 

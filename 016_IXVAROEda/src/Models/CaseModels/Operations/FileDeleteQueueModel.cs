@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using IXVARO.Eda.Exceptions;
 
 using IXVARO.EdaData;
 using IXVARO.EdaData.Queues;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.Logging;
-using IXVARO.Eda.Extensions;
 using IXVARO.Eda.Filters;
 using IXVARO.Eda.Management;
 using IXVARO.Eda.Repositories;

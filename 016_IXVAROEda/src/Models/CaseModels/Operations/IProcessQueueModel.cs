@@ -5,6 +5,8 @@ using IXVARO.EdaData.Queues;
 
 namespace IXVARO.Eda.Models.CaseModels.Operations
 {
+    using Processes = IXVARO.EdaData.Processes;
+
     /// <summary>
     /// Per-process queue of inventory items; items may also be grouped under a container.
     /// </summary>

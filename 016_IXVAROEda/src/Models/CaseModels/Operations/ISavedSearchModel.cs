@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IXVARO.EdaData.Inventory;
+using IXVARO.EdaData;
 using IXVARO.EdaData.Search;
 
 namespace IXVARO.Eda.Models.CaseModels.Operations

@@ -7,6 +7,8 @@ using IXVARO.EdaRepository.CaseRepos.Operations;
 
 namespace IXVARO.Eda.Models.CaseModels.Operations
 {
+    using Processes = IXVARO.EdaData.Processes;
+
     /// <summary>
     /// Case-scoped process queue; routes items in Lotus Notes mailstores to their own processes and
     /// flags the case when work is queued.

@@ -1,4 +1,3 @@
-using IXVARO.EdaData.BatchReview;
 
 namespace IXVARO.Eda.Models.ReviewProjects.Batches
 {

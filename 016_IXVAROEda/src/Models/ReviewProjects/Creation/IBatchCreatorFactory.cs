@@ -1,5 +1,4 @@
 using IXVARO.Eda.Repositories;
-using IXVARO.EdaData.Bootstrap;
 
 namespace IXVARO.Eda.Models.ReviewProjects.Creation
 {

@@ -32,7 +32,7 @@ namespace IXVARO.Eda.Models.ReviewProjects.Creation
 			_reviewInventoryItemsRepository = edaCaseRepositoryFactory.CreateCaseRepository<IReviewInventoryItemsRepository>();
 		}
 
-		public int CreateReview(Creation.Review review)
+		public int CreateReview(Review review)
 		{
 			var reviewDocumentSelectionResults = _reviewDocumentSelector.ChooseDocumentsForReview(review);
 

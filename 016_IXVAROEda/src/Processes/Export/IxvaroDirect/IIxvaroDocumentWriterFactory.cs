@@ -4,6 +4,8 @@ using IXVARO.EdaData.Exports;
 
 namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 {
+    using Export = IXVARO.EdaData.Exports.Export;
+
     /// <summary>
     /// Builds the config first and then the writer from it; the writer needs both the IXVARO case and
     /// that config.

@@ -5,17 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using IXVARO.IxvaroInterop.Fields;
 using IXVARO.IxvaroInterop;
-using IXVARO.IxvaroInterop.Voluming.NoCreatedFlag;
-using IXVARO.IxvaroInterop.Voluming;
-using IXVARO.IxvaroInterop.DatabaseManagers.Common.DataObjects;
-using IXVARO.IxvaroInterop.Notifications;
-using IXVARO.IxvaroInterop.Volume.Packaging;
-using VELMELIA.GenUtils.Sql.Queries;
 using Models = IXVARO.Eda.Models;
 using IxvaroInterop = IXVARO.IxvaroInterop;
 using System.Collections;
 using System.Data.SqlClient;
-using VELMELIA.GenUtils.Sql.Queries.Nonquery;
 
 namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 {

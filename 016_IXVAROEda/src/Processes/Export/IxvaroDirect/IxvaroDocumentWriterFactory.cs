@@ -14,6 +14,8 @@ using System;
 
 namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 {
+    using Export = IXVARO.EdaData.Exports.Export;
+
     public class IxvaroDocumentWriterFactory : IIxvaroDocumentWriterFactory
     {
         public IIxvaroDocumentWriter CreateDocumentWriter(IIxvaroCase ixvaroCase, IxvaroDocumentWriterConfig writerConfig)

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using IXVARO.Dps.Meta;
-using IXVARO.Eda.DataObjects;
-using IXVARO.Eda.Models.Enums;
 using IXVARO.Eda.Processes.Export.IxvaroDirect.Interop;
 using IXVARO.Eda.Util;
 using IXVARO.FileIdentification;
@@ -13,7 +11,6 @@ using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Util;
 using VELMELIA.GenUtils.Windows;
-using IXVARO.Eda.Models.ExportConfig;
 
 namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 {
@@ -51,13 +48,13 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             (EDLCompatibilityDupMethod, EDLCompatibilityDupScope) = GetDedupSettings(writerConfig.EDLCompatibilityDedupMethod);
         }
 
-        private (byte method, string scope) GetDedupSettings(Enums.DeduplicationMethods dedupMethod)
+        private (byte method, string scope) GetDedupSettings(DeduplicationMethods dedupMethod)
         {
-            // Global and Md5Custodian map to method 1, and the two remaining methods map to 2.
-            byte method = dedupMethod == Enums.DeduplicationMethods.Global || dedupMethod == Enums.DeduplicationMethods.Md5Custodian ? (byte) 1 : (byte) 2;
-            // Scope is "G" for Global and Md5Global and "C" for the custodian-scoped methods, so
+            // Md5 and Md5Custodian map to method 1, and the two remaining methods map to 2.
+            byte method = dedupMethod == DeduplicationMethods.Md5 || dedupMethod == DeduplicationMethods.Md5Custodian ? (byte) 1 : (byte) 2;
+            // Scope is "G" for Md5 and Sha1 and "C" for the custodian-scoped methods, so
             // method and scope vary independently.
-            string scope = dedupMethod == Enums.DeduplicationMethods.Global || dedupMethod == Enums.DeduplicationMethods.Md5Global ? "G" : "C";
+            string scope = dedupMethod == DeduplicationMethods.Md5 || dedupMethod == DeduplicationMethods.Sha1 ? "G" : "C";
 
             return (method, scope);
         }

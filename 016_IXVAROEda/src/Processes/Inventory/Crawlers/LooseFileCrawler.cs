@@ -6,13 +6,6 @@ using System.IO;
 using System.Linq;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.Logging;
-using IXVARO.Eda.Api;
-using IXVARO.Eda.Api.Inventory;
-using VELMELIA.GenUtils.Sql.Extensions;
-using VELMELIA.GenUtils.Windows.AppDomains;
-using VELMELIA.GenUtils.Attributes;
-using VELMELIA.GenUtils.Auxiliary;
-using VELMELIA.GenUtils.Exceptions;
 
 namespace IXVARO.Eda.Processes.Inventory.Crawlers
 {
