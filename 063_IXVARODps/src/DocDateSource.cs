@@ -10,6 +10,7 @@ namespace IXVARO.Dps
         Parent = 2,
         MapiProperties = 3,
         ArchiveEntry = 4,
-        Metadata = 5
+        Metadata = 5,
+        Forensic_Image = 6
     }
 }

@@ -1,4 +1,3 @@
-using IXVARO.EdaData.Sql;
 using System;
 using System.Collections.Generic;
 using IXVARO.EdaData.Communication;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using IXVARO.Dps.Mail.Meta;
-using Ixvaro.Dps.Extensions;
 using IXVARO.Dps.Mail.Outlook;
 
 namespace IXVARO.Dps

@@ -6,7 +6,6 @@ namespace IXVARO.Dps
     using System.Text;
     using System.Text.RegularExpressions;
     using IXVARO.FileIdentification;
-    using Ixvaro.Lit.Libraries;
     using IXVARO.Dps.Mail;
     using IXVARO.Dps.Mail.Mime;
     using IXVARO.Dps.Mail.Notes;
@@ -15,8 +14,6 @@ namespace IXVARO.Dps
     using IXVARO.Dps.ForensicImage;
     using Compound;
     using AutoMapper;
-    using IXVARO.Dps.Mapper;
-    using IXVARO.Dps.Profile;
     using IXVARO.Dps.Communication;
     using System.Linq;
     using VELMELIA.Logging;
@@ -174,82 +171,82 @@ namespace IXVARO.Dps
             // Expanders.None, which callers treat as "do not expand".
             switch (fileCat)
             {
-                case FileCategory.PFRPST:
+                case FileCategory.OutlookStore:
                     result = Expanders.PstExpander;
                     break;
-                case FileCategory.NDB:
+                case FileCategory.OutlookItem:
                     result = Expanders.PstItemExpander;
                     break;
-                case FileCategory.OLE_MSG:
+                case FileCategory.MailFileMsg:
                     result = Expanders.MsgExpander;
                     break;
-                case FileCategory.MSG_822:
+                case FileCategory.MailFileMime:
                     result = Expanders.MimeMessageExpander;
                     break;
-                case FileCategory.NSFNOTE:
+                case FileCategory.LotusNotesStore:
                     result = Expanders.NsfExpander;
                     break;
-                case FileCategory.ZIP:
+                case FileCategory.Pk:
                     result = Expanders.PkExpander;
                     break;
-                case FileCategory.RAR:
+                case FileCategory.Rar:
                     result = Expanders.RarExpander;
                     break;
-                case FileCategory.TAR:
+                case FileCategory.Tar:
                     result = Expanders.TarExpander;
                     break;
-                case FileCategory.TARBZ:
+                case FileCategory.TarBz2:
                     result = Expanders.TarBzExpander;
                     break;
-                case FileCategory.TARGZ:
+                case FileCategory.TarGz:
                     result = Expanders.TarGzExpander;
                     break;
-                case FileCategory.TARZ:
+                case FileCategory.TarZ:
                     result = Expanders.TarZExpander;
                     break;
                 case FileCategory.Z:
                     result = Expanders.ZExpander;
                     break;
-                case FileCategory.GZ:
+                case FileCategory.Gz:
                     result = Expanders.GzExpander;
                     break;
-                case FileCategory.BZ2:
+                case FileCategory.Bz2:
                     result = Expanders.Bz2Expander;
                     break;
-                case FileCategory._7Z:
+                case FileCategory.SevenZip:
                     result = Expanders.SevenZipExpander;
                     break;
-                case FileCategory.MBOX:
+                case FileCategory.Mbox:
                     result = Expanders.MboxExpander;
                     break;
-                case FileCategory.DBX:
+                case FileCategory.Dbx:
                     result = Expanders.DbxExpander;
                     break;
-                case FileCategory.FI_E01:
+                case FileCategory.EncaseImage:
                     result = Expanders.E01EncaseExpander;
                     break;
-                case FileCategory.FI_DD:
+                case FileCategory.RawForensicImage:
                     result = Expanders.RawForensicImageExpander;
                     break;
-                case FileCategory.PDFPORT:
+                case FileCategory.PdfPortfolio:
                     result = Expanders.PdfPortfolioExpander;
                     break;
-                case FileCategory.PDF:
+                case FileCategory.Pdf:
                     result = Expanders.PdfExpander;
                     break;
-                case FileCategory.OOXML:
+                case FileCategory.OfficeXml:
                     result = Expanders.OpenXmlExpander;
                     break;
-                case FileCategory.BIFF:
+                case FileCategory.OfficeBin:
                     result = Expanders.BiffExpander;
                     break;
-                case FileCategory.RTF:
+                case FileCategory.Rtf:
                     result = Expanders.RtfExpander;
                     break;
-                case FileCategory.ICS:
+                case FileCategory.Ics:
                     result = Expanders.IcsExpander;
                     break;
-                case FileCategory.UFDR:
+                case FileCategory.Ufdr:
                     result = Expanders.UfdrExpander;
                     break;
                 default:
@@ -532,64 +529,63 @@ namespace IXVARO.Dps
             // to Expanders.None.
             switch (item.ParentFileCat)
             {
-                case FileCategory.PFRPST:
+                case FileCategory.OutlookStore:
                     return "pst-id";
-                case FileCategory.NDB:
+                case FileCategory.OutlookItem:
                     return "pst-att";
-                case FileCategory.UFDR:
+                case FileCategory.Ufdr:
                     return "ufdr-id";
-                case FileCategory.UFDR_ATTACHMENT:
+                case FileCategory.Communication:
                     return "ufdr-att";
-                case FileCategory.NSFNOTE:
+                case FileCategory.LotusNotesStore:
                     return "note-id";
-                case FileCategory.NSFNOTE_ATTACHMENT:
+                case FileCategory.LotusNotesItem:
                     return "note-att";
-                case FileCategory.ZIP:
+                case FileCategory.Pk:
                     return "pk";
-                case FileCategory.RAR:
+                case FileCategory.Rar:
                     return "rar";
-                case FileCategory._7Z:
+                case FileCategory.SevenZip:
                     return "7z";
-                case FileCategory.TAR:
+                case FileCategory.Tar:
                     return "tar";
                 case FileCategory.Z:
                     return "z";
-                case FileCategory.GZ:
+                case FileCategory.Gz:
                     return "gz";
-                case FileCategory.BZ2:
+                case FileCategory.Bz2:
                     return "bz2";
-                case FileCategory.TARBZ:
+                case FileCategory.TarBz2:
                     return "tbz";
-                case FileCategory.TARGZ:
+                case FileCategory.TarGz:
                     return "tgz";
-                case FileCategory.TARZ:
+                case FileCategory.TarZ:
                     return "tz";
-                case FileCategory.MBOX:
+                case FileCategory.Mbox:
                     return "mbx";
-                case FileCategory.DBX:
+                case FileCategory.Dbx:
                     return "dbx";
-                case FileCategory.PDFPORT:
+                case FileCategory.PdfPortfolio:
                     return "pdf";
-                case FileCategory.PDF:
+                case FileCategory.Pdf:
                     return "pdf-att";
-                case FileCategory.OOXML:
+                case FileCategory.OfficeXml:
                     return "oxml";
-                case FileCategory.BIFF:
+                case FileCategory.OfficeBin:
                     return "biff";
                 // EMLX and RFC 822 messages share one scheme, so both come back as
                 // MimeMessageExpander.
-                case FileCategory.EMLX822:
-                case FileCategory.MSG_822:
+                case FileCategory.MailFileMime:
                     return "mime-att";  // Compound
-                case FileCategory.OLE_MSG:
+                case FileCategory.MailFileMsg:
                     return "msg-att";
-                case FileCategory.FI_E01:
+                case FileCategory.EncaseImage:
                     return "e01";
-                case FileCategory.FI_DD:
+                case FileCategory.RawForensicImage:
                     return "dd";
-                case FileCategory.RTF:
+                case FileCategory.Rtf:
                     return "rtf";
-                case FileCategory.ICS:
+                case FileCategory.Ics:
                     return "ics-att";
                 default:
                     return "unk";

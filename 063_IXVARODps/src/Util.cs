@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using VELMELIA.GenUtils.Utils;
 
 namespace IXVARO.Dps
 {

@@ -79,7 +79,7 @@ namespace CallaRo.Azure.Transfer
 		private static ITelemetryService CreateTelemetryService(Serilog.Core.Logger openTelemetryLogger, Serilog.ILogger logger)
 		{
 			return new TelemetryService(
-				new OpenTelemetrySerilogWrapper(openTelemetryLogger),
+				new Core.Telemetry.OpenTelemetrySerilogWrapper(openTelemetryLogger),
 				logger);
 		}
 	}

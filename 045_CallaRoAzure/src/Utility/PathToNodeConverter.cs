@@ -55,7 +55,7 @@ namespace CallaRo.Azure.Utility
                 // The path is attached as sensitive data. Any failure is rethrown as
                 // InvalidPathException with the original as inner exception.
                 _logger.WithSensitiveData(LoggerProperty.Path, path.ToString()).Error(ex, "Conversion from PathBase to INode has failed.");
-                throw new InvalidPathException("Conversion to TAPI type has failed. See inner exception for more details.", ex);
+                throw new CallaRo.Interfaces.Exceptions.InvalidPathException("Conversion to TAPI type has failed. See inner exception for more details.", ex);
             }
         }
     }

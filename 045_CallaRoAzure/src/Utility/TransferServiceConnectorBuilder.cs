@@ -27,7 +27,7 @@ namespace CallaRo.Azure.Utility
                 authenticationRetryPolicyProvider,
                 transferHttpClientPolicyProvider,
                 transferTimeoutRetryPolicyProvider,
-                Constants.REQUEST_TIMEOUT,
+                Core.Constants.REQUEST_TIMEOUT,
                 sdkLogger);
             var transferServiceConnectorFactory = new TransferServiceConnectorFactory(restServiceFactory);
 

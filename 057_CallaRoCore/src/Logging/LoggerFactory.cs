@@ -111,7 +111,9 @@ namespace CallaRo.Core.Logging
 				.Enrich.WithEnvironmentName()
 				.Enrich.WithMachineName()
 				.Enrich.WithExceptionDetails(new DestructuringOptionsBuilder()
-					.WithDefaultDestructurers()
+					// The plain ExceptionDestructurer lists the event-log exception types, which Mono's
+					// System.Core lacks; exceptions it would take are destructured by reflection instead.
+					.WithDestructurers(DestructuringOptionsBuilder.DefaultDestructurers.Where(x => x.GetType() != typeof(ExceptionDestructurer)))
 					.WithFilter(new CompositeExceptionPropertyFilter(this._propertiesContainingPii
 						.Select(x => new IgnorePropertyByNameExceptionFilter(x))
 						.ToArray<IExceptionPropertyFilter>())))

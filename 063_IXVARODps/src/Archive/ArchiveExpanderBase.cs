@@ -3,11 +3,6 @@ using VELMELIA.GenUtils.Util;
 using VELMELIA.GenUtils.Windows;
 using VELMELIA.Logging;
 using IXVARO.FileIdentification;
-using IXVARO.HashingLib;
-using IXVARO.HiddenTextExtractor;
-using IXVARO.Lit.FileIdentification;
-using IXVARO.MetadataExtraction;
-using IXVARO.TextExtraction;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -496,12 +491,12 @@ namespace IXVARO.Dps.Archive
                 {
                     if (!gz.ExamineMemory(parentBuffer))
                     {
-                        throw new ParseException(FileCategory.Gzip, SubProcessFlags.Expand, "(Format mismatch) File is not gzip.");
+                        throw new ParseException(FileCategory.Gz, SubProcessFlags.Expand, "(Format mismatch) File is not gzip.");
                     }
                 }
                 else if (!gz.ExamineFile(parent.WorkingFile))
                 {
-                    throw new ParseException(FileCategory.Gzip, SubProcessFlags.Expand, "(Format mismatch) File is not gzip.");
+                    throw new ParseException(FileCategory.Gz, SubProcessFlags.Expand, "(Format mismatch) File is not gzip.");
                 }
             }
             catch (Exception ex)

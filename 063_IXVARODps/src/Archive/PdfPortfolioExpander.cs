@@ -7,11 +7,6 @@ using iTextSharp.text.pdf;
 using IXVARO.Dps.Compound;
 using IXVARO.Dps.FormatHelpers;
 using IXVARO.FileIdentification;
-using IXVARO.HashingLib;
-using IXVARO.HiddenTextExtractor;
-using IXVARO.MetadataExtraction;
-using IXVARO.PdfTools;
-using IXVARO.TextExtraction;
 using Directory = System.IO.Directory;
 using File = System.IO.File;
 

@@ -11,8 +11,6 @@ using VELMELIA.Logging;
 using IXVARO.EdaData.Communication;
 using IXVARO.FileIdentification;
 using IXVARO.Dps.ContainerProgress;
-using IXVARO.IxvaroDateTime;
-using IXVARO.LitPath;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ using VELMELIA.GenUtils.Windows;
 using Independentsoft.IO.StructuredStorage;
 using IXVARO.Dps.Archive;
 using IXVARO.Dps.FormatHelpers;
+using Stream = System.IO.Stream;
 
 namespace IXVARO.Dps.Compound
 {

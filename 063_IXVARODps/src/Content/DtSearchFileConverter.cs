@@ -6,7 +6,6 @@ using dtSearch.Engine;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.EdaCommon;
-using IXVARO.EdaCommon.Extensions;
 
 namespace IXVARO.Dps.Content
 {

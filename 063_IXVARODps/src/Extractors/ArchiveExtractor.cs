@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VELMELIA.Logging;
-using IXVARO.Dps.Tsk.Enums;
 
 namespace IXVARO.Dps.Extractors
 {

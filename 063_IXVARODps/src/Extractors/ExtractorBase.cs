@@ -8,9 +8,7 @@ using VELMELIA.GenUtils.Util;
 using VELMELIA.Logging;
 using IXVARO.Dps.ForensicImage;
 using IXVARO.Dps.Mail;
-using IXVARO.Dps.Tsk.Enums;
 using IXVARO.EdaCommon;
-using IXVARO.Lit.FileIdentification;
 
 namespace IXVARO.Dps.Extractors
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DiscUtils;
 using IXVARO.Dps.ForensicImage;
-using IXVARO.Dps.Tsk.Enums;
 
 namespace IXVARO.Dps.Extractors
 {

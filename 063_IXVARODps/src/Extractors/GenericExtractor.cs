@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using VELMELIA.GenUtils.Util;
 using IXVARO.Dps.Decryption;
-using IXVARO.Dps.Tsk.Enums;
 
 namespace IXVARO.Dps.Extractors
 {

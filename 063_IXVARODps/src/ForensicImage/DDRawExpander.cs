@@ -49,7 +49,7 @@ namespace IXVARO.Dps.ForensicImage
                             continue;
                         }
 
-                        FileSystemInfo[] fileSystems = FileSystemManager.DetectDefaultFileSystems(logicalVolume);
+                        FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(logicalVolume);
 
                         if (fileSystems.Length == 0)
                         {
@@ -75,7 +75,7 @@ namespace IXVARO.Dps.ForensicImage
                     // from it.
                     using (var stream = GetStreamFromSegments(parent.WorkingFile))
                     {
-                        FileSystemInfo[] fileSystems = FileSystemManager.DetectDefaultFileSystems(stream);
+                        FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(stream);
                         if (fileSystems.Length == 0)
                         {
                             string message = "Unknown file system or file system not found: " + parent.FullPath;
@@ -97,7 +97,7 @@ namespace IXVARO.Dps.ForensicImage
             }
             catch (Exception ex)
             {
-                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.NtfsFolder, SubProcessFlags.Expand, ForensicImageOpenFailureMessage, ex));
+                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.RawForensicImage, SubProcessFlags.Expand, ForensicImageOpenFailureMessage, ex));
             }
         }
 
@@ -115,7 +115,7 @@ namespace IXVARO.Dps.ForensicImage
             // only one file system allowed by discUtils
             if (volInfo != null)
             {
-                var volFsInfo = FileSystemManager.DetectDefaultFileSystems(volInfo);
+                var volFsInfo = FileSystemManager.DetectFileSystems(volInfo);
                 retval = volFsInfo[0].Open(volInfo);
             }
             // if given no vol info, get the first fs in the image
@@ -123,7 +123,7 @@ namespace IXVARO.Dps.ForensicImage
             {
                 using (var fileStream = GetStreamFromSegments(filename))
                 {
-                    var imageFs = FileSystemManager.DetectDefaultFileSystems(fileStream);
+                    var imageFs = FileSystemManager.DetectFileSystems(fileStream);
 
                     retval = imageFs[0].Open(fileStream);
                 }

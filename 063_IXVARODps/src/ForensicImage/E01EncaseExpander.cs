@@ -25,6 +25,15 @@ namespace IXVARO.Dps.ForensicImage
         /// </summary>
         private EWFStream _ewfStream;
 
+        /// <summary>
+        /// Registering the L01 factory once lets logical evidence files be detected as a file
+        /// system alongside the built-in ones.
+        /// </summary>
+        static E01EncaseExpander()
+        {
+            FileSystemManager.RegisterFileSystems(new L01FileSystemFactory());
+        }
+
         public override Expanders ExpanderType
         {
             get { return Expanders.E01EncaseExpander; }
@@ -56,16 +65,12 @@ namespace IXVARO.Dps.ForensicImage
                 // been closed.
                 using (EWFStream ewfStream = new EWFStream(segments))
                 {
-                    FileSystemManager fsManager = new FileSystemManager();
-                    // Registering the L01 factory lets logical evidence files be detected as a
-                    // file system alongside the built-in ones.
-                    fsManager.RegisterFileSystems(new L01FileSystemFactory());
                     LogicalVolumeInfo[] logicalVolumes = new VolumeManager(ewfStream).GetLogicalVolumes();
 
                     int noFileSystems = 0;
                     foreach (LogicalVolumeInfo logicalVolume in logicalVolumes)
                     {
-                        FileSystemInfo[] fileSystems = fsManager.DetectFileSystems(logicalVolume);
+                        FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(logicalVolume);
                         noFileSystems += fileSystems.Length;
 
                         foreach (FileSystemInfo fileSystemInfo in fileSystems)
@@ -86,7 +91,7 @@ namespace IXVARO.Dps.ForensicImage
                     // system.
                     if (noFileSystems == 0)
                     {
-                        var fileSystems = ewfStream.IsL01Stream() ? new L01FileSystemFactory().GetFileSystemInfo() : fsManager.DetectFileSystems(ewfStream);
+                        var fileSystems = ewfStream.IsL01Stream() ? new L01FileSystemFactory().GetFileSystemInfo() : FileSystemManager.DetectFileSystems(ewfStream);
 
                         if (fileSystems.Any())
                         {
@@ -144,7 +149,7 @@ namespace IXVARO.Dps.ForensicImage
             }
             catch (Exception ex)
             {
-                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.E01Item, SubProcessFlags.Expand, ForensicImageOpenFailureMessage, ex));
+                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.EncaseImage, SubProcessFlags.Expand, ForensicImageOpenFailureMessage, ex));
                 Log.Error("Error processing forensic image: " + parent.FullPath + Environment.NewLine + ex.ToLogMessage());
             }
         }
@@ -184,12 +189,12 @@ namespace IXVARO.Dps.ForensicImage
             // only one file system allowed by discUtils
             if (volInfo != null)
             {
-                retval = FileSystemManager.DetectDefaultFileSystems(volInfo)[0].Open(volInfo);
+                retval = FileSystemManager.DetectFileSystems(volInfo)[0].Open(volInfo);
             }
             // if given no vol info, get the first fs in the image
             else
             {
-                FileSystemInfo[] imageFileSystems = _ewfStream.IsL01Stream() ? new L01FileSystemFactory().GetFileSystemInfo() : FileSystemManager.DetectDefaultFileSystems(_ewfStream);
+                FileSystemInfo[] imageFileSystems = _ewfStream.IsL01Stream() ? new L01FileSystemFactory().GetFileSystemInfo() : FileSystemManager.DetectFileSystems(_ewfStream);
 
                 if (imageFileSystems.Any())
                 {
@@ -224,14 +229,12 @@ namespace IXVARO.Dps.ForensicImage
             {
                 using (EWFStream ewfStream = new EWFStream(segments))
                 {
-                    FileSystemManager fsManager = new FileSystemManager();
-                    fsManager.RegisterFileSystems(new L01FileSystemFactory());
                     LogicalVolumeInfo[] logicalVolumes = new VolumeManager(ewfStream).GetLogicalVolumes();
 
                     int noFileSystems = 0;
                     foreach (LogicalVolumeInfo logicalVolume in logicalVolumes)
                     {
-                        FileSystemInfo[] fileSystems = fsManager.DetectFileSystems(logicalVolume);
+                        FileSystemInfo[] fileSystems = FileSystemManager.DetectFileSystems(logicalVolume);
                         noFileSystems += fileSystems.Length;
                     }
 
@@ -241,7 +244,7 @@ namespace IXVARO.Dps.ForensicImage
                     }
                     else
                     {
-                        var fileSystems = ewfStream.IsL01Stream() ? new L01FileSystemFactory().GetFileSystemInfo() : fsManager.DetectFileSystems(ewfStream);
+                        var fileSystems = ewfStream.IsL01Stream() ? new L01FileSystemFactory().GetFileSystemInfo() : FileSystemManager.DetectFileSystems(ewfStream);
 
                         if (fileSystems.Any())
                         {

@@ -1,4 +1,3 @@
-using IXVARO.Dps.Tsk.Enums;
 
 namespace IXVARO.Dps.ForensicImage
 {

@@ -3,7 +3,6 @@ using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.FileIdentification;
-using IXVARO.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -30,16 +30,16 @@ namespace IXVARO.Dps.Meta
             switch (target.FileCat)
             {
                 case FileCategory.Pdf:
-                case FileCategory.Portfolio:
+                case FileCategory.PdfPortfolio:
                     if (metadataFlags.CustomMetadataforPdf)
                     {
                         flags |= PropertyFlags.UserRuby;
                     }
                     break;
                 case FileCategory.Word:
-                case FileCategory.OpenDoc:
-                case FileCategory.OOXml:
-                case FileCategory.RichText:
+                case FileCategory.Odf:
+                case FileCategory.OfficeXml:
+                case FileCategory.Rtf:
                     if (metadataFlags.CustomMetadataforOfficeFiles)
                     {
                         flags = flags | PropertyFlags.DocumentRuby;
@@ -66,7 +66,7 @@ namespace IXVARO.Dps.Meta
         private void PopulateMetadata(DpsDocument target, DocumentProperties props, bool useExtendedProps)
         {
             //Forcefully setting the value for compound docs as it may not available for some of the compound file types(Outlook,DWG etc)
-            if (target.FileCat == FileCategory.Portfolio)
+            if (target.FileCat == FileCategory.PdfPortfolio)
             {
                 target.IsCompound = true;
             }
@@ -305,25 +305,25 @@ namespace IXVARO.Dps.Meta
 
                     metaFormat.ExtractMetadata(target, metadataFlag, buffer);
                 }
-                else if (target.FileCat == FileCategory.Pdf || target.FileCat == FileCategory.Portfolio)
+                else if (target.FileCat == FileCategory.Pdf || target.FileCat == FileCategory.PdfPortfolio)
                 {
                     _pdf.ExtractMetadata(target, metadataFlag, buffer);
                 }
-                else if (target.FileCat == FileCategory.OpenDoc)
+                else if (target.FileCat == FileCategory.Odf)
                 {
                     _openDoc.ExtractMetadata(target, metadataFlag, buffer);
                 }
-                else if (target.FileCat == FileCategory.OOXml)
+                else if (target.FileCat == FileCategory.OfficeXml)
                 {
                     IMetadataFormat metaFormat = _openXmlFactory.GetOpenXmlMetadataFormat(target.OfficeCategory);
 
                     metaFormat.ExtractMetadata(target, metadataFlag, buffer);
                 }
-                else if (target.FileCat == FileCategory.RichText)
+                else if (target.FileCat == FileCategory.Rtf)
                 {
                     _rtf.ExtractMetadata(target, metadataFlag, buffer);
                 }
-                else if(target.FileCat == FileCategory.ForensicJpegImage)
+                else if(target.FileCat == FileCategory.Exif)
                 {
                     _exif.ExtractMetadata(target, metadataFlag, buffer);
                 }

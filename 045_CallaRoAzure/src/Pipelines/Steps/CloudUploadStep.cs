@@ -37,7 +37,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 			_pollingInterval = System.TimeSpan.FromSeconds(10);
 		}
 
-		protected override StepType StepType => StepType.CloudUpload;
+		protected override StepType StepType => StepType.Transfer;
 
 		protected override bool IsVisible => true;
 
@@ -48,7 +48,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 			_transferStartTime = startTime;
 
 			// Report that cloud upload step is starting
-			Progress.OnNext(CreateProgress(0f, TransferStepState.Running));
+			Progress.OnNext(CreateProgress(0f, TransferStepState.InProgress));
 
 			Logger.Information("Starting cloud upload progress polling using GetJobV2 endpoint");
 
@@ -65,7 +65,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 				payload.TransferResult = result;
 
 				// Report final progress for step completion
-				Progress.OnNext(CreateProgress(100, TransferStepState.CompletedSuccessfuly));
+				Progress.OnNext(CreateProgress(100, TransferStepState.Completed));
 
 				Logger.Information("Cloud upload progress polling completed - Status: {Status}", finalJobDetails.TransferStatus);
 
@@ -89,7 +89,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 			float lastReportedProgress = 0f;
 			long lastReportedBytes = 0;
 			long lastReportedItems = 0;
-			OperationStatus lastReportedStatus = OperationStatus.TransferNotBegun;
+			OperationStatus lastReportedStatus = OperationStatus.New;
 			while (!cancellationToken.IsCancellationRequested)
 			{
 				// Get detailed job information from API
@@ -143,7 +143,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 
 					// Report progress to pipeline
 					StatisticsSubject.OnNext(statistics);
-					Progress.OnNext(CreateProgress(overallProgress, TransferStepState.Running));
+					Progress.OnNext(CreateProgress(overallProgress, TransferStepState.InProgress));
 				}
 
 				// Check if transfer is complete based on server status
@@ -172,9 +172,9 @@ namespace CallaRo.Azure.Pipelines.Steps
 		private bool IsTransferComplete(GetJobDetailsResultV2 jobDetails)
 		{
 			// Transfer is complete when status is one of the final states
-			if (jobDetails.TransferStatus == OperationStatus.TransferSucceeded ||
-			    jobDetails.TransferStatus == OperationStatus.TransferCompleted ||
-			    jobDetails.TransferStatus == OperationStatus.TransferCanceled)
+			if (jobDetails.TransferStatus == OperationStatus.Completed ||
+			    jobDetails.TransferStatus == OperationStatus.Failed ||
+			    jobDetails.TransferStatus == OperationStatus.Cancelled)
 			{
 				Logger.Information("Transfer marked as complete by server status: {Status}", jobDetails.TransferStatus);
 				return true;
@@ -274,9 +274,9 @@ namespace CallaRo.Azure.Pipelines.Steps
 			return new JobStatisticsDto
 			{
 				Statistics = statistics,
-				Sender = ProgressSource.CloudUploadStep,
+				Sender = ProgressSource.CloudUpload,
 				PercentageProgress = overallProgress,
-				StepState = TransferStepState.Running
+				StepState = TransferStepState.InProgress
 			};
 		}
 
@@ -295,9 +295,9 @@ namespace CallaRo.Azure.Pipelines.Steps
 			// Determine job state based on final status
 			var jobState = jobDetails.TransferStatus switch
 			{
-				OperationStatus.TransferSucceeded => (ITransferJobState)new TransferJobCompleted(),
-				OperationStatus.TransferCompleted => (ITransferJobState)new TransferJobFailed(),
-				OperationStatus.TransferCanceled => (ITransferJobState)new TransferJobCancelled(),
+				OperationStatus.Completed => (ITransferJobState)new TransferJobCompleted(),
+				OperationStatus.Failed => (ITransferJobState)new TransferJobFailed(),
+				OperationStatus.Cancelled => (ITransferJobState)new TransferJobCancelled(),
 				_ => (ITransferJobState)new TransferJobCompletedWithWarnings()
 			};
 
@@ -310,15 +310,15 @@ namespace CallaRo.Azure.Pipelines.Steps
 			var skippedItems = transferStats?.SkippedFiles ?? 0L;
 
 			return new TransferJobResult(
-				jobId: TransferJobId,
-				completedAtUtc: DateTime.UtcNow,
-				elapsedTime: elapsed,
-				transferredBytes: transferredBytes,
-				transferredItems: transferredItems,
-				failedItems: failedItems,
-				skippedItems: skippedItems,
-				state: jobState,
-				stepProgresses: new System.Collections.Generic.List<StepProgress>()
+				correlationId: TransferJobId,
+				timestamp: DateTime.UtcNow,
+				elapsed: elapsed,
+				totalBytes: transferredBytes,
+				totalFilesTransferred: transferredItems,
+				totalFilesFailed: failedItems,
+				totalFilesSkipped: skippedItems,
+				jobState: jobState,
+				progressSteps: new System.Collections.Generic.List<StepProgress>()
 			);
 		}
 

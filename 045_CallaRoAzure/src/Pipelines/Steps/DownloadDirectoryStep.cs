@@ -38,7 +38,7 @@ namespace CallaRo.Azure.Pipelines.Steps
             this._tapiClientFactory = tapiClientFactory;
         }
 
-        protected override async Task<TransferApi.Interfaces.Dto.TransferResult> TransferAsync(PipelinePayload payload,
+        protected override async Task<global::Relativity.TransferApi.Interfaces.Dto.TransferResult> TransferAsync(PipelinePayload payload,
             ITransferStatusHandler statusHandler, CancellationToken cancellationToken)
         {
             // The storage location comes only from the payload, so GetStoragePathStep or another
@@ -60,7 +60,7 @@ namespace CallaRo.Azure.Pipelines.Steps
             payload.DataLakeStoragePath.RequireNonNull(nameof(payload.DataLakeStoragePath));
         }
 
-        private async Task<TransferApi.Interfaces.Dto.TransferResult> DownloadDirectoryAsync(
+        private async Task<global::Relativity.TransferApi.Interfaces.Dto.TransferResult> DownloadDirectoryAsync(
             ITransferStatusHandler statusHandler, Uri storageUri, CancellationToken cancellationToken)
         {
             ITransferClient transferClient = this._tapiClientFactory.Create(statusHandler);
@@ -69,7 +69,7 @@ namespace CallaRo.Azure.Pipelines.Steps
             // The second argument is passed as true for the local destination; the same call is
             // made for single-file downloads.
             IDirectory targetNode = this._pathToNodeConverter.ToDirectoryNode(this._request.Destination, true);
-            TransferApi.Interfaces.TransferOptions tapiTransferOptions = this.AdaptTransferOptions();
+            global::Relativity.TransferApi.Interfaces.TransferOptions tapiTransferOptions = this.AdaptTransferOptions();
 
             // Only TapiException is translated here; any other exception leaves this method
             // unchanged.
@@ -78,7 +78,7 @@ namespace CallaRo.Azure.Pipelines.Steps
                 return await transferClient.DownloadDirectoryAsync(this._request.TransferJobId, sourceNode, targetNode,
                     tapiTransferOptions, cancellationToken);
             }
-            catch (TransferApi.Interfaces.Exceptions.TapiException ex)
+            catch (global::Relativity.TransferApi.Interfaces.Exceptions.TapiException ex)
             {
                 this.Logger
                     .WithSensitiveData(LoggerProperty.RequestedFilesharePath, this._request.Source.Path)
@@ -95,9 +95,9 @@ namespace CallaRo.Azure.Pipelines.Steps
         /// Maps the directory download options onto the transfer client's options, including the
         /// directory-only settings for skipping the top-level folder, exclusions and empty folders.
         /// </summary>
-        private TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
+        private global::Relativity.TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
         {
-            var transferOptions = new TransferApi.Interfaces.TransferOptions
+            var transferOptions = new global::Relativity.TransferApi.Interfaces.TransferOptions
                 { 
                     SkipTopLevelDirectory = this._transferOptions.SkipTopLevelDirectory,
                     RetryPolicy = this._transferOptions.TransferRetryPolicyDefinition.AdaptTransferRetryPolicy(),

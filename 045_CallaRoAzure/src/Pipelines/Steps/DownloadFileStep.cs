@@ -37,7 +37,7 @@ namespace CallaRo.Azure.Pipelines.Steps
             this._tapiClientFactory = tapiClientFactory;
         }
 
-        protected override async Task<TransferApi.Interfaces.Dto.TransferResult> TransferAsync(PipelinePayload payload,
+        protected override async Task<global::Relativity.TransferApi.Interfaces.Dto.TransferResult> TransferAsync(PipelinePayload payload,
             ITransferStatusHandler statusHandler, CancellationToken cancellationToken)
         {
             // The source must be built first because the destination file takes its name, modified
@@ -46,7 +46,7 @@ namespace CallaRo.Azure.Pipelines.Steps
             IFile destinationFile = this.AdaptDestinationFilePath(sourceFile);
 
             ITransferClient transferClient = this._tapiClientFactory.Create(statusHandler);
-            TransferApi.Interfaces.TransferOptions tapiTransferOptions = this.AdaptTransferOptions();
+            global::Relativity.TransferApi.Interfaces.TransferOptions tapiTransferOptions = this.AdaptTransferOptions();
 
             try
             {
@@ -88,9 +88,9 @@ namespace CallaRo.Azure.Pipelines.Steps
         /// Unlike directory downloads, only retry, overwrite, speed and connection limit are set;
         /// exclusion, empty-folder and top-level options do not apply to one file.
         /// </summary>
-        private TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
+        private global::Relativity.TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
         {
-            var transferOptions = new TransferApi.Interfaces.TransferOptions
+            var transferOptions = new global::Relativity.TransferApi.Interfaces.TransferOptions
                 {
                     RetryPolicy = this._request.TransferOptions.TransferRetryPolicyDefinition.AdaptTransferRetryPolicy(),
                     OverwritePolicy = this._request.TransferOptions.CustomOverwritePolicy.AdaptOverwritePolicy(this._request.TransferOptions.OverwritePolicy),

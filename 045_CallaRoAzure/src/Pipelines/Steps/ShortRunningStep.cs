@@ -15,9 +15,9 @@ namespace CallaRo.Azure.Pipelines.Steps
 
         protected override Task PreExecuteAsync(PipelinePayload payload, CancellationToken cancellationToken)
         {
-            // Announces the step at 0 progress as Performing before it runs, since short steps
+            // Announces the step at 0 progress as InProgress before it runs, since short steps
             // report no progress of their own.
-            this.Progress.OnNext(this.CreateProgress(0, TransferStepState.Performing));
+            this.Progress.OnNext(this.CreateProgress(0, TransferStepState.InProgress));
             return Task.CompletedTask;
         }
     }

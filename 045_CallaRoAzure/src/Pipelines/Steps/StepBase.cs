@@ -32,14 +32,14 @@ namespace CallaRo.Azure.Pipelines.Steps
 
 		protected virtual bool IsVisible => false;
 
-		protected virtual StepType StepType => StepType.ShortRunning;
+		protected virtual StepType StepType => StepType.Internal;
 
 		protected StepBase(Guid transferJobId, ILogger logger)
 		{
 			TransferJobId = transferJobId;
 			Logger = logger;
 			// A replay subject of size one lets an observer that subscribes late still receive the
-			// most recent state, such as Initializing or Failed.
+			// most recent state, such as InQueue or Failed.
 			Progress = CreateProgressSubject();
 		}
 
@@ -76,7 +76,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 
 		public virtual void Initialize(System.Collections.Generic.IDictionary<string, string> settings)
 		{
-			Progress.OnNext(CreateProgress(0f, TransferStepState.Initializing));
+			Progress.OnNext(CreateProgress(0f, TransferStepState.InQueue));
 		}
 
 		public virtual IDisposable Subscribe(IObserver<StepProgress> observer)

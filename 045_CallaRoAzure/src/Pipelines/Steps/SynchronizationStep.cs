@@ -22,7 +22,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 
 		protected override bool IsVisible => true;
 
-		protected override StepType StepType => StepType.LongRunning;
+		protected override StepType StepType => StepType.Synchronization;
 
 		protected override Task<PipelinePayload> ExecuteImplAsync(PipelinePayload payload, CancellationToken cancellationToken)
 		{

@@ -66,7 +66,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 			{
 				// The operation start is logged before the transfer, so the end or error entry
 				// always follows a matching start.
-				Logger.StartOperation();
+				Logger.StartOperation(Operation.TAPI);
 
 				TransferResult result = await TransferAsync(payload, tapiProgressObservable, cancellationToken)
 					.ConfigureAwait(false);
@@ -77,11 +77,11 @@ namespace CallaRo.Azure.Pipelines.Steps
 
 				// Result totals and state are attached as log context only when a result exists; a
 				// null result logs the end without them.
-				WithResult(result, Logger).EndOperation();
+				WithResult(result, Logger).EndOperation(Operation.TAPI);
 			}
 			catch (Exception e)
 			{
-				Logger.ErrorOperation(e);
+				Logger.ErrorOperation(e, Operation.TAPI);
 				throw;
 			}
 

@@ -56,7 +56,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 
 			ITransferClient client = _tapiClientFactory.Create(statusHandler);
 
-			TransferApi.Interfaces.TransferOptions tapiTransferOptions = AdaptTransferOptions();
+			global::Relativity.TransferApi.Interfaces.TransferOptions tapiTransferOptions = AdaptTransferOptions();
 
 			return client.UploadDirectoryAsync(
 				_request.TransferJobId,
@@ -66,12 +66,12 @@ namespace CallaRo.Azure.Pipelines.Steps
 				cancellationToken);
 		}
 
-		private TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
+		private global::Relativity.TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
 		{
 			UploadDirectoryOptions requestTransferOptions = _request.TransferOptions;
 			// Directory uploads are the only ones here that map SkipTopLevelDirectory and the
 			// empty-directory behavior.
-			var tapiTransferOptions = new TransferApi.Interfaces.TransferOptions
+			var tapiTransferOptions = new global::Relativity.TransferApi.Interfaces.TransferOptions
 			{
 				SkipTopLevelDirectory = requestTransferOptions.SkipTopLevelDirectory,
 				RetryPolicy = TransferOptionsAdapter.AdaptTransferRetryPolicy(requestTransferOptions.TransferRetryPolicyDefinition),

@@ -54,7 +54,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 			IFile destinationFile = AdaptDestinationFilePath(payload, sourceFile);
 
 			ITransferClient client = _tapiClientFactory.Create(statusHandler);
-			TransferApi.Interfaces.TransferOptions tapiTransferOptions = AdaptTransferOptions();
+			global::Relativity.TransferApi.Interfaces.TransferOptions tapiTransferOptions = AdaptTransferOptions();
 
 			return client.UploadFileAsync(
 				_request.TransferJobId,
@@ -64,11 +64,11 @@ namespace CallaRo.Azure.Pipelines.Steps
 				cancellationToken);
 		}
 
-		private TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
+		private global::Relativity.TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
 		{
 			// Single-file uploads map no exclusion or empty-directory options, since these only
 			// apply to groups of files.
-			var tapiTransferOptions = new TransferApi.Interfaces.TransferOptions
+			var tapiTransferOptions = new global::Relativity.TransferApi.Interfaces.TransferOptions
 			{
 				RetryPolicy = TransferOptionsAdapter.AdaptTransferRetryPolicy(_request.TransferOptions.TransferRetryPolicyDefinition),
 				OverwritePolicy = TransferOptionsAdapter.AdaptOverwritePolicy(

@@ -57,7 +57,7 @@ namespace CallaRo.Azure.Pipelines.Steps
 			// enumerates it, and conversion errors surface then.
 			var sources = _request.Sources.Select(ConvertToTransferItem);
 			IDirectory destination = payload.DataLakeStoragePath.ToDirectoryNode(Logger);
-			TransferApi.Interfaces.TransferOptions tapiOptions = AdaptTransferOptions();
+			global::Relativity.TransferApi.Interfaces.TransferOptions tapiOptions = AdaptTransferOptions();
 
 			return client.UploadItemsAsync(
 				_request.TransferJobId,
@@ -71,14 +71,14 @@ namespace CallaRo.Azure.Pipelines.Steps
 		{
 			// Item sources are converted with isSourcePath false, unlike the file and directory
 			// steps; each relative destination path is carried as given.
-			return new TransferItem(_pathToNodeConverter.ToFileNode(entity.Source, isSourcePath: false), entity.RelativeDestination.Path);
+			return new TransferItem(_pathToNodeConverter.ToFileNode(entity.Source, checkExistance: false), entity.RelativeDestination.Path);
 		}
 
-		private TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
+		private global::Relativity.TransferApi.Interfaces.TransferOptions AdaptTransferOptions()
 		{
 			UploadListOfItemsOptions requestTransferOptions = _request.Options;
 			// Item lists map exclusion and overwrite policies but not the directory-only options.
-			var tapiTransferOptions = new TransferApi.Interfaces.TransferOptions
+			var tapiTransferOptions = new global::Relativity.TransferApi.Interfaces.TransferOptions
 			{
 				RetryPolicy = TransferOptionsAdapter.AdaptTransferRetryPolicy(requestTransferOptions.TransferRetryPolicyDefinition),
 				ExclusionPolicy = TransferOptionsAdapter.AdaptExclusionPolicy(requestTransferOptions.ExclusionPolicy),

@@ -14,19 +14,21 @@ namespace CallaRo.Azure.Transfer.Backend
 			=> _OPERATION_STATUS_TO_STEP_STATE_MAPPING[operationStatus];
 
 		/// <summary>
-		/// TransferCompleted and TransferRolledBack both map to CompletedWithFailed; only
-		/// TransferSucceeded counts as a successful completion.
+		/// CompletedWithWarnings and the obsolete Inconclusive both map to CompletedWithWarnings;
+		/// only Completed counts as a successful completion.
 		/// </summary>
 		private static readonly IDictionary<OperationStatus, TransferStepState> _OPERATION_STATUS_TO_STEP_STATE_MAPPING = new Dictionary<OperationStatus, TransferStepState>
 		{
-			{ OperationStatus.TransferCanceled,       TransferStepState.CompletedCanceled         },
-			{ OperationStatus.TransferSucceeded,      TransferStepState.CompletedSuccessfuly      },
-			{ OperationStatus.TransferCanceling,      TransferStepState.Cancelling              },
-			{ OperationStatus.TransferCompleted,      TransferStepState.CompletedWithFailed        },
-			{ OperationStatus.TransferNotBegun,       TransferStepState.NotStarted              },
-			{ OperationStatus.TransferInProgress,     TransferStepState.Running               },
-			{ OperationStatus.TransferRolledBack,     TransferStepState.CompletedWithFailed      },
-			{ OperationStatus.TransferPaused,         TransferStepState.Paused                 }
+			{ OperationStatus.Cancelled,              TransferStepState.Canceled                  },
+			{ OperationStatus.Completed,              TransferStepState.Completed                 },
+			{ OperationStatus.CompletedWithWarnings,  TransferStepState.CompletedWithWarnings     },
+			{ OperationStatus.Failed,                 TransferStepState.Failed                    },
+			{ OperationStatus.New,                    TransferStepState.InQueue                   },
+			{ OperationStatus.InProgress,             TransferStepState.InProgress                },
+#pragma warning disable CS0618 // the obsolete status can still arrive from the service
+			{ OperationStatus.Inconclusive,           TransferStepState.CompletedWithWarnings     },
+#pragma warning restore CS0618
+			{ OperationStatus.Fatal,                  TransferStepState.Fatal                     }
 		};
 	}
 }

@@ -68,7 +68,7 @@ namespace CallaRo.Azure.Transfer.Job
 					elapsed,
 					start,
 					end));
-				_logger.ErrorOperation(ex, Operation.General);
+				_logger.ErrorOperation(ex, Operation.TransferSdk);
 				// The exception is rethrown unchanged after reporting, so callers still see the
 				// failure and its stack trace.
 				throw;
@@ -83,7 +83,7 @@ namespace CallaRo.Azure.Transfer.Job
 			_logger.ForContext(LoggerProperty.TransferJobStart, start)
 				.WithSensitiveData(LoggerProperty.Source, _job.Source)
 				.WithSensitiveData(LoggerProperty.Destination, _job.Destination)
-				.StartOperation(Operation.General);
+				.StartOperation(Operation.TransferSdk);
 		}
 
 		private void LogFinish(TransferJobResult result, DateTime start)
@@ -96,7 +96,7 @@ namespace CallaRo.Azure.Transfer.Job
 				.WithSensitiveData(LoggerProperty.Destination, _job.Destination)
 				.ForContext(LoggerProperty.TransferJobEnd, jobEnd)
 				.ForContext(LoggerProperty.TransferJobElapsed, jobElapsed);
-			WithResult(result, baseProps).EndOperation(Operation.General);
+			WithResult(result, baseProps).EndOperation(Operation.TransferSdk);
 		}
 
 		private static ILogger WithResult(TransferJobResult result, ILogger withBaseProperties)

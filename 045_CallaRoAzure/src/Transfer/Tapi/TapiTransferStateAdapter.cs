@@ -18,11 +18,11 @@ namespace CallaRo.Azure.Transfer.Tapi
 		private static readonly IDictionary<Type, (ITransferJobState jobState, TransferStepState progressState)> _TRANSFER_STATE_TO_JOB_STATE_MAPPING =
 			new Dictionary<Type, (ITransferJobState jobState, TransferStepState progressState)>
 			{
-				{typeof(TransferCancelled), (new TransferJobCancelled(), TransferStepState.CANCELLED)},
-				{typeof(TransferCompleted), (new TransferJobCompleted(), TransferStepState.COMPLETED)},
-				{typeof(TransferFailed), (new TransferJobFailed(), TransferStepState.FAILED)},
-				{typeof(TransferCompletedWithWarnings), (new TransferJobCompletedWithWarnings(), TransferStepState.COMPLETED_WITH_WARNINGS)},
-				{typeof(TransferInProgress), (new TransferJobInProgress(), TransferStepState.IN_PROGRESS)},
+				{typeof(TransferCancelled), (new TransferJobCancelled(), TransferStepState.Canceled)},
+				{typeof(TransferCompleted), (new TransferJobCompleted(), TransferStepState.Completed)},
+				{typeof(TransferFailed), (new TransferJobFailed(), TransferStepState.Failed)},
+				{typeof(TransferCompletedWithWarnings), (new TransferJobCompletedWithWarnings(), TransferStepState.CompletedWithWarnings)},
+				{typeof(TransferInProgress), (new TransferJobInProgress(), TransferStepState.InProgress)},
 			};
 
 		public static ITransferJobState GetJobState(ITransferState tapiTransferState)

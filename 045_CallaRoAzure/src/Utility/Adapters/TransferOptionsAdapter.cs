@@ -13,11 +13,11 @@ namespace CallaRo.Azure.Utility.Adapters
             // throws.
             return internalTransferRetryPolicy.PolicyType switch
             {
-                TransferRetryPolicyType.NoRetryPolicy =>
+                TransferRetryPolicyType.NoRetry =>
                     RetryPolicyDefinition.NoRetryPolicy(),
-                TransferRetryPolicyType.LinearPolicy =>
+                TransferRetryPolicyType.Linear =>
                     RetryPolicyDefinition.LinearPolicy(internalTransferRetryPolicy.DeltaBackoff, internalTransferRetryPolicy.MaxAttempts),
-                TransferRetryPolicyType.ExponentialPolicy =>
+                TransferRetryPolicyType.Exponential =>
                     RetryPolicyDefinition.ExponentialPolicy(internalTransferRetryPolicy.DeltaBackoff, internalTransferRetryPolicy.MaxAttempts),
                 _ => throw new ArgumentOutOfRangeException(nameof(TransferRetryPolicyDefinition.PolicyType))
             };
@@ -51,8 +51,8 @@ namespace CallaRo.Azure.Utility.Adapters
             // true means empty directories are skipped; false means they are always transferred.
             return skipTransferringEmptyDirectories switch
             {
-                false => TransferBehavior.AlwaysTransfer,
-                _ => TransferBehavior.SkipTransferringEmptyDirectories
+                false => TransferBehavior.AllItems,
+                _ => TransferBehavior.NoEmptyDirectories
             };
         }
     }

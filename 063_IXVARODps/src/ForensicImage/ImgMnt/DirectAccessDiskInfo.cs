@@ -1,9 +1,5 @@
 using System;
 
-using IXVARO.Dps.StreamOperations;
-using IXVARO.Dps.Tsk;
-using IXVARO.Dps.Tsk.Entities;
-using IXVARO.Dps.Tsk.Enums;
 
 namespace IXVARO.Dps.ForensicImage.ImgMnt
 {

@@ -2,7 +2,6 @@ using System.IO;
 using DiscUtils;
 using DiscUtils.Vfs;
 using VELMELIA.Logging;
-using IXVARO.Dps.StreamOperations;
 using FileSystemInfo = DiscUtils.FileSystemInfo;
 
 namespace IXVARO.Dps.ForensicImage.L01FileSystem

@@ -1,4 +1,3 @@
-using IXVARO.Dps.Mail.Convert;
 using IxvaroMime = IxvaroMimeStoreExpander;
 
 namespace IXVARO.Dps.Mail.Mime

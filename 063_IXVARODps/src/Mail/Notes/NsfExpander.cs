@@ -11,7 +11,6 @@ using dtSearch.Engine;
 using IXVARO.Dps.ContainerProgress;
 using IXVARO.Dps.Hashing;
 using IXVARO.Dps.Mail.Meta;
-using Ixvaro.Dps.Notes;
 using IXVARO.FileIdentification;
 using VELMELIA.Logging;
 using VELMELIA.GenUtils.Extensions;
@@ -142,13 +141,13 @@ namespace IXVARO.Dps.Mail.Notes
         catch (FileAccessException fae)
         {
           Log.Warning($"Error opening '{parentDoc.FullPath}': {fae.ToLogMessage()}");
-          parentDoc.Exceptions.Add(new ParseException(FileCategory.Nsf, SubProcessFlags.Expand, fae.Message, fae));
+          parentDoc.Exceptions.Add(new ParseException(FileCategory.LotusNotesStore, SubProcessFlags.Expand, fae.Message, fae));
           return;
         }
         catch (Exception ex)
         {
           Log.Warning($"Error processing '{parentDoc.FullPath}': {ex.ToLogMessage()}");
-          parentDoc.Exceptions.Add(new ParseException(FileCategory.Nsf, SubProcessFlags.Expand, ex.Message, ex));
+          parentDoc.Exceptions.Add(new ParseException(FileCategory.LotusNotesStore, SubProcessFlags.Expand, ex.Message, ex));
           return;
         }
 

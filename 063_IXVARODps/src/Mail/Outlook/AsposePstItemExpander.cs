@@ -1,7 +1,6 @@
 using Aspose.Email.Mapi;
 using IXVARO.Dps.Compound;
 using IXVARO.Dps.FormatHelpers;
-using IXVARO.Dps.Mail.Email;
 using VELMELIA.Logging;
 using VELMELIA.GenUtils.Util;
 using System;

@@ -24,7 +24,6 @@ using IXVARO.Dps.Mail.Mime;
 using IXVARO.EdaCommon;
 using IXVARO.FileIdentification;
 
-using VELMELIA.Admin;
 using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;

@@ -8,7 +8,6 @@ namespace IXVARO.Dps.Mail.Outlook
 	using System.Xml.Serialization;
 	using VELMELIA.Logging;
 	using FileIdentification;
-	using Lit.MailStoreExpander;
 	using Mime;
 	using PstMsgProcessor;
 	using PstMsgProcessor.Output;

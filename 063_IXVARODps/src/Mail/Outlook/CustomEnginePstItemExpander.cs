@@ -5,8 +5,6 @@ namespace IXVARO.Dps.Mail.Outlook
 	using Dps.FormatHelpers;
 	using VELMELIA.GenUtils.Extensions;
 	using VELMELIA.GenUtils.Util;
-	using Lit.Attachments;
-	using Lit.MailStoreExpander;
 	using Mime;
 	using PstMsgProcessor;
 	using Output = PstMsgProcessor.Output;

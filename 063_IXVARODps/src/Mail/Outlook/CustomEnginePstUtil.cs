@@ -7,18 +7,15 @@ using VELMELIA.GenUtils.Extensions;
 using VELMELIA.GenUtils.Windows;
 using IXVARO.Dps.Compound;
 using IXVARO.Dps.Content;
-using IXVARO.Dps.Engine;
-using IXVARO.Dps.Exceptions;
 using IXVARO.Dps.FormatHelpers;
 using IXVARO.Dps.Hashing;
 using IXVARO.Dps.Mail.Mime;
 using IXVARO.Dps.Mail.Meta;
-using IXVARO.Dps.Serialization.Globals;
 using IXVARO.EdaCommon;
 using IXVARO.FileIdentification;
-using IXVARO.Lit.FileIdentification;
 using IXVARO.PstMsgProcessor;
 using IXVARO.PstMsgProcessor.Output;
+using Contact = IXVARO.Dps.Mail.Meta.Contact;
 
 namespace IXVARO.Dps.Mail.Outlook
 {

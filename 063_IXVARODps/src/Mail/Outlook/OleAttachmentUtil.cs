@@ -2,6 +2,7 @@ using Independentsoft.IO.StructuredStorage;
 using IXVARO.Dps.Compound;
 using IXVARO.Dps.FormatHelpers;
 using System.IO;
+using Stream = System.IO.Stream;
 
 namespace IXVARO.Dps.Mail.Outlook
 {

@@ -1,4 +1,3 @@
-using IXVARO.Dps.Diagnostics;
 using System;
 using System.Diagnostics;
 using System.IO;

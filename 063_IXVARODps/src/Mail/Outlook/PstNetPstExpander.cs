@@ -5,8 +5,6 @@ using VELMELIA.GenUtils.Windows;
 using VELMELIA.Logging;
 using Independentsoft.Pst;
 using IXVARO.Dps.ContainerProgress;
-using IXVARO.Dps.Diagnostics;
-using IXVARO.Dps.IncomingDataHandling;
 using IXVARO.FileIdentification;
 using System;
 using System.Collections.Generic;

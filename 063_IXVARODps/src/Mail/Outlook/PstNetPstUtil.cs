@@ -15,7 +15,6 @@ using IXVARO.Dps.Mail.Mime;
 using Chilkat;
 using IXVARO.FileIdentification;
 using IXVARO.EdaCommon;
-using Ixvaro.Dps;
 
 namespace IXVARO.Dps.Mail.Outlook
 {

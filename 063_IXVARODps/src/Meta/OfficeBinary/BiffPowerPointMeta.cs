@@ -5,8 +5,6 @@ using VELMELIA.Logging;
 using IXVARO.Dps.Compound;
 using IXVARO.Dps.Content;
 using IXVARO.Dps.Decryption;
-using IXVARO.Dps.Extensions;
-using IXVARO.Extensions.Native.Models;
 using IXVARO.FileIdentification;
 
 namespace IXVARO.Dps.Meta.OfficeBinary

@@ -1,5 +1,4 @@
 using System.IO;
-using IXVARO.Extensions.Native.Models;
 
 namespace IXVARO.Dps.Meta.OfficeBinary
 {

@@ -4,8 +4,6 @@ using Aspose.Words;
 using VELMELIA.Logging;
 using IXVARO.Dps.Content;
 using IXVARO.Dps.Decryption;
-using IXVARO.Dps.Extensions;
-using IXVARO.Extensions.Native.Models.Meta.Enums;
 
 namespace IXVARO.Dps.Meta.OfficeBinary
 {
