@@ -42,7 +42,7 @@ namespace GenUtils.Tests
             Assert.Equal(0, process.WaitForProcessExit());
 
             var fired = new ManualResetEventSlim();
-            var timer = factory.CreateTimer(() => { fired.Set(); return -1; }, 0);
+            var timer = factory.CreateTimer(() => { fired.Set(); return -1; }, 1);
             Assert.True(fired.Wait(5000));
             timer.EndTimer();
         }
