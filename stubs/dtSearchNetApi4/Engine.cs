@@ -33,7 +33,7 @@ namespace dtSearch.Engine
     [Flags]
     public enum ConvertFlags { None = 0, DetectOnly = 1 }
 
-    public enum ErrorCodes { Ok = 0, NotFound = 1, Converting = 2, EncryptedFile = 3 }
+    public enum ErrorCodes { Ok = 0, NotFound = 1, Converting = 2, EncryptedFile = 3, EngineNotPresent = 4 }
 
     [Flags]
     public enum BinaryFilesSettings { Skip = 0, AutoDetect = 1, ByContent = 2, Filter = 4 }
@@ -41,7 +41,7 @@ namespace dtSearch.Engine
     [Flags]
     public enum FieldFlags { None = 0, AdvancedFileConverterAndFilteringSettings = 1, FileConverterSupportNotSufficientMemory = 2 }
 
-    public class JobErrorInfo
+    public partial class JobErrorInfo
     {
         private readonly List<Tuple<int, string, string>> _items = new List<Tuple<int, string, string>>();
         public int Count => _items.Count;
@@ -52,13 +52,13 @@ namespace dtSearch.Engine
         internal void Add(ErrorCodes code, string a1, string a2) => _items.Add(Tuple.Create((int)code, a1, a2));
     }
 
-    public static class Server
+    public partial class Server
     {
         public static string EnginePath { get; private set; }
         public static void SetEnginePath(string path) { EnginePath = path; }
     }
 
-    public class Options
+    public partial class Options
     {
         public BinaryFilesSettings BinaryFiles { get; set; }
         public FieldFlags FieldFlags { get; set; }
@@ -67,7 +67,7 @@ namespace dtSearch.Engine
         public void Save() { }
     }
 
-    public class FileConverter : IDisposable
+    public partial class FileConverter : IDisposable
     {
         public string InputFile { get; set; }
         public byte[] InputBytes { get; set; }
@@ -84,7 +84,7 @@ namespace dtSearch.Engine
 
         public void Execute()
         {
-            byte[] data = InputBytes;
+            byte[] data = InputBytes ?? (InputText != null ? Encoding.UTF8.GetBytes(InputText) : null);
             if (data == null)
             {
                 if (InputFile == null || !File.Exists(InputFile)) { Errors.Add(ErrorCodes.NotFound, InputFile, null); return; }
