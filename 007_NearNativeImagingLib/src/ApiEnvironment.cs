@@ -33,23 +33,23 @@ namespace NearNativeImagingLib
         {
             string validationMessage;
             var status = Factory.GetNearNativeSchemaManager(ImagingConnector).GetMigrationStatus();
-            // Only Ready leaves the message empty. Every other status, including values added to
+            // Only UpToDate leaves the message empty. Every other status, including values added to
             // the enum later, ends up in the throw below.
             switch (status)
             {
-                case MigrationStatus.Ready:
+                case MigrationStatus.UpToDate:
                     validationMessage = string.Empty;
                     break;
 
-                case MigrationStatus.RequiresInitialization:
+                case MigrationStatus.CreateRequired:
                     validationMessage = "Near Native database schema does not exist.";
                     break;
 
-                case MigrationStatus.RequiresMigration:
+                case MigrationStatus.MigrationRequired:
                     validationMessage = "Near Native database schema migrations are required.";
                     break;
 
-                case MigrationStatus.RequiresUpdate:
+                case MigrationStatus.ProgramUpdateRequired:
                     validationMessage = "Near Native database schema was created by a newer version of the program. That version, or higher, must be installed on this machine.";
                     break;
 

@@ -51,18 +51,18 @@ namespace NearNativeImagingLib
         }
          
         /// <summary>
-        /// Notes and AllSlideTypes are mapped explicitly. Every other value, including unknown
+        /// SlidesAndNotes and SlidesAndNotesFullPage are mapped explicitly. Every other value, including unknown
         /// ones, falls back to Slides.
         /// </summary>
         private static PowerPointImagingTypes GetPowerPointImagingType(PowerPointImagingType powerPointImagingType)
         {
             switch (powerPointImagingType)
             {
-                case PowerPointImagingType.PowerPoint_AllSlideTypes:
-                    return PowerPointImagingTypes.AllSlideTypes;
+                case PowerPointImagingType.SlidesAndNotesFullPage:
+                    return PowerPointImagingTypes.SlidesAndNotesFullPage;
 
-                case PowerPointImagingType.PowerPoint_Notes:
-                    return PowerPointImagingTypes.Notes;
+                case PowerPointImagingType.SlidesAndNotes:
+                    return PowerPointImagingTypes.SlidesAndNotes;
                 
                 default:
                     return PowerPointImagingTypes.Slides;
@@ -70,24 +70,24 @@ namespace NearNativeImagingLib
         }
 
         /// <summary>
-        /// Only Multiple_Page_TIFFs produces a multi-page file. Every other format, including
+        /// Only MultiPage produces a multi-page file. Every other format, including
         /// unknown values, produces one file per page.
         /// </summary>
         private static TargetFilePagesType GetTargetFilePagesType(ImageOutputFormat outputFormat)
         {
             switch (outputFormat)
             {
-                case ImageOutputFormat.Multiple_Page_TIFFs:
-                    return TargetFilePagesType.Multi;
+                case ImageOutputFormat.MultiPage:
+                    return TargetFilePagesType.AllPages;
 
-                case ImageOutputFormat.Single_Page_TIFFs: 
+                case ImageOutputFormat.SinglePage: 
                 default:
-                    return TargetFilePagesType.Single;
+                    return TargetFilePagesType.SinglePage;
             }
         }
 
         /// <summary>
-        /// Only JPEG changes the target type. TIFF_or_PDF and any unrecognised value both produce
+        /// Only JPEG changes the target type. Tif, pdf and any unrecognised value both produce
         /// TIFF.
         /// </summary>
         private static TargetFileTypes GetTargetFileType(ImageOutputType outputType)
@@ -95,11 +95,11 @@ namespace NearNativeImagingLib
             switch (outputType)
             {
                 case ImageOutputType.JPEG:
-                    return TargetFileTypes.JPEG;
+                    return TargetFileTypes.Jpeg;
                     
-                case ImageOutputType.TIFF_or_PDF:
+                case ImageOutputType.Tif:
                 default:
-                    return TargetFileTypes.Tiff;
+                    return TargetFileTypes.Tif;
             }
         }
 
@@ -123,12 +123,12 @@ namespace NearNativeImagingLib
 
         private void SetImagedItemResults(ResultStatus result, string imageOutputDirectory)
         {
-            // Processed means Complete. A missing encryption password means Blocked rather than
+            // Success means Success. A missing encryption password means Blocked rather than
             // Error, so password-protected files can be told apart from files that failed to
             // convert. Every other code means Error.
-            this.imagedItem.ItemState = result.Error == ErrorCodes.Processed ? ImagingItemState.Complete :
-                (result.Error == ErrorCodes.MissingEncryptionPassword ? ImagingItemState.Blocked : ImagingItemState.Error);
-            this.imagedItem.ErrorMessage = result.Error == ErrorCodes.Processed ? string.Empty : result.ExceptionStack;
+            this.imagedItem.ItemState = result.Error == ErrorCodes.Success ? ImagingItemState.Success :
+                (result.Error == ErrorCodes.MissingEncryptionPassword ? ImagingItemState.Blocked : ImagingItemState.Fail);
+            this.imagedItem.ErrorMessage = result.Error == ErrorCodes.Success ? string.Empty : result.ExceptionStack;
 
             if (result.Production != null)
             {
@@ -153,7 +153,7 @@ namespace NearNativeImagingLib
         {
             TargetFileTypes targetFileType = GetTargetFileType(item.OutputType);
             TargetFilePagesType targetFilePagesType = GetTargetFilePagesType(item.OutputFormat);
-            bool convertToGrey = item.ColorType == ColorType.Greyscale;
+            bool convertToGrey = item.ColorType == ColorType.BlackAndWhite;
             // An empty password list is sent as null, so the production sees "no passwords"
             // instead of an empty list.
             IList<string> passwords = item.Passwords.IsNullOrEmpty() ? null : item.Passwords;
@@ -161,7 +161,7 @@ namespace NearNativeImagingLib
             // The literal false and null fill TargetFileOptions constructor arguments this code
             // leaves at fixed values.
             TargetFileOptions targetOptions = new TargetFileOptions(item.OutputLocation, item.ProducedImageFileName,
-                targetFileType, targetFilePagesType, convertToGrey, item.TimeZoneId, passwords, false, null, powerPointType)
+                targetFileType, targetFilePagesType, !convertToGrey, item.TimeZoneId, passwords, false, null, powerPointType)
             {
                 Resolution = new ImageResolution(item.HorizontalResolution, item.VerticalResolution),
                 ColorBitDepth = this.ToVintasoftPixelFormatEnum(item.PixelFormat)
@@ -179,36 +179,42 @@ namespace NearNativeImagingLib
         {
             switch (nearNativePixelFormatEnum)
             {
-                case PixelFormat.Blackandwhite:
-                    return ProductionImagingPixelFormat.Blackandwhite;
-                case PixelFormat.Grayscale_4:
-                    return ProductionImagingPixelFormat.Grayscale_4;
-                case PixelFormat.Grayscale:
-                    return ProductionImagingPixelFormat.Grayscale;
-                case PixelFormat.Format8bppIndexed:
-                    return ProductionImagingPixelFormat.Format8bppIndexed;
-                case PixelFormat.Format16bppGrayScale:
-                    return ProductionImagingPixelFormat.Format16bppGrayScale;
+                case PixelFormat.UseSourceSettings:
+                    return ProductionImagingPixelFormat.UseSourceSettings;
+                case PixelFormat.Indexed1:
+                    return ProductionImagingPixelFormat.Indexed1;
+                case PixelFormat.BlackWhite:
+                    return ProductionImagingPixelFormat.BlackWhite;
+                case PixelFormat.Indexed4:
+                    return ProductionImagingPixelFormat.Indexed4;
+                case PixelFormat.Gray8:
+                    return ProductionImagingPixelFormat.Gray8;
+                case PixelFormat.Indexed8:
+                    return ProductionImagingPixelFormat.Indexed8;
+                case PixelFormat.Gray16:
+                    return ProductionImagingPixelFormat.Gray16;
                 case PixelFormat.Format16bppArgb1555:
                     return ProductionImagingPixelFormat.Format16bppArgb1555;
-                case PixelFormat.Format16bppRgb555:
-                    return ProductionImagingPixelFormat.Format16bppRgb555;
-                case PixelFormat.Format16bppRgb565:
-                    return ProductionImagingPixelFormat.Format16bppRgb565;
-                case PixelFormat.Format24bppRgb:
-                    return ProductionImagingPixelFormat.Format24bppRgb;
-                case PixelFormat.Format32bppRgb:
-                    return ProductionImagingPixelFormat.Format32bppRgb;
-                case PixelFormat.Format32bppArgb:
-                    return ProductionImagingPixelFormat.Format32bppArgb;
+                case PixelFormat.Bgr555:
+                    return ProductionImagingPixelFormat.Bgr555;
+                case PixelFormat.Bgr565:
+                    return ProductionImagingPixelFormat.Bgr565;
+                case PixelFormat.Bgr24:
+                    return ProductionImagingPixelFormat.Bgr24;
+                case PixelFormat.Bgr32:
+                    return ProductionImagingPixelFormat.Bgr32;
+                case PixelFormat.Bgra32:
+                    return ProductionImagingPixelFormat.Bgra32;
                 case PixelFormat.Format32bppPArgb:
                     return ProductionImagingPixelFormat.Format32bppPArgb;
-                case PixelFormat.Format48bppRgb:
-                    return ProductionImagingPixelFormat.Format48bppRgb;
-                case PixelFormat.Format64bppArgb:
-                    return ProductionImagingPixelFormat.Format64bppArgb;
+                case PixelFormat.Bgr48:
+                    return ProductionImagingPixelFormat.Bgr48;
+                case PixelFormat.Bgra64:
+                    return ProductionImagingPixelFormat.Bgra64;
                 case PixelFormat.Format64bppPArgb:
                     return ProductionImagingPixelFormat.Format64bppPArgb;
+                case PixelFormat.Max24:
+                    return ProductionImagingPixelFormat.Max24;
                 default:
                     throw new NearNativeImagingException("Unknown PixelFormat Value");
             }

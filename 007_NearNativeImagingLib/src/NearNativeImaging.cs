@@ -66,9 +66,9 @@ namespace NearNativeImagingLib
             {
                 throw new NearNativeImagingException($"Invalid session Id: {imagingSessionId}");
             }
-            // Items may only be added while the session is Pending. Once it has started, its item
-            // set is fixed.
-            if (imagingSession.State != ImagingSessionState.Pending)
+            // Items may only be added before the session is started (Created). Once it has
+            // started, its item set is fixed.
+            if (imagingSession.State != ImagingSessionState.Created)
             {
                 throw new NearNativeImagingException(
                     $"Cannot add imaging items to a session that already started. Session Id: {imagingSessionId}, state: {imagingSession.State}");
@@ -109,9 +109,9 @@ namespace NearNativeImagingLib
             var states = new List<ImagingSessionState>
             {
                 ImagingSessionState.Pending,
-                ImagingSessionState.Imaging,
+                ImagingSessionState.InProgress,
                 ImagingSessionState.Finalizing,
-                ImagingSessionState.Error
+                ImagingSessionState.Failed
             };
             return GetSessions(states);
         }

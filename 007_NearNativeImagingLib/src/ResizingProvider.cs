@@ -89,27 +89,28 @@ namespace NearNativeImagingLib
 
         private void SetResizedItemResults(ResultStatus result, ResizingTypes type)
         {
-            // ResizeError is treated the same as Success: the item is marked complete with the
-            // state for its resizing type and no error message. A resizing type not listed here
+            // SomePagesResized is treated the same as AllPagesResized: the item is marked complete with
+            // the state for its resizing type and no error message; ResizeNotRequired is marked so. A resizing type not listed here
             // throws. Any code other than the ones named ends up as an undersize critical error.
             resizedItem.ResizingItemState =
                 result.Error == ResizingErrorCodes.ResizeJpegError ? ResizingItemState.ResizeJpegError :
-                result.Error == ResizingErrorCodes.Success || result.Error == ResizingErrorCodes.ResizeError ?
-                    type == ResizingTypes.SletterVhalfLetter ? ResizingItemState.ResizeCompleteWith8posOvers16smallers :
-                    type == ResizingTypes.Ltr3 ? ResizingItemState.ResizeCompleteWithOvers4smallers :
-                    type == ResizingTypes.LtrVwindow               ? ResizingItemState.ResizeCompleteWithOvers2smallers :
-                    type == ResizingTypes.SLetter3                 ? ResizingItemState.ResizeCompleteWith4Smallers :
-                    type == ResizingTypes.SLetter4                 ? ResizingItemState.ResizeCompleteWith2smallers :
-                    type == ResizingTypes.SLetterVhalfLtr          ? ResizingItemState.ResizeCompleteWith8posOvers4smallers :
-                    type == ResizingTypes.SLetterHalfLtr           ? ResizingItemState.ResizeCompleteWith4Overs4smallers :
-                    type == ResizingTypes.SLetterVwindow           ? ResizingItemState.ResizeCompleteWithOvers16smallers :
+                result.Error == ResizingErrorCodes.ResizeNotRequired ? ResizingItemState.ResizeNotRequired :
+                result.Error == ResizingErrorCodes.AllPagesResized || result.Error == ResizingErrorCodes.SomePagesResized ?
+                    type == ResizingTypes.EightFiveByEleven ? ResizingItemState.DownsizedEightFiveByEleven :
+                    type == ResizingTypes.ElevenBySeventeen ? ResizingItemState.DownsizedElevenBySeventeen :
+                    type == ResizingTypes.KeepImageSize ? ResizingItemState.UpsizedKeepImageSize :
+                    type == ResizingTypes.FitToPage ? ResizingItemState.UpsizedFitToPage :
+                    type == ResizingTypes.EightFiveByElevenAndKeepImageSize ? ResizingItemState.BothEightFiveByElevenAndKeepImageSize :
+                    type == ResizingTypes.ElevenBySeventeenAndKeepImageSize ? ResizingItemState.BothElevenBySeventeenAndKeepImageSize :
+                    type == ResizingTypes.EightFiveByElevenAndFitToPage ? ResizingItemState.BothEightFiveByElevenAndFitToPage :
+                    type == ResizingTypes.ElevenBySeventeenAndFitToPage ? ResizingItemState.BothElevenBySeventeenAndFitToPage :
                     throw new ArgumentOutOfRangeException(nameof(type)) :
-                result.Error == ResizingErrorCodes.ResizeCriticalError ? ResizingItemState.ResizeOversizeCriticalError :
+                result.Error == ResizingErrorCodes.Exception ? ResizingItemState.ResizeOversizeCriticalError :
                 ResizingItemState.ResizeUndersizeCriticalError;
             // Only the critical outcomes keep the exception stack. JPEG and non-critical resize
             // errors are recorded with an empty message.
-            resizedItem.ErrorMessage = result.Error == ResizingErrorCodes.Success || result.Error == ResizingErrorCodes.ResizeError ||
-                                       result.Error == ResizingErrorCodes.ResizeJpegError ? string.Empty : result.ExceptionStack;
+            resizedItem.ErrorMessage = result.Error == ResizingErrorCodes.AllPagesResized || result.Error == ResizingErrorCodes.SomePagesResized ||
+                                       result.Error == ResizingErrorCodes.ResizeJpegError || result.Error == ResizingErrorCodes.ResizeNotRequired ? string.Empty : result.ExceptionStack;
             // Page counts accumulate across every file of the item, because InitializeResizingItem
             // resets the total for each new item.
             resizedItem.TotalPages += result.ResizedPageCount;

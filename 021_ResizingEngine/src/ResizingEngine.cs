@@ -5,7 +5,7 @@ public enum FileType { Pdf, Tiff, Other };
 /// AllPagesResized is the starting status of a run; processors downgrade it to SomePagesResized or
 /// ResizeNotRequired as pages are checked.
 /// </summary>
-public enum ResizingErrorCodes { AllPagesResized, SomePagesResized, ResizeNotRequired, Exception, Canceled, UnknownError };
+public enum ResizingErrorCodes { AllPagesResized, SomePagesResized, ResizeNotRequired, Exception, Canceled, UnknownError, ResizeJpegError };
 /// <summary>
 /// The numeric order matters because ResizingOptions casts a plain integer to this enum.
 /// </summary>

@@ -71,7 +71,10 @@ namespace NearNativeImagingContract
         Tif = 1,
 
         /// <summary>Document output type.</summary>
-        pdf = 2
+        pdf = 2,
+
+        /// <summary>JPEG output type (NearNativeImagingLib's ImagingProvider turns it into JPEG pages).</summary>
+        JPEG = 3
     }
 
 
@@ -84,7 +87,9 @@ namespace NearNativeImagingContract
         Pending = 0,
         Success = 1,
         Fail = 2,
-        Canceled = 3
+        Canceled = 3,
+        /// <summary>The source needs a password that was not given.</summary>
+        Blocked = 4
     }
 
 
@@ -126,6 +131,8 @@ namespace NearNativeImagingContract
         ResizingCanceled,
         [Description("Resizing Deleted")]
         ResizingDeleted,
+        [Description("Finalizing")]
+        Finalizing,
     }
 
 
@@ -149,7 +156,10 @@ namespace NearNativeImagingContract
         Bgra32 = 33,
         Bgr48 = 48,
         Bgra64 = 64,
-        Max24 = 255
+        Max24 = 255,
+        Format16bppArgb1555 = 17,
+        Format32bppPArgb = 34,
+        Format64bppPArgb = 65
     }
 
     /// <summary>
@@ -184,7 +194,10 @@ namespace NearNativeImagingContract
 
 
         Fail = 98,
-        Canceled = 99
+        Canceled = 99,
+        ResizeOversizeCriticalError = 100,
+        ResizeUndersizeCriticalError = 101,
+        ResizeJpegError = 102
     }
 
 

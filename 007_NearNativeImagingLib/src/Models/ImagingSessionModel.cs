@@ -80,11 +80,11 @@ namespace NearNativeImagingLib.Models
         public void CancelSession(int sessionId)
         {
             ImagingSessionState state = SessionRepository.GetSessionState(sessionId);
-            // The range checks rely on the declared order of ImagingSessionState: New through
-            // Processing is the imaging phase, ImagingComplete through Resizing is the resizing
+            // The range checks rely on the declared order of ImagingSessionState: Created through
+            // InProgress is the imaging phase, ResizingCreated through ResizingInProgress is the resizing
             // phase. Reordering the enum members changes which sessions can be cancelled.
-            bool imagingActive = state >= ImagingSessionState.New && state <= ImagingSessionState.Processing;
-            bool resizingActive = state >= ImagingSessionState.ImagingComplete && state <= ImagingSessionState.Resizing;
+            bool imagingActive = state >= ImagingSessionState.Created && state <= ImagingSessionState.InProgress;
+            bool resizingActive = state >= ImagingSessionState.ResizingCreated && state <= ImagingSessionState.ResizingInProgress;
             if (!imagingActive && !resizingActive)
             {
                 throw new NearNativeImagingException("Session cannot be canceled in its current state. Id: " + sessionId + ", state: " + state);
@@ -112,8 +112,8 @@ namespace NearNativeImagingLib.Models
             ImagingSessionState state = SessionRepository.GetSessionState(sessionId);
             // Same phase ranges as CancelSession; a session outside both ranges, such as a
             // completed or failed one, cannot be deleted here.
-            bool imagingActive = state >= ImagingSessionState.New && state <= ImagingSessionState.Processing;
-            bool resizingActive = state >= ImagingSessionState.ImagingComplete && state <= ImagingSessionState.Resizing;
+            bool imagingActive = state >= ImagingSessionState.Created && state <= ImagingSessionState.InProgress;
+            bool resizingActive = state >= ImagingSessionState.ResizingCreated && state <= ImagingSessionState.ResizingInProgress;
             if (!imagingActive && !resizingActive)
             {
                 throw new NearNativeImagingException("Session cannot be deleted in its current state. Id: " + sessionId + ", state: " + state);
@@ -139,7 +139,7 @@ namespace NearNativeImagingLib.Models
             // The queue rows are removed before the state changes, so no agent picks up more work
             // for a session that is already marked failed.
             QueueRepository.DequeueAllBySessionId(sessionId);
-            UpdateErrorMessage(sessionId, ImagingSessionState.Fatal_Error, error);
+            UpdateErrorMessage(sessionId, ImagingSessionState.Failed, error);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace NearNativeImagingLib.Models
             // Resizing counterpart of FailImagingSession; only the resizing queue is cleared and
             // the imaging queue is left alone.
             ResizingQueueRepository.DequeueAllBySessionId(sessionId);
-            UpdateErrorMessage(sessionId, ImagingSessionState.Resizing_Error, error);
+            UpdateErrorMessage(sessionId, ImagingSessionState.ResizingFailed, error);
         }
 
         /// <summary>
@@ -174,46 +174,46 @@ namespace NearNativeImagingLib.Models
                     return;
                 }
                 // When resizing is requested, a successful or partly successful imaging pass ends
-                // in ImagingComplete rather than a final state, so that StartResizing accepts it.
-                hasResizing = imagingSession.ResizingType != ResizingType.None;
+                // in ResizingCreated rather than a final state, so that StartResizing accepts it.
+                hasResizing = imagingSession.ResizingType != ResizingTypes.None;
 
-                // Outside Processing, newState and message stay null, and FinalizeSession is still
+                // Outside InProgress, newState and message stay null, and FinalizeSession is still
                 // called with them.
-                if (imagingSession.State == ImagingSessionState.Processing)
+                if (imagingSession.State == ImagingSessionState.InProgress)
                 {
                     // Take a look at the imaging items to determine the
                     // outcome of the session to set the state appropriately.
                     var itemCounts = ItemRepository.GetItemCountByImagingState(sessionId);
                     int total = itemCounts.Select(pair => pair.Value).Sum();
-                    // The indexer throws if the repository leaves out the Error key; the catch
-                    // below then marks the session Complete_With_Image_Errors and rethrows.
-                    int errors = itemCounts[ImagingItemState.Error];
+                    // The indexer throws if the repository leaves out the Fail key; the catch
+                    // below then marks the session CompletedWithErrors and rethrows.
+                    int errors = itemCounts[ImagingItemState.Fail];
                     if (errors == 0)
                     {
                         // all good :-)
-                        newState = hasResizing ? ImagingSessionState.ImagingComplete : ImagingSessionState.Complete;
+                        newState = hasResizing ? ImagingSessionState.ResizingCreated : ImagingSessionState.Completed;
                     }
                     else if (errors == total)
                     {
-                        newState = ImagingSessionState.Fatal_Error;
+                        newState = ImagingSessionState.Failed;
                         message = $"All {total} items had errors.";
 
                     }
                     else
                     {
                         // partially successful
-                        newState = hasResizing ? ImagingSessionState.ImagingComplete : ImagingSessionState.Complete_With_Image_Errors;
+                        newState = hasResizing ? ImagingSessionState.ResizingCreated : ImagingSessionState.CompletedWithErrors;
                         message = $"{total} total items completed with {errors} errors.";
                     }
                 }
                 // The last argument is false only when resizing follows, because the session is
                 // not finished yet. StartResizing runs after this call because it requires the
-                // stored state to already be ImagingComplete.
+                // stored state to already be ResizingCreated.
                 SessionRepository.FinalizeSession(sessionId, newState, message, !hasResizing);
                 if (hasResizing)
                 {
-                    // This throws when the session did not reach ImagingComplete, for example
-                    // after Fatal_Error, or when there are no pending resizing items. The catch
+                    // This throws when the session did not reach ResizingCreated, for example
+                    // after Failed, or when there are no pending resizing items. The catch
                     // then finalizes the session again and wraps the error.
                     StartResizing(sessionId);
                 }
@@ -223,11 +223,11 @@ namespace NearNativeImagingLib.Models
                 const string eMessage = "Failed to finalize session Id: ";
                 string sessiomErrorMessage = eMessage + sessionId + " Error: " + ex.ToLogMessage();
                 Log.Error(sessiomErrorMessage);
-                // Only a session read as Processing is downgraded; otherwise the null state and
+                // Only a session read as InProgress is downgraded; otherwise the null state and
                 // message are passed on unchanged.
-                if (imagingSession != null && imagingSession.State == ImagingSessionState.Processing)
+                if (imagingSession != null && imagingSession.State == ImagingSessionState.InProgress)
                 {
-                    newState = ImagingSessionState.Complete_With_Image_Errors;
+                    newState = ImagingSessionState.CompletedWithErrors;
                     message = sessiomErrorMessage;
                 }
 
@@ -256,23 +256,22 @@ namespace NearNativeImagingLib.Models
                     return;
                 }
                 
-                if (imagingSession.State == ImagingSessionState.Resizing)
+                if (imagingSession.State == ImagingSessionState.ResizingInProgress)
                 {
                     // Take a look at the resizing items to determine the
                     // outcome of the session to set the state appropriately.
                     var itemCounts = ItemRepository.GetItemCountByResizingState(sessionId);
-                    // This is true when the imaging counts contain an Error key at all, even one
-                    // with a zero count. That can turn a clean resize into
-                    // Resizing_Complete_With_Errors with no message.
+                    // True when imaging left failed items; the counts hold every state, zeros
+                    // included.
                     bool imagingFinilizedWithErrors = ItemRepository.GetItemCountByImagingState(sessionId)
-                        .Any(s => s.Key == ImagingItemState.Error);
+                        .Any(s => s.Key == ImagingItemState.Fail && s.Value > 0);
                     int total = itemCounts.Select(pair => pair.Value).Sum();
-                    // Like the imaging path, a missing Fatal_Error key throws and falls into the
+                    // Like the imaging path, a missing Fail key throws and falls into the
                     // catch.
-                    int errors = itemCounts[ResizingItemState.Fatal_Error];
+                    int errors = itemCounts[ResizingItemState.Fail];
                     if (errors > 0 || imagingFinilizedWithErrors)
                     {
-                        newState = ImagingSessionState.Resizing_Complete_With_Errors;
+                        newState = ImagingSessionState.ResizingCompletedWithErrors;
                         // The message is set only for resizing errors; errors carried over from
                         // imaging leave the message that is already stored.
                         if (errors > 0)
@@ -283,7 +282,7 @@ namespace NearNativeImagingLib.Models
                     else
                     {
                         // all resized
-                        newState = ImagingSessionState.Resizing_Complete;
+                        newState = ImagingSessionState.ResizingCompleted;
                     }
                 }
                 SessionRepository.FinalizeSession(sessionId, newState, message, true);
@@ -293,11 +292,11 @@ namespace NearNativeImagingLib.Models
                 const string eMessage = "Failed to finalize session Id: ";
                 string sessiomErrorMessage = eMessage + sessionId + " Error: " + ex.ToLogMessage();
                 Log.Error(sessiomErrorMessage);
-                // Only a session read as Resizing gets an error state from the exception; any
+                // Only a session read as ResizingInProgress gets an error state from the exception; any
                 // other state is finalized with nulls.
-                if (imagingSession != null && imagingSession.State == ImagingSessionState.Resizing)
+                if (imagingSession != null && imagingSession.State == ImagingSessionState.ResizingInProgress)
                 {
-                    newState = ImagingSessionState.Resizing_Complete_With_Errors;
+                    newState = ImagingSessionState.ResizingCompletedWithErrors;
                     message = sessiomErrorMessage;
                 }
 
@@ -403,7 +402,7 @@ namespace NearNativeImagingLib.Models
             {
                 throw new NearNativeImagingException("Invalid session Id: " + sessionId);
             }
-            if (session.State != ImagingSessionState.New)
+            if (session.State != ImagingSessionState.Created)
             {
                 throw new NearNativeImagingException("Session already started. Id: " + sessionId + ", state: " + session.State);
             }
@@ -428,9 +427,9 @@ namespace NearNativeImagingLib.Models
             {
                 throw new NearNativeImagingException("Invalid session Id: " + sessionId);
             }
-            // ImagingComplete is required; any other state, including states that were never
+            // ResizingCreated is required; any other state, including states that were never
             // started, is reported as "already started".
-            if (session.State != ImagingSessionState.ImagingComplete)
+            if (session.State != ImagingSessionState.ResizingCreated)
             {
                 throw new NearNativeImagingException("Session already started. Id: " + sessionId + ", state: " + session.State);
             }
@@ -548,7 +547,7 @@ namespace NearNativeImagingLib.Models
                                         // Check to see if the session state has been set to a failed, cancelled or deleted state
                                         // if so exit.
                                         ImagingSessionState state = SessionRepository.GetSessionState(config.ImagingSessionId);
-                                        if (state == ImagingSessionState.Fatal_Error || state == ImagingSessionState.Cancelled
+                                        if (state == ImagingSessionState.Failed || state == ImagingSessionState.Canceled
                                             || state == ImagingSessionState.Deleted)
                                         {
                                             Log.Info($"Exiting - the imaging session state has been set to [{state}]");
@@ -637,7 +636,7 @@ namespace NearNativeImagingLib.Models
                 Log.Error(sessiomErrorMessage);
                 // Any error escaping the loop fails the entire session, not only the current item.
                 QueueRepository.DequeueAllBySessionId(config.ImagingSessionId);
-                UpdateErrorMessage(config.ImagingSessionId, ImagingSessionState.Fatal_Error, sessiomErrorMessage);
+                UpdateErrorMessage(config.ImagingSessionId, ImagingSessionState.Failed, sessiomErrorMessage);
 
                 throw new NearNativeImagingException(eMessage + config.ImagingSessionId, e);
             }
@@ -730,8 +729,8 @@ namespace NearNativeImagingLib.Models
                                         // Check to see if the session state has been set to a failed, cancelled or deleted state
                                         // if so exit.
                                         ImagingSessionState state = SessionRepository.GetSessionState(config.ImagingSessionId);
-                                        if (state == ImagingSessionState.Resizing_Error || state == ImagingSessionState.Resizing_Cancelled
-                                            || state == ImagingSessionState.Resizing_Deleted)
+                                        if (state == ImagingSessionState.ResizingFailed || state == ImagingSessionState.ResizingCanceled
+                                            || state == ImagingSessionState.ResizingDeleted)
                                         {
                                             Log.Info($"Exiting - the resizing session state has been set to [{state}]");
                                             suspendToken = true;
@@ -805,10 +804,10 @@ namespace NearNativeImagingLib.Models
                 string sessiomErrorMessage = eMessage + config.ImagingSessionId + " Error: " + e.ToLogMessage();
 
                 Log.Error(sessiomErrorMessage);
-                // A resizing failure sets Resizing_Error, not Fatal_Error, so the imaging outcome
+                // A resizing failure sets ResizingFailed, not Failed, so the imaging outcome
                 // is kept.
                 ResizingQueueRepository.DequeueAllBySessionId(config.ImagingSessionId);
-                UpdateErrorMessage(config.ImagingSessionId, ImagingSessionState.Resizing_Error, sessiomErrorMessage);
+                UpdateErrorMessage(config.ImagingSessionId, ImagingSessionState.ResizingFailed, sessiomErrorMessage);
 
                 throw new NearNativeImagingException(eMessage + config.ImagingSessionId, e);
             }
@@ -836,9 +835,9 @@ namespace NearNativeImagingLib.Models
                 // cannot be written never gets queue rows.
                 ValidateSession(sessionId);
                 QueueRepository.Enqueue(sessionId);
-                // Processing is set only after the queue is filled, so agents never see a
-                // Processing session before its rows exist.
-                UpdateImagingSessionState(sessionId, ImagingSessionState.Processing);
+                // InProgress is set only after the queue is filled, so agents never see an
+                // InProgress session before its rows exist.
+                UpdateImagingSessionState(sessionId, ImagingSessionState.InProgress);
             }
             catch (Exception e)
             {
@@ -846,9 +845,9 @@ namespace NearNativeImagingLib.Models
                 string sessionErrorMessage = eMessage + sessionId + " Error: " + e.ToLogMessage();
                 Log.Error(sessionErrorMessage);
                 // Queue rows that may already have been added are removed before the session is
-                // marked Fatal_Error.
+                // marked Failed.
                 QueueRepository.DequeueAllBySessionId(sessionId);
-                UpdateErrorMessage(sessionId, ImagingSessionState.Fatal_Error, sessionErrorMessage);
+                UpdateErrorMessage(sessionId, ImagingSessionState.Failed, sessionErrorMessage);
                 throw new NearNativeImagingException(eMessage + sessionId, e);
             }
         }
@@ -864,8 +863,8 @@ namespace NearNativeImagingLib.Models
             {
                 ValidateSession(sessionId);
                 ResizingQueueRepository.Enqueue(sessionId);
-                // Resizing is set only after the resizing queue is filled.
-                UpdateImagingSessionState(sessionId, ImagingSessionState.Resizing);
+                // ResizingInProgress is set only after the resizing queue is filled.
+                UpdateImagingSessionState(sessionId, ImagingSessionState.ResizingInProgress);
             }
             catch (Exception e)
             {
@@ -873,7 +872,7 @@ namespace NearNativeImagingLib.Models
                 string sessionErrorMessage = eMessage + sessionId + " Error: " + e.ToLogMessage();
                 Log.Error(sessionErrorMessage);
                 ResizingQueueRepository.DequeueAllBySessionId(sessionId);
-                UpdateErrorMessage(sessionId, ImagingSessionState.Resizing_Error, sessionErrorMessage);
+                UpdateErrorMessage(sessionId, ImagingSessionState.ResizingFailed, sessionErrorMessage);
                 throw new NearNativeImagingException(eMessage + sessionId, e);
             }
         }
@@ -903,7 +902,7 @@ namespace NearNativeImagingLib.Models
                 SourceFile = queueItem.SourceFile,
                 SourceFileTypeId = queueItem.SourceFileTypeId,
                 TimeZoneId = queueItem.TimeZoneId,
-                ItemState = ImagingItemState.Error,
+                ItemState = ImagingItemState.Fail,
                 TotalPages = 0,
                 FileList = Enumerable.Empty<string>(),
                 ErrorMessage = queueItem.ErrorMessage,
@@ -931,7 +930,7 @@ namespace NearNativeImagingLib.Models
                 SourceFile = queueItem.SourceFile,
                 SourceFileTypeId = queueItem.SourceFileTypeId,
                 TimeZoneId = queueItem.TimeZoneId,
-                ResizingItemState = ResizingItemState.Fatal_Error,
+                ResizingItemState = ResizingItemState.Fail,
                 TotalPages = 0,
                 FileList = Enumerable.Empty<string>(),
                 ErrorMessage = queueItem.ErrorMessage,
@@ -962,13 +961,13 @@ namespace NearNativeImagingLib.Models
         private void CancelImagingSession(int sessionId)
         {
             QueueRepository.DequeueAllBySessionId(sessionId);
-            UpdateImagingSessionState(sessionId, ImagingSessionState.Cancelled);
+            UpdateImagingSessionState(sessionId, ImagingSessionState.Canceled);
         }
 
         private void CancelResizingSession(int sessionId)
         {
             ResizingQueueRepository.DequeueAllBySessionId(sessionId);
-            UpdateImagingSessionState(sessionId, ImagingSessionState.Resizing_Cancelled);
+            UpdateImagingSessionState(sessionId, ImagingSessionState.ResizingCanceled);
         }
 
         private void DeleteImagingSession(int sessionId)
@@ -980,7 +979,7 @@ namespace NearNativeImagingLib.Models
         private void DeleteResizingSession(int sessionId)
         {
             ResizingQueueRepository.DequeueAllBySessionId(sessionId);
-            UpdateImagingSessionState(sessionId, ImagingSessionState.Resizing_Deleted);
+            UpdateImagingSessionState(sessionId, ImagingSessionState.ResizingDeleted);
         }
 
         /// <summary>

@@ -19,7 +19,10 @@ namespace Production.Imaging.Common.Enums
         Bgra32 = 33,
         Bgr48 = 48,
         Bgra64 = 64,
-        Max24 = 255
+        Max24 = 255,
+        Format16bppArgb1555 = 17,
+        Format32bppPArgb = 34,
+        Format64bppPArgb = 65
     }
 
 }

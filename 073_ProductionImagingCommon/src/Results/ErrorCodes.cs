@@ -20,6 +20,10 @@ namespace Production.Imaging.Common.Results
         /// <summary>
         /// A serious error ocurred. Please contact technical support
         /// </summary>
-        UnknownError
+        UnknownError,
+        /// <summary>
+        /// The source is encrypted and none of the given passwords opened it.
+        /// </summary>
+        MissingEncryptionPassword
     }
 }
