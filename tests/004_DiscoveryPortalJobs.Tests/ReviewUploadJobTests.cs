@@ -212,7 +212,7 @@ namespace DiscoveryPortal.Jobs.Tests
 
             engine.Manager.ResumeJob(job.Id);
             var resumed = engine.WaitFor(job.Id, j => j.Status is JobStatusEnum.Complete or JobStatusEnum.Fatal);
-            Assert.Equal(JobStatusEnum.Complete, resumed.Status);
+            Assert.True(resumed.Status == JobStatusEnum.Complete, resumed.StatusMessage);
             Assert.Equal(2, engine.Messages.Of<JobStarted>().Count(m => m.Id == job.Id));
 
             receiptGate.Reset();
