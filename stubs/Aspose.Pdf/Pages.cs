@@ -1,8 +1,10 @@
 // Part of the Aspose.Pdf stand-in, for the members 021 ResizingEngine calls: a page's box
 // (/MediaBox, inherited from the page tree), resizing it, telling whether its content draws paths,
 // and saving the document with the new boxes (an incremental update written after the original
-// bytes). Rendering a page to TIFF, building new pages from images and joining documents need a
-// PDF renderer, which this stand-in does not have: those members throw NotSupportedException.
+// bytes). A new document (054's report) takes pages and is saved as text lines (TextLayout.cs).
+// Rendering a page to TIFF, building pages from images, adding pages to an opened document and
+// joining documents need a PDF renderer, which this stand-in does not have: those members throw
+// NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,9 +20,12 @@ namespace Aspose.Pdf
     {
         private PdfText source;
 
+        /// <summary>A new, empty document: pages are added to it and laid out as text when it is saved.</summary>
         public Document()
         {
-            throw Renderer.NotAvailable("building a new PDF document");
+            Pages = new PageCollection(new List<Page>()) { IsNew = true };
+            Info = new DocumentInfo(new Dictionary<string, string>());
+            EmbeddedFiles = new EmbeddedFileCollection(0);
         }
 
         public Document(string filename, bool isManagingStream)
@@ -57,6 +62,11 @@ namespace Aspose.Pdf
 
         public void Save(Stream outputStream)
         {
+            if (Pages.IsNew)
+            {
+                SaveLaidOut(outputStream);
+                return;
+            }
             if (sourceText == null)
                 throw Renderer.NotAvailable("writing a PDF document without pages");
             var latin1 = Encoding.GetEncoding(28591);
@@ -107,9 +117,26 @@ namespace Aspose.Pdf
         /// <summary>1-based, as in the library.</summary>
         public Page this[int index] => _pages[index - 1];
 
+        /// <summary>True for the pages of a new document (see Document()).</summary>
+        internal bool IsNew { get; set; }
+
         public Page Add()
         {
-            throw Renderer.NotAvailable("adding a page");
+            if (!IsNew)
+                throw Renderer.NotAvailable("adding a page to an opened document");
+            var page = new Page(new List<Annotations.Annotation>()) { Owner = this };
+            _pages.Add(page);
+            return page;
+        }
+
+        internal int IndexOf(Page page) => _pages.IndexOf(page);
+
+        /// <summary>Puts a page that the layout ran on to right after the page it came from.</summary>
+        internal Page InsertAfter(Page page)
+        {
+            var next = new Page(new List<Annotations.Annotation>()) { Owner = this };
+            _pages.Insert(_pages.IndexOf(page) + 1, next);
+            return next;
         }
 
         public Page Insert(int pageNumber)
@@ -133,7 +160,10 @@ namespace Aspose.Pdf
 
         internal bool Changed { get; private set; }
 
-        public int Number => Source == null ? 0 : 1 + Source.Objects.Values.Where(o => Regex.IsMatch(o, @"/Type\s*/Page(?![s\w])")).TakeWhile(o => !ReferenceEquals(o, Dictionary)).Count();
+        /// <summary>The collection of a new document's page (null for an opened document's).</summary>
+        internal PageCollection Owner { get; set; }
+
+        public int Number => Source == null ? (Owner == null ? 0 : Owner.IndexOf(this) + 1) : 1 + Source.Objects.Values.Where(o => Regex.IsMatch(o, @"/Type\s*/Page(?![s\w])")).TakeWhile(o => !ReferenceEquals(o, Dictionary)).Count();
 
         public Rectangle Rect
         {

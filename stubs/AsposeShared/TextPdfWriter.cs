@@ -1,5 +1,5 @@
-// Part of the Aspose stand-ins (linked into Words, Cells, Slides, Diagram): the plain "render to
-// PDF" of a document whose layout is not computed. The document's text lines are written as
+// Part of the Aspose stand-ins (linked into Words, Cells, Slides, Diagram, Pdf): the plain "render
+// to PDF" of a document whose layout is not computed. The document's text lines are written as
 // Helvetica text, top to bottom, on as many pages of the given size as they fill (long lines
 // wrap); the file is a real PDF with one content stream per page.
 using System;
@@ -15,6 +15,16 @@ namespace AsposeStandIn
         private const float Margin = 72f;
         private const float FontSize = 11f;
         private const float Leading = 14f;
+        private static readonly Encoding WinAnsi = Encoding.GetEncoding(1252);
+
+        /// <summary>The width of one character in points: Helvetica averages about half an em.</summary>
+        public const float CharWidth = FontSize * 0.5f;
+
+        /// <summary>How many characters fit on one line of a page this wide (longer lines wrap).</summary>
+        public static int MaxChars(float pageWidth) => Math.Max(10, (int)((pageWidth - 2 * Margin) / CharWidth));
+
+        /// <summary>How many lines fit on a page this high.</summary>
+        public static int LinesPerPage(float pageHeight) => Math.Max(1, (int)((pageHeight - 2 * Margin) / Leading));
 
         public static void Write(string path, IEnumerable<string> lines, float pageWidth = 612f, float pageHeight = 792f)
         {
@@ -32,9 +42,8 @@ namespace AsposeStandIn
 
         public static void WritePages(Stream stream, IEnumerable<IEnumerable<string>> pageTexts, float pageWidth, float pageHeight)
         {
-            // Helvetica averages about half an em per character.
-            int maxChars = Math.Max(10, (int)((pageWidth - 2 * Margin) / (FontSize * 0.5f)));
-            int linesPerPage = Math.Max(1, (int)((pageHeight - 2 * Margin) / Leading));
+            int maxChars = MaxChars(pageWidth);
+            int linesPerPage = LinesPerPage(pageHeight);
             var pages = new List<List<string>>();
             foreach (var text in pageTexts)
             {
@@ -99,7 +108,9 @@ namespace AsposeStandIn
             {
                 if (c == '(' || c == ')' || c == '\\') sb.Append('\\').Append(c);
                 else if (c < 32) sb.Append(' ');
-                else sb.Append(c > 255 ? '?' : c);
+                // The font's encoding is WinAnsi: characters past Latin-1 (dashes, curly quotes, the
+                // euro sign) take their code there, anything else becomes '?'.
+                else sb.Append(c > 255 ? (char)WinAnsi.GetBytes(new[] { c })[0] : c);
             }
             return sb.ToString();
         }

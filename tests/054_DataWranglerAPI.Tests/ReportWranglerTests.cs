@@ -48,7 +48,7 @@ namespace Data.Wrangler.API.Tests
         }
 
         [Fact]
-        public void Unusable_psts_report_lists_files_whose_status_matches_and_pdf_report_stops_at_the_stand_in()
+        public void Unusable_psts_report_lists_files_whose_status_matches()
         {
             using var dir = new TempDir();
             var wrangler = new ReportWrangler();
@@ -59,11 +59,38 @@ namespace Data.Wrangler.API.Tests
             Assert.True(report.Success, string.Join("; ", report.Errors.GetErrors().Select(e => e.Description)));
             Assert.Contains("broken.pst\"", File.ReadAllText(report.GetReportFilesFullPaths().Single()));
             Assert.False(wrangler.CreateUnusablePstsReport(new Dictionary<PstStatus, IList<string>> { { PstStatus.InUse, new List<string> { bad } } }, dir.Path, "unusable2.csv", false, false).Success);
+        }
 
-            Assert.False(wrangler.CreateSourceSelectionFiletypeReport(Files(dir), dir.Path, "types.csv", false, false).Success);
-            var pdf = wrangler.CreateSourceSelectionFiletypeReport(Files(dir), dir.Path, "types.pdf", false, false);
-            Assert.False(pdf.Success);
-            Assert.IsType<NotSupportedException>(pdf.Errors.GetErrors().Single().Exception);
+        [Fact]
+        public void Filetype_report_is_written_as_a_pdf_with_a_row_per_type_totals_and_bars()
+        {
+            using var dir = new TempDir();
+            var wrangler = new ReportWrangler();
+            var files = Files(dir);
+            var day = new DateTime(2021, 3, 4);
+            files[Filetype.PDF][0].CreationTime = day;
+            var doc = new FileData(Filetype.Microsoft_Word) { FullPath = Path.Combine(dir.Path, "b.docx"), Size = 24, CreationTime = day.AddDays(1) };
+            var doc2 = new FileData(Filetype.Microsoft_Word) { FullPath = Path.Combine(dir.Path, "c.docx"), Size = 40, CreationTime = day.AddDays(2) };
+            files[Filetype.Microsoft_Word] = new List<IFileData> { doc, doc2 };
+
+            Assert.False(wrangler.CreateSourceSelectionFiletypeReport(files, dir.Path, "types.csv", false, false).Success);
+            var pdf = wrangler.CreateSourceSelectionFiletypeReport(files, dir.Path, "types.pdf", false, false);
+            Assert.True(pdf.Success, string.Join("; ", pdf.Errors.GetErrors().Select(e => e.Description + e.Exception)));
+
+            var bytes = File.ReadAllBytes(pdf.GetReportFilesFullPaths().Single());
+            var text = System.Text.Encoding.GetEncoding(28591).GetString(bytes);
+            Assert.StartsWith("%PDF-", text);
+            // Page 1 is the table; pages 2 and 3 are the count and size bars.
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(text, @"/Type /Page\b").Count);
+            var lines = System.Text.RegularExpressions.Regex.Matches(text, @"\((.*)\) '").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).ToList();
+            Assert.Contains("Source Selection File Type Report", lines);
+            Assert.Contains(lines, l => l.StartsWith("PDF ") && l.Contains(" 1 ") && l.Contains(day.ToString("d")));
+            Assert.Contains(lines, l => l.StartsWith("Microsoft Word ") && l.Contains(" 2 ") && l.EndsWith(day.AddDays(2).ToString("d")));
+            // The totals row: three files, the oldest and newest dates of all.
+            Assert.Contains(lines, l => l.TrimStart().StartsWith("3 ") && l.Contains(day.ToString("d")) && l.EndsWith(day.AddDays(2).ToString("d")));
+            Assert.Contains(lines, l => l.StartsWith("Microsoft Word") && l.Contains("#") && l.EndsWith(string.Format("{0:p2}", 2.0 / 3)));
+            Assert.Contains(lines, l => l.StartsWith("Microsoft Word") && l.EndsWith(string.Format("{0:p2}", 64.0 / 72)));
+            Assert.Contains("\x96 3 \x96", lines.Select(l => l.Trim()));
         }
     }
 }

@@ -19,7 +19,6 @@ using static System.DateTime;
 using static System.IO.Directory;
 using static System.IO.File;
 using static System.IO.Path;
-using static System.Text.Encoding;
 
 namespace IxvaroOcrServer
 {
@@ -81,7 +80,7 @@ namespace IxvaroOcrServer
 
         /// <summary>
         /// Sized for indexes 0-65 of the engine error table that LoadErrorMessages fills.
-        /// GetErrorMsg reads it at code + 4096.
+        /// GetErrorMsg reads it at code + 4095.
         /// </summary>
         private string[] ErrorArray = new string[66];
 
@@ -270,10 +269,10 @@ namespace IxvaroOcrServer
             RTKExportFormats formatID = (RTKExportFormats)nFormat.Value;
             switch (formatID)
             {
-                case RTKExportFormats.RTKEXPORT_TEXT:
+                case RTKExportFormats.RTKEXPORT_ASCII:
                     return true;
 
-                case RTKExportFormats.RTKEXPORT_TEXT2:
+                case RTKExportFormats.RTKEXPORT_ASCIILB:
                     return true;
 
                 case RTKExportFormats.RTKEXPORT_SMARTASCII:
@@ -729,7 +728,7 @@ namespace IxvaroOcrServer
                     lRemainder -= bytes.Length;
 
                     //Convert to UTF-8
-                    asPages = GetEncoding(1252).GetString(bytes).Split('\f');
+                    asPages = Encoding.GetEncoding(1252).GetString(bytes).Split('\f');
                     n = asPages.GetUpperBound(0);
                     for (int i = 0; i <= n; i += 1)
                     {
@@ -1222,14 +1221,14 @@ namespace IxvaroOcrServer
             m_OutputFormats = new COMCollection();
             if (PdfEnabled)
             {
-                Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_IMAGEPDF, "Adobe PDF (w/Hidden Text)", ".pdf+");
-                Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_IMAGEONLY_PDF, "Adobe PDF (Normal)", ".pdf+");
+                Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_PDF_IMAGEWITHHIDDENTEXT, "Adobe PDF (w/Hidden Text)", ".pdf+");
+                Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_PDF_IMAGEONLY, "Adobe PDF (Normal)", ".pdf+");
             }
             Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_HTML, "HTML", ".htm");
             Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_SMARTASCII, "Smart Text Document", ".txt");
-            Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_TEXT, "Standard Text Document", ".txt");
-            Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_WPD, "WordPerfect", ".wpd");
-            Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_DOC, "Word for Windows", ".doc");
+            Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_ASCII, "Standard Text Document", ".txt");
+            Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_WP51, "WordPerfect", ".wpd");
+            Global.AddOcrFormat(ref m_OutputFormats, (int)RTKExportFormats.RTKEXPORT_WORDWIN, "Word for Windows", ".doc");
         }
 
         private void LoadPageLayouts()
@@ -1468,8 +1467,8 @@ namespace IxvaroOcrServer
         }
 
         /// <summary>
-        /// Maps an engine error code to its message. Codes are offset from -4096, so -4096 reads
-        /// slot 0 and -4031 reads slot 65. Slots 26 and 57-62 are unset and return null, while
+        /// Maps an engine error code to its message. Codes are offset from -4095 (0xF001), so -4095
+        /// reads slot 0 and -4030 reads slot 65. Slots 26 and 57-62 are unset and return null, while
         /// codes outside the table fall into the catch and return "Unknown error code".
         /// </summary>
         private string GetErrorMsg(int ErrCode)
@@ -1477,8 +1476,8 @@ namespace IxvaroOcrServer
             try
             {
                 // An engine code minus this base gives the ErrorArray index, for example -4090 -
-                // (-4096) = 6.
-                int FirstCode = -4096;
+                // (-4095) = 5.
+                int FirstCode = -4095;
                 return ErrorArray[ErrCode - FirstCode];
             }
             catch

@@ -337,7 +337,7 @@ namespace IxvaroOcrServer
             string strTempFile = "";
             int hInputFile = 0;
 
-            strTempFile = "";
+            strTempFile = Path.GetTempFileName();
 
             /*  Store the contents of our input buffer in a temporary source file on disk.
              */
@@ -345,7 +345,7 @@ namespace IxvaroOcrServer
             // The buffer is written to strTempFile with the VB file functions, then the file name
             // is handed on to the same path as file input.
             FileSystem.FileOpen(hInputFile, strTempFile, OpenMode.Binary, OpenAccess.Default, OpenShare.Default, -1);
-            FileSystem.FilePutObject(hInputFile, inputBuffer);
+            FileSystem.FilePut(hInputFile, inputBuffer);
             FileSystem.FileClose(new int[] { hInputFile });
 
             // Cleared so the cleanup below does not close the handle a second time.

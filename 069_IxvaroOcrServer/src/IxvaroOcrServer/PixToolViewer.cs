@@ -3,7 +3,6 @@ using Microsoft.VisualBasic;
 using PixTools;
 using PixTools.PixCore;
 using PixTools.PixImaging;
-using PixTools.PixScan;
 using PixTools.WinControls;
 using System;
 using System.Collections.Generic;

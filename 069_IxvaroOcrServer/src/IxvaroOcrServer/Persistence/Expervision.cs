@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Runtime.InteropServices;
 using System.IO;
 using IxvaroOcrServer.WinAPI;
+using UnSafe = IxvaroOcrServer.WinAPI.UnSafe;
 
 using System.Windows.Forms;
 using System.Drawing;

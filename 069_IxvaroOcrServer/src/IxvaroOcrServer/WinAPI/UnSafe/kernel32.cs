@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Security;
-using IxvaroOcrServer.Persistence.Expervision;
+using static IxvaroOcrServer.Persistence.Expervision;
 using IxvaroOcrServer.Structures;
 
 namespace IxvaroOcrServer.WinAPI.UnSafe
