@@ -189,7 +189,10 @@ namespace IxvaroOcrServer.Tests
 
         private static Size SizeOf(string file)
         {
-            using (var image = Image.FromFile(file))
+            // Through a stream: MONO_IOMAP maps the backslash paths the viewer builds for streams,
+            // not for libgdiplus' own file opening.
+            using (var stream = File.OpenRead(file))
+            using (var image = Image.FromStream(stream))
             {
                 return image.Size;
             }
