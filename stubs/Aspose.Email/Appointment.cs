@@ -15,7 +15,7 @@ namespace Aspose.Email.Calendar
         public bool IgnoreSmtpAddressCheck { get; set; }
     }
 
-    public class Appointment
+    public partial class Appointment
     {
         private Appointment(Dictionary<string, string> properties)
         {
@@ -50,6 +50,7 @@ namespace Aspose.Email.Calendar
                 throw new FormatException("The stream holds no calendar (BEGIN:VCALENDAR expected).");
 
             Dictionary<string, string> ev = null;
+            var eventLines = new List<string>();
             int depth = 0;
             for (; i < lines.Length; i++)
             {
@@ -74,11 +75,14 @@ namespace Aspose.Email.Calendar
                 {
                     depth--;
                     if (ev != null && value.Trim().Equals("VEVENT", StringComparison.OrdinalIgnoreCase))
-                        return new Appointment(ev);
+                        return new Appointment(ev).ReadEventLines(eventLines);
                 }
-                else if (ev != null && !ev.ContainsKey(name))
+                else if (ev != null)
                 {
-                    ev[name] = value;
+                    if (depth == 2)
+                        eventLines.Add(line);
+                    if (!ev.ContainsKey(name))
+                        ev[name] = value;
                 }
             }
             throw new FormatException("The calendar holds no complete event (VEVENT).");

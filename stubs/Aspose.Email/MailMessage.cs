@@ -48,7 +48,8 @@ namespace Aspose.Email
         /// <summary>Parses an RFC 822/MIME message; throws when the stream holds none.</summary>
         public static MailMessage Load(Stream stream, LoadOptions options)
         {
-            return new MailMessage(MimeKit.MimeMessage.Load(stream));
+            var message = MimeKit.MimeMessage.Load(options is EmlxLoadOptions ? SkipEmlxByteCount(stream) : stream);
+            return new MailMessage(message) { _message = message };
         }
 
         public void Dispose()
@@ -59,7 +60,7 @@ namespace Aspose.Email
 
 namespace Aspose.Email.Mime
 {
-    public class HeaderCollection : System.Collections.Specialized.NameValueCollection
+    public partial class HeaderCollection : System.Collections.Specialized.NameValueCollection
     {
     }
 }

@@ -9,7 +9,7 @@ using System.Text;
 namespace Aspose.Email.Mapi
 {
     /// <summary>MAPI property tags (id in the high word, type in the low word), as the library names them.</summary>
-    public static class MapiPropertyTag
+    public static partial class MapiPropertyTag
     {
         public const long PR_MESSAGE_CLASS_W = 0x001A001F;
         public const long PR_SUBJECT_W = 0x0037001F;
@@ -25,7 +25,7 @@ namespace Aspose.Email.Mapi
         public const long PR_DISPLAY_NAME_W = 0x3001001F;
     }
 
-    public class MapiProperty
+    public partial class MapiProperty
     {
         public MapiProperty(long tag, byte[] data)
         {
@@ -83,7 +83,7 @@ namespace Aspose.Email.Mapi
         public void SetProperty(MapiProperty property) => Properties.Set(property);
     }
 
-    public class MapiAttachment : MapiPropertyContainer
+    public partial class MapiAttachment : MapiPropertyContainer
     {
         public string LongFileName
         {
@@ -109,7 +109,7 @@ namespace Aspose.Email.Mapi
         }
     }
 
-    public class MapiMessage : MapiPropertyContainer, IDisposable
+    public partial class MapiMessage : MapiPropertyContainer, IDisposable
     {
         public MapiMessage()
         {

@@ -21,7 +21,7 @@ namespace Aspose.Email.Storage.Pst
         Unicode,
     }
 
-    public class StoreInfo
+    public partial class StoreInfo
     {
         private readonly PersonalStorage _pst;
 
@@ -39,7 +39,7 @@ namespace Aspose.Email.Storage.Pst
         }
     }
 
-    public class MessageInfo
+    public partial class MessageInfo
     {
         internal MessageInfo(FolderInfo folder, MapiMessage message, string entryId)
         {
@@ -161,7 +161,7 @@ namespace Aspose.Email.Storage.Pst
         }
     }
 
-    public class PersonalStorage : IDisposable
+    public partial class PersonalStorage : IDisposable
     {
         private static readonly byte[] Header = { 0x21, 0x42, 0x44, 0x4E, 0, 0, 0, 0, 0x53, 0x4D, 23, 0 };
         private const string Marker = "<!-- stand-in store -->";

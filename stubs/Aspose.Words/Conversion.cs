@@ -91,7 +91,7 @@ namespace Aspose.Words
                 return Package(HtmlToText(Encoding.UTF8.GetString(bytes)));
             var sniff = new FormatSniff(new MemoryStream(bytes));
             if (sniff.HasOleStream("EncryptedPackage"))
-                throw new IncorrectPasswordException("The document password is incorrect.");
+                return DecryptPackage(bytes, options?.Password);
             return new MemoryStream(bytes);
         }
 
@@ -154,7 +154,7 @@ namespace Aspose.Words.Loading
         void Notify(DocumentLoadingArgs args);
     }
 
-    public class LoadOptions
+    public partial class LoadOptions
     {
         public string Password { get; set; }
         public IDocumentLoadingCallback ProgressCallback { get; set; }

@@ -5,9 +5,9 @@ using System.IO;
 
 namespace Aspose.Words
 {
-    public enum LoadFormat { Unknown, Doc, Dot, Docx, Docm, Dotx, Dotm }
+    public enum LoadFormat { Unknown, Doc, Dot, Docx, Docm, Dotx, Dotm, FlatOpc, Rtf, Html, Mhtml, Odt }
 
-    public class FileFormatInfo
+    public partial class FileFormatInfo
     {
         internal FileFormatInfo(LoadFormat loadFormat)
         {
@@ -25,6 +25,8 @@ namespace Aspose.Words
             if (s.HasOleStream("WordDocument"))
                 // The template bit (fDot) is in the FIB at offset 10 of the WordDocument stream.
                 return new FileFormatInfo(IsTemplate(s) ? LoadFormat.Dot : LoadFormat.Doc);
+            if (s.HasOleStream("EncryptedPackage"))
+                return new FileFormatInfo(LoadFormat.Docx) { IsEncrypted = true };
             if (s.HasContentType("wordprocessingml.document.main+xml"))
                 return new FileFormatInfo(LoadFormat.Docx);
             if (s.HasContentType("ms-word.document.macroEnabled.main+xml"))

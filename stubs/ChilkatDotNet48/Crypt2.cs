@@ -11,7 +11,7 @@ using System.Text;
 
 namespace Chilkat
 {
-    public class Crypt2
+    public partial class Crypt2
     {
         private static readonly Encoding Ansi = Encoding.GetEncoding(1252);
 

@@ -5,10 +5,11 @@ using System.IO;
 
 namespace Independentsoft.Msg
 {
-    public class Message
+    public partial class Message
     {
         public Message(Stream stream)
         {
+            long start = stream.CanSeek ? stream.Position : 0;
             var message = new MsgReader.Outlook.Storage.Message(stream);
             // A compound file without an Outlook message class (e.g. a Word .doc) is no .msg.
             if (message.Type == MsgReader.Outlook.MessageType.Unknown && string.IsNullOrEmpty(message.Subject) && message.Sender == null)
@@ -16,8 +17,9 @@ namespace Independentsoft.Msg
                 throw new FormatException("The stream holds no Outlook message.");
             }
             Subject = message.Subject;
+            Read(stream, start);
         }
 
-        public string Subject { get; }
+        public string Subject { get; set; }
     }
 }
