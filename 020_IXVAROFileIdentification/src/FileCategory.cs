@@ -40,6 +40,13 @@ namespace IXVARO.FileIdentification
 		Img = 31,
 		Ufdr = 32,
 		Communication = 33,
-		Unknown = 34
+		Unknown = 34,
+		SatchelPlus = 35,
+		Zimbra = 36,
+		Kmail = 37,
+		Plist = 38,
+		Mobile = 39,
+		Raw25Image = 40,
+		PriviDorUfdrDataFile = 41
 	}
 }

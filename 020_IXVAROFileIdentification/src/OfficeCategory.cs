@@ -16,6 +16,7 @@ namespace IXVARO.FileIdentification
 		Publisher = 8,
 		NotUsed1 = 9,
 		NotUsed2 = 10,
-		Unknown = 11
+		Unknown = 11,
+		ExcelOpenXMLFormat = 12
 	}
 }

@@ -61,6 +61,23 @@ namespace VELMELIA.Logging
 
 		public static void Debug(string format, params object[] args) => Logger.Default.Log(LogLevel.Debug, format, args);
 
+		public static void Debug(Action<FormatMessageHandler> formatMessageCallback) => Debug(formatMessageCallback, true);
+
+		/// <summary>
+		/// The callback builds its message through the handler it is given, and runs only when
+		/// <paramref name="condition"/> holds and the default target logs <see cref="LogLevel.Debug"/>.
+		/// </summary>
+		public static void Debug(Action<FormatMessageHandler> formatMessageCallback, bool condition)
+		{
+			if (condition && Logger.Default.LoggingLevel.IsLevelLoggable(LogLevel.Debug))
+				formatMessageCallback((format, args) =>
+				{
+					var message = string.Format(format, args);
+					Write(LogLevel.Debug, message);
+					return message;
+				});
+		}
+
 		public static void Trace(string message) => Write(LogLevel.Trace, message);
 
 		public static void Trace(string format, params object[] args) => Logger.Default.Log(LogLevel.Trace, format, args);

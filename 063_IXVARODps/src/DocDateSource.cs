@@ -11,6 +11,12 @@ namespace IXVARO.Dps
         MapiProperties = 3,
         ArchiveEntry = 4,
         Metadata = 5,
-        Forensic_Image = 6
+        Forensic_Image = 6,
+        Email = 7,
+        Note = 8,
+        LastProcDate = 9,
+        EmbeddedMetadata = 10,
+        Appointment = 11,
+        Ufdr = 12
     }
 }

@@ -485,7 +485,7 @@ namespace IXVARO.Dps
             {
                 SuperType = DpsItemSuperTypes.Email,
                 EmbedOffset = embedOffset,
-                FileCat = FileCategory.Inconclusive,
+                FileCat = FileCategory.Unknown,
                 MailStoreCat = this.FileCat,
                 EntryId = entryId,
                 UriLocator = entryId,
@@ -502,11 +502,11 @@ namespace IXVARO.Dps
             // stores as Mobile. Every other store leaves the category Inconclusive for later
             // identification.
             if (this.FileCat == FileCategory.Zimbra || this.FileCat == FileCategory.Kmail)
-                fileCat = FileCategory.MBox;
+                fileCat = FileCategory.Mbox;
             else if (this.FileCat == FileCategory.Plist)
                 fileCat = FileCategory.Mobile;
             else
-                fileCat = FileCategory.Inconclusive;
+                fileCat = FileCategory.Unknown;
 
             return new DpsEmail(this)
             {
@@ -562,7 +562,7 @@ namespace IXVARO.Dps
                 FileTitle = fileTitle,
                 EmbeddedPath = embedPath,
                 EmbedOffset = embedOffset,
-                FileCat = FileCategory.BlackBerryMessenger,
+                FileCat = FileCategory.Communication,
                 Mapped = true,
                 Created = this.Created,
                 LastMod = this.LastMod,

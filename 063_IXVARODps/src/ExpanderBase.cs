@@ -1066,7 +1066,7 @@ namespace IXVARO.Dps
 				{
 					var message = $"Error opening {parentDoc.FileTitle}: Starting offset [{StartAtOffset}] is outside the mailstore item range [{minOffset}]-[{maxOffset}]";
 					Log.Warning($"Error opening {parentDoc.FileTitle}: {message}");
-					parentDoc.Exceptions.Add(new ParseException(FileCategory.Pst, SubProcessFlags.Expand, message));
+					parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookStore, SubProcessFlags.Expand, message));
 					return false;
 				}
 			}

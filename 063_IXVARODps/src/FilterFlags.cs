@@ -44,8 +44,18 @@ namespace IXVARO.Dps
         Extension = 32,
 
         /// <summary>
-        /// Bit value 64, the highest flag here.
+        /// Bit value 64.
         /// </summary>
-        CustomFileHash = 64
+        CustomFileHash = 64,
+
+        /// <summary>
+        /// Culled by the engine (IXVARO.Eda): no text is extracted.
+        /// </summary>
+        Culling = 128,
+
+        /// <summary>
+        /// Marked by the engine (IXVARO.Eda) as needing an unsupported application: no text is extracted.
+        /// </summary>
+        UnsupportedAppCall = 256
     }
 }

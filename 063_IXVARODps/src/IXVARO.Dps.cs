@@ -884,7 +884,7 @@ namespace IXVARO.Dps
         /// <param name="enc"></param>
         /// <param name="inputData"></param>
         /// <returns></returns>
-        public static string GetEncodedString(Encoding enc, string inputData)
+        public static string GetEncodedString(this Encoding enc, string inputData)
         {
             byte[] data = enc.GetBytes(inputData);
             // Encoding and then decoding with the same encoding replaces characters it cannot

@@ -15,7 +15,12 @@ namespace PriviDor.HashingAPI
         Mms = 3,
         Sms = 4,
         Group = 5,
-        Social = 6
+        Social = 6,
+        Email = 7,
+        Task = 8,
+        Journal = 9,
+        Calendar = 10,
+        Unknown = 11
     }
 
     public class Record

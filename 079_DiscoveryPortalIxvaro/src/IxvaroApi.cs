@@ -25,7 +25,8 @@ namespace DiscoveryPortal.Ixvaro
 		Pending,
 		InProgress,
 		Complete,
-		ExceptionOccurred
+		ExceptionOccurred,
+		Deleted
 	}
 
 	public interface IIxvaroApi

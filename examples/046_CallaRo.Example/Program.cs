@@ -26,7 +26,11 @@ using TransferService;
 
 internal static class Program
 {
-	private const string Account = "example046";
+	// The storage address must name the account in its host (account.blob.host/container), so the
+	// example reaches Azurite through callaro.blob.localhost, and the Data Lake stand-in through
+	// callaro.dfs.localhost on the same port: they must resolve to 127.0.0.1 and 127.0.0.2
+	// (/etc/hosts lines; .ci/run adds them).
+	private const string Account = "callaro";
 
 	private sealed class Authentication : IRelativityAuthenticationProvider
 	{
@@ -46,10 +50,12 @@ internal static class Program
 		try
 		{
 			// The storage container and a SAS for it; the transfer service hands both to the SDK.
-			var container = new BlobContainerClient(new Uri(account + "/transfers"), new StorageSharedKeyCredential(Account, key));
+			var container = new BlobContainerClient(new Uri(account, "/transfers"), new StorageSharedKeyCredential(Account, key));
 			await container.CreateIfNotExistsAsync();
 			string sas = new BlobSasBuilder(BlobContainerSasPermissions.All, DateTimeOffset.UtcNow.AddHours(1)) { BlobContainerName = "transfers" }
 				.ToSasQueryParameters(new StorageSharedKeyCredential(Account, key)).ToString();
+			// Directory listings go to the storage's Data Lake endpoint, which the emulator lacks.
+			using DataLakeEndpoint dataLake = new DataLakeEndpoint(account).Start();
 			using HttpListener telemetry = StartTelemetryListener(out string telemetryAddress);
 			using TransferServiceHost service = new TransferServiceHost(TransferServiceHost.FreePort(), container.Uri.ToString(), sas, telemetryAddress).Start();
 			var auth = new Authentication(service.BaseAddress);
@@ -153,7 +159,7 @@ internal static class Program
 			Match match = Regex.Match(e.Data ?? string.Empty, @"listens on (http://127\.0\.0\.1:\d+)");
 			if (match.Success)
 			{
-				listening.TrySetResult(new Uri(match.Groups[1].Value + "/" + Account));
+				listening.TrySetResult(new Uri($"http://{Account}.blob.localhost:{new Uri(match.Groups[1].Value).Port}"));
 			}
 		};
 		process.ErrorDataReceived += (s, e) => { };

@@ -235,6 +235,7 @@ namespace Aspose.Slides.Export
     public enum SaveFormat
     {
         Pptx,
-        Pdf
+        Pdf,
+        Ppt
     }
 }

@@ -12,7 +12,7 @@ using DiscoveryPortal.Domain.Licensing;
 using DiscoveryPortal.Domain.Messages;
 using DiscoveryPortal.Domain.Native;
 using DiscoveryPortal.Domain.Review;
-using DiscoveryPortal.Infrastructure.Messages;
+using DiscoveryPortal.Infrastructure;
 using DiscoveryPortal.Jobs.Licensing;
 using DiscoveryPortal.Jobs.Review;
 using DiscoveryPortal.LoadFile;
@@ -27,7 +27,16 @@ namespace DiscoveryPortal.Jobs.Tests
     /// </summary>
     internal sealed class Engine : IDisposable
     {
-        public readonly InMemoryMessageBus Bus = new();
+        public readonly IMessageBus Bus = ProgramBus();
+
+        // The program's in-memory bus, as 032's AddPortalInfrastructure registers it.
+        private static IMessageBus ProgramBus()
+        {
+            var services = new ServiceCollection();
+            services.AddPortalInfrastructure();
+            return services.BuildServiceProvider().GetRequiredService<IMessageBus>();
+        }
+
         public readonly MemoryJobRepository Jobs = new();
         public readonly MemoryCredentialRepository Credentials = new();
         public readonly MemoryJobExecutionRepository Executions = new();

@@ -1,14 +1,11 @@
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Domain.Native;
-using DiscoveryPortal.Domain.Review;
-using DiscoveryPortal.Domain.TimeZones;
+using DiscoveryPortal.Infrastructure;
 
 namespace DiscoveryPortal.Jobs.Tests
 {
     /// <summary>
     /// The program's start (025 Services) adds 032's infrastructure converters and then 004's job
-    /// converters to the shared JSON settings. 032 is not built yet, so the value-record converters
-    /// from its list that job configurations use are added here the same way, once, before any use.
+    /// converters to the shared JSON settings; done here the same way, once, before any use.
     /// </summary>
     internal static class ProgramJson
     {
@@ -21,11 +18,7 @@ namespace DiscoveryPortal.Jobs.Tests
             {
                 if (done) return;
                 var options = JsonManager.JsonSerializerOptions;
-                options.Converters.Add(ValueRecordConverter.IntConverter<ProjectId>());
-                options.Converters.Add(ValueRecordConverter.StringConverter<TimeZoneId>());
-                options.Converters.Add(ValueRecordConverter.StringConverter<FileGroupName>());
-                options.Converters.Add(ValueRecordConverter.StringConverter<NativeFile>());
-                options.Converters.Add(ValueRecordConverter.StringConverter<NativeDirectory>());
+                InfrastuctureJsonConverters.AddInfrastructureConverters(options);
                 JobsJsonConverters.AddJobConverters(options);
                 done = true;
             }

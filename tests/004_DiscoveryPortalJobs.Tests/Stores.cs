@@ -17,7 +17,7 @@ using IXVARO.Licensing.Core;
 
 namespace DiscoveryPortal.Jobs.Tests
 {
-    // In-memory versions of the stores whose program implementations live in 032 (not built yet).
+    // In-memory versions of the stores whose program implementations live in 032 (file stores).
     // Configurations go through the program's JSON settings (070 JsonManager plus 004's
     // AddJobConverters), as the machine data store keeps them.
 

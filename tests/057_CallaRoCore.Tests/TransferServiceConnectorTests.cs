@@ -78,7 +78,8 @@ namespace CallaRo.Core.Tests
 
 			GetTokenResult token = await connector.GetTokenAsync(jobId, Permissions.Write);
 			Assert.Equal("?sv=2020-08-04&sig=abc", token.SasUrl.Query);
-			Assert.Equal("/devstoreaccount1/jobs", token.SasUrl.AbsolutePath);
+			// The storage address is the job's fileshare path below the container.
+			Assert.Equal("/devstoreaccount1/jobs/files/T001/Uploads/a", token.SasUrl.AbsolutePath);
 
 			GetConfigurationResult configuration = await connector.GetConfigurationAsync(jobId);
 			Assert.Equal("http://127.0.0.1:4318", configuration.OpenTelemetryUri);

@@ -32,6 +32,12 @@ public class ConfigurationSettingsFactory : IConfigurationSettingsFactory
 		return new IxvaroAppIni(Paths.IxvaroAppIniFile, new Encryptor(), new FileConfigurationFactory());
 	}
 
+	// The OCR engine's own settings are the [ABBYY] section of the application settings file.
+	public IIxvaroAbbyySettings GetIxvaroAbbyyConfig()
+	{
+		return new IxvaroAbbyyIni(Paths.IxvaroAppIniFile, new Encryptor(), new FileConfigurationFactory());
+	}
+
 	public IProjectSettings GetProjectConfig(string fileName)
 	{
 		return this.GetProjectConfig(fileName, new Encryptor());

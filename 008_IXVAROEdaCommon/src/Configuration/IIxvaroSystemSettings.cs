@@ -6,4 +6,10 @@ namespace IXVARO.EdaCommon.Configuration;
 public interface IIxvaroSystemSettings
 {
 	string Install { get; }
+
+	/// <summary>The ExperVision engine folder ([Path] Engine).</summary>
+	string Engine { get; }
+
+	/// <summary>The ABBYY FineReader 11 engine folder ([Path] Engine11).</summary>
+	string Engine11 { get; }
 }

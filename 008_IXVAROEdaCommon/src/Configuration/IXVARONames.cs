@@ -12,4 +12,10 @@ public static class IXVARONames
 	public const string EdLoaderDirName = "EDLoader";
 	public const string EDLoaderFtmMdb = "ED.Loader.Ftm.mdb";
 	public const string IxvaroFtmExeFilename = "IxvaroFtm.exe";
+	/// <summary>The settings file in each case's home folder (read by ProjectIni).</summary>
+	public const string ProjectIniFilename = "project.ini";
+	/// <summary>The folder under a review case's home that holds its EDA case.</summary>
+	public const string EdaCaseSubDirectory = "EDA";
+	/// <summary>The list of source application names kept in a case home, one a line.</summary>
+	public const string SouceAppListFilename = "SourceApps.txt";
 }

@@ -35,6 +35,12 @@ public class IxvaroAppIni : IIxvaroAppSettings, IIxvaroSystemSettings, IConfigur
 	[IniField(PathSection, "")]
 	public string Install { get; set; }
 
+	[IniField(PathSection, "")]
+	public string Engine { get; set; }
+
+	[IniField(PathSection, "")]
+	public string Engine11 { get; set; }
+
 	public bool IniFileExists()
 	{
 		return File.Exists(this.FilePath);

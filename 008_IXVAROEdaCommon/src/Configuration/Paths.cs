@@ -14,6 +14,31 @@ public static class Paths
 	/// </summary>
 	public static string EdaTempDir => Path.Combine(Path.GetTempPath(), "EdaTemp");
 
+	/// <summary>
+	/// The scratch folder for files opened on the fly (extracted for viewing), under EdaTempDir.
+	/// </summary>
+	public static string EdaOtfCacheTempDir => Path.Combine(EdaTempDir, "OtfCache");
+
+	/// <summary>
+	/// The OCR engines' scratch folder, under EdaTempDir.
+	/// </summary>
+	public static string EdaOcrTempDir => Path.Combine(EdaTempDir, "Ocr");
+
+	/// <summary>
+	/// The export processes' scratch folder, under EdaTempDir.
+	/// </summary>
+	public static string EdaExportTempDir => Path.Combine(EdaTempDir, "Export");
+
+	/// <summary>
+	/// The folder the program's assemblies run from (the engine's data folders such as DtConfig sit there).
+	/// </summary>
+	public static string AssemblyPath => Path.GetDirectoryName(typeof(Paths).Assembly.Location);
+
+	/// <summary>
+	/// The home folder new environments get until one is set.
+	/// </summary>
+	public static string EdaDefaultHomeDir => Path.Combine(CommonSettingsDir, "Home");
+
 	public static string CommonSettingsDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "IXVARO", "EDA");
 
 	public static string CommonSettingsIniFile => Path.Combine(CommonSettingsDir, IXVARONames.CommonIniSettingsFilename);

@@ -54,6 +54,12 @@ public class ProjectIni : IProjectSettings, IConfigurationSettingsContainer
 	[IniField(OptionsSection, false)]
 	public bool UpdateDeduplicationStatus { get; set; }
 
+	/// <summary>
+	/// The engine that processes the case's documents (set when a case changes engine).
+	/// </summary>
+	[IniField(OptionsSection, IxvaroProcessingEngine.None)]
+	public IxvaroProcessingEngine ProcessingEngineType { get; set; }
+
 	public string GetPassword()
 	{
 		return this.Encryptor.Decrypt(this.Password);

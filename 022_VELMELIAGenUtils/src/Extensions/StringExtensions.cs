@@ -73,5 +73,16 @@ namespace VELMELIA.GenUtils.Extensions
         /// The text between two copies of wrapper; null is wrapped as an empty text.
         /// </summary>
         public static string WrapString(this string s, string wrapper) => wrapper + s + wrapper;
+
+        /// <summary>
+        /// The first length characters, or the whole text when it is shorter.
+        /// </summary>
+        public static string Left(this string s, int length) => s == null || s.Length <= length ? s : s.Substring(0, length);
+
+        /// <summary>
+        /// Every run of white space made one space, and the ends trimmed.
+        /// </summary>
+        public static string ConsolidateWhitespace(this string s)
+            => s == null ? null : System.Text.RegularExpressions.Regex.Replace(s, @"\s+", " ").Trim();
     }
 }

@@ -4,7 +4,7 @@ namespace VELMELIA.GenUtils.Util
 {
     public static class GCHelper
     {
-        public static void DisposeIfDisposable(object possibleDisposableItem)
+        public static void DisposeIfDisposable(this object possibleDisposableItem)
         {
             // null is not IDisposable, so a null argument is ignored.
             if (possibleDisposableItem is IDisposable disposable)

@@ -49,6 +49,16 @@ namespace VELMELIA.GenUtils.Windows
         }
 
         /// <summary>
+        /// The extension with its dot when it is at most maxLength characters long (dot included),
+        /// else an empty text: a longer "extension" is taken for part of the name.
+        /// </summary>
+        public static string GetFileExtensionSafe(this string fileName, int maxLength)
+        {
+            var extension = GetFileExtensionSafe(fileName);
+            return extension.Length <= maxLength ? extension : string.Empty;
+        }
+
+        /// <summary>
         /// The part after the last \ or /, also for names that hold characters Path rejects.
         /// </summary>
         public static string GetFileNameSafe(this string fileName)
@@ -72,6 +82,8 @@ namespace VELMELIA.GenUtils.Windows
         /// <summary>
         /// A read-only stream over the buffer when one is given, else over the file.
         /// </summary>
+        public static void Move(this string sourceFileName, string destFileName) => File.Move(sourceFileName, destFileName);
+
         public static Stream OpenRead(this string fileName, byte[] buffer = null, int bufferSize = 4096)
         {
             if (buffer != null)
@@ -120,6 +132,12 @@ namespace VELMELIA.GenUtils.Windows
             var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).ToArray();
             return string.Concat(fileName.Select(c => invalid.Contains(c) || c < ' ' ? replacement : c.ToString()));
         }
+
+        /// <summary>
+        /// Each \-separated segment made a safe Windows file name (bad characters become '_').
+        /// </summary>
+        public static string ToSafeWindowsPath(this string path)
+            => path == null ? null : string.Join("\\", path.Split('\\').Select(segment => segment.ToSafeWindowsFileName("_")));
 
         /// <summary>
         /// Deletes the file if it is there; a failure is swallowed and reported as false.

@@ -31,6 +31,7 @@ using DiscoveryPortal.Domain.Messages;
 using DiscoveryPortal.Domain.Native;
 using DiscoveryPortal.Infrastructure.DataWrangling.Monitors;
 using VELMELIA.Logging;
+using ScanPstInstallationStatus = Data.Wrangler.API.Enums.ScanPstInstallationStatus;
 
 namespace DiscoveryPortal.Infrastructure.DataWrangling
 {
@@ -132,7 +133,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             // Replacing the map means only the PSTs of this call are written. A path given twice
             // throws ArgumentException from Add.
             outputPstGroupsByFilePath = new Dictionary<string, PstGroup>();
-            currentOutputPstCreationStatus = JobStatusEnum.Processing;
+            currentOutputPstCreationStatus = JobStatusEnum.Running;
             summaryPstMessagesCompleted = 0;
             long totalMessagesToOutput = 0;
 
@@ -239,19 +240,19 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
         public PstState GetPstState(string pstFilePath)
         {
             // This query runs on the calling thread with no job or cancel token.
-            PstStatus status = pstWrangler.GetPstStatus(pstFilePath).Status;
+            Data.Wrangler.API.Enums.PstStatus status = pstWrangler.GetPstStatus(pstFilePath).Status;
             string text = status switch
             {
-                PstStatus.Passed => $"The PST '{pstFilePath}' can be processed",
-                PstStatus.NoFileNameProvided => "No PST file name was provided",
-                PstStatus.NonExistent => $"The PST '{pstFilePath}' does not exist",
-                PstStatus.LockedByAnotherApplication => $"The PST '{pstFilePath}' is locked by another application",
-                PstStatus.Corrupted => $"The PST '{pstFilePath}' is corrupted and cannot be processed",
-                PstStatus.Encrypted => $"The PST '{pstFilePath}' is encrypted and cannot be processed",
+                Data.Wrangler.API.Enums.PstStatus.Normal => $"The PST '{pstFilePath}' can be processed",
+                Data.Wrangler.API.Enums.PstStatus.NoFileName => "No PST file name was provided",
+                Data.Wrangler.API.Enums.PstStatus.NotFound => $"The PST '{pstFilePath}' does not exist",
+                Data.Wrangler.API.Enums.PstStatus.InUse => $"The PST '{pstFilePath}' is locked by another application",
+                Data.Wrangler.API.Enums.PstStatus.Corrupted => $"The PST '{pstFilePath}' is corrupted and cannot be processed",
+                Data.Wrangler.API.Enums.PstStatus.Encrypted => $"The PST '{pstFilePath}' is encrypted and cannot be processed",
                 _ => $"The status of the PST '{pstFilePath}' is unknown"
             };
 
-            return new PstState(status, text);
+            return new PstState((Domain.DataWrangling.PstStatus)status, text);
         }
 
         /// <summary>
@@ -304,12 +305,12 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             var displayText = scanPstStatus switch
             {
                 ScanPstInstallationStatus.NotInstalled => "ScanPST is not installed",
-                ScanPstInstallationStatus.InstalledButNotSupported => "ScanPST is installed, but does not support automation by Data Wrangler",
+                ScanPstInstallationStatus.OlderVersion => "ScanPST is installed, but does not support automation by Data Wrangler",
                 ScanPstInstallationStatus.Installed => "ScanPST is installed and supports automation by Data Wrangler",
                 _ => string.Empty,
             };
 
-            return new ScanPstInstallationState(scanPstStatus, displayText);
+            return new ScanPstInstallationState((Domain.DataWrangling.ScanPstInstallationStatus)scanPstStatus, displayText);
         }
 
         /// <summary>
@@ -527,7 +528,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 
             // Each file gets a new monitor, so CompletedMessages starts again from zero. The
             // poller adds it to summaryPstMessagesCompleted.
-            currentOutputPstCreationStatus = JobStatusEnum.Processing;
+            currentOutputPstCreationStatus = JobStatusEnum.Running;
             createOutputPstProgressMonitor = new CreateOutputPstProgressMonitor();
 
             await Task.Run(() =>
@@ -544,7 +545,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             // This is set only after the library call and the logging have returned, which is the
             // signal the poller waits on. If the call throws, the status stays Processing and the
             // poller never ends.
-            currentOutputPstCreationStatus = JobStatusEnum.Completed;
+            currentOutputPstCreationStatus = JobStatusEnum.Complete;
         }
 
         private WranglerRetrievePstFoldersResult CreateRetrievePstFoldersResult(IEnumerable<GetFoldersAsListResult> apiResultList)
@@ -705,7 +706,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             // The file's count is added to the running total only once, on the poll that sees
             // Completed. The next file's new monitor then starts from that base. For example, if
             // file one ends at 120 messages and file two is at 40, progress reads 160.
-            if (currentOutputPstCreationStatus != JobStatusEnum.Completed)
+            if (currentOutputPstCreationStatus != JobStatusEnum.Complete)
             {
                 return;
             }
@@ -721,12 +722,12 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 return null;
             }
 
-            JobStatusEnum resultStatus = JobStatusEnum.Processing;
+            JobStatusEnum resultStatus = JobStatusEnum.Running;
             // Completion needs both the monitor's "all done" flag and a stored result, because the
             // monitor can finish before the worker has added its result.
             if (progress.AllWorkCompleted && retrievePstFoldersResults.ContainsKey(jobId))
             {
-                resultStatus = progress.ProgressDetails.Any(d => d.FileCancelled) ? JobStatusEnum.Cancelled : JobStatusEnum.Completed;
+                resultStatus = progress.ProgressDetails.Any(d => d.FileCancelled) ? JobStatusEnum.Cancelled : JobStatusEnum.Complete;
             }
 
             var definition = new RetrievePstFoldersProgressDefinition
@@ -763,12 +764,12 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 return null;
             }
 
-            JobStatusEnum resultStatus = JobStatusEnum.Processing;
+            JobStatusEnum resultStatus = JobStatusEnum.Running;
             // All() on an empty detail list is true, so an empty scan is complete as soon as its
             // result is stored.
             if (progress.ProgressDetails.All(d => d.ScanCompleted) && scanAndRepairPstsResults.ContainsKey(jobId))
             {
-                resultStatus = progress.ProgressDetails.Any(d => d.ScanCancelled) ? JobStatusEnum.Cancelled : JobStatusEnum.Completed;
+                resultStatus = progress.ProgressDetails.Any(d => d.ScanCancelled) ? JobStatusEnum.Cancelled : JobStatusEnum.Complete;
             }
 
             var definition = new ScanPstProgressDefinition
@@ -806,7 +807,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 {
                     SetCreateOutputPstsProgressFromMonitor();
 
-                    finishedCreating = currentOutputPstCreationStatus == JobStatusEnum.Completed;
+                    finishedCreating = currentOutputPstCreationStatus == JobStatusEnum.Complete;
                     // The fast first poll only waits for the monitor to appear. After that,
                     // progress is polled once a second.
                     delay = 1000;
@@ -829,7 +830,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 {
                     RetrievePstFoldersProgressDefinition? progressDefinition = SetRetrievePstFoldersProgressFromMonitor(jobId, progressMonitor);
 
-                    finishedRetrieval = (progressDefinition != null && (progressDefinition.Status == JobStatusEnum.Completed || progressDefinition.Status == JobStatusEnum.Cancelled));
+                    finishedRetrieval = (progressDefinition != null && (progressDefinition.Status == JobStatusEnum.Complete || progressDefinition.Status == JobStatusEnum.Cancelled));
                     // Polls quickly until the monitor is found, then every 250 ms.
                     delay = 250;
                 }
@@ -867,7 +868,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 {
                     ScanPstProgressDefinition? progressDefinition = SetScanPstProgressFromMonitor(jobId, progressMonitor);
 
-                    finishedScanning = (progressDefinition != null && (progressDefinition.Status == JobStatusEnum.Completed || progressDefinition.Status == JobStatusEnum.Cancelled));
+                    finishedScanning = (progressDefinition != null && (progressDefinition.Status == JobStatusEnum.Complete || progressDefinition.Status == JobStatusEnum.Cancelled));
                     delay = 2000;
                 }
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DiscoveryPortal.Common;
-using DiscoveryPortal.Common.Paths;
+using static DiscoveryPortal.Common.Paths;
 using DiscoveryPortal.Domain.DataWrangling;
 using DiscoveryPortal.Domain.DataWrangling.Configs;
 using DiscoveryPortal.Domain.DataWrangling.DataObjects;

@@ -21,7 +21,6 @@ using DiscoveryPortal.Domain.DataWrangling.Results;
 using DiscoveryPortal.Domain.Jobs;
 using DiscoveryPortal.Domain.Messages;
 using VELMELIA.Logging;
-using DiscoveryPortal.Common.Exceptions;
 
 namespace DiscoveryPortal.Infrastructure.DataWrangling
 {
@@ -101,12 +100,12 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 
             // A cancelled job stores a null result, so reading Files here throws
             // NullReferenceException for cancelled jobs.
-            if (result.Files.All(f => f.Filetype != ApiUtilities.TypeString(Filetype.Pst)))
+            if (result.Files.All(f => f.Filetype != ApiUtilities.TypeString(Filetype.PST)))
             {
                 return true;
             }
             
-            var pstIds = result.Files.Where(f => f.Filetype == ApiUtilities.TypeString(Filetype.Pst)).Select(f => f.Id);
+            var pstIds = result.Files.Where(f => f.Filetype == ApiUtilities.TypeString(Filetype.PST)).Select(f => f.Id);
             // Paths come from fileDataByFileId, which holds the most recently completed retrieval,
             // not necessarily this job's.
             pstFilePaths = pstIds.Select(pstId => fileDataByFileId[pstId].FullPath).ToList();
@@ -280,7 +279,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             
             retrievalProgressDefinition = new RetrieveSourcesProgressDefinition
             { Id = jobId,
-                Status = JobStatusEnum.Processing,
+                Status = JobStatusEnum.Running,
                 RetrievalCancelled = rProgress.RetrievalCancelled,
                 RetrievalComplete = rProgress.RetrievalComplete,
                 EnhancedFileIdentification = rProgress.EnhancedFileIdentification,
@@ -301,7 +300,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             {
                 // Retrieval complete maps to Cancelled or Completed; until then the status stays
                 // Processing.
-                retrievalProgressDefinition.Status = retrievalProgressDefinition.RetrievalCancelled ? JobStatusEnum.Cancelled : JobStatusEnum.Completed;
+                retrievalProgressDefinition.Status = retrievalProgressDefinition.RetrievalCancelled ? JobStatusEnum.Cancelled : JobStatusEnum.Complete;
             }
 
             if (!retrieveSourcesProgressDefinitions.ContainsKey(jobId))
@@ -317,7 +316,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 
             // The flag keeps the completion log to once per request, as the loop keeps polling
             // after retrieval completes while identification runs.
-            if (retrievalProgressDefinition.Status == JobStatusEnum.Completed && !loggedSourceRetrievalComplete)
+            if (retrievalProgressDefinition.Status == JobStatusEnum.Complete && !loggedSourceRetrievalComplete)
             {
                 Log.Debug("SourceFileWranglerRepository.SetRetrieveAndIdentifyProgressFromMonitor(). Source Retrieval Completed.");
                 loggedSourceRetrievalComplete = true;
@@ -331,7 +330,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                
             identificationProgressDefinition = new EnhancedFileIdentificationProgressDefinition
             { Id = jobId,
-                 Status = JobStatusEnum.Processing,
+                 Status = JobStatusEnum.Running,
                  FilesIdentified = iProgress.FilesIdentified,
                  IdentificationComplete = iProgress.IdentificationComplete,
                  IdentificationCancelled = iProgress.IdentificationCancelled
@@ -357,7 +356,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             if (identificationProgressDefinition.IdentificationComplete &&
                 RetrieveSourcesResults.ContainsKey(jobId))
             {
-                identificationProgressDefinition.Status = JobStatusEnum.Completed;                
+                identificationProgressDefinition.Status = JobStatusEnum.Complete;                
             }
             
             if (!enhancedFileIdentificationProgressDefinitions.ContainsKey(jobId))
@@ -401,14 +400,14 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                
                 if (identificationProgressDefinition != null)
                 {
-                    finishedLoading = identificationProgressDefinition.Status == JobStatusEnum.Completed;
+                    finishedLoading = identificationProgressDefinition.Status == JobStatusEnum.Complete;
                 }
                 else if (retrievalProgressDefinition != null && !retrievalProgressDefinition.EnhancedFileIdentification)
                 {
                     var status = retrievalProgressDefinition.Status;
                     // With enhanced identification on, a retrieval-only Cancelled status does not
                     // end the loop; only identification reaching Completed does.
-                    finishedLoading = status == JobStatusEnum.Completed || status == JobStatusEnum.Cancelled;
+                    finishedLoading = status == JobStatusEnum.Complete || status == JobStatusEnum.Cancelled;
                 }
                 await Task.Delay(delay);
             } while (!finishedLoading);

@@ -27,12 +27,11 @@ internal class IxvaroCustomFieldRepository
         {
             List<IxvaroCustomField> all = customFields
                 .Select(f => {
-                    // Copies each input with an empty with-expression so the new Id is set on the
+                    // Copies each input with a with-expression so the new Id is set on the
                     // copy and the caller's instances keep their Ids.
-                    IxvaroCustomField f2 = f with {};
                     // Every field gets a new Guid-based Id, so any Id supplied by the caller is
                     // ignored and a repeated call adds duplicates rather than replacing.
-                    f2.Id = (IxvaroFieldId)Guid.NewGuid().ToString();
+                    IxvaroCustomField f2 = f with { Id = (IxvaroFieldId)Guid.NewGuid().ToString() };
                     return f2;
                 })
                 .ToList();

@@ -63,7 +63,7 @@ internal sealed class IxvaroRepository : IIxvaroRepository
     {
         // Returns the first created field only; when Create yields nothing the result is null
         // despite the non-null declaration.
-        return customFieldRepository.Create(ixvaroCaseId, field).FirstOrDefault()!;
+        return customFieldRepository.Create(ixvaroCaseId, new[] { field }).FirstOrDefault()!;
     }
 
     /// <summary>

@@ -148,8 +148,8 @@ internal sealed class RunTimeLicenseManager : IDisposable, ILicensingService
         return feature is not null ? feature.FeatureName : LicensingFramework.ActiveLicenseManager.GetFeature(LicenseFeatureName_Old)?.FeatureName;
     }
     /// <summary>
-    /// Processing, OpticonReview, Sampling and SentinelReview all share the portal feature; only
-    /// DataWrangler has its own name.
+    /// The IXVARO/Relativity(One) job types all share the portal feature; only Wrangler has its own
+    /// name.
     /// </summary>
     private string? GetFeatureName(LicenseType license)
     {
@@ -157,19 +157,19 @@ internal sealed class RunTimeLicenseManager : IDisposable, ILicensingService
 
         switch (license)
         {
-            case LicenseType.Processing:
+            case LicenseType.IxvaroToRelativity:
                 featureName = GetFeature();
                 break;
-            case LicenseType.OpticonReview:
+            case LicenseType.RelativityToIxvaro:
                 featureName = GetFeature();
                 break;
-            case LicenseType.Sampling:
+            case LicenseType.IxvaroToRelativityOne:
                 featureName = GetFeature();
                 break;
-            case LicenseType.SentinelReview:
+            case LicenseType.RelativityOneToIxvaro:
                 featureName = GetFeature();
                 break;
-            case LicenseType.DataWrangler:
+            case LicenseType.Wrangler:
                 featureName = DataWranglerFeatureName;
                 break;
             default:

@@ -38,7 +38,7 @@ internal class SentinelLicensingRepository : ILicensingRepository
         // Check data wrangler
         var dataWranglerResult =
             TestConfiguration(configuration, RunTimeLicenseManager.DataWranglerFeatureName);
-        if (dataWranglerResult.CanUse) features.Add(WorkflowFeature.DataWrangler);
+        if (dataWranglerResult.CanUse) features.Add(WorkflowFeature.Wrangler);
 
         return features;
     }
@@ -66,7 +66,7 @@ internal class SentinelLicensingRepository : ILicensingRepository
         
         // Any non-usable result, including a connection failure, is retried under the old feature
         // name, so the result returned is that of the old name.
-        if (result.Status != LicenseStatus.CanUse)
+        if (result.Status != LicenseStatus.Valid)
         {
             // Test old license
             result =
@@ -78,12 +78,12 @@ internal class SentinelLicensingRepository : ILicensingRepository
 
     /// <summary>
     /// Throws rather than returning a status so that TestConfiguration's catch turns a missing or
-    /// zero-seat feature into CouldNotConnectToServer with the message "No license present".
+    /// zero-seat feature into Failure with the message "No license present".
     /// </summary>
     private LicenseStatus GetLicenseStatus(FeatureInfo? feature)
     {
         if (feature?.TotalLicences > 0)
-            return LicenseStatus.CanUse;
+            return LicenseStatus.Valid;
         else
             throw new Exception("No license present");
     }
@@ -94,7 +94,7 @@ internal class SentinelLicensingRepository : ILicensingRepository
             if (configuration is null)
                 return new LicenseTestResult
                 {
-                    Status = LicenseStatus.NotPresent,
+                    Status = LicenseStatus.NotConfigured,
                     Message = "Licensing not configured"
                 };
 
@@ -114,7 +114,7 @@ internal class SentinelLicensingRepository : ILicensingRepository
             return new LicenseTestResult
             {
                 Message = e.Message,
-                Status = LicenseStatus.CouldNotConnectToServer
+                Status = LicenseStatus.Failure
             };
         }
     }

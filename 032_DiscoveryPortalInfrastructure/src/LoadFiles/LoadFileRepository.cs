@@ -119,7 +119,7 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
 
       Parser parser = new Parser();
 
-      if (!parser.ParseLfpFile(lfpFilePath))
+      if (!parser.ParseLfpFile(lfpFilePath, LfpRecordTypes.ImageData))
       {
         return uniqueImageFilePaths;
       }
@@ -168,7 +168,7 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
 
       Parser parser = new Parser();
 
-      if (!parser.ParseLfpFile(lfpFilePath))
+      if (!parser.ParseLfpFile(lfpFilePath, LfpRecordTypes.ImageData))
       {
         return imageFilePaths;
       }
@@ -302,7 +302,7 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
     {
       Parser parser = new Parser();
 
-      if (!parser.ParseLfpFile(lfpFilePath))
+      if (!parser.ParseLfpFile(lfpFilePath, LfpRecordTypes.ImageData))
       {
         return new ImageFileCountResults(0, 0L);
       }
@@ -310,7 +310,7 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
       int lfpDocumentCount = parser.LfpDocuments.Count;
       // The file is parsed a second time only to read the page count. The document count comes
       // from the first parse.
-      long lfpPageCount = parser.ParseLfpFile(lfpFilePath) ? parser.LfpPageCount : 0;
+      long lfpPageCount = parser.ParseLfpFile(lfpFilePath, LfpRecordTypes.ImageData) ? parser.LfpPageCount : 0;
 
       return new ImageFileCountResults(lfpDocumentCount, lfpPageCount);
     }
@@ -585,7 +585,7 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
                 recordValues.Add(item.ValueString.Replace(EmptyTime, string.Empty));
                 break;
               case DataTypes.DateTime:
-                recordValues.Add(item.Value);
+                recordValues.Add(item.Value.ToString());
                 break;
               default:
                 recordValues.Add(item.ValueString);
@@ -619,7 +619,7 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
                                 Quote = new string((char)quoteDelim, 1)
                               };
       // Only one row is read, and the encoding is left for the parser to detect.
-      Settings settings = new Settings { DatFileRows = 1, Delimiters = delimiters, DatFileEncoding = EncodingTypes.Undetermined };
+      Settings settings = new Settings { DatFileRows = 1, Delimiters = delimiters, DatFileEncoding = EncodingTypes.Undefined };
       Parser parser = new Parser { Settings = settings };
 
       IList<string> fieldNames;

@@ -15,14 +15,14 @@ namespace DiscoveryPortal.Infrastructure.Relativity
         {
             Id = field.FieldArtifactId,
             Name = field.FieldName,
-            Type = field.IsIdentifier ? FieldType.SingleChoice : FieldType.Text
+            Type = field.IsIdentifier ? FieldType.Identity : FieldType.Text
         };
 
         public static RelativityField FromApi(VELMELIA.RelativityOneApi.Fields.RelOneField field) => new RelativityField
         {
             Id = field.FieldArtifactId,
             Name = field.FieldName,
-            Type = field.IsIdentifier ? FieldType.SingleChoice : FieldType.Text
+            Type = field.IsIdentifier ? FieldType.Identity : FieldType.Text
         };
 
         /// <summary>

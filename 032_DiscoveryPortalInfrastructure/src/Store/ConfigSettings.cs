@@ -5,6 +5,7 @@ using DiscoveryPortal.Common;
 using DiscoveryPortal.Domain.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using JsonConvert = Newtonsoft.Json.JsonConvert;
 
 namespace DiscoveryPortal.Infrastructure.Store
 {

@@ -26,8 +26,7 @@ namespace DiscoveryPortal.Infrastructure.Templates
                 Template = template with { Id = new TemplateId(Guid.NewGuid()) }
             };
 
-            // The key is cast from the incoming template, not the copy with the new Id.
-            dataStore.Store((TemplateDataStoreKey)template, newTemplate);
+            dataStore.Store((TemplateDataStoreKey)newTemplate.Template, newTemplate);
 
             return newTemplate.Template;
         }

@@ -358,8 +358,8 @@ namespace IXVARO.Dps.Archive
 
             //Create a child entry for the compressed object
             var childEntry = parent.NewArchiveEntry(
-                FileExtensions.GetFileNameSafe(FileExtensions.StripExtension(parent.FileTitle)),
-                Size: GetArchiveSize(parent.WorkingFile, compressedBuffer));
+                FileExtensions.GetFileNameSafe(FileExtensions.StripExtension(parent.FileTitle)), string.Empty, 1,
+                GetArchiveSize(parent.WorkingFile, compressedBuffer));
             DocumentExpanded(childEntry);
 
             // With no sub-processes requested, only the listing entry is needed and nothing is
@@ -598,9 +598,9 @@ namespace IXVARO.Dps.Archive
 
             //Create a child entry for the compressed object
             var childEntry = parent.NewArchiveEntry(
-                FileExtensions.GetFileNameSafe(gzip.Filename),
-                Size: GetArchiveSize(parent.WorkingFile, compressedBuffer),
-                Comment: gzip.Comment);
+                FileExtensions.GetFileNameSafe(gzip.Filename), string.Empty, 1,
+                GetArchiveSize(parent.WorkingFile, compressedBuffer),
+                comment: gzip.Comment);
             DocumentExpanded(childEntry);
 
             if (ListingSubProcesses == SubProcessFlags.None)

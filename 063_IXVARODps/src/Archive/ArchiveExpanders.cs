@@ -179,7 +179,7 @@ namespace IXVARO.Dps.Archive
             }
             catch (Exception ex)
             {
-                parent.Exceptions.Add(new ParseException(FileCategory.Archive, SubProcessFlags.Expand, ArchiveOpenFailureMessage, ex));
+                parent.Exceptions.Add(new ParseException(FileCategory.Tar, SubProcessFlags.Expand, ArchiveOpenFailureMessage, ex));
             }
 
             Log.Debug("TarExpander::ExpandAll END");

@@ -6,7 +6,6 @@ using VELMELIA.GenUtils.Windows;
 using VELMELIA.Logging;
 using IXVARO.FileIdentification;
 using NUnrar;
-using NUnrar.Headers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -138,7 +137,7 @@ namespace IXVARO.Dps.Archive
             }
             catch (Exception e)
             {
-                parent.Exceptions.Add(new ParseException(FileCategory.Archive,
+                parent.Exceptions.Add(new ParseException(FileCategory.Rar,
                     SubProcessFlags.Expand, "Failed to open rar file.", e));
 
                 Log.Error($"Failed to open archive file [{parent.OriginalFile}] || [{parent.WorkingFile}]" +

@@ -40,7 +40,7 @@ namespace IXVARO.Dps.Archive
                                         }).OrderBy(p => p.Entry.Index).ToList();
 
 
-                        if (parentDoc.Depth == Depth.None)
+                        if (parentDoc.Depth == 0)
                             parentDoc.ContainerProgress = new ContainerCountProgress(parentDoc.Size, fileList.Count);
 
                         // List rather than extract when no listing sub-process is configured and
@@ -128,7 +128,7 @@ namespace IXVARO.Dps.Archive
                         }
                         else
                         {
-                            parentDoc.Exceptions.Add(new ParseException(FileCategory.Archive, SubProcessFlags.Expand, ArchiveOpenFailureMessage, x));
+                            parentDoc.Exceptions.Add(new ParseException(FileCategory.SevenZip, SubProcessFlags.Expand, ArchiveOpenFailureMessage, x));
                             Log.Error($@"{ArchiveOpenFailureMessage}{Environment.NewLine}{x.ToLogMessage()}");
                         }
                     }
@@ -421,14 +421,14 @@ namespace IXVARO.Dps.Archive
             // Entry index is stored one-based, matching the locator convention used by ExtractFile
             // and ExpandSingle.
             var doc = parentDoc.NewArchiveEntry(
-                fileName: extendedEntry.Entry.FileName.GetFileNameSafe(),
-                location: extendedEntry.Entry.FileName.GetDirectoryNameSafe(),
-                entryIndex: extendedEntry.Entry.Index + 1,
-                packedSize: (long)(extendedEntry.Entry.IsSolid ? 0UL : extendedEntry.Entry.PackedSize),
-                unpackedSize: (long)extendedEntry.Entry.Size,
+                fileTitle: extendedEntry.Entry.FileName.GetFileNameSafe(),
+                embedPath: extendedEntry.Entry.FileName.GetDirectoryNameSafe(),
+                embedOffset: extendedEntry.Entry.Index + 1,
+                compressedSize: (long)(extendedEntry.Entry.IsSolid ? 0UL : extendedEntry.Entry.PackedSize),
+                size: (long)extendedEntry.Entry.Size,
                 comment: extendedEntry.Entry.Comment,
                 lastMod: lastMod,
-                password: extendedEntry.Password);
+                entryPassword: extendedEntry.Password);
 
             if (shouldInventoryContainer)
                 doc.AppliedProcesses |= SubProcessFlags.ContainerInventory;

@@ -1,3 +1,4 @@
+using PriviDor.QuaroVik;
 using PriviDor.QuaroVik.ExtensionLibrary;
 using PriviDor.QuaroVik.FileSystems;
 using PriviDor.QuaroVik.FileSystems.Cellebrite;
@@ -85,7 +86,7 @@ namespace IXVARO.Dps.Communication
                     var msg = $"Error expanding '{path}'. UFDR files cannot be embedded in other containers. They must be top level sources to assign their own custodian and phone number.";
                     Log.Error(msg);
                     // create and add an exception
-                    parentDoc.Exceptions.Add(new ParseException(FileCategory.Container, SubProcessFlags.Expand, msg));
+                    parentDoc.Exceptions.Add(new ParseException(FileCategory.Ufdr, SubProcessFlags.Expand, msg));
                     // return, we're done
                     return;
                 }
@@ -291,7 +292,7 @@ namespace IXVARO.Dps.Communication
             {
                 var errorMessage = $"Error splitting UFDR '{ufdrPath}' into chunks. report.xml file may be invalid.";
                 Log.Error($"{errorMessage}{Environment.NewLine}{ex.ToLogMessage()}");
-                parentDoc.Exceptions.Add(new ParseException(FileCategory.Container, SubProcessFlags.Expand,
+                parentDoc.Exceptions.Add(new ParseException(FileCategory.Ufdr, SubProcessFlags.Expand,
                     errorMessage, ex));
                 return Array.Empty<CellebriteChunkFile>();
             }
@@ -346,7 +347,7 @@ namespace IXVARO.Dps.Communication
                 var errorMessage =
                     $"Error expanding UFDR chunk '{cellebriteChunk.Name}'. report.xml file may be invalid.";
                 Log.Error($"{errorMessage}{Environment.NewLine}{ex.ToLogMessage()}");
-                parentDoc.Exceptions.Add(new ParseException(FileCategory.Container, SubProcessFlags.Expand,
+                parentDoc.Exceptions.Add(new ParseException(FileCategory.Ufdr, SubProcessFlags.Expand,
                     errorMessage, ex));
             }
             finally

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using IXVARO.Dps.FormatHelpers;
 using IXVARO.Dps.ContainerProgress;
 using iTextSharp.text.pdf;
@@ -96,7 +97,7 @@ namespace IXVARO.Dps.Compound
             var subType = (PdfName)PdfReader.GetPdfObject(filespec.Get(PdfName.TYPE));
             // A dictionary without a Type entry is still accepted; only an explicit type other
             // than Filespec or F (case-insensitive) rejects it.
-            if (subType != null && string.Compare(subType.ToString(), PdfName.FILESPEC.ToString(), true) != 0 && string.Compare(subType.ToString(), PdfName.F.ToString(), true) != 0)
+            if (subType != null && string.Compare(subType.ToString(), PdfName.Filespec.ToString(), true) != 0 && string.Compare(subType.ToString(), PdfName.F.ToString(), true) != 0)
                 return null;
             // --------------------------------------------------------------------------
 
@@ -152,10 +153,10 @@ namespace IXVARO.Dps.Compound
             //------------------------- Embedded item -------------------------
             if (names != null)
             {
-                var embedded = (PdfDictionary)PdfReader.GetPdfObject(names.Get(PdfName.EMBEDDEDFILES));
+                var embedded = (PdfDictionary)PdfReader.GetPdfObject(names.Get(PdfName.Embeddedfiles));
                 if (embedded != null)
                 {
-                    Hashtable documents = PdfNameTree.ReadTree(embedded);
+                    Hashtable documents = new Hashtable(PdfNameTree.ReadTree(embedded).ToDictionary(p => p.Key, p => p.Value));
                     // Counts every name-tree value, including specs that TryGetPdfEntry would
                     // later reject, so the total can exceed the number of extracted items.
                     count += documents.Values.Count;
@@ -167,16 +168,16 @@ namespace IXVARO.Dps.Compound
             int n = reader.NumberOfPages;
             for (int i = 1; i <= n; i++)
             {
-                var annotations = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(i).Get(PdfName.ANNOTS));
+                var annotations = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(i).Get(PdfName.Annots));
                 if (annotations == null) continue;
 
                 foreach (var idx in annotations.ArrayList)
                 {
                     PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)idx);
-                    PdfName subType = (PdfName)PdfReader.GetPdfObject(annot.Get(PdfName.SUBTYPE));
+                    PdfName subType = (PdfName)PdfReader.GetPdfObject(annot.Get(PdfName.Subtype));
                     // Assumes every annotation has a Subtype; a missing one makes subType null and
                     // throws here.
-                    if (subType.Equals(PdfName.FILEATTACHMENT))
+                    if (subType.Equals(PdfName.Fileattachment))
                         count++;
                 }
             }
@@ -205,7 +206,7 @@ namespace IXVARO.Dps.Compound
             string fileTitle = string.Empty;
             // UF holds the Unicode file name and is preferred; F is the older byte-string name
             // used as fallback.
-            PdfString val = (PdfString)PdfReader.GetPdfObject(pdfEntry.FileSpec.Get(PdfName.UF));
+            PdfString val = (PdfString)PdfReader.GetPdfObject(pdfEntry.FileSpec.Get(PdfName.Uf));
             if (val != null)
                 fileTitle = val.ToUnicodeString();
             else
@@ -276,7 +277,7 @@ namespace IXVARO.Dps.Compound
         {
             //------------- try to determine the size of the embedded file ------------ 
             int size = 0;
-            PRStream stream = (PRStream)PdfReader.GetPdfObject(fileEntry.Get(PdfName.F));
+            PrStream stream = (PrStream)PdfReader.GetPdfObject(fileEntry.Get(PdfName.F));
             if (stream != null)
             {
                 var dlnumber = stream.GetAsNumber(DataLength);
@@ -322,7 +323,7 @@ namespace IXVARO.Dps.Compound
         //-----------------------------------------------------------------
         private static byte[] GetBufferFromDictionary(PdfDictionary fileEntry)
         {
-            var stream = (PRStream)PdfReader.GetPdfObject(fileEntry.Get(PdfName.F));
+            var stream = (PrStream)PdfReader.GetPdfObject(fileEntry.Get(PdfName.F));
             return stream != null ? PdfReader.GetStreamBytes(stream) : null;
         }
 

@@ -245,7 +245,7 @@ namespace IXVARO.Dps.Compound
                 var embedMethod = DetectEmbeddingMethod(cmp.Root.DirectoryEntries, progId);
                 // Extraction is attempted only when an embedding method is recognised; an unknown
                 // method fails without calling BiffExpander.
-                return (embedMethod != EmbeddingMethods.Unknown) && BiffExpander.TryExtractFromStorage(cmp.Root.DirectoryEntries, out embed, embedMethod, progId);
+                return (embedMethod != EmbeddingMethods.None) && BiffExpander.TryExtractFromStorage(cmp.Root.DirectoryEntries, out embed, embedMethod, progId);
             }
             catch { return false; }
         }

@@ -104,7 +104,7 @@ namespace IXVARO.Dps.Content
             }
             else
             {
-                WriteAllHeaders(Headers.GetHeaders(basic), headers);
+                WriteAllHeaders(Headers.GetHeaders(basic, null, false, "F"), headers);
             }
 
             WriteSharedHeaders(email, headers);

@@ -74,7 +74,7 @@ namespace IXVARO.Dps.Content
         {
             // Without an override here, the type comes only from content detection.
             var type = this.DetectType(inputFile);
-            if (this.ExcludeType(type))
+            if (ExcludeType(type))
                 return;
 
             using (var fc = new FileConverter())
@@ -87,7 +87,7 @@ namespace IXVARO.Dps.Content
         public void FromBuffer(byte[] inputBuffer, string outputFile)
         {
             var type = this.DetectType(inputBuffer);
-            if (this.ExcludeType(type))
+            if (ExcludeType(type))
                 return;
 
             using (var fc = new FileConverter())

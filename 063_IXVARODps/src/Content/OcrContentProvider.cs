@@ -4,7 +4,6 @@ using System.IO;
 using VELMELIA.GenUtils.Extensions;
 using IXVARO.EdaCommon;
 using IXVARO.EdaCommon.Configuration;
-using IXVARO.EdaCommon.Configuration.Models;
 using IxvaroOcrServer;
 
 namespace IXVARO.Dps.Content
@@ -31,9 +30,9 @@ namespace IXVARO.Dps.Content
             _ocrServer = new OcrServer();
             // Three engines are registered here. An engine must also be chosen through
             // SetOcrConfiguration before any conversion.
-            _ocrServer.PopulateEngines(IxvaroOcrServer.Interfaces.OcrEngines.Tesseract);
-            _ocrServer.PopulateEngines(IxvaroOcrServer.Interfaces.OcrEngines.Vintasoft);
-            _ocrServer.PopulateEngines(IxvaroOcrServer.Interfaces.OcrEngines.ExperVision);
+            _ocrServer.PopulateEngines(IxvaroOcrServer.Interfaces.OcrEngines.OCR_ENGINE_TEXTBRIDGE);
+            _ocrServer.PopulateEngines(IxvaroOcrServer.Interfaces.OcrEngines.OCR_ENGINE_VINTASOFT);
+            _ocrServer.PopulateEngines(IxvaroOcrServer.Interfaces.OcrEngines.OCR_ENGINE_EXPERVISION);
             _ocrServer.EnableWordLocationOutput = false;
             _ocrServer.EnableAsyncProcessing = false;
             // Settings chosen for synchronous, plain-text conversion.
@@ -158,14 +157,8 @@ namespace IXVARO.Dps.Content
         public void SetOcrConfiguration(IOcrConfiguration settings)
         {
             _ocrSettings = settings;
-            _ocrServer.SetActiveEngine(_ocrSettings.EngineId);
+            _ocrServer.SetActiveEngine((IxvaroOcrServer.Interfaces.OcrEngines)_ocrSettings.EngineId);
             _ocrServer.InitializeEngine();
-
-            // Tesseract exports Unicode, the other engines export plain text.
-            if (_ocrServer.ActiveEngine.EngineID == IxvaroOcrServer.Interfaces.OcrEngines.Tesseract)
-                _ocrServer.ActiveEngine.ExportFormat = (short) IxvaroOcrServer.Interfaces.ExportFormat.Unicode;
-            else
-                _ocrServer.ActiveEngine.ExportFormat = (short) IxvaroOcrServer.Interfaces.ExportFormat.Text;
 
             _ocrServer.ActiveEngine.AutoDeskew = _ocrSettings.AutoDeskew;
             _ocrServer.ActiveEngine.AutoRotate = (short) _ocrSettings.AutoRotate;

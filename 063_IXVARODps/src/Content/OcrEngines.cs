@@ -7,6 +7,8 @@ namespace IXVARO.Dps.Content
     {
         Expervision = 2,
         Abbyy = 4,
-        Vintasoft = 8
+        Vintasoft = 8,
+        Intsig = 16,
+        HP = 32
     }
 }

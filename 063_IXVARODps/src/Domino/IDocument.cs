@@ -103,7 +103,7 @@ namespace Domino
         [DispId(1610743858)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Struct)]
-        object GetItemValue([In][MarshalAs(UnmanagedType.BStr)] string pName);
+        dynamic GetItemValue([In][MarshalAs(UnmanagedType.BStr)] string pName);
 
         [DispId(1610743859)]
         [MethodImpl(MethodImplOptions.InternalCall)]

@@ -81,7 +81,7 @@ namespace Domino {
         }
 
         [DispId(1610743847)]
-        object Views {
+        dynamic Views {
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
             [DispId(1610743847)]
             [return: MarshalAs(UnmanagedType.Struct)]

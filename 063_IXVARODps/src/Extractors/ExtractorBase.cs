@@ -95,7 +95,7 @@ namespace IXVARO.Dps.Extractors
                 return null;
             }
 
-            foreach (UriPoint point in navigator.Reverse())
+            foreach (UriPoint point in navigator.AsEnumerable().Reverse())
             {
                 // For the point at index n, the key is built only from points 0 to n-1, so a key
                 // names the route to that point.

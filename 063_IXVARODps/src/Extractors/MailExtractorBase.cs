@@ -43,7 +43,7 @@ namespace IXVARO.Dps.Extractors
 
         protected static MapiMessage UnwrapMessage(MapiMessage message)
         {
-            return message.PreprocessSmime();
+            return AsposeMime.PreprocessSmime(message);
         }
 
         protected void ExtractFromMessage(MapiMessage message, UriNavigator navigator)

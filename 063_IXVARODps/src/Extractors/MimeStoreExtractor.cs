@@ -143,10 +143,10 @@ namespace IXVARO.Dps.Extractors
             MimeStoreExpanderFactory factory = new MimeStoreExpanderFactory();
             // Only mbox and dbx providers are supported. Any other provider yields null.
             if (navigator.CurrentPoint.Provider == Expanders.MboxExpander) {
-                return factory.GetMimeStoreExpander(IxvaroMimeStoreExpanderType.Mbox);
+                return factory.GetMimeStoreExpander(IxvaroMimeStoreExpanderType.MboxExpander);
             }
             if (navigator.CurrentPoint.Provider == Expanders.DbxExpander) {
-                return factory.GetMimeStoreExpander(IxvaroMimeStoreExpanderType.Dbx);
+                return factory.GetMimeStoreExpander(IxvaroMimeStoreExpanderType.DbxExpander);
             }
             return null;
         }

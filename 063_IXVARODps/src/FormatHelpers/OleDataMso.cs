@@ -37,7 +37,7 @@ namespace IXVARO.Dps.FormatHelpers
                         // Unknown method returns false.
                         EmbeddingMethods embeddingMethod = CompoundExpanderBase.DetectEmbeddingMethod(stg.Root.DirectoryEntries, "");
 
-                        if (embeddingMethod != EmbeddingMethods.Unknown) 
+                        if (embeddingMethod != EmbeddingMethods.None) 
                             return BiffExpander.TryExtractFromStorage(stg.Root.DirectoryEntries, out result, embeddingMethod);
                     }
                 }

@@ -140,14 +140,14 @@ namespace IXVARO.Dps.FormatHelpers {
         }
 
         public static Boolean IsPortfolio(PdfReader reader) {
-            PdfDictionary collection = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.COLLECTION));
+            PdfDictionary collection = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.Collection));
             // A Collection whose /View is a name marks the file as a portfolio. A Collection
             // without a view does not count.
             return collection != null && PdfReader.GetPdfObject(collection.Get(new PdfName("View"))) is PdfName;
         }
 
         public static Boolean HasEmbeddedFilesInCatalog(PdfReader reader) {
-            PdfDictionary names = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.NAMES));
+            PdfDictionary names = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.Names));
             return names != null && (PdfDictionary)PdfReader.GetPdfObject(names.Get(new PdfName("EmbeddedFiles"))) != null;
         }
 
@@ -157,13 +157,13 @@ namespace IXVARO.Dps.FormatHelpers {
         public static Boolean HasEmbeddedFilesInPages(PdfReader reader) {
             // Page numbers are 1-based in PdfReader.
             for (var n = 1; n <= reader.NumberOfPages; n++) {
-                PdfArray annots1 = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(n).Get(PdfName.ANNOTS));
+                PdfArray annots1 = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(n).Get(PdfName.Annots));
                 if (annots1 != null) {
                     foreach (var obj in annots1.ArrayList) {
                         // The cast assumes that every annotation is a dictionary with a /Subtype,
                         // and an annotation without one throws here.
-                        PdfName subtype2 = (PdfName)PdfReader.GetPdfObject(((PdfDictionary)PdfReader.GetPdfObject(obj)).Get(PdfName.SUBTYPE));
-                        if (subtype2.Equals(PdfName.FILEATTACHMENT)) {
+                        PdfName subtype2 = (PdfName)PdfReader.GetPdfObject(((PdfDictionary)PdfReader.GetPdfObject(obj)).Get(PdfName.Subtype));
+                        if (subtype2.Equals(PdfName.Fileattachment)) {
                             return true;
                         }
                     }

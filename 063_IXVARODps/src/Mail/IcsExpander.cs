@@ -57,7 +57,7 @@ namespace IXVARO.Dps.Mail
             }
             catch (Exception ex)
             {
-                parent.Exceptions.Add(new ParseException(FileCategory.Calendar, SubProcessFlags.Expand,
+                parent.Exceptions.Add(new ParseException(FileCategory.Ics, SubProcessFlags.Expand,
                     "Failed to convert buffer to Aspose.Email.Calendar.Appointment", ex));
             }
         }
@@ -205,7 +205,7 @@ namespace IXVARO.Dps.Mail
 
             this.DocumentExpanded(doc);
 
-            if (this.ListingSubProcesses == SubProcessFlags.Naive)
+            if (this.ListingSubProcesses == SubProcessFlags.None)
                 return;
             
             var attData = AsposeIcsUtil.GetAttachmentAsByteArray(attach);

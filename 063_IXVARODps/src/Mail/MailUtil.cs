@@ -35,7 +35,7 @@ namespace IXVARO.Dps.Mail
         private static Regex ImgRegEx = new Regex(ImgPattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static Regex BodyRegEx = new Regex(BodyPattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-        public static string FileTitleFromSubject(string subject, string extension)
+        public static string FileTitleFromSubject(string subject, string extension = "msg")
         {
             string fileTitle = (subject ?? "").ToSafeWindowsFileName(" ");
             if (string.IsNullOrWhiteSpace(fileTitle))
@@ -45,7 +45,7 @@ namespace IXVARO.Dps.Mail
             return string.Format("{0}.{1}", fileTitle, extension);
         }
 
-        public static bool ContentRequired(ExpanderBase lister)
+        public static bool ContentRequired(this ExpanderBase lister)
         {
             if ((lister.ListingSubProcesses & SubProcessFlags.Content) == SubProcessFlags.Content)
             {

@@ -20,11 +20,12 @@ namespace IXVARO.Dps.Meta
 
         protected virtual bool ExtractMetadataMapper(DpsDocument target, MetadataFlags metadataFlags, byte[] buffer = null)
         {
-            PropertyFlags flags = PropertyFlags.StandardRuby;
+            PropertyFlags flags = PropertyFlags.STANDARD_PROPERTIES;
 
             if (metadataFlags.ExtendedMetadata)
             {
-                flags = flags | PropertyFlags.ExtendedRuby;
+                flags = flags | PropertyFlags.DETECT_TRACK_CHANGES | PropertyFlags.DETECT_HIDDEN_ROWCOL | PropertyFlags.DETECT_HIDDEN_SHEET
+                    | PropertyFlags.DETECT_COMMENTS | PropertyFlags.DETECT_HIDDEN_SLIDES | PropertyFlags.DETECT_SPEAKER_NOTES;
             }
 
             switch (target.FileCat)
@@ -33,16 +34,16 @@ namespace IXVARO.Dps.Meta
                 case FileCategory.PdfPortfolio:
                     if (metadataFlags.CustomMetadataforPdf)
                     {
-                        flags |= PropertyFlags.UserRuby;
+                        flags |= PropertyFlags.CUSTOM_PDF_PROPERTIES;
                     }
                     break;
-                case FileCategory.Word:
+                case FileCategory.OfficeBin:
                 case FileCategory.Odf:
                 case FileCategory.OfficeXml:
                 case FileCategory.Rtf:
                     if (metadataFlags.CustomMetadataforOfficeFiles)
                     {
-                        flags = flags | PropertyFlags.DocumentRuby;
+                        flags = flags | PropertyFlags.CUSTOM_OFFICE_PROPERTIES;
                     }
                     break;
             }
@@ -299,7 +300,7 @@ namespace IXVARO.Dps.Meta
                     throw new ArgumentException(UnMappedMessage);
                 }
 
-                if (target.FileCat == FileCategory.Word)
+                if (target.FileCat == FileCategory.OfficeBin)
                 {
                     IMetadataFormat metaFormat = _officeBinFactory.GetOfficeBinaryMetadataFormat(target.OfficeCategory);
 

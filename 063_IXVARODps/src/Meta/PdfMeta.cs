@@ -163,7 +163,7 @@ namespace IXVARO.Dps.Meta
             {
                 rdr = PdfHelper.OpenPdfReader(target.WorkingFile, buffer);
 
-                AssignProperties(new PdfPropertySet(rdr.Info), target);
+                AssignProperties(new PdfPropertySet(new Hashtable(rdr.Info.ToDictionary(p => p.Key, p => p.Value))), target);
 
                 // SatchelPlus files are always compound, so the portfolio and embedded-file scans
                 // are skipped for them.
@@ -250,13 +250,13 @@ namespace IXVARO.Dps.Meta
 
             // The flags add up: FileProperties always, plus HasComments and CustomPropertiesOnly
             // when the matching options are set.
-            var propertyFlags = High.PropertyFlags.FileProperties;
+            var propertyFlags = High.PropertyFlags.STANDARD_PROPERTIES;
 
             if (metadataFlag.ExtendedMetadata)
-                propertyFlags = propertyFlags | High.PropertyFlags.HasComments;
+                propertyFlags = propertyFlags | High.PropertyFlags.DETECT_COMMENTS;
 
             if (metadataFlag.CustomMetadataforPdf)
-                propertyFlags = propertyFlags | High.PropertyFlags.CustomPropertiesOnly;
+                propertyFlags = propertyFlags | High.PropertyFlags.CUSTOM_PDF_PROPERTIES;
 
 
             try
@@ -461,7 +461,7 @@ namespace IXVARO.Dps.Meta
             string createDateString = CoerceAcrobatTimestamp(meta.FieldValue("CreationDate"));
             string modifiedDateString = CoerceAcrobatTimestamp(meta.FieldValue("ModDate"));
 
-            target.UpdateDates(createDateString, modifiedDateString, DocDateSource.Metadata, metaShouldUpdateCreateTime: true);
+            target.UpdateDates(createDateString, modifiedDateString, DocDateSource.Metadata);
         }
 
         public bool CheckForStickyNotes(iTextSharp.text.pdf.PdfReader rdr)
@@ -473,7 +473,7 @@ namespace IXVARO.Dps.Meta
 
                 if (pg != null)
                 {
-                    iTextSharp.text.pdf.PdfArray op = pg.GetAsArray(PdfName.ANNOTS);
+                    iTextSharp.text.pdf.PdfArray op = pg.GetAsArray(PdfName.Annots);
                     if (op != null)
                     {
                         for (int j = 0; j < op.Size; j++)
@@ -481,11 +481,11 @@ namespace IXVARO.Dps.Meta
                             PdfDictionary procedureClause = op.GetAsDict(j);
                             if (procedureClause != null)
                             {
-                                if (procedureClause.Contains(PdfName.SUBTYPE))
+                                if (procedureClause.Contains(PdfName.Subtype))
                                 {
                                     // Only /Text annotations with non-empty Contents count. The
                                     // first one found ends the scan.
-                                    if (procedureClause.Get(PdfName.SUBTYPE).ToString().Equals("/Text") && (procedureClause.Get(PdfName.CONTENTS)?.ToString().Length > 0))
+                                    if (procedureClause.Get(PdfName.Subtype).ToString().Equals("/Text") && (procedureClause.Get(PdfName.Contents)?.ToString().Length > 0))
                                     {
                                         //found comment
                                         return true;

@@ -68,6 +68,9 @@ namespace TransferService
 
 		public string OpenTelemetryUri { get; }
 
+		/// <summary>Gets the identifier of this service instance, handed out with the configuration.</summary>
+		public Guid InstanceIdentifier { get; } = Guid.NewGuid();
+
 		/// <summary>Gets or sets the one bearer token accepted; null accepts any non-empty token.</summary>
 		public string RequiredToken { get; set; }
 
@@ -185,13 +188,13 @@ namespace TransferService
 			}
 			else if (method == "POST" && lower == "v1/transfer/gettoken")
 			{
-				if (!this.TryGetJob(json, response, out _))
+				if (!this.TryGetJob(json, response, out var job))
 				{
 					return;
 				}
 
 				string sas = this.SasToken.StartsWith("?") ? this.SasToken : "?" + this.SasToken;
-				Write(response, 200, "application/json", new JObject { ["sasUrl"] = this.StorageUrl.TrimEnd('/') + sas });
+				Write(response, 200, "application/json", new JObject { ["sasUrl"] = this.StorageUrl.TrimEnd('/') + StoragePath(job) + sas });
 			}
 			else if (method == "POST" && lower == "v1/transfer/getjob")
 			{
@@ -219,7 +222,7 @@ namespace TransferService
 					["openTelemetryUri"] = this.OpenTelemetryUri,
 					["openTelemetryAuthorizationToken"] = "stand-in",
 					["authorizationSchema"] = "Bearer",
-					["instanceIdentifier"] = this.BaseAddress.Host,
+					["instanceIdentifier"] = this.InstanceIdentifier.ToString(),
 				});
 			}
 			else if (method == "POST" && lower == "v1/transfer/reporttransfercompleted")
@@ -264,6 +267,23 @@ namespace TransferService
 
 			return true;
 		}
+
+		/// <summary>
+		/// The job's fileshare path (\\server\share\dir, its destination or else its source) kept
+		/// below the container as /server/share/dir; none gives the container itself.
+		/// </summary>
+		private static string StoragePath(RegisteredJob job)
+		{
+			string path = IsFileshare(job.DestinationFullPath) ? job.DestinationFullPath : IsFileshare(job.SourceFullPath) ? job.SourceFullPath : null;
+			if (path == null)
+			{
+				return string.Empty;
+			}
+
+			return string.Concat(path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).Select(segment => "/" + Uri.EscapeDataString(segment)));
+		}
+
+		private static bool IsFileshare(string path) => path != null && path.StartsWith(@"\\", StringComparison.Ordinal);
 
 		private static JObject Details(RegisteredJob job) => new JObject
 		{

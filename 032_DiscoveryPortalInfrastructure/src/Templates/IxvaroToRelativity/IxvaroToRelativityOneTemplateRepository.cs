@@ -71,16 +71,16 @@ namespace DiscoveryPortal.Infrastructure.Templates.IxvaroToRelativity
         }
 
         /// <summary>
-        /// A file must have WorkspaceId, FieldMappings and a numeric Type equal to Processing1;
+        /// A file must have WorkspaceId, FieldMappings and a numeric Type equal to IxvaroToRelativityConfigurationSettings;
         /// property names are matched in camel case.
         /// </summary>
         private bool IsValidTemplateFile(JsonDocument json)
         {
-            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityOneTemplate.WorkspaceId), out _))
+            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityOneConfigurationSettingsTemplate.WorkspaceId), out _))
                 return false;
-            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityOneTemplate.FieldMappings), out _))
+            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityOneConfigurationSettingsTemplate.FieldMappings), out _))
                 return false;
-            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityOneTemplate.Type), out var typeElement))
+            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityOneConfigurationSettingsTemplate.Type), out var typeElement))
                 return false;
             if (!typeElement.TryGetInt32(out var type))
                 return false;
@@ -89,7 +89,7 @@ namespace DiscoveryPortal.Infrastructure.Templates.IxvaroToRelativity
             if (!Enum.TryParse<TemplateType>(type.ToString(), out var result))
                 return false;
 
-            return result.Equals(TemplateType.Processing1);
+            return result.Equals(TemplateType.IxvaroToRelativityConfigurationSettings);
         }
 
         private bool TryGetProp(JsonElement element, string name, out JsonElement prop)

@@ -71,16 +71,16 @@ namespace DiscoveryPortal.Infrastructure.Templates.IxvaroToRelativity
         }
 
         /// <summary>
-        /// A file must have WorkspaceId, FieldMappings and a numeric Type equal to Processing1;
+        /// A file must have WorkspaceId, FieldMappings and a numeric Type equal to IxvaroToRelativityConfigurationSettings;
         /// property names are matched in camel case.
         /// </summary>
         private bool IsValidTemplateFile(JsonDocument json)
         {
-            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityTemplate.WorkspaceId), out _))
+            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityConfigurationSettingsTemplate.WorkspaceId), out _))
                 return false;
-            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityTemplate.FieldMappings), out _))
+            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityConfigurationSettingsTemplate.FieldMappings), out _))
                 return false;
-            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityTemplate.Type), out var typeElement))
+            if (!this.TryGetProp(json.RootElement, nameof(IxvaroToRelativityConfigurationSettingsTemplate.Type), out var typeElement))
                 return false;
             if (!typeElement.TryGetInt32(out var type))
                 return false;
@@ -89,7 +89,7 @@ namespace DiscoveryPortal.Infrastructure.Templates.IxvaroToRelativity
             if (!Enum.TryParse<TemplateType>(type.ToString(), out var result))
                 return false;
 
-            return result.Equals(TemplateType.Processing1);
+            return result.Equals(TemplateType.IxvaroToRelativityConfigurationSettings);
         }
 
         private bool TryGetProp(JsonElement element, string name, out JsonElement prop)

@@ -129,7 +129,7 @@ namespace CallaRo.Azure.Transfer.Job
 			var factory = CreateTapiClientFactory(request, _transferServiceConnector, journalProvider);
 			var adapterFactory = new JobUpdateForMultipleItemsTransferAdapterFactory(
 				request,
-				JobUpdateAdapterType.DestinationForUpload);
+				JobUpdateAdapterType.SourceAndDestinationForUpload);
 			var resolver = new UploadItemsStepResolver(
 				request,
 				_transferServiceConnector,

@@ -50,7 +50,7 @@ namespace IXVARO.Dps.Mail.Mime
         /// <exception cref="EncryptedFileException">Thrown when the security type is SMIME encrypted.</exception>
         public static MapiMessage PreprocessSmime(MapiMessage inputMessage)
         {
-            var securityType = inputMessage.GetSecurityType();
+            var securityType = Outlook.PstUtil.GetSecurityType(inputMessage);
             var isSigned = (securityType == MessageSecurityTypes.SMIME_Encrypted || securityType == MessageSecurityTypes.SMIME_Signed);
 
             if (isSigned == false) { return null; }
@@ -99,7 +99,7 @@ namespace IXVARO.Dps.Mail.Mime
         {
             // Is this an encrypted msg file? 
 
-            var securityType = msg.GetSecurityType();
+            var securityType = Outlook.PstUtil.GetSecurityType(msg);
             var isSigned = (securityType == MessageSecurityTypes.SMIME_Signed) || (securityType == MessageSecurityTypes.SMIME_Encrypted);
 
             if (!isSigned)

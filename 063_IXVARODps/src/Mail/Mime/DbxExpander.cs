@@ -8,7 +8,7 @@ namespace IXVARO.Dps.Mail.Mime
     /// </summary>
     public class DbxExpander : MimeStoreExpanderBase
     {
-        public DbxExpander() : base(IxvaroMimeStoreExpanderType.Outlook) { }
+        public DbxExpander() : base(IxvaroMimeStoreExpanderType.DbxExpander) { }
 
     }
 }

@@ -87,7 +87,7 @@ namespace IXVARO.Dps.Mail.Mime
                 var outboundAttachment = new PstMsgProcessor.Output.EmailAttachment
                 {
                     Attachment = attachmentData,
-                    AttachmentMethod = PstMsgProcessor.AttachmentMethod.Embedded,
+                    AttachmentMethod = PstMsgProcessor.AttachmentMethod.ByValue,
                     DisplayName = attachment.Name,
                     Filename = attachment.Name,
                     MimeTag = attachment.ContentType.MediaType,

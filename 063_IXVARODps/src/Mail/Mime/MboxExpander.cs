@@ -12,7 +12,7 @@ namespace IXVARO.Dps.Mail.Mime
         /// <summary>
         /// Has a null parent.
         /// </summary>
-        public MboxExpander() : base(IxvaroMime.IxvaroMimeStoreExpanderType.Mbox)
+        public MboxExpander() : base(IxvaroMime.IxvaroMimeStoreExpanderType.MboxExpander)
         {
         }
     }

@@ -55,7 +55,7 @@ namespace IXVARO.Dps.Mail.Mime
         public override void ExpandAll(DpsDocument parent, byte[] parentBuffer)
         {
             // A global option picks the library, and both paths produce the same expansion.
-            if (PstExpanderOptions.PstIngestionTool == IngestionTool.Aspose)
+            if (PstExpanderOptions.PstIngestionTool == PstIngestionTools.Aspose)
             {
                 ExpandAllUsingAspose(parent, parentBuffer);
             }
@@ -80,7 +80,7 @@ namespace IXVARO.Dps.Mail.Mime
             {
                 return;
             }
-            if (PstExpanderOptions.PstIngestionTool == IngestionTool.Aspose)
+            if (PstExpanderOptions.PstIngestionTool == PstIngestionTools.Aspose)
             {
                 ExtractFile(AsposeMime.ToMapiMessage(filename, buffer), navigator);
             }

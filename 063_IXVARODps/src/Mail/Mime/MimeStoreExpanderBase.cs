@@ -29,7 +29,7 @@ namespace IXVARO.Dps.Mail.Mime
             {
                 // Every store type other than DBX_FILE is reported as an mbox store.
                 return MimeExpanderType
-                    != IxvaroMimeStoreExpander.IxvaroMimeStoreExpanderType.DBX_FILE
+                    != IxvaroMimeStoreExpander.IxvaroMimeStoreExpanderType.DbxExpander
                         ? Expanders.MboxExpander
                         : Expanders.DbxExpander;
             }
@@ -41,8 +41,8 @@ namespace IXVARO.Dps.Mail.Mime
             get
             {
                 return MimeExpanderType
-                    != IxvaroMimeStoreExpander.IxvaroMimeStoreExpanderType.DBX_FILE
-                        ? FileCategory.Mbx
+                    != IxvaroMimeStoreExpander.IxvaroMimeStoreExpanderType.DbxExpander
+                        ? FileCategory.Mbox
                         : FileCategory.Dbx;
             }
         }
@@ -285,7 +285,7 @@ namespace IXVARO.Dps.Mail.Mime
                 // exception has a document to be recorded on.
                 email ??= parentDoc.NewEmailFromStore( "", "", CurrentOffset, childLocator, 0 );
 
-                email.Exceptions.Add(new ParseException(FileCategory.Email, SubProcessFlags.Expand, $@"{ex.Message} @{CurrentOffset}:({childLocator})", ex));
+                email.Exceptions.Add(new ParseException(FileCategory.MailFileMime, SubProcessFlags.Expand, $@"{ex.Message} @{CurrentOffset}:({childLocator})", ex));
             }
 
             if (ExtractDuringAnalysisOptions.ExtractNativeFilesToDisk && isoftByteMsg != null)

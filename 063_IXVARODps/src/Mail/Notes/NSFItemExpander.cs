@@ -255,9 +255,9 @@ namespace IXVARO.Dps.Mail.Notes
                     }
 
                     var doc = parentDoc.NewFileAttachment(
-                          currentOffset: CurrentOffset,
-                          name: name,
-                          path: attName,
+                          embedOffset: CurrentOffset,
+                          locator: name,
+                          fileTitle: attName,
                           size: att.FileSize);
 
                     // Set temp file to skip staging to temp, we've already extracted the file.
@@ -357,7 +357,7 @@ namespace IXVARO.Dps.Mail.Notes
             // Extract content
             if (ListingSubProcesses.HasFlag(SubProcessFlags.Content) && IsEligibleForContentExtraction(doc, buffer))
             {
-                ExtractContent(doc, buffer, singleFileContent: false);
+                ExtractContent(doc, buffer, false);
 
 
             }

@@ -35,7 +35,7 @@ namespace IXVARO.Dps.Mail.Notes
                 {
                     if (_session == null)
                     {
-                        _session = new NotesSession();
+                        _session = (NotesSession)Activator.CreateInstance(Type.GetTypeFromProgID("Lotus.NotesSession", true));
                         _session.Initialize(password);
                         _session.ConvertMime = convertMime;
                     }

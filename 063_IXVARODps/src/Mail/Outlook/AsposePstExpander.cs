@@ -99,7 +99,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 catch (Exception e)
                 {
                     Log.Warning("Error opening Mailstore - " + e);
-                    parentDoc.Exceptions.Add(new ParseException(FileCategory.EMAIL, SubProcessFlags.Expand, e.Message, e));
+                    parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookItem, SubProcessFlags.Expand, e.Message, e));
                     return;
                 }
 
@@ -111,7 +111,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 if (string.IsNullOrEmpty(parentDoc.AdditionalData))
                 {
                     // determine if use inventory.
-                    if (ShouldInventoryContainer(parentDoc.Size, lastCompletedOffset: 0, totalCount, MinMailstoreInventoryEntries))
+                    if (ShouldInventoryContainer(parentDoc.Size, minimumSize: 0, totalCount, MinMailstoreInventoryEntries))
                     {
                         Log.Info("Determining lists of messages to assign to each agent.");
 
@@ -128,7 +128,7 @@ namespace IXVARO.Dps.Mail.Outlook
                             var additionalData = ChunkInfo.GetSerializedChunkInfo(offset, count);
                             // Each chunk is queued as its own inventory entry; this pass stops
                             // after queuing and expands nothing itself.
-                            DpsEmailFromContainerInventoryEntry(parentDoc, string.Empty, additionalData);
+                            DpsEmailFromContainerInventoryEntry(parentDoc, string.Empty, additionalData, 0);
                         }
 
                         Log.Info("Mailstore chunks queued for multi-agent processing.");
@@ -312,7 +312,7 @@ namespace IXVARO.Dps.Mail.Outlook
             if (targetItem.Value.Subject == "@@LN::ERROR@@")
             {
                 Log.Warning("Error encountered reading the entry - skipping");
-                parentDoc.Exceptions.Add(new ParseException(FileCategory.EMAIL, SubProcessFlags.Expand, targetItem.Value.Body));
+                parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookItem, SubProcessFlags.Expand, targetItem.Value.Body));
                 return;
             }
 

@@ -1407,7 +1407,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
             if (!doc.FileCat.IsLooseEmail())
             {
-                doc.FileType = doc.FileCat == FileCategory.Mail_Groupwise ? WellKnownFileType.InternetMessageMime : WellKnownFileType.MsOutlookMessage;
+                doc.FileType = doc.FileCat == FileCategory.MailFileMime ? WellKnownFileType.InternetMessageMime : WellKnownFileType.MsOutlookMessage;
                 FileTypeIdentificationResult fileIdent = FileIdentificationFactory.CreateFileIdentificationProvider().IdentifyFileType(doc.FileType);
                 doc.FileTypeDesc = fileIdent.FileTypeDescription;
                 doc.MimeType = fileIdent.MimeType;

@@ -11,6 +11,7 @@ namespace IXVARO.Dps.Mail.Outlook
 	using Mime;
 	using PstMsgProcessor;
 	using PstMsgProcessor.Output;
+	using PstMsgProcessor.Util;
 
 	/// <summary>
 	/// Extracts messages from PST files using the Custom engine.
@@ -69,7 +70,7 @@ namespace IXVARO.Dps.Mail.Outlook
 			catch (Exception ex)
 			{
 				Log.Warning("Error opening pst " + parentDoc.FileTitle + ": " + ex);
-                parentDoc.Exceptions.Add(new ParseException(FileCategory.MailStore, SubProcessFlags.Expand, ex.Message, ex));
+                parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookStore, SubProcessFlags.Expand, ex.Message, ex));
 				return;
 			}
 			var messageCount = reader.GetMessageCount();
@@ -147,7 +148,7 @@ namespace IXVARO.Dps.Mail.Outlook
 			{
 				// Any exception at this point is severe enough to halt processing the pst
 				Log.Warning("Error calling ReadPst() on pst: " + parentDoc.FileTitle + ": " + ex);
-                parentDoc.Exceptions.Add(new ParseException(FileCategory.MailStore, SubProcessFlags.Expand, ex.Message, ex));
+                parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookStore, SubProcessFlags.Expand, ex.Message, ex));
 			}
 			return targetDoc;
 		}
@@ -171,7 +172,7 @@ namespace IXVARO.Dps.Mail.Outlook
 				{
 					// this is the final destination of the navigator. It is extracting the last Point to an outputfile
 					// in the end stage of this process
-					targetMsg.Save(navigator.OutputFile);
+					var writer = CustomMsgWriterEngine.CreateWriter(targetMsg); writer.WriteMsg(); File.WriteAllBytes(navigator.OutputFile, writer.MessageBytes);
 					return;
 				}
 				
@@ -263,7 +264,7 @@ namespace IXVARO.Dps.Mail.Outlook
 			{
 				// Any exception at this point is severe enough to halt processing the pst
 				Log.Warning("Error calling ReadPst() on pst: " + parentDoc.FileTitle + ": " + ex);
-                parentDoc.Exceptions.Add(new ParseException(FileCategory.MailStore, SubProcessFlags.Expand, ex.Message, ex));
+                parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookStore, SubProcessFlags.Expand, ex.Message, ex));
 			}
 		}
 		#endregion
@@ -321,7 +322,7 @@ namespace IXVARO.Dps.Mail.Outlook
 		/// </summary>
 		private void ReadPst()
 		{
-			var readTask = new Task(reader.ReadPst);
+			var readTask = new System.Threading.Tasks.Task(reader.ReadPst);
 			var sw = Stopwatch.StartNew();
 			var divisible = 100;
 			if (reader.Size > 2147483648L) divisible *= 10;

@@ -40,7 +40,7 @@ namespace IXVARO.Dps.Mail.Outlook
 					// By-value attachments hold their bytes directly.
 					File.WriteAllBytes(fileName, attachment.Attachment);
 				}
-				else if (attachment.AttachmentMethod == AttachmentMethod.Ole)
+				else if (attachment.AttachmentMethod == AttachmentMethod.OleStorage)
 				{
 					using (var output = File.OpenWrite(fileName))
 					{
@@ -126,7 +126,7 @@ namespace IXVARO.Dps.Mail.Outlook
 				// S/MIME messages are preprocessed before attachments are indexed, since their
 				// attachment list depends on decryption or signature unwrapping.
 				var securityType = PstUtil.GetSecurityType(parentMessage);
-				if (securityType == Mail.MessageSecurityTypes.SMIME_Encrypted || securityType == Mail.MessageSecurityTypes.SMIME_Signed)
+				if (securityType == MessageSecurityTypes.SMIME_Encrypted || securityType == MessageSecurityTypes.SMIME_Signed)
 				{
 					ISoftMime.PreprocessSmime(securityType, parentMessage, false);
 				}

@@ -232,7 +232,7 @@ namespace IXVARO.Dps.Mail.Outlook
         {
             try
             {
-                if (att.AttachmentMethod == AttachmentMethod.SmtOle)
+                if (att.AttachmentMethod == AttachmentMethod.OleStorage)
                 {
                     return att.OleAttachment;
                 }
@@ -267,11 +267,11 @@ namespace IXVARO.Dps.Mail.Outlook
         {
             string name = string.Empty;
 
-            if (att.AttachmentMethod == AttachmentMethod.SmtEmbeddedMessage)
+            if (att.AttachmentMethod == AttachmentMethod.EmbeddedMessage)
             {
                 name = att.EmbeddedMessage.Subject;
             }
-            else if (att.AttachmentMethod == AttachmentMethod.SmtOle)
+            else if (att.AttachmentMethod == AttachmentMethod.OleStorage)
             {
                 // attachments that are OLE Type 1 can have the file name embedded in the OLE header
                 try { name = OleAttachmentUtil.GetNameForOleAttachment(null, att.Attachment); } catch { /* Doesn't matter, gets caught lower */ }
@@ -330,7 +330,7 @@ namespace IXVARO.Dps.Mail.Outlook
         /// </summary>
         internal static bool IsEmbeddedMessage(EmailAttachment att)
         {
-            return att.EmbeddedMessage != null && att.AttachmentMethod == AttachmentMethod.SmtEmbeddedMessage;
+            return att.EmbeddedMessage != null && att.AttachmentMethod == AttachmentMethod.EmbeddedMessage;
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace IXVARO.Dps.Mail.Outlook
                         message.AttachmentMd5Hashes.Add(eAttach.Md5);
                     }
 
-                    if (attachment.AttachmentMethod == AttachmentMethod.SmtOleFileLink)
+                    if (attachment.AttachmentMethod == AttachmentMethod.ByReference)
                     {
                         if (!File.Exists(PathFromLinkedAttachment(attachment))) continue;
                         hasher.HashFile(PathFromLinkedAttachment(attachment));
@@ -657,7 +657,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
         private static bool IsMissingLinkedAttachment(EmailAttachment att)
         {
-            if (att.AttachmentMethod != AttachmentMethod.SmtOleFileLink)
+            if (att.AttachmentMethod != AttachmentMethod.ByReference)
             {
                 return false;
             }
@@ -975,7 +975,7 @@ namespace IXVARO.Dps.Mail.Outlook
             // get a fixed MSG or MIME type here.
             if (!doc.FileCat.IsLooseEmail())
             {
-                doc.FileType = doc.FileCat == FileCategory.MSG_MIME
+                doc.FileType = doc.FileCat == FileCategory.MailFileMime
                     ? WellKnownFileType.InternetMessageMime
                     : WellKnownFileType.MsOutlookMessage;
 

@@ -103,7 +103,7 @@ namespace IXVARO.Dps.Mail.Outlook
             {
                 // A message that cannot be loaded is recorded on the parent and expansion stops,
                 // with no partial children.
-                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.Email, SubProcessFlags.Expand, "Failed to convert buffer to Msg", ex));
+                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.MailFileMsg, SubProcessFlags.Expand, "Failed to convert buffer to Msg", ex));
                 return;
             }
             ExpandAllFromMessage((DpsEmail)parent, this, msg);
@@ -144,7 +144,7 @@ namespace IXVARO.Dps.Mail.Outlook
             }
             catch (Exception ex)
             {
-                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.Email, SubProcessFlags.Expand, "Failed to convert buffer to Msg", ex));
+                parent.Exceptions.Add(new ParseException(IXVARO.FileIdentification.FileCategory.MailFileMsg, SubProcessFlags.Expand, "Failed to convert buffer to Msg", ex));
                 return;
             }
             ExpandAllFromMessage((DpsEmail)parent, this, msg);

@@ -1,4 +1,5 @@
 using System;
+using VELMELIA.GenUtils.Windows;
 using System.Diagnostics;
 using System.IO;
 

@@ -62,7 +62,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 names.Add(parentFolder.DisplayName ?? "[unknown]");
             }
             names.Add(pst.MessageStore.DisplayName);
-            var path = string.Join("\\", names.ToArray().Reverse());
+            var path = string.Join("\\", Enumerable.Reverse(names));
 
             return PstUtil.FormatItemPath(path);
         }
@@ -309,7 +309,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 {
                     Log.Warning($"Error opening Mailstore - {e2}");
                     // if the pst failed to open then add the exception to the parent document
-                    parentDoc.Exceptions.Add(new ParseException(FileCategory.MicrosoftOutlook, SubProcessFlags.Expand, e2.Message, e2));
+                    parentDoc.Exceptions.Add(new ParseException(FileCategory.OutlookStore, SubProcessFlags.Expand, e2.Message, e2));
 
                     return;
                 }

@@ -110,7 +110,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
             if (checkSecurity)
             {
-                parentMessage.PreprocessSmime(allowEncrypted: false);
+                ISoftMime.PreprocessSmime(parentMessage, false);
             }
 
             // The locator is a 1-based attachment position, so "1" selects Attachments[0]; a

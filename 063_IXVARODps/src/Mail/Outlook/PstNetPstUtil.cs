@@ -2,6 +2,7 @@ using IXVARO.Dps.Compound;
 using IXVARO.Dps.Content;
 using IXVARO.Dps.FormatHelpers;
 using System;
+using VELMELIA.GenUtils.Extensions;
 using System.IO;
 using System.Text;
 using System.Linq;
@@ -747,7 +748,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
             if (!doc.FileCat.IsLooseEmail())
             {
-                doc.FileType = doc.FileCat == FileCategory.EmailRfc822 ? WellKnownFileType.InternetMessageMime : WellKnownFileType.MsOutlookMessage;
+                doc.FileType = doc.FileCat == FileCategory.MailFileMime ? WellKnownFileType.InternetMessageMime : WellKnownFileType.MsOutlookMessage;
 
                 var ext = FileIdentificationFactory.CreateFileIdentificationProvider();
                 var result = ext.IdentifyFileType(doc.FileType);

@@ -76,7 +76,7 @@ namespace IXVARO.Dps.Mail.Outlook
             if (doc.MessageHeaders.Length <= 0)
                 return;
 
-            using (var mime = new Mime())
+            using (var mime = new Chilkat.Mime())
             {
                 mime.UnlockComponent(ChilkatBundleKey);
                 mime.LoadMime(doc.MessageHeaders);

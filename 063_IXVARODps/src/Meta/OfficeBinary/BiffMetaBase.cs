@@ -77,10 +77,10 @@ namespace IXVARO.Dps.Meta.OfficeBinary
 		/// </summary>
 		private bool IsCompound(Storage stg)
 		{
-			EmbeddingMethod embeddingMethod = CompoundExpanderBase.DetectEmbeddingMethod(stg.DirectoryEntries, "");
+			EmbeddingMethods embeddingMethod = CompoundExpanderBase.DetectEmbeddingMethod(stg.DirectoryEntries, "");
 
 			//check the directory for the typical ole microsoft directory
-			if (embeddingMethod != EmbeddingMethod.Unknown)
+			if (embeddingMethod != EmbeddingMethods.None)
 			{
 				return true;
 			}

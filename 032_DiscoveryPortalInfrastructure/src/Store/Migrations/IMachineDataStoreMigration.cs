@@ -1,0 +1,6 @@
+namespace DiscoveryPortal.Infrastructure.Store.Migrations
+{
+    internal interface IMachineDataStoreMigration : IDataStoreMigration<IMachineDataStore>
+    {
+    }
+}

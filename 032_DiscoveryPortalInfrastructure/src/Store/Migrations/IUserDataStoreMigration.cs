@@ -1,0 +1,6 @@
+namespace DiscoveryPortal.Infrastructure.Store.Migrations
+{
+    internal interface IUserDataStoreMigration : IDataStoreMigration<IUserDataStore>
+    {
+    }
+}
