@@ -59,13 +59,13 @@ namespace DiscoveryPortal.Api
 
             serviceCollection.AddTransient<IJsonConvert, JsonConvert>();
 			serviceCollection.AddTransient<IImageConvert, ImageConvert>();
-			serviceCollection.AddTransient<IIxvaroExporter, Ixvaro.Api.IxvaroExporter>();
-			serviceCollection.AddTransient<IIxvaroImporter, Ixvaro.Api.IxvaroImporter>();
+			serviceCollection.AddTransient<IIxvaroExporter, DiscoveryPortal.Ixvaro.Api.IxvaroExporter>();
+			serviceCollection.AddTransient<IIxvaroImporter, DiscoveryPortal.Ixvaro.Api.IxvaroImporter>();
 			serviceCollection.AddTransient<IxvaroToRelativitySettingsManager>();
 
 			// Registration for when using LocalProcess
-			serviceCollection.AddTransient<IIxvaroApi, Ixvaro.Api.IxvaroApi>();
-			serviceCollection.AddTransient<IIxvaroJobApi, Ixvaro.Api.IxvaroApi>();
+			serviceCollection.AddTransient<IIxvaroApi, DiscoveryPortal.Ixvaro.Api.IxvaroApi>();
+			serviceCollection.AddTransient<IIxvaroJobApi, DiscoveryPortal.Ixvaro.Api.IxvaroApi>();
 
 			serviceCollection.AddPortalInfrastructure();
 			serviceCollection.AddJobInfrastructure();

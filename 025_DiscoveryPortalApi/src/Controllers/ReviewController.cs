@@ -48,7 +48,7 @@ namespace DiscoveryPortal.Api.Controllers
                         {
                             Name = x.Name,
                             DisplayName = x.DisplayName,
-                            Type = ((x.FormatType <= FieldFormats.ReviewList) ? x.FormatType.ToString() : FieldFormats.String.ToString())
+                            Type = ((x.FormatType <= ReviewFieldFormatType.ReviewSet) ? x.FormatType.ToString() : FieldFormats.String.ToString())
                         })
                     .ToList();
 

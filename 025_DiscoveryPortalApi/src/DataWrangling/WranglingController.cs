@@ -8,7 +8,6 @@ using VELMELIA.Logging;
 using DiscoveryPortal.Domain.DataWrangling;
 using DiscoveryPortal.Domain.Jobs;
 
-using DiscoveryPortal.Api.DataWrangling.Exceptions;
 using DiscoveryPortal.Api.DataWrangling.Requests;
 using DiscoveryPortal.Api.DataWrangling.Responses;
 using DiscoveryPortal.Api.Infrastructure;

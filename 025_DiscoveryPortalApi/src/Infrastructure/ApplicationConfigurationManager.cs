@@ -85,13 +85,13 @@ namespace DiscoveryPortal.Api.Infrastructure
 			// unrecognised or misspelled type falls back to Ftp rather than failing.
 			string uploadType = GetString(DalveVanUploadType, defaults.UploadType.ToString()).ToLower();
 
-			return defaults with
+			return new ReviewConnectionSettings
 			{
 				UploadType = uploadType switch
 				{
 					"smb" => UploadType.Smb,
 					"local" => UploadType.Local,
-					"c9rinternal" => UploadType.LANROZOInternal,
+					"c9rinternal" => UploadType.LanrozoInternal,
 					_ => UploadType.Ftp,
 				},
 				AuthenticationUrl = GetString(DalveVanUploadURL, defaults.AuthenticationUrl),

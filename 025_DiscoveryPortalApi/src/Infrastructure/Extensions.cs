@@ -3,9 +3,7 @@ using System.Web;
 using System.Net.Http;
 using DiscoveryPortal.Common;
 using Microsoft.Owin;
-using DiscoveryPortal.Domain.Data;
 using VELMELIA.GenUtils;
-using VELMELIA.GenUtils.Net;
 
 namespace DiscoveryPortal.Api.Infrastructure
 {

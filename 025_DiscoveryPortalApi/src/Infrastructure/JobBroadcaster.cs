@@ -105,8 +105,8 @@ namespace DiscoveryPortal.Api.Infrastructure
 		private static bool IsTerminalStatus(JobStatusEnum status)
 		{
 			return status
-				is JobStatusEnum.Completed
-				or JobStatusEnum.Failed
+				is JobStatusEnum.Complete
+				or JobStatusEnum.Fatal
 				or JobStatusEnum.Cancelled
 				or JobStatusEnum.CompletedWithErrors;
 		}

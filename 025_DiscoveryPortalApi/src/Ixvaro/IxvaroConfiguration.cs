@@ -52,11 +52,11 @@ public sealed class IxvaroConfiguration
 
     internal static IxvaroConfiguration CreateDefault( IEnumerable<IxvaroConfigurationMode> enabledConfigurations )
     {
-        // IXVARO mode is chosen only when it is among the enabled modes; otherwise the mode is None,
+        // The local IXVARO configuration is chosen only when it is among the enabled modes; otherwise the mode is custom,
         // and the database settings start empty.
         return new IxvaroConfiguration
         {
-            Mode = enabledConfigurations.Contains( IxvaroConfigurationMode.IXVARO ) ? IxvaroConfigurationMode.IXVARO : IxvaroConfigurationMode.None,
+            Mode = enabledConfigurations.Contains( IxvaroConfigurationMode.LocalConfiguration ) ? IxvaroConfigurationMode.LocalConfiguration : IxvaroConfigurationMode.CustomConfiguration,
             Database = new IxvaroDatabaseConfiguration()
         };
     }

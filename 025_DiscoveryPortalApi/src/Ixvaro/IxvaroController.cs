@@ -53,7 +53,7 @@ namespace DiscoveryPortal.Api.Ixvaro
 
                 // When the database is not available, only the status and the exception message
                 // are returned, and no case, field or tag lookups are attempted.
-                if( caseStatus.DatabaseStatus != IxvaroDatabaseStatus.Available )
+                if( caseStatus.DatabaseStatus != IxvaroDatabaseStatus.Ok )
                 {
                     return Ok( response );
                 }

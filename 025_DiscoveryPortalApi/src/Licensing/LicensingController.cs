@@ -106,14 +106,14 @@ public class LicensingController( LicenseManager licenseManager ) : Infrastructu
         {
             LicenseTestResult result;
 
-            // When the app setting forces it, every source and target pair reports NotValid
+            // When the app setting forces it, every source and target pair reports Expired
             // without consulting the licence manager, so expiry handling can be exercised on
             // demand.
             if ( IsDevTestingLicenseExpiration() )
             {
                 result = new LicenseTestResult
                 {
-                    Status  = LicenseStatus.NotValid,
+                    Status  = LicenseStatus.Expired,
                     Message = "This is just a test to confirm license expiry works."
                 };
             }

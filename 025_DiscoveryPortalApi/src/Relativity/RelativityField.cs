@@ -3,7 +3,7 @@ using Fields = DiscoveryPortal.Domain.Fields;
 
 namespace DiscoveryPortal.Api.Relativity;
 
-internal sealed record RelativityField
+public sealed record RelativityField
 {
     public string Id { get; set; } = null!;
 

@@ -16,15 +16,15 @@ namespace DiscoveryPortal.Api.Workflow
 		{
             var workflows = new List<WorkflowDefinition>
             {
-                CreateWorkflowDefinition(SourceApplication.Disk, TargetApplication.Ixvaro, true), 
+                CreateWorkflowDefinition(SourceApplication.Disk, TargetApplication.IXVARO, true), 
                 CreateWorkflowDefinition(SourceApplication.Disk, TargetApplication.S3, true),
-                CreateWorkflowDefinition(SourceApplication.Ixvaro, TargetApplication.Review, true),
-                CreateWorkflowDefinition(SourceApplication.Ixvaro, TargetApplication.Disk, true),
-                CreateWorkflowDefinition(SourceApplication.Review, TargetApplication.Ixvaro, true), 
-                CreateWorkflowDefinition(SourceApplication.RipterProject, TargetApplication.Ixvaro, true),
+                CreateWorkflowDefinition(SourceApplication.IXVARO, TargetApplication.Review, true),
+                CreateWorkflowDefinition(SourceApplication.IXVARO, TargetApplication.Disk, true),
+                CreateWorkflowDefinition(SourceApplication.Review, TargetApplication.IXVARO, true), 
+                CreateWorkflowDefinition(SourceApplication.RipterProject, TargetApplication.IXVARO, true),
                 CreateWorkflowDefinition(SourceApplication.Relativity, TargetApplication.Structured, true),
                 CreateWorkflowDefinition(SourceApplication.Structured, TargetApplication.Structured, true),
-                CreateWorkflowDefinition(SourceApplication.Nuix, TargetApplication.Ixvaro, true),
+                CreateWorkflowDefinition(SourceApplication.Nuix, TargetApplication.IXVARO, true),
             };
 
 			var response = new GetWorkflowsResponse

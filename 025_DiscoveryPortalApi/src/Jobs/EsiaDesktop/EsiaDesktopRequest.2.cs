@@ -108,7 +108,7 @@ namespace DiscoveryPortal.Api.Jobs.EsiaDesktop
         /// <summary>
         /// Type of the upload.
         /// </summary>
-        public EsiaDesktopUploadType UploadType => EsiaDesktopUploadType.Normal;
+        public EsiaDesktopUploadType UploadType => EsiaDesktopUploadType.FileSystem;
 
         /// <summary>
         /// Maps an service EsiaDesktopConfiguration.
@@ -122,33 +122,33 @@ namespace DiscoveryPortal.Api.Jobs.EsiaDesktop
             var configuration = new EsiaDesktopConfiguration
             {
                 DocumentType = DocumentType,
-                DocumentTypeInTextFormat = DocumentType.ToString()
+                DocumentTypeInTextFormat = DocumentType.ToString(),
+
+                // The time zone id is resolved through the manager; whatever it returns for an unknown
+                // or null id is stored unchanged.
+                TimeZone = timeZoneManager.GetTimeZoneFromId(TimeZone),
+                UploadName = UploadName,
+
+                Notes = Notes,
+                ClientName = ClientName,
+                ClientId = ClientId,
+                Project = Project,
+                ContainerName = ContainerName,
+                ContainerId = ContainerId,
+                ControlNumberSettings = ControlNumberSettings,
+                ImportSettings = ImportSettings,
+                DocumentCount = DocumentCount,
+                // Groups are rebuilt on every call, so each call to ToApi yields fresh FileGroup and
+                // NativeFile instances from the request's FileGroups.
+                NativeGroups = CreateFileGroupList(),
+                // Only channel names are carried over, so the configuration holds strings rather than
+                // SlackChannel objects. A null SelectedSlackChannels throws here, before the users are
+                // assigned.
+                SelectedSlackChannels = SelectedSlackChannels.Select(channel => channel.Name).ToList(),
+                // Users are passed through as the same collection reference, unlike channels, which
+                // are projected into a new list.
+                SelectedSlackUsers = SelectedSlackUsers
             };
-
-            // The time zone id is resolved through the manager; whatever it returns for an unknown
-            // or null id is stored unchanged.
-            configuration.TimeZone = timeZoneManager.GetTimeZoneFromId(TimeZone);
-            configuration.UploadName = UploadName;
-
-            configuration.Notes = Notes;
-            configuration.ClientName = ClientName;
-            configuration.ClientId = ClientId;
-            configuration.Project = Project;
-            configuration.ContainerName = ContainerName;
-            configuration.ContainerId = ContainerId;
-            configuration.ControlNumberSettings = ControlNumberSettings;
-            configuration.ImportSettings = ImportSettings;
-            configuration.DocumentCount = DocumentCount;
-            // Groups are rebuilt on every call, so each call to ToApi yields fresh FileGroup and
-            // NativeFile instances from the request's FileGroups.
-            configuration.NativeGroups = CreateFileGroupList();
-            // Only channel names are carried over, so the configuration holds strings rather than
-            // SlackChannel objects. A null SelectedSlackChannels throws here, before the users are
-            // assigned.
-            configuration.SelectedSlackChannels = SelectedSlackChannels.Select(channel => channel.Name).ToList();
-            // Users are passed through as the same collection reference, unlike channels, which
-            // are projected into a new list.
-            configuration.SelectedSlackUsers = SelectedSlackUsers;
 
             return configuration;
         }

@@ -5,9 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Web.Http;
 using System.Web.Http.Results;
-using DiscoveryPortal.Infrastructure.Configuration.Templates;
 using DiscoveryPortal.Jobs.IxvaroToRelativity;
-using DiscoveryPortal.LoadFile.Csv.Template;
 
 namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity;
 

@@ -7,11 +7,11 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity;
 /// </summary>
 internal sealed record GetIxvaroConfigurationSettingsForWorkspaceResponse
 {
-    public List<FieldIdMapping<Ixvaro.IxvaroField, Relativity.RelativityField>> FieldMap { get; init; } = new();
+    public List<FieldIdMapping<Ixvaro.IxvaroField, Api.Relativity.RelativityField>> FieldMap { get; init; } = new();
 
     public List<Ixvaro.IxvaroField> IxvaroFields { get; init; } = new();
 
-    public List<Relativity.RelativityField> RelativityFields { get; init; } = new();
+    public List<Api.Relativity.RelativityField> RelativityFields { get; init; } = new();
 
     /// <summary>
     /// This property has no initializer and stays null unless set.

@@ -18,7 +18,7 @@ using DiscoveryPortal.Templates.IxvaroToRelativity;
 
 using VELMELIA.Logging;
 using RelativityField = DiscoveryPortal.Api.Relativity.RelativityField;
-using FieldIdMapping = DiscoveryPortal.Api.Jobs.IxvaroToRelativity.FieldIdMapping<DiscoveryPortal.Api.Ixvaro.IxvaroField, DiscoveryPortal.Api.Relativity.RelativityField>;
+using FieldIdMapping = DiscoveryPortal.Api.Jobs.FieldIdMapping<DiscoveryPortal.Api.Ixvaro.IxvaroField, DiscoveryPortal.Api.Relativity.RelativityField>;
 
 // ReSharper disable RouteTemplates.ControllerRoutePrefixNotResolved
 // ReSharper disable RouteTemplates.MethodRouteProvidesExtraParameters
@@ -56,7 +56,7 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity
 			{
 				stopwatch.Start();
 
-				var config = request.ToApi(includeAllFields: true);
+				var config = request.ToApi(exportJob: true);
 				config.MappedFields = fieldMappingTemplateManager.SaveLastUsedTemplate(config.RelativityWorkspaceId, config.IxvaroCaseId, config.MappedFields, request.IxvaroRelativityConfiguration);
 
 				Log.Info($"{config}");

@@ -12,14 +12,12 @@ using DiscoveryPortal.Api.Ixvaro;
 using DiscoveryPortal.Api.Relativity;
 using DiscoveryPortal.Common;
 using DiscoveryPortal.Domain.Jobs;
-using DiscoveryPortal.Domain.Ixvaro;
 using DiscoveryPortal.Domain.Relativity;
 using DiscoveryPortal.Jobs.IxvaroToRelativity;
 using DiscoveryPortal.Jobs.IxvaroToRelativityOne;
 using DiscoveryPortal.Jobs.Relativity;
 using DiscoveryPortal.Ixvaro;
 using DiscoveryPortal.Ixvaro.Api;
-using DiscoveryPortal.Security;
 using DiscoveryPortal.Templates.IxvaroToRelativity;
 
 using VELMELIA.Logging;
@@ -59,15 +57,15 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity
 
             try
             {
-                IxvaroToRelativityOneConfiguration configuration = request.ToApi(includeMappedFields: true);
+                IxvaroToRelativityOneConfiguration configuration = request.ToApi(exportJob: true);
 
                 configuration.MappedFields = fieldMappingTemplateManager.SaveLastUsedTemplate(
-                    relativityWorkspaceId: configuration.RelativityWorkspaceId,
+                    workspaceId: configuration.RelativityWorkspaceId,
                     ixvaroCaseId: configuration.IxvaroCaseId,
-                    mappedFields: configuration.MappedFields,
-                    configurationSettings: request.IxvaroRelativityConfiguration);
+                    fieldMappings: configuration.MappedFields,
+                    ixvaroRelativityConfiguration: request.IxvaroRelativityConfiguration);
 
-                Log.Info(configuration.Obfuscate());
+                Log.Info(configuration.ToString());
 
                 settingsManager.SaveRelativityOneJobConfiguration(
                     configuration.RelativityWorkspaceId,
@@ -104,10 +102,10 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity
 
                 IxvaroToRelativityOneConfigurationSettingsTemplate template = fieldMappingTemplateManager.Create(
                     name: templateName,
-                    relativityWorkspaceId: request.RelativityWorkspaceId,
+                    workspaceId: request.RelativityWorkspaceId,
                     ixvaroCaseId: request.IxvaroCaseId,
-                    mappedFields: request.MappedFields.ToIxvaroApi(),
-                    configurationSettings: request.IxvaroRelativityConfiguration);
+                    fieldMappings: request.MappedFields.ToIxvaroApi(),
+                    ixvaroToRelativityConfiguration: request.IxvaroRelativityConfiguration);
 
                 FilePath tempFile = FilePath.GetTempFileName();
 
@@ -153,10 +151,10 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity
 
                 IxvaroToRelativityOneConfigurationSettingsTemplate template = fieldMappingTemplateManager.Create(
                     name: templateName,
-                    relativityWorkspaceId: request.RelativityWorkspaceId,
+                    workspaceId: request.RelativityWorkspaceId,
                     ixvaroCaseId: request.IxvaroCaseId,
-                    mappedFields: request.MappedFields.ToIxvaroApi(),
-                    configurationSettings: request.IxvaroRelativityConfiguration);
+                    fieldMappings: request.MappedFields.ToIxvaroApi(),
+                    ixvaroToRelativityConfiguration: request.IxvaroRelativityConfiguration);
 
                 fieldMappingTemplateManager.WriteToFile(templateFile, template);
 

@@ -65,7 +65,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
                 ReviewUploadType uploadType = request.UploadType;
                 switch (uploadType)
                 {
-                    case ReviewUploadType.EdrmNativeEsi:
+                    case ReviewUploadType.Native:
                         NativeToReviewUploadConfiguration nativeConfiguration = request.ToNativeApi(timeZoneManager);
                         jobQueuer.Queue(nativeConfiguration);
                         break;
@@ -73,7 +73,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
                     // load file in the load-file group. Without one, the image load file moves
                     // into the default group. A missing group or an empty Files list makes First
                     // throw, which ends as 400.
-                    case ReviewUploadType.SelfServiceLoadFileNativeEsi:
+                    case ReviewUploadType.LoadReadyAutoProcessing:
                         // An absent DAT or image load file is passed on as an empty string, not
                         // null.
                         string datPath1 = request.HasDatFile ? request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First() : string.Empty;
@@ -87,7 +87,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
                         break;
                     // Same path resolution as the native ESI case; the two only differ by the
                     // UploadType the request carries into ToSelfServiceApi.
-                    case ReviewUploadType.SelfServiceLoadFileImages:
+                    case ReviewUploadType.QuaroVikLoadFile:
                         string datPath2 = request.HasDatFile ? request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First() : string.Empty;
                         string imageLoadFilePath2 = request.HasImageLoadFile
                             ? request.HasDatFile
@@ -119,7 +119,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
             {
                 // Both branches build and queue the same configuration type, so the upload type
                 // does not change what is queued here.
-                if (request.UploadType == ReviewUploadType.CloudSearch)
+                if (request.UploadType == ReviewUploadType.CloudConnector_M365)
                 {
                     CloudToReviewUploadConfiguration SearchConfiguration = request.ToCloudConnectorApi(timeZoneManager);
                     jobQueuer.Queue(SearchConfiguration);
@@ -148,7 +148,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
             {
                 // Both branches call the same conversion; the log text below matches the cloud
                 // connector action, so a failure here is told apart only by the route.
-                if (request.UploadType == ReviewUploadType.PublicRecordSearch)
+                if (request.UploadType == ReviewUploadType.CloudConnector_Purview)
                 {
                     PurviewToReviewUploadConfiguration SearchConfiguration = request.ToCloudConnectorApi(timeZoneManager);
                     jobQueuer.Queue(SearchConfiguration);

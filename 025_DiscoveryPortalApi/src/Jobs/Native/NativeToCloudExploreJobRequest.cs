@@ -28,7 +28,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
                 NativeGroups = CreateFileGroupList(),
                 CaseName = CaseName,
                 TimeZone = timeZoneManager.GetTimeZoneFromId(TimeZone),
-                UploadType = ReviewUploadType.EdrmNativeEsi
+                UploadType = ReviewUploadType.Native
             };
         }
 

@@ -1,11 +1,7 @@
 using DiscoveryPortal.Api.Controllers;
-using DiscoveryPortal.Api.Jobs.States;
 using DiscoveryPortal.Domain;
-using DiscoveryPortal.Domain.ExternalConnections;
 using DiscoveryPortal.Domain.Native;
 using DiscoveryPortal.Domain.TimeZones;
-using DiscoveryPortal.Hubs;
-using DiscoveryPortal.Infrastructure.Configuration.Templates;
 using DiscoveryPortal.Jobs;
 using DiscoveryPortal.Jobs.Review;
 using DiscoveryPortal.Jobs.Review.Configuration;

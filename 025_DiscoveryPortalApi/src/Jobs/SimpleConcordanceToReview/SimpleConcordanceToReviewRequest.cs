@@ -1,9 +1,6 @@
 using DiscoveryPortal.Api.Controllers;
 using DiscoveryPortal.Api.Infrastructure;
-using DiscoveryPortal.Api.Models;
-using DiscoveryPortal.Domain.Conditions;
 using DiscoveryPortal.Domain.Jobs;
-using DiscoveryPortal.Domain.Review.Jobs;
 using DiscoveryPortal.Domain.TimeZones;
 using DiscoveryPortal.Jobs.Review.Configuration;
 using VELMELIA.Logging;
@@ -34,20 +31,22 @@ namespace DiscoveryPortal.Api.Jobs.SimpleConcordanceToReview
 		/// </summary>
 		internal SimpleConcordanceToReviewConfiguration ToApi(TimeZoneManager timeZoneManager)
 		{
-			SimpleConcordanceToReviewConfiguration configuration = new SimpleConcordanceToReviewConfiguration();
-			configuration.Notes = Notes;
-			configuration.Project = Project.ToApi();
-			// The time zone id is resolved through the manager rather than stored as text.
-			configuration.TimeZone = timeZoneManager.GetTimeZoneFromId(TimeZone);
-			configuration.UploadType = ReviewUploadType.SimpleConcordance;
-			configuration.UploadName = UploadName;
+			SimpleConcordanceToReviewConfiguration configuration = new SimpleConcordanceToReviewConfiguration
+			{
+				Notes = Notes,
+				Project = Project.ToApi(),
+				// The time zone id is resolved through the manager rather than stored as text.
+				TimeZone = timeZoneManager.GetTimeZoneFromId(TimeZone),
+				UploadType = ReviewUploadType.LoadReady,
+				UploadName = UploadName,
 
-			configuration.NativeGroups =
-			[
-				new DiscoveryPortal.Domain.Native.DirectoryGroup(
-					new DiscoveryPortal.Domain.Native.FileGroupName(new Common.DirectoryPath(DataDirectory).Name),
-					[new DiscoveryPortal.Domain.Native.NativeDirectory(DataDirectory)])
-			];
+				NativeGroups =
+				[
+					new DiscoveryPortal.Domain.Native.DirectoryGroup(
+						new DiscoveryPortal.Domain.Native.FileGroupName(new Common.DirectoryPath(DataDirectory).Name),
+						[new DiscoveryPortal.Domain.Native.NativeDirectory(DataDirectory)])
+				]
+			};
 
 			return configuration;
 		}

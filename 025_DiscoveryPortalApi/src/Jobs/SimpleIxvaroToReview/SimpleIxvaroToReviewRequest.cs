@@ -33,7 +33,7 @@ public sealed record SimpleIxvaroToReviewRequest
                 Notes = Notes,
                 Project = Project.ToApi(),
                 TimeZone = timeZoneManager.GetTimeZoneFromId(TimeZone),
-                UploadType = ReviewUploadType.FileExport,
+                UploadType = ReviewUploadType.LoadReady,
                 UploadName = UploadName,
                 NativeGroups =
                 [

@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Web.Http.Controllers;
+using DiscoveryPortal.Api.Infrastructure;
+using DiscoveryPortal.Common;
+using DiscoveryPortal.Domain.Jobs;
+using DiscoveryPortal.Domain.Relativity;
+using DiscoveryPortal.Domain.Review;
+using DiscoveryPortal.Infrastructure;
+using DiscoveryPortal.Ixvaro;
+using DiscoveryPortal.Jobs;
+using DiscoveryPortal.Jobs.IxvaroToRelativity;
+using DiscoveryPortal.Jobs.RelativityToIxvaro;
+using DiscoveryPortal.DalveVan;
+using DiscoveryPortal.LoadFile;
+using Microsoft.AspNet.SignalR;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Owin.Hosting;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The stores live under the program's fixed data folders (Paths) and Startup reads the static
+// Services.ServiceProvider: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DiscoveryPortal.Api.Tests
+{
+    /// <summary>
+    /// The portal started as Program.Main starts it, in-process: the default DiscoveryPortal.json
+    /// copied into a temporary machine data folder (the first run), the services joined as
+    /// Services.ConfigureServices joins them (that file and AddJobInfrastructure wait for 002, so
+    /// the registrations of both are made here the same way, less the IXVARO case writer that
+    /// waits for 002), then WebApp.Start&lt;Startup&gt; on a free 127.0.0.1 port.
+    /// </summary>
+    internal sealed class PortalHost : IDisposable
+    {
+        private static readonly object gate = new object();
+        private static bool convertersAdded;
+        private readonly IDisposable web;
+
+        public PortalHost()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "p025-" + Guid.NewGuid().ToString("N"));
+            PointPathsAt(Root);
+
+            // First run: Program copies the default configuration from beside the exe.
+            Paths.MachineConfigFile.Directory.EnsureExists();
+            var exeFolder = Path.GetDirectoryName(typeof(Startup).Assembly.Location);
+            File.Copy(Path.Combine(exeFolder, Paths.MachineConfigFile.FileName), Paths.MachineConfigFile.FullPath);
+
+            Services = Build();
+            DiscoveryPortal.Api.Services.ServiceProvider = Services;
+
+            BaseAddress = "http://127.0.0.1:" + FreePort() + "/";
+            web = WebApp.Start<Startup>(BaseAddress);
+            Http = new HttpClient { BaseAddress = new Uri(BaseAddress), Timeout = TimeSpan.FromSeconds(60) };
+        }
+
+        public string Root { get; }
+
+        public string BaseAddress { get; }
+
+        public IServiceProvider Services { get; }
+
+        public HttpClient Http { get; }
+
+        public T Get<T>() => Services.GetRequiredService<T>();
+
+        public (HttpStatusCode Status, string Body) Send(HttpMethod method, string path, object body = null)
+        {
+            using (var request = new HttpRequestMessage(method, path))
+            {
+                if (body != null)
+                    request.Content = new StringContent(body is string s ? s : JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+                using (var response = Http.SendAsync(request).GetAwaiter().GetResult())
+                    return (response.StatusCode, response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            }
+        }
+
+        public (HttpStatusCode Status, string Body) GetText(string path) => Send(HttpMethod.Get, path);
+
+        public JToken GetJson(string path)
+        {
+            var (status, body) = GetText(path);
+            Assert.True(status == HttpStatusCode.OK, $"GET {path}: {(int)status} {body}");
+            return JToken.Parse(body);
+        }
+
+        public JToken PostJson(string path, object body, HttpStatusCode expected = HttpStatusCode.OK)
+        {
+            var (status, text) = Send(HttpMethod.Post, path, body);
+            Assert.True(status == expected, $"POST {path}: {(int)status} {text}");
+            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+        }
+
+        public string WriteFile(string name, string text)
+        {
+            var path = Path.Combine(Root, "files", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            System.IO.File.WriteAllText(path, text);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            Http.Dispose();
+            web.Dispose();
+            (Services as IDisposable)?.Dispose();
+            try { if (Directory.Exists(Root)) Directory.Delete(Root, true); } catch (IOException) { }
+        }
+
+        private static ServiceProvider Build()
+        {
+            // As Services.ConfigureServices joins them.
+            var serviceCollection = new ServiceCollection();
+            serviceCollection.AddSingleton(new PortalApplicationConfiguration { DevMode = false });
+            var configurationBuilder = new ConfigurationBuilder()
+                .SetBasePath(Paths.MachineDataDirectory.FullPath)
+                .AddJsonFile(Paths.MachineConfigFile.FileName, false, true);
+            serviceCollection.AddSingleton<IConfiguration>(configurationBuilder.Build());
+            serviceCollection.AddControllersAsServices(typeof(Startup).Assembly
+                .GetExportedTypes()
+                .Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition)
+                .Where(t => typeof(IHttpController).IsAssignableFrom(t) || t.Name.EndsWith("Controller", StringComparison.OrdinalIgnoreCase)));
+            serviceCollection.AddTransient<IxvaroManager>();
+            serviceCollection.AddTransient<LoadFileManager>();
+            serviceCollection.AddTransient<JobHub>();
+            serviceCollection.AddTransient<LogHub>();
+            serviceCollection.AddTransient<WranglerHub>();
+            serviceCollection.AddSingleton(Newtonsoft.Json.JsonSerializer.Create(new Newtonsoft.Json.JsonSerializerSettings
+            {
+                ContractResolver = new SignalRContractResolver()
+            }));
+            serviceCollection.AddTransient<IJobRunnerSettingsReader, ApplicationConfigurationManager>();
+            serviceCollection.AddTransient<IReviewConnectionSettingsReader, ApplicationConfigurationManager>();
+            serviceCollection.AddTransient<IReviewUploadSettingsReader, ApplicationConfigurationManager>();
+            serviceCollection.AddTransient<IIxvaroToRelativityJobSettingsReader, ApplicationConfigurationManager>();
+            serviceCollection.AddTransient<IRelativityToIxvaroJobSettingsReader, ApplicationConfigurationManager>();
+            serviceCollection.AddTransient<IJsonConvert, JsonConvert>();
+            serviceCollection.AddTransient<IImageConvert, ImageConvert>();
+            serviceCollection.AddTransient<IIxvaroExporter, DiscoveryPortal.Ixvaro.Api.IxvaroExporter>();
+            serviceCollection.AddTransient<IIxvaroImporter, DiscoveryPortal.Ixvaro.Api.IxvaroImporter>();
+            serviceCollection.AddTransient<IxvaroToRelativitySettingsManager>();
+            serviceCollection.AddTransient<IIxvaroApi, DiscoveryPortal.Ixvaro.Api.IxvaroApi>();
+            serviceCollection.AddTransient<IIxvaroJobApi, DiscoveryPortal.Ixvaro.Api.IxvaroApi>();
+            serviceCollection.AddPortalInfrastructure();
+            AddJobInfrastructure(serviceCollection);
+
+            var serviceProvider = serviceCollection.BuildServiceProvider();
+            GlobalHost.DependencyResolver = new SignalRDependencyResolver(serviceProvider);
+            GlobalHost.Configuration.DisconnectTimeout = TimeSpan.FromSeconds(6);
+            lock (gate)
+            {
+                if (!convertersAdded)
+                {
+                    InfrastuctureJsonConverters.AddInfrastructureConverters(JsonManager.JsonSerializerOptions);
+                    JobsJsonConverters.AddJobConverters(JsonManager.JsonSerializerOptions);
+                    convertersAdded = true;
+                }
+            }
+            return serviceProvider;
+        }
+
+        /// <summary>
+        /// As 004's DependencyInjection.AddJobInfrastructure, less the IXVARO case writer (waits for
+        /// 002). The job types are internal to DiscoveryPortal.Jobs, so they are named here.
+        /// </summary>
+        private static void AddJobInfrastructure(IServiceCollection services)
+        {
+            var jobs = typeof(IJobRunnerProcess).Assembly;
+            Type T(string name) => jobs.GetTypes().Concat(typeof(IJobQueuer).Assembly.GetTypes()).SingleOrDefault(t => t.Name == name) ?? throw new TypeLoadException("no " + name);
+            void Add(ServiceLifetime lifetime, string service, string implementation = null) =>
+                services.Add(new ServiceDescriptor(T(service), T(implementation ?? service), lifetime));
+
+            Add(ServiceLifetime.Singleton, "IJobRunnerProcess", "JobRunnerProcess");
+            Add(ServiceLifetime.Singleton, "IJobUpdateWriter", "JobUpdateWriter");
+            Add(ServiceLifetime.Transient, "IIxvaroJobRepository", "IxvaroJobRepository");
+            Add(ServiceLifetime.Transient, "IJobFactory", "JobFactory");
+            Add(ServiceLifetime.Transient, "IJobQueuer", "JobQueuer");
+            Add(ServiceLifetime.Transient, "IIxvaroDataReaderFactory", "IxvaroDataReaderFactory");
+            Add(ServiceLifetime.Transient, "IRelativityReaderFactory", "RelativityReaderFactory");
+            Add(ServiceLifetime.Transient, "IRelativityOneReaderFactory", "RelativityOneReaderFactory");
+            Add(ServiceLifetime.Transient, "IRelativityReader", "RelativityReader");
+            Add(ServiceLifetime.Transient, "IRelativityOneReader", "RelativityOneReader");
+            Add(ServiceLifetime.Transient, "IRelativityWriterFactory", "RelativityWriterFactory");
+            Add(ServiceLifetime.Transient, "IRelativityOneWriterFactory", "RelativityOneWriterFactory");
+            Add(ServiceLifetime.Transient, "IRelativityWriter", "RelativityWriter");
+            Add(ServiceLifetime.Transient, "IRelativityOneWriter", "RelativityOneWriter");
+            Add(ServiceLifetime.Transient, "IIxvaroReadyToRun", "IxvaroReadyToRunChecker");
+            Add(ServiceLifetime.Transient, "IIxvaroDataReader", "IxvaroDataReader");
+            Add(ServiceLifetime.Transient, "JobProgressManager");
+            Add(ServiceLifetime.Transient, "IxvaroDocumentTracker");
+            Add(ServiceLifetime.Transient, "IxvaroExportJobConfiguration");
+            var upload = T("ReviewUploadJob`1");
+            services.AddTransient(upload.MakeGenericType(typeof(Domain.Native.DirectoryGroup)));
+            services.AddTransient(upload.MakeGenericType(typeof(Domain.Native.FileGroup)));
+            Add(ServiceLifetime.Transient, "IxvaroToRelativityJob");
+            Add(ServiceLifetime.Transient, "RelativityToIxvaroJob");
+            Add(ServiceLifetime.Transient, "IxvaroToRelativityOneJob");
+            Add(ServiceLifetime.Transient, "RelativityOneToIxvaroJob");
+            Add(ServiceLifetime.Transient, "LicensedJob");
+            services.AddReview();
+            services.AddTransient<JobRunnerSettings>(s => s.GetService<IJobRunnerSettingsReader>()!.Read());
+            Add(ServiceLifetime.Singleton, "JobQueueFactory");
+            var factory = T("JobQueueFactory");
+            services.Add(new ServiceDescriptor(T("JobQueue"),
+                s => factory.GetMethod("CreateQueue").Invoke(s.GetService(factory), null), ServiceLifetime.Singleton));
+            services.Add(new ServiceDescriptor(T("RelativityApiFactory"), s =>
+            {
+                Func<RelativityLoginCredentials> read = () => s.GetService<RelativityManager>()!.GetConfiguration();
+                return Activator.CreateInstance(T("RelativityApiFactory"), Delegate.CreateDelegate(T("RelativityApiFactory").GetNestedType("GetRelativityCredentials"), read.Target, read.Method));
+            }, ServiceLifetime.Transient));
+            services.Add(new ServiceDescriptor(T("RelativityOneApiFactory"), s =>
+            {
+                Func<DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration> read = () => s.GetService<RelativityOneManager>()!.GetConfiguration();
+                return Activator.CreateInstance(T("RelativityOneApiFactory"), Delegate.CreateDelegate(T("RelativityOneApiFactory").GetNestedType("GetRelativityCredentials"), read.Target, read.Method));
+            }, ServiceLifetime.Transient));
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static void PointPathsAt(string root)
+        {
+            void Set(string field, object value) =>
+                typeof(Paths).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            Set("jobDataStoreFolder", null);
+            Set("machineConfigFile", null);
+            Set("machineStoreFile", null);
+            Set("machineDataDirectory", DirectoryPath.Create(root, "machine"));
+            Set("userStoreFile", DirectoryPath.Create(root, "user").ToFile("DiscoveryPortal.store"));
+        }
+    }
+}
