@@ -61,6 +61,11 @@ namespace VELMELIA.Logging
 
 		public static void Debug(string format, params object[] args) => Logger.Default.Log(LogLevel.Debug, format, args);
 
+		/// <summary>
+		/// The provider runs only when the default target logs <see cref="LogLevel.Debug"/>.
+		/// </summary>
+		public static void Debug(Func<string> messageProvider) => Logger.Default.Log(LogLevel.Debug, messageProvider);
+
 		public static void Debug(Action<FormatMessageHandler> formatMessageCallback) => Debug(formatMessageCallback, true);
 
 		/// <summary>

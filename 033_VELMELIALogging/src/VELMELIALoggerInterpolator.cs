@@ -29,6 +29,8 @@ namespace VELMELIA.Logging
 
 		public void AppendFormatted<T>(T value, string format) => _builder?.Append(value is IFormattable f ? f.ToString(format, null) : value?.ToString());
 
+		public void AppendFormatted<T>(T value, int alignment, string format = null) => _builder?.AppendFormat($"{{0,{alignment}{(format == null ? "" : ":" + format)}}}", value);
+
 		public string ToStringAndClear()
 		{
 			var message = _builder?.ToString() ?? string.Empty;
@@ -59,6 +61,8 @@ namespace VELMELIA.Logging
 		public void AppendFormatted<T>(T value) => _builder?.Append(value);
 
 		public void AppendFormatted<T>(T value, string format) => _builder?.Append(value is IFormattable f ? f.ToString(format, null) : value?.ToString());
+
+		public void AppendFormatted<T>(T value, int alignment, string format = null) => _builder?.AppendFormat($"{{0,{alignment}{(format == null ? "" : ":" + format)}}}", value);
 
 		public string ToStringAndClear()
 		{

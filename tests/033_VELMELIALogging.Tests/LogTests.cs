@@ -38,14 +38,14 @@ namespace VELMELIA.Logging.Tests
 				Assert.Equal(0, built);
 
 				target.LoggingLevel = LogLevel.Info;
-				Log.Info($"built {Count()}");
+				Log.Info($"built {Count(),3}");
 				Log.InfoIf(false, "never");
 
 				Assert.Equal(1, built);
 				Assert.Equal("Warn:kept 1", target.Lines[0]);
 				Assert.StartsWith("Error:System.InvalidOperationException: boom", target.Lines[1]);
 				Assert.Contains("Inner exception: System.ArgumentException: inner", target.Lines[1]);
-				Assert.Equal(new[] { "Fatal:fatal", "Info:built x" }, target.Lines.GetRange(2, 2));
+				Assert.Equal(new[] { "Fatal:fatal", "Info:built   x" }, target.Lines.GetRange(2, 2));
 				Assert.Equal(4, target.Lines.Count);
 			}
 			finally
