@@ -419,7 +419,7 @@ namespace IXVARO.Eda
         public string MaxExportAgents { get { return _maxExportAgents; } set { if (value == _maxExportAgents) return; _maxExportAgents = value; RaisePropertyChanged(); } }
         private string _maxNearNativeImagingAgents = "10";
         public string MaxNearNativeImagingAgents { get { return _maxNearNativeImagingAgents; } set { if (value == _maxNearNativeImagingAgents) return; _maxNearNativeImagingAgents = value; RaisePropertyChanged(); } }
-        private PstIngestionTools _pstIngestionTool = PstIngestionTools.LibLitPST;
+        private PstIngestionTools _pstIngestionTool = PstIngestionTools.CustomEngine;
         public PstIngestionTools PstIngestionTool { get { return _pstIngestionTool; } set { if (value == _pstIngestionTool) return; _pstIngestionTool = value; RaisePropertyChanged(); } }
         private bool _updateDbStats = true;
         public bool UpdateDbStats { get { return _updateDbStats; } set { if (value == _updateDbStats) return; _updateDbStats = value; RaisePropertyChanged(); } }

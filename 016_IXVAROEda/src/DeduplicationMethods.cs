@@ -5,6 +5,7 @@ namespace IXVARO.Eda
         Md5,
         Sha1,
         Md5Custodian,
-        Sha1Custodian
+        Sha1Custodian,
+        Sha384
     }
 }

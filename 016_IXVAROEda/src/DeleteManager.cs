@@ -444,7 +444,7 @@ namespace IXVARO.Eda
             var result = Qex.ReturnsScalar(ParseSPResult)
                         .WithText(@"[dbo].[DeleteDocumentsForJobId]")
                         .WithCommandType(CommandType.StoredProcedure)
-                        .WithTimeout()
+                        .WithTimeout(EdaCase.Properties.LongCommandTimeout)
                         .AddIntParameter("@DeletedId", deleteId)
                         .AddBoolParameter("@UpdateDedup", updateIxvaroDedup)
                         .AddStringParameter("@UserName", userName)

@@ -41,7 +41,7 @@ namespace IXVARO.Eda
         {
             var tmp = false;
 
-            if (doc.FileCat != FileCategory.EMAIL)
+            if (doc.FileCat != FileCategory.OutlookItem)
                 return false;
             
             for (var tmpDoc = doc.Parent; tmpDoc != null; tmpDoc = tmpDoc.Parent)

@@ -81,7 +81,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
     /// <returns>a cargo doc containing the result</returns>
     public DpsDocument AnalyzeDocument(DpsDocument document, int resumeAtOffset = default)
     {
-        if (!document.OriginalFile.Exists())
+        if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(document.OriginalFile))
             throw new FileNotFoundException("Unable to find input file.", document.OriginalFile);
 
         // Buffer stays null when the file is larger than _maxInputBuffer or cannot be read; every
@@ -111,7 +111,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
         var doc = RequestOriginatingContainer(item);
         doc.OriginalFile = doc.OriginalFile.AddLongPath();
 
-        if (!doc.OriginalFile.Exists())
+        if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(doc.OriginalFile))
             throw new FileNotFoundException("Unable to find originating input file.", doc.OriginalFile);
 
         var buffer = BufferInputFile(doc.OriginalFile);
@@ -167,7 +167,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
                 !doc.FileCat.IsUfdr())
                 _expander.HashDocument(doc, buffer);
             
-            if (_processFlags.HasFlag(SubProcessFlags.ExtractMetadata))
+            if (_processFlags.HasFlag(SubProcessFlags.Meta))
             {
                 _expander.ExtractMetadata(doc, buffer);
                 // Metadata is read a second time after decryption, because the first pass ran on
@@ -188,7 +188,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
 
             if (!doc.FiltersHit.HasFlag(FilterFlags.Culling) &&
                 !doc.FiltersHit.HasFlag(FilterFlags.UnsupportedAppCall) &&
-                _processFlags.HasFlag(SubProcessFlags.ExtractText) &&
+                _processFlags.HasFlag(SubProcessFlags.Content) &&
                 _expander.IsEligibleForContentExtraction(doc, buffer))
                 _expander.ExtractContent(doc, buffer, false);
         }
@@ -202,7 +202,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
         {
             // Any read failure, not only running out of memory, yields null and falls back to
             // reading by section.
-            return inputFile.ReadAllBytes();
+            return VELMELIA.GenUtils.Windows.FileExtensions.ReadAllBytes(inputFile);
         }
         catch
         {

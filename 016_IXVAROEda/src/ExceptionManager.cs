@@ -602,7 +602,7 @@ namespace IXVARO.Eda
 
         internal void QueueForReLanguageId(int inventoryId, int procSessId)
         {
-            EdaCase.ProcessQueueModel.EnqueueSingle(inventoryId, Processes.LanguageId, procSessId);
+            EdaCase.ProcessQueueModel.EnqueueSingle(inventoryId, IXVARO.EdaData.Processes.LanguageIdentification, procSessId);
             EdaCase.JobsModel.AddJob(Activities.WordIndexer, 0, "", procSessId);
         }
 
@@ -628,8 +628,7 @@ namespace IXVARO.Eda
                 Log.Info("Deleting {0:N0} attachments from target document", children.Count);
                 // Raises the timeout used by later commands on this manager, not only this delete.
                 CommandTimeout = LongCommandTimeout;
-                delMgr.DeleteDocuments(children, deleteIndex: false, markDeleted: true,
-                        deleteFiles: true, procSessId: procSessId);
+                delMgr.DeleteDocuments(children, false, false, true, procSessId);
             }
             else
             {

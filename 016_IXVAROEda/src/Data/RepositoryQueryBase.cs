@@ -11,13 +11,22 @@ namespace IXVARO.Eda.Data
         protected RepositoryQueryBase(ConnectionConfig connectionConfig)
         {
             ConnectionConfig = connectionConfig;
+            CommandTimeout = connectionConfig.CommandTimeout;
+            LongCommandTimeout = connectionConfig.LongCommandTimeout;
         }
 
         protected ConnectionConfig ConnectionConfig { get; }
 
-        protected int CommandTimeout => ConnectionConfig.CommandTimeout;
+        public string ConnectionString => ConnectionConfig.ConnectionString;
 
-        protected int LongCommandTimeout => ConnectionConfig.LongCommandTimeout;
+        /// <summary>
+        /// Seconds a command may run; starts at the case's setting and may be changed per manager.
+        /// </summary>
+        public int CommandTimeout { get; set; }
+
+        public int LongCommandTimeout { get; set; }
+
+        protected int MaxRetries => ConnectionConfig.MaxRetries;
 
         /// <summary>
         /// A new, unopened connection; Dapper opens and closes it around each call.

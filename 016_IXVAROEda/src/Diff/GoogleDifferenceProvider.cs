@@ -186,12 +186,14 @@ namespace IXVARO.Eda.Diff
         /// <returns>Collection of diff operation result.</returns>
         private IEnumerable<Diff> GetDiffs(string leftContent, string rightContent)
         {
-            var diff = new diff_match_patch { Diff_Timeout = _timeout };
+            var diff = new DiffMatchPatch.diff_match_patch { Diff_Timeout = _timeout };
 
-            var result = diff.diff_main(leftContent, rightContent);
+            var found = diff.diff_main(leftContent, rightContent);
             // Merges short equalities into the surrounding edits, so changes read as whole words
             // rather than scattered characters.
-            diff.diff_cleanupSemantic(result);
+            diff.diff_cleanupSemantic(found);
+            // the package's diffs as this project's Diff (same operation names)
+            var result = found.Select(d => new Diff((Operation)Enum.Parse(typeof(Operation), d.operation.ToString()), d.text)).ToList();
 
             // Inserts and deletes that are only whitespace are dropped, so they are neither
             // highlighted nor counted. Equal segments are always kept so the shared text stays

@@ -65,7 +65,7 @@ namespace IXVARO.Eda.DocumentGrouping {
             // always has two ends.
             if (startDate == null) { startDate = DateRangeFilter.GetInventoryMinimumDate(this._edaCase); };
             if (endDate == null) { endDate = DateRangeFilter.GetInventoryMaximumDate(this._edaCase); };
-            if (this._edaCase.Properties.FilterProcessingLevel == EdaFilterProcessingLevel.MetadataOnly)
+            if (this._edaCase.Properties.FilterProcessingLevel == FilterProcessingLevels.Minimal)
             {
                 // An item matches when either of its stored bounds lies inside the window. This
                 // compares family dates, which are used only at the MetadataOnly level.
@@ -86,7 +86,7 @@ namespace IXVARO.Eda.DocumentGrouping {
             // A single ')' closes the parenthesis left open above. The OR text follows it
             // directly, so the SQL reads "))OR ...".
             if (includeWithoutDate) {
-                wherePart += this._edaCase.Properties.FilterProcessingLevel == EdaFilterProcessingLevel.MetadataOnly ? "OR InventoryItems.FamilyLowerDate IS NULL)" : "OR InventoryItems.DateFilterLowerBound IS NULL)";
+                wherePart += this._edaCase.Properties.FilterProcessingLevel == FilterProcessingLevels.Minimal ? "OR InventoryItems.FamilyLowerDate IS NULL)" : "OR InventoryItems.DateFilterLowerBound IS NULL)";
             } else {
                 wherePart += ")";
             }

@@ -149,7 +149,7 @@ namespace IXVARO.Eda.DocumentGrouping
                     // Only file types of the filtered families are listed, so other file type IDs
                     // have no label.
                     ICollection<int> fileTypeIds = this.EdaCase.InventoryItemModel.GetFileTypesForFilteredFamilies();
-                    this._FileTypesLookup = fileTypeIds.ToSortedList(k => k, v => Dps.GetFileTypeDescription(v));
+                    this._FileTypesLookup = fileTypeIds.ToSortedList(k => k, v => IXVARO.Eda.Util.Dps.GetFileTypeDescription(v));
                 }
                 return this._FileTypesLookup;
             }

@@ -98,7 +98,7 @@ WHERE DS.[ProcSessId] IN (0, @ProcessingSession)
                 FROM [InventoryItems] II
                     JOIN [Custodians] C ON II.[CustodianId] = C.[Id]
                     JOIN [dbo].[DedupeSession] DS ON II.[FamilyPid] = DS.[FamilyPid]
-                WHERE II.[DedupStatus] = {(int)DeduplicationStatus.ExportableItemPendingDedupe} 
+                WHERE II.[DedupStatus] = {(int)FileDedupStatus.ExportableItemPendingDedupe} 
                   AND [Hash] <> ''
                   AND DS.[ProcSessId] IN (0, @ProcessingSession)
             )
@@ -114,13 +114,13 @@ WHERE DS.[ProcSessId] IN (0, @ProcessingSession)
 
             -- Update primary/parent dups
             UPDATE II 
-            SET II.[Duplicate]=0, II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemIsPrimaryDuplicate}
+            SET II.[Duplicate]=0, II.[DedupStatus]={(int)FileDedupStatus.ExportableItemIsPrimaryDuplicate}
             FROM [dbo].[InventoryItems] II 
                 JOIN @PrimaryDups p ON II.[FamilyPid] = p.[FamilyPid];
 
             -- Update child dups
             UPDATE II 
-            SET II.[Duplicate]=1, II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemIsDuplicate}
+            SET II.[Duplicate]=1, II.[DedupStatus]={(int)FileDedupStatus.ExportableItemIsDuplicate}
             FROM [dbo].[InventoryItems] II
                 JOIN [dbo].[DedupeSession] DS ON II.[FamilyPid] = DS.[FamilyPid]
             WHERE II.[FamilyPid] IN
@@ -149,24 +149,24 @@ WHERE DS.[ProcSessId] IN (0, @ProcessingSession)
             SELECT MIN(II.[FamilyPid]), II.[Hash]
             FROM [dbo].[InventoryItems] II
                JOIN [dbo].[DedupeSession] DS ON II.[FamilyPid] = DS.[FamilyPid]
-            WHERE II.[DedupStatus] IN ({(int)DeduplicationStatus.ExportableItemPendingDedupe}, {(int)DeduplicationStatus.ExportableItemIsPrimaryDuplicate}, {(int)DeduplicationStatus.ExportableItemNotADuplicate})
+            WHERE II.[DedupStatus] IN ({(int)FileDedupStatus.ExportableItemPendingDedupe}, {(int)FileDedupStatus.ExportableItemIsPrimaryDuplicate}, {(int)FileDedupStatus.ExportableItemNotADuplicate})
                 AND II.[Hash] <> ''
                 AND DS.[ProcSessId] IN (0, @ProcessingSession)
             GROUP BY II.[Hash] HAVING Count(II.[Hash])>1;
 
             -- Update primary/parent dups
             UPDATE II 
-            SET II.[Duplicate]=0, II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemIsPrimaryDuplicate}
+            SET II.[Duplicate]=0, II.[DedupStatus]={(int)FileDedupStatus.ExportableItemIsPrimaryDuplicate}
             FROM [dbo].[InventoryItems] II 
                JOIN @PrimaryDups p ON II.FamilyPid = p.FamilyPid
-            WHERE II.[DedupStatus] IN ({(int)DeduplicationStatus.ExportableItemPendingDedupe}, {(int)DeduplicationStatus.ExportableItemNotADuplicate});
+            WHERE II.[DedupStatus] IN ({(int)FileDedupStatus.ExportableItemPendingDedupe}, {(int)FileDedupStatus.ExportableItemNotADuplicate});
 
             -- Update child dups
             UPDATE II 
-            SET II.[Duplicate]=1, II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemIsDuplicate}
+            SET II.[Duplicate]=1, II.[DedupStatus]={(int)FileDedupStatus.ExportableItemIsDuplicate}
             FROM [dbo].[InventoryItems] II
                JOIN [dbo].[DedupeSession] DS ON II.[FamilyPid] = DS.[FamilyPid]
-            WHERE II.[DedupStatus] IN ({(int)DeduplicationStatus.ExportableItemPendingDedupe}, {(int)DeduplicationStatus.ExportableItemNotADuplicate})
+            WHERE II.[DedupStatus] IN ({(int)FileDedupStatus.ExportableItemPendingDedupe}, {(int)FileDedupStatus.ExportableItemNotADuplicate})
               AND II.[FamilyPid] IN
                 (
                     SELECT d.[FamilyPid] 
@@ -206,17 +206,17 @@ WHERE DS.[ProcSessId] IN (0, @ProcessingSession)
               WHERE TD.[ConvFromEDLoader] = 1
                 AND TD.[DupStatus] IS NOT NULL -- only consider docs when dedupe was enabled in IXVARO
                 AND TD.[AttachLvl] = 0 -- only consider parent IXVARO docs
-                AND II.[DedupStatus] IN ({(int)DeduplicationStatus.ExportableItemPendingDedupe}, {(int)DeduplicationStatus.ExportableItemIsPrimaryDuplicate}, {(int)DeduplicationStatus.ExportableItemNotADuplicate})
+                AND II.[DedupStatus] IN ({(int)FileDedupStatus.ExportableItemPendingDedupe}, {(int)FileDedupStatus.ExportableItemIsPrimaryDuplicate}, {(int)FileDedupStatus.ExportableItemNotADuplicate})
                 AND II.[{EDLConvHashFieldPlaceholder}] <> ''
                 AND II.[Id] = II.[FamilyPid]
                 AND DS.[ProcSessId] IN (0, @ProcessingSession)
               GROUP BY II.[FamilyPid]
             )
             UPDATE ii  
-               SET [Duplicate] = 1, [DedupStatus] = {(int)DeduplicationStatus.ExportableItemIsDuplicate}, [IxvaroParentDupId] = ld.[IxvaroId]
+               SET [Duplicate] = 1, [DedupStatus] = {(int)FileDedupStatus.ExportableItemIsDuplicate}, [IxvaroParentDupId] = ld.[IxvaroId]
               FROM [dbo].[InventoryItems] ii 
               JOIN IxvaroDups ld on ii.[FamilyPid] = ld.[FamilyPid]
-             WHERE ii.[DedupStatus] = {(int)DeduplicationStatus.ExportableItemPendingDedupe}; 
+             WHERE ii.[DedupStatus] = {(int)FileDedupStatus.ExportableItemPendingDedupe}; 
          ";
         #endregion
 
@@ -233,7 +233,7 @@ WHERE DS.[ProcSessId] IN (0, @ProcessingSession)
         /// is back to pending.
         /// </summary>
         private static readonly string ResetAllDuplicatesSql = $@"UPDATE TOP(20000) [dbo].[InventoryItems] 
-               SET [Duplicate]=0, [DedupStatus]={(int)DeduplicationStatus.ExportableItemPendingDedupe} 
+               SET [Duplicate]=0, [DedupStatus]={(int)FileDedupStatus.ExportableItemPendingDedupe} 
                WHERE [DedupStatus]>0";
         #endregion
 
@@ -262,7 +262,7 @@ WHERE DS.[ProcSessId] IN (0, @ProcessingSession)
         /// </summary>
         private static readonly string ResetItemDuplicatesSql = $@"
 UPDATE INV
-SET [Duplicate]=0, [DedupStatus]={(int)DeduplicationStatus.ExportableItemPendingDedupe} 
+SET [Duplicate]=0, [DedupStatus]={(int)FileDedupStatus.ExportableItemPendingDedupe} 
 FROM [dbo].[InventoryItems] INV
 WHERE [FamilyPid] IN
     (SELECT [FamilyPid]
@@ -291,7 +291,7 @@ WHERE [FamilyPid] IN
             (
                 SELECT DISTINCT II.[Hash]
                 FROM [dbo].[InventoryItems] II
-                WHERE II.[DedupStatus] = {(int)DeduplicationStatus.ExportableItemPendingDedupe} 
+                WHERE II.[DedupStatus] = {(int)FileDedupStatus.ExportableItemPendingDedupe} 
                   AND II.[Hash] <> ''
             )
             INSERT INTO @FamilyClearing
@@ -302,10 +302,10 @@ WHERE [FamilyPid] IN
             WHERE DS.[ProcSessId] IN (0, @ProcessingSession);
 
             UPDATE II
-            SET II.[Duplicate]=0, II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemPendingDedupe}
+            SET II.[Duplicate]=0, II.[DedupStatus]={(int)FileDedupStatus.ExportableItemPendingDedupe}
             FROM [dbo].[InventoryItems] II
                JOIN @FamilyClearing FC ON FC.[FamilyPid] = II.[FamilyPid]
-            WHERE II.[DedupStatus] > {(int)DeduplicationStatus.ExportableItemPendingDedupe}; 
+            WHERE II.[DedupStatus] > {(int)FileDedupStatus.ExportableItemPendingDedupe}; 
 
             -- Claim any items for our processing session that may be affected by prioritization
             UPDATE DS
@@ -322,10 +322,10 @@ WHERE [FamilyPid] IN
         /// </summary>
         private static readonly string UpdateNotDuplicateStatusSql = $@"DECLARE @ProcessingSession int = --ProcessingSession--;
                UPDATE TOP(20000) II 
-               SET II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemNotADuplicate} 
+               SET II.[DedupStatus]={(int)FileDedupStatus.ExportableItemNotADuplicate} 
                FROM [dbo].[InventoryItems] II
                    JOIN [dbo].[DedupeSession] DS ON II.[FamilyPid] = DS.[FamilyPid]
-               WHERE II.[DedupStatus]={(int)DeduplicationStatus.ExportableItemPendingDedupe}
+               WHERE II.[DedupStatus]={(int)FileDedupStatus.ExportableItemPendingDedupe}
                  AND DS.[ProcSessId] = @ProcessingSession";
         #endregion
 
@@ -473,7 +473,7 @@ WHERE [FamilyPid] IN
                 // run.
                 command.Parameters.AddWithValue("@FamilyPid", item.FamilyPid);
                 // NOTE: Retrying on these commands causes an issue. When we do have a timeout problem, we are likely in the middle of the process.
-                ExecuteNonQuery(command, retry: false);
+                ExecuteNonQuery(command, isRetryable: false);
             }
         }
 
@@ -518,7 +518,7 @@ WHERE [FamilyPid] IN
             else if (prioritizeByCustodian)
             {
                 Log.Info("Resetting duplicates of newly imported items.");
-                ExecuteNonQuery(ResetNewItemsDuplicatesSql.Replace(ProcSessPlaceholder, ProcessingSessionId.ToString()), retry: false);
+                ExecuteNonQuery(ResetNewItemsDuplicatesSql.Replace(ProcSessPlaceholder, ProcessingSessionId.ToString()), isRetryable: false);
             }
             
             // The legacy match runs before the general pass so its children are taken out of the
@@ -533,7 +533,7 @@ WHERE [FamilyPid] IN
                 query = EdaCase.Properties.EDLCompatibilityIsSHA1Hash
                     ? query.Replace(EDLConvHashFieldPlaceholder, "SHA1Hash")
                     : query.Replace(EDLConvHashFieldPlaceholder, "MD5Hash");
-                ExecuteNonQuery(query, retry: false);
+                ExecuteNonQuery(query, isRetryable: false);
             }
 
             Log.Info("Deduplicating documents.");
@@ -546,7 +546,7 @@ WHERE [FamilyPid] IN
             {
                 dedupeSql = DeduplicationSql.Replace(ProcSessPlaceholder, ProcessingSessionId.ToString());
             }
-            ExecuteNonQuery(dedupeSql, retry: false);
+            ExecuteNonQuery(dedupeSql, isRetryable: false);
 
             // Ensure that items not duplicated are marked as such
             Log.Info("Updating DedupStatus for non duplicates.");
@@ -579,7 +579,7 @@ WHERE [FamilyPid] IN
         {
             Log.Info("Capturing current deduplication state.");
             var query = CaptureCurrentStateSql.Replace(ProcSessPlaceholder, ProcessingSessionId.ToString());
-            ExecuteNonQuery(query, retry: false);
+            ExecuteNonQuery(query, isRetryable: false);
         }
 
         #region Helper Methods
@@ -592,7 +592,7 @@ WHERE [FamilyPid] IN
             // Iterative batches until no update rows
             for (int rowCount = 1; rowCount > 0;)
             {
-                rowCount = ExecuteNonQuery(sqlQuery, retry: false);
+                rowCount = ExecuteNonQuery(sqlQuery, isRetryable: false);
             }
         }
 
@@ -636,7 +636,7 @@ WHERE [FamilyPid] IN
         {
             Log.Info("Updating export status for affected Turbo Import documents");
             var query = ResetExportStateSql.Replace(ProcSessPlaceholder, ProcessingSessionId.ToString());
-            ExecuteNonQuery(query, retry: false);
+            ExecuteNonQuery(query, isRetryable: false);
         }
         #endregion
         #endregion

@@ -45,7 +45,7 @@ namespace IXVARO.Eda.Filters
         {
             get
             {
-                return EdaCase.FiltersModel.IsFilterExcludingItems(FilterName);
+                return EdaCase.FiltersModel.IsFilterExcludingItems(FilterName, false);
             }
         }
         /// <summary>

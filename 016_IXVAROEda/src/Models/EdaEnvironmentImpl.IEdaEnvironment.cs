@@ -182,7 +182,7 @@ namespace IXVARO.Eda.Models
 
             // Runs against the database of the given connector; this is static and does not use
             // any environment instance.
-            var edaSharedRepo = EdaDatabaseRepositoryProvider.GetEdaSharedProperties(dbConnector.WithDatabase());
+            var edaSharedRepo = EdaDatabaseRepositoryProvider.GetEdaSharedProperties(QueryStart.WithDatabase(dbConnector));
 
             // This model is acceptable for use in a context without a case selected, so we're using the
             // automatically defined default properties to populate the inital row here.
@@ -190,7 +190,7 @@ namespace IXVARO.Eda.Models
             defaultProperties = new EdaSharedProperties().GetSharedProperties();
             // Every default value is written on each call. How repeated calls on rows that already
             // exist are handled is left to the repository.
-            edaSharedRepo.AddProperties(defaultProperties);
+            edaSharedRepo.AddProperties(defaultProperties.ToList());
         }
 
         /// <summary>
@@ -258,7 +258,7 @@ namespace IXVARO.Eda.Models
 
             // Test resulting connection
 
-            nistConnectionResult = nistConnection.WithDatabase()
+            nistConnectionResult = QueryStart.WithDatabase(nistConnection)
                                                  .AsAdmin()
                                                  .TestConnection(false, -1);
 
@@ -276,8 +276,8 @@ namespace IXVARO.Eda.Models
             {
                 // Set successful connections
 
-                SharedProperties.NistDatabase = nistConnection.GenerateConnectionString(includeDatabase: false,
-                                                                                        timeoutSeconds: 5);
+                SharedProperties.NistDatabase = nistConnection.GenerateConnectionString(ignoreDatabase: true,
+                                                                                        timeout: 5);
             }
 
             // Cleared on success and on failure alike, so a failed test is not retried on every

@@ -9,6 +9,8 @@ namespace IXVARO.Eda.Models
     public enum ExportHeaderFormat
     {
         Legacy,
-        Standard
+        Standard,
+        // no header map records
+        None
     }
 }

@@ -3,6 +3,7 @@ namespace IXVARO.Eda.Models
     public enum ExportScopes
     {
         Tagged,
-        Filtered
+        Filtered,
+        Privilege
     }
 }

@@ -80,7 +80,7 @@ namespace IXVARO.Eda.Processes
 	  /// <summary>
 	  ///     The current case
 	  /// </summary>
-	  public IEdaCase EdaCase { get; init; }
+	  public IEdaCase EdaCase { get; set; }
 		#endregion
 
 		/// <summary>

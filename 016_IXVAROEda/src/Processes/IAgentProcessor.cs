@@ -14,7 +14,7 @@ namespace IXVARO.Eda.Processes
         /// <summary>
         /// Init-only, so the case can be set only while the object is being built.
         /// </summary>
-        IEdaCase EdaCase { get; init; }
+        IEdaCase EdaCase { get; set; }
 
         public int AgentInstanceId { get; set; }
 

@@ -41,8 +41,8 @@ SELECT  II.id, II.ContainerId,
         JOIN    [InventoryItems] b ON a.[ContainerId] = b.[Id]
         WHERE   a.[Id] = II.[Id] AND b.[FileType] = {WellKnownFileType.LotusNotesDbStorageFacility}
     )
-        WHEN 1 THEN {(int)Processes.OcrByContainer}
-        ELSE {(int)Processes.Ocr}
+        WHEN 1 THEN {(int)IXVARO.EdaData.Processes.OcrByContainer}
+        ELSE {(int)IXVARO.EdaData.Processes.Ocr}
     END AS [Process],
     @ProcSessId
 ";
@@ -151,8 +151,8 @@ SELECT  II.id, II.ContainerId,
                             cnt++;
                         }
 
-                        command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                        command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         // {0} takes the exception parameters and {1} takes the file-type
                         // parameters, in the order GetOcrErrorIdsQuery lays them out.
                         command.CommandText = string.Format(query, string.Join(",", exIds), string.Join(",", filteredOcrTypeIds));
@@ -206,8 +206,8 @@ SELECT  II.id, II.ContainerId,
                             filteredOcrTypeIds.Add(paramName);
                             cnt++;
                         }
-                        command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                        command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                         if (selectedFilterValue > 0 && selectedFilterType == 1)
                         {
@@ -257,8 +257,8 @@ SELECT  II.id, II.ContainerId,
                             filteredOcrTypeIds.Add(paramName);
                             cnt++;
                         }
-                        command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                        command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                         if (selectedFilterValue > 0 && selectedFilterType == 1)
                         {
@@ -305,8 +305,8 @@ SELECT  II.id, II.ContainerId,
                             filteredOcrTypeIds.Add(paramName);
                             cnt++;
                         }
-                        command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                        command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                         if (selectedFilterValue > 0 && selectedFilterType == 1)
                         {
@@ -411,8 +411,8 @@ SELECT  II.id, II.ContainerId,
                         cnt++;
                     }
 
-                    command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                    command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     // The two placeholders are not interchangeable. {0} takes the exception-type
                     // parameters and {1} takes the file-type parameters, matching
                     // GetOcrErrorIdsQuery. exceptionTypes must hold at least one value, because
@@ -470,8 +470,8 @@ SELECT  II.id, II.ContainerId,
                         cnt++;
                     }
 
-                    command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                    command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     command.CommandText = string.Format(query, string.Join(",", exIds), string.Join(",", filteredOcrTypeIds));
                     BuildCommand(command, selectedFilterValue, selectedFilterType);
                     command.CommandTimeout = ParentCase.Properties.LongCommandTimeout;
@@ -507,8 +507,8 @@ SELECT  II.id, II.ContainerId,
                         filteredOcrTypeIds.Add(paramName);
                         cnt++;
                     }
-                    command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                    command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                     BuildCommand(command, selectedFilterValue, selectedFilterType);
                     command.CommandTimeout = ParentCase.Properties.LongCommandTimeout;
@@ -545,8 +545,8 @@ SELECT  II.id, II.ContainerId,
                         filteredOcrTypeIds.Add(paramName);
                         cnt++;
                     }
-                    command.Parameters.AddWithValue("@OCR", Processes.Ocr);
-                    command.Parameters.AddWithValue("@OcrByContainer", Processes.OcrByContainer);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                     BuildCommand(command, selectedFilterValue, selectedFilterType);
                     command.CommandTimeout = ParentCase.Properties.LongCommandTimeout;

@@ -64,7 +64,7 @@ namespace IXVARO.Eda.Roots
 
       // Any status other than NoEdaEnvironment counts as existing, including states that need a
       // migration or a program update.
-      return !status.Equals(MigrationStatus.NoEdaEnvironment);
+      return !status.Equals(MigrationStatus.CreateRequired);
     }
 
     /// <summary>
@@ -99,7 +99,7 @@ namespace IXVARO.Eda.Roots
 
       MigrationStatus status = manager.GetMigrationStatus();
 
-      return status.Equals(MigrationStatus.EdaMigrationRequired);
+      return status.Equals(MigrationStatus.MigrationRequired);
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ namespace IXVARO.Eda.Roots
 
       MigrationStatus status = manager.GetMigrationStatus();
 
-      return status.Equals(MigrationStatus.ModelAheadOfStoreMigration);
+      return status.Equals(MigrationStatus.ProgramUpdateRequired);
     }
 
     /// <summary>

@@ -2277,7 +2277,7 @@ FROM SearchTotals
 									throw new InvalidSearchFilterException("Could not find export for this filter: " + savedSearchFilter.Label);
 								}
 
-								var exportFilteredItems = EdaCase.ExportItemsModel.GetInventoryIdsForExport(export.ID);
+								var exportFilteredItems = EdaCase.ExportItemsModel.GetInventoryIdsForExport(export.ID, false);
 								if (savedSearchFilter.IncludeFilterResults)
 								{
 									featureFilteredIDs.AddRange(exportFilteredItems);

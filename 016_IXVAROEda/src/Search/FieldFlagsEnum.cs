@@ -20,6 +20,9 @@ namespace IXVARO.Eda.Search
         dtsoFfShowNtfsProperties = 4096,
         dtsoFfXmlSkipAttributes = 8192,
         dtsoFfSkipFilenameFieldPath = 16384,
-        dtsoFfPdfSkipAttachments = 32768
+        dtsoFfPdfSkipAttachments = 32768,
+        // the case default: the first field of a document makes its filter, fields are stored only
+        AutoCreateFilterFirstField = 65536,
+        StoredOnly = 131072
     }
 }

@@ -177,13 +177,13 @@ namespace IXVARO.Eda.Search
 
             if (field != null)
             {
-                if (field.ToLower() == IndexItemFields.filetype.ToString().ToLower())
+                if (field.ToLower() == IndexItemFields.FileType.ToString().ToLower())
                 {
                     foreach (var ignoredContainerFileType in edaCase.FiltersModel.Filters.IgnoredContainerFileTypes)
                     {
                         // Ignored container file types are removed from the list with the same
                         // casing rule, so they never appear as choices.
-                        var filetype = Dps.GetFileTypeDescription(ignoredContainerFileType);
+                        var filetype = IXVARO.Eda.Util.Dps.GetFileTypeDescription(ignoredContainerFileType);
                         if (!edaCase.Properties.CreateCaseSensitive) { filetype = filetype.ToLower(); }
                         values.Remove(filetype);
                     }

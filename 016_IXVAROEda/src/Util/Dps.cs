@@ -36,11 +36,11 @@ namespace IXVARO.Eda.Util
                 var fileProvider = FileIdentificationFactory.CreateFileIdentificationProvider();
                 var validFileTypeIds = new List<int>();
                 // Tiffs
-                validFileTypeIds.AddRange(fileProvider.GetFileCatFileIds()[FileCategory.TaggedImageFileFormatTiff]);
+                validFileTypeIds.AddRange(fileProvider.GetFileCatFileIds()[FileCategory.Img]);
                 // Office 97-2003
-                validFileTypeIds.AddRange(fileProvider.GetFileCatFileIds()[FileCategory.MicrosoftOffice20032007]);
+                validFileTypeIds.AddRange(fileProvider.GetFileCatFileIds()[FileCategory.OfficeBin]);
                 // Office 2007 or later OpenXML
-                validFileTypeIds.AddRange(fileProvider.GetFileCatFileIds()[FileCategory.MicrosoftOpenXml]);
+                validFileTypeIds.AddRange(fileProvider.GetFileCatFileIds()[FileCategory.OfficeXml]);
 
                 return validFileTypeIds;
             }

@@ -21,7 +21,7 @@ namespace IXVARO.Eda.Util
                 options.HomeDir = currentCase.Properties.DtConfigDir;
                 options.PrivateDir = currentCase.Properties.PrivateDir;
                 options.TextFlags = (TextFlags)currentCase.Properties.TextFlags;
-                options.BinaryFiles = currentCase.Properties.BinaryFiles;
+                options.BinaryFiles = (BinaryFilesSettings)currentCase.Properties.BinaryFiles;
                 options.UnicodeFilterBlockSize = currentCase.Properties.MaxContentSize;
                 options.AlphabetFile = currentCase.Properties.AlphabetFile;
                 options.NoiseWordFile = currentCase.Properties.NoiseWordFile;

@@ -54,7 +54,7 @@ namespace IXVARO.Eda.Util
         public static bool IsNotesEmail(int fileCat)
         {
             // Unlike the other checks, this one compares against a single category value directly.
-            return fileCat == (int)FileCategory.NotesEmail;
+            return fileCat == (int)FileCategory.LotusNotesItem;
         }
         #endregion
 

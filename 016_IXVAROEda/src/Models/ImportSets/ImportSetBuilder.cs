@@ -234,7 +234,7 @@ namespace IXVARO.Eda.Models.ImportSets
       string fileListName)
     {
       string path = fileOrFolderPath.IsNetworkPath() ? fileOrFolderPath.ToUNCPath() : fileOrFolderPath;
-      if (!Dps.ExtendedFileExists(path))
+      if (!IXVARO.Eda.Util.Dps.ExtendedFileExists(path))
         throw new FileNotFoundException("Could not find file or folder: " + path);
       // The custodian may have been built outside this builder. It is registered here so that
       // sources never refer to an unknown custodian.

@@ -434,9 +434,9 @@ namespace IXVARO.Eda.Models.Management
         /// be called by any routine which can create work for a case (such as a new
         /// exporter needing to start, a new process batch added, etc...)
         /// </summary>
-        public void SetWorkPendingState(IEdaCase edaCase, Boolean newState)
+        public void SetWorkPendingState(IEdaCase edaCase, Boolean isWorkPending = true)
         {
-            SetWorkPendingState(edaCase.Properties.Uuid, newState);
+            SetWorkPendingState(edaCase.Properties.Uuid, isWorkPending);
         }
 
         /// <summary>

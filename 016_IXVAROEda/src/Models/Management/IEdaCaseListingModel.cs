@@ -229,7 +229,7 @@ namespace IXVARO.Eda.Models.Management
         /// </summary>
         /// <param name="edaCase">the case object</param>
         /// <param name="newState">new flag value</param>
-        void SetWorkPendingState(IEdaCase edaCase, bool newState);
+        void SetWorkPendingState(IEdaCase edaCase, bool isWorkPending = true);
 
         /// <summary>
         /// Sets the "suspended" state of the case

@@ -91,7 +91,7 @@ WHERE [CaseName] = @Name
         {
             string iniFile = path.Combine(homeDirectory, IXVARONames.ProjectIniFilename);
             var projectConfig = ConfigurationSettingsFactory.Instance.GetProjectConfig(iniFile, encryptor);
-            projectConfig.ProcessingEngineType = processingEngine;
+            ((ProjectIni)projectConfig).ProcessingEngineType = processingEngine;
             projectConfig.Save();
         }
 

@@ -115,7 +115,7 @@ namespace IXVARO.Eda.Models.Management
             try
             {
                 var schemaManager = GetSchemaManager(connector, homeDirectory);
-                return schemaManager.GetMigrationStatus() == SchemaManager.MigrationStatus.RequiresMigrations;
+                return schemaManager.GetMigrationStatus() == SchemaManager.MigrationStatus.MigrationRequired;
             }
             catch (SchemaManager.SchemaManagerException ex)
             {
@@ -129,7 +129,7 @@ namespace IXVARO.Eda.Models.Management
             {
                 var schemaManager = GetSchemaManager(connector, homeDirectory);
                 var schemaManagerGetMigrationStatus = schemaManager.GetMigrationStatus();
-                return schemaManagerGetMigrationStatus == SchemaManager.MigrationStatus.RequiresProgramUpdate;
+                return schemaManagerGetMigrationStatus == SchemaManager.MigrationStatus.ProgramUpdateRequired;
             }
             catch (SchemaManager.SchemaManagerException ex)
             {

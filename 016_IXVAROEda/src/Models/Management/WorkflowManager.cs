@@ -139,7 +139,7 @@ public sealed class WorkflowManager
 			return;
 
 		if (activeTask.Status == TaskWorkStatus.Completed)
-			_jobsRepository.Tasks.UpdateTaskStatus(activeTask.Id, TaskWorkStatus.Available, "Re-activated");
+			_jobsRepository.Tasks.UpdateTaskStatus(activeTask.Id, TaskWorkStatus.Queued, "Re-activated");
 	}
 
 	private static string GetWorkflowVersion(DefinedWorkflowType workflowType)

@@ -182,7 +182,7 @@ namespace IXVARO.Eda.Processes.Analysis
                         // Items that must run under the other bitness are not finalised here. They
                         // are collected and handed to that agent after the loop, and the top-level
                         // container is still registered when it was cached.
-                        if (_analysisActionType != AnalysisActionType.None && ProcessType == ProcessType.Analysis)
+                        if (_analysisActionType != AnalysisActionType.None && ProcessType == ProcessType.Process)
                         {
                             if (!string.IsNullOrEmpty(analyzedDoc.CachedContainerPath))
                                 _writer.InsertTopLevelContainer(analyzedDoc.CachedContainerPath, analyzedDoc.FileCat.IsMailStore());
@@ -408,7 +408,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
                 _writer.WriteExpandedDocuments(AgentInstanceId, _currentSourceId, docsToWrite, rootItem, _containerCache);
 
-                UpdateProcess(writingToStore: false);
+                UpdateProcess();
                 return !IsCancelled();
             }
             catch (Exception ex)
@@ -431,13 +431,13 @@ namespace IXVARO.Eda.Processes.Analysis
             }
 
             // Blocked
-            if (doc.FiltersHit.HasFlag(FilterFlags.Nist))
+            if (doc.FiltersHit.HasFlag(FilterFlags.DeNist))
             {
                 return false;
             }
 
             // Blocked
-            if (doc.FiltersHit.HasFlag(FilterFlags.Custom))
+            if (doc.FiltersHit.HasFlag(FilterFlags.CustomFileHash))
             {
                 return false;
             }
@@ -497,7 +497,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 }
             }
 
-            if (!inputDoc.OriginalFile.Exists())
+            if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(inputDoc.OriginalFile))
             {
                 throw new FileNotFoundException("Unable to find originating input file.", inputDoc.OriginalFile);
             }
@@ -605,7 +605,7 @@ namespace IXVARO.Eda.Processes.Analysis
         {
             try
             {
-                return inputFile.ReadAllBytes();
+                return VELMELIA.GenUtils.Windows.FileExtensions.ReadAllBytes(inputFile);
             }
             catch
             {
@@ -660,7 +660,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
                 // Only Full analysis adds content extraction. Every level still identifies,
                 // hashes, decrypts and expands.
-                _processFlags = EdaCase.Properties.AnalysisLevel == AnalysisLevel.Full
+                _processFlags = EdaCase.Properties.AnalysisLevel == AnalysisLevels.Full
                     ? SubProcessFlags.Identify | SubProcessFlags.Hash | SubProcessFlags.Decrypt | SubProcessFlags.Extract | SubProcessFlags.Expand
                     :
                       SubProcessFlags.Identify | SubProcessFlags.Hash | SubProcessFlags.Decrypt | SubProcessFlags.Expand;
@@ -842,6 +842,62 @@ namespace IXVARO.Eda.Processes.Analysis
 
         }
 
+        /// <summary>
+        /// Builds a fresh expander from the case settings (the previous one, if any, is disposed),
+        /// with the processing flags and filters Configure worked out, and hooks its batch, pulse
+        /// and cancel callbacks to this processor.
+        /// </summary>
+        private void ConfigureExpander()
+        {
+            _fileExpander?.Dispose();
+
+            var properties = EdaCase.Properties;
+            _fileExpander = new FileExpander
+            {
+                ListingSubProcesses = _processFlags,
+                ActiveFilters = _activeFilters,
+                AnalysisPerformsAllHashing = properties.AnalysisPerformsAllHashing,
+                ExpanderBatchSize = properties.ListingBatchSize,
+                ExpanderProgressSize = properties.ExpanderProgressSize,
+                MaxBuffer = properties.MaxListingBufferMb.MegaBytesToBytes(),
+                MaxContentBuffer = _maxContentBuffer,
+                MaxForegroundActionSize = properties.MaxForegroundActionSize,
+                BackgroundActionTimeout = properties.BackgroundActionTimeout,
+                MaxContainerIngestionAgents = properties.MaxContainerIngestionAgents,
+                ExpandEmailAttachments = properties.ExpandEmailAttachments,
+                ExpandCompoundDocuments = properties.ExpandCompoundDocuments,
+                InventoryContainers = properties.InventoryContainers,
+                MinContainerInventoryEntries = properties.MinContainerInventoryEntries,
+                MinMailstoreInventoryEntries = properties.MinMailstoreInventoryEntries,
+                IsArchiveCachingEnabled = properties.CacheArchiveFiles,
+                IsMailStoreCachingEnabled = properties.CacheMailStores,
+                HashEmailAttachments = properties.HashEmailAttachments,
+                EmailHashingVersion = properties.EmailHashingVersion,
+                ParseHeadersForSmtpAddresses = properties.ParseHeadersForSmtpAddresses,
+                IncludeMetadataInContent = properties.IncludeMetadataInContent,
+                ExtractExtendedMetadata = properties.ExtractExtendedMetadata,
+                ExtractCustomMetadataForPdf = properties.ExtractCustomMetadataPDF,
+                ExtractCustomMetadataOffice = properties.ExtractCustomMetadataOffice,
+                ExtractExifMetadata = properties.ExtractExifMetadata,
+                IdentifyHiddenText = properties.IdentifyHiddenText,
+                CheckForImages = !properties.OcrLimitOcrWithTextAndImages,
+                IsProcessThirtyTwoBit = !Environment.Is64BitProcess
+            };
+            _fileExpander.PstExpanderOptions.PstIngestionTool = properties.PstIngestionTool;
+            _fileExpander.PstExpanderOptions.PstOpenTimeout = properties.PstOpenTimeoutSeconds;
+            _fileExpander.PstExpanderOptions.PstFavorContentConversionForPst = properties.PstFavorContentConversionForPst;
+            _fileExpander.PstExpanderOptions.PstFavorContentConversionForMsg = properties.PstFavorContentConversionForMsg;
+            _fileExpander.PstExpanderOptions.PstFavorContentConversionForAnsi = properties.PstFavorContentConversionForAnsi;
+            _fileExpander.PstExpanderOptions.PstFavorContentConversionForMime = properties.PstFavorContentConversionForMime;
+            _fileExpander.ArchiveExpanderOptions.CaptureLastModFromArchive = properties.CaptureLastModFromArchives;
+            if (_fileExpander.ContentProvider is DtSearchFileConverter converter)
+                converter.ConfigDir = properties.DtConfigDir;
+
+            _fileExpander.ExpandedBatchAvailable += Expander_ExpandedBatchAvailable;
+            _fileExpander.Pulse += Expander_Pulse;
+            _fileExpander.CheckForCancel += IsCancelled;
+        }
+
         private void ConfigureFilters()
         {
             var filterName = string.Empty;
@@ -853,7 +909,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
                 if (_nistHashProvider.IsEnabled && _nistHashProvider.IsConfigured)
                 {
-                    _activeFilters |= FilterFlags.Nist;
+                    _activeFilters |= FilterFlags.DeNist;
                     Log.Info($"{filterName} initialized and ready.");
                 }
                 else
@@ -885,7 +941,7 @@ namespace IXVARO.Eda.Processes.Analysis
                         Log.Info("Cache covers entire table.");
                     }
 
-                    _activeFilters |= FilterFlags.Custom;
+                    _activeFilters |= FilterFlags.CustomFileHash;
                     Log.Info($"{filterName} initialized and ready.");
                 }
                 else
@@ -907,7 +963,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
         private void DeadlockEncountered(int attempts)
         {
-            UpdateProcess(writingToStore: false);
+            UpdateProcess();
             Log.Warning(
                 $"SQL deadlock detected (Attempt: {attempts.ToString()}) Root Id: {_writer.Rootdocument.Id.ToString()}, Document: {_writer.CurrentDocumentName} [{_writer.CurrentDocumentUri}]");
         }
@@ -953,16 +1009,16 @@ namespace IXVARO.Eda.Processes.Analysis
                 return;
             }
 
-            if (_activeFilters.HasFlag(FilterFlags.Nist) && _nistHashProvider.IsNist(document.Sha1))
+            if (_activeFilters.HasFlag(FilterFlags.DeNist) && _nistHashProvider.IsNist(document.Sha1))
             {
-                document.FiltersApplied |= FilterFlags.Nist;
-                document.FiltersHit |= FilterFlags.Nist;
+                document.FiltersApplied |= FilterFlags.DeNist;
+                document.FiltersHit |= FilterFlags.DeNist;
             }
 
-            if (_activeFilters.HasFlag(FilterFlags.Custom) && _fileHashFilter.Filter(document.Sha1))
+            if (_activeFilters.HasFlag(FilterFlags.CustomFileHash) && _fileHashFilter.Filter(document.Sha1))
             {
-                document.FiltersApplied |= FilterFlags.Custom;
-                document.FiltersHit |= FilterFlags.Custom;
+                document.FiltersApplied |= FilterFlags.CustomFileHash;
+                document.FiltersHit |= FilterFlags.CustomFileHash;
             }
         }
         /// <summary>
@@ -1069,7 +1125,7 @@ namespace IXVARO.Eda.Processes.Analysis
             }
 
             // Notes container, can't process any further on non compat bitness
-            if (ProcessType == ProcessType.Analysis && document.FileCat.IsNotesStore())
+            if (ProcessType == ProcessType.Process && document.FileCat.IsNotesStore())
             {
                 document.IsIncorrectBitness = true;
                 return document;
@@ -1108,7 +1164,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
                 FilterItem(document);
 
-                if (!document.FiltersHit.HasFlag(FilterFlags.Nist) && !document.FiltersHit.HasFlag(FilterFlags.Custom) && _processFlags.HasFlag(SubProcessFlags.Extract)
+                if (!document.FiltersHit.HasFlag(FilterFlags.DeNist) && !document.FiltersHit.HasFlag(FilterFlags.CustomFileHash) && _processFlags.HasFlag(SubProcessFlags.Extract)
                     && _fileExpander.IsEligibleForContentExtraction(document, buffer))
                 {
                     _fileExpander.ExtractContent(document, buffer, false);
@@ -1125,7 +1181,7 @@ namespace IXVARO.Eda.Processes.Analysis
             {
                 if (document.Depth == 0)
                 {
-                    if (document.IsDecrypted && document.FileCat == FileCategory.Cellebrite)
+                    if (document.IsDecrypted && document.FileCat == FileCategory.Ufdr)
                     {
                         _fileExpander.StageContainerForCaching(document, buffer);
                     }
@@ -1133,7 +1189,7 @@ namespace IXVARO.Eda.Processes.Analysis
                     {
                         if (document.WorkingFile.IsLongPath())
                         {
-                            var cachedContainerPath = _containerCache.CopyToContainerCache(document, document.WorkingFile);
+                            var cachedContainerPath = _containerCache.CopyToContainerCache(document, document.WorkingFile, false);
                             document.CachedContainerPath = cachedContainerPath;
                         }
 
@@ -1181,7 +1237,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 case 0:
                     doc = new DpsDocument
                     {
-                        SuperType = DpsItemSuperTypes.Document
+                        SuperType = DpsItemSuperTypes.Edoc
                     };
                     break;
                 case 2:
@@ -1246,12 +1302,12 @@ namespace IXVARO.Eda.Processes.Analysis
 
             if (item.Nist > 0)
             {
-                doc.FiltersHit |= FilterFlags.Nist;
+                doc.FiltersHit |= FilterFlags.DeNist;
             }
 
             if (item.CustomFileHash > 0)
             {
-                doc.FiltersHit |= FilterFlags.Custom;
+                doc.FiltersHit |= FilterFlags.CustomFileHash;
             }
 
             return doc;
@@ -1292,14 +1348,14 @@ namespace IXVARO.Eda.Processes.Analysis
             {
                 doc.Created = item.FsCreated.GetValueOrDefault().SanitizeDateTime();
                 doc.LastMod = item.FsLastMod.GetValueOrDefault().SanitizeDateTime();
-                doc.DateSource = DocDateSource.File;
+                doc.DateSource = DocDateSource.FileSystem;
             }
             else
             {
                 var eDocument = EdaCase.EDocumentModel.GetEDocForInventoryItem(item.Pid);
                 if (eDocument != null)
                 {
-                    doc.UpdateDates(eDocument.DocCreated.GetValueOrDefault(), eDocument.DocLastMod.GetValueOrDefault(), DocDateSource.Embedded, sanitize: true);
+                    doc.UpdateDates(eDocument.DocCreated.GetValueOrDefault(), eDocument.DocLastMod.GetValueOrDefault(), DocDateSource.EmbeddedMetadata);
                 }
                 else
                 {
@@ -1307,7 +1363,7 @@ namespace IXVARO.Eda.Processes.Analysis
                     if (email != null)
                     {
                         var date = email.Sent.GetValueOrDefault();
-                        doc.UpdateDates(date, date, DocDateSource.Embedded, sanitize: true);
+                        doc.UpdateDates(date, date, DocDateSource.EmbeddedMetadata);
                     }
                     else
                     {
@@ -1316,7 +1372,7 @@ namespace IXVARO.Eda.Processes.Analysis
                         if (communicationItem != null)
                         {
                             var date = communicationItem.DateSent.GetValueOrDefault();
-                            doc.UpdateDates(date, date, DocDateSource.Embedded, sanitize: true);
+                            doc.UpdateDates(date, date, DocDateSource.EmbeddedMetadata);
                         }
                     }
                 }

@@ -86,7 +86,7 @@ namespace IXVARO.Eda.Processes.Analysis
 				}
 
 				// Items whose analysis was skipped are not reported for having no content.
-				if (item.HasValidContent == false && item.SubProcessState(SubProcessFlags.Analyzing) != SubProcessStates.Skipped)
+				if (item.HasValidContent == false && item.SubProcessState(SubProcessFlags.Content) != SubProcessStates.Unprocessed)
 				{
 					var msg = item.IsEncrypted == true
 						? "File contains no content due to encryption."
@@ -103,7 +103,7 @@ namespace IXVARO.Eda.Processes.Analysis
 					));
 				}
 
-				if (item.FileType == FileType.Unknown && item.SubProcessState(SubProcessFlags.Identification) == SubProcessStates.Failed)
+				if (item.FileType == WellKnownFileType.Unknown && item.SubProcessState(SubProcessFlags.Identify) == SubProcessStates.Failure)
 				{
 					exceptions.Add(NewConditionalProcessingException(
 						fileRef: GetFileRef(item, directory),
@@ -118,7 +118,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
 				// An executable flag counts unless the item is ExecutableUniversal; the library
 				// flag always counts.
-				if (((item.ContentFlags & ContainsExecutableFlag) == ContainsExecutableFlag && item.FileCat != FileCategory.ExecutableUniversal)
+				if (((item.ContentFlags & ContainsExecutableFlag) == ContainsExecutableFlag && item.FileCat != FileCategory.None)
 					|| (item.ContentFlags & IsLibraryFlag) == IsLibraryFlag)
 				{
 					exceptions.Add(NewConditionalProcessingException(

@@ -33,7 +33,7 @@ namespace IXVARO.Eda.Processes.Analysis
             {
                 // A missing container file is logged and skipped, leaving CachedContainerPath
                 // unchanged.
-                if (!doc.CachedContainerPath.Exists())
+                if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(doc.CachedContainerPath))
                 {
                     Log.Warning($"Cannot find file to move to cache - {nameof(doc.CachedContainerPath)}=[{doc.CachedContainerPath}] {nameof(doc.Uuid)}=[{doc.Uuid}] Filetitle=[{doc.FileTitle}]");
                     return;
@@ -81,7 +81,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 fileName = fileName.Substring(0, 8);
             }
 
-            fileName = $"{fileName}-[{doc.Uuid}]{ext}".ToSafeWindowsFileName();
+            fileName = $"{fileName}-[{doc.Uuid}]{ext}".ToSafeWindowsFileName("_");
             
             string dir;
 
@@ -143,7 +143,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 t = Task.Factory.StartNew(() =>
                 {
                     // Deleted first so the move does not fail because the target already exists.
-                    if (dest.Exists())
+                    if (VELMELIA.GenUtils.Windows.FileExtensions.Exists(dest))
                     {
                         File.Delete(dest);
                     }
@@ -154,13 +154,13 @@ namespace IXVARO.Eda.Processes.Analysis
                     }
                     catch (System.Exception) //Don't care why move failed, just try at least a copy...
                     {
-                        sourceFile.Copy(dest, true);
+                        VELMELIA.GenUtils.Windows.FileExtensions.Copy(sourceFile, dest, true);
                     }
                 });
             }
             else
             {
-                t = Task.Factory.StartNew(() => { sourceFile.Copy(dest, true); });
+                t = Task.Factory.StartNew(() => { VELMELIA.GenUtils.Windows.FileExtensions.Copy(sourceFile, dest, true); });
             }
 
             // Waits in half-second steps and pulses each time so callers can see the long copy is

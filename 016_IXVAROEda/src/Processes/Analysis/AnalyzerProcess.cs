@@ -16,7 +16,7 @@ namespace IXVARO.Eda.Processes.Analysis
 
 		protected override Activities Activity => Activities.Analyzing;
 
-		protected virtual ProcessType ProcessType => ProcessType.Default;
+		protected virtual ProcessType ProcessType => ProcessType.Process;
 
 		protected override void ExecuteProcess()
 		{

@@ -15,6 +15,6 @@ namespace IXVARO.Eda.Processes.Analysis
 
 		protected override Activities Activity => Activities.Analyzing32;
 		
-		protected override ProcessType ProcessType => ProcessType.Analyzer32;
+		protected override ProcessType ProcessType => ProcessType.x32bit;
 	}
 }

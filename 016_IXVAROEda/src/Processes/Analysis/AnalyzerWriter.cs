@@ -59,13 +59,13 @@ WHERE [Id]=@SourceId;
 
         private static string _queueForIndexing_Sql = "INSERT INTO [dbo].[IndexerQueueItems] ([InventoryId],[ProcSessId]) VALUES (@InventoryId, @ProcSessId);";
 
-        private static string _queueForOcrSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IxvaroProcessTypes.Ocr).ToString() + ", @ProcSessId);";
-        private static string _queueOcrByContainerSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IxvaroProcessTypes.OcrByContainer).ToString() + ", @ProcSessId); ";
-        private static string _queueForLangId_Sql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[Process],[ProcSessId]) VALUES (@InventoryId, " + ((int)IxvaroProcessTypes.LanguageId).ToString() + ", @ProcSessId);";
-        private static string _queueForEmailHashingSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[Process],[ProcSessId]) VALUES (@InventoryId, " + ((int)IxvaroProcessTypes.EmailDedupeHashing).ToString() + ", @ProcSessId);";
-        private static string _queueForCommunicationHashingSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[Process],[ProcSessId]) VALUES (@InventoryId, " + ((int)IxvaroProcessTypes.CommunicationDedupeHashing).ToString() + ", @ProcSessId);";
-        private static string _queueForEDLCompatSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IxvaroProcessTypes.EDLCompatibilityHashing).ToString() + ", @ProcSessId);";
-        private static string _queueForEDLCompatByContainerSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IxvaroProcessTypes.EDLCompatibilityHashingByContainer).ToString() + ", @ProcSessId);";
+        private static string _queueForOcrSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IXVARO.EdaData.Processes.OCR).ToString() + ", @ProcSessId);";
+        private static string _queueOcrByContainerSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IXVARO.EdaData.Processes.OcrByContainer).ToString() + ", @ProcSessId); ";
+        private static string _queueForLangId_Sql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[Process],[ProcSessId]) VALUES (@InventoryId, " + ((int)IXVARO.EdaData.Processes.LanguageIdentification).ToString() + ", @ProcSessId);";
+        private static string _queueForEmailHashingSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[Process],[ProcSessId]) VALUES (@InventoryId, " + ((int)IXVARO.EdaData.Processes.EmailHashing).ToString() + ", @ProcSessId);";
+        private static string _queueForCommunicationHashingSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[Process],[ProcSessId]) VALUES (@InventoryId, " + ((int)IXVARO.EdaData.Processes.CommunicationHashing).ToString() + ", @ProcSessId);";
+        private static string _queueForEDLCompatSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IXVARO.EdaData.Processes.EDLCompatibility).ToString() + ", @ProcSessId);";
+        private static string _queueForEDLCompatByContainerSql = "INSERT INTO [dbo].[ProcessQueueItems] ([InventoryId],[CfgId],[Process],[ProcSessId]) VALUES (@InventoryId, @ContainerId, " + ((int)IXVARO.EdaData.Processes.EDLCompatibilityByContainer).ToString() + ", @ProcSessId);";
 
         private static string _queueForAnalysis_Sql = @"
             INSERT INTO [dbo].[AnalyzerQueueItems]
@@ -1211,7 +1211,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
             // only when it has a description.
             if (!string.IsNullOrEmpty(doc.FileTypeDesc) && FileTypesFiltered.Add(doc.FileType))
             {
-                EdaCase.FiltersModel.Filters.FileTypeFilter?.AddFilterDefinition(doc.FileType, doc.FileTypeDesc);
+                EdaCase.FiltersModel.Filters.FileTypeFilter?.AddFilterDefinition(doc.FileType, doc.FileTypeDesc, null);
             }
 
             if (doc.FileCat.IsEmail())
@@ -1431,12 +1431,12 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
                 // sources. PST items are queued by container.
                 if (EdaCase.Properties.EDLCompatibilityEnabled &&
                     (
-                        item.MailStoreCat == FileCategory.OutlookPst
-                        || item.MailStoreCat == FileCategory.EmlStore
-                        || item.MailStoreCat == FileCategory.MsgStore
-                        || item.FileCat == FileCategory.OutlookMsg
-                        || item.FileCat == FileCategory.EmlMessage
-                        || item.FileCat == FileCategory.OutlookMsgAttachment
+                        item.MailStoreCat == FileCategory.OutlookStore
+                        || item.MailStoreCat == FileCategory.Mbox
+                        || item.MailStoreCat == FileCategory.Dbx
+                        || item.FileCat == FileCategory.MailFileMsg
+                        || item.FileCat == FileCategory.MailFileMime
+                        || item.FileCat == FileCategory.MailFileMsg
                     )
                 )
                 {
@@ -1522,7 +1522,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
             if (!EdaCase.Properties.QueueForOcrDuringAnalysis)
                 return false;
 
-            if (EdaCase.Properties.AnalysisLevel != AnalysisLevels.Default)
+            if (EdaCase.Properties.AnalysisLevel != AnalysisLevels.Full)
                 return false;
 
             if (!_ocrFileTypes.Contains(doc.FileType.ToString()))
@@ -1533,7 +1533,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
 
             // Images that already have valid text but no embedded images are skipped. With the
             // limit option on, images whose text is larger than the maximum are skipped too.
-            if (doc.FileCat == FileCategory.Image)
+            if (doc.FileCat.IsImage())
             {
                 if (!doc.HasImages && doc.HasValidContent)
                     return false;
@@ -1549,7 +1549,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
         {
             // Language detection needs extracted content and no content-exclusion filter. NA is
             // what content extraction reports in that case.
-            return EdaCase.Properties.LanguageRecognitionEnabled && doc.SubProcessState(SubProcessFlags.ContentExtraction) == SubProcessStates.NA && doc.ContentSize > 0 && doc.FileContentExcludeFilter == 0;
+            return EdaCase.Properties.LanguageRecognitionEnabled && doc.SubProcessState(SubProcessFlags.Content) == SubProcessStates.Unprocessed && doc.ContentSize > 0 && doc.FileContentExcludeFilter == 0;
         }
 
         private void PopulateAnalysisParameters(AnalysisActionType actionType, int cfgId, string additionalData)
@@ -1624,11 +1624,11 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
             _sharedParameters["@MaxDate"].Value = maxDate.ToSqlSmallDate();
 
             // NIST takes precedence. An item that hits both filters is counted only as NIST.
-            if (item.FiltersHit.HasFlag(FilterFlags.NistHashDb))
+            if (item.FiltersHit.HasFlag(FilterFlags.DeNist))
             {
                 _sharedParameters["@Nist"].Value = 1;
             }
-            else if (item.FiltersHit.HasFlag(FilterFlags.CustomHashDb))
+            else if (item.FiltersHit.HasFlag(FilterFlags.CustomFileHash))
             {
                 _sharedParameters["@CustomFileHash"].Value = 1;
             }
@@ -1648,11 +1648,11 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
             _sharedParameters["@StorageMethod"].Value = item.StorageFlags;
             _sharedParameters["@DocExt"].Value = (object)item.DocExt ?? DBNull.Value;
             _sharedParameters["@IsSuspectExt"].Value = (object)item.IsSuspectExt ?? DBNull.Value;
-            _sharedParameters["@DigestStatus"].Value = item.SubProcessState(SubProcessFlags.CustomHashing);
-            _sharedParameters["@IdentStatus"].Value = item.SubProcessState(SubProcessFlags.FileIdentification);
-            _sharedParameters["@ListingStatus"].Value = item.SubProcessState(SubProcessFlags.Expansion);
-            _sharedParameters["@MetaStatus"].Value = item.SubProcessState(SubProcessFlags.MetadataExtraction);
-            _sharedParameters["@ContentStatus"].Value = item.SubProcessState(SubProcessFlags.ContentExtraction);
+            _sharedParameters["@DigestStatus"].Value = item.SubProcessState(SubProcessFlags.Hash);
+            _sharedParameters["@IdentStatus"].Value = item.SubProcessState(SubProcessFlags.Identify);
+            _sharedParameters["@ListingStatus"].Value = item.SubProcessState(SubProcessFlags.Expand);
+            _sharedParameters["@MetaStatus"].Value = item.SubProcessState(SubProcessFlags.Meta);
+            _sharedParameters["@ContentStatus"].Value = item.SubProcessState(SubProcessFlags.Content);
             _sharedParameters["@HasChildren"].Value = 0;
 
             if (item.Depth == 0)
@@ -1711,12 +1711,12 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
         {
             if (item.HasValidContent)
             {
-                _contentParams["@ContentSource"].Value = (int)ContentSources.Internal;
+                _contentParams["@ContentSource"].Value = (int)IXVARO.EdaData.Contents.ContentItem.ContentItemSources.dtSearch;
                 _sharedParameters["@ContentPresent"].Value = 1;
             }
             else
             {
-                _contentParams["@ContentSource"].Value = (int)ContentSources.None;
+                _contentParams["@ContentSource"].Value = (int)IXVARO.EdaData.Contents.ContentItem.ContentItemSources.InvalidContent;
                 _sharedParameters["@ContentPresent"].Value = 0;
             }
 
@@ -1738,15 +1738,15 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
 
         private void PopulateEmailParameters(DpsEmail item, bool isInsert)
         {
-            if (item.MailStoreCat == FileCategory.OutlookPst || item.FileCat == FileCategory.OutlookMsg || item.FileCat == FileCategory.OutlookMsgAttachment)
+            if (item.MailStoreCat == FileCategory.OutlookStore || item.FileCat == FileCategory.MailFileMsg || item.FileCat == FileCategory.MailFileMsg)
             {
                 _mailParams["@EmailClient"].Value = "outlook";
             }
-            else if (item.MailStoreCat == FileCategory.NotesStore)
+            else if (item.MailStoreCat == FileCategory.LotusNotesStore)
             {
                 _mailParams["@EmailClient"].Value = "lotus notes";
             }
-            else if (item.MailStoreCat == FileCategory.EmlStore || item.MailStoreCat == FileCategory.MsgStore || item.FileCat == FileCategory.EmlMessage)
+            else if (item.MailStoreCat == FileCategory.Mbox || item.MailStoreCat == FileCategory.Dbx || item.FileCat == FileCategory.MailFileMime)
             {
                 // Every MIME-based source is labelled with this one client name.
                 _mailParams["@EmailClient"].Value = "outlook express"; // A generic term for mime emails
@@ -1827,9 +1827,9 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
             // Notes and Other message classes also get an appointment row, not only appointment
             // and schedule classes.
             return item.MessageClassMapping == MessageClassMappings.Note ||
-                   item.MessageClassMapping == MessageClassMappings.Other ||
-                   item.MessageClassMapping == MessageClassMappings.IpmAppointment ||
-                   item.MessageClassMapping == MessageClassMappings.IpmSchedule;
+                   item.MessageClassMapping == MessageClassMappings.Unknown ||
+                   item.MessageClassMapping == MessageClassMappings.Appointment ||
+                   item.MessageClassMapping == MessageClassMappings.MeetingRequest;
         }
 
 
@@ -1852,7 +1852,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
 
         private static bool IsEmailContact(DpsEmail item)
         {
-            return item.MessageClassMapping == MessageClassMappings.IpmContact;
+            return item.MessageClassMapping == MessageClassMappings.Contact;
         }
 
         private void PopulateEmailContactParameters(DpsEmail item)
@@ -1895,7 +1895,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
 
         private static bool IsEmailJournal(DpsEmail item)
         {
-            return item.MessageClassMapping == MessageClassMappings.IpmJournal;
+            return item.MessageClassMapping == MessageClassMappings.Journal;
         }
 
         private void PopulateEmailJournalParameters(DpsEmail item)
@@ -1908,7 +1908,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
 
         private static bool IsEmailTask(DpsEmail item)
         {
-            return item.MessageClassMapping == MessageClassMappings.IpmTask;
+            return item.MessageClassMapping == MessageClassMappings.Task;
         }
 
         private void PopulateEmailTaskParameters(DpsEmail item)
@@ -1995,7 +1995,7 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
         {
             // Needs the Distlist class and at least one member.
             return doc.SuperType == DpsItemSuperTypes.Email
-                && (doc as DpsEmail).MessageClassMapping == MessageClassMappings.IpmDistlist
+                && (doc as DpsEmail).MessageClassMapping == MessageClassMappings.DistributionList
                 && (doc as DpsEmail).DistributionList is not null
                 && (doc as DpsEmail).DistributionList.Any();
         }
@@ -2157,11 +2157,11 @@ SELECT ISNULL(@ResumeId,-1), ISNULL(@ResumeOffset,@MinOffset), ISNULL(@Analyzed,
                 _sharedParameters["@AnalyzedCount"].Value = 1;
             }
 
-            if (item.FiltersHit.HasFlag(FilterFlags.NistHashDb))
+            if (item.FiltersHit.HasFlag(FilterFlags.DeNist))
             {
                 _sharedParameters["@NistCount"].Value = 1;
             }
-            else if (item.FiltersHit.HasFlag(FilterFlags.CustomHashDb))
+            else if (item.FiltersHit.HasFlag(FilterFlags.CustomFileHash))
             {
                 _sharedParameters["@CustomFileHashCount"].Value = 1;
             }

@@ -58,17 +58,17 @@ namespace IXVARO.Eda.Processes.Analytics
             // Each schema step builds its own database from the case connection string; the schema
             // check, install and upgrade all use the same arguments, so they target the same
             // database.
-            return SchemaManager.SchemaExists(new SqlDatabase(base.EdaCase.Connector.GenerateConnectionString(false, 5), null, null));
+            return ZalsaRen.Analytics.EmailThreading.Sql.SchemaManager.SchemaExists(new SqlDatabase(base.EdaCase.Connector.GenerateConnectionString(false, 5), null, null));
         }
 
         protected override void InstallSchema()
         {
-            SchemaManager.InstallThreadingSchema(new SqlDatabase(base.EdaCase.Connector.GenerateConnectionString(false, 5), null, null));
+            ZalsaRen.Analytics.EmailThreading.Sql.SchemaManager.InstallThreadingSchema(new SqlDatabase(base.EdaCase.Connector.GenerateConnectionString(false, 5), null, null));
         }
 
         protected override void MigrateSchema()
         {
-            SchemaManager.UpgradeSchema(new SqlDatabase(base.EdaCase.Connector.GenerateConnectionString(false, 5), null, null));
+            ZalsaRen.Analytics.EmailThreading.Sql.SchemaManager.UpgradeSchema(new SqlDatabase(base.EdaCase.Connector.GenerateConnectionString(false, 5), null, null));
         }
 
         protected override void ExecuteAnalyticsProcess(Job job)

@@ -34,7 +34,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 		/// before the first batch is fetched.
 		/// </summary>
 		private IEnumerable<ProcessQueueItem> queueItems = Enumerable.Empty<ProcessQueueItem>();
-		private static readonly IReadOnlyList<int> FileCatsForEDLCompatibility = new List<int> { (int)FileCategory.EmailMessage, (int)FileCategory.EmailAttachment, (int)FileCategory.EmailMessageMime, (int)FileCategory.EmailCalendarIcs, (int)FileCategory.EmailMessageMbox };
+		private static readonly IReadOnlyList<int> FileCatsForEDLCompatibility = new List<int> { (int)FileCategory.OutlookItem, (int)FileCategory.MailFileMsg, (int)FileCategory.MailFileMime, (int)FileCategory.Ics, (int)FileCategory.StoreBasedMime };
 		private IProcessQueueModel processQueue;
 		private IExceptionsBatchModel exceptionBatch;
 		private EDLCompatibilityRepository edlCompatRepo;
@@ -187,7 +187,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 								// email messages keep the current store.
 								if (invItem.ContainerId != currentContainerId)
 								{
-									if (invItemFileCategory == FileCategory.EmailMessage || string.IsNullOrEmpty(invItem.ExtractedNativeFilePath))
+									if (invItemFileCategory == FileCategory.OutlookItem || string.IsNullOrEmpty(invItem.ExtractedNativeFilePath))
 									{
 										currentContainerId = invItem.ContainerId;
 										mailStoreData = this.EdaCase.MailStoreModel.GetMailStoreData(invItem.ContainerId);
@@ -201,7 +201,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 											rdoSession.Logon(string.Empty, string.Empty, false, true, 0, true);
 											// A preload job is queued in finally only if a PST
 											// container holding email messages was opened.
-											newContainerClaimed = invItemFileCategory == FileCategory.EmailMessage;
+											newContainerClaimed = invItemFileCategory == FileCategory.OutlookItem;
 										}
 									}
 								}
@@ -371,37 +371,37 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 			{
 				// When a file on disk exists, an email message that is not its family's parent is
 				// opened as a standalone msg file. Mbox items are opened as MIME files.
-				if (fc == FileCategory.EmailMessage && invItem.Id != invItem.FamilyPid)
+				if (fc == FileCategory.OutlookItem && invItem.Id != invItem.FamilyPid)
 				{
-					fc = FileCategory.EmailAttachment;
+					fc = FileCategory.MailFileMsg;
 				}
 
-				if (fc == FileCategory.EmailMessageMbox)
+				if (fc == FileCategory.StoreBasedMime)
 				{
-					fc = FileCategory.EmailMessageMime;
+					fc = FileCategory.MailFileMime;
 				}
 			}
 
 			switch (fc)
 			{
-				case FileCategory.EmailAttachment:
+				case FileCategory.MailFileMsg:
 					Log.Debug($"Processing msg file '{path}'");
 
 					TempMessage = GetMessage(rdoSession, path);
 
 					break;
-				case FileCategory.EmailCalendarIcs:
+				case FileCategory.Ics:
 					Log.Debug($"Processing ICS file '{path}'");
 					var tempMsgFile = ConvertIcsToMsg(rdoSession, path);
 					TempMessage = rdoSession.GetMessageFromMsgFile(tempMsgFile, false);
 
 					break;
-				case FileCategory.EmailMessageMime:
+				case FileCategory.MailFileMime:
 					Log.Debug($"Processing MIME file '{path}'");
 					TempMessage = rdoUtils.ConvertMimeToMsg(rdoSession, path);
 
 					break;
-				case FileCategory.EmailMessage:
+				case FileCategory.OutlookItem:
 					if (mailStoreData.FileType.IsOst()) // ost
 					{
 						string ostPath = string.Empty;
@@ -471,13 +471,13 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 					break;
 				// Mbox items are handled here only when their container is an mbox store. Any
 				// other case falls through to the unsupported type exception.
-				case FileCategory.EmailMessageMbox when mailStoreData.FileCategory == (int)FileCategory.EmailStoreMbox: // only attachments could be in a mbox store.
+				case FileCategory.StoreBasedMime when mailStoreData.FileCategory == (int)FileCategory.Mbox: // only attachments could be in a mbox store.
 
 					if (mboxExpander == null)
 					{
 						var mboxPath = GetMailStorePath(mailStoreData, EdaCase.HomeDir);
 						Log.Info($"Processing items from mail store '{mboxPath}'");
-						mboxExpander = mimeStoreExpanderFactory.GetMimeStoreExpander(IxvaroMimeStoreExpanderType.Mbox);
+						mboxExpander = mimeStoreExpanderFactory.GetMimeStoreExpander(IxvaroMimeStoreExpanderType.MboxExpander);
 						mboxExpander.ParseFile(mboxPath);
 						mimeStoreItems = mboxExpander.GetItems();
 						currentContainerId = invItem.ContainerId;
@@ -671,16 +671,16 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 			{
 				case "IPM.NOTE.SMIME.MULTIPARTSIGNED":
 				case "IPM.NOTE.SMIME.SIGNED":
-					securityFlags = MessageSecurityTypes.SignedSmime;
+					securityFlags = MessageSecurityTypes.SMIME_Signed;
 					break;
 				case "IPM.NOTE.SMIME":
-					securityFlags = MessageSecurityTypes.EncryptedSmime;
+					securityFlags = MessageSecurityTypes.SMIME_Encrypted;
 					break;
 				case "IPM.NOTE.SECURE.SIGN":
-					securityFlags = MessageSecurityTypes.SignedSecureEmail;
+					securityFlags = MessageSecurityTypes.MsOldSec_Signed;
 					break;
 				case "IPM.NOTE.SECURE":
-					securityFlags = MessageSecurityTypes.EncryptedSecureEmail;
+					securityFlags = MessageSecurityTypes.MsOldSec_Encrypted;
 					break;
 			}
 			return securityFlags;

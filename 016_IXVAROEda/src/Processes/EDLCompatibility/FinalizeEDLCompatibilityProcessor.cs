@@ -28,7 +28,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
                 OutlookInspector.CloseOutlook();
 
                 edlCompatRepo = new EDLCompatibilityRepository(EdaCase.Connector, false);
-                var containerIds = edlCompatRepo.GetContainersIds(ProcessingSessionId, EdaData.ContainerType.MailStoreFile);
+                var containerIds = edlCompatRepo.GetContainersIds(ProcessingSessionId, (int)IXVARO.FileIdentification.FileCategory.OutlookStore);
 
                 if (!containerIds.Any())
                 {

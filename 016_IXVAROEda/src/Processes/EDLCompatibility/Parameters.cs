@@ -26,7 +26,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
         /// signed or encrypted.
         /// </summary>
         public Boolean IsSecureEmail { get { return (MessageSecurityType != Dps.MessageSecurityTypes.None); } }
-        public Boolean IsSignedOrEncrypted { get { return (MessageSecurityType == Dps.MessageSecurityTypes.Signed || MessageSecurityType == Dps.MessageSecurityTypes.Encrypted); } }
+        public Boolean IsSignedOrEncrypted { get { return (MessageSecurityType != Dps.MessageSecurityTypes.None); } }
 
         /// <summary>
         /// Empty when no message is set.

@@ -275,7 +275,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
                 // This local shadows the field Save_As_Type, so the embedded message is always
                 // saved with type 9 here, whatever the Outlook version.
                 int Save_As_Type = 9;
-                bool isProbablyNDREmbedded = parameters.MessageClass == MessageSecurityTypes.Encrypted.ToString();
+                bool isProbablyNDREmbedded = parameters.MessageClass == MessageSecurityTypes.SMIME_Encrypted.ToString();
                 bool signedContentDecryted = false;
 
                 // RDO collections are 1-based, so [1] is the first attachment, which
@@ -408,7 +408,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
         /// </summary>
         internal string DecodeSmimeAttachment(string fileToDecode, string unWrappedFile)
         {
-            if (Smime.UnwrapSmimeEnvelopeToFile(fileToDecode, unWrappedFile))
+            if (Dps.Mail.Smime.UnwrapSmimeEnvelopeToFile(fileToDecode, unWrappedFile))
             {
                 return unWrappedFile;
             }

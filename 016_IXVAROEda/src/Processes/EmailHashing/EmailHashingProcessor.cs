@@ -100,7 +100,7 @@ namespace IXVARO.Eda.Processes.EmailHashing
                             // one current error remains.
                             exceptionsBatch.RemoveFromBatchDelete(currentQueueItem.InventoryId);
                             EdaCase.ExceptionsModel.DeleteExceptions(EdaExceptionType.EmailHashError, currentQueueItem.InventoryId);
-                            EdaCase.ExceptionsModel.AddQueueException(AgentInstanceId, new List<ProcessQueueItem> { currentQueueItem }, Activity, EdaExceptionCategory.Normal, EdaExceptionType.EmailHashError, e, ProcessingSessionId);
+                            EdaCase.ExceptionsModel.AddQueueException(AgentInstanceId, new List<ProcessQueueItem> { currentQueueItem }, Activities.EmailHashing, EdaExceptionCategory.Normal, EdaExceptionType.EmailHashError, e, ProcessingSessionId);
                             // Items below the attempt limit are left on the queue so they can be
                             // retried later.
                             if (currentQueueItem.Attempts >= EdaCase.Properties.MaxAgentAttempts)
@@ -141,7 +141,7 @@ namespace IXVARO.Eda.Processes.EmailHashing
                     if (queueItemsToLogExcFor.Any())
                     {
                         Log.Error($"Logging exceptions for {queueItemsToLogExcFor.Count} items remaining in the batch");
-                        EdaCase.ExceptionsModel.AddQueueException(AgentInstanceId, queueItemsToLogExcFor, Activity, EdaExceptionCategory.Normal, EdaExceptionType.EmailHashError, ex, ProcessingSessionId);
+                        EdaCase.ExceptionsModel.AddQueueException(AgentInstanceId, queueItemsToLogExcFor, Activities.EmailHashing, EdaExceptionCategory.Normal, EdaExceptionType.EmailHashError, ex, ProcessingSessionId);
                         processQueue.DequeueAll(queueItemsToLogExcFor);
                     }
                 }

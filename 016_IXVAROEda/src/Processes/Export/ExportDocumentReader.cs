@@ -221,7 +221,7 @@ namespace IXVARO.Eda.Processes.Export
 
 			// for email, only extract the message class
 			// for non-email, if the text is available and content headers are specified
-			var getContentHeaders = (doc.IsEmail && msgClass == MessageClassMappings.Message || !doc.IsEmail)
+			var getContentHeaders = (doc.IsEmail && msgClass == MessageClassMappings.Note || !doc.IsEmail)
 									&& _textHeaderFormat != ExportHeaderFormat.None;
 
 			// trim the headers from the front of text

@@ -707,7 +707,7 @@ namespace IXVARO.Eda.Processes.Export
                     // can differ from the stored FileName. FileName is set to "" in the
                     // constructor, so the method is not called on null unless a later assignment
                     // puts null there.
-                    return FileName.ToSafeWindowsFileName();
+                    return FileName.ToSafeWindowsFileName("_");
                 case "Received":
                     return Received != null ? FormatDate(Received.Value, timeZoneId, dateTimeFormat) : "";
                 case "CodePage":
@@ -983,7 +983,7 @@ namespace IXVARO.Eda.Processes.Export
             // for the UTC id skips the conversion entirely, so the stored value is formatted as it
             // is. The default format "s" is the sortable pattern, so a date prints as
             // 2020-03-01T14:05:00.
-            return (timeZoneId == TimeZoneInfo.Utc.Id ? date : Util.TimeZones.UtcToTimeZone(date, timeZoneId)).ToString(dateTimeFormat);
+            return (timeZoneId == TimeZoneInfo.Utc.Id ? date : VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(date, timeZoneId)).ToString(dateTimeFormat);
         }
         private string GetCustomFieldValue(ExportField exportField, string timeZoneId, string dateTimeFormat)
         {

@@ -18,7 +18,6 @@ using IXVARO.EdaData.Exports;
 using IXVARO.FileIdentification;
 using IXVARO.SchemaManager;
 using Microsoft.Data.SqlClient;
-using static IXVARO.Dps.Context;
 
 namespace IXVARO.Eda.Processes.Export
 {
@@ -44,7 +43,7 @@ namespace IXVARO.Eda.Processes.Export
         {
             _locationIds = locationIds;
             _readerMode = readerMode;
-            _selectSql = ExportSelectGenerator.GenerateSelect(readerMode);
+            _selectSql = ExportSelectGenerator.GenerateSelect(readerMode, export.GetExportConfig().IncludeTextFiles);
             _reviewManagementModel = edaCase.ReviewManagementModel;
 
             SetEnabledBehaviors();
@@ -560,7 +559,7 @@ namespace IXVARO.Eda.Processes.Export
                 // "\" suffixes before the bare name, so separators go with it. Replace is applied
                 // to all matches, including ones that are substrings of other folder names.
                 foreach (var namePart in _ixvaroPathInfoCache[familyPid].RecordPath.Split('~')
-                    .Reverse().Where(s => s.Length>0).ToArray())
+                    .AsEnumerable().Reverse().Where(s => s.Length>0).ToArray())
                 {
                     if (namePart.Length > 0)
                     {

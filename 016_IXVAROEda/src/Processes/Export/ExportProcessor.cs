@@ -499,7 +499,7 @@ namespace IXVARO.Eda.Processes.Export
             }
 
             // We don't need an extracted native file for Notes documents, gets exprorted from temp in SaveMessageContent
-            if (document.FileCat == FileCategory.LotusNotesDocument && document.ParentCat == FileCategory.LotusNotesDatabase)
+            if (document.FileCat == FileCategory.LotusNotesItem && document.ParentCat == FileCategory.LotusNotesStore)
             {
                 return true;
             }
@@ -510,10 +510,9 @@ namespace IXVARO.Eda.Processes.Export
             }
 
             return document.MessageFormat != MessageFormats.Native &&
-                   (document.FileCat == FileCategory.GroupwiseDocument ||
-                    document.FileCat == FileCategory.Email ||
-                    document.FileCat == FileCategory.MimeMessage ||
-                    document.FileCat == FileCategory.MimeAttachment);
+                   (document.FileCat == FileCategory.OutlookItem ||
+                    document.FileCat == FileCategory.MailFileMime ||
+                    document.FileCat == FileCategory.StoreBasedMime);
         }
 
         private static bool IsDocumentAlreadyExtracted(ExportDocument document)
@@ -528,9 +527,9 @@ namespace IXVARO.Eda.Processes.Export
 
         private static bool IsMailStoreMessage(ExportDocument doc)
         {
-            return doc.FileCat == FileCategory.LotusNotesDocument && doc.ParentCat == FileCategory.LotusNotesDatabase ||
-                   doc.FileCat == FileCategory.Email && doc.ParentCat == FileCategory.Pst ||
-                   doc.FileCat == FileCategory.MimeAttachment && doc.ParentCat.IsMimeMailStore();
+            return doc.FileCat == FileCategory.LotusNotesItem && doc.ParentCat == FileCategory.LotusNotesStore ||
+                   doc.FileCat == FileCategory.OutlookItem && doc.ParentCat == FileCategory.OutlookStore ||
+                   doc.FileCat == FileCategory.StoreBasedMime && doc.ParentCat.IsMimeMailStore();
         }
 
         private static bool IsNativeExportRequired(EdaData.Exports.Export export, ExportDocument document)
@@ -690,7 +689,7 @@ namespace IXVARO.Eda.Processes.Export
             TryDeleteFile(outputFile);
 
             // Gather the data to generate the HTML from the document and any attachments, passed to the generator as Json
-            var dateTimeString = document.Sent is not null ? document.Sent.Value.UtcToTimeZone(EdaCase.Properties.TimeZoneId).ToString("G") : string.Empty;
+            var dateTimeString = document.Sent is not null ? VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(document.Sent.Value, EdaCase.Properties.TimeZoneId).ToString("G") : string.Empty;
             var data = new MessageData()
             {
                 CommunicationType = document.CommunicationType.ToString().ToUpper(),
@@ -904,7 +903,7 @@ namespace IXVARO.Eda.Processes.Export
                 }
                 else if (string.Compare(document.NativeFilePath, destination, true) != 0)
                 {
-                    if (!document.NativeFilePath.Exists())
+                    if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(document.NativeFilePath))
                     {
                         throw new FileNotFoundException("Native file not found", document.NativeFilePath);
                     }
@@ -915,7 +914,7 @@ namespace IXVARO.Eda.Processes.Export
                     }
 
                     Log.Debug("CopyNative: Copying file for EdaId {0} from {1} to {2}", document.EdaId, document.NativeFilePath, destination);
-                    document.NativeFilePath.Copy(destination, true);
+                    VELMELIA.GenUtils.Windows.FileExtensions.Copy(document.NativeFilePath, destination, true);
 
                     // additional conversion meta data should already be in export directory
                 }
@@ -1225,7 +1224,7 @@ namespace IXVARO.Eda.Processes.Export
         /// </summary>
         private bool IsSourceExists(EdaData.Exports.Export export, FileExtractor extractor, ExportDocument document)
         {
-            if (document.NativeFilePath.Exists())
+            if (VELMELIA.GenUtils.Windows.FileExtensions.Exists(document.NativeFilePath))
             {
                 return true;
             }
@@ -1242,7 +1241,7 @@ namespace IXVARO.Eda.Processes.Export
             Log.Info($"Export Directory: [{exportConfig.ExportDirectory}]");
             Log.Info("Scope: " + exportConfig.ExportScope.ToString());
 
-            if (exportConfig.ExportScope == ExportScopes.TaggedData)
+            if (exportConfig.ExportScope == ExportScopes.Tagged)
             {
                 Log.Info($"Included Tags: " + string.Join(", ", exportConfig.IncludedTagIds));
                 if (exportConfig.ExcludedTagIds.Any())

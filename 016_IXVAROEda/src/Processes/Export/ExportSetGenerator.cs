@@ -473,7 +473,7 @@ namespace IXVARO.Eda.Processes.Export
                     ? Path.Combine(EdaCase.HomeDir, cacheData.CachePath)
                     : Path.Combine(EdaCase.DirectoryEntryModel.GetDirectoryEntry(inventoryItem.DirectoryId).Path, inventoryItem.Filename);
 
-                if(!mailStoreExportable.FullPath.Exists())
+                if(!VELMELIA.GenUtils.Windows.FileExtensions.Exists(mailStoreExportable.FullPath))
                 {
                     Log.Error($"Mail store file not found, Id: {inventoryItemInfo.MailStoreId}, path: {mailStoreExportable.FullPath}. Items in this mail store will fail to extract native files.");
                 }
@@ -495,14 +495,14 @@ namespace IXVARO.Eda.Processes.Export
 
         private List<Exportable> GetSortedExportables(IEnumerable<int> ids, ExportConfig.ExportSetOrderBy[] orderBys, ExportConfig.EmailItemOrderBy sentDateSortOrder, Dictionary<int, FamilyExportNumber> familyExports)
         {
-            return EdaCase.ExportItemsModel.GetExportables(familyExports, Export, ids, orderBys: orderBys, sentDateSortOrder: sentDateSortOrder, nonArchiveContainerCategories: Dps.NonArchiveContainerFileTypes, archiveCategories: Dps.ArchiveFileTypes).ToList();
+            return EdaCase.ExportItemsModel.GetExportables(familyExports, Export, ids, orderBys: orderBys, sentDateSortOrder: sentDateSortOrder, forensicImageAndMailstoreFileTypes: IXVARO.Eda.Util.Dps.NonArchiveContainerFileTypes, archiveFileTypes: IXVARO.Eda.Util.Dps.ArchiveFileTypes).ToList();
         }
 
         private string GetStoreBasedEmailFileUri(Exportable inventoryItemInfo, MailStoreExportable store)
         {
             // For mbox and Netscape stores there is no folder path. The embed offset and entry id
             // go in the URI instead.
-            if (store.StoreType == FileCategory.IMBOX || store.StoreType == FileCategory.NetScape)
+            if (store.StoreType == FileCategory.Mbox || store.StoreType == FileCategory.Dbx)
             {
                 //If the source was mbox, we need to pass the email entry ID as the message number and unique ID.
 
@@ -604,7 +604,7 @@ namespace IXVARO.Eda.Processes.Export
             IOrderedEnumerable<ArchiveExportable> filteredExportableArchiveContainers = allArchiveExportables.Join(filter, a => a.Id, f => f, (a, f) => a).OrderBy(a => a.Pid);
             Log.Debug($"Identified {filteredExportableArchiveContainers.Count()} filtered exportables");
 
-            ICollection<int> excludedStateIds = EdaCase.InventoryItemModel.GetInventoryIdsWithFilterState(InventoryItemFilterState.Exclude);
+            ICollection<int> excludedStateIds = EdaCase.InventoryItemModel.GetInventoryIdsWithFilterState(InventoryItemFilterState.Exclude, false);
 
             HashSet<int> excludes = new HashSet<int>(excludedStateIds);
             Log.Debug($"Exclude count: " + excludes.Count.ToString());
@@ -1190,7 +1190,7 @@ namespace IXVARO.Eda.Processes.Export
             {
                 get
                 {
-                    if (StoreType == FileCategory.ArchivePst)
+                    if (StoreType == FileCategory.OutlookStore)
                     {
                         // OST files and password-protected PST stores both use the OST scheme.
                         if (FileType == WellKnownFileType.MsOutlookOst972002 || FileType == WellKnownFileType.MsOutlookOst20032010 ||
@@ -1203,15 +1203,15 @@ namespace IXVARO.Eda.Processes.Export
                             return "PST://";
                         }
                     }
-                    if (StoreType == FileCategory.NSF)
+                    if (StoreType == FileCategory.LotusNotesStore)
                     {
                         return "NSF://";
                     }
-                    if (StoreType == FileCategory.IMBOX)
+                    if (StoreType == FileCategory.Mbox)
                     {
                         return "MBX://";
                     }
-                    if (StoreType == FileCategory.NetScape)
+                    if (StoreType == FileCategory.Dbx)
                     {
                         return "DBX://";
                     }

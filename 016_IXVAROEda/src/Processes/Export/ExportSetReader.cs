@@ -204,8 +204,8 @@ namespace IXVARO.Eda.Processes.Export
                 doc.Ordinal = BackupOrdinal;
             }
             doc.Directory = DirectoryLookup.GetValueOrDefault(doc.DirectoryId!) ?? "";
-            doc.Importance = DpsEmail.GetImportance(doc.ImportanceValue);
-            doc.Sensitivity = DpsEmail.GetSensitivity(doc.SensitivityValue);
+            doc.Importance = DpsEmail.GetImportance(doc.ImportanceValue, false);
+            doc.Sensitivity = DpsEmail.GetSensitivity(doc.SensitivityValue, false);
             var currentFileExt = GetFileExtension(doc);
 
             if (string.IsNullOrWhiteSpace(doc.FileExtension))
@@ -293,7 +293,7 @@ namespace IXVARO.Eda.Processes.Export
             // Outlook messages use the configured format. A Native setting falls back to the
             // auxiliary format only when the recipient fields are too large for a native message
             // and the item is an IPM.NOTE; otherwise the result stays Native.
-            if (document.FileCat == FileCategory.OutlookMessage || document.FileCat == FileCategory.OutlookTask)
+            if (document.FileCat == FileCategory.OutlookItem)
             {
                 var exportConfig = Export.GetExportConfig();
                 switch (exportConfig.MessageFormat)
@@ -325,11 +325,11 @@ namespace IXVARO.Eda.Processes.Export
                         }
                 }
             }
-            else if (document.FileCat == FileCategory.OutlookCalendar || document.IsCommunication)
+            else if (document.FileCat == FileCategory.Ics || document.IsCommunication)
             {
                 return MessageFormats.Html;
             }
-            else if (document.FileCat == FileCategory.RFC822 || document.FileCat == FileCategory.Exchange)
+            else if (document.FileCat == FileCategory.MailFileMime || document.FileCat == FileCategory.StoreBasedMime)
             {
                 return Export.GetExportConfig().MessageFormat;
             }
@@ -364,15 +364,14 @@ namespace IXVARO.Eda.Processes.Export
                     {
                         switch (document.FileCat)
                         {
-                            case FileCategory.OutlookMessage:
-                            case FileCategory.OutlookTask:
+                            case FileCategory.OutlookItem:
                                 extension = "msg";
                                 break;
-                            case FileCategory.RFC822:
-                            case FileCategory.Exchange:
+                            case FileCategory.MailFileMime:
+                            case FileCategory.StoreBasedMime:
                                 extension = "eml";
                                 break;
-                            case FileCategory.ICalendar:
+                            case FileCategory.Ics:
                                 extension = "ics";
                                 break;
                             default:

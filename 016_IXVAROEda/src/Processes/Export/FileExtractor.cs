@@ -288,16 +288,16 @@ namespace IXVARO.Eda.Processes.Export
             {
                 _msgExtractor.Extract(sourceFileName, navigator);
             }
-            else if (navigator.First().Provider == Expanders.MimeFileExpander)
+            else if (navigator.First().Provider == Expanders.MimeMessageExpander)
             {
                 _mimeFileExtractor.Extract(sourceFileName, navigator);
             }
             // Forensic image
-            else if (navigator.First().Provider == Expanders.EwfExpander)
+            else if (navigator.First().Provider == Expanders.E01EncaseExpander)
             {
                 _imageExtractor.Extract(sourceFileName, navigator);
             }
-            else if (navigator.First().Provider == Expanders.DDExpander)
+            else if (navigator.First().Provider == Expanders.RawForensicImageExpander)
             {
                 _imageExtractor.Extract(sourceFileName, navigator);
             }
@@ -385,17 +385,17 @@ namespace IXVARO.Eda.Processes.Export
                 // Setting the index to Count means no URI levels are left to walk; the file itself
                 // is the message.
                 navigator.CurrentPointIndex = navigator.Count;
-                extractor = fileCat == FileCategory.Email || fileCat == FileCategory.Msg ? _msgExtractor : _mimeFileExtractor;
+                extractor = fileCat == FileCategory.OutlookItem || fileCat == FileCategory.MailFileMsg ? _msgExtractor : _mimeFileExtractor;
             }
             else
             {
-                if (fileCat == FileCategory.Msg)
+                if (fileCat == FileCategory.MailFileMsg)
                 {
                     // Individual MSG
                     extractor = _msgExtractor;
                     navigator.CurrentPointIndex = navigator.Count;
                 }
-                else if (fileCat == FileCategory.Mht)
+                else if (fileCat == FileCategory.MailFileMime)
                 {
                     // Individual MHT
                     extractor = _mimeFileExtractor;
@@ -407,11 +407,11 @@ namespace IXVARO.Eda.Processes.Export
                     // property reads below would then throw.
                     CachedContainer cachedContainerData = GetCachedContainer(mailstoreId);
                     //Extract the email
-                    if (cachedContainerData.FileCat == FileCategory.Pst)
+                    if (cachedContainerData.FileCat == FileCategory.OutlookStore)
                     {
                         extractor = _pstExtractor;
                     }
-                    else if (cachedContainerData.FileCat == FileCategory.Nsf)
+                    else if (cachedContainerData.FileCat == FileCategory.LotusNotesStore)
                     {
                         extractor = _nsfExtractor;
                     }
@@ -425,7 +425,7 @@ namespace IXVARO.Eda.Processes.Export
                     nativeFile = cachedContainerData.FileName;
                 }
                 // If it was an MSG, then MSG is both the standard and extended metadata, so skip the level
-                else if (fileCat == FileCategory.Email)
+                else if (fileCat == FileCategory.OutlookItem)
                 {
                     navigator.CurrentPointIndex = navigator.Count;
                     extractor = _msgExtractor;
@@ -448,7 +448,7 @@ namespace IXVARO.Eda.Processes.Export
             catch (NullReferenceException)
             {
                 // There was an issue parsing the message content, so we'll need to fallback and do an HTML extraction to get the body
-                if (extractor is PstExtractor && fileCat != FileCategory.Msg)
+                if (extractor is PstExtractor && fileCat != FileCategory.MailFileMsg)
                 {
                     return FallbackExtractPstMessageContent(sourceFileName, navigator, compositeUri, compositeName, mailstoreId);
                 }
@@ -473,7 +473,7 @@ namespace IXVARO.Eda.Processes.Export
                 _fallbackPstExpander.ExtractFile(sourcePstName, null, navigator);
 
                 // Re-Parse the extracted HTML body
-                return ExtractMessageContent(navigator.OutputFile, FileCategory.Msg, compositeUri, compositeName, mailstoreId);
+                return ExtractMessageContent(navigator.OutputFile, FileCategory.MailFileMsg, compositeUri, compositeName, mailstoreId);
             }
             catch (Exception)
             {
@@ -501,7 +501,7 @@ namespace IXVARO.Eda.Processes.Export
             {
                 From = exportDoc.From,
                 Subject = exportDoc.EmailSubject,
-                Sent = exportDoc.Sent == null ? DateTime.MinValue : exportDoc.Sent.Value.UtcToTimeZone(ParentCase.Properties.TimeZoneId),
+                Sent = exportDoc.Sent == null ? DateTime.MinValue : VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(exportDoc.Sent.Value, ParentCase.Properties.TimeZoneId),
                 To = exportDoc.To,
                 Cc = exportDoc.CC,
                 Bcc = exportDoc.BCC,
@@ -520,11 +520,11 @@ namespace IXVARO.Eda.Processes.Export
                     var apptMeta = md as Appointment;
                     if (apptMeta.StartTime != DateTime.MinValue)
                     {
-                        apptMeta.StartTime = apptMeta.StartTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        apptMeta.StartTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(apptMeta.StartTime, ParentCase.Properties.TimeZoneId);
                     }
                     if (apptMeta.EndTime != DateTime.MinValue)
                     {
-                        apptMeta.EndTime = apptMeta.EndTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        apptMeta.EndTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(apptMeta.EndTime, ParentCase.Properties.TimeZoneId);
                     }
                 }
                 else if (md is Journal)
@@ -532,36 +532,36 @@ namespace IXVARO.Eda.Processes.Export
                     var journalMeta = md as Journal;
                     if (journalMeta.StartTime != DateTime.MinValue)
                     {
-                        journalMeta.StartTime = journalMeta.StartTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        journalMeta.StartTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(journalMeta.StartTime, ParentCase.Properties.TimeZoneId);
                     }
                     if (journalMeta.EndTime != DateTime.MinValue)
                     {
-                        journalMeta.EndTime = journalMeta.EndTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        journalMeta.EndTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(journalMeta.EndTime, ParentCase.Properties.TimeZoneId);
                     }
                 }
-                else if (md is Task)
+                else if (md is IXVARO.Dps.Mail.Meta.Task)
                 {
-                    var taskMeta = md as Task;
+                    var taskMeta = md as IXVARO.Dps.Mail.Meta.Task;
                     if (taskMeta.DueDate != DateTime.MinValue)
                     {
-                        taskMeta.DueDate = taskMeta.DueDate.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        taskMeta.DueDate = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.DueDate, ParentCase.Properties.TimeZoneId);
                     }
                     if (taskMeta.StartDate != DateTime.MinValue)
                     {
-                        taskMeta.StartDate = taskMeta.StartDate.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        taskMeta.StartDate = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.StartDate, ParentCase.Properties.TimeZoneId);
                     }
                     if (taskMeta.CompletedDate != DateTime.MinValue)
                     {
-                        taskMeta.CompletedDate = taskMeta.CompletedDate.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        taskMeta.CompletedDate = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.CompletedDate, ParentCase.Properties.TimeZoneId);
                     }
                     // Occurence dates
                     if (taskMeta.CommonStartTime != DateTime.MinValue)
                     {
-                        taskMeta.CommonStartTime = taskMeta.CommonStartTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        taskMeta.CommonStartTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.CommonStartTime, ParentCase.Properties.TimeZoneId);
                     }
                     if (taskMeta.CommonEndTime != DateTime.MinValue)
                     {
-                        taskMeta.CommonEndTime = taskMeta.CommonEndTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
+                        taskMeta.CommonEndTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.CommonEndTime, ParentCase.Properties.TimeZoneId);
                     }
                 }
             }
@@ -619,47 +619,47 @@ namespace IXVARO.Eda.Processes.Export
         {
             // If we often find ourselves in a situation where an IsArchiveExpander check is required, 
             // that may be a flag that this method should be moved to extension method
-            if (expander == Expanders.Rar)
+            if (expander == Expanders.RarExpander)
             {
                 return true;
             }
-            if (expander == Expanders.ZIP) // intentionally in caps
+            if (expander == Expanders.PkExpander) // intentionally in caps
             {
                 return true;
             }
-            if (expander == Expanders.Cab)
+            if (expander == Expanders.SevenZipExpander)
             {
                 return true;
             }
-            if (expander == Expanders.Tar)
+            if (expander == Expanders.TarExpander)
             {
                 return true;
             }
-            if (expander == Expanders.Jar7z)
+            if (expander == Expanders.SevenZipExpander)
             {
                 return true;
             }
-            if (expander == Expanders.Sevenz)
+            if (expander == Expanders.SevenZipExpander)
             {
                 return true;
             }
-            if (expander == Expanders.JarLzf)
+            if (expander == Expanders.TarBzExpander)
             {
                 return true;
             }
-            if (expander == Expanders.Lzf)
+            if (expander == Expanders.Bz2Expander)
             {
                 return true;
             }
-            if (expander == Expanders.JarGZIP) // intentionally in caps
+            if (expander == Expanders.GzExpander) // intentionally in caps
             {
                 return true;
             }
-            if (expander == Expanders.TarGZipStream)
+            if (expander == Expanders.TarGzExpander)
             {
                 return true;
             }
-            if (expander == Expanders.TGZ)
+            if (expander == Expanders.TarGzExpander)
             {
                 return true;
             }

@@ -92,8 +92,8 @@ namespace IXVARO.Eda.Processes.Export
                 ixvaroCase.UpdateDocOrderForDocumentsInSession(session);
 
                 // Complete the session in the ixvaro case
-                session.Status = export.State == ExportState.Error ? IxvaroInterop.EdSessions.EdSessionStatus.EdSessionIncomplete :
-                                     IsCancelled() ? IxvaroInterop.EdSessions.EdSessionStatus.EdSessionCancelled : IxvaroInterop.EdSessions.EdSessionStatus.EdSessionCompleted;
+                session.Status = export.State == ExportState.Error ? IxvaroInterop.EdSessions.EdSessionStatus.Aborted :
+                                     IsCancelled() ? IxvaroInterop.EdSessions.EdSessionStatus.Cancelled : IxvaroInterop.EdSessions.EdSessionStatus.Completed;
 
                 // Counts are read before CompleteSession.
                 Notification.DocCount = session.RecordsWritten;

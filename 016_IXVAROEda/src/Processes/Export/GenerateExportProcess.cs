@@ -36,7 +36,7 @@ namespace IXVARO.Eda.Processes.Export
 
             //Check for a co-job that is executing the corresponding AsyncGenerateExport.
             //For a catch block below to delete job if not able to finish.
-            int coJobId = jobModel.GetJobId(EdaData.Activities.AsyncGenerateExport, Parameter: exportId);
+            int coJobId = jobModel.GetJobId(EdaData.Activities.AsyncGenerateExport, parameter: exportId);
             if(coJobId != 0)
             {
                 Log.Info($"An accompanying export job was detected at id: { coJobId }");

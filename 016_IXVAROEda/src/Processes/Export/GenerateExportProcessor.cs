@@ -233,7 +233,7 @@ namespace IXVARO.Eda.Processes.Export
             Log.Info($"{requiredSearches.Length:N0} Searches will be run to ensure the export is up to date");
             // Searches only execute when indexing is enabled; otherwise any search left unfinished
             // makes the check below throw.
-            EdaCase.SavedSearches.MarkSearchesForExecute(requiredSearches, force:false);
+            EdaCase.SavedSearches.MarkSearchesForExecute(requiredSearches);
             if (EdaCase.Properties.IndexingEnabled)
             {
                 var searchProcessor = GetSearchProcessor();

@@ -131,7 +131,7 @@ namespace IXVARO.Eda.Processes.Export
                 // All pending locations are marked complete, including those that received no
                 // documents.
                 foreach (var exportLocation in exportLocations)
-                    EdaCase.ExportModel.SetLocationIsComplete(exportLocation.Id);
+                    EdaCase.ExportModel.SetLocationIsComplete(exportLocation.Id, true);
 
                 EdaCase.ExportModel.UpdateState(ExportId, ExportState.LoadFilesComplete);
                 Log.Info($"Load file generation complete.");

@@ -91,7 +91,7 @@ namespace IXVARO.Eda.Processes.Export
 
 					if ((this.ExportId = processQueueModel.GetFirstPendingExternalPopulationExportId(this.ExportProcess, excludeLockedExports)) == 0)
 					{
-						Log.Info(this.NoWorkMessage);
+						Log.Info(NoWorkMessage);
 						return;
 					}
 				}
@@ -111,7 +111,7 @@ namespace IXVARO.Eda.Processes.Export
 
 				if (queueItem == null)
 				{
-					Log.Info(this.NoWorkMessage);
+					Log.Info(NoWorkMessage);
 					return;
 				}
 

@@ -17,7 +17,7 @@ namespace IXVARO.Eda.Processes.Export
         /// </summary>
         protected override void ExecuteProcess()
         {
-            var processor = GetAgentProcessor<PopulatePriviDorProcessor>(activateOnCreation: true);
+            var processor = GetAgentProcessor<PopulatePriviDorProcessor>();
             processor.Execute();
 
             if (processor.ExportWasCancelled)

@@ -21,7 +21,7 @@ namespace IXVARO.Eda.Processes.Export
             {
                 // Email sources are included so the reported set covers every source in the
                 // export.
-                var sources = EdaCase.ExportItemsModel.GetSourcesInExport(export.ID, includeEmail: true);
+                var sources = EdaCase.ExportItemsModel.GetSourcesInExport(export.ID);
                 var callbacks = new LANROZOCallbacks();
                 callbacks.PopulateStarted(EdaCase, sources);
             }

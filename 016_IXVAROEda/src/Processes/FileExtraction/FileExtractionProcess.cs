@@ -78,7 +78,7 @@ namespace IXVARO.Eda.Processes.FileExtraction
                             // Runs on a separate task so a hung extraction can be abandoned after
                             // CacheFileTimeout seconds. The abandoned task is not stopped and may
                             // keep running.
-                            Task<ExtractionResult> task = Task.Factory.StartNew(() => ExtractFile(extractor, currentItem));
+                            Task<ExtractionResult> task = System.Threading.Tasks.Task.Factory.StartNew(() => ExtractFile(extractor, currentItem));
                             task.Wait(TimeSpan.FromSeconds(EdaCase.Properties.CacheFileTimeout));
                             // Checked before IsCompleted because a faulted task also counts as
                             // completed.
@@ -92,7 +92,7 @@ namespace IXVARO.Eda.Processes.FileExtraction
                             }
 
                             ExtractionResult result = task.Result;
-                            if (!result.FilePath.Exists())
+                            if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(result.FilePath))
                             {
                                 throw new FileNotFoundException("Failed to locate extracted file.", result.FilePath);
                             }

@@ -58,7 +58,7 @@ namespace IXVARO.Eda.Processes.Imaging
             var ixvaroIntegration = new IxvaroIntegration();
             ixvaroCase = ixvaroIntegration.CaseManager.Open(ixvaroProjectIniPath, null);
 
-            colorType = imagingSession.ColorType == NearNativeImagingContract.ColorType.Grayscale ? IxvaroPage.ColorType.Gray : IxvaroPage.ColorType.Color;
+            colorType = imagingSession.ColorType == NearNativeImagingContract.ColorType.BlackAndWhite ? IxvaroPage.ColorType.BlackAndWhite : IxvaroPage.ColorType.Color;
 
             imageExtension = imagingSession.OutputType.ToString();
 
@@ -109,7 +109,7 @@ namespace IXVARO.Eda.Processes.Imaging
                 }
 
                 // No CSV when the session did not fail and no item errors were collected.
-                if (imagingSession.State != ImagingSessionState.Error && logViewerList.IsEmpty()) return;
+                if (imagingSession.State != NearNativeImagingContract.ImagingSessionState.Failed && logViewerList.IsEmpty()) return;
 
                 string logViewerCsvFile = System.IO.Path.Combine(logViewerFolderPath, string.Format(LogViewerCsvFileFormat, imagingSession.Created, Environment.MachineName));
                 Log.Info($"Generating IXVARO Log Viewer CSV file [{logViewerCsvFile}] for imaging session Id: {imagingSession.Id}");
@@ -120,7 +120,7 @@ namespace IXVARO.Eda.Processes.Imaging
 
                     var count = 1;
 
-                    if (imagingSession.State == ImagingSessionState.Error)
+                    if (imagingSession.State == NearNativeImagingContract.ImagingSessionState.Failed)
                     {
                         // A session-level error becomes the first row and takes ErrNo 1.
                         file.WriteLine($"{count},\"{string.Empty}\",\"{string.Empty}\",\"{string.Empty}\",\"{string.Empty}\",\"{NearNativeConversion}\",\"{string.Empty}\",\"{imagingSession.ErrorMessage}\",\"{string.Empty}\"");
@@ -209,23 +209,23 @@ namespace IXVARO.Eda.Processes.Imaging
                         // P.
                         ixvaroDoc.TiffStatus = "P";
                         fileList = imagePlaceholder;
-                        ixvaroDoc.Pages.AddPages(1, fileList, source: IxvaroPage.Source.Redaction, color: colorType);
+                        ixvaroDoc.Pages.AddPages(1, fileList, source: IxvaroPage.Source.NearNativeConversion, colorType: colorType);
                         isImagePlaceholder = true;
                     }
                     else
                     {
-                        ixvaroDoc.TiffStatus = imagingItem.ItemState == ImagingItemState.Error ? "E" : "C";
+                        ixvaroDoc.TiffStatus = imagingItem.ItemState == NearNativeImagingContract.ImagingItemState.Fail ? "E" : "C";
                         // Uses the list as is when FileList is already a List<string>, else copies
                         // it.
                         fileList = imagingItem.FileList as List<string> ?? imagingItem.FileList.ToList();
-                        ixvaroDoc.Pages.AddPages(imagingItem.TotalPages, fileList, source: IxvaroPage.Source.Redaction, color: colorType);
+                        ixvaroDoc.Pages.AddPages(imagingItem.TotalPages, fileList, source: IxvaroPage.Source.NearNativeConversion, colorType: colorType);
                     }
 
                     // Must run before the page loop, which reads page.Image.Path values assigned
                     // by this update.
                     ixvaroCase.Documents.Update(ixvaroDoc, true);
 
-                    foreach (var page in ixvaroDoc.Pages.Where(p => !p.Image.Path.IsNullOrWhiteSpace()))
+                    foreach (var page in ixvaroDoc.Pages.Where(p => !string.IsNullOrWhiteSpace(p.Image.Path)))
                     {
                         // Page numbers start at 1, so page N takes fileList[N-1]; with a
                         // placeholder only page 1 exists.
@@ -237,7 +237,7 @@ namespace IXVARO.Eda.Processes.Imaging
 
                     PopulateIxvaroCount++;
 
-                    if (imagingItem.ItemState == ImagingItemState.Error)
+                    if (imagingItem.ItemState == NearNativeImagingContract.ImagingItemState.Fail)
                         logViewerList.Add(new LogViewerEntry
                         {
                             BegDocNum = ixvaroDoc.BegDocNum,
@@ -337,12 +337,12 @@ namespace IXVARO.Eda.Processes.Imaging
         /// </summary>
         private static void UpdateIxvaroDocErrorMessage(ConcreteIxvaroDocument ixvaroDoc, string errorMessage)
         {
-            if (!ixvaroDoc.ErrorMessage.IsNullOrWhiteSpace())
+            if (!string.IsNullOrWhiteSpace(ixvaroDoc.ErrorMessage))
             {
-                ixvaroDoc.PreviousErrorMessage = ixvaroDoc.PreviousErrorMessage.IsNullOrWhiteSpace() ? ixvaroDoc.ErrorMessage : ixvaroDoc.ErrorMessage + Environment.NewLine + ixvaroDoc.PreviousErrorMessage;
+                ixvaroDoc.PreviousErrorMessage = string.IsNullOrWhiteSpace(ixvaroDoc.PreviousErrorMessage) ? ixvaroDoc.ErrorMessage : ixvaroDoc.ErrorMessage + Environment.NewLine + ixvaroDoc.PreviousErrorMessage;
                 ixvaroDoc.ErrorMessage = errorMessage;
             }
-            else if (!errorMessage.IsNullOrWhiteSpace())
+            else if (!string.IsNullOrWhiteSpace(errorMessage))
             {
                 ixvaroDoc.ErrorMessage = errorMessage;
             }

@@ -291,8 +291,7 @@ namespace IXVARO.Eda.Processes.Imaging
         /// </summary>
         private void ItemStarted(INewImagingItem item)
         {
-            this.UpdateProcess(runningItemSet: true,
-                currentSourceFile: item.SourceFile);
+            this.UpdateProcess(fileName: item.SourceFile);
         }
 
         private void LogConfiguration(IImagingSession imgSession)

@@ -590,7 +590,7 @@ public class IndexerDataSource : dtSearch.Engine.DataSource
 
                     var documentLanguages = languages.Where(x => x.InventoryID == indexItem.InventoryId);
                     var documentLanguageText =
-                        string.Join(";", documentLanguages.Select(x => Dps.GetLanguageFromLanguageId(x.LanguageID)));
+                        string.Join(";", documentLanguages.Select(x => IXVARO.Eda.Util.Dps.GetLanguageFromLanguageId(x.LanguageID)));
                     indexItem.Languages = documentLanguageText;
                 }
             }

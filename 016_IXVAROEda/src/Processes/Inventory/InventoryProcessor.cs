@@ -83,7 +83,7 @@ namespace IXVARO.Eda.Processes.Inventory
                         {
                             Stopwatch elapsedTimer = Stopwatch.StartNew();
 
-                            string inventoryMode = queueItem.PreviousProcessState == ProcessStates.Queued ? "starting" : "resuming";
+                            string inventoryMode = queueItem.PreviousProcessState == (int)ProcessState.Queued ? "starting" : "resuming";
                             Log.Info("Inventory " + inventoryMode + " on source: " + currentSource + ", Type: " + source.Type.GetDescription());
 
                             // are we using the inventory turbo import job? check the setting name and value

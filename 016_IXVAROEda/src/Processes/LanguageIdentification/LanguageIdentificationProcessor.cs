@@ -109,7 +109,7 @@ namespace IXVARO.Eda.Processes.LanguageIdentification
                             // The status, language and exception-delete writes are only queued
                             // here; they reach storage when Complete is called in the finally
                             // block.
-                            inventoryItemLanguageIdStatusAdder.AddForBatchLangIdStatusUpdate(currentInventoryItem.Id, SubProcessStates.Complete);
+                            inventoryItemLanguageIdStatusAdder.AddForBatchLangIdStatusUpdate(currentInventoryItem.Id, SubProcessStates.Success);
 
                             // A success clears any exception recorded for this item by an earlier
                             // failed attempt.
@@ -123,7 +123,7 @@ namespace IXVARO.Eda.Processes.LanguageIdentification
 
                             // Taken out of the pending batch delete so the exception recorded
                             // below is not removed when the batch completes.
-                            inventoryItemLanguageIdStatusAdder.UpdateLangIdStatus(queueItem.InventoryId, SubProcessStates.Error);
+                            inventoryItemLanguageIdStatusAdder.UpdateLangIdStatus(queueItem.InventoryId, SubProcessStates.Failure);
                             exceptionsBatchModel.RemoveFromBatchDelete(queueItem.InventoryId);
 
                             // Old exceptions for the item are deleted first so each retry leaves a

@@ -307,7 +307,7 @@ namespace IXVARO.Eda.Processes.Ocr
 
             //Configure the item to have an ocr status of failure, as this didn't complete last time.
             //This prevents the item from becomimg stuck in an ocr process if it keeps failing.
-            EdaCase.InventoryItemModel.SetOcrStatus(item.Id, EdaOcrStatus.Failure);
+            EdaCase.InventoryItemModel.SetOcrStatus(item.Id, (byte)OcrStatus.Failed);
 
             EdaCase.ProcessQueueModel.Dequeue(queueItem.Id);
         }

@@ -95,7 +95,7 @@ namespace IXVARO.Eda.Processes.Resizing
 
                 // A CSV is written when the session errored or when any entries exist; otherwise
                 // nothing is written and the agent files are still deleted.
-                if (resizingSession.State != ImagingSessionState.Error && LogViewerList.IsEmpty())
+                if (resizingSession.State != ImagingSessionState.Failed && LogViewerList.IsEmpty())
                 {
                     return;
                 }
@@ -111,7 +111,7 @@ namespace IXVARO.Eda.Processes.Resizing
 
                     // The session-level error becomes entry 1, leaving the per-document rows
                     // numbered from 2.
-                    if (resizingSession.State == ImagingSessionState.Error)
+                    if (resizingSession.State == ImagingSessionState.Failed)
                     {
                         writer.WriteLine($@"{viewerEntryNumber},""""," +
                             $@"""""," +
@@ -190,7 +190,7 @@ namespace IXVARO.Eda.Processes.Resizing
                     PopulateIxvaroCount++;
 
                     // Only items still in the Processing state get a Log Viewer entry.
-                    if (item.ResizingItemState == ResizingItemState.Processing)
+                    if (item.ResizingItemState == ResizingItemState.Fail)
                     {
                         LogViewerList.Add(new LogViewerEntry()
                         {
@@ -252,7 +252,7 @@ namespace IXVARO.Eda.Processes.Resizing
                 // Agent uid and instance id make the file name unique per agent, so agents do not
                 // overwrite each other's files.
                 string agentFilePath = Path.Combine(ixvaroTurboImagerDirectory, string.Format(LogViewerAgentFileFormat, resizingSession.Id, agentUid, agentInstanceId)
-                    .ToSafeWindowsFileName());
+                    .ToSafeWindowsFileName("_"));
                 Log.Info($"Saving IXVARO Log Viewer info to [{agentFilePath}]");
                 
                 using (var writer = new StreamWriter(agentFilePath, false, Encoding.Unicode))

@@ -62,7 +62,7 @@ namespace IXVARO.Eda.Processes.SessionProcessing
                 return;
             }
 
-            Export export = EdaCase.ExportModel.GetActiveExport();
+            EdaData.Exports.Export export = EdaCase.ExportModel.GetActiveExport();
             // Queuing is skipped rather than creating an export; the session still ends without
             // throwing.
             if (export == null)

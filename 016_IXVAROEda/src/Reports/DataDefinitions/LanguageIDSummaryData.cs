@@ -85,7 +85,7 @@ namespace IXVARO.Eda.Reports.DataDefinitions
         /// <returns></returns>
         private static string GetLanguageName(int languageId)
         {
-            return Dps.GetLanguageFromLanguageId(languageId);
+            return IXVARO.Eda.Util.Dps.GetLanguageFromLanguageId(languageId);
         }
     }
 }

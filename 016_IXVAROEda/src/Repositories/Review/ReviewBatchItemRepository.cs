@@ -281,7 +281,7 @@ namespace IXVARO.Eda.Repositories.Review
                 case ReviewFilters.Coded:
                     return new[] {ReviewItemStates.PrimaryYes, ReviewItemStates.PrimaryNo};
                 case ReviewFilters.Uncoded:
-                    return new[] {ReviewItemStates.Unreviewed};
+                    return new[] {ReviewItemStates.Pending};
                 case ReviewFilters.Skipped:
                     return new[] {ReviewItemStates.Skipped};
                 default:

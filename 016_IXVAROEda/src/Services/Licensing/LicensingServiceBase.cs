@@ -18,12 +18,12 @@ namespace IXVARO.Eda.Services.Licensing
         /// </summary>
         private static readonly IDictionary<LicenseProcess, EdaLicense> s_processMap = new Dictionary<LicenseProcess, EdaLicense>
         {
-            { LicenseProcess.Agent, EdaLicense.Agent },
-            { LicenseProcess.DesktopInterface, EdaLicense.DesktopInterface },
-            { LicenseProcess.WebLogin, EdaLicense.WebLogin },
+            { LicenseProcess.Agent, EdaLicense.Worker },
+            { LicenseProcess.DesktopInterface, EdaLicense.Primary },
+            { LicenseProcess.WebLogin, EdaLicense.Web },
             { LicenseProcess.OcrAbbyy, EdaLicense.OcrAbbyy },
             { LicenseProcess.OcrExpervision, EdaLicense.OcrExpervision },
-            { LicenseProcess.Analytics, EdaLicense.Analytics },
+            { LicenseProcess.Analytics, EdaLicense.NearDup },
             { LicenseProcess.WebReview, EdaLicense.WebReview },
             { LicenseProcess.IxvaroImportAgent, EdaLicense.IxvaroImportAgent },
             { LicenseProcess.IxvaroImagingAgent, EdaLicense.IxvaroImagingAgent },

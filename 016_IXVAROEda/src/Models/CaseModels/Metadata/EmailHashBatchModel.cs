@@ -40,7 +40,7 @@ internal sealed class EmailHashBatchModel : IEmailHashBatchModel
         this.EmailRepo = emailRepository;
         this.HashHistoryAdder = hashHistoryAdder;
         this.EdaCase = edaCase;
-        this.HashProvider = new StringListHashProvider { Algos = HashAlgorithms.Md5AndSha1 };
+        this.HashProvider = new StringListHashProvider { Algos = HashAlgorithms.Md5 | HashAlgorithms.Sha1 };
         this.EmailHashConfigurationVersion = edaCase.Properties.EmailHashConfigurationVersion;
         this.EmailHashingVersion = edaCase.Properties.EmailHashingVersion;
         this.ItemsToBeHashed = new Dictionary<int, HashToAdd>();

@@ -234,11 +234,11 @@ namespace IXVARO.Eda.Models.CaseModels.Metadata
 
         public int GetCountOfInventoryItemsExcludingContainers(bool withContent = false)
         {
-            // Container file types come from Dps.ContainerFileTypes, so the count covers only what
+            // Container file types come from IXVARO.Eda.Util.Dps.ContainerFileTypes, so the count covers only what
             // that list leaves out.
             return InventoryItemRepo.GetCountOfInventoryItemsExcludingContainers(
                 withContent,
-                Dps.ContainerFileTypes);
+                IXVARO.Eda.Util.Dps.ContainerFileTypes);
         }
 
         public int GetCountOfItemsByIndexStorage(int indexStorageId)
@@ -643,7 +643,7 @@ namespace IXVARO.Eda.Models.CaseModels.Metadata
 
         public long GeTotalSizeOfInventoryItemsExcludingContainers()
         {
-            return InventoryItemRepo.GeTotalSizeOfInventoryItemsExcludingContainers(Dps.ContainerFileTypes);
+            return InventoryItemRepo.GeTotalSizeOfInventoryItemsExcludingContainers(IXVARO.Eda.Util.Dps.ContainerFileTypes);
         }
 
         public ICollection<InventoryItem> GetPagedFilterableInventoryItemsByCustomFileHash(int pageNumber, int numberOfItemsPerPage)
@@ -835,7 +835,7 @@ namespace IXVARO.Eda.Models.CaseModels.Metadata
 
         public void UpdateFamilyFilterables(int procSessId)
         {
-            InventoryItemRepo.UpdateFamilyFilterables(procSessId, Dps.ContainerFileTypes);
+            InventoryItemRepo.UpdateFamilyFilterables(procSessId, IXVARO.Eda.Util.Dps.ContainerFileTypes);
         }
 
         public Guid UpdateGuidForReprocessedDocument(int inventoryId)
@@ -890,7 +890,7 @@ namespace IXVARO.Eda.Models.CaseModels.Metadata
             {             
                 // The stored path is lower-cased and built from the item Uuid, so reprocessing the
                 // same item writes to the same file.
-                string archivePath = Path.Combine(EdaCaseInfo.GetCaseDirectory(EdaCase.HomeDir, CaseDirectories.ContentStore).ToLower(), item.Uuid.StoragePathFromUuid() + ".txt");
+                string archivePath = Path.Combine(EdaCaseInfo.GetCaseDirectory(EdaCase.HomeDir, CaseDirectories.ContentStore).ToLower(), IXVARO.EdaCommon.Util.UuidGen.StoragePathFromUuid(item.Uuid) + ".txt");
                 Directory.CreateDirectory(Path.GetDirectoryName(archivePath));
                 // File.Copy without overwrite throws if the target exists, so an earlier OCR file
                 // for this item is deleted first.
@@ -915,7 +915,7 @@ namespace IXVARO.Eda.Models.CaseModels.Metadata
             }
 
             item.OcrStatus = 1;
-            contentItem.Source = ContentItem.ContentItemSources.Ocr;
+            contentItem.Source = ContentItem.ContentItemSources.OCR;
             contentItem.ContentSize = size;
             item.ContentPresent = true;
 

@@ -156,7 +156,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
                 // IndexBuild follows extraction only when analysis is at the All level and
                 // indexing is enabled. OCR adds IndexBuild on its own further down.
-                if (EdaCase.Properties.AnalysisLevel == AnalysisLevel.All && EdaCase.Properties.IndexingEnabled)
+                if (EdaCase.Properties.AnalysisLevel == AnalysisLevels.Full && EdaCase.Properties.IndexingEnabled)
                     activities.Add(Activities.IndexBuild);
 
                 if (EdaCase.Properties.QueueForOcrDuringAnalysis)
@@ -224,31 +224,31 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
             if (analyzerQueue.AnyInQueue(ProcessType.MemoryExtraction))
                 current.Add(Activities.VolatilityMemoryExtraction);
             var processq = EdaCase.ProcessQueueModel;
-            if (processq.AnyInQueue(Processes.Converter))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.OCR))
                 current.Add(Activities.OcrExe);
-            if (processq.AnyInQueue(Processes.Conversion32))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.OcrByContainer))
                 current.Add(Activities.OcrFinalize);
-            if (processq.AnyInQueue(Processes.FileClassify))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.FileClassify))
                 current.Add(Activities.Classification);
-            if (processq.AnyInQueue(Processes.SourceClassifier))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.SourceClassifier))
                 current.Add(Activities.SourceClassification);
-            if (processq.AnyInQueue(Processes.LanguageRecognition))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.LanguageIdentification))
                 current.Add(Activities.LanguageRecognition);
-            if (processq.AnyInQueue(Processes.ArchiveBuilder))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.ArchiveBuilder))
                 current.Add(Activities.BuildHashSets);
             // MsgAttachmentImages has no case in CondenseActivities. It is only safe here because
             // callers that condense must handle or remove it first.
-            if (processq.AnyInQueue(Processes.ImageRendition))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.Image))
                 current.Add(Activities.MsgAttachmentImages);
-            if (processq.AnyInQueue(Processes.FinalizeHashSets))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.FinalizeHashSets))
                 current.Add(Activities.FinalizeHashSets);
-            if (processq.AnyInQueue(Processes.EDLSyncBinaryFolder))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.EDLCompatibility))
                 current.Add(Activities.EdlCompatibilityFile);
-            if (processq.AnyInQueue(Processes.EDLSyncIndexData))
+            if (processq.AnyInQueue(IXVARO.EdaData.Processes.EDLCompatibilityByContainer))
                 current.Add(Activities.EdlCompatibilityIndex);
-            if (processq.GetFirstPendingExternalPopulationExportId(Processes.ExternalPopulationTextImages, false) > 0)
+            if (processq.GetFirstPendingExternalPopulationExportId(IXVARO.EdaData.Processes.PopulateIxvaroDirect, false) > 0)
                 current.Add(Activities.ExternalPopulationFile);
-            if (processq.GetFirstPendingExternalPopulationExportId(Processes.BinaryFileAndText, false) > 0)
+            if (processq.GetFirstPendingExternalPopulationExportId(IXVARO.EdaData.Processes.ExportToPriviDor, false) > 0)
                 current.Add(Activities.CreateExternalPopFile);
             if (EdaCase.DocumentDeleteQueueModel.AnyInQueue())
                 current.Add(Activities.DocumentDelete);

@@ -59,8 +59,8 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
         public void AddExceptions(IEnumerable<ExceptionItem> items)
         {
-            // Every add from this model goes through with isPerfNode set to true.
-            ExceptionItemsRepo.AddExceptions(items, isPerfNode: true);
+            // Every add from this model also raises the source counters.
+            ExceptionItemsRepo.AddExceptions(items, incrementSourceCounters: true);
         }
 
         public void AddInventoryException(int sourceId, int agentInstanceId, EdaExceptionCategory category, EdaExceptionType exceptionType, string fileRef, string message, string detail, int procSessId)

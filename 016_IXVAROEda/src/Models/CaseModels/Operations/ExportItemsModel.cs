@@ -46,7 +46,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
             // The audit is written after the delete has returned its count, so the record holds
             // the actual number removed. Both counts are passed as strings, so {0:N0} adds no
             // digit grouping.
-            this.AuditRepo.AddAudit(AuditAction.ExportItemsDeleteAll, primaryTable: "Export", primaryId: exportId, description: string.Format("{0:N0} items were deleted from export (Id: {1})", delCount.ToString(), exportId.ToString()), value1: delCount.ToString(), value2: string.Empty);
+            this.AuditRepo.AddAudit(AuditAction.ExportItemsDeleteAll, type: "Export", affectedId: exportId, affectedDescription: string.Format("{0:N0} items were deleted from export (Id: {1})", delCount.ToString(), exportId.ToString()), value: delCount.ToString(), valueData: string.Empty);
 
             return delCount;
         }
@@ -56,7 +56,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
             int delCount = this.ExportItemsRepo.DeleteNew(exportId);
 
             // Only unexported items are removed here; the audit records how many.
-            this.AuditRepo.AddAudit(AuditAction.ExportItemsDeleteNew, primaryTable: "Export", primaryId: exportId, description: string.Format("{0:N0} unexported items were deleted from export (Id: {1})", delCount.ToString(), exportId.ToString()), value1: delCount.ToString(), value2: string.Empty);
+            this.AuditRepo.AddAudit(AuditAction.ExportItemsDeleteNew, type: "Export", affectedId: exportId, affectedDescription: string.Format("{0:N0} unexported items were deleted from export (Id: {1})", delCount.ToString(), exportId.ToString()), value: delCount.ToString(), valueData: string.Empty);
 
             return delCount;
         }
@@ -264,8 +264,8 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         public int ResetExportErrors(int exportId)
         {
             int resetCount = this.ExportItemsRepo.ResetExportErrors(exportId);
-            // The reset count is audited the same way as deletions, with value1 holding the count.
-            this.AuditRepo.AddAudit(AuditAction.ExportItemsResetErrors, primaryTable: "Export", primaryId: exportId, description: string.Format("{0:N0} export errors were reset (Id: {1})", resetCount.ToString(), exportId.ToString()), value1: resetCount.ToString(), value2: string.Empty);
+            // The reset count is audited the same way as deletions, with value holding the count.
+            this.AuditRepo.AddAudit(AuditAction.ExportItemsResetErrors, type: "Export", affectedId: exportId, affectedDescription: string.Format("{0:N0} export errors were reset (Id: {1})", resetCount.ToString(), exportId.ToString()), value: resetCount.ToString(), valueData: string.Empty);
 
             return resetCount;
         }

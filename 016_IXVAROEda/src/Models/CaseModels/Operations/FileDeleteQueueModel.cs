@@ -59,7 +59,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         /// <summary>
         /// Enqueues the specified paths.
         /// </summary>
-        public void Enqueue(IEnumerable<string> paths, FileDeleteType deleteType, int procSessId, bool sortPathDescending)
+        public void Enqueue(IEnumerable<string> paths, FileDeleteType deleteType, int procSessId, bool sortPathDescending = false)
         {
 
             // Pending work is flagged only when the repository reports at least one queued row, so
@@ -88,7 +88,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         /// Gets the next batch of items from the queue, marking them as dequeued.
         /// </summary>
         /// <returns></returns>
-        public ICollection<FileDeleteQueueItem> GetBatch(int batchSize, string agentUid, int procSessId)
+        public ICollection<FileDeleteQueueItem> GetBatch(int batchSize, string agentUid, int procSessId = 0)
         {
             // Items returned here are already marked as dequeued for this agent, so they stay
             // locked to it until unlocked or checked by ValidateQueue.

@@ -63,7 +63,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 EdaCase.JobsModel.AddJob(Activities.ResolveFilters);
             }
 
-            AuditRepo.AddAudit(AuditAction.CreateNew, newFilterDefinition.FilterType, newFilterDefinition.Id,  value: newFilterDefinition.Value);
+            AuditRepo.AddAudit(AuditAction.CreateNew, newFilterDefinition.FilterType, newFilterDefinition.Id, string.Empty, value: newFilterDefinition.Value);
 
             return newFilterDefinition;
         }
@@ -101,7 +101,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     {
                         IncludeItems = defFilter.Include,
                         FilterType = "FileTypeFilter",
-                        Value = Dps.GetFileTypeDescription(defFilter.FileTypeId),
+                        Value = IXVARO.Eda.Util.Dps.GetFileTypeDescription(defFilter.FileTypeId),
                         ValueID = defFilter.FileTypeId
                     };
 
@@ -347,7 +347,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 var lastResolveTime = EdaCase.TimeStamps.GetTimeStamp(TimeStampRepository.TimeStampKeys.Filters_LastResolved);
                 var lastUpdateTime = EdaCase.TimeStamps.GetTimeStamp(TimeStampRepository.TimeStampKeys.HACK_Inventory_LastUpdated);
 
-                var containerFileTypes = string.Join(",", Dps.ContainerFileTypes);
+                var containerFileTypes = string.Join(",", IXVARO.Eda.Util.Dps.ContainerFileTypes);
                 // File type include values are refreshed from the File Type Manager only under
                 // turbo import, and only when the inventory changed at or after the last resolve.
                 if (lastResolveTime <= lastUpdateTime && EdaCase.Properties.IsTurboImportProcessing)
@@ -442,7 +442,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
             FiltersRepo.UpdateDateRangeFilterDefinition(filterDefinition);
             UpdateFilterDefinitionStatistics("DateRangeFilter");
-            AuditRepo.AddAudit(AuditAction.Update, filterDefinition.FilterType, filterDefinition.Id, value: filterDefinition.Value);
+            AuditRepo.AddAudit(AuditAction.Update, filterDefinition.FilterType, filterDefinition.Id, string.Empty, value: filterDefinition.Value);
             new TimeStampRepository(EdaCase).SetTimeStamp(TimeStampRepository.TimeStampKeys.Filters_LastModified);
             EdaCase.JobsModel.AddJob(Activities.ResolveFilters);
         }

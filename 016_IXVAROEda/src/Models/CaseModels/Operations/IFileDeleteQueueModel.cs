@@ -17,9 +17,9 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         /// <summary>
         /// When sortPathDescending is true, paths are queued in descending order.
         /// </summary>
-        void Enqueue(IEnumerable<string> paths, FileDeleteType deleteType, int procSessId, bool sortPathDescending);
+        void Enqueue(IEnumerable<string> paths, FileDeleteType deleteType, int procSessId, bool sortPathDescending = false);
         int EnqueueSingle(string path, FileDeleteType deleteType, int procSessId);
-        ICollection<FileDeleteQueueItem> GetBatch(int batchSize, string agentUid, int procSessId);
+        ICollection<FileDeleteQueueItem> GetBatch(int batchSize, string agentUid, int procSessId = 0);
         int GetCountOfQueuedItems();
         /// <summary>
         /// The attempt count is set to toValue, which defaults to zero.

@@ -49,7 +49,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
         public void ConfigureIndexes()
         {
-            IndexRepo.ConfigureIndexes(EdaCase.HomeDir.GetCaseDirectory(CaseDirectories.IndexHome));
+            IndexRepo.ConfigureIndexes(EdaCaseInfo.GetCaseDirectory(EdaCase.HomeDir, CaseDirectories.IndexHome));
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                         // in a folder named "$" plus the storage id.
                         if (selectedStorageCount.AssignedIndexId == -1)
                         {
-                            IndexRepo.AddNewIndex(selectedStorageCount.IndexStorageID, Path.Combine(EdaCase.HomeDir.GetCaseDirectory(CaseDirectories.IndexHome), $@"${selectedStorageCount.IndexStorageID}"), false);
+                            IndexRepo.AddNewIndex(selectedStorageCount.IndexStorageID, Path.Combine(EdaCaseInfo.GetCaseDirectory(EdaCase.HomeDir, CaseDirectories.IndexHome), $@"${selectedStorageCount.IndexStorageID}"), false);
                             selectedStorageCount.AssignedIndexId = selectedStorageCount.IndexStorageID;
                         }
 

@@ -314,7 +314,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 sources.Add(source);
             }
 
-            sources = this.EdaCase.SourceModel.AddSources(sources);
+            sources = this.EdaCase.SourceModel.AddSources(sources).ToList();
 
             // Stash sources ids
             int i = 0; 
@@ -379,7 +379,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
             var processingType = this.EdaCase.Properties.IsEdaProcessing ? "Explore" : this.EdaCase.Properties.ProcessingType.ToString();
             // The audit records the full case properties and the active export configuration as
             // the settings snapshot for this import.
-            this.EdaCase.AuditModel.AddAudit(Audit.AuditAction.ImportData, "Import", builder.ImportSetId, $"Import Type: {processingType}, ImportSet: {builder.ImportSetLabel}, Id: {builder.ImportSetId}", "Settings", this.GetSettings());
+            this.EdaCase.AuditModel.AddAudit(IXVARO.EdaData.Audit.AuditAction.ImportData, "Import", builder.ImportSetId, $"Import Type: {processingType}, ImportSet: {builder.ImportSetLabel}, Id: {builder.ImportSetId}", "Settings", this.GetSettings());
 
             return numQueued;
         }

@@ -371,7 +371,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         /// </summary>
         private Processes CheckForSpecialContainerProcessing(int inventoryId, Processes process)
         {
-            if (process == Processes.Extraction && EdaCase.InventoryItemModel.IsItemContainedInLotusNotesMailstore(inventoryId))
+            if (process == Processes.FileExtraction && EdaCase.InventoryItemModel.IsItemContainedInLotusNotesMailstore(inventoryId))
                 process = Processes.NsfMessageProcessing;
             else if (process == Processes.Indexing && EdaCase.InventoryItemModel.IsItemContainedInLotusNotesMailstore(inventoryId))
                 process = Processes.NsfIndexing;

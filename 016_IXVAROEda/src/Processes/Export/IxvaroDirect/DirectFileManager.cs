@@ -181,15 +181,15 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
         {
             var nativeFile = _ixvaroCasePathGenerator.GetNativeFilePathForDocument(ixvaroDoc);
 
-            if (!nativeFile.Exists())
+            if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(nativeFile))
             {
                 return false;
             }
 
             var newNativeFile = exportDoc.NativeFile.FilePath;
             // A native with the same size and extension as the new file is kept as it is.
-            if (newNativeFile.Exists() &&
-                nativeFile.GetFileSize() == newNativeFile.GetFileSize() &&
+            if (VELMELIA.GenUtils.Windows.FileExtensions.Exists(newNativeFile) &&
+                VELMELIA.GenUtils.Windows.FileExtensions.GetFileSize(nativeFile) == VELMELIA.GenUtils.Windows.FileExtensions.GetFileSize(newNativeFile) &&
                 nativeFile.GetFileExtensionSafe() == newNativeFile.GetFileExtensionSafe())
             {
                 return false; // new file already exists and has same file size/extension, so no need to delete the existing file

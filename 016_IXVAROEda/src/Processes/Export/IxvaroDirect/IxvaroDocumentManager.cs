@@ -160,7 +160,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
                     ixvaroExportDocument.TiffFile.PageCount,
                     new List<string>() { ixvaroExportDocument.TiffFile.FilePath },
                     true,
-                    Page.Source.Import
+                    Page.Source.Imported
                 );
 
                 PopulateVolume(concreteDocument);

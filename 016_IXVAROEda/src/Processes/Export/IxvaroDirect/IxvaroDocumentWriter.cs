@@ -67,7 +67,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             // Any handling other than Overwrite creates a record, including when the document does
             // not exist yet.
-            if (docExists && duplicateHandling == ExportDuplicateHandling.Overwrite)
+            if (docExists && duplicateHandling == ExportDuplicateHandling.Update)
             {
                 _ixvaroDocumentManager.Update(ixvaroExportDoc);
             }
@@ -85,7 +85,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             // Without Overwrite, a new error record is created even if one already exists for this
             // EdaId.
-            if (_ixvaroDocumentManager.DocumentExists(exportDoc.EdaId) && duplicateHandling == ExportDuplicateHandling.Overwrite)
+            if (_ixvaroDocumentManager.DocumentExists(exportDoc.EdaId) && duplicateHandling == ExportDuplicateHandling.Update)
             {
                 _ixvaroDocumentManager.UpdateErrorDoc(ixvaroExportDoc);
                 return;

@@ -38,7 +38,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             // exports.
             IIxvaroSourceFileNameManager ixvaroSourceFileNameManager = new IxvaroSourceFileNameManager(new Dictionary<string, string>(), writerConfig);
             IIxvaroDocCatManager ixvaroDocCatManager = new IxvaroDocCatManager();
-            IFileImpl fileimpl = new FileImpl();
+            IFile fileimpl = new FileImpl();
 
             IIxvaroExportDocCreator ixvaroExportDocCreator = new IxvaroExportDocCreator(
                 writerConfig,

@@ -287,7 +287,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             if (string.IsNullOrEmpty(pathPart))
                 return pathPart;
 
-            var fixedValue = pathPart.Trim().ToSafeWindowsPath("_");
+            var fixedValue = pathPart.Trim().ToSafeWindowsPath();
             
             if (fixedValue.EndsWith("."))
             {
@@ -318,7 +318,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             fixedValue = fixedValue.Replace("[No Subject]", "(No Subject/Filename)");
 
-            return fixedValue.ToSafeWindowsPath("_");
+            return fixedValue.ToSafeWindowsPath();
         }
 
         private static string SafeIxvaroFolderNameValue(string s, bool isCompositeName = false, bool encodeDirectorySeparator = false)
@@ -412,14 +412,14 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             // "?" separates containers inside a composite name, so it becomes a directory
             // separator and each container turns into a folder.
-            string surrogateContainer = exportDoc.CompositeName.Replace("?", "\\", StringComparison.InvariantCultureIgnoreCase).Replace("*", "_", StringComparison.InvariantCultureIgnoreCase).ToSafeWindowsPath("_");
+            string surrogateContainer = exportDoc.CompositeName.Replace("?", "\\", StringComparison.InvariantCultureIgnoreCase).Replace("*", "_", StringComparison.InvariantCultureIgnoreCase).ToSafeWindowsPath();
 
             if (surrogateContainer.Any())
                 pathParts.AddRange(surrogateContainer.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries));
 
             // The shortening is told whether the last part has an extension so that a file name is
             // treated differently from a folder.
-            return TrimTrailingSpaceAndDot(string.Join($"{Path.DirectorySeparatorChar}", pathParts)).ToShortenedFilePath(Path.HasExtension(surrogateContainer), false, false, "(..)", 240 - baseDirectory.Length).ToSafeWindowsPath("_");
+            return TrimTrailingSpaceAndDot(string.Join($"{Path.DirectorySeparatorChar}", pathParts)).ToShortenedFilePath(Path.HasExtension(surrogateContainer), false, false, "(..)", 240 - baseDirectory.Length).ToSafeWindowsPath();
         }
 
         private string ConstructIxvaroRecordPathEx(string baseDirectory, ExportLoadFileDocument exportDoc)
@@ -468,10 +468,10 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             {
                 switch(exportDoc.MailStoreCat)
                 {
-                    case FileCategory.MailStoreLotus:
+                    case FileCategory.LotusNotesStore:
                         recordPath = Path.Combine(exportDoc.MailStoreFilename, exportDoc.ContainerPath);
                         break;
-                    case FileCategory.MailStorePst:
+                    case FileCategory.OutlookStore:
                         // For an .ost file the store name without its extension is put in front of
                         // the container path; for a .pst file only the container path is used.
                         recordPath = Path.GetExtension(exportDoc.MailStoreFilename).ToLower() == ".ost" ? Path.Combine(Path.GetFileNameWithoutExtension(exportDoc.MailStoreFilename), exportDoc.ContainerPath) : exportDoc.ContainerPath;
@@ -509,13 +509,13 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             {
                 switch( col )
                 {
-                    case ExportSetOrderBy.Custodian:
+                    case Models.ExportConfig.ExportSetOrderBy.Custodian:
                         pathParts.Append(@"\" + SafeIxvaroFolderNameValue(exportDoc.Custodian, false, encodeDirectorySeparator: true));
                         break;
-                    case ExportSetOrderBy.Session:
+                    case Models.ExportConfig.ExportSetOrderBy.Session:
                         pathParts.Append(@"\" + SafeIxvaroFolderNameValue(exportDoc.Session, false, encodeDirectorySeparator: true));
                         break;
-                    case ExportSetOrderBy.Source:
+                    case Models.ExportConfig.ExportSetOrderBy.Source:
                         pathParts.Append(@"\" + SafeIxvaroFolderNameValue(exportDoc.Source, false, encodeDirectorySeparator: true));
                         break;
                 }
@@ -560,7 +560,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             }
             else
             {
-                result = Path.Combine(relativePath).ToSafeWindowsPath("_");
+                result = Path.Combine(relativePath).ToSafeWindowsPath();
             }
 
             return result;
@@ -606,20 +606,15 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             switch (doc.FileCat)
             {
-                case FileCategory.MailStoreLotus:
-                case FileCategory.MailStoreNotes:
+                case FileCategory.LotusNotesItem:
                     return LotusNotesEmailClient;
 
-                case FileCategory.EmailMsg:
-                case FileCategory.MailStoreOst:
-                case FileCategory.MailStorePst:
-                case FileCategory.EmailExchanger:
+                case FileCategory.MailFileMsg:
+                case FileCategory.OutlookItem:
                     return MsOutlookEmailClient;
 
-                case FileCategory.MailStoreOutlookExpress:
-                case FileCategory.EmailEml:
-                case FileCategory.EmailMime:
-                case FileCategory.MessageClass:
+                case FileCategory.MailFileMime:
+                case FileCategory.StoreBasedMime:
                     return OutlookExpressEmailClient;
 
                 default:
@@ -660,9 +655,8 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
         {
             switch (exportDoc.FileCat)
             {
-                case FileCategory.DocMsWord:
-                case FileCategory.DocMsExcel:
-                case FileCategory.DocMsOffice:
+                case FileCategory.OfficeBin:
+                case FileCategory.OfficeXml:
 
                     ixvaroDoc.HasExtProps = true;
                     ixvaroDoc.ExtProps["HasComments"] = BoolToLongString(exportDoc.HasComments);
@@ -687,23 +681,6 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
                     }
 
                     PopulateCustomProps(ixvaroDoc, exportDoc);
-
-                    break;
-
-                case FileCategory.DocMsPowerpoint:
-
-                    ixvaroDoc.HasExtProps = true;
-                    ixvaroDoc.ExtProps["HasComments"] = BoolToLongString(exportDoc.HasComments);
-                    PopulateCustomProps(ixvaroDoc, exportDoc);
-
-                    break;
-
-                case FileCategory.VisualBasicMacro:
-                case FileCategory.EmbeddedCodeSegment:
-
-                    // The extended properties flag is set only when custom properties were
-                    // actually added.
-                    ixvaroDoc.HasExtProps = PopulateCustomProps(ixvaroDoc, exportDoc);
 
                     break;
             }

@@ -123,9 +123,9 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
         {
             switch (parentCat)
             {
-                case FileCategory.MailStoreOutlook:
+                case FileCategory.OutlookStore:
                     return IxvaroSourceType.OutlookMailStore;
-                case FileCategory.MailStoreNotes:
+                case FileCategory.LotusNotesStore:
                     return IxvaroSourceType.LotusMailstore;
                 default:
                     // A question mark marks a file nested inside a container, which makes the

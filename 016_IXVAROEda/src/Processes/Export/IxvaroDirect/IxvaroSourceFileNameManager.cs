@@ -201,19 +201,12 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
         }
         private static bool IsFromPdfPortfolio(ExportDocument exportDoc)
         {
-            return exportDoc.ParentCat.Equals(FileCategory.DocPdfPortfoliod);
+            return exportDoc.ParentCat.Equals(FileCategory.PdfPortfolio);
         }
 
         private static bool IsFromArchive(ExportDocument exportDoc)
         {
-            switch (exportDoc.ParentCat)
-            {
-                case FileCategory.Archive:
-                case FileCategory.ArchiveCouldbeUfdr:
-                    return true;
-                default:
-                    return false;
-            }
+            return exportDoc.ParentCat.IsArchive();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IXVARO.IxvaroInterop;
 using IXVARO.Eda.Processes.Export.IxvaroDirect.Interop;
 using IXVARO.FileIdentification;
 using IXVARO.IxvaroInterop.Custodians;
@@ -123,7 +124,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect.Interop
                 if (field == null)
                 {
                     // Tags are stored as boolean fields with no category.
-                    _ixvaroCase.Fields.Create(new FieldDefinition(tagName, FieldType.Boolean, 0, false, "", ""));
+                    _ixvaroCase.Fields.Create(new FieldDefinition(tagName, FieldType.Tag, 0, false, "", ""));
                 }
             }
         }
