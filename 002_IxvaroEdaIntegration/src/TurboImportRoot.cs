@@ -164,7 +164,7 @@ VALUES
                 .AddStringParameter("CaseDir", homeDir)
                 .AddStringParameter("Description", settings.Description)
                 .AddIntNullableParameter("ProjectID", null as int?)
-                .AddIntNullableParameter("DataEngine", (int)settings.Engine)
+                .AddIntNullableParameter("DataEngine", (int)settings.EngineType)
                 .AddStringNullableParameter("ProphetEnabled", "0")
                 .AddBoolNullableParameter("Active", active)
                 .AddDateTimeNullableParameter("DateInactive", active ? (DateTime?)null : DateTime.Now)
@@ -225,7 +225,7 @@ END
             settings.Name = apiCase.Name;
             settings.Client = apiCase.Client;
             settings.Description = apiCase.Description;
-            settings.EngineType = DatabaseEngine.SQLServer;
+            settings.EngineType = DatabaseEngine.SqlServer;
             settings.Server = apiCase.EdaCase.Connector.Server;
             settings.Username = apiCase.EdaCase.Connector.Login;
             // The password goes through SetPassword rather than a property, so the settings object

@@ -6,6 +6,10 @@ namespace IXVARO.Eda
         Sha1,
         Md5Custodian,
         Sha1Custodian,
-        Sha384
+        Sha384,
+        FileName,
+        Hash,
+        FileNameAndHash,
+        PathAndHash
     }
 }

@@ -8,6 +8,10 @@ namespace IXVARO.Eda
         StartAutomatically,
 
         [Description("Disabled by User")]
-        WaitForUser
+        WaitForUser,
+        Enabled,
+        DelayTwoDays,
+        DoImmediately,
+        DoNever
     }
 }

@@ -4,6 +4,8 @@ namespace IXVARO.Eda
     {
         Eda,
         TurboImport,
-        DalveVan
+        DalveVan,
+        Gyrfalcon,
+        Traditional
     }
 }

@@ -35,9 +35,8 @@ namespace DiscoveryPortal.Api.Tests
     /// <summary>
     /// The portal started as Program.Main starts it, in-process: the default DiscoveryPortal.json
     /// copied into a temporary machine data folder (the first run), the services joined as
-    /// Services.ConfigureServices joins them (that file and AddJobInfrastructure wait for 002, so
-    /// the registrations of both are made here the same way, less the IXVARO case writer that
-    /// waits for 002), then WebApp.Start&lt;Startup&gt; on a free 127.0.0.1 port.
+    /// Services.ConfigureServices joins them (made here the same way, so the JSON converters are
+    /// added once for all hosts), then WebApp.Start&lt;Startup&gt; on a free 127.0.0.1 port.
     /// </summary>
     internal sealed class PortalHost : IDisposable
     {
@@ -56,7 +55,9 @@ namespace DiscoveryPortal.Api.Tests
             File.Copy(Path.Combine(exeFolder, Paths.MachineConfigFile.FileName), Paths.MachineConfigFile.FullPath);
 
             Services = Build();
-            DiscoveryPortal.Api.Services.ServiceProvider = Services;
+            // Services.ServiceProvider has a private setter (ConfigureServices sets it); the host
+            // built here is handed in the same way.
+            typeof(DiscoveryPortal.Api.Services).GetProperty(nameof(DiscoveryPortal.Api.Services.ServiceProvider)).SetValue(null, Services);
 
             BaseAddress = "http://127.0.0.1:" + FreePort() + "/";
             web = WebApp.Start<Startup>(BaseAddress);
@@ -151,7 +152,7 @@ namespace DiscoveryPortal.Api.Tests
             serviceCollection.AddTransient<IIxvaroApi, DiscoveryPortal.Ixvaro.Api.IxvaroApi>();
             serviceCollection.AddTransient<IIxvaroJobApi, DiscoveryPortal.Ixvaro.Api.IxvaroApi>();
             serviceCollection.AddPortalInfrastructure();
-            AddJobInfrastructure(serviceCollection);
+            serviceCollection.AddJobInfrastructure();
 
             var serviceProvider = serviceCollection.BuildServiceProvider();
             GlobalHost.DependencyResolver = new SignalRDependencyResolver(serviceProvider);
@@ -166,62 +167,6 @@ namespace DiscoveryPortal.Api.Tests
                 }
             }
             return serviceProvider;
-        }
-
-        /// <summary>
-        /// As 004's DependencyInjection.AddJobInfrastructure, less the IXVARO case writer (waits for
-        /// 002). The job types are internal to DiscoveryPortal.Jobs, so they are named here.
-        /// </summary>
-        private static void AddJobInfrastructure(IServiceCollection services)
-        {
-            var jobs = typeof(IJobRunnerProcess).Assembly;
-            Type T(string name) => jobs.GetTypes().Concat(typeof(IJobQueuer).Assembly.GetTypes()).SingleOrDefault(t => t.Name == name) ?? throw new TypeLoadException("no " + name);
-            void Add(ServiceLifetime lifetime, string service, string implementation = null) =>
-                services.Add(new ServiceDescriptor(T(service), T(implementation ?? service), lifetime));
-
-            Add(ServiceLifetime.Singleton, "IJobRunnerProcess", "JobRunnerProcess");
-            Add(ServiceLifetime.Singleton, "IJobUpdateWriter", "JobUpdateWriter");
-            Add(ServiceLifetime.Transient, "IIxvaroJobRepository", "IxvaroJobRepository");
-            Add(ServiceLifetime.Transient, "IJobFactory", "JobFactory");
-            Add(ServiceLifetime.Transient, "IJobQueuer", "JobQueuer");
-            Add(ServiceLifetime.Transient, "IIxvaroDataReaderFactory", "IxvaroDataReaderFactory");
-            Add(ServiceLifetime.Transient, "IRelativityReaderFactory", "RelativityReaderFactory");
-            Add(ServiceLifetime.Transient, "IRelativityOneReaderFactory", "RelativityOneReaderFactory");
-            Add(ServiceLifetime.Transient, "IRelativityReader", "RelativityReader");
-            Add(ServiceLifetime.Transient, "IRelativityOneReader", "RelativityOneReader");
-            Add(ServiceLifetime.Transient, "IRelativityWriterFactory", "RelativityWriterFactory");
-            Add(ServiceLifetime.Transient, "IRelativityOneWriterFactory", "RelativityOneWriterFactory");
-            Add(ServiceLifetime.Transient, "IRelativityWriter", "RelativityWriter");
-            Add(ServiceLifetime.Transient, "IRelativityOneWriter", "RelativityOneWriter");
-            Add(ServiceLifetime.Transient, "IIxvaroReadyToRun", "IxvaroReadyToRunChecker");
-            Add(ServiceLifetime.Transient, "IIxvaroDataReader", "IxvaroDataReader");
-            Add(ServiceLifetime.Transient, "JobProgressManager");
-            Add(ServiceLifetime.Transient, "IxvaroDocumentTracker");
-            Add(ServiceLifetime.Transient, "IxvaroExportJobConfiguration");
-            var upload = T("ReviewUploadJob`1");
-            services.AddTransient(upload.MakeGenericType(typeof(Domain.Native.DirectoryGroup)));
-            services.AddTransient(upload.MakeGenericType(typeof(Domain.Native.FileGroup)));
-            Add(ServiceLifetime.Transient, "IxvaroToRelativityJob");
-            Add(ServiceLifetime.Transient, "RelativityToIxvaroJob");
-            Add(ServiceLifetime.Transient, "IxvaroToRelativityOneJob");
-            Add(ServiceLifetime.Transient, "RelativityOneToIxvaroJob");
-            Add(ServiceLifetime.Transient, "LicensedJob");
-            services.AddReview();
-            services.AddTransient<JobRunnerSettings>(s => s.GetService<IJobRunnerSettingsReader>()!.Read());
-            Add(ServiceLifetime.Singleton, "JobQueueFactory");
-            var factory = T("JobQueueFactory");
-            services.Add(new ServiceDescriptor(T("JobQueue"),
-                s => factory.GetMethod("CreateQueue").Invoke(s.GetService(factory), null), ServiceLifetime.Singleton));
-            services.Add(new ServiceDescriptor(T("RelativityApiFactory"), s =>
-            {
-                Func<RelativityLoginCredentials> read = () => s.GetService<RelativityManager>()!.GetConfiguration();
-                return Activator.CreateInstance(T("RelativityApiFactory"), Delegate.CreateDelegate(T("RelativityApiFactory").GetNestedType("GetRelativityCredentials"), read.Target, read.Method));
-            }, ServiceLifetime.Transient));
-            services.Add(new ServiceDescriptor(T("RelativityOneApiFactory"), s =>
-            {
-                Func<DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration> read = () => s.GetService<RelativityOneManager>()!.GetConfiguration();
-                return Activator.CreateInstance(T("RelativityOneApiFactory"), Delegate.CreateDelegate(T("RelativityOneApiFactory").GetNestedType("GetRelativityCredentials"), read.Target, read.Method));
-            }, ServiceLifetime.Transient));
         }
 
         private static int FreePort()

@@ -229,7 +229,7 @@ namespace Ixvaro.EdaIntegration.Document
                     Revision = edoc.DocRevision,
                     Created = edoc.DocCreated,
                     LastModified = edoc.DocLastMod,
-                    DateSource = (DocDateSource)edoc.DateSource,
+                    DateSource = (EdaIntegrationContract.Document.DocDateSource)edoc.DateSource,
                     LastPrinted = edoc.DocLastPrint,
                     HasImages = edoc.DocHasImages
                 }

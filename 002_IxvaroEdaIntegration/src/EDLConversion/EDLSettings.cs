@@ -4,7 +4,6 @@ using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Configuration;
 using VELMELIA.GenUtils.Encryption;
 using IXVARO.EdaCommon.Encryption;
-using IXVARO.EdaDataObjects;
 
 namespace Ixvaro.EdaIntegration.EDLConversion
 {

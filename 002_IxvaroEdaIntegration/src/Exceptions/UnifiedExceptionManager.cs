@@ -8,8 +8,6 @@ using EdaIntegrationContract.Exports;
 using VELMELIA.GenUtils.Extensions;
 using IXVARO.Eda.Models;
 using Ixvaro.EdaIntegration.Exports;
-using Ixvaro.EdaIntegration.Extensions;
-using Ixvaro.EdaIntegration.Logic;
 using ExceptionType = EdaIntegrationContract.Exceptions.ExceptionType;
 
 namespace Ixvaro.EdaIntegration.Exceptions

@@ -28,6 +28,8 @@ namespace Ixvaro.EdaIntegration.Exceptions
         /// <summary>
         /// Exception type is unspecified
         /// </summary>
-        None
+        None,
+        AnalysisHardFail,
+        AnalysisSoftFail
     }
 }

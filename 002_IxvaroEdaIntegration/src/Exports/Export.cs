@@ -7,8 +7,8 @@ using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.Eda.Util;
 using System;
 using EdaExport = IXVARO.EdaData.Exports.Export;
-using EdaExportState = IXVARO.EdaData.Exports.ExportState;
-using EdaExportType = IXVARO.EdaData.Exports.ExportType;
+using EdaExportState = IXVARO.EdaData.ExportState;
+using EdaExportType = IXVARO.EdaData.ExportType;
 using EDI = EdaIntegrationContract;
 
 namespace Ixvaro.EdaIntegration.Exports
@@ -44,14 +44,14 @@ namespace Ixvaro.EdaIntegration.Exports
                 Exception = SerializationHelper.DeSerializeExceptionFromBase64(export.InnerError);
             }
             // With no items model the total is 0, and the other counts are left at 0 as well.
-            TotalDocuments = exportItems?.GetCountOfItemsInExport(export.ID, withErrors:false, exportedDocsOnly: false) ?? 0;
+            TotalDocuments = exportItems?.GetCountOfItemsInExport(export.ID, withErrors:false, isExported: false) ?? 0;
             if (TotalDocuments > 0)
             {
                 // The extracted, exported and error counts are only queried when the export has
                 // items.
-                NumExtracted = exportItems?.GetCountOfItemsInExport(export.ID, withErrors: false, exportedDocsOnly: false, nativesOnly: false, extractedOnly: true) ?? 0;
-                NumExported = exportItems?.GetCountOfItemsInExport(export.ID, withErrors: false, exportedDocsOnly: true) ?? 0;
-                NumErrors = exportItems?.GetCountOfItemsInExport(export.ID, withErrors: true, exportedDocsOnly: false) ?? 0;
+                NumExtracted = exportItems?.GetCountOfItemsInExport(export.ID, withErrors: false, isExported: false, isExtracted: true) ?? 0;
+                NumExported = exportItems?.GetCountOfItemsInExport(export.ID, withErrors: false, isExported: true) ?? 0;
+                NumErrors = exportItems?.GetCountOfItemsInExport(export.ID, withErrors: true, isExported: false) ?? 0;
             }
             else
             {

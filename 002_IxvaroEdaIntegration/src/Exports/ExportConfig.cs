@@ -37,7 +37,7 @@ namespace Ixvaro.EdaIntegration.Exports
         /// </summary>
         internal ExportConfig(IXVARO.Eda.Models.IEdaCase edaCase, IXVARO.EdaData.Exports.Export export)
         {
-            var config = export.GetExportConfig();
+            var config = IXVARO.Eda.ExportExtensions.GetExportConfig(export);
 
             switch (config.ExportTargets)
             {

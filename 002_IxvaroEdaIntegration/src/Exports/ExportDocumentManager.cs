@@ -3,7 +3,6 @@ using EdaIntegrationContract.Exports;
 using IXVARO.Eda.Models;
 using IXVARO.EdaData.Exports;
 using Ixvaro.EdaIntegration.Document;
-using Ixvaro.EdaIntegration.ExtensionMethods;
 using System.Collections.Generic;
 using System.Linq;
 

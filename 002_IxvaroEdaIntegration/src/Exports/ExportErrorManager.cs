@@ -267,10 +267,9 @@ namespace Ixvaro.EdaIntegration.Exports
       this.EdaCase.ExportModel.SaveToFileFiltered(
         filename: filename,
         exportId: _exportId,
-        filters: filters,
+        exceptionFilters: filters,
         errorIdsToSkip: errorIdsToSkip,
-        writeHeader: true,
-        includeExceptionsForExcludedDocuments: true,
+        includeFilteredDocuments: true,
         excludeItems: excludeItems);
     }
 

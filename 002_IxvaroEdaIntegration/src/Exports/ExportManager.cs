@@ -388,7 +388,7 @@ namespace Ixvaro.EdaIntegration.Exports
     {
       get
       {
-        var allFields = ExportDocument.AllFields;
+        var allFields = IXVARO.Eda.Processes.Export.ExportDocument.AllFields;
         // Built lazily; each enumeration creates new ExportField wrappers.
         return allFields.Select(f => new ExportField(f));
       }

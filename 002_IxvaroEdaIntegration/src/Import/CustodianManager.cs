@@ -92,7 +92,7 @@ namespace Ixvaro.EdaIntegration.Import
             var deleteManager = new DeleteManager(EdaCase);
             // Deletion is queued, not done here, so the custodians may still be listed right after
             // this call.
-            _ = deleteManager.QueueCustodiansForDelete(custodianIdsToDelete);
+            deleteManager.QueueCustodiansForDelete(custodianIdsToDelete);
         }
 
         /// <summary>

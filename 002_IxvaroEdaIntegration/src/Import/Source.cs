@@ -55,9 +55,9 @@ namespace Ixvaro.EdaIntegration.Import
             // ImportSetId and ImportSessionId both come from the session Id; the older one is kept
             // for reporting.
             ImportSetId = source.ImportSessionId;
-            AnalysisState = source.AnalysisState;
-            InventoryState = source.InventoryState;
-            SourceState = source.SourceState;
+            AnalysisState = ByName<AnalysisStates>(source.AnalysisState);
+            InventoryState = ByName<InventoryStates>(source.InventoryState);
+            SourceState = ByName<SourceStates>(source.SourceState);
             Input = source.Input;
             IsUfdr = source.IsUfdr;
             UfdrPhoneNumbers = source.UfdrPhoneNumbers;
@@ -117,5 +117,10 @@ namespace Ixvaro.EdaIntegration.Import
 
         public SourceType Type { get; }
         public string UfdrPhoneNumbers { get; set; }
+    
+        // The engine's state enums (IXVARO.EdaData) and the contract's differ in values; they are
+        // matched by member name, and an engine state the contract lacks gives the default.
+        private static T ByName<T>(System.Enum state) where T : struct
+            => System.Enum.TryParse(state.ToString(), out T value) ? value : default(T);
     }
 }

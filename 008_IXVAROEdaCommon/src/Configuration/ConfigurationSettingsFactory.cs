@@ -47,4 +47,9 @@ public class ConfigurationSettingsFactory : IConfigurationSettingsFactory
 	{
 		return new ProjectIni(fileName, encryptor, new FileConfigurationFactory());
 	}
+
+	public EdaCaseIni CreateEdaCaseSettings(string fileName, IEncryptor encryptor)
+	{
+		return new EdaCaseIni(fileName, encryptor, new FileConfigurationFactory());
+	}
 }

@@ -16,6 +16,11 @@ public interface IProjectSettings
 	bool UseWindowsAuthentication { get; set; }
 	bool UseLegacyOcrMode { get; set; }
 	bool UpdateDeduplicationStatus { get; set; }
+	string Client { get; set; }
+	string Description { get; set; }
+	IxvaroProcessingEngine ProcessingEngineType { get; set; }
+
+	void SetPassword(string password);
 
 	string GetPassword();
 

@@ -10,6 +10,9 @@ public static class IXVARONames
 	public const string IxvaroAppIniFilename = "ixvaro50.ini";
 	public const string IxvaroInstallDirName = "IXVARO50";
 	public const string EdLoaderDirName = "EDLoader";
+	public const string EdaIntegrationLibraryFilename = "Ixvaro.EdaIntegration.dll";
+	public const string EdaCaseIniFilename = "EdaCase.ini";
+	public const string EDLoaderCaseConfigIniFilename = "EDLoaderCaseConfig.ini";
 	public const string EDLoaderFtmMdb = "ED.Loader.Ftm.mdb";
 	public const string IxvaroFtmExeFilename = "IxvaroFtm.exe";
 	/// <summary>The settings file in each case's home folder (read by ProjectIni).</summary>

@@ -39,9 +39,23 @@ public static class Paths
 	/// </summary>
 	public static string EdaDefaultHomeDir => Path.Combine(CommonSettingsDir, "Home");
 
-	public static string CommonSettingsDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "IXVARO", "EDA");
+	private static string commonSettingsDir;
+	private static string commonSettingsIniFile;
 
-	public static string CommonSettingsIniFile => Path.Combine(CommonSettingsDir, IXVARONames.CommonIniSettingsFilename);
+	/// <summary>
+	/// Settable so an integration caller can point the settings at its own folder.
+	/// </summary>
+	public static string CommonSettingsDir
+	{
+		get => commonSettingsDir ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "IXVARO", "EDA");
+		set => commonSettingsDir = value;
+	}
+
+	public static string CommonSettingsIniFile
+	{
+		get => commonSettingsIniFile ?? Path.Combine(CommonSettingsDir, IXVARONames.CommonIniSettingsFilename);
+		set => commonSettingsIniFile = value;
+	}
 
 	public static string IxvaroCommonIniFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "IXVARO", IXVARONames.IxvaroCommonIniFilename);
 
@@ -62,6 +76,13 @@ public static class Paths
 				: install;
 		}
 	}
+
+	/// <summary>
+	/// The integration library for 32- and 64-bit callers, beside the running program.
+	/// </summary>
+	public static string EdaIntegration32LibraryFilePath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x86", IXVARONames.EdaIntegrationLibraryFilename);
+
+	public static string EdaIntegration64LibraryFilePath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64", IXVARONames.EdaIntegrationLibraryFilename);
 
 	public static string EdLoaderDir => Path.Combine(IxvaroInstallationDir, IXVARONames.EdLoaderDirName);
 

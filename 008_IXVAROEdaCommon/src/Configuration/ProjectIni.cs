@@ -48,6 +48,12 @@ public class ProjectIni : IProjectSettings, IConfigurationSettingsContainer
 	[IniField(DatabaseSection, true)]
 	public bool UseWindowsAuthentication { get; set; }
 
+	[IniField(OptionsSection, "")]
+	public string Client { get; set; }
+
+	[IniField(OptionsSection, "")]
+	public string Description { get; set; }
+
 	[IniField(OptionsSection, false)]
 	public bool UseLegacyOcrMode { get; set; }
 
@@ -63,6 +69,11 @@ public class ProjectIni : IProjectSettings, IConfigurationSettingsContainer
 	public string GetPassword()
 	{
 		return this.Encryptor.Decrypt(this.Password);
+	}
+
+	public void SetPassword(string password)
+	{
+		this.Password = this.Encryptor.Encrypt(password);
 	}
 
 	public void Save()

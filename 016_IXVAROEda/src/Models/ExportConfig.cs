@@ -61,12 +61,16 @@ namespace IXVARO.Eda.Models
         public const string DefaultDatDateFormat = "yyyyMMdd";
         public const string DefaultDatTimeFormat = "HH:mm:ss";
         
-        public enum ExportSetOrderBy {Custodian, Session, Source}
+        public enum ExportSetOrderBy {Custodian, Session, Source, InventoryNumber, CustodianName, IxvaroBatesNumber}
 
         public enum EmailItemOrderBy
         {
             SentOnOldestToNewest,
-            SentOnNewestToOldest
+            SentOnNewestToOldest,
+            ReceivedDateAsc,
+            ReceivedDateDesc,
+            SentDateTimeUsingReceivedInDisplayTZ,
+            TimezoneOffsetSenderTime
         }
 
         public int ConfigSchemaVersion { get; set; }

@@ -4,6 +4,7 @@ namespace IXVARO.Eda.Models
     {
         Tagged,
         Filtered,
-        Privilege
+        Privilege,
+        CaseWide
     }
 }

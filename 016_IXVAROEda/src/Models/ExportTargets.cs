@@ -7,6 +7,8 @@ namespace IXVARO.Eda.Models
     {
         None = 0,
         Dat = 1,
-        Edrm = 2
+        Edrm = 2,
+        DAT_Impact = 4,
+        DAT_Concordance = 8
     }
 }

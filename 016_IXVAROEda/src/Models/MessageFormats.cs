@@ -9,6 +9,12 @@ namespace IXVARO.Eda.Models
         Native,
         Html,
         HtmlOrMhtml,
-        Mhtml
+        Mhtml,
+        MsgWithFallback,
+        Msg,
+        NativeOrMsg,
+        TextFromWebBrowser,
+        TextFromMessage,
+        None
     }
 }

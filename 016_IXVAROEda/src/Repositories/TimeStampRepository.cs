@@ -27,7 +27,8 @@ namespace IXVARO.Eda.Repositories
             PeopleMonikers_LastUpdated,
             Custodians_LastUpdated,
             ImportSessions_LastUpdated,
-            Sources_LastUpdated
+            Sources_LastUpdated,
+            AggregationsCustodiansDLU
         }
 
         public DateTime GetTimeStamp(TimeStampKeys timeStampKey)

@@ -33,7 +33,8 @@ namespace EdaIntegrationContract.Document
         /// EmailMetadata. Callers should check this before reading either one.
         /// </summary>
         EDocument,
-        Email
+        Email,
+        File
     }
 
 

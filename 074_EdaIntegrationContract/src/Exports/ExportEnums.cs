@@ -11,6 +11,8 @@ namespace EdaIntegrationContract.Exports
         None = 0,
         EDRM,
         DAT,
+        Impact = 3,
+        Concordance = 4
     }
 
     /// <summary>
@@ -23,6 +25,8 @@ namespace EdaIntegrationContract.Exports
         /// </summary>
         SentOnOldestToNewest,
         SentOnNewestToOldest,
+        SentDateTimeUsingReceivedInDisplayTZ,
+        TimezoneOffsetSenderTime
     }
 
     /// <summary>
@@ -41,6 +45,9 @@ namespace EdaIntegrationContract.Exports
         Html,
         HtmlOrMhtml,
         Mhtml,
+        TextFromWebBrowser,
+        TextFromMessage,
+        None
     }
 
     /// <summary>
@@ -54,7 +61,8 @@ namespace EdaIntegrationContract.Exports
         /// include tag.
         /// </summary>
         Tagged = 0,
-        Filtered
+        Filtered,
+        CaseWide = 2
     }
 
     /// <summary>
@@ -76,6 +84,11 @@ namespace EdaIntegrationContract.Exports
         /// Sorts based on order: source -> Custodian -> session 
         /// </summary>
         Source = 2,
+        SortByDocumentAttachmentLevel = 3,
+        SortByDocumentLevelSortOrder = 4,
+        InventoryNumber = 5,
+        CustodianName = 6,
+        IxvaroBatesNumber = 7
     }
 
     /// <summary>

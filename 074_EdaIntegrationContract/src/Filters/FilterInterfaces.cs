@@ -14,7 +14,11 @@ namespace EdaIntegrationContract.Filters
         Md5 = 0,
         Sha1 = 1,
         Md5Custodian = 2,
-        Sha1Custodian = 3
+        Sha1Custodian = 3,
+        FileName = 4,
+        Hash = 5,
+        FileNameAndHash = 6,
+        PathAndHash = 7
     }
 
     /// <summary>

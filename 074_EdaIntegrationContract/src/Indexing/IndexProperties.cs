@@ -30,5 +30,9 @@ namespace EdaIntegrationContract.Indexing
         HyphensAsSearchable,
         HyphensIgnored,
         AllThree,
+        AndsPhrase,
+        AndsOrsPhrase,
+        OrsPhrase,
+        IgnoreHyphens
     }
 }

@@ -16,6 +16,9 @@ namespace EdaIntegrationContract.OCR
     {
         Abbyy,
         Expervision,
-        Vintasoft
+        Vintasoft,
+        VintasoftOcrEngine,
+        AbbyyOcrEngine,
+        ExpervisionOcrEngine
     }
 }

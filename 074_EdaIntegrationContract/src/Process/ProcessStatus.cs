@@ -10,7 +10,8 @@ namespace EdaIntegrationContract.Process
         None,
         [Description("Analysis Pending")] Pending,
         [Description("Analysis In Progress")] InProgress,
-        [Description("Analysis Complete")] Complete
+        [Description("Analysis Complete")] Complete,
+        Waiting
     }
 
     /// <summary>
@@ -28,7 +29,8 @@ namespace EdaIntegrationContract.Process
         [Description("Inventory Aborted")]
         Aborted,
         [Description("Ready For Analysis")]
-        Complete
+        Complete,
+        Waiting
     }
 
     /// <summary>
@@ -40,7 +42,11 @@ namespace EdaIntegrationContract.Process
         [Description("Pending")] Pending,
         [Description("Complete")] Complete,
         [Description("Suspended")] Suspended,
-        [Description("Blacklisted")] Blacklisted
+        [Description("Blacklisted")] Blacklisted,
+        OnBlacklist,
+        Running,
+        Paused,
+        Completed
     }
 
     /// <summary>
@@ -57,6 +63,10 @@ namespace EdaIntegrationContract.Process
         [Description("Complete")]
         Complete,
         [Description("Delete Pending")] DeletePending,
-        [Description("Delete Failed")] DeleteFailed
+        [Description("Delete Failed")] DeleteFailed,
+        Waiting,
+        Previous,
+        Final,
+        Updated
     }
 }

@@ -42,7 +42,8 @@ namespace EdaIntegrationContract.OCR.Abbyy
     public enum AbbyyPageLayout
     {
         AutoDetect = 1,
-        SingleColumn = 2
+        SingleColumn = 2,
+        Journal = 3
     }
 
     /// <summary>
