@@ -113,7 +113,11 @@ namespace IXVARO.IxvaroInterop.Tests
             public bool UseWindowsAuthentication { get; set; }
             public bool UseLegacyOcrMode { get; set; }
             public bool UpdateDeduplicationStatus { get; set; }
+            public string Client { get; set; }
+            public string Description { get; set; }
+            public IXVARO.EdaCommon.Configuration.IxvaroProcessingEngine ProcessingEngineType { get; set; }
             public string GetPassword() => "pw;1";
+            public void SetPassword(string password) { }
             public void Save() { }
         }
     }
