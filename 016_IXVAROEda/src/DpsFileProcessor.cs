@@ -81,7 +81,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
     /// <returns>a cargo doc containing the result</returns>
     public DpsDocument AnalyzeDocument(DpsDocument document, int resumeAtOffset = default)
     {
-        if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(document.OriginalFile))
+        if (!document.OriginalFile.Exists())
             throw new FileNotFoundException("Unable to find input file.", document.OriginalFile);
 
         // Buffer stays null when the file is larger than _maxInputBuffer or cannot be read; every
@@ -111,7 +111,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
         var doc = RequestOriginatingContainer(item);
         doc.OriginalFile = doc.OriginalFile.AddLongPath();
 
-        if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(doc.OriginalFile))
+        if (!doc.OriginalFile.Exists())
             throw new FileNotFoundException("Unable to find originating input file.", doc.OriginalFile);
 
         var buffer = BufferInputFile(doc.OriginalFile);
@@ -202,7 +202,7 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
         {
             // Any read failure, not only running out of memory, yields null and falls back to
             // reading by section.
-            return VELMELIA.GenUtils.Windows.FileExtensions.ReadAllBytes(inputFile);
+            return inputFile.ReadAllBytes();
         }
         catch
         {

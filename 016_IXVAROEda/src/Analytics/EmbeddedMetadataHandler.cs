@@ -113,7 +113,7 @@ namespace IXVARO.Eda.Analytics
             if (email != null)
             {
                 headers.AppendFormat("From:\t{0}\r\n", email.From);
-                headers.AppendFormat("Sent:\t{0}\r\n", email.Sent.HasValue ? VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(email.Sent.Value, timeZoneId).ToString("F") : "");
+                headers.AppendFormat("Sent:\t{0}\r\n", email.Sent.HasValue ? email.Sent.Value.UtcToTimeZone(timeZoneId).ToString("F") : "");
                 headers.AppendFormat("To:\t{0}\r\n", email.To);
 
                 if (!String.IsNullOrEmpty(email.CC))

@@ -236,7 +236,7 @@ namespace IXVARO.Eda.Util
                     {
                         string tempSourceCopy = string.Format("{0}.{1}", Guid.NewGuid().ToString(), input.GetFileExtensionSafe());
                         tempSourceCopy = Path.Combine(this.TempDir, tempSourceCopy);
-                        VELMELIA.GenUtils.Windows.FileExtensions.Copy(input, tempSourceCopy, true);
+                        input.Copy(tempSourceCopy, true);
                         deleteFileOnCompletion = true;
                         input = tempSourceCopy;
                     }
@@ -259,7 +259,7 @@ namespace IXVARO.Eda.Util
                     }
                 }
 
-                if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(input))
+                if (!input.Exists())
                 {
                     throw new FileNotFoundException("Input file not found", input);
                 }

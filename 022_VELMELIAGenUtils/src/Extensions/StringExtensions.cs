@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace VELMELIA.GenUtils.Extensions
 {
@@ -84,5 +85,28 @@ namespace VELMELIA.GenUtils.Extensions
         /// </summary>
         public static string ConsolidateWhitespace(this string s)
             => s == null ? null : System.Text.RegularExpressions.Regex.Replace(s, @"\s+", " ").Trim();
+
+        /// <summary>
+        /// A connection string with its password value masked, for logging.
+        /// </summary>
+        public static string RemovePassword(this string connectionString)
+            => connectionString == null ? null : Regex.Replace(connectionString, @"((?:Password|Pwd)\s*=\s*)(""[^""]*""|'[^']*'|[^;]*)", "$1********", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// Replaces every occurrence of oldValue, compared the way comparison says.
+        /// </summary>
+        public static string Replace(this string text, string oldValue, string newValue, StringComparison comparison)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(oldValue))
+                return text;
+            var result = new StringBuilder();
+            int start = 0, index;
+            while ((index = text.IndexOf(oldValue, start, comparison)) >= 0)
+            {
+                result.Append(text, start, index - start).Append(newValue);
+                start = index + oldValue.Length;
+            }
+            return result.Append(text, start, text.Length - start).ToString();
+        }
     }
 }

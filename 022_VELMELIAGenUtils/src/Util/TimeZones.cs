@@ -70,7 +70,7 @@ namespace VELMELIA.GenUtils.Util
             return Utc;
         }
 
-        public static DateTime UtcToTimeZone(DateTime utcDate, string timeZoneId)
+        public static DateTime UtcToTimeZone(this DateTime utcDate, string timeZoneId)
         {
             UpdateTzCache(timeZoneId);
             // Reads the cached zone outside the lock, with the same race as GetDisplayName.

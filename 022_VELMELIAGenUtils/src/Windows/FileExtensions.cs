@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -15,6 +17,9 @@ namespace VELMELIA.GenUtils.Windows
         /// </summary>
         private const int MaxPath = 260;
 
+        private const string LongPathPrefix = @"\\?\";
+        private const string LongUncPathPrefix = @"\\?\UNC\";
+
         /// <summary>
         /// The path in the \\?\ (or \\?\UNC\) form that lifts MAX_PATH; a path already in that
         /// form, or a path off Windows, is returned as it is.
@@ -26,9 +31,9 @@ namespace VELMELIA.GenUtils.Windows
             return path.StartsWith(@"\\") ? @"\\?\UNC\" + path.Substring(2) : @"\\?\" + path;
         }
 
-        public static void Copy(string sourceFileName, string destFileName, bool overwrite) => File.Copy(sourceFileName, destFileName, overwrite);
+        public static void Copy(this string sourceFileName, string destFileName, bool overwrite) => File.Copy(sourceFileName, destFileName, overwrite);
 
-        public static bool Exists(string fileName) => !string.IsNullOrEmpty(fileName) && File.Exists(fileName);
+        public static bool Exists(this string fileName) => !string.IsNullOrEmpty(fileName) && File.Exists(fileName);
 
         /// <summary>
         /// The extension with its dot, or an empty text when the name has none or is not a valid
@@ -75,7 +80,7 @@ namespace VELMELIA.GenUtils.Windows
         /// <summary>
         /// The buffer's length when a buffer is given, else the file's length.
         /// </summary>
-        public static long GetFileSize(string fileName, byte[] buffer = null) => buffer?.Length ?? new FileInfo(fileName).Length;
+        public static long GetFileSize(this string fileName, byte[] buffer = null) => buffer?.Length ?? new FileInfo(fileName).Length;
 
         public static bool IsLongPath(this string fileName) => !string.IsNullOrEmpty(fileName) && fileName.Length >= MaxPath;
 
@@ -94,7 +99,19 @@ namespace VELMELIA.GenUtils.Windows
             return new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read, bufferSize);
         }
 
-        public static byte[] ReadAllBytes(string fileName) => File.ReadAllBytes(fileName);
+        public static byte[] ReadAllBytes(this string fileName) => File.ReadAllBytes(fileName);
+
+        /// <summary>
+        /// The path without its \\?\ (or \\?\UNC\) long-path prefix.
+        /// </summary>
+        public static string RemoveLongPath(this string path)
+        {
+            if (path == null)
+                return null;
+            if (path.StartsWith(LongUncPathPrefix, StringComparison.Ordinal))
+                return @"\\" + path.Substring(LongUncPathPrefix.Length);
+            return path.StartsWith(LongPathPrefix, StringComparison.Ordinal) ? path.Substring(LongPathPrefix.Length) : path;
+        }
 
         public static void RemoveReadOnlyAttribute(this string fileName)
         {
@@ -103,6 +120,18 @@ namespace VELMELIA.GenUtils.Windows
             {
                 File.SetAttributes(fileName, attributes & ~FileAttributes.ReadOnly);
             }
+        }
+
+        /// <summary>
+        /// The file name cut to at most maxLength characters before its extension.
+        /// </summary>
+        public static string ShortenFileName(this string fileName, int maxLength)
+        {
+            if (string.IsNullOrEmpty(fileName))
+                return fileName;
+            var extension = Path.GetExtension(fileName);
+            var name = fileName.Substring(0, fileName.Length - extension.Length);
+            return name.Length <= maxLength ? fileName : name.Substring(0, maxLength) + extension;
         }
 
         /// <summary>
@@ -138,6 +167,47 @@ namespace VELMELIA.GenUtils.Windows
         /// </summary>
         public static string ToSafeWindowsPath(this string path)
             => path == null ? null : string.Join("\\", path.Split('\\').Select(segment => segment.ToSafeWindowsFileName("_")));
+
+        /// <summary>
+        /// The path cut to at most windowsPathLength characters: leading folders are collapsed into
+        /// one elipsis part, the first folder and the last part are kept. includeRoot keeps the
+        /// drive or (when isNetworkRelative) the \\server\share; standardizeCase lower-cases the
+        /// folders so that the same folder always gives the same text.
+        /// </summary>
+        public static string ToShortenedFilePath(this string path, bool includeRoot, bool isNetworkRelative, bool standardizeCase, string elipsis, int windowsPathLength = 260)
+        {
+            if (string.IsNullOrEmpty(path))
+                return path;
+            const string separator = "\\";
+            var parts = path.RemoveLongPath().Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var root = string.Empty;
+            if (isNetworkRelative && path.StartsWith(@"\\", StringComparison.Ordinal) && parts.Count >= 2)
+            {
+                root = @"\\" + parts[0] + separator + parts[1];
+                parts.RemoveRange(0, 2);
+            }
+            else if (parts.Count > 0 && parts[0].Length == 2 && parts[0][1] == ':')
+            {
+                root = parts[0];
+                parts.RemoveAt(0);
+            }
+            if (standardizeCase)
+                for (var i = 0; i < parts.Count - 1; i++)
+                    parts[i] = parts[i].ToLower(CultureInfo.InvariantCulture);
+
+            var prefix = includeRoot && root.Length > 0 ? root + separator : string.Empty;
+            string Join(IEnumerable<string> p) => prefix + string.Join(separator, p);
+            var result = Join(parts);
+            if (result.Length <= windowsPathLength || parts.Count < 3)
+                return result;
+            // drop folders after the first until the rest fits, marking the gap once
+            var kept = new List<string>(parts);
+            while (kept.Count > 3 && Join(kept).Length > windowsPathLength)
+                kept.RemoveAt(1);
+            if (kept.Count > 1 && kept[1] != elipsis)
+                kept[1] = elipsis;
+            return Join(kept);
+        }
 
         /// <summary>
         /// Deletes the file if it is there; a failure is swallowed and reported as false.

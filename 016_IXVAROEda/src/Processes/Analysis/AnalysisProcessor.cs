@@ -497,7 +497,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 }
             }
 
-            if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(inputDoc.OriginalFile))
+            if (!inputDoc.OriginalFile.Exists())
             {
                 throw new FileNotFoundException("Unable to find originating input file.", inputDoc.OriginalFile);
             }
@@ -605,7 +605,7 @@ namespace IXVARO.Eda.Processes.Analysis
         {
             try
             {
-                return VELMELIA.GenUtils.Windows.FileExtensions.ReadAllBytes(inputFile);
+                return inputFile.ReadAllBytes();
             }
             catch
             {

@@ -33,7 +33,7 @@ namespace IXVARO.Eda.Processes.Analysis
             {
                 // A missing container file is logged and skipped, leaving CachedContainerPath
                 // unchanged.
-                if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(doc.CachedContainerPath))
+                if (!doc.CachedContainerPath.Exists())
                 {
                     Log.Warning($"Cannot find file to move to cache - {nameof(doc.CachedContainerPath)}=[{doc.CachedContainerPath}] {nameof(doc.Uuid)}=[{doc.Uuid}] Filetitle=[{doc.FileTitle}]");
                     return;
@@ -143,7 +143,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 t = Task.Factory.StartNew(() =>
                 {
                     // Deleted first so the move does not fail because the target already exists.
-                    if (VELMELIA.GenUtils.Windows.FileExtensions.Exists(dest))
+                    if (dest.Exists())
                     {
                         File.Delete(dest);
                     }
@@ -154,13 +154,13 @@ namespace IXVARO.Eda.Processes.Analysis
                     }
                     catch (System.Exception) //Don't care why move failed, just try at least a copy...
                     {
-                        VELMELIA.GenUtils.Windows.FileExtensions.Copy(sourceFile, dest, true);
+                        sourceFile.Copy(dest, true);
                     }
                 });
             }
             else
             {
-                t = Task.Factory.StartNew(() => { VELMELIA.GenUtils.Windows.FileExtensions.Copy(sourceFile, dest, true); });
+                t = Task.Factory.StartNew(() => { sourceFile.Copy(dest, true); });
             }
 
             // Waits in half-second steps and pulses each time so callers can see the long copy is

@@ -689,7 +689,7 @@ namespace IXVARO.Eda.Processes.Export
             TryDeleteFile(outputFile);
 
             // Gather the data to generate the HTML from the document and any attachments, passed to the generator as Json
-            var dateTimeString = document.Sent is not null ? VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(document.Sent.Value, EdaCase.Properties.TimeZoneId).ToString("G") : string.Empty;
+            var dateTimeString = document.Sent is not null ? document.Sent.Value.UtcToTimeZone(EdaCase.Properties.TimeZoneId).ToString("G") : string.Empty;
             var data = new MessageData()
             {
                 CommunicationType = document.CommunicationType.ToString().ToUpper(),
@@ -903,7 +903,7 @@ namespace IXVARO.Eda.Processes.Export
                 }
                 else if (string.Compare(document.NativeFilePath, destination, true) != 0)
                 {
-                    if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(document.NativeFilePath))
+                    if (!document.NativeFilePath.Exists())
                     {
                         throw new FileNotFoundException("Native file not found", document.NativeFilePath);
                     }
@@ -914,7 +914,7 @@ namespace IXVARO.Eda.Processes.Export
                     }
 
                     Log.Debug("CopyNative: Copying file for EdaId {0} from {1} to {2}", document.EdaId, document.NativeFilePath, destination);
-                    VELMELIA.GenUtils.Windows.FileExtensions.Copy(document.NativeFilePath, destination, true);
+                    document.NativeFilePath.Copy(destination, true);
 
                     // additional conversion meta data should already be in export directory
                 }
@@ -1224,7 +1224,7 @@ namespace IXVARO.Eda.Processes.Export
         /// </summary>
         private bool IsSourceExists(EdaData.Exports.Export export, FileExtractor extractor, ExportDocument document)
         {
-            if (VELMELIA.GenUtils.Windows.FileExtensions.Exists(document.NativeFilePath))
+            if (document.NativeFilePath.Exists())
             {
                 return true;
             }

@@ -473,7 +473,7 @@ namespace IXVARO.Eda.Processes.Export
                     ? Path.Combine(EdaCase.HomeDir, cacheData.CachePath)
                     : Path.Combine(EdaCase.DirectoryEntryModel.GetDirectoryEntry(inventoryItem.DirectoryId).Path, inventoryItem.Filename);
 
-                if(!VELMELIA.GenUtils.Windows.FileExtensions.Exists(mailStoreExportable.FullPath))
+                if(!mailStoreExportable.FullPath.Exists())
                 {
                     Log.Error($"Mail store file not found, Id: {inventoryItemInfo.MailStoreId}, path: {mailStoreExportable.FullPath}. Items in this mail store will fail to extract native files.");
                 }

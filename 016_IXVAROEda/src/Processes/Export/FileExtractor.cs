@@ -501,7 +501,7 @@ namespace IXVARO.Eda.Processes.Export
             {
                 From = exportDoc.From,
                 Subject = exportDoc.EmailSubject,
-                Sent = exportDoc.Sent == null ? DateTime.MinValue : VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(exportDoc.Sent.Value, ParentCase.Properties.TimeZoneId),
+                Sent = exportDoc.Sent == null ? DateTime.MinValue : exportDoc.Sent.Value.UtcToTimeZone(ParentCase.Properties.TimeZoneId),
                 To = exportDoc.To,
                 Cc = exportDoc.CC,
                 Bcc = exportDoc.BCC,
@@ -520,11 +520,11 @@ namespace IXVARO.Eda.Processes.Export
                     var apptMeta = md as Appointment;
                     if (apptMeta.StartTime != DateTime.MinValue)
                     {
-                        apptMeta.StartTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(apptMeta.StartTime, ParentCase.Properties.TimeZoneId);
+                        apptMeta.StartTime = apptMeta.StartTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                     if (apptMeta.EndTime != DateTime.MinValue)
                     {
-                        apptMeta.EndTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(apptMeta.EndTime, ParentCase.Properties.TimeZoneId);
+                        apptMeta.EndTime = apptMeta.EndTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                 }
                 else if (md is Journal)
@@ -532,11 +532,11 @@ namespace IXVARO.Eda.Processes.Export
                     var journalMeta = md as Journal;
                     if (journalMeta.StartTime != DateTime.MinValue)
                     {
-                        journalMeta.StartTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(journalMeta.StartTime, ParentCase.Properties.TimeZoneId);
+                        journalMeta.StartTime = journalMeta.StartTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                     if (journalMeta.EndTime != DateTime.MinValue)
                     {
-                        journalMeta.EndTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(journalMeta.EndTime, ParentCase.Properties.TimeZoneId);
+                        journalMeta.EndTime = journalMeta.EndTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                 }
                 else if (md is IXVARO.Dps.Mail.Meta.Task)
@@ -544,24 +544,24 @@ namespace IXVARO.Eda.Processes.Export
                     var taskMeta = md as IXVARO.Dps.Mail.Meta.Task;
                     if (taskMeta.DueDate != DateTime.MinValue)
                     {
-                        taskMeta.DueDate = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.DueDate, ParentCase.Properties.TimeZoneId);
+                        taskMeta.DueDate = taskMeta.DueDate.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                     if (taskMeta.StartDate != DateTime.MinValue)
                     {
-                        taskMeta.StartDate = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.StartDate, ParentCase.Properties.TimeZoneId);
+                        taskMeta.StartDate = taskMeta.StartDate.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                     if (taskMeta.CompletedDate != DateTime.MinValue)
                     {
-                        taskMeta.CompletedDate = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.CompletedDate, ParentCase.Properties.TimeZoneId);
+                        taskMeta.CompletedDate = taskMeta.CompletedDate.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                     // Occurence dates
                     if (taskMeta.CommonStartTime != DateTime.MinValue)
                     {
-                        taskMeta.CommonStartTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.CommonStartTime, ParentCase.Properties.TimeZoneId);
+                        taskMeta.CommonStartTime = taskMeta.CommonStartTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                     if (taskMeta.CommonEndTime != DateTime.MinValue)
                     {
-                        taskMeta.CommonEndTime = VELMELIA.GenUtils.Util.TimeZones.UtcToTimeZone(taskMeta.CommonEndTime, ParentCase.Properties.TimeZoneId);
+                        taskMeta.CommonEndTime = taskMeta.CommonEndTime.UtcToTimeZone(ParentCase.Properties.TimeZoneId);
                     }
                 }
             }

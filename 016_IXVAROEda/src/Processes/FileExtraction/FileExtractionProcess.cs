@@ -92,7 +92,7 @@ namespace IXVARO.Eda.Processes.FileExtraction
                             }
 
                             ExtractionResult result = task.Result;
-                            if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(result.FilePath))
+                            if (!result.FilePath.Exists())
                             {
                                 throw new FileNotFoundException("Failed to locate extracted file.", result.FilePath);
                             }

@@ -181,15 +181,15 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
         {
             var nativeFile = _ixvaroCasePathGenerator.GetNativeFilePathForDocument(ixvaroDoc);
 
-            if (!VELMELIA.GenUtils.Windows.FileExtensions.Exists(nativeFile))
+            if (!nativeFile.Exists())
             {
                 return false;
             }
 
             var newNativeFile = exportDoc.NativeFile.FilePath;
             // A native with the same size and extension as the new file is kept as it is.
-            if (VELMELIA.GenUtils.Windows.FileExtensions.Exists(newNativeFile) &&
-                VELMELIA.GenUtils.Windows.FileExtensions.GetFileSize(nativeFile) == VELMELIA.GenUtils.Windows.FileExtensions.GetFileSize(newNativeFile) &&
+            if (newNativeFile.Exists() &&
+                nativeFile.GetFileSize() == newNativeFile.GetFileSize() &&
                 nativeFile.GetFileExtensionSafe() == newNativeFile.GetFileExtensionSafe())
             {
                 return false; // new file already exists and has same file size/extension, so no need to delete the existing file
