@@ -151,7 +151,7 @@ namespace VELMELIA.GenUtils.Windows
         /// <summary>
         /// Puts replacement in place of every character a Windows file name may not hold.
         /// </summary>
-        public static string ToSafeWindowsFileName(this string fileName, string replacement)
+        public static string ToSafeWindowsFileName(this string fileName, string replacement = "_")
         {
             if (fileName == null)
             {
@@ -163,10 +163,10 @@ namespace VELMELIA.GenUtils.Windows
         }
 
         /// <summary>
-        /// Each \-separated segment made a safe Windows file name (bad characters become '_').
+        /// Each \-separated segment made a safe Windows file name (bad characters become replacement).
         /// </summary>
-        public static string ToSafeWindowsPath(this string path)
-            => path == null ? null : string.Join("\\", path.Split('\\').Select(segment => segment.ToSafeWindowsFileName("_")));
+        public static string ToSafeWindowsPath(this string path, string replacement = "_")
+            => path == null ? null : string.Join("\\", path.Split('\\').Select(segment => segment.ToSafeWindowsFileName(replacement)));
 
         /// <summary>
         /// The path cut to at most windowsPathLength characters: leading folders are collapsed into

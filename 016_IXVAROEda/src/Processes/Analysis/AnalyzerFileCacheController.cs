@@ -81,7 +81,7 @@ namespace IXVARO.Eda.Processes.Analysis
                 fileName = fileName.Substring(0, 8);
             }
 
-            fileName = $"{fileName}-[{doc.Uuid}]{ext}".ToSafeWindowsFileName("_");
+            fileName = $"{fileName}-[{doc.Uuid}]{ext}".ToSafeWindowsFileName();
             
             string dir;
 

@@ -707,7 +707,7 @@ namespace IXVARO.Eda.Processes.Export
                     // can differ from the stored FileName. FileName is set to "" in the
                     // constructor, so the method is not called on null unless a later assignment
                     // puts null there.
-                    return FileName.ToSafeWindowsFileName("_");
+                    return FileName.ToSafeWindowsFileName();
                 case "Received":
                     return Received != null ? FormatDate(Received.Value, timeZoneId, dateTimeFormat) : "";
                 case "CodePage":

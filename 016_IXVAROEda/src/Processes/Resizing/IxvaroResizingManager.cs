@@ -252,7 +252,7 @@ namespace IXVARO.Eda.Processes.Resizing
                 // Agent uid and instance id make the file name unique per agent, so agents do not
                 // overwrite each other's files.
                 string agentFilePath = Path.Combine(ixvaroTurboImagerDirectory, string.Format(LogViewerAgentFileFormat, resizingSession.Id, agentUid, agentInstanceId)
-                    .ToSafeWindowsFileName("_"));
+                    .ToSafeWindowsFileName());
                 Log.Info($"Saving IXVARO Log Viewer info to [{agentFilePath}]");
                 
                 using (var writer = new StreamWriter(agentFilePath, false, Encoding.Unicode))

@@ -287,7 +287,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             if (string.IsNullOrEmpty(pathPart))
                 return pathPart;
 
-            var fixedValue = pathPart.Trim().ToSafeWindowsPath();
+            var fixedValue = pathPart.Trim().ToSafeWindowsPath("_");
             
             if (fixedValue.EndsWith("."))
             {
@@ -318,7 +318,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             fixedValue = fixedValue.Replace("[No Subject]", "(No Subject/Filename)");
 
-            return fixedValue.ToSafeWindowsPath();
+            return fixedValue.ToSafeWindowsPath("_");
         }
 
         private static string SafeIxvaroFolderNameValue(string s, bool isCompositeName = false, bool encodeDirectorySeparator = false)
@@ -412,14 +412,14 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
 
             // "?" separates containers inside a composite name, so it becomes a directory
             // separator and each container turns into a folder.
-            string surrogateContainer = exportDoc.CompositeName.Replace("?", "\\", StringComparison.InvariantCultureIgnoreCase).Replace("*", "_", StringComparison.InvariantCultureIgnoreCase).ToSafeWindowsPath();
+            string surrogateContainer = exportDoc.CompositeName.Replace("?", "\\", StringComparison.InvariantCultureIgnoreCase).Replace("*", "_", StringComparison.InvariantCultureIgnoreCase).ToSafeWindowsPath("_");
 
             if (surrogateContainer.Any())
                 pathParts.AddRange(surrogateContainer.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries));
 
             // The shortening is told whether the last part has an extension so that a file name is
             // treated differently from a folder.
-            return TrimTrailingSpaceAndDot(string.Join($"{Path.DirectorySeparatorChar}", pathParts)).ToShortenedFilePath(Path.HasExtension(surrogateContainer), false, false, "(..)", 240 - baseDirectory.Length).ToSafeWindowsPath();
+            return TrimTrailingSpaceAndDot(string.Join($"{Path.DirectorySeparatorChar}", pathParts)).ToShortenedFilePath(Path.HasExtension(surrogateContainer), false, false, "(..)", 240 - baseDirectory.Length).ToSafeWindowsPath("_");
         }
 
         private string ConstructIxvaroRecordPathEx(string baseDirectory, ExportLoadFileDocument exportDoc)
@@ -560,7 +560,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             }
             else
             {
-                result = Path.Combine(relativePath).ToSafeWindowsPath();
+                result = Path.Combine(relativePath).ToSafeWindowsPath("_");
             }
 
             return result;
