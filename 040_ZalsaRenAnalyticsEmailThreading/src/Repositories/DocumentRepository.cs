@@ -6,14 +6,14 @@ using System.Data.SqlClient;
 using IXVARO.Analytics.Common.Database;
 using ZalsaRen.Analytics.EmailThreading.Processing.Exporting;
 
-namespace IXVARO.Eda.Analytics
+namespace ZalsaRen.Analytics.EmailThreading.Repositories
 {
     /// <summary>
     /// The threading project's documents: the rows Threading.Document_Insert writes to
     /// [Threading].[Documents] (docId, parentId, batch, fileHash), read and deleted here with
     /// parameterised SQL.
     /// </summary>
-    internal class DocumentRepository : IDocumentRepository
+    public class DocumentRepository : IDocumentRepository
     {
         private readonly IDatabase _database;
 

@@ -1,11 +1,10 @@
 using Aspose.Email.Mapi;
 using Aspose.Email.Storage.Pst;
 using IXVARO.Dps;
-using IXVARO.Dps.Extractors;
 using IXVARO.Dps.Mail;
 using IXVARO.Dps.Mail.Outlook;
 
-namespace IXVARO.Eda.Processes.Export
+namespace IXVARO.Dps.Extractors
 {
     /// <summary>
     /// Reads messages out of an Outlook PST/OST. Extract hands the navigator to the PST expander of
