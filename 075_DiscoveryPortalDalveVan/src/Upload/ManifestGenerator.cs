@@ -180,8 +180,8 @@ namespace DiscoveryPortal.DalveVan.Upload
                 uploadUri = new Uri(uploadUri, $"{uploadUri}/{uploadData.receipt.uploadPath.Trim(new char[] { '/' })}");
             }
 
-            // This list is not thread-safe, so concurrent Process calls add to it without a lock.
-            uploadData.manifest.uploadContainers.Add(new clsUploadContainer(input.ArchivePath.FullPath, (double)input.CompressedBytes));
+            // Process runs for several containers at once and the list is not thread-safe.
+            lock (stopMultiples) uploadData.manifest.uploadContainers.Add(new clsUploadContainer(input.ArchivePath.FullPath, (double)input.CompressedBytes));
             return Task.FromResult(input with
             {
                 UploadUri = uploadUri,
