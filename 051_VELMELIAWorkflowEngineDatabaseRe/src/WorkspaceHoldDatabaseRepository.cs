@@ -116,7 +116,7 @@ VALUES
 		{
 			// Status is stored as a byte (see the insert) and cast back to the enum. The enum
 			// values must stay within byte range and keep their numbers.
-			return new WorkspaceHold(r.GetString("Workspace"), (WorkspaceStatus)r.GetByte("Status"), r.GetBoolean(""), r.GetDateTime("LastUpdate"));
+			return new WorkspaceHold(r.GetString("Workspace"), (WorkspaceStatus)r.GetByte("Status"), r.GetBoolean("HoldApplied"), r.GetDateTime("LastUpdate"));
 		}
 
 		#endregion
