@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using DbUp.Builder;
 using IXVARO.SchemaManager;
+using IXVARO.SchemaManager.Case;
 using IXVARO.SchemaManager.Database;
+using IXVARO.SchemaManager.DbUpEngine;
 using IXVARO.SchemaManager.FileTypeManagement;
+using IXVARO.SchemaManager.Management;
 using VELMELIA.GenUtils.Sql;
 using Xunit;
 
@@ -53,6 +58,31 @@ namespace IXVARO.SchemaManager.Tests
             Assert.Equal(41, ResourceParser.Parse(code.GetMigrationIdentifier()).ScriptVersion);
         }
 
+        [Fact]
+        public void EmbeddedSchemaScriptsAreFoundOrderedAndVersioned()
+        {
+            // A new case runs the IXVARO, Explore and near-native scripts in the order queued, though
+            // "Explore" sorts before "IXVARO" by name; only the near-native script is journaled.
+            var caseCreate = new CompositeScriptCollection(new[] { CaseMigrationManager.IxvaroCreateCollection,
+                CaseMigrationManager.ExploreCreateCollection, CaseMigrationManager.NearNativeMigrationCollection }).GetScripts();
+            var dbUp = new UpgradeConfiguration();
+            var ordered = dbUp.ScriptSorter.Sort(caseCreate, dbUp.ScriptNameComparer).ToList();
+            Assert.Equal(new[]
+            {
+                "IXVARO.SchemaManager.Case.Scripts.Create.IXVARO._00._00._00.001_000_CreateIxvaroCase.sql",
+                "IXVARO.SchemaManager.Case.Scripts.Create.Explore._00._00._00.001_000_CreateExploreCase.sql",
+                "IXVARO.SchemaManager.NearNativeImaging.Scripts.Migration._00._00._00.001_000_CreateImaging.sql"
+            }, ordered.Select(s => s.Name));
+            Assert.Equal(new[] { false, false, true }, ordered.Select(OptionalJournalingSqlScript.IsJournalable));
+            Assert.Contains("CREATE TABLE [dbo].[tblDoc]", ordered[0].Contents);
+            Assert.Contains("CREATE TABLE [dbo].[InventoryItems]", ordered[1].Contents);
+
+            // Latest versions come from the migration scripts (and a case's code migrations).
+            Assert.Equal(1, new ManagementMigrationManager(null).GetLatestSchemaVersion());
+            Assert.Equal(1, new CaseMigrationManager(null, new Migrations()).GetLatestSchemaVersion());
+            Assert.Equal(162, new CaseMigrationManager(null, new Migrations(new NamedMigration("FamilySize", 162))).GetLatestSchemaVersion());
+        }
+
         private static FileTypeManagementSchemaManager Manager(FakeDatabase database, FakeMigrations migrations)
             => new FileTypeManagementSchemaManager(Connector, database, migrations);
 
@@ -61,6 +91,15 @@ namespace IXVARO.SchemaManager.Tests
             public NamedMigration(string name, int version) : base(name, version) { }
 
             public override void Execute() { }
+        }
+
+        private sealed class Migrations : ICodeMigrationProvider
+        {
+            private readonly CodeMigration[] migrations;
+
+            public Migrations(params CodeMigration[] migrations) => this.migrations = migrations;
+
+            public IEnumerable<CodeMigration> GetCodeMigrations() => migrations;
         }
 
         private sealed class FakeMigrations : IFileTypeManagementMigrationManager
