@@ -30,7 +30,7 @@ namespace Ixvaro.EdaIntegration
 
         public IExploreIntegration ConnectToExplore(string mgmtDbConnectionString = null)
         {
-            return new ExploreRoot(InitializeEnvironment(CaseProcessingType.Explore, mgmtDbConnectionString));
+            return new ExploreRoot(InitializeEnvironment(CaseProcessingType.Eda, mgmtDbConnectionString));
         }
 
         public ITurboImportIntegration ConnectToTurboImport(string mgmtDbConnectionString = null)
@@ -74,7 +74,7 @@ namespace Ixvaro.EdaIntegration
         {
             switch (processingType)
             {
-                case CaseProcessingType.Explore:
+                case CaseProcessingType.Eda:
                 case CaseProcessingType.DalveVan:
                     return "PriviDor Explore";
                 case CaseProcessingType.TurboImport:

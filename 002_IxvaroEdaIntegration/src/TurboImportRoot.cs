@@ -204,7 +204,7 @@ END
         {
             // The export has a fixed name and points at the IXVARO case dir and its ini so the import
             // finds the project.
-            IExport ixvaroDirect = apiCase.Exports.Create("IXVARO_Direct", ExportType.IxvaroDirect, ixvaroCaseDir);
+            IExport ixvaroDirect = apiCase.Exports.Create("IXVARO_Direct", ExportType.IXVARODirect, ixvaroCaseDir);
             ixvaroDirect.Config.IxvaroCaseName = apiCase.Name;
             ixvaroDirect.Config.IxvaroCaseIni = ixvaroCaseIni;
 

@@ -8,10 +8,6 @@ namespace IXVARO.Eda
         StartAutomatically,
 
         [Description("Disabled by User")]
-        WaitForUser,
-        Enabled,
-        DelayTwoDays,
-        DoImmediately,
-        DoNever
+        WaitForUser
     }
 }

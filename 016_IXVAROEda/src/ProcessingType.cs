@@ -4,8 +4,6 @@ namespace IXVARO.Eda
     {
         Eda,
         TurboImport,
-        DalveVan,
-        Gyrfalcon,
-        Traditional
+        DalveVan
     }
 }

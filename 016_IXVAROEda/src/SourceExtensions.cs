@@ -20,7 +20,7 @@ namespace IXVARO.Eda {
             // Stored input is "path\?files"; only the part before '?' is replaced, and the file
             // list is kept.
             newInputPath = newInputPath.StripBackslash();
-            if (source.Type == SourceType.File) {
+            if (source.Type == SourceType.Files) {
                 var sourceParts = source.Input.Split('?');
                 if (sourceParts.Length > 1) {
                     var fileListPart = sourceParts[1];
@@ -111,7 +111,7 @@ namespace IXVARO.Eda {
         }
 
         public static void SetDescription(this Source source) {
-            if (source.Type == SourceType.File) {
+            if (source.Type == SourceType.Files) {
                 // Throws if LooseFiles is null for a file source.
                 if (source.LooseFiles.Count == 0) {
                     source.InputToLooseFiles();
@@ -124,7 +124,7 @@ namespace IXVARO.Eda {
         }
 
         private static string FirstLooseFileInput(this Source source) {
-            if (source.Type != SourceType.File)
+            if (source.Type != SourceType.Files)
                 return null;
             if (string.IsNullOrWhiteSpace(source.Input))
                 return null;

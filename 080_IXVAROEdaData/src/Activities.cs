@@ -281,6 +281,4 @@ public enum Activities
     VolatilityMemoryExtraction,
     WordIndexer,
     ekaTPIEmailThreadMaintainV2,
-    Analyzing32 = Analysis32,
-    OCR = Ocr,
 }

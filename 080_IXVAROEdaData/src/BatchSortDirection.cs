@@ -4,5 +4,4 @@ public enum BatchSortDirection
 {
     Ascending,
     DESC,
-    ASC = Ascending,
 }

@@ -5,6 +5,4 @@ public enum ExclusiveTo
     None,
     OneAgent,
     OneMachine,
-    ThisAgent = OneAgent,
-    ThisMachine = OneMachine,
 }

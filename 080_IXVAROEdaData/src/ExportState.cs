@@ -19,5 +19,4 @@ public enum ExportState
     Processing,
     Stopped,
     Stopping,
-    Completed = Complete,
 }

@@ -16,7 +16,7 @@ public enum ExportType
     Images,
     Imaging,
     Ixvaro,
-    IxvaroDirect,
+    IXVARODirect,
     IxvaroExport,
     IxvaroLocal,
     Legacy,
@@ -34,6 +34,4 @@ public enum ExportType
     RollingReview,
     Subset,
     TaggedPdfSet,
-    IXVARODirect = IxvaroDirect,
-    IXVARO = Ixvaro,
 }

@@ -11,5 +11,4 @@ public enum FileDedupStatus : byte
     ExportableItemIsPrimaryDuplicate = 1,
     ExportableItemIsDuplicate = 2,
     ExportableItemNotADuplicate = 3,
-    NearDuplicateSelected = ExportableItemIsPrimaryDuplicate,
 }

@@ -6,5 +6,4 @@ public enum InventoryGroupTagType
     ExceptionQuery,
     SavedSearch,
     Search,
-    SAVED_SEARCH = SavedSearch,
 }

@@ -40,10 +40,4 @@ public enum Processes
     FinalizeHashSets = 31,
     PopulateIxvaroDirect = 512,
     ExportToPriviDor = 1024,
-
-    // one queue under several names: the analyzer queues language identification, the
-    // language identification processor reads it
-    LangIdent = LanguageIdentification,
-    Language_Recognition = LanguageIdentification,
-    Ocr = OCR,
 }

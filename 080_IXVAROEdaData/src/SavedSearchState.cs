@@ -14,5 +14,4 @@ public enum SavedSearchState
     Pending,
     Ready,
     Visible,
-    Complete = Completed,
 }

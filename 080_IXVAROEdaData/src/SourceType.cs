@@ -3,12 +3,7 @@ namespace IXVARO.EdaData;
 public enum SourceType
 {
     Folder,
-    File,
     Files,
-    FileFolder,
-    Directory,
-    LooseFile,
-    LooseFiles,
     CollectionFile,
     ForensicImage,
     FromLPF,

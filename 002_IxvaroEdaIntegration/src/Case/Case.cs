@@ -458,7 +458,7 @@ namespace Ixvaro.EdaIntegration.Case
 
             if (_apiEnvironment.EdaEnvironment.EdaCaseBlacklists.BlackListed(caseId))
             {
-                return ProcessingStatus.OnBlacklist;
+                return ProcessingStatus.Blacklisted;
             }
 
             if (caseListing.Suspended)
@@ -470,10 +470,10 @@ namespace Ixvaro.EdaIntegration.Case
             {
                 // Pending work with no agent running in the case is reported as Paused rather than
                 // Running.
-                return _apiEnvironment.EdaEnvironment.EdaAgents.AnyAgentsRunningInCase(caseListing.Uuid) ? ProcessingStatus.Running : ProcessingStatus.Paused;
+                return _apiEnvironment.EdaEnvironment.EdaAgents.AnyAgentsRunningInCase(caseListing.Uuid) ? ProcessingStatus.Working : ProcessingStatus.Pending;
             }
 
-            return ProcessingStatus.Completed;
+            return ProcessingStatus.Complete;
         }
 
         /// <summary>

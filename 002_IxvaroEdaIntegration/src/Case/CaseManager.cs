@@ -84,11 +84,11 @@ namespace Ixvaro.EdaIntegration.Case
                 {
                     ExcludedIndexFields = apiEnvironment.EdaEnvironment.SharedProperties.DefaultExcludedIndexFields,
                     ProcessingType = apiEnvironment.ProcessingType.ToEdaProcessingType(),
-                    LanguageRecognitionEnabled = apiEnvironment.ProcessingType == CaseProcessingType.Traditional,
-                    DuplicatePrioritizationEnabled = apiEnvironment.ProcessingType == CaseProcessingType.Traditional,
-                    IndexingEnabled = apiEnvironment.ProcessingType == CaseProcessingType.Traditional,
-                    FileTypeFilteringEnabled = apiEnvironment.ProcessingType == CaseProcessingType.Traditional,
-                    ExceptionsForConditionalAnalysis = apiEnvironment.ProcessingType == CaseProcessingType.Traditional,
+                    LanguageRecognitionEnabled = apiEnvironment.ProcessingType == CaseProcessingType.DalveVan,
+                    DuplicatePrioritizationEnabled = apiEnvironment.ProcessingType == CaseProcessingType.DalveVan,
+                    IndexingEnabled = apiEnvironment.ProcessingType == CaseProcessingType.DalveVan,
+                    FileTypeFilteringEnabled = apiEnvironment.ProcessingType == CaseProcessingType.DalveVan,
+                    ExceptionsForConditionalAnalysis = apiEnvironment.ProcessingType == CaseProcessingType.DalveVan,
                     ProcessingSessionsEnabled = apiEnvironment.ProcessingType == CaseProcessingType.Eda
                 }
             };
@@ -103,7 +103,7 @@ namespace Ixvaro.EdaIntegration.Case
             // Traditional cases add "-EDA", e.g. "Smith v Jones" becomes "Smith v Jones-EDA" if no
             // characters are replaced.
             var dbName = caseName.ToSafeWindowsFileName("_");
-            if (apiEnvironment.ProcessingType == CaseProcessingType.Traditional)
+            if (apiEnvironment.ProcessingType == CaseProcessingType.DalveVan)
             {
                 dbName += "-EDA";
             }

@@ -15,10 +15,10 @@ namespace Ixvaro.EdaIntegration.Case
             {
                 case ProcessingType.Eda:
                     return CaseProcessingType.Eda;
-                case ProcessingType.Gyrfalcon:
-                    return CaseProcessingType.Gyrfalcon;
-                case ProcessingType.Traditional:
-                    return CaseProcessingType.Traditional;
+                case ProcessingType.TurboImport:
+                    return CaseProcessingType.TurboImport;
+                case ProcessingType.DalveVan:
+                    return CaseProcessingType.DalveVan;
                 default:
                     throw new EdaIntegrationContract.EdaApiException("Unknown processing type");
             }
@@ -30,10 +30,10 @@ namespace Ixvaro.EdaIntegration.Case
             {
                 case CaseProcessingType.Eda:
                     return ProcessingType.Eda;
-                case CaseProcessingType.Gyrfalcon:
-                    return ProcessingType.Gyrfalcon;
-                case CaseProcessingType.Traditional:
-                    return ProcessingType.Traditional;
+                case CaseProcessingType.TurboImport:
+                    return ProcessingType.TurboImport;
+                case CaseProcessingType.DalveVan:
+                    return ProcessingType.DalveVan;
                 default:
                     throw new EdaIntegrationContract.EdaApiException("Unknown case processing type");
             }

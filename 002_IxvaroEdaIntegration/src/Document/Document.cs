@@ -278,7 +278,7 @@ namespace Ixvaro.EdaIntegration.Document
 
             // The presence of an email row alone decides the document type, and it does not depend
             // on OriginatorId.
-            this.DocumentType = this.EmailMetadata != null ? DocumentType.Email : DocumentType.File;
+            this.DocumentType = this.EmailMetadata != null ? DocumentType.Email : DocumentType.EDocument;
 
             if (this.DocumentType == DocumentType.Email)
             {

@@ -177,8 +177,8 @@ namespace Ixvaro.EdaIntegration.EDLConversion
             config.UseNestedFilenames = settings.ArchiveNestFilenames == 1;
             // When source names are not used in paths, all export ordering is cleared.
             if (settings.PathUseSourceName == 0) config.ExportSetOrderBys = new ExportConfig.ExportSetOrderBy[0] { };
-            config.EmailSortOrder = settings.EmailSortDirection == 1 ? ExportConfig.EmailItemOrderBy.ReceivedDateAsc
-                : ExportConfig.EmailItemOrderBy.ReceivedDateDesc;
+            config.EmailSortOrder = settings.EmailSortDirection == 1 ? ExportConfig.EmailItemOrderBy.SentOnOldestToNewest
+                : ExportConfig.EmailItemOrderBy.SentOnNewestToOldest;
             exp.SetExportConfig(config);
             EdaCase.ExportModel.UpdateConfig(exp);
             EdaCase.Properties.ExtractCustomMetadataOffice = settings.MetadataCaptureMSOffice == 1;

@@ -44,13 +44,13 @@ namespace Ixvaro.EdaIntegration.EmailThreading
                 // maintenance, DelayTwoDays stops running maintenance.
                 switch (EdaCase.Properties.EmailThreadingDelay)
                 {
-                    case ProcessDelayActions.Enabled:
+                    case ProcessDelayActions.StartAutomatically:
                         EdaCase.JobsModel.AddJob(Activities.ekaTPIEmailThreadMaintainV2);
                         // Flags the case listing as having pending work so the queued job is
                         // noticed.
                         _apiEnvironment.EdaEnvironment.CaseListings.SetWorkPendingState(EdaCase, true);
                         break;
-                    case ProcessDelayActions.DelayTwoDays:
+                    case ProcessDelayActions.WaitForUser:
                         // Only running agents of the maintenance activity are cancelled; other
                         // activities for the case are left alone.
                         var agents = EdaCase.EdaEnvironment.EdaAgents.GetAllNonCancelledAgentsForCase(EdaCase.Properties.Uuid)
@@ -76,7 +76,7 @@ namespace Ixvaro.EdaIntegration.EmailThreading
         /// </summary>
         internal EmailThreadingProperties(CaseProperties caseProperties)
 		{
-            EmailThreadingEnabled = caseProperties.EmailThreadingDelay == ProcessDelayActions.Enabled;
+            EmailThreadingEnabled = caseProperties.EmailThreadingDelay == ProcessDelayActions.StartAutomatically;
 		}
 
         /// <summary>
@@ -85,8 +85,8 @@ namespace Ixvaro.EdaIntegration.EmailThreading
         /// </summary>
         internal override void CopyTo(CaseProperties caseProperties)
         {
-            caseProperties.EmailThreadingDelay = EmailThreadingEnabled ? ProcessDelayActions.Enabled
-                : ProcessDelayActions.DelayTwoDays;
+            caseProperties.EmailThreadingDelay = EmailThreadingEnabled ? ProcessDelayActions.StartAutomatically
+                : ProcessDelayActions.WaitForUser;
         }
     }
 

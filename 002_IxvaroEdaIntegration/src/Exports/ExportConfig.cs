@@ -20,7 +20,7 @@ namespace Ixvaro.EdaIntegration.Exports
             = new Dictionary<ExportSetOrderBy, IXVARO.Eda.Models.ExportConfig.ExportSetOrderBy>
             {
                 {EdaIntegrationContract.Exports.ExportSetOrderBy.InventoryNumber, IXVARO.Eda.Models.ExportConfig.ExportSetOrderBy.InventoryNumber},
-                {EdaIntegrationContract.Exports.ExportSetOrderBy.CustodianName, IXVARO.Eda.Models.ExportConfig.ExportSetOrderBy.CustodianName},
+                {EdaIntegrationContract.Exports.ExportSetOrderBy.Custodian, IXVARO.Eda.Models.ExportConfig.ExportSetOrderBy.Custodian},
                 {EdaIntegrationContract.Exports.ExportSetOrderBy.IxvaroBatesNumber, IXVARO.Eda.Models.ExportConfig.ExportSetOrderBy.IxvaroBatesNumber}
             };
 
@@ -57,14 +57,14 @@ namespace Ixvaro.EdaIntegration.Exports
 
             switch (config.ExportScope)
             {
-                case IXVARO.Eda.Models.ExportScopes.CaseWide:
-                    Scope = ExportScope.CaseWide;
+                case IXVARO.Eda.Models.ExportScopes.Filtered:
+                    Scope = ExportScope.Filtered;
                     break;
                 case IXVARO.Eda.Models.ExportScopes.Tagged:
                     Scope = ExportScope.Tagged;
                     break;
                 default:
-                    Scope = ExportScope.CaseWide;
+                    Scope = ExportScope.Filtered;
                     break;
             }
 
@@ -246,7 +246,7 @@ namespace Ixvaro.EdaIntegration.Exports
             if (Scope == ExportScope.Tagged)
                 edaConfig.ExportScope = IXVARO.Eda.Models.ExportScopes.Tagged;
             else
-                edaConfig.ExportScope = IXVARO.Eda.Models.ExportScopes.CaseWide;
+                edaConfig.ExportScope = IXVARO.Eda.Models.ExportScopes.Filtered;
 
             switch (MessageFormat)
             {

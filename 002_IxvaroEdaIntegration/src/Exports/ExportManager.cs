@@ -100,7 +100,7 @@ namespace Ixvaro.EdaIntegration.Exports
     {
       // Exclude direct import & redact exports
       var exports = this.EdaCase.ExportModel.GetAllExports(includeDeletedExports).
-                    Where(x => x.Type != IXVARO.EdaData.ExportType.IxvaroDirect && x.Type != IXVARO.EdaData.ExportType.Redact);
+                    Where(x => x.Type != IXVARO.EdaData.ExportType.IXVARODirect && x.Type != IXVARO.EdaData.ExportType.Redact);
 
       return exports.Select(x => new Export(this.EdaCase, x, this.EdaCase.ExportItemsModel)).ToList();
     }
@@ -115,7 +115,7 @@ namespace Ixvaro.EdaIntegration.Exports
     {
       // Deleted exports are excluded, so a deleted export's ID is reported as missing.
       var export = this.EdaCase.ExportModel.GetAllExports(false)
-                       .Where(x => x.Type != IXVARO.EdaData.ExportType.IxvaroDirect && x.Type != IXVARO.EdaData.ExportType.Redact)
+                       .Where(x => x.Type != IXVARO.EdaData.ExportType.IXVARODirect && x.Type != IXVARO.EdaData.ExportType.Redact)
                        .FirstOrDefault(x => x.ID == exportId);
       if (export == null)
       {
@@ -134,7 +134,7 @@ namespace Ixvaro.EdaIntegration.Exports
     public EdaIntegrationContract.Exports.IExport ByName(string exportName)
     {
       var export = this.EdaCase.ExportModel.GetAllExports(false)
-                       .Where(x => x.Type != IXVARO.EdaData.ExportType.IxvaroDirect && x.Type != IXVARO.EdaData.ExportType.Redact)
+                       .Where(x => x.Type != IXVARO.EdaData.ExportType.IXVARODirect && x.Type != IXVARO.EdaData.ExportType.Redact)
                        .FirstOrDefault(x => x.Name == exportName);
       if (export == null)
       {
@@ -159,7 +159,7 @@ namespace Ixvaro.EdaIntegration.Exports
 
       var export = this.EdaCase.ExportModel.CreateExport(newExportName, exportType.ToEda(), true);
 
-      if (exportType == EdaIntegrationContract.Exports.ExportType.IxvaroDirect)
+      if (exportType == EdaIntegrationContract.Exports.ExportType.IXVARODirect)
       {
         // Without a base directory, turbo-import cases output under the IXVARO case folder and others
         // under the case home directory.

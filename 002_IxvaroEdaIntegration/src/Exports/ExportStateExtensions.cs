@@ -12,14 +12,14 @@ namespace Ixvaro.EdaIntegration.Exports
       switch (exportState)
       {
         case IXVARO.EdaData.ExportState.Processing:
-          return ExportState.Processing;
+          return ExportState.InProgress;
         case IXVARO.EdaData.ExportState.Cancelling:
           // EDA's Cancelling is shown to callers as Stopping; ToEda maps it back.
           return ExportState.Stopping;
         case IXVARO.EdaData.ExportState.Complete:
           return ExportState.Complete;
         default:
-          return ExportState.New;
+          return ExportState.Pending;
       }
     }
 
@@ -27,7 +27,7 @@ namespace Ixvaro.EdaIntegration.Exports
     {
       switch (exportState)
       {
-        case ExportState.Processing:
+        case ExportState.InProgress:
           return IXVARO.EdaData.ExportState.Processing;
         case ExportState.Stopping:
           return IXVARO.EdaData.ExportState.Cancelling;

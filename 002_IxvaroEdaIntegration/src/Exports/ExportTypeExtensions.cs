@@ -15,7 +15,7 @@ namespace Ixvaro.EdaIntegration.Exports
         case IXVARO.EdaData.ExportType.Images:
           return ExportType.Imaging;
         case IXVARO.EdaData.ExportType.Native:
-          return ExportType.IxvaroDirect;
+          return ExportType.IXVARODirect;
         case IXVARO.EdaData.ExportType.Pdf:
           return ExportType.Pdf;
         default:
@@ -29,7 +29,7 @@ namespace Ixvaro.EdaIntegration.Exports
       {
         case ExportType.Imaging:
           return IXVARO.EdaData.ExportType.Images;
-        case ExportType.IxvaroDirect:
+        case ExportType.IXVARODirect:
           // IxvaroDirect is created as EDA Native, which is separate from the IxvaroDirect type that
           // listing hides.
           return IXVARO.EdaData.ExportType.Native;

@@ -101,7 +101,7 @@ namespace Ixvaro.EdaIntegration.Import
         /// </summary>
         public bool RefreshNeeded(ref DateTime previousTimestamp)
         {
-            var lastUpdated = _timeStampRepository.GetTimeStamp(TimeStampRepository.TimeStampKeys.AggregationsCustodiansDLU);
+            var lastUpdated = _timeStampRepository.GetTimeStamp(TimeStampRepository.TimeStampKeys.Custodians_LastUpdated);
 
             if (lastUpdated > previousTimestamp)
             {

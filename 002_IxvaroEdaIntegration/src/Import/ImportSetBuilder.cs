@@ -118,7 +118,7 @@ namespace Ixvaro.EdaIntegration.Import
                 {
                     Id = x.Id,
                     Name = x.Name,
-                    SourceType = x.Type == SourceType.Folder ? IXVARO.EdaData.SourceType.Folder : IXVARO.EdaData.SourceType.File,
+                    SourceType = x.Type == SourceType.Folder ? IXVARO.EdaData.SourceType.Folder : IXVARO.EdaData.SourceType.Files,
                     Custodian = new ImportCustodian() { Id = x.CustodianId },
                     Key = x.Type != SourceType.Folder ? null : x.IsUfdr
                             ? $"{x.CustodianId}|{x.Input.GetDirectoryNameSafe().LastDirectoryName()}\\{x.Name}" // splitting directory from file for nickname...

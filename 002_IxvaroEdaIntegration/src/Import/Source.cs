@@ -24,9 +24,9 @@ namespace Ixvaro.EdaIntegration.Import
             Description = source.Description;
             // Builder sources are not imported yet, so every state is Waiting and both set Ids are
             // -1.
-            AnalysisState = AnalysisStates.Waiting;
-            InventoryState = InventoryStates.Waiting;
-            SourceState = SourceStates.Waiting;
+            AnalysisState = AnalysisStates.None;
+            InventoryState = InventoryStates.Unconfigured;
+            SourceState = SourceStates.Pending;
             ImportSessionId = -1;
             ImportSetId = -1;
             Input = source.Input;
@@ -36,8 +36,8 @@ namespace Ixvaro.EdaIntegration.Import
             // Source types other than File and Folder leave Type at its default.
             switch (source.SourceType)
             {
-                case (IXVARO.EdaData.SourceType.File):
-                    Type = SourceType.File;
+                case (IXVARO.EdaData.SourceType.Files):
+                    Type = SourceType.Files;
                     break;
                 case (IXVARO.EdaData.SourceType.Folder):
                     Type = SourceType.Folder;
@@ -64,8 +64,8 @@ namespace Ixvaro.EdaIntegration.Import
 
             switch (source.Type)
             {
-                case (IXVARO.EdaData.SourceType.File):
-                    Type = EdaIntegrationContract.Import.SourceType.File;
+                case (IXVARO.EdaData.SourceType.Files):
+                    Type = EdaIntegrationContract.Import.SourceType.Files;
                     break;
                 case (IXVARO.EdaData.SourceType.Folder):
                     Type = EdaIntegrationContract.Import.SourceType.Folder;

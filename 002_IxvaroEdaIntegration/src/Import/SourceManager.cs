@@ -65,7 +65,7 @@ namespace Ixvaro.EdaIntegration.Import
                     first = true;
                 }
 
-                var source = DataSource.NewSource(sourceLabel, IXVARO.EdaData.SourceType.LooseFiles, custodian.Id, "");
+                var source = DataSource.NewSource(sourceLabel, IXVARO.EdaData.SourceType.Files, custodian.Id, "");
                 source.LooseFiles.Add(file);
                 sources.Add(folder, source);
             }
@@ -96,7 +96,7 @@ namespace Ixvaro.EdaIntegration.Import
             if (!IXVARO.Eda.Util.Dps.ExtendedFileExists(path) || !PathUtils.PathIsDirectory(path))
                 throw new EdaApiException(string.Format("Could not find folder: {0}", path));
 
-            var source = DataSource.NewSource(string.IsNullOrWhiteSpace(sourceName) ? folderPath.LastDirectoryName() : sourceName, IXVARO.EdaData.SourceType.FileFolder, custodian.Id, folderPath);
+            var source = DataSource.NewSource(string.IsNullOrWhiteSpace(sourceName) ? folderPath.LastDirectoryName() : sourceName, IXVARO.EdaData.SourceType.Folder, custodian.Id, folderPath);
 
             EdaCase.SourceModel.AddSource(source);
         }

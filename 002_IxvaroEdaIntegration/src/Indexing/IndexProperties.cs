@@ -196,17 +196,17 @@ namespace Ixvaro.EdaIntegration.Indexing
             // A case hyphen setting not listed here leaves HyphenTreatment unchanged.
             switch (caseProperties.Hyphens)
             {
-                case HyphenSettingsEnum.EnableExhaustiveSearching:
-                    HyphenTreatment = HyphenTreatmentType.AndsPhrase;
+                case HyphenSettingsEnum.dtsoHyphenAsHyphen:
+                    HyphenTreatment = HyphenTreatmentType.HyphensAsSearchable;
                     break;
-                case HyphenSettingsEnum.IncludeVariants:
-                    HyphenTreatment = HyphenTreatmentType.AndsOrsPhrase;
+                case HyphenSettingsEnum.dtsoHyphenAll:
+                    HyphenTreatment = HyphenTreatmentType.AllThree;
                     break;
-                case HyphenSettingsEnum.AsWhiteSpace:
-                    HyphenTreatment = HyphenTreatmentType.OrsPhrase;
+                case HyphenSettingsEnum.dtsoHyphenAsSpace:
+                    HyphenTreatment = HyphenTreatmentType.HypensAsSpaces;
                     break;
-                case HyphenSettingsEnum.CreateUnique:
-                    HyphenTreatment = HyphenTreatmentType.IgnoreHyphens;
+                case HyphenSettingsEnum.dtsoHyphenAsIgnore:
+                    HyphenTreatment = HyphenTreatmentType.HyphensIgnored;
                     break;
             }
             // The case stores excluded fields as a flag mask, so each field is indexed exactly
@@ -269,17 +269,17 @@ namespace Ixvaro.EdaIntegration.Indexing
             // A HyphenTreatment value not listed here leaves the case's hyphen setting untouched.
             switch (HyphenTreatment)
             {
-                case HyphenTreatmentType.AndsPhrase:
-                    if (caseProperties.Hyphens != HyphenSettingsEnum.EnableExhaustiveSearching) caseProperties.Hyphens = HyphenSettingsEnum.EnableExhaustiveSearching;
+                case HyphenTreatmentType.HyphensAsSearchable:
+                    if (caseProperties.Hyphens != HyphenSettingsEnum.dtsoHyphenAsHyphen) caseProperties.Hyphens = HyphenSettingsEnum.dtsoHyphenAsHyphen;
                     break;
-                case HyphenTreatmentType.IgnoreHyphens:
-                    if (caseProperties.Hyphens != HyphenSettingsEnum.CreateUnique) caseProperties.Hyphens = HyphenSettingsEnum.CreateUnique;
+                case HyphenTreatmentType.HyphensIgnored:
+                    if (caseProperties.Hyphens != HyphenSettingsEnum.dtsoHyphenAsIgnore) caseProperties.Hyphens = HyphenSettingsEnum.dtsoHyphenAsIgnore;
                     break;
-                case HyphenTreatmentType.AndsOrsPhrase:
-                    if (caseProperties.Hyphens != HyphenSettingsEnum.IncludeVariants) caseProperties.Hyphens = HyphenSettingsEnum.IncludeVariants;
+                case HyphenTreatmentType.AllThree:
+                    if (caseProperties.Hyphens != HyphenSettingsEnum.dtsoHyphenAll) caseProperties.Hyphens = HyphenSettingsEnum.dtsoHyphenAll;
                     break;
-                case HyphenTreatmentType.OrsPhrase:
-                    if (caseProperties.Hyphens != HyphenSettingsEnum.AsWhiteSpace) caseProperties.Hyphens = HyphenSettingsEnum.AsWhiteSpace;
+                case HyphenTreatmentType.HypensAsSpaces:
+                    if (caseProperties.Hyphens != HyphenSettingsEnum.dtsoHyphenAsSpace) caseProperties.Hyphens = HyphenSettingsEnum.dtsoHyphenAsSpace;
                     break;
             }
             // When no IndexedFields setter ran, the case's existing mask is kept as is, including

@@ -58,10 +58,10 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
             {
                 switch (EdaCase.Properties.NearDupeDelay)
                 {
-                    case ProcessDelayActions.DoImmediately:
+                    case ProcessDelayActions.StartAutomatically:
                         alterTheCase = true;
                         break;
-                    case ProcessDelayActions.DoNever:
+                    case ProcessDelayActions.WaitForUser:
                         // Disabling cancels only running near-duplicate find agents; agents doing
                         // other activities are left alone.
                         var ndAlls = EdaCase.EdaEnvironment.EdaAgents

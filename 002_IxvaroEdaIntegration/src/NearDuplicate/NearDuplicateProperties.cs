@@ -17,7 +17,7 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
             NearDupeComparisonThreshold = caseProperties.NearDupeComparisonThreshold;
             // Any delay other than DoImmediately reads as disabled, and saving writes DoNever
             // back, so such a value does not survive a round trip.
-            NearDupeEnabled = caseProperties.NearDupeDelay == ProcessDelayActions.DoImmediately;
+            NearDupeEnabled = caseProperties.NearDupeDelay == ProcessDelayActions.StartAutomatically;
         }
         #endregion ctor
 
@@ -45,7 +45,7 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
         internal override void CopyTo(CaseProperties caseProperties)
         {
             caseProperties.NearDupeComparisonThreshold = NearDupeComparisonThreshold;
-            caseProperties.NearDupeDelay = NearDupeEnabled ? ProcessDelayActions.DoImmediately : ProcessDelayActions.DoNever;
+            caseProperties.NearDupeDelay = NearDupeEnabled ? ProcessDelayActions.StartAutomatically : ProcessDelayActions.WaitForUser;
         }
         #endregion
 

@@ -9,7 +9,7 @@ namespace Ixvaro.EdaIntegration.Ocr
     /// </summary>
     public class AbbyyOcrEngine : IAbbyyOcrEngine
     {
-        public EdaIntegrationContract.OCR.OcrEngineType EngineType => EdaIntegrationContract.OCR.OcrEngineType.AbbyyOcrEngine;
+        public EdaIntegrationContract.OCR.OcrEngineType EngineType => EdaIntegrationContract.OCR.OcrEngineType.Abbyy;
         public bool AutoDeskew { get; set; } = true;
         public bool AutoRotate { get; set; } = true;
         public AbbyyLanguage Language { get; set; }

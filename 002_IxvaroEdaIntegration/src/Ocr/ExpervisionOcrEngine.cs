@@ -10,7 +10,7 @@ namespace Ixvaro.EdaIntegration.Ocr
     /// </summary>
     public class ExpervisionOcrEngine : IExpervisionOcrEngine
     {
-        public EdaIntegrationContract.OCR.OcrEngineType EngineType => EdaIntegrationContract.OCR.OcrEngineType.ExpervisionOcrEngine;
+        public EdaIntegrationContract.OCR.OcrEngineType EngineType => EdaIntegrationContract.OCR.OcrEngineType.Expervision;
         public bool AutoDeskew { get; set; }
         public ExpervisionAutoRotateSetting AutoRotate { get; set; }
         public ExpervisionLanguage Language { get; set; } = ExpervisionLanguage.English;

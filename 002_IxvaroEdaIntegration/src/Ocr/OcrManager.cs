@@ -34,11 +34,11 @@ namespace Ixvaro.EdaIntegration.Ocr
                 OcrEngineType engineType = FromIxvaroOcrEngineType(EdaCase.Properties.OcrEngineId);
                 switch (engineType)
                 {
-                    case OcrEngineType.AbbyyOcrEngine:
+                    case OcrEngineType.Abbyy:
                         return GetOcrEngine<IAbbyyOcrEngine>();
-                    case OcrEngineType.ExpervisionOcrEngine:
+                    case OcrEngineType.Expervision:
                         return GetOcrEngine<IExpervisionOcrEngine>();
-                    case OcrEngineType.VintasoftOcrEngine:
+                    case OcrEngineType.Vintasoft:
                         return GetOcrEngine<IVintasoftOcrEngine>();
                     default:
 
@@ -93,13 +93,13 @@ namespace Ixvaro.EdaIntegration.Ocr
             engineType = ocrEngine.EngineType;
             switch (engineType)
             {
-                case OcrEngineType.AbbyyOcrEngine:
+                case OcrEngineType.Abbyy:
                     ((AbbyyOcrEngine)ocrEngine).SaveEngineProperties(EdaCase.Properties);
                     break;
-                case OcrEngineType.ExpervisionOcrEngine:
+                case OcrEngineType.Expervision:
                     ((ExpervisionOcrEngine)ocrEngine).SaveEngineProperties(EdaCase.Properties);
                     break;
-                case OcrEngineType.VintasoftOcrEngine:
+                case OcrEngineType.Vintasoft:
                     ((VintasoftOcrEngine)ocrEngine).SaveEngineProperties(EdaCase.Properties);
                     break;
             }
@@ -118,13 +118,13 @@ namespace Ixvaro.EdaIntegration.Ocr
             switch (engineType)
             {
                 case IXVARO.Eda.Config.EdaOcrConfiguration.OcrEngines.Abbyy:
-                    return OcrEngineType.AbbyyOcrEngine;
+                    return OcrEngineType.Abbyy;
                 case IXVARO.Eda.Config.EdaOcrConfiguration.OcrEngines.Expervision:
-                    return OcrEngineType.ExpervisionOcrEngine;
+                    return OcrEngineType.Expervision;
                 case IXVARO.Eda.Config.EdaOcrConfiguration.OcrEngines.Vintasoft:
-                    return OcrEngineType.VintasoftOcrEngine;
+                    return OcrEngineType.Vintasoft;
                 default:
-                    return OcrEngineType.ExpervisionOcrEngine;
+                    return OcrEngineType.Expervision;
             }
         }
     }

@@ -9,7 +9,7 @@ namespace Ixvaro.EdaIntegration.Ocr
     /// </summary>
     public class VintasoftOcrEngine : IVintasoftOcrEngine
     {
-        public EdaIntegrationContract.OCR.OcrEngineType EngineType => EdaIntegrationContract.OCR.OcrEngineType.VintasoftOcrEngine;
+        public EdaIntegrationContract.OCR.OcrEngineType EngineType => EdaIntegrationContract.OCR.OcrEngineType.Vintasoft;
 
         public bool AutoDeskew { get; set; }
         public bool AutoInvert { get; set; }

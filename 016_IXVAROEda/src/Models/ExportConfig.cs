@@ -61,14 +61,12 @@ namespace IXVARO.Eda.Models
         public const string DefaultDatDateFormat = "yyyyMMdd";
         public const string DefaultDatTimeFormat = "HH:mm:ss";
         
-        public enum ExportSetOrderBy {Custodian, Session, Source, InventoryNumber, CustodianName, IxvaroBatesNumber}
+        public enum ExportSetOrderBy {Custodian, Session, Source, InventoryNumber, IxvaroBatesNumber}
 
         public enum EmailItemOrderBy
         {
             SentOnOldestToNewest,
             SentOnNewestToOldest,
-            ReceivedDateAsc,
-            ReceivedDateDesc,
             SentDateTimeUsingReceivedInDisplayTZ,
             TimezoneOffsetSenderTime
         }

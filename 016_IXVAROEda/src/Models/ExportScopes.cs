@@ -4,7 +4,6 @@ namespace IXVARO.Eda.Models
     {
         Tagged,
         Filtered,
-        Privilege,
-        CaseWide
+        Privilege
     }
 }

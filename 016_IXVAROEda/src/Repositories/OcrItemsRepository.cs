@@ -42,7 +42,7 @@ SELECT  II.id, II.ContainerId,
         WHERE   a.[Id] = II.[Id] AND b.[FileType] = {WellKnownFileType.LotusNotesDbStorageFacility}
     )
         WHEN 1 THEN {(int)IXVARO.EdaData.Processes.OcrByContainer}
-        ELSE {(int)IXVARO.EdaData.Processes.Ocr}
+        ELSE {(int)IXVARO.EdaData.Processes.OCR}
     END AS [Process],
     @ProcSessId
 ";
@@ -151,7 +151,7 @@ SELECT  II.id, II.ContainerId,
                             cnt++;
                         }
 
-                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                         command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         // {0} takes the exception parameters and {1} takes the file-type
                         // parameters, in the order GetOcrErrorIdsQuery lays them out.
@@ -206,7 +206,7 @@ SELECT  II.id, II.ContainerId,
                             filteredOcrTypeIds.Add(paramName);
                             cnt++;
                         }
-                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                         command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                         if (selectedFilterValue > 0 && selectedFilterType == 1)
@@ -257,7 +257,7 @@ SELECT  II.id, II.ContainerId,
                             filteredOcrTypeIds.Add(paramName);
                             cnt++;
                         }
-                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                         command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                         if (selectedFilterValue > 0 && selectedFilterType == 1)
@@ -305,7 +305,7 @@ SELECT  II.id, II.ContainerId,
                             filteredOcrTypeIds.Add(paramName);
                             cnt++;
                         }
-                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                        command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                         command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                         command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                         if (selectedFilterValue > 0 && selectedFilterType == 1)
@@ -411,7 +411,7 @@ SELECT  II.id, II.ContainerId,
                         cnt++;
                     }
 
-                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                     command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     // The two placeholders are not interchangeable. {0} takes the exception-type
                     // parameters and {1} takes the file-type parameters, matching
@@ -470,7 +470,7 @@ SELECT  II.id, II.ContainerId,
                         cnt++;
                     }
 
-                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                     command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     command.CommandText = string.Format(query, string.Join(",", exIds), string.Join(",", filteredOcrTypeIds));
                     BuildCommand(command, selectedFilterValue, selectedFilterType);
@@ -507,7 +507,7 @@ SELECT  II.id, II.ContainerId,
                         filteredOcrTypeIds.Add(paramName);
                         cnt++;
                     }
-                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                     command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                     BuildCommand(command, selectedFilterValue, selectedFilterType);
@@ -545,7 +545,7 @@ SELECT  II.id, II.ContainerId,
                         filteredOcrTypeIds.Add(paramName);
                         cnt++;
                     }
-                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.Ocr);
+                    command.Parameters.AddWithValue("@OCR", IXVARO.EdaData.Processes.OCR);
                     command.Parameters.AddWithValue("@OcrByContainer", IXVARO.EdaData.Processes.OcrByContainer);
                     command.CommandText = string.Format(query, string.Join(",", filteredOcrTypeIds));
                     BuildCommand(command, selectedFilterValue, selectedFilterType);

@@ -27,8 +27,7 @@ namespace IXVARO.Eda.Repositories
             PeopleMonikers_LastUpdated,
             Custodians_LastUpdated,
             ImportSessions_LastUpdated,
-            Sources_LastUpdated,
-            AggregationsCustodiansDLU
+            Sources_LastUpdated
         }
 
         public DateTime GetTimeStamp(TimeStampKeys timeStampKey)

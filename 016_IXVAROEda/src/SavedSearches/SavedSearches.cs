@@ -101,7 +101,7 @@ LEFT OUTER JOIN [dbo].[SavedSearchFilters] AS ssf ON ssf.[SavedSearchID] = ss.[I
 WHERE (igt.[GroupType] = @groupType) AND (igt.[TagID] = @tagId) AND (ss.[Status] <> @status)
 ORDER BY igt.[ID], ss.[ID], ssf.[ID]
 ")
-				.AddStringParameter("@groupType", InventoryGroupTagType.SAVED_SEARCH.ToString())
+				.AddStringParameter("@groupType", InventoryGroupTagType.Search.ToString())
 				.AddStringParameter("@status", SavedSearchState.Deleted.ToString())
 				.If(tag != null, c => c.AddIntParameter("@tagId", tag.ID))
 				.Execute();

@@ -15,10 +15,6 @@ namespace IXVARO.Eda.Search
         [Description("Treat hyphens as spaces (index \"first-class\" as \"first\" and \"class\")")]
         dtsoHyphenAsSpace = 3,
         [Description("All three")]
-        dtsoHyphenAll = 4,
-        EnableExhaustiveSearching = 5,
-        IncludeVariants = 6,
-        AsWhiteSpace = 7,
-        CreateUnique = 8
+        dtsoHyphenAll = 4
     }
 }

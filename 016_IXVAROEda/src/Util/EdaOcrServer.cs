@@ -509,7 +509,7 @@ namespace IXVARO.Eda.Util
 
         private void QueueLanguageRecognition(IEdaCase parentCase, int inventoryId, int PocSessId)
         {
-            parentCase.ProcessQueueModel.EnqueueSingle(inventoryId, ProcessType.Language_Recognition, PocSessId);
+            parentCase.ProcessQueueModel.EnqueueSingle(inventoryId, ProcessType.LanguageIdentification, PocSessId);
         }
 
         #region Connectors/Handlers

@@ -269,6 +269,8 @@ namespace IXVARO.FileIdentification.FiEngine
 				WellKnownFileType.JavaArchive);
 			Add(FileCategory.Rar, WellKnownFileType.RarCompressedArchive, WellKnownFileType.RarSelfExtractingArchive);
 			Add(FileCategory.Tar, WellKnownFileType.TapeArchiveFile, WellKnownFileType.GnuTarArchive, WellKnownFileType.OpengroupPosixTarArchive);
+			// Compressed tars have no engine ids of their own: MapItem tells them by name.
+			Add(FileCategory.TarBz2); Add(FileCategory.TarGz); Add(FileCategory.TarZ);
 			Add(FileCategory.Gz, WellKnownFileType.GzipUnixArchive);
 			Add(FileCategory.Bz2, WellKnownFileType.BzipArchiveV1, WellKnownFileType.BzipArchiveV2);
 			Add(FileCategory.Z, WellKnownFileType.UnixCompressArchive);

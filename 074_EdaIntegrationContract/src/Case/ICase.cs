@@ -15,10 +15,7 @@ namespace EdaIntegrationContract.Case
         /// </summary>
         Eda = 0,
         TurboImport = 1,
-        DalveVan = 2,
-        Explore = 3,
-        Gyrfalcon = 4,
-        Traditional = 5
+        DalveVan = 2
     }
 
     /// <summary>

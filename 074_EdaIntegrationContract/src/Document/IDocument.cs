@@ -33,8 +33,7 @@ namespace EdaIntegrationContract.Document
         /// EmailMetadata. Callers should check this before reading either one.
         /// </summary>
         EDocument,
-        Email,
-        File
+        Email
     }
 
 

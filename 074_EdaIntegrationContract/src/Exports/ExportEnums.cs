@@ -61,8 +61,7 @@ namespace EdaIntegrationContract.Exports
         /// include tag.
         /// </summary>
         Tagged = 0,
-        Filtered,
-        CaseWide = 2
+        Filtered
     }
 
     /// <summary>
@@ -87,7 +86,6 @@ namespace EdaIntegrationContract.Exports
         SortByDocumentAttachmentLevel = 3,
         SortByDocumentLevelSortOrder = 4,
         InventoryNumber = 5,
-        CustodianName = 6,
         IxvaroBatesNumber = 7
     }
 
@@ -120,10 +118,6 @@ namespace EdaIntegrationContract.Exports
         /// A stop was requested and the export is winding down.
         /// </summary>
         Stopping,
-
-        // The names the implementation maps to (same states as Pending and InProgress).
-        New = Pending,
-        Processing = InProgress,
     }
 
     /// <summary>
@@ -140,8 +134,5 @@ namespace EdaIntegrationContract.Exports
         Imaging,
         Pdf,
         DalveVan,
-
-        // The spelling the implementation uses.
-        IxvaroDirect = IXVARODirect,
     }
 }

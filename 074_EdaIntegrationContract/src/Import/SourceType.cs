@@ -11,9 +11,6 @@ namespace EdaIntegrationContract.Import
         Folder,
 
         [Description("Files")]
-        Files,
-
-        // The spelling the implementation uses.
-        File = Files
+        Files
     }
 }

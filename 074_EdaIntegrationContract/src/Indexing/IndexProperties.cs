@@ -30,9 +30,5 @@ namespace EdaIntegrationContract.Indexing
         HyphensAsSearchable,
         HyphensIgnored,
         AllThree,
-        AndsPhrase,
-        AndsOrsPhrase,
-        OrsPhrase,
-        IgnoreHyphens
     }
 }

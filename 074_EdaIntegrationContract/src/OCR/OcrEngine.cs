@@ -16,9 +16,6 @@ namespace EdaIntegrationContract.OCR
     {
         Abbyy,
         Expervision,
-        Vintasoft,
-        VintasoftOcrEngine,
-        AbbyyOcrEngine,
-        ExpervisionOcrEngine
+        Vintasoft
     }
 }

@@ -10,8 +10,7 @@ namespace EdaIntegrationContract.Process
         None,
         [Description("Analysis Pending")] Pending,
         [Description("Analysis In Progress")] InProgress,
-        [Description("Analysis Complete")] Complete,
-        Waiting
+        [Description("Analysis Complete")] Complete
     }
 
     /// <summary>
@@ -29,8 +28,7 @@ namespace EdaIntegrationContract.Process
         [Description("Inventory Aborted")]
         Aborted,
         [Description("Ready For Analysis")]
-        Complete,
-        Waiting
+        Complete
     }
 
     /// <summary>
@@ -42,11 +40,7 @@ namespace EdaIntegrationContract.Process
         [Description("Pending")] Pending,
         [Description("Complete")] Complete,
         [Description("Suspended")] Suspended,
-        [Description("Blacklisted")] Blacklisted,
-        OnBlacklist,
-        Running,
-        Paused,
-        Completed
+        [Description("Blacklisted")] Blacklisted
     }
 
     /// <summary>
@@ -64,7 +58,6 @@ namespace EdaIntegrationContract.Process
         Complete,
         [Description("Delete Pending")] DeletePending,
         [Description("Delete Failed")] DeleteFailed,
-        Waiting,
         Previous,
         Final,
         Updated

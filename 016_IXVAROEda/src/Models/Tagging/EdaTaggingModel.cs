@@ -783,7 +783,7 @@ namespace IXVARO.Eda.Models.Tagging
         private IEnumerable<int> GetInventoryItemIDs(IList<InventoryGroupTag> inventoryGroupTags)
         {
             List<int> currentInventoryItemIDs = new List<int>();
-            var groupIDs = inventoryGroupTags.Where(x => x.GroupType == InventoryGroupTagType.SavedSearch)
+            var groupIDs = inventoryGroupTags.Where(x => x.GroupType == InventoryGroupTagType.Search)
                        .Select(x => x.GroupID).ToList();
             var skip = 0;
             var searchIDs = new List<int>();

@@ -13,7 +13,7 @@ namespace IXVARO.Eda.Processes.Analysis
 		{
 		}
 
-		protected override Activities Activity => Activities.Analyzing32;
+		protected override Activities Activity => Activities.Analysis32;
 		
 		protected override ProcessType ProcessType => ProcessType.x32bit;
 	}

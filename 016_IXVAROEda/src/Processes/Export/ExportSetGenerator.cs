@@ -246,7 +246,7 @@ namespace IXVARO.Eda.Processes.Export
                 // Privilege exports end after writing rows and never queue items or jobs.
                 if (Export.Type == ExportType.Privilege)
                 {
-                    ExportsModel.UpdateState(Export.ID, ExportState.Completed);
+                    ExportsModel.UpdateState(Export.ID, ExportState.Complete);
                     return;
                 }
 
@@ -263,7 +263,7 @@ namespace IXVARO.Eda.Processes.Export
                 // schedules its follow-up jobs.
                 if (queuedItemCount == 0)
                 {
-                    ExportsModel.UpdateState(Export.ID, ExportState.Completed);
+                    ExportsModel.UpdateState(Export.ID, ExportState.Complete);
 
                     if (Export.Type == ExportType.EmailOleReload)
                     {

@@ -67,7 +67,7 @@ namespace IXVARO.Eda.Processes.Export
             // marked Completed.
             if (export.State != ExportState.Error)
             {
-                EdaCase.ExportModel.UpdateState(export.ID, ExportState.Completed);
+                EdaCase.ExportModel.UpdateState(export.ID, ExportState.Complete);
             }
         }
 

@@ -203,7 +203,7 @@ namespace IXVARO.Eda.Processes.Export
             if (generator.Export.Type != ExportType.List)
             {
                 ExportState actualState = EdaCase.ExportModel.GetExportState(generator.Export.ID);
-                if (actualState == ExportState.Completed || actualState == ExportState.CompletedWithErrors)
+                if (actualState == ExportState.Complete || actualState == ExportState.CompletedWithErrors)
                 {
                     NotificationData notification = new NotificationData { Activity = EdaData.Activities.AsyncGenerateExport };
                     SendNotifications(notification);

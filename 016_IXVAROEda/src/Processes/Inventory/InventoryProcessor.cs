@@ -87,7 +87,7 @@ namespace IXVARO.Eda.Processes.Inventory
                             Log.Info("Inventory " + inventoryMode + " on source: " + currentSource + ", Type: " + source.Type.GetDescription());
 
                             // are we using the inventory turbo import job? check the setting name and value
-                            bool isTurboImportProcessing = EdaCase.Properties.IsTurboImportProcessing && source.Type == SourceType.Directory;
+                            bool isTurboImportProcessing = EdaCase.Properties.IsTurboImportProcessing && source.Type == SourceType.Folder;
                             CrawlOutputHandler callback = new CrawlOutputHandler(
                                 this,
                                 AgentInstanceId,
@@ -98,7 +98,7 @@ namespace IXVARO.Eda.Processes.Inventory
                                 isTurboImportProcessing,
                                 source.ExcludedFoldersList);
 
-                            if (source.Type == SourceType.LooseFile)
+                            if (source.Type == SourceType.Files)
                             {
                                 var looseFileCrawler = new LooseFileCrawler();
                                 looseFileCrawler.Start(source.Input, callback);

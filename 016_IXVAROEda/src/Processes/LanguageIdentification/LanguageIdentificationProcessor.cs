@@ -29,7 +29,7 @@ namespace IXVARO.Eda.Processes.LanguageIdentification
 
             // Only used to learn whether there is work and, when sessions are enabled, which
             // session to bind to; the batches themselves come from GetBatch below.
-            ProcessQueueItem unlockedItem = EdaCase.ProcessQueueModel.GetUnlockedQueueItem(IXVARO.EdaData.Processes.LangIdent);
+            ProcessQueueItem unlockedItem = EdaCase.ProcessQueueModel.GetUnlockedQueueItem(IXVARO.EdaData.Processes.LanguageIdentification);
 
             if (unlockedItem == null)
             {
@@ -67,7 +67,7 @@ namespace IXVARO.Eda.Processes.LanguageIdentification
 
                 int languageRecognitionBatchSize = EdaCase.Properties.LanguageRecognitionBatchSize;
 
-                queueItems = queueModel.GetBatch(languageRecognitionBatchSize, AgentUid, IXVARO.EdaData.Processes.LangIdent, ProcessingSessionId);
+                queueItems = queueModel.GetBatch(languageRecognitionBatchSize, AgentUid, IXVARO.EdaData.Processes.LanguageIdentification, ProcessingSessionId);
 
                 // The loop ends when GetBatch returns an empty batch or the agent is cancelled; a
                 // cancelled batch is left queued, not dequeued.
@@ -147,7 +147,7 @@ namespace IXVARO.Eda.Processes.LanguageIdentification
                     queueModel.DequeueAll(completedItemIds);
                     completedItemIds.Clear();
 
-                    queueItems = queueModel.GetBatch(languageRecognitionBatchSize, AgentUid, IXVARO.EdaData.Processes.LangIdent, ProcessingSessionId);
+                    queueItems = queueModel.GetBatch(languageRecognitionBatchSize, AgentUid, IXVARO.EdaData.Processes.LanguageIdentification, ProcessingSessionId);
                 }
             }
             catch (Exception ex)

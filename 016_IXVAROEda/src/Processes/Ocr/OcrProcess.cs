@@ -18,7 +18,7 @@ namespace IXVARO.Eda.Processes.Ocr
         /// <summary>
         /// Defined process type
         /// </summary>
-        protected virtual EdaData.Processes OcrProcessType => EdaData.Processes.Ocr;
+        protected virtual EdaData.Processes OcrProcessType => EdaData.Processes.OCR;
 
         /// <inheritdoc />
         protected override void ExecuteProcess()

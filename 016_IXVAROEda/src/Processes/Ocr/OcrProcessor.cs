@@ -230,7 +230,7 @@ namespace IXVARO.Eda.Processes.Ocr
         {
             //If there are more processes in the queue, then stop and let the next process take care of notifications.
             // Same queue exists for both process types like ocr and ocr by container
-            if (EdaCase.ProcessQueueModel.AnyInQueue(EdaData.Processes.Ocr) ||
+            if (EdaCase.ProcessQueueModel.AnyInQueue(EdaData.Processes.OCR) ||
                 EdaCase.ProcessQueueModel.AnyInQueue(EdaData.Processes.OcrContainers))
             {
                 return;

@@ -105,7 +105,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 max = EdaCase.Admin.GetRawPropertyValue("MaxAnalysisAgents").ToIntOrDefault();
             else if (activity == Activities.ConvertToIXVARO || activity == Activities.ConvertToIXVAROPreserveID)
                 max = EdaCase.Admin.GetRawPropertyValue("EDLCompatibilityMaxAgents").ToIntOrDefault();
-            else if (activity == Activities.OCR || activity == Activities.OCRRelativityOCR)
+            else if (activity == Activities.Ocr || activity == Activities.OCRRelativityOCR)
                 max = EdaCase.Admin.GetRawPropertyValue("MaxOcrAgents").ToIntOrDefault();
             else if (activity == Activities.Export || activity == Activities.ImageExport ||
                      activity == Activities.ExportCompatibilityReport || activity == Activities.RecoverableExport)
@@ -147,8 +147,8 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 running = counts.GetValueOrDefault(Activities.Export)
                           + counts.GetValueOrDefault(Activities.ImageExport);
             }
-            else if (activity == Activities.OCR || activity == Activities.OCRRelativityOCR)
-                running = counts.GetValueOrDefault(Activities.OCR) + counts.GetValueOrDefault(Activities.OCRRelativityOCR);
+            else if (activity == Activities.Ocr || activity == Activities.OCRRelativityOCR)
+                running = counts.GetValueOrDefault(Activities.Ocr) + counts.GetValueOrDefault(Activities.OCRRelativityOCR);
             else
             {
                 // GetValueOrDefault treats an activity with no running agents as a count of 0.

@@ -572,7 +572,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     this.EdaCase.JobsModel.AddJob(Activities.Export, export.ID, "", procSessId);
                     this.ExportRepo.SetExportState(export.ID, ExportState.Exporting);
                     break;
-                case ExportType.IxvaroDirect:
+                case ExportType.IXVARODirect:
                 case ExportType.GARSAVIK:
                     Activities activityType = Activities.Imaging;
                     string config = string.Empty;
@@ -618,7 +618,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 case ExportType.GARSAVIK:
                     throw new Exception("WFE does not currently support this export type [" + export.Type.ToString() + "]");
 
-                case ExportType.IxvaroDirect:
+                case ExportType.IXVARODirect:
                     workflow = wf.CreateWorkflow(DefinedWorkflowType.Export_IXVARO, $"{export.Name} [{export.ID}]", 0);
                     break;
                 case ExportType.LoadFile:

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using dtSearch.Engine;
+using IXVARO.Dps;
+using IXVARO.Eda.Filters;
+using IXVARO.Eda.Models;
+using IXVARO.Eda.Models.CaseModels.Operations;
+using IXVARO.Eda.Processes.Export;
+using IXVARO.Eda.Processes.Export.LoadFiles;
+using IXVARO.Eda.Processes.Inventory.Crawlers;
+using IXVARO.Eda.Reports;
+using IXVARO.Eda.Search;
+using IXVARO.EdaData.Audit;
+using IXVARO.EdaData.Exports;
+using IXVARO.FileIdentification;
+using Moq;
+using Xunit;
+
+namespace IXVARO.Eda.Tests
+{
+    public class ServerlessJobTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "eda-jobs-" + Guid.NewGuid().ToString("N"));
+
+        public ServerlessJobTests() => Directory.CreateDirectory(_dir);
+
+        public void Dispose() => Directory.Delete(_dir, true);
+
+        private static Mock<IEdaCase> CaseWith(CaseProperties properties)
+        {
+            var edaCase = new Mock<IEdaCase>();
+            edaCase.Setup(c => c.Properties).Returns(properties);
+            return edaCase;
+        }
+
+        private class RecordingCrawler : ICrawler
+        {
+            public readonly List<string> Calls = new List<string>();
+            public bool CancelCrawl => false;
+            public void CrawlComplete() => Calls.Add("complete");
+            public void CrawlError(Win32CrawlException e) => Calls.Add("error " + Path.GetFileName(e.Filename));
+            public void CrawlStarted(string directory) => Calls.Add("started " + directory);
+            public void DirectoryChange(string directoryName) => Calls.Add("dir " + directoryName);
+            public void FileCrawled(string directory, string filename, long size, int attributes, DateTime created, DateTime lastWrite, DateTime lastAccessed) => Calls.Add("file " + filename);
+            public bool IsDirectoryFiltered(string directory) => false;
+        }
+
+        [Fact]
+        public void Loose_file_inventory_reports_each_named_file_of_the_folder_once()
+        {
+            var folder = _dir + Path.DirectorySeparatorChar;
+            File.WriteAllText(Path.Combine(_dir, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(_dir, "b.txt"), "bb");
+            var crawler = new RecordingCrawler();
+
+            new LooseFileCrawler().Start(folder + "?a.txt|b.txt", crawler);
+
+            // per-file data comes from kernel32 FindFirstFile: where it is missing each file is
+            // reported as a crawl error instead, and the crawl goes on
+            Assert.Equal(new[] { "started " + _dir, "dir " + _dir }, crawler.Calls.Take(2));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, crawler.Calls.Skip(2).Take(2).Select(c => c.Split(' ')[1]));
+            Assert.Equal("complete", crawler.Calls.Last());
+            Assert.Throws<DirectoryNotFoundException>(() => new LooseFileCrawler().Start(Path.Combine(_dir, "gone") + Path.DirectorySeparatorChar + "?x.txt", crawler));
+        }
+
+        [Fact]
+        public void Dedup_key_follows_the_method_and_only_eligible_items_get_one()
+        {
+            Assert.Equal("m5", DeduplicationHashProvider.GetHashValue("m5", "s1", DeduplicationMethods.Md5, 7));
+            Assert.Equal("s1|7", DeduplicationHashProvider.GetHashValue("m5", "s1", DeduplicationMethods.Sha1Custodian, 7));
+            Assert.Equal("", DeduplicationHashProvider.GetHashValue(" ", "s1", DeduplicationMethods.Md5Custodian, 7));
+            Assert.Equal("", DeduplicationHashProvider.GetHashValue("m5", "s1", DeduplicationMethods.Sha384, 7));
+
+            string Key(FileCategory cat, int depth, FileCategory originator, bool emailDescendant = false) =>
+                DeduplicationHashProvider.GetHashValueToUseForDpsDoc(
+                    new DpsDocument { Md5 = "m5", FileCat = cat, Depth = depth, OriginatorCat = originator }, emailDescendant, 3, DeduplicationMethods.Md5Custodian);
+
+            Assert.Equal("m5|3", Key(FileCategory.Pdf, 0, FileCategory.Unknown));
+            Assert.Equal("", Key(FileCategory.OutlookStore, 0, FileCategory.Unknown));
+            Assert.Equal("m5|3", Key(FileCategory.MailFileMsg, 1, FileCategory.OutlookStore));
+            Assert.Equal("m5|3", Key(FileCategory.Pdf, 2, FileCategory.Pk));
+            Assert.Equal("", Key(FileCategory.Pdf, 2, FileCategory.Pk, emailDescendant: true));
+            Assert.Equal("", Key(FileCategory.Pdf, 2, FileCategory.OutlookStore));
+        }
+
+        [Fact]
+        public void Edrm_load_file_lists_documents_folders_and_attachments()
+        {
+            var config = new ExportConfig
+            {
+                EdrmDateTimeFormat = "s",
+                ExportFields = new List<ExportField>
+                {
+                    ExportField.GetExportField("Title", 1, FieldCategory.General, ExportFieldTypes.String),
+                    ExportField.GetExportField("UnRead", 2, FieldCategory.General, ExportFieldTypes.Boolean),
+                }
+            };
+            var target = Path.Combine(_dir, "export.xml");
+            var export = new Export { Name = "Batch A", InnerConfig = ExportConfig.Serialize(config) };
+            var edrm = new Edrm(CaseWith(new CaseProperties { Name = "Smith", TimeZoneId = TimeZoneInfo.Utc.Id }).Object, export, target);
+            edrm.Setup();
+            edrm.WriteDocument(new ExportLoadFileDocument { EdaId = 1, Custodian = "Smith", Source = "Mail", FileCat = FileCategory.MailFileMsg, Originator = FileCategory.OutlookStore, Level = 1, EntryId = "E1", NativeFilePath = "box.pst", Title = "Hi\u0001", UnRead = true, NativeFileExported = true, ExportSubDirectory = "0001", ExportNativeFileTitle = "1.msg", Md5Hash = "AB" });
+            edrm.WriteDocument(new ExportLoadFileDocument { EdaId = 2, Custodian = "Smith", Source = "Mail", FileCat = FileCategory.Pdf, IsAttachment = true, FamilyPid = 1, NativeFilePath = "a.pdf" });
+            edrm.Close();
+
+            var root = XDocument.Load(target).Root;
+            Assert.Equal("Compliance Load File: Smith", (string)root.Attribute("Description"));
+            var docs = root.Element("Batch").Element("Documents").Elements("Document").ToList();
+            Assert.Equal(new[] { "Message", "File" }, docs.Select(d => (string)d.Attribute("DocType")));
+            Assert.Equal(new[] { "#Title=Hi", "#ReadFlag=No" }, docs[0].Element("Tags").Elements().Select(t => t.Attribute("TagName").Value + "=" + t.Attribute("TagValue").Value));
+            Assert.Equal("AB", (string)docs[0].Descendants("ExternalFile").Single().Attribute("Hash"));
+            Assert.Null(docs[1].Element("Files"));
+            Assert.Equal(new[] { "file:box.pst:E1", "file:a.pdf" }, docs.Select(d => d.Descendants("LocationURI").Single().Value));
+            Assert.Equal(new[] { "1", "2" }, root.Descendants("Folders").Descendants("Document").Select(d => (string)d.Attribute("DocId")));
+            var relationship = root.Descendants("Relationship").Single();
+            Assert.Equal("2>1 Attachment", $"{relationship.Attribute("ChildDocId").Value}>{relationship.Attribute("ParentDocId").Value} {relationship.Attribute("Type").Value}");
+        }
+
+        [Fact]
+        public void Audit_log_report_is_written_newest_first_as_csv_or_tab_text()
+        {
+            var edaCase = CaseWith(new CaseProperties());
+            var audit = new Mock<IAuditModel>();
+            var entries = new List<AuditEntry>
+            {
+                new AuditEntry { Id = 1, Timestamp = new DateTime(2024, 1, 1), UserName = "ann \"a\"", Action = AuditAction.Update, ReportingType = "Case", AffectedId = 5, AffectedDescription = "Indexing", Value = "TRUE", ValueData = "" },
+                new AuditEntry { Id = 2, Timestamp = new DateTime(2024, 2, 1), UserName = "bob", Action = AuditAction.Delete, ReportingType = "Tag", AffectedId = 6, AffectedDescription = "Hot", Value = "x", ValueData = "y" },
+            };
+            audit.Setup(a => a.GetAllAuditEntries()).Returns(entries);
+            edaCase.Setup(c => c.AuditModel).Returns(audit.Object);
+
+            var csv = new AuditLog(edaCase.Object) { LogFilePath = Path.Combine(_dir, "audit.csv") };
+            csv.WriteLog();
+            Assert.Null(csv.LastException);
+            var lines = File.ReadAllLines(csv.LogFilePath);
+            Assert.Equal("\"AuditID\",\"TimeStamp\",\"UserName\",\"Action\",\"Type\",\"AffectedID\",\"AffectedDescription\",\"Value\",\"ValueData\"", lines[0]);
+            Assert.StartsWith("\"2\",", lines[1]);
+            Assert.Equal($"\"1\",\"{new DateTime(2024, 1, 1)}\",\"ann \"\"a\"\"\",\"Update\",\"Case\",\"5\",\"Indexing\",\"Enabled\",\"\"", lines[2]);
+            Assert.Equal(2, csv.ItemsLogged);
+
+            var text = new AuditLog(edaCase.Object) { LogFilePath = Path.Combine(_dir, "audit.txt") };
+            text.WriteLog();
+            Assert.Equal("2\t" + new DateTime(2024, 2, 1) + "\tbob\tDelete\tTag\t6\tHot\tx\ty", File.ReadAllLines(text.LogFilePath)[1]);
+        }
+
+        [Fact]
+        public void Search_flags_and_fuzziness_come_from_the_case_options()
+        {
+            var properties = new CaseProperties { StemmingSearch = true, AllWords = true, WordNetSynonyms = true, FuzzySearch = true, FuzzySearchValue = 4 };
+            var edaCase = CaseWith(properties);
+            var options = new SearchOptions(edaCase.Object);
+            edaCase.Setup(c => c.SearchOptions).Returns(options);
+
+            // synonym sources count only while synonym search is on
+            Assert.Equal(SearchFlags.dtsSearchStemming | SearchFlags.dtsSearchTypeAllWords | SearchFlags.dtsSearchFuzzy, options.GetSearchFlags());
+            Assert.Equal(4, options.GetFuzziness());
+
+            properties.SearchSynonyms = true;
+            properties.FuzzySearchValue = 11;
+            Assert.Equal(SearchFlags.dtsSearchSynonyms | SearchFlags.dtsSearchWordNetSynonyms, options.GetSearchFlags() & (SearchFlags.dtsSearchSynonyms | SearchFlags.dtsSearchWordNetSynonyms | SearchFlags.dtsSearchUserSynonyms));
+            Assert.Equal(0, options.GetFuzziness());
+        }
+    }
+}
