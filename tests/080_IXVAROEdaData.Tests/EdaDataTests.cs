@@ -23,6 +23,20 @@ namespace IXVARO.EdaData.Tests
         }
 
         [Fact]
+        public void ValuesStoredByNameHaveOneName()
+        {
+            // Each value had a second name, and Mono's ToString returned either one.
+            Assert.Equal("Complete", ExportState.Complete.ToString());
+            Assert.Equal("Completed", SavedSearchState.Completed.ToString());
+            Assert.Equal("IXVARODirect", ExportType.IXVARODirect.ToString());
+            Assert.Equal("Ixvaro", ExportType.Ixvaro.ToString());
+            Assert.Equal("Search", InventoryGroupTagType.Search.ToString());
+            Assert.Equal("SavedSearch", InventoryGroupTagType.SavedSearch.ToString());
+            Assert.Equal("Ocr", Activities.Ocr.ToString());
+            Assert.Equal("Analysis32", Activities.Analysis32.ToString());
+        }
+
+        [Fact]
         public void ActivityWithoutAProcessThrows()
         {
             var ex = Assert.Throws<Exception>(() => Activities.Export.ToProcess());

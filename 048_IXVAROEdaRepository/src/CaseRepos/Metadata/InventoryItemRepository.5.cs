@@ -161,7 +161,7 @@ namespace IXVARO.EdaRepository.CaseRepos.Metadata
                 )
                 SELECT gd.[Id], [ParentId], [ParentGuid], [InvGuid], [FamilyGuid], ei.[ExportNumber] as 'DupParentNumber'
                 FROM GuidData gd
-                LEFT OUTER JOIN [dbo].[InventoryItems] dupii on dupii.[Hash] <> '' AND dupii.[Hash] = gd.[FamilyHash] AND [DedupStatus] = {(int)FileDedupStatus.NearDuplicateSelected}
+                LEFT OUTER JOIN [dbo].[InventoryItems] dupii on dupii.[Hash] <> '' AND dupii.[Hash] = gd.[FamilyHash] AND [DedupStatus] = {(int)FileDedupStatus.ExportableItemIsPrimaryDuplicate}
                 LEFT OUTER JOIN [dbo].[ExportItems] ei on ei.[ExportID] = @ExportId AND ei.[InventoryItemID] = dupii.[Id]
                 """;
             // With exportId 0 no export can hold a duplicate parent number, so the lighter query

@@ -522,7 +522,7 @@ WHERE [Id] = @inventoryId
 			{
 				case BatchSortDirection.DESC:
 					return "DESC";
-				case BatchSortDirection.ASC:
+				case BatchSortDirection.Ascending:
 				default:
 					return "ASC";
 			}

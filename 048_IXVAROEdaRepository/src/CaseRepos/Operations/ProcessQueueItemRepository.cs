@@ -33,13 +33,13 @@ namespace IXVARO.EdaRepository.CaseRepos.Operations
 
         public bool AnyAvailable(Processes process, int procSessId)
         {
-            // ThisAgent counts only items not yet assigned to anyone. An item already assigned to
+            // OneAgent counts only items not yet assigned to anyone. An item already assigned to
             // a live agent is not reported as available, even though that agent can still take it.
-            // ThisMachine also counts items already assigned to this machine.
+            // OneMachine also counts items already assigned to this machine.
             var exclusiveW = process.ExclusiveType() switch
             {
-                ExclusiveTo.ThisAgent => " AND [ExclusiveTo] = '' ",
-                ExclusiveTo.ThisMachine => " AND [ExclusiveTo] IN ('', @MachineName) ",
+                ExclusiveTo.OneAgent => " AND [ExclusiveTo] = '' ",
+                ExclusiveTo.OneMachine => " AND [ExclusiveTo] IN ('', @MachineName) ",
                 _ => string.Empty
             };
 
@@ -103,7 +103,7 @@ SELECT CASE WHEN EXISTS (
         /// </summary>
         public void ClearOcrQueue()
         {
-            var ocrProcesses = $"{(int)Processes.Ocr}, {(int)Processes.Image}";
+            var ocrProcesses = $"{(int)Processes.OCR}, {(int)Processes.Image}";
             var sql = $"DELETE FROM [dbo].[ProcessQueueItems] WHERE [Process] IN ({ocrProcesses})";
 
             Qex
@@ -235,13 +235,13 @@ SELECT @@ROWCOUNT
         {
             newContainerClaimed = false;
 
-            // The [ExclusiveTo] value this caller matches on is the agent Uid for ThisAgent, the
-            // machine name for ThisMachine, and otherwise empty. An empty value turns off both the
+            // The [ExclusiveTo] value this caller matches on is the agent Uid for OneAgent, the
+            // machine name for OneMachine, and otherwise empty. An empty value turns off both the
             // exclusive filter and the container-claim fallback.
             var exclusiveTo = process.ExclusiveType() switch
             {
-                ExclusiveTo.ThisAgent => agentUid,
-                ExclusiveTo.ThisMachine => Environment.MachineName,
+                ExclusiveTo.OneAgent => agentUid,
+                ExclusiveTo.OneMachine => Environment.MachineName,
                 _ => string.Empty
             };
 
@@ -486,7 +486,7 @@ SELECT CASE WHEN EXISTS (
 SELECT CASE WHEN EXISTS ( 
     SELECT 1 
     FROM [dbo].[ProcessQueueItems] WITH(NOLOCK)
-    WHERE [Process] IN ({(int)Processes.Ocr}, {(int)Processes.Image})
+    WHERE [Process] IN ({(int)Processes.OCR}, {(int)Processes.Image})
         AND [InventoryId] = @inventoryId
 ) THEN 1 ELSE 0 END AS IsEmpty;
 ";

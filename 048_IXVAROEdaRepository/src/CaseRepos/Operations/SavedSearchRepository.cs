@@ -287,7 +287,7 @@ WHERE ssf.[FilterType] = @filterType
                 .AddStringParameter("@filterType", SavedSearchFilterType.Tag.ToString())
                 .AddIntParameter("@tagId", tagId)
                 .AddIntParameter("@untaggedTagId", -1)
-                .AddStringParameter("@completeStatus", SavedSearchState.Complete.ToString())
+                .AddStringParameter("@completeStatus", SavedSearchState.Completed.ToString())
                 .Execute();
         }
 
@@ -369,7 +369,7 @@ FROM [dbo].[SavedSearches] ss
 INNER JOIN @searchIds ids ON ids.[Value] = ss.[ID]
 WHERE ss.[Status] <> @status
 ")
-                .AddStringParameter("@status", SavedSearchState.Complete.ToString())
+                .AddStringParameter("@status", SavedSearchState.Completed.ToString())
                 .AddIntListParameter("@searchIds", searchIds)
                 .Execute();
         }
