@@ -46,9 +46,15 @@ namespace Aspose.Email
     /// <summary>A file attached to a message or an appointment.</summary>
     public class Attachment
     {
+        private readonly byte[] _content;
+
         public Attachment(Stream contentStream, string name)
         {
-            ContentStream = contentStream;
+            using (var copy = new MemoryStream())
+            {
+                contentStream.CopyTo(copy);
+                _content = copy.ToArray();
+            }
             Name = name;
             ContentType = new System.Net.Mime.ContentType("application/octet-stream");
             ContentDisposition = new System.Net.Mime.ContentDisposition("attachment");
@@ -56,8 +62,8 @@ namespace Aspose.Email
 
         public string Name { get; set; }
 
-        /// <summary>The decoded content.</summary>
-        public Stream ContentStream { get; }
+        /// <summary>The decoded content, as a new stream on each read (callers dispose it).</summary>
+        public Stream ContentStream => new MemoryStream(_content, false);
 
         public System.Net.Mime.ContentType ContentType { get; set; }
 

@@ -67,7 +67,7 @@ namespace Aspose.Email.Mapi
         internal static MapiProperty FromDateTime(long tag, DateTime value) => new MapiProperty(tag, BitConverter.GetBytes(value.ToUniversalTime().ToFileTimeUtc()));
     }
 
-    public class MapiPropertyCollection : Dictionary<long, MapiProperty>
+    public partial class MapiPropertyCollection : Dictionary<long, MapiProperty>
     {
         internal void Set(MapiProperty property) => this[property.Tag] = property;
 

@@ -20,12 +20,13 @@ namespace IXVARO.Dps.ForensicImage
 
         /// <summary>
         /// The served DiscUtils keeps each file system in its own assembly, and detection only
-        /// knows the registered ones.
+        /// knows the registered ones (ISO 9660 through this assembly's Iso9660FileSystemFactory).
         /// </summary>
         static ForensicImageExpanderBase()
         {
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Iso9660.CDReader).Assembly);
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Udf.UdfReader).Assembly);
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(ForensicImageExpanderBase).Assembly);
         }
 
         protected ForensicImageExpanderBase()

@@ -839,8 +839,9 @@ namespace IXVARO.Dps.Mail.Outlook
 
             #region Processed Settings
 
-            var name = (email.From.SentRepresentingName ?? unprocessedName).SanitizeMetadata();
-            var smtpAddress = (email.From.SentRepresentingEmailAddress ?? unprocessedEmail).SanitizeMetadata();
+            // The engine reports an absent sent-representing value as empty, not null.
+            var name = (string.IsNullOrEmpty(email.From.SentRepresentingName) ? unprocessedName : email.From.SentRepresentingName).SanitizeMetadata();
+            var smtpAddress = (string.IsNullOrEmpty(email.From.SentRepresentingEmailAddress) ? unprocessedEmail : email.From.SentRepresentingEmailAddress).SanitizeMetadata();
             var type = (email.From.SentRepresentingAddressType ?? string.Empty).SanitizeMetadata();
 
             // Uses the same recovery as above, for the case where only a sent-representing name
