@@ -44,6 +44,8 @@ namespace DiscoveryPortal.Jobs
                 return CreateIxvaroToRelativityOneJob(job);
             if (job.IsNativeToReview())
                 return CreateReviewFileGroupUploadJob<NativeToReviewUploadConfiguration>(job);
+            if (job.IsCloudExploreUpload())
+                return CreateReviewFileGroupUploadJob<CloudExploreUploadConfiguration>(job);
             if (job.IsRelativityToIxvaro())
                 return CreateRelativityToIxvaroJob(job);
             if (job.IsRelativityOneToIxvaro())

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Web.Http.Controllers;
 using DiscoveryPortal.Api.Infrastructure;
 using DiscoveryPortal.Common;
@@ -43,8 +44,13 @@ namespace DiscoveryPortal.Api.Tests
         private static readonly object gate = new object();
         private static bool convertersAdded;
         private readonly IDisposable web;
+        private readonly CancellationTokenSource stop = new CancellationTokenSource();
+        private readonly Thread runner;
 
-        public PortalHost()
+        /// <param name="runJobs">Also run the job runner, as Program.Main does after the host starts
+        /// (one pass a second instead of the shipped five).</param>
+        /// <param name="reviewHost">The review host the machine configuration names, if not the shipped one.</param>
+        public PortalHost(bool runJobs = false, string reviewHost = null)
         {
             Root = Path.Combine(Path.GetTempPath(), "p025-" + Guid.NewGuid().ToString("N"));
             PointPathsAt(Root);
@@ -53,6 +59,13 @@ namespace DiscoveryPortal.Api.Tests
             Paths.MachineConfigFile.Directory.EnsureExists();
             var exeFolder = Path.GetDirectoryName(typeof(Startup).Assembly.Location);
             File.Copy(Path.Combine(exeFolder, Paths.MachineConfigFile.FileName), Paths.MachineConfigFile.FullPath);
+            if (runJobs || reviewHost != null)
+            {
+                var config = JObject.Parse(File.ReadAllText(Paths.MachineConfigFile.FullPath));
+                config["TaskIterationWaitSeconds"] = 1;
+                config["DalveVanUploadURL"] = reviewHost ?? config["DalveVanUploadURL"];
+                File.WriteAllText(Paths.MachineConfigFile.FullPath, config.ToString());
+            }
 
             Services = Build();
             // Services.ServiceProvider has a private setter (ConfigureServices sets it); the host
@@ -62,6 +75,11 @@ namespace DiscoveryPortal.Api.Tests
             BaseAddress = "http://127.0.0.1:" + FreePort() + "/";
             web = WebApp.Start<Startup>(BaseAddress);
             Http = new HttpClient { BaseAddress = new Uri(BaseAddress), Timeout = TimeSpan.FromSeconds(60) };
+            if (runJobs)
+            {
+                runner = new Thread(() => Get<IJobRunnerProcess>().Start(stop.Token)) { IsBackground = true };
+                runner.Start();
+            }
         }
 
         public string Root { get; }
@@ -109,8 +127,24 @@ namespace DiscoveryPortal.Api.Tests
             return path;
         }
 
+        /// <summary>Waits until the runner has taken the job of this upload name and ended it.</summary>
+        public JToken WaitForJob(string uploadName)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; Thread.Sleep(250))
+            {
+                var job = GetJson("api/jobs")["jobs"].SingleOrDefault(j => (string)j["sourceUploadName"] == uploadName);
+                if (job != null && (int)job["status"] != 0 && (int)job["status"] != 1)
+                    return job;
+            }
+            throw new TimeoutException(uploadName + " was not run");
+        }
+
+        public bool RunnerEnds() => runner.Join(TimeSpan.FromSeconds(10));
+
         public void Dispose()
         {
+            stop.Cancel();
+            runner?.Join(TimeSpan.FromSeconds(5));
             Http.Dispose();
             web.Dispose();
             (Services as IDisposable)?.Dispose();

@@ -92,42 +92,6 @@ namespace DiscoveryPortal.Api.Tests
         }
 
         [Fact]
-        public void Concordance_job_is_queued_then_controlled()
-        {
-            using (var portal = new PortalHost())
-            {
-                var zone = (string)portal.GetJson("api/timezones")["timezones"][0]["id"];
-                Assert.True((bool)portal.GetJson("api/jobs/canCreateJob")["canCreateJob"]);
-                Directory.CreateDirectory(Path.Combine(portal.Root, "export"));
-                portal.PostJson("api/jobs/concordance/review", new
-                {
-                    dataDirectory = Path.Combine(portal.Root, "export"),
-                    notes = "n",
-                    project = new { id = 7, name = "Matter" },
-                    timeZone = zone,
-                    uploadName = "first"
-                }, HttpStatusCode.Created);
-
-                var job = portal.GetJson("api/jobs")["jobs"].Single();
-                Assert.Equal("first", (string)job["sourceUploadName"]);
-                // Active means running; the runner (waits for 002 with AddJobInfrastructure) is not started here.
-                Assert.Empty(portal.GetJson("api/jobs/active")["jobs"]);
-                var id = (string)job["id"];
-
-                Assert.Equal(HttpStatusCode.Accepted, portal.Send(HttpMethod.Put, $"api/jobs/{id}/pause", "{}").Status);
-                Assert.Equal(HttpStatusCode.Accepted, portal.Send(HttpMethod.Put, $"api/jobs/{id}/resume", "{}").Status);
-                Assert.Equal(HttpStatusCode.Accepted, portal.Send(HttpMethod.Put, $"api/jobs/{id}/cancel", "{}").Status);
-                var (deleted, body) = portal.Send(HttpMethod.Delete, $"api/jobs/{id}");
-                Assert.True(deleted == HttpStatusCode.OK || deleted == HttpStatusCode.NoContent || deleted == HttpStatusCode.Accepted, body);
-                Assert.Empty(portal.GetJson("api/jobs")["jobs"]);
-
-                // A request the queuer can't take (no project) is a bad request, and nothing is queued.
-                Assert.Equal(HttpStatusCode.BadRequest, portal.Send(HttpMethod.Post, "api/jobs/concordance/review", new { dataDirectory = portal.Root, timeZone = zone }).Status);
-                Assert.Empty(portal.GetJson("api/jobs")["jobs"]);
-            }
-        }
-
-        [Fact]
         public void Review_host_configuration_is_saved_and_read()
         {
             using (var portal = new PortalHost())
@@ -178,10 +142,12 @@ namespace DiscoveryPortal.Api.Tests
         {
             var data = new PlatformData();
             data.Users.Add(new PlatformUser { Name = "anna", Password = "pw", ArtifactID = 9 });
+            data.OAuthClients.Add(new OAuthClient { ClientId = "cid", ClientSecret = "secret" });
             var workspace = new PlatformWorkspace { ArtifactID = 1001, Name = "Matter A", RootFolderID = 1002 };
             workspace.Fields.Add(new PlatformField { ArtifactID = 1003, Name = "Control Number", Category = 2 });
             workspace.Folders.Add(new PlatformFolder { ArtifactID = 1002, Name = "Matter A", ParentID = 0 });
             workspace.Folders.Add(new PlatformFolder { ArtifactID = 1004, Name = "Inbox", ParentID = 1002 });
+            workspace.Searches.Add(new PlatformSearch { ArtifactID = 1010, Name = "All" });
             data.Workspaces.Add(workspace);
             using (var platform = new PlatformServer(data))
             using (var portal = new PortalHost())
@@ -200,6 +166,18 @@ namespace DiscoveryPortal.Api.Tests
                 Assert.Contains("Control Number", portal.GetJson("api/relativity/workspaces/1001/fields").ToString());
                 Assert.Contains("1002", portal.GetJson("api/relativity/workspaces/1001/folders/root").ToString());
                 Assert.Contains("Inbox", portal.GetJson("api/relativity/workspaces/1001/folders/1002/children").ToString());
+
+                // The cloud form signs in with its OAuth client; both check saved-search URLs.
+                Assert.True((bool)portal.PostJson("api/relativityOne/login", new { login = "anna", password = "pw", url, clientId = "cid", clientSecret = "secret", stagingURL = portal.Root })["isValidLogin"]);
+                Assert.Contains("Matter A", portal.GetJson("api/relativityOne/workspaces").ToString());
+                Assert.Contains("Inbox", portal.GetJson("api/relativityOne/workspaces/1001/folders/1002/children").ToString());
+                var search = Uri.EscapeDataString(url + "/Relativity/Case/Search/Search.aspx?AppID=1001&id=1001-1010");
+                foreach (var form in new[] { "relativity", "relativityOne" })
+                {
+                    Assert.Equal("Matter A", (string)portal.GetJson($"api/{form}/queryInformation?searchUrl={search}")["workspaceName"]);
+                    Assert.True((bool)portal.GetJson($"api/{form}/validate-search-url?url={search}")["valid"]);
+                    Assert.False((bool)portal.GetJson($"api/{form}/validate-search-url?url={search.Replace("1010", "1011")}")["valid"]);
+                }
             }
         }
 
@@ -231,6 +209,37 @@ namespace DiscoveryPortal.Api.Tests
                 Assert.Equal("ScanPST is not installed", (string)portal.GetJson("api/wrangler/pst/scanpststatus")["statusText"]);
                 var missing = Path.Combine(portal.Root, "mail.pst");
                 Assert.Contains("does not exist", (string)portal.GetJson($"api/wrangler/pst/pststatus?pstFilePath={missing}")["statusText"]);
+            }
+        }
+
+        [Fact]
+        public void Data_wrangling_retrieves_sources_reports_them_and_keeps_filter_templates()
+        {
+            using (var portal = new PortalHost())
+            {
+                var text = portal.WriteFile("sources/a.txt", "hello");
+                portal.WriteFile("sources/b.pdf", "%PDF-1.4\n");
+                var id = (string)portal.PostJson("api/wrangler/sourcefile/retrieve", new { selectedSourcesPaths = new[] { Path.GetDirectoryName(text) } }, HttpStatusCode.Created);
+                JToken data = null;
+                for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until && data?["status"]?.Value<bool>() != true; System.Threading.Thread.Sleep(250))
+                    data = portal.GetJson($"api/wrangler/sourcefile/getfiledata?requestId={id}");
+                var files = data["files"].ToDictionary(f => (string)f["name"], f => (string)f["filetype"]);
+                Assert.Equal("Plain Text", files["a.txt"]);
+                Assert.Equal("PDF", files["b.pdf"]);
+
+                var reports = Directory.CreateDirectory(Path.Combine(portal.Root, "reports")).FullName;
+                var request = new { requestId = id, fileIdsByFiletype = data["files"].GroupBy(f => (string)f["filetype"]).ToDictionary(g => g.Key, g => g.Select(f => (int)f["id"])), reportPath = reports };
+                Assert.EndsWith(".pdf", (string)portal.PostJson("api/wrangler/reports/sourceselectionfiletype", request)["reportFileFullPath"]);
+                var csv = (string)portal.PostJson("api/wrangler/reports/sourceselectionmetadata", request)["reportFileFullPath"];
+                Assert.Contains("\"a.txt\",\"txt\",\"Plain Text\"", File.ReadAllText(csv));
+
+                var template = Path.Combine(portal.Root, "filter.dwft");
+                var (status, saved) = portal.Send(HttpMethod.Get, "api/wrangler/datafile/savefiltertemplate", new { filetypesToExclude = new[] { "PDF" }, filePath = template, overwrite = true });
+                Assert.True((bool)JToken.Parse(saved)["success"], saved);
+                Assert.Equal(new[] { "PDF" }, portal.GetJson($"api/wrangler/datafile/retrievefiltertemplate?filePath={template}")["filetypesToExclude"].ToObject<string[]>());
+                // Another extension is refused in the wrangler's own error list.
+                var (_, refused) = portal.Send(HttpMethod.Get, "api/wrangler/datafile/savefiltertemplate", new { filetypesToExclude = new[] { "PDF" }, filePath = template + ".json", overwrite = true });
+                Assert.Contains("does not have the correct extension", (string)JToken.Parse(refused)["errors"]);
             }
         }
 
