@@ -21,9 +21,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DiscoveryPortal.Jobs.Tests
 {
     /// <summary>
-    /// The job engine joined as AddJobInfrastructure joins it (that file waits for 002, so the
-    /// registrations the runner and the review uploads use are made here the same way), over the
-    /// program's in-memory bus and in-memory stores for the 032 repositories.
+    /// The job engine joined by AddJobInfrastructure, over the program's in-memory bus and in-memory
+    /// stores for the 032 repositories.
     /// </summary>
     internal sealed class Engine : IDisposable
     {
@@ -63,18 +62,9 @@ namespace DiscoveryPortal.Jobs.Tests
             services.AddSingleton(new DalveVan.DalveVan(settings));
             if (licensing != null) services.AddSingleton(licensing);
 
-            // As DependencyInjection.AddJobInfrastructure registers them.
-            services.AddSingleton<IJobRunnerProcess, JobRunnerProcess>();
-            services.AddSingleton<IJobUpdateWriter, JobUpdateWriter>();
-            services.AddTransient<IJobFactory, JobFactory>();
-            services.AddTransient<JobProgressManager>();
-            services.AddTransient<ReviewUploadJob<DirectoryGroup>>();
-            services.AddTransient<ReviewUploadJob<FileGroup>>();
-            services.AddTransient<LicensedJob>();
-            services.AddReview();
+            services.AddJobInfrastructure();
+            // The runner's settings as the program's settings reader gives them, with a short pass.
             services.AddTransient<JobRunnerSettings>(_ => new JobRunnerSettings { MaxConcurrentJobs = maxJobs, TaskIterationWaitSeconds = 1 });
-            services.AddSingleton<JobQueueFactory>();
-            services.AddSingleton<JobQueue>(s => s.GetService<JobQueueFactory>()!.CreateQueue());
             Services = services.BuildServiceProvider();
 
             Manager = Services.GetRequiredService<JobManager>();
