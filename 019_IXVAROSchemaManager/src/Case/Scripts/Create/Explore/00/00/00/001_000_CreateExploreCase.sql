@@ -1,15 +1,20 @@
--- Explore (early data analysis) part of a case database. Only the tables the portal's jobs reach
--- through the IXVARO adapter (014), the EDA integration (002) and the interop (077) are here:
--- properties (schema version), import sessions, custodians, sources, inventory items and their
--- content, e-document, e-mail and appointment metadata, and export items. Columns and types follow
--- what the engine's repositories read (048) and its writers insert (016). The engine's other
--- tables (queues, filters, searches, tags, exports, audits, agents and the rest) are not written.
+-- Explore (early data analysis) part of a case database: the tables, views and procedure the
+-- engine's own SQL reads and writes (its repositories, 048, and its processes and models, 016, as
+-- well as the EDA integration, 002). First the tables the portal's jobs reach through the IXVARO
+-- adapter (014), the EDA integration (002) and the interop (077): properties (schema version),
+-- import sessions, custodians, sources, inventory items and their content, e-document, e-mail and
+-- appointment metadata, and export items; then the rest in the order of the engine's jobs. Columns
+-- and types follow what the repositories read and bind and what the writers insert. The review
+-- schema ([review]), the stored procedure [dbo].[DeleteDocumentsForJobId] and the TAR job
+-- parameters (JobParameters_Insert/_Update) are not written.
 -- Columns read as non-null get a default so the engine's inserts may leave them out.
 -- The list types the repositories bind; the IXVARO part of the case may already hold IntList.
 IF TYPE_ID(N'[dbo].[IntList]') IS NULL
     CREATE TYPE [dbo].[IntList] AS TABLE ([Value] INT NULL);
 IF TYPE_ID(N'[dbo].[StringList]') IS NULL
     CREATE TYPE [dbo].[StringList] AS TABLE ([Value] NVARCHAR(4000) NULL);
+IF TYPE_ID(N'[dbo].[GuidList]') IS NULL
+    CREATE TYPE [dbo].[GuidList] AS TABLE ([Value] UNIQUEIDENTIFIER NULL);
 
 CREATE TABLE [dbo].[CaseProperties] (
     [Name] NVARCHAR(255) NOT NULL CONSTRAINT [PK_CaseProperties] PRIMARY KEY,
@@ -165,7 +170,10 @@ CREATE TABLE [dbo].[InventoryItems] (
     [DedupStatus] TINYINT NOT NULL CONSTRAINT [DF_InventoryItems_DedupStatus] DEFAULT (0),
     [DocExt] NVARCHAR(MAX) NULL,
     [IsSuspectExt] BIT NULL,
-    [ExtractedNativeFilePath] NVARCHAR(MAX) NULL
+    [ExtractedNativeFilePath] NVARCHAR(MAX) NULL,
+    [FamilyLowerDate] DATETIME NULL,
+    [FamilyUpperDate] DATETIME NULL,
+    [RecalcFamily] BIT NOT NULL CONSTRAINT [DF_InventoryItems_RecalcFamily] DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[ContentItems] (
@@ -303,3 +311,688 @@ CREATE TABLE [dbo].[ExportItems] (
     [ExportDate] DATETIME NULL,
     [NativeFileSize] BIGINT NULL
 );
+
+-- Case open, sessions and jobs, inventory and analysis: activities, agent instances, processing
+-- sessions, the job and work queues, directories, mail stores and the extra item metadata the
+-- analyzer writes; exceptions, the case cache and named time stamps.
+CREATE TABLE [dbo].[Activities] (
+    [ActivityId] INT NOT NULL CONSTRAINT [PK_Activities] PRIMARY KEY,
+    [Label] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Activities_Label] DEFAULT (N''),
+    [LastUpdated] DATETIME NOT NULL CONSTRAINT [DF_Activities_LastUpdated] DEFAULT (GETUTCDATE()),
+    [PropertiesEx] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Activities_PropertiesEx] DEFAULT (N''),
+    [QueueLastValidated] DATETIME NOT NULL CONSTRAINT [DF_Activities_QueueLastValidated] DEFAULT (GETUTCDATE()),
+    [Running] BIT NOT NULL CONSTRAINT [DF_Activities_Running] DEFAULT (0),
+    [StatusDesc] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Activities_StatusDesc] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[AgentInstances] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_AgentInstances] PRIMARY KEY,
+    [AgentType] NVARCHAR(255) NULL,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_AgentInstances_AgentUid] DEFAULT (N''),
+    [Creator] NVARCHAR(255) NULL
+);
+
+CREATE TABLE [dbo].[ProcessingSessions] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ProcessingSessions] PRIMARY KEY,
+    [Created] DATETIME NOT NULL CONSTRAINT [DF_ProcessingSessions_Created] DEFAULT (GETUTCDATE()),
+    [Description] NVARCHAR(MAX) NULL,
+    [LastUpdated] DATETIME NOT NULL CONSTRAINT [DF_ProcessingSessions_LastUpdated] DEFAULT (GETUTCDATE()),
+    [SessionState] NVARCHAR(50) NOT NULL CONSTRAINT [DF_ProcessingSessions_SessionState] DEFAULT (N''),
+    [SessionType] NVARCHAR(50) NOT NULL CONSTRAINT [DF_ProcessingSessions_SessionType] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[ProcessingSessionItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ProcessingSessionItems] PRIMARY KEY,
+    [ImportSessionId] INT NOT NULL CONSTRAINT [DF_ProcessingSessionItems_ImportSessionId] DEFAULT (0),
+    [InventoryItemId] INT NOT NULL CONSTRAINT [DF_ProcessingSessionItems_InventoryItemId] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_ProcessingSessionItems_ProcSessId] DEFAULT (0),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_ProcessingSessionItems_SourceId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[Jobs] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Jobs] PRIMARY KEY,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Jobs_AgentUid] DEFAULT (N''),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_Jobs_Attempts] DEFAULT (0),
+    [Config] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Jobs_Config] DEFAULT (N''),
+    [ErrorMessage] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Jobs_ErrorMessage] DEFAULT (N''),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_Jobs_Locked] DEFAULT (0),
+    [Parameter] INT NOT NULL CONSTRAINT [DF_Jobs_Parameter] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_Jobs_ProcSessId] DEFAULT (0),
+    [Timestamp] DATETIME NOT NULL CONSTRAINT [DF_Jobs_Timestamp] DEFAULT (GETUTCDATE()),
+    [Type] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Jobs_Type] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[InventoryQueueItems] (
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_InventoryQueueItems_AgentUid] DEFAULT (N''),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_InventoryQueueItems_Attempts] DEFAULT (0),
+    [CfgId] INT NOT NULL CONSTRAINT [DF_InventoryQueueItems_CfgId] DEFAULT (0),
+    [ErrorMessage] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_InventoryQueueItems_ErrorMessage] DEFAULT (N''),
+    [LocalTo] NVARCHAR(50) NOT NULL CONSTRAINT [DF_InventoryQueueItems_LocalTo] DEFAULT (N''),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_InventoryQueueItems_Locked] DEFAULT (0),
+    [ProcessState] INT NOT NULL CONSTRAINT [DF_InventoryQueueItems_ProcessState] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_InventoryQueueItems_ProcSessId] DEFAULT (0),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_InventoryQueueItems_SourceId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[AnalyzerQueueItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_AnalyzerQueueItems] PRIMARY KEY,
+    [AdditionalData] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_AdditionalData] DEFAULT (N''),
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_AgentUid] DEFAULT (N''),
+    [AnalysisAction] INT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_AnalysisAction] DEFAULT (0),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_Attempts] DEFAULT (0),
+    [CfgId] INT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_CfgId] DEFAULT (0),
+    [ErrorMessage] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_ErrorMessage] DEFAULT (N''),
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_InventoryId] DEFAULT (0),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_Locked] DEFAULT (0),
+    [ProcessState] TINYINT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_ProcessState] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_ProcSessId] DEFAULT (0),
+    [Size] BIGINT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_Size] DEFAULT (0),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_AnalyzerQueueItems_SourceId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[ProcessQueueItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ProcessQueueItems] PRIMARY KEY,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_ProcessQueueItems_AgentUid] DEFAULT (N''),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_ProcessQueueItems_Attempts] DEFAULT (0),
+    [CfgId] INT NOT NULL CONSTRAINT [DF_ProcessQueueItems_CfgId] DEFAULT (0),
+    [ErrorMessage] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_ProcessQueueItems_ErrorMessage] DEFAULT (N''),
+    [ExclusiveTo] NVARCHAR(50) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_ProcessQueueItems_InventoryId] DEFAULT (0),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_ProcessQueueItems_Locked] DEFAULT (0),
+    [Process] INT NOT NULL CONSTRAINT [DF_ProcessQueueItems_Process] DEFAULT (0),
+    [ProcessState] TINYINT NOT NULL CONSTRAINT [DF_ProcessQueueItems_ProcessState] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_ProcessQueueItems_ProcSessId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[Directories] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Directories] PRIMARY KEY,
+    [Created] DATETIME NOT NULL CONSTRAINT [DF_Directories_Created] DEFAULT (GETUTCDATE()),
+    [Path] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Directories_Path] DEFAULT (N''),
+    [PathChecksum] AS CAST(HASHBYTES('MD5', [Path]) AS VARBINARY(16)) PERSISTED
+);
+
+CREATE TABLE [dbo].[MailStores] (
+    [CachePath] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_MailStores_CachePath] DEFAULT (N''),
+    [EntryId] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_MailStores_InventoryId] DEFAULT (0),
+    [IsCached] BIT NOT NULL CONSTRAINT [DF_MailStores_IsCached] DEFAULT (0),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_MailStores_SourceId] DEFAULT (0),
+    [Created] DATETIME NOT NULL CONSTRAINT [DF_MailStores_Created] DEFAULT (GETUTCDATE()),
+    [Format] NVARCHAR(50) NOT NULL CONSTRAINT [DF_MailStores_Format] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[CustomProps] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_CustomProps] PRIMARY KEY,
+    [FieldName] NVARCHAR(255) NULL,
+    [FieldValue] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_CustomProps_InventoryId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[DistributionListMembers] (
+    [EmailAddress] NVARCHAR(255) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_DistributionListMembers_InventoryId] DEFAULT (0),
+    [MemberName] NVARCHAR(255) NULL,
+    [AddressType] NVARCHAR(50) NULL,
+    [ContactAddressType] TINYINT NULL,
+    [EntryId] NVARCHAR(512) NOT NULL CONSTRAINT [DF_DistributionListMembers_EntryId] DEFAULT (N''),
+    [EntryIdType] TINYINT NULL
+);
+
+CREATE TABLE [dbo].[EmailContacts] (
+    [AssistantName] NVARCHAR(MAX) NULL,
+    [AssistantPhone] NVARCHAR(MAX) NULL,
+    [Birthday] DATETIME NULL,
+    [BusinessAddress] NVARCHAR(MAX) NULL,
+    [BusinessFax] NVARCHAR(MAX) NULL,
+    [BusinessHomePage] NVARCHAR(MAX) NULL,
+    [BusinessPhone] NVARCHAR(MAX) NULL,
+    [BusinessPhone2] NVARCHAR(MAX) NULL,
+    [CellularPhone] NVARCHAR(MAX) NULL,
+    [Company] NVARCHAR(MAX) NULL,
+    [CompanyMainPhone] NVARCHAR(MAX) NULL,
+    [ContactEmail] NVARCHAR(MAX) NULL,
+    [ContactEmail2] NVARCHAR(MAX) NULL,
+    [ContactEmail2DisplayAs] NVARCHAR(MAX) NULL,
+    [ContactEmail3] NVARCHAR(MAX) NULL,
+    [ContactEmail3DisplayAs] NVARCHAR(MAX) NULL,
+    [ContactEmailDisplayAs] NVARCHAR(MAX) NULL,
+    [CustomerId] NVARCHAR(MAX) NULL,
+    [DepartmentName] NVARCHAR(MAX) NULL,
+    [DisplayName] NVARCHAR(MAX) NULL,
+    [DisplayNamePrefix] NVARCHAR(MAX) NULL,
+    [GovernmentId] NVARCHAR(MAX) NULL,
+    [HomeAddress] NVARCHAR(MAX) NULL,
+    [HomeFax] NVARCHAR(MAX) NULL,
+    [HomePhone] NVARCHAR(MAX) NULL,
+    [HomePhone2] NVARCHAR(MAX) NULL,
+    [InstantMessengerAddress] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_EmailContacts_InventoryId] DEFAULT (0),
+    [JobTitle] NVARCHAR(MAX) NULL,
+    [ManagerName] NVARCHAR(MAX) NULL,
+    [OfficeLocation] NVARCHAR(MAX) NULL,
+    [OtherAddress] NVARCHAR(MAX) NULL,
+    [PersonalHomePage] NVARCHAR(MAX) NULL,
+    [Spouse] NVARCHAR(MAX) NULL,
+    [WeddingAnniversary] DATETIME NULL
+);
+
+CREATE TABLE [dbo].[EmailJournals] (
+    [EndTime] DATETIME NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_EmailJournals_InventoryId] DEFAULT (0),
+    [JournalType] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_EmailJournals_JournalType] DEFAULT (N''),
+    [JournalTypeDescription] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_EmailJournals_JournalTypeDescription] DEFAULT (N''),
+    [StartTime] DATETIME NULL
+);
+
+CREATE TABLE [dbo].[EmailTasks] (
+    [ActualWork] BIGINT NOT NULL CONSTRAINT [DF_EmailTasks_ActualWork] DEFAULT (0),
+    [CommonEndTime] DATETIME NULL,
+    [CommonStartTime] DATETIME NULL,
+    [Companies] NVARCHAR(MAX) NULL,
+    [CompletedDate] DATETIME NULL,
+    [DelegationState] NVARCHAR(MAX) NULL,
+    [Delegator] NVARCHAR(MAX) NULL,
+    [DueDate] DATETIME NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_EmailTasks_InventoryId] DEFAULT (0),
+    [IsTaskCompleted] BIT NOT NULL CONSTRAINT [DF_EmailTasks_IsTaskCompleted] DEFAULT (0),
+    [IsTeamTask] BIT NOT NULL CONSTRAINT [DF_EmailTasks_IsTeamTask] DEFAULT (0),
+    [Owner] NVARCHAR(MAX) NULL,
+    [Ownership] NVARCHAR(MAX) NULL,
+    [PercentComplete] FLOAT NOT NULL CONSTRAINT [DF_EmailTasks_PercentComplete] DEFAULT (0),
+    [Priority] NVARCHAR(MAX) NULL,
+    [StartDate] DATETIME NULL,
+    [Status] NVARCHAR(MAX) NULL,
+    [TaskType] NVARCHAR(MAX) NULL,
+    [TotalWork] BIGINT NOT NULL CONSTRAINT [DF_EmailTasks_TotalWork] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[CommunicationItems] (
+    [Application] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_Application] DEFAULT (N''),
+    [CallDuration] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_CallDuration] DEFAULT (N''),
+    [CommunicationType] TINYINT NOT NULL CONSTRAINT [DF_CommunicationItems_CommunicationType] DEFAULT (0),
+    [ContactFrom] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_ContactFrom] DEFAULT (N''),
+    [ContactTo] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_ContactTo] DEFAULT (N''),
+    [DailyThreadId] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_DailyThreadId] DEFAULT (N''),
+    [DateSent] DATETIME NULL,
+    [Deleted] BIT NOT NULL CONSTRAINT [DF_CommunicationItems_Deleted] DEFAULT (0),
+    [EntryId] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_EntryId] DEFAULT (N''),
+    [From] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_From] DEFAULT (N''),
+    [Imei] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_Imei] DEFAULT (N''),
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_CommunicationItems_InventoryId] DEFAULT (0),
+    [MasterThreadId] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_MasterThreadId] DEFAULT (N''),
+    [Status] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_Status] DEFAULT (N''),
+    [Subject] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_Subject] DEFAULT (N''),
+    [To] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CommunicationItems_To] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[LotusNotesAccounts] (
+    [Author] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_LotusNotesAccounts_InventoryId] DEFAULT (0),
+    [LoginName] NVARCHAR(MAX) NULL,
+    [Name] NVARCHAR(255) NULL,
+    [Protocol] NVARCHAR(MAX) NULL,
+    [Server] NVARCHAR(MAX) NULL
+);
+
+CREATE TABLE [dbo].[LotusNotesGroups] (
+    [GroupType] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_LotusNotesGroups_InventoryId] DEFAULT (0),
+    [ListDescription] NVARCHAR(MAX) NULL,
+    [ListName] NVARCHAR(MAX) NULL,
+    [ListOwner] NVARCHAR(MAX) NULL
+);
+
+CREATE TABLE [dbo].[LotusNotesRules] (
+    [Actions] NVARCHAR(MAX) NULL,
+    [Conditions] NVARCHAR(MAX) NULL,
+    [Exceptions] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_LotusNotesRules_InventoryId] DEFAULT (0),
+    [IsEnabled] NVARCHAR(MAX) NULL
+);
+
+CREATE TABLE [dbo].[ExtractedFiles] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ExtractedFiles] PRIMARY KEY,
+    [DownloadFileName] NVARCHAR(MAX) NULL,
+    [ErrorMessage] NVARCHAR(MAX) NULL,
+    [FileData] VARBINARY(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_ExtractedFiles_InventoryId] DEFAULT (0),
+    [LastAccessed] DATETIME NULL,
+    [Status] TINYINT NULL
+);
+
+CREATE TABLE [dbo].[Exceptions] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Exceptions] PRIMARY KEY,
+    [Activity] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Exceptions_Activity] DEFAULT (N''),
+    [AgentInstanceId] INT NULL,
+    [Category] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Exceptions_Category] DEFAULT (N''),
+    [Config] NVARCHAR(MAX) NULL,
+    [Created] DATETIME NOT NULL CONSTRAINT [DF_Exceptions_Created] DEFAULT (GETUTCDATE()),
+    [Detail] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exceptions_Detail] DEFAULT (N''),
+    [ExceptionType] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Exceptions_ExceptionType] DEFAULT (N''),
+    [ExcludeItem] BIT NOT NULL CONSTRAINT [DF_Exceptions_ExcludeItem] DEFAULT (0),
+    [FileRef] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exceptions_FileRef] DEFAULT (N''),
+    [InventoryID] INT NOT NULL CONSTRAINT [DF_Exceptions_InventoryID] DEFAULT (0),
+    [Message] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exceptions_Message] DEFAULT (N''),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_Exceptions_ProcSessId] DEFAULT (0),
+    [ReviewId] INT NULL,
+    [SourceId] INT NOT NULL CONSTRAINT [DF_Exceptions_SourceId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[CaseCacheItems] (
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [PK_CaseCacheItems] PRIMARY KEY,
+    [LastMod] DATETIME NOT NULL CONSTRAINT [DF_CaseCacheItems_LastMod] DEFAULT (GETUTCDATE()),
+    [Value] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_CaseCacheItems_Value] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[TimeStamps] (
+    [Key] NVARCHAR(255) NOT NULL CONSTRAINT [PK_TimeStamps] PRIMARY KEY,
+    [Value] DATETIME NOT NULL CONSTRAINT [DF_TimeStamps_Value] DEFAULT (GETUTCDATE())
+);
+
+-- Filters and deduplication: filter definitions, dedup sessions, custom file hashes, deleted
+-- documents, e-mail hashing, people monikers, languages and EDL compatibility values.
+CREATE TABLE [dbo].[FilterDefinitions] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_FilterDefinitions] PRIMARY KEY,
+    [Count] INT NOT NULL CONSTRAINT [DF_FilterDefinitions_Count] DEFAULT (0),
+    [EndDate] DATETIME NULL,
+    [FamilyCount] INT NOT NULL CONSTRAINT [DF_FilterDefinitions_FamilyCount] DEFAULT (0),
+    [FamilySize] BIGINT NOT NULL CONSTRAINT [DF_FilterDefinitions_FamilySize] DEFAULT (0),
+    [FilterType] NVARCHAR(50) NOT NULL CONSTRAINT [DF_FilterDefinitions_FilterType] DEFAULT (N''),
+    [IncludeItems] BIT NULL,
+    [RemainingCount] INT NOT NULL CONSTRAINT [DF_FilterDefinitions_RemainingCount] DEFAULT (0),
+    [RemainingSize] BIGINT NOT NULL CONSTRAINT [DF_FilterDefinitions_RemainingSize] DEFAULT (0),
+    [Size] BIGINT NOT NULL CONSTRAINT [DF_FilterDefinitions_Size] DEFAULT (0),
+    [StartDate] DATETIME NULL,
+    [Value] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_FilterDefinitions_Value] DEFAULT (N''),
+    [ValueID] INT NOT NULL CONSTRAINT [DF_FilterDefinitions_ValueID] DEFAULT (0),
+    [ValueHash] AS CONVERT(NVARCHAR(34), HASHBYTES('MD5', ISNULL([Value], N'')), 2)
+);
+
+CREATE TABLE [dbo].[InventoryItemFilters] (
+    [FamilyPid] INT NOT NULL CONSTRAINT [DF_InventoryItemFilters_FamilyPid] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_InventoryItemFilters_ProcSessId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[DedupeSession] (
+    [FamilyPid] INT NOT NULL CONSTRAINT [DF_DedupeSession_FamilyPid] DEFAULT (0),
+    [PriorDedupeState] INT NULL,
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_DedupeSession_ProcSessId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[CustomFileHashes] (
+    [Sha1] NVARCHAR(255) NOT NULL CONSTRAINT [DF_CustomFileHashes_Sha1] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[DeletedDocuments] (
+    [DirectoryId] INT NOT NULL CONSTRAINT [DF_DeletedDocuments_DirectoryId] DEFAULT (0),
+    [DocPath] NVARCHAR(MAX) NULL,
+    [DocUri] NVARCHAR(MAX) NULL,
+    [GUID] UNIQUEIDENTIFIER NOT NULL,
+    [IdentifierHash] VARCHAR(34) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_DeletedDocuments_InventoryId] DEFAULT (0),
+    [PrevInventoryId] INT NOT NULL CONSTRAINT [DF_DeletedDocuments_PrevInventoryId] DEFAULT (0),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_DeletedDocuments_SourceId] DEFAULT (0),
+    [TimeStamp] DATETIME NULL,
+    [UserName] NVARCHAR(255) NULL
+);
+
+CREATE TABLE [dbo].[EmailHashArchive] (
+    [CompositeName] NVARCHAR(MAX) NULL,
+    [CompositeUri] NVARCHAR(MAX) NULL,
+    [Errors] NVARCHAR(MAX) NULL,
+    [Filename] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_EmailHashArchive_InventoryId] DEFAULT (0),
+    [NewHash] NVARCHAR(255) NULL,
+    [NewMd5Hash] NVARCHAR(255) NULL,
+    [NewSha1Hash] NVARCHAR(255) NULL,
+    [OldHash] NVARCHAR(255) NULL,
+    [OldMd5Hash] NVARCHAR(255) NULL,
+    [OldSha1Hash] NVARCHAR(255) NULL,
+    [SourceId] INT NOT NULL CONSTRAINT [DF_EmailHashArchive_SourceId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[EmailHashHistory] (
+    [Hash] NVARCHAR(255) NOT NULL CONSTRAINT [DF_EmailHashHistory_Hash] DEFAULT (N''),
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_EmailHashHistory_InventoryId] DEFAULT (0),
+    [VersionNumber] INT NOT NULL CONSTRAINT [DF_EmailHashHistory_VersionNumber] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[EmailHashConfigurationMembers] (
+    [MemberId] INT NOT NULL CONSTRAINT [DF_EmailHashConfigurationMembers_MemberId] DEFAULT (0),
+    [SortOrder] INT NOT NULL CONSTRAINT [DF_EmailHashConfigurationMembers_SortOrder] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[EmailHashConfigurationHistory] (
+    [MemberId] INT NOT NULL CONSTRAINT [DF_EmailHashConfigurationHistory_MemberId] DEFAULT (0),
+    [SortOrder] INT NOT NULL CONSTRAINT [DF_EmailHashConfigurationHistory_SortOrder] DEFAULT (0),
+    [VersionNumber] INT NOT NULL CONSTRAINT [DF_EmailHashConfigurationHistory_VersionNumber] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[EmailHashMemberValues] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_EmailHashMemberValues] PRIMARY KEY,
+    [ColumnName] NVARCHAR(255) NOT NULL CONSTRAINT [DF_EmailHashMemberValues_ColumnName] DEFAULT (N''),
+    [DisplayName] NVARCHAR(255) NOT NULL CONSTRAINT [DF_EmailHashMemberValues_DisplayName] DEFAULT (N''),
+    [PropertyName] NVARCHAR(255) NOT NULL CONSTRAINT [DF_EmailHashMemberValues_PropertyName] DEFAULT (N''),
+    [TableName] NVARCHAR(255) NOT NULL CONSTRAINT [DF_EmailHashMemberValues_TableName] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[PeopleMonikers] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_PeopleMonikers] PRIMARY KEY,
+    [Moniker] NVARCHAR(450) NOT NULL CONSTRAINT [DF_PeopleMonikers_Moniker] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[InventoryItemPeopleMonikers] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_InventoryItemPeopleMonikers] PRIMARY KEY,
+    [PeopleMonikerID] INT NOT NULL CONSTRAINT [DF_InventoryItemPeopleMonikers_PeopleMonikerID] DEFAULT (0),
+    [InventoryItemID] INT NOT NULL CONSTRAINT [DF_InventoryItemPeopleMonikers_InventoryItemID] DEFAULT (0),
+    [MonikerSource] TINYINT NOT NULL CONSTRAINT [DF_InventoryItemPeopleMonikers_MonikerSource] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[InventoryItemLanguages] (
+    [InventoryID] INT NOT NULL CONSTRAINT [DF_InventoryItemLanguages_InventoryID] DEFAULT (0),
+    [LanguageID] INT NOT NULL CONSTRAINT [DF_InventoryItemLanguages_LanguageID] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[EDLCompatibilityValues] (
+    [CompositeFileName] NVARCHAR(MAX) NULL,
+    [ConversationIndex] NVARCHAR(MAX) NULL,
+    [CustodianId] INT NOT NULL CONSTRAINT [DF_EDLCompatibilityValues_CustodianId] DEFAULT (0),
+    [DocId] INT NOT NULL CONSTRAINT [DF_EDLCompatibilityValues_DocId] DEFAULT (0),
+    [HashString] NVARCHAR(MAX) NULL,
+    [InternetMessageId] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_EDLCompatibilityValues_InventoryId] DEFAULT (0),
+    [MD5Hash] NVARCHAR(255) NULL,
+    [SHA1Hash] NVARCHAR(255) NULL,
+    [SourceFile] NVARCHAR(MAX) NULL
+);
+
+-- Indexing: the indexes and their queues.
+CREATE TABLE [dbo].[Indexes] (
+    [StorageId] INT NOT NULL CONSTRAINT [PK_Indexes] PRIMARY KEY,
+    [IsIxvaroIndex] BIT NOT NULL CONSTRAINT [DF_Indexes_IsIxvaroIndex] DEFAULT (0),
+    [Path] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Indexes_Path] DEFAULT (N''),
+    [State] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Indexes_State] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[IndexerQueueItems] (
+    [Attempts] INT NOT NULL CONSTRAINT [DF_IndexerQueueItems_Attempts] DEFAULT (0),
+    [ErrorMessages] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_IndexerQueueItems_ErrorMessages] DEFAULT (N''),
+    [IndexStorageID] INT NOT NULL CONSTRAINT [DF_IndexerQueueItems_IndexStorageID] DEFAULT (0),
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_IndexerQueueItems_InventoryId] DEFAULT (0),
+    [Pending] BIT NOT NULL CONSTRAINT [DF_IndexerQueueItems_Pending] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_IndexerQueueItems_ProcSessId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[IndexerDeleteQueueItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_IndexerDeleteQueueItems] PRIMARY KEY,
+    [IndexedFile] NVARCHAR(MAX) NULL,
+    [IndexId] INT NOT NULL CONSTRAINT [DF_IndexerDeleteQueueItems_IndexId] DEFAULT (0),
+    [IndexStorageID] INT NOT NULL CONSTRAINT [DF_IndexerDeleteQueueItems_IndexStorageID] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_IndexerDeleteQueueItems_ProcSessId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[IndexOperationQueue] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_IndexOperationQueue] PRIMARY KEY,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_IndexOperationQueue_AgentUid] DEFAULT (N''),
+    [IndexOperation] NVARCHAR(50) NOT NULL CONSTRAINT [DF_IndexOperationQueue_IndexOperation] DEFAULT (N''),
+    [IndexStorageId] INT NOT NULL CONSTRAINT [DF_IndexOperationQueue_IndexStorageId] DEFAULT (0),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_IndexOperationQueue_Locked] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_IndexOperationQueue_ProcSessId] DEFAULT (0)
+);
+
+-- Export and deletion: exports, their queue, errors and locations, excluded content and the
+-- document and file delete queues.
+CREATE TABLE [dbo].[Exports] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Exports] PRIMARY KEY,
+    [Cancelled] BIT NOT NULL CONSTRAINT [DF_Exports_Cancelled] DEFAULT (0),
+    [Config] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exports_Config] DEFAULT (N''),
+    [Created] DATETIME NOT NULL CONSTRAINT [DF_Exports_Created] DEFAULT (GETUTCDATE()),
+    [Detail] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exports_Detail] DEFAULT (N''),
+    [Error] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exports_Error] DEFAULT (N''),
+    [IncludeAllFilteredItems] BIT NOT NULL CONSTRAINT [DF_Exports_IncludeAllFilteredItems] DEFAULT (0),
+    [IncludeEntireEmailThread] BIT NOT NULL CONSTRAINT [DF_Exports_IncludeEntireEmailThread] DEFAULT (0),
+    [IsApiExport] BIT NOT NULL CONSTRAINT [DF_Exports_IsApiExport] DEFAULT (0),
+    [IsDeleted] BIT NOT NULL CONSTRAINT [DF_Exports_IsDeleted] DEFAULT (0),
+    [IxvaroSessionId] INT NOT NULL CONSTRAINT [DF_Exports_IxvaroSessionId] DEFAULT (0),
+    [LastExport] DATETIME NULL,
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Exports_Name] DEFAULT (N''),
+    [Pid] INT NOT NULL CONSTRAINT [DF_Exports_Pid] DEFAULT (0),
+    [RunCount] INT NOT NULL CONSTRAINT [DF_Exports_RunCount] DEFAULT (0),
+    [State] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Exports_State] DEFAULT (N''),
+    [Statistics] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exports_Statistics] DEFAULT (N''),
+    [TargetIxvaroCaseName] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exports_TargetIxvaroCaseName] DEFAULT (N''),
+    [TargetIxvaroCaseProjectIni] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Exports_TargetIxvaroCaseProjectIni] DEFAULT (N''),
+    [Type] NVARCHAR(50) NOT NULL CONSTRAINT [DF_Exports_Type] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[ExportQueueItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ExportQueueItems] PRIMARY KEY,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_ExportQueueItems_AgentUid] DEFAULT (N''),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_ExportQueueItems_Attempts] DEFAULT (0),
+    [CfgId] INT NOT NULL CONSTRAINT [DF_ExportQueueItems_CfgId] DEFAULT (0),
+    [ExportAction] INT NOT NULL CONSTRAINT [DF_ExportQueueItems_ExportAction] DEFAULT (0),
+    [ExportId] INT NOT NULL CONSTRAINT [DF_ExportQueueItems_ExportId] DEFAULT (0),
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_ExportQueueItems_InventoryId] DEFAULT (0),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_ExportQueueItems_Locked] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_ExportQueueItems_ProcSessId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[ExportErrors] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ExportErrors] PRIMARY KEY,
+    [Category] NVARCHAR(50) NOT NULL CONSTRAINT [DF_ExportErrors_Category] DEFAULT (N''),
+    [Created] DATETIME NOT NULL CONSTRAINT [DF_ExportErrors_Created] DEFAULT (GETUTCDATE()),
+    [Data] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_ExportErrors_Data] DEFAULT (N''),
+    [DeletePending] INT NOT NULL CONSTRAINT [DF_ExportErrors_DeletePending] DEFAULT (0),
+    [Detail] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_ExportErrors_Detail] DEFAULT (N''),
+    [ExcludeItem] BIT NOT NULL CONSTRAINT [DF_ExportErrors_ExcludeItem] DEFAULT (0),
+    [ExportId] INT NOT NULL CONSTRAINT [DF_ExportErrors_ExportId] DEFAULT (0),
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_ExportErrors_InventoryId] DEFAULT (0),
+    [Message] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_ExportErrors_Message] DEFAULT (N''),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_ExportErrors_SourceId] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[ExportLocations] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ExportLocations] PRIMARY KEY,
+    [ExportId] INT NOT NULL CONSTRAINT [DF_ExportLocations_ExportId] DEFAULT (0),
+    [FileNameWithoutExtension] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_ExportLocations_FileNameWithoutExtension] DEFAULT (N''),
+    [IsComplete] BIT NOT NULL CONSTRAINT [DF_ExportLocations_IsComplete] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[ExcludedContent] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ExcludedContent] PRIMARY KEY,
+    [DateModified] DATETIME NULL,
+    [Phrase] NVARCHAR(MAX) NULL
+);
+
+CREATE TABLE [dbo].[DocumentDeleteQueueItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_DocumentDeleteQueueItems] PRIMARY KEY,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_AgentUid] DEFAULT (N''),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_Attempts] DEFAULT (0),
+    [CustodianId] INT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_CustodianId] DEFAULT (0),
+    [ErrorMessage] NVARCHAR(MAX) NULL,
+    [InventoryId] INT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_InventoryId] DEFAULT (0),
+    [IxvaroId] INT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_IxvaroId] DEFAULT (0),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_Locked] DEFAULT (0),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_ProcSessId] DEFAULT (0),
+    [SourceId] INT NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_SourceId] DEFAULT (0),
+    [UserName] NVARCHAR(255) NOT NULL CONSTRAINT [DF_DocumentDeleteQueueItems_UserName] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[FileDeleteQueue] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_FileDeleteQueue] PRIMARY KEY,
+    [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_FileDeleteQueue_AgentUid] DEFAULT (N''),
+    [Attempts] INT NOT NULL CONSTRAINT [DF_FileDeleteQueue_Attempts] DEFAULT (0),
+    [DeleteType] TINYINT NOT NULL CONSTRAINT [DF_FileDeleteQueue_DeleteType] DEFAULT (0),
+    [Locked] BIT NOT NULL CONSTRAINT [DF_FileDeleteQueue_Locked] DEFAULT (0),
+    [Path] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_FileDeleteQueue_Path] DEFAULT (N''),
+    [ProcSessId] INT NOT NULL CONSTRAINT [DF_FileDeleteQueue_ProcSessId] DEFAULT (0)
+);
+
+-- Searches and tags.
+CREATE TABLE [dbo].[SavedSearches] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_SavedSearches] PRIMARY KEY,
+    [EndDate] DATETIME NULL,
+    [Errors] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_SavedSearches_Errors] DEFAULT (N''),
+    [Facets] NVARCHAR(MAX) NULL,
+    [FamilySize] BIGINT NOT NULL CONSTRAINT [DF_SavedSearches_FamilySize] DEFAULT (0),
+    [IsCustodianFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsCustodianFilterEnabled] DEFAULT (0),
+    [IsExportFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsExportFilterEnabled] DEFAULT (0),
+    [IsFileFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsFileFilterEnabled] DEFAULT (0),
+    [IsFolderFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsFolderFilterEnabled] DEFAULT (0),
+    [IsImportSessionFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsImportSessionFilterEnabled] DEFAULT (0),
+    [IsOtherSearchFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsOtherSearchFilterEnabled] DEFAULT (0),
+    [IsTagsFilterEnabled] BIT NOT NULL CONSTRAINT [DF_SavedSearches_IsTagsFilterEnabled] DEFAULT (0),
+    [LastEdited] DATETIME NULL,
+    [LastEditedTerm] DATETIME NULL,
+    [LastExecuted] DATETIME NULL,
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_SavedSearches_Name] DEFAULT (N''),
+    [ResultCount] INT NOT NULL CONSTRAINT [DF_SavedSearches_ResultCount] DEFAULT (0),
+    [SearchGroupId] INT NULL,
+    [SearchTerm] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_SavedSearches_SearchTerm] DEFAULT (N''),
+    [Size] BIGINT NOT NULL CONSTRAINT [DF_SavedSearches_Size] DEFAULT (0),
+    [StartDate] DATETIME NULL,
+    [Status] NVARCHAR(50) NOT NULL CONSTRAINT [DF_SavedSearches_Status] DEFAULT (N''),
+    [UniqueFamilyResultCount] INT NOT NULL CONSTRAINT [DF_SavedSearches_UniqueFamilyResultCount] DEFAULT (0),
+    [UniqueResultCount] INT NOT NULL CONSTRAINT [DF_SavedSearches_UniqueResultCount] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[SavedSearchFilters] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_SavedSearchFilters] PRIMARY KEY,
+    [FilterID] INT NOT NULL CONSTRAINT [DF_SavedSearchFilters_FilterID] DEFAULT (0),
+    [FilterType] NVARCHAR(50) NOT NULL CONSTRAINT [DF_SavedSearchFilters_FilterType] DEFAULT (N''),
+    [IncludeFilterResults] BIT NOT NULL CONSTRAINT [DF_SavedSearchFilters_IncludeFilterResults] DEFAULT (0),
+    [Label] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_SavedSearchFilters_Label] DEFAULT (N''),
+    [SavedSearchID] INT NOT NULL CONSTRAINT [DF_SavedSearchFilters_SavedSearchID] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[SavedSearchResults] (
+    [InventoryItemID] INT NOT NULL CONSTRAINT [DF_SavedSearchResults_InventoryItemID] DEFAULT (0),
+    [SavedSearchID] INT NOT NULL CONSTRAINT [DF_SavedSearchResults_SavedSearchID] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[SearchGroup] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_SearchGroup] PRIMARY KEY,
+    [FamilySize] BIGINT NOT NULL CONSTRAINT [DF_SearchGroup_FamilySize] DEFAULT (0),
+    [LastEdited] DATETIME NULL,
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_SearchGroup_Name] DEFAULT (N''),
+    [ResultCount] INT NOT NULL CONSTRAINT [DF_SearchGroup_ResultCount] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[Tags] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Tags] PRIMARY KEY,
+    [Count] INT NOT NULL CONSTRAINT [DF_Tags_Count] DEFAULT (0),
+    [CountFiltered] INT NOT NULL CONSTRAINT [DF_Tags_CountFiltered] DEFAULT (0),
+    [Description] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Tags_Description] DEFAULT (N''),
+    [Exclude] BIT NOT NULL CONSTRAINT [DF_Tags_Exclude] DEFAULT (0),
+    [Export] BIT NOT NULL CONSTRAINT [DF_Tags_Export] DEFAULT (0),
+    [FamilyCount] INT NOT NULL CONSTRAINT [DF_Tags_FamilyCount] DEFAULT (0),
+    [FamilySize] BIGINT NOT NULL CONSTRAINT [DF_Tags_FamilySize] DEFAULT (0),
+    [IncludeTagWithExport] BIT NOT NULL CONSTRAINT [DF_Tags_IncludeTagWithExport] DEFAULT (0),
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Tags_Name] DEFAULT (N''),
+    [Size] BIGINT NOT NULL CONSTRAINT [DF_Tags_Size] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[InventoryItemTags] (
+    [TagID] INT NOT NULL CONSTRAINT [DF_InventoryItemTags_TagID] DEFAULT (0),
+    [InventoryItemID] INT NOT NULL CONSTRAINT [DF_InventoryItemTags_InventoryItemID] DEFAULT (0),
+    [IsTagged] BIT NOT NULL CONSTRAINT [DF_InventoryItemTags_IsTagged] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[InventoryGroupTags] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_InventoryGroupTags] PRIMARY KEY,
+    [GroupID] INT NOT NULL CONSTRAINT [DF_InventoryGroupTags_GroupID] DEFAULT (0),
+    [GroupName] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_InventoryGroupTags_GroupName] DEFAULT (N''),
+    [GroupType] NVARCHAR(50) NOT NULL CONSTRAINT [DF_InventoryGroupTags_GroupType] DEFAULT (N''),
+    [TagID] INT NOT NULL CONSTRAINT [DF_InventoryGroupTags_TagID] DEFAULT (0)
+);
+
+CREATE TABLE [dbo].[WebExploreSavedCriteria] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_WebExploreSavedCriteria] PRIMARY KEY,
+    [EndDate] NVARCHAR(50) NULL,
+    [IncludeItemsWithoutDates] BIT NOT NULL CONSTRAINT [DF_WebExploreSavedCriteria_IncludeItemsWithoutDates] DEFAULT (0),
+    [LastSaved] DATETIME NOT NULL CONSTRAINT [DF_WebExploreSavedCriteria_LastSaved] DEFAULT (GETUTCDATE()),
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_WebExploreSavedCriteria_Name] DEFAULT (N''),
+    [SearchTerm] NVARCHAR(MAX) NULL,
+    [SelectedCriteriaJSON] NVARCHAR(MAX) NULL,
+    [StartDate] NVARCHAR(50) NULL,
+    [UserId] UNIQUEIDENTIFIER NOT NULL
+);
+
+-- Audits and content viewer activity.
+CREATE TABLE [dbo].[Audits] (
+    [ID] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Audits] PRIMARY KEY,
+    [Timestamp] DATETIME NOT NULL CONSTRAINT [DF_Audits_Timestamp] DEFAULT (GETUTCDATE()),
+    [UserName] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Audits_UserName] DEFAULT (N''),
+    [Action] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Audits_Action] DEFAULT (N''),
+    [Type] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Audits_Type] DEFAULT (N''),
+    [AffectedID] INT NOT NULL CONSTRAINT [DF_Audits_AffectedID] DEFAULT (0),
+    [AffectedDescription] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Audits_AffectedDescription] DEFAULT (N''),
+    [Value] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Audits_Value] DEFAULT (N''),
+    [ValueData] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_Audits_ValueData] DEFAULT (N'')
+);
+
+CREATE TABLE [dbo].[ContentViewerRecentActivity] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ContentViewerRecentActivity] PRIMARY KEY,
+    [CaseUuid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_ContentViewerRecentActivity_CaseUuid] DEFAULT (N''),
+    [CreatedDate] DATETIME NOT NULL CONSTRAINT [DF_ContentViewerRecentActivity_CreatedDate] DEFAULT (GETUTCDATE()),
+    [ResourceId] INT NOT NULL CONSTRAINT [DF_ContentViewerRecentActivity_ResourceId] DEFAULT (0),
+    [UpdatedDate] DATETIME NOT NULL CONSTRAINT [DF_ContentViewerRecentActivity_UpdatedDate] DEFAULT (GETUTCDATE()),
+    [UserId] UNIQUEIDENTIFIER NOT NULL
+);
+
+-- The tag views: an item's tags come from its own tag rows (IsTagged = 1) and from the groups it
+-- belongs to (the results of a saved search that is not deleted, or the exceptions of a type);
+-- the family view spreads each tag to the whole family, TagOrigin 1 for the family parent and 2
+-- for the other members, as the tag repository's own totals query does.
+GO
+CREATE VIEW [dbo].[TaggedGroupItems_View]
+AS
+SELECT igt.[GroupType], igt.[GroupID], igt.[TagID], ssr.[InventoryItemID], CAST(1 AS BIT) AS [IsTagged]
+FROM [dbo].[InventoryGroupTags] igt
+    JOIN [dbo].[SavedSearches] ss ON igt.[GroupID] = ss.[ID] AND igt.[GroupType] = 'Search' AND ss.[Status] <> 'Deleted'
+    JOIN [dbo].[SavedSearchResults] ssr ON ssr.[SavedSearchID] = ss.[ID]
+UNION ALL
+SELECT igt.[GroupType], igt.[GroupID], igt.[TagID], ex.[InventoryID], CAST(1 AS BIT) AS [IsTagged]
+FROM [dbo].[InventoryGroupTags] igt
+    JOIN [dbo].[Exceptions] ex ON igt.[GroupName] = ex.[ExceptionType] AND igt.[GroupType] = 'Exception';
+GO
+CREATE VIEW [dbo].[TaggedItems_View]
+AS
+SELECT ti.[InventoryItemID], ti.[TagID], t.[Name] AS [TagName]
+FROM (
+    SELECT [InventoryItemID], [TagID] FROM [dbo].[InventoryItemTags] WHERE [IsTagged] = 1
+    UNION
+    SELECT [InventoryItemID], [TagID] FROM [dbo].[TaggedGroupItems_View]
+) ti
+    JOIN [dbo].[Tags] t ON t.[ID] = ti.[TagID];
+GO
+CREATE VIEW [dbo].[TaggedItemsFamily_View]
+AS
+SELECT fam.[InventoryItemID], fam.[FamilyPid], fam.[TagID], t.[Name] AS [TagName], fam.[IsFiltered], fam.[Size], MIN(fam.[TagOrigin]) AS [TagOrigin]
+FROM (
+    SELECT ii.[Id] AS [InventoryItemID], ii.[FamilyPid], ti.[TagID], parii.[IsFilteredFamily] AS [IsFiltered], ii.[Size],
+           CASE WHEN ii.[Id] = ii.[FamilyPid] THEN 1 ELSE 2 END AS [TagOrigin]
+    FROM [dbo].[InventoryItems] ii
+        JOIN [dbo].[InventoryItems] parii ON parii.[Id] = ii.[FamilyPid]
+        JOIN [dbo].[TaggedItems_View] ti ON ti.[InventoryItemID] = ii.[Id]
+    UNION ALL
+    SELECT famii.[Id], famii.[FamilyPid], ti.[TagID], famii.[IsFilteredFamily], famii.[Size],
+           CASE WHEN famii.[Id] = famii.[FamilyPid] THEN 1 ELSE 2 END
+    FROM [dbo].[InventoryItems] famii
+        JOIN [dbo].[InventoryItems] famchild ON famchild.[FamilyPid] = famii.[FamilyPid]
+        JOIN [dbo].[TaggedItems_View] ti ON ti.[InventoryItemID] = famchild.[Id]
+) fam
+    JOIN [dbo].[Tags] t ON t.[ID] = fam.[TagID]
+GROUP BY fam.[InventoryItemID], fam.[FamilyPid], fam.[TagID], t.[Name], fam.[IsFiltered], fam.[Size];
+GO
+-- Stores one slice of a saved search's results (the engine sends them 1000 at a time).
+CREATE PROCEDURE [dbo].[InsertSearchResults]
+    @searchId INT,
+    @resultsToSave [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [dbo].[SavedSearchResults] ([SavedSearchID], [InventoryItemID])
+    SELECT @searchId, r.[Value] FROM @resultsToSave r;
+END
+GO

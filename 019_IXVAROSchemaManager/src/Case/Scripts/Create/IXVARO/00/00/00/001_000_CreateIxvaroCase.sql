@@ -158,7 +158,10 @@ CREATE TABLE [dbo].[tblDoc] (
     [DateRcvd] DATETIME NULL,
     [TimeRcvd] NVARCHAR(255) NULL,
     [DateSent] DATETIME NULL,
-    [TimeSent] NVARCHAR(255) NULL
+    [TimeSent] NVARCHAR(255) NULL,
+    -- The engine's EDL conversion and document deletion flags (048 EDLCompatibilityRepository, SourceRepository).
+    [ConvFromEDLoader] BIT NOT NULL CONSTRAINT [DF_tblDoc_ConvFromEDLoader] DEFAULT (0),
+    [DeletePending] INT NOT NULL CONSTRAINT [DF_tblDoc_DeletePending] DEFAULT (0)
 );
 
 -- One row per field the interop's document model reads by name (FieldRepository loads them).
