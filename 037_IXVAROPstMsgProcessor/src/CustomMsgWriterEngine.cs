@@ -94,176 +94,64 @@ namespace IXVARO.PstMsgProcessor
         }
 
         /// <summary>
-        /// Builds a binary search tree, ordered by IsSmaller, among entries that still have no
-        /// parent. A child always gets the opposite colour to its new parent. After each attach the
-        /// scan restarts by recursion, so every free slot is retried against the entries still
-        /// unplaced.
+        /// Links each storage's members into one binary search tree ordered by IsSmaller (MS-CFB
+        /// 2.6.4): the storage's ChildId is the tree's root. The members are sorted and the middle
+        /// one is made the root of each range, so the tree stays balanced; every node is black,
+        /// which the red-black rules allow. Recipient, attachment, named-property and embedded
+        /// message storages are members of the storage that holds them.
         /// </summary>
-        private static void AddNextEntries(IReadOnlyList<DirectoryEntry> entries, bool rootHasSibs)
+        private static void LinkStorageObjectEntries(MessageStructure messageStructure)
         {
-            // With rootHasSibs false, entry 0 is a storage that reaches its members only through
-            // ChildId, so it is never given siblings. Its first member (index 1) was already
-            // placed by SetRootEntries.
-            bool isRoot = !rootHasSibs;
+            List<DirectoryEntry> members = messageStructure.DirectoryEntries.Skip(1).ToList();
 
-            // Candidates begin just past the entry already placed as tree root: index 2 for a
-            // top-level storage, index 1 otherwise.
-            int k = (isRoot ? 1 : 0) + 1;
-
-            for (int i = (isRoot ? 1 : 0); i < entries.Count; i++)
-                if (entries[i].LeftSiblingId == uint.MaxValue || entries[i].RightSiblingId == uint.MaxValue)
-                    for (int j = k; j < entries.Count; j++)
-                        if (j != i && entries[j].ParentId == uint.MaxValue)
-                        {
-                            // A slot counts as empty while it still holds uint.MaxValue, the "no
-                            // entry" marker used for every link here.
-                            if (entries[i].LeftSiblingId == uint.MaxValue && entries[j].IsSmaller(entries[i]))
-                            {
-                                entries[i].LeftSiblingId = entries[j].Id;
-                                entries[j].ParentId = entries[i].Id;
-                                entries[j].ParentDirection = ParentDirection.LeftSibling;
-                                entries[j].ColorFlag = entries[i].ColorFlag == ColorFlag.Black ? ColorFlag.Red : ColorFlag.Black;
-                                AddNextEntries(entries, rootHasSibs);
-                            }
-
-                            if (entries[i].RightSiblingId == uint.MaxValue && entries[i].IsSmaller(entries[j]))
-                            {
-                                entries[i].RightSiblingId = entries[j].Id;
-                                entries[j].ParentId = entries[i].Id;
-                                entries[j].ParentDirection = ParentDirection.RightSibling;
-                                entries[j].ColorFlag = entries[i].ColorFlag == ColorFlag.Black ? ColorFlag.Red : ColorFlag.Black;
-                                AddNextEntries(entries, rootHasSibs);
-                            }
-                        }
-        }
-
-        /// <summary>
-        /// Runs after all links are set. Any entry with no child and no siblings is forced black,
-        /// whatever colour AddNextEntries gave it.
-        /// </summary>
-        private static void BlackenLeaves(IEnumerable<DirectoryEntry> entries)
-        {
-            foreach (DirectoryEntry entry in entries)
-                if (entry.ChildId == uint.MaxValue && entry.LeftSiblingId == uint.MaxValue &&
-                    entry.RightSiblingId == uint.MaxValue)
-                    entry.ColorFlag = ColorFlag.Black;
-        }
-
-        /// <summary>
-        /// Order matters. SetRootEntries fixes entries[1] as the head of the tree under entries[0]
-        /// before the rest are added, and leaves are blackened only once the tree is complete.
-        /// </summary>
-        private static void LinkEntries(IReadOnlyList<DirectoryEntry> entries, bool rootHasSibs)
-        {
-            SetRootEntries(entries);
-            AddNextEntries(entries, rootHasSibs);
-            BlackenLeaves(entries);
-        }
-
-        /// <summary>
-        /// Links one message storage and, by recursion, every recipient, attachment and embedded
-        /// message under it. Sub-storages are not nested under their parent's ChildId. Each new
-        /// storage is hung as a sibling into an existing tree.
-        /// </summary>
-        private static void LinkStorageObjectEntries(MessageStructure messageStructure, bool rootHasSibs)
-        {
-            List<DirectoryEntry> entries = messageStructure.DirectoryEntries;
-
-            LinkEntries(entries, rootHasSibs);
-
-            // The named-property storage exists only once, under the root. It is linked into the
-            // root's own member tree, then its streams are linked beneath it.
             if (messageStructure.IsRootStructure)
             {
-                LinkStorageObjects(entries, messageStructure.NameIdEntries[0], false);
-                // With no named properties the storage holds no streams, so there is nothing to link under it.
-                if (messageStructure.NameIdEntries.Count > 1)
-                    LinkEntries(messageStructure.NameIdEntries, true);
+                members.Add(messageStructure.NameIdEntries[0]);
+                LinkMembers(messageStructure.NameIdEntries[0], messageStructure.NameIdEntries.Skip(1).ToList());
             }
 
-            for (int i = 0; i < messageStructure.Recipients.Count; i++)
+            foreach (RecipientStructure recipientStructure in messageStructure.Recipients)
             {
-                RecipientStructure recipientStructure = messageStructure.Recipients[i];
-
-                // The first recipient storage joins the message's member tree. Each later one is
-                // hung on the previous recipient's list, which holds that recipient's storage
-                // entry at index 0.
-                if (i == 0) LinkStorageObjects(entries, recipientStructure.DirectoryEntries[0], rootHasSibs);
-                else
-                    LinkStorageObjects(messageStructure.Recipients[i - 1].DirectoryEntries,
-                        recipientStructure.DirectoryEntries[0], true);
-
-                LinkEntries(recipientStructure.DirectoryEntries, true);
+                members.Add(recipientStructure.DirectoryEntries[0]);
+                LinkMembers(recipientStructure.DirectoryEntries[0], recipientStructure.DirectoryEntries.Skip(1).ToList());
             }
 
-            for (int i = 0; i < messageStructure.Attachments.Count; i++)
+            foreach (AttachmentStructure attachmentStructure in messageStructure.Attachments)
             {
-                AttachmentStructure attachmentStructure = messageStructure.Attachments[i];
+                List<DirectoryEntry> attachmentMembers = attachmentStructure.DirectoryEntries.Skip(1).ToList();
 
-                // Attachments are chained the same way as recipients: the first into the message
-                // tree, each later one onto the previous attachment's entries.
-                if (i == 0) LinkStorageObjects(entries, attachmentStructure.DirectoryEntries[0], rootHasSibs);
-                else
-                    LinkStorageObjects(messageStructure.Attachments[i - 1].DirectoryEntries,
-                        attachmentStructure.DirectoryEntries[0], true);
-
-                LinkEntries(attachmentStructure.DirectoryEntries, true);
-
-                // An embedded message's storage is placed as a sibling among its attachment's
-                // entries. Its own contents are then linked recursively with rootHasSibs true.
                 if (attachmentStructure.EmbeddedMessage != null)
                 {
-                    LinkStorageObjects(attachmentStructure.DirectoryEntries,
-                        attachmentStructure.EmbeddedMessage.DirectoryEntries[0], true);
-                    LinkStorageObjectEntries(attachmentStructure.EmbeddedMessage, true);
+                    attachmentMembers.Add(attachmentStructure.EmbeddedMessage.DirectoryEntries[0]);
+                    LinkStorageObjectEntries(attachmentStructure.EmbeddedMessage);
                 }
+
+                members.Add(attachmentStructure.DirectoryEntries[0]);
+                LinkMembers(attachmentStructure.DirectoryEntries[0], attachmentMembers);
             }
+
+            LinkMembers(messageStructure.DirectoryEntries[0], members);
+        }
+
+        private static void LinkMembers(DirectoryEntry storage, List<DirectoryEntry> members)
+        {
+            members.Sort((a, b) => a.IsSmaller(b) ? -1 : b.IsSmaller(a) ? 1 : 0);
+            storage.ChildId = LinkRange(members, 0, members.Count - 1);
         }
 
         /// <summary>
-        /// Finds the first entry in parentEntries with a free left or right slot that fits
-        /// childRootEntry's ordering, and attaches it there. The colour rule is the same as in
-        /// AddNextEntries. If no slot fits, the child stays unlinked.
+        /// Makes the middle entry of sorted[low..high] the root of that range and returns its id,
+        /// or uint.MaxValue (no entry) for an empty range.
         /// </summary>
-        private static void LinkStorageObjects(List<DirectoryEntry> parentEntries, DirectoryEntry childRootEntry,
-            bool rootHasSibs)
+        private static uint LinkRange(List<DirectoryEntry> sorted, int low, int high)
         {
-            // Index 0 is skipped when rootHasSibs is false, for the same reason as in
-            // AddNextEntries.
-            for (int i = !rootHasSibs ? 1 : 0; i < parentEntries.Count; i++)
-                if (parentEntries[i].LeftSiblingId == uint.MaxValue || parentEntries[i].RightSiblingId == uint.MaxValue)
-                {
-                    if (parentEntries[i].LeftSiblingId == uint.MaxValue && childRootEntry.IsSmaller(parentEntries[i]))
-                    {
-                        parentEntries[i].LeftSiblingId = childRootEntry.Id;
-                        childRootEntry.ParentId = parentEntries[i].Id;
-                        childRootEntry.ParentDirection = ParentDirection.LeftSibling;
-                        childRootEntry.ColorFlag = parentEntries[i].ColorFlag == ColorFlag.Black ? ColorFlag.Red : ColorFlag.Black;
-                        break;
-                    }
+            if (low > high) return uint.MaxValue;
 
-                    if (parentEntries[i].RightSiblingId == uint.MaxValue && parentEntries[i].IsSmaller(childRootEntry))
-                    {
-                        parentEntries[i].RightSiblingId = childRootEntry.Id;
-                        childRootEntry.ParentId = parentEntries[i].Id;
-                        childRootEntry.ParentDirection = ParentDirection.RightSibling;
-                        childRootEntry.ColorFlag = parentEntries[i].ColorFlag == ColorFlag.Black ? ColorFlag.Red : ColorFlag.Black;
-                        break;
-                    }
-                }
-        }
-
-        /// <summary>
-        /// entries[0] is the storage and entries[1] becomes its single ChildId, the head of the
-        /// member tree. Every call therefore needs at least two entries: the storage plus its
-        /// properties stream or another member.
-        /// </summary>
-        private static void SetRootEntries(IReadOnlyList<DirectoryEntry> entries)
-        {
-            entries[0].ChildId = entries[1].Id;
-            entries[1].ParentId = entries[0].Id;
-            entries[1].ParentDirection = ParentDirection.Child;
-            entries[1].ColorFlag = entries[0].ColorFlag == ColorFlag.Black ? ColorFlag.Red : ColorFlag.Black;
+            int middle = (low + high) / 2;
+            sorted[middle].LeftSiblingId = LinkRange(sorted, low, middle - 1);
+            sorted[middle].RightSiblingId = LinkRange(sorted, middle + 1, high);
+            sorted[middle].ColorFlag = ColorFlag.Black;
+            return sorted[middle].Id;
         }
 
         private void AddAllEntriesToList()
@@ -527,7 +415,7 @@ namespace IXVARO.PstMsgProcessor
             for (int i = 0; i < indexes.Length - 1; i++)
                 currentStructure = currentStructure.Attachments[indexes[i]].EmbeddedMessage;
 
-            DirectoryEntry objectEntry = DirectoryEntry.CreateStorageObjectEntry();
+            DirectoryEntry objectEntry = DirectoryEntry.CreateStorageObjectEntry(DirectoryEntryNamePrefix + "3701000D");
 
             MessageStructure newStructure = new MessageStructure(string.Empty);
             newStructure.DirectoryEntries.Add(objectEntry);
@@ -623,11 +511,10 @@ namespace IXVARO.PstMsgProcessor
                 _directoryEntrySectorCount++;
             totalSectors += _directoryEntrySectorCount;
 
-            // One FAT sector maps 128 sectors. The FAT's own sectors are added to the total below
-            // but are not counted when sizing it. For example, 200 sectors need 2 FAT sectors,
-            // giving 202 in all.
-            int fatSectors = totalSectors / 128;
-            if (totalSectors % 128 != 0) fatSectors++;
+            // One FAT sector maps 128 sectors, itself among them, so it covers 127 others. For
+            // example, 200 sectors need 2 FAT sectors, giving 202 in all.
+            int fatSectors = totalSectors / 127;
+            if (totalSectors % 127 != 0) fatSectors++;
 
             totalSectors += fatSectors;
 
@@ -802,8 +689,8 @@ namespace IXVARO.PstMsgProcessor
 
         /// <summary>
         /// Writes the named-property streams under the single named-property storage: the GUID
-        /// stream, the entry stream, the string stream, and one stream per hashed id bucket. Each
-        /// is skipped when empty.
+        /// stream, the entry stream, the string stream, and one stream per hashed id bucket. The
+        /// first three are written, even empty, whenever there is a named property (MS-OXMSG).
         /// </summary>
         private void CreateNameIdDirectoryEntries()
         {
@@ -812,7 +699,7 @@ namespace IXVARO.PstMsgProcessor
             // GUIDs are written in the SortedList's key order, which is by hash code. That
             // position is the index used in SaveNumericalNamedPropertyData and
             // SaveStringNamedPropertyData.
-            if (_guids.Any())
+            if (_nameIds.Any())
             {
                 guids = new byte[_guids.Count * 16];
                 for (int i = 0; i < _guids.Count; i++)
@@ -853,7 +740,7 @@ namespace IXVARO.PstMsgProcessor
                 else entry.FatDataLength = guids.Length;
             }
 
-            if (_stringStream != null && _stringStream.Length != 0)
+            if (_nameIds.Any())
             {
                 entry = DirectoryEntry.CreateStreamObjectEntry(StringStreamEntryName);
                 entry.AddData(_stringStream);
@@ -1104,6 +991,7 @@ namespace IXVARO.PstMsgProcessor
             _guids = new SortedList<int, Guid>();
             _nameIds = new List<NameId>();
             _nameIdStreams = new Dictionary<string, byte[]>();
+            _stringStream = new byte[0];
             _directoryEntriesById = new SortedDictionary<uint, DirectoryEntry>();
             _fatDataIndexes = new Dictionary<uint, int>();
             _fatSectors = new List<byte[]>();
@@ -1114,7 +1002,7 @@ namespace IXVARO.PstMsgProcessor
 
         private void LinkDirectoryEntries()
         {
-            LinkStorageObjectEntries(_rootMessageStructure, false);
+            LinkStorageObjectEntries(_rootMessageStructure);
         }
 
         /// <summary>

@@ -137,6 +137,38 @@ namespace IXVARO.PstMsgProcessor.Tests
         }
 
         [Fact]
+        public void WrittenMsg_OpensInAStandardMsgReader()
+        {
+            var inner = new Email { Subject = "Inner note", MessageClass = "IPM.Note", Content = "Inner body" };
+            inner.To.Add(new Recipient { DisplayName = "Dan", EmailAddress = "dan@example.com", AddressType = "SMTP", Type = RecipientType.To });
+            var email = new Email { Subject = "Quarterly numbers", MessageClass = "IPM.Note", Content = "Plain body" };
+            email.ContactData.ContactEmail = "bob@example.com"; // a named property
+            email.To.Add(new Recipient { DisplayName = "Bob", EmailAddress = "bob@example.com", AddressType = "SMTP", Type = RecipientType.To });
+            email.Cc.Add(new Recipient { DisplayName = "Carol", EmailAddress = "carol@example.com", AddressType = "SMTP", Type = RecipientType.Cc });
+            email.Attachments.Add(new EmailAttachment { LongFilename = "a.txt", Attachment = Encoding.ASCII.GetBytes("attached text"), AttachmentMethod = AttachmentMethod.ByValue });
+            email.Attachments.Add(new EmailAttachment { LongFilename = "Inner note.msg", AttachmentMethod = AttachmentMethod.EmbeddedMessage, EmbeddedMessage = inner });
+            // Its sectors just fill the reach of one FAT sector, so the FAT needs a second one.
+            var large = new Email { Subject = new string('s', 32), MessageClass = "IPM.Note", Content = new string('x', 31328) };
+
+            foreach (var item in new[] { email, large })
+            {
+                var writer = CustomMsgWriterEngine.CreateWriter(item);
+                writer.WriteMsg();
+                using (var read = new MsgReader.Outlook.Storage.Message(new MemoryStream(writer.MessageBytes)))
+                {
+                    Assert.Equal(item.Subject, read.Subject);
+                    Assert.Equal(item.Content, read.BodyText.TrimEnd());
+                    if (item == large) continue;
+                    Assert.Equal(new[] { "bob@example.com", "carol@example.com" }, read.Recipients.Select(r => r.Email));
+                    Assert.Equal("attached text", Encoding.ASCII.GetString(read.Attachments.OfType<MsgReader.Outlook.Storage.Attachment>().Single().Data));
+                    var embedded = read.Attachments.OfType<MsgReader.Outlook.Storage.Message>().Single();
+                    Assert.Equal("Inner note", embedded.Subject);
+                    Assert.Equal("dan@example.com", embedded.Recipients.Single().Email);
+                }
+            }
+        }
+
+        [Fact]
         public void CompressedRtf_MatchesTheFormatAndHandlesEveryHeaderType()
         {
             var codec = RtfInMsgCompresserDecompresser.GetInstance();
