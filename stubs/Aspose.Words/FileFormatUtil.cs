@@ -23,8 +23,9 @@ namespace Aspose.Words
         {
             var s = new FormatSniff(stream);
             if (s.HasOleStream("WordDocument"))
-                // The template bit (fDot) is in the FIB at offset 10 of the WordDocument stream.
-                return new FileFormatInfo(IsTemplate(s) ? LoadFormat.Dot : LoadFormat.Doc);
+                // The template bit (fDot) and the encryption bit (fEncrypted) are in the FIB's
+                // flags at offset 10 of the WordDocument stream.
+                return new FileFormatInfo((FibFlags(s) & 1) != 0 ? LoadFormat.Dot : LoadFormat.Doc) { IsEncrypted = (FibFlags(s) & 0x100) != 0 };
             if (s.HasOleStream("EncryptedPackage"))
                 return new FileFormatInfo(LoadFormat.Docx) { IsEncrypted = true };
             if (s.HasContentType("wordprocessingml.document.main+xml"))
@@ -40,16 +41,16 @@ namespace Aspose.Words
 
         /// <summary>
         /// The FIB starts with wIdent 0xA5EC; the stand-in finds it on a 512-byte sector boundary
-        /// and reads fDot (bit 0 of byte 10).
+        /// and reads its 16 flag bits at offset 10 (fDot is bit 0, fEncrypted bit 8).
         /// </summary>
-        private static bool IsTemplate(FormatSniff s)
+        private static int FibFlags(FormatSniff s)
         {
             for (int i = 512; i + 11 < s.Bytes.Length; i += 512)
             {
                 if (s.Bytes[i] == 0xEC && s.Bytes[i + 1] == 0xA5)
-                    return (s.Bytes[i + 10] & 1) != 0;
+                    return s.Bytes[i + 10] | s.Bytes[i + 11] << 8;
             }
-            return false;
+            return 0;
         }
     }
 }

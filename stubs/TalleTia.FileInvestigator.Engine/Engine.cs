@@ -327,6 +327,9 @@ namespace TalleTia.FileInvestigator
                 return FileTypeTable.ExcelOle;
             if (ContainsUtf16(b, "PowerPoint Document"))
                 return FileTypeTable.PowerPointOle;
+            // A password-protected Open XML package: the encrypted zip beside its key data.
+            if (ContainsUtf16(b, "EncryptedPackage") && ContainsUtf16(b, "EncryptionInfo"))
+                return FileTypeTable.EncryptedStorage;
             return FileTypeTable.CompoundDocument;
         }
 

@@ -171,6 +171,8 @@ namespace IXVARO.Dps.Tests
             Assert.Equal(5, records.Count);
             Assert.Equal(CommunicationType.Call, records.Single(r => r.FileTitle.StartsWith("Call_")).CommunicationType);
             Assert.Equal(CommunicationType.Sms, records.Single(r => r.FileTitle.StartsWith("SMS_")).CommunicationType);
+            // Chat messages and voice mails parse to their types too, with no metadata error.
+            Assert.All(records, r => Assert.Empty(r.Exceptions));
             var photo = found.Single(d => d.FileTitle == "photo1.jpg");
             Assert.Equal((2, Md5("JPEG-photo-bytes")), (photo.Depth, photo.Md5));
             Assert.StartsWith("Chat_", photo.Parent.FileTitle);
@@ -396,7 +398,16 @@ namespace IXVARO.Dps.Tests
         [Fact]
         public void Decryption_OpensAPasswordProtectedWordFile_ThroughTheProviderAndTheExpander()
         {
-            var plain = File.ReadAllBytes(Data("embed.docx"));
+            // Grown past one 4096-byte segment: NPOI 2.7.2 leaves the last block of a shorter
+            // package undecrypted unless it is whole (Office's own files are never that small).
+            var docx = Path.Combine(_dir, "plain.docx");
+            File.Copy(Data("embed.docx"), docx);
+            var noise = new byte[4096];
+            new Random(1).NextBytes(noise);
+            using (var zip = ZipFile.Open(docx, ZipArchiveMode.Update))
+            using (var media = zip.CreateEntry("word/media/noise.bin").Open())
+                media.Write(noise, 0, noise.Length);
+            var plain = File.ReadAllBytes(docx);
             var locked = Path.Combine(_dir, "locked.docx");
             File.WriteAllBytes(locked, OfficeEncryption.Encrypt(plain, "secret"));
 
@@ -407,15 +418,18 @@ namespace IXVARO.Dps.Tests
             Assert.True(decryptor.TryDecryptToFile(locked, "secret", output));
             Assert.Equal(plain, File.ReadAllBytes(output));
 
-            // As 016's analysis decrypts a flagged document with the case's password list.
+            // As 016's analysis takes a loose file: identified, flagged by its metadata, then
+            // decrypted with the case's password list.
             var fx = Expander(new List<DpsDocument>());
             fx.DecryptionProvider.Passwords = new List<string> { "wrong", "secret" };
-            var doc = new DpsDocument(locked) { FileCat = FileCategory.OfficeXml, OfficeCategory = OfficeCategory.Word, Mapped = true, AppliedProcesses = SubProcessFlags.Identify };
+            var doc = new DpsDocument(locked);
             var buffer = File.ReadAllBytes(locked);
+            fx.ExtractMetadata(doc, buffer);
+            Assert.Equal((WellKnownFileType.MsEncryptedStructuredStorageObject, FileCategory.OfficeXml, (bool?)true), (doc.FileType, doc.FileCat, doc.IsEncrypted));
             Assert.True(fx.Decrypt(doc, ref buffer, true));
             Assert.Equal(("secret", true, false), (doc.Password, doc.IsDecrypted, doc.IsEncrypted));
             fx.ExtractMetadata(doc, buffer);
-            Assert.Equal(("Test Title", "Carol"), (doc.Title, doc.Author));
+            Assert.Equal((OfficeCategory.Word, "Test Title", "Carol"), (doc.OfficeCategory, doc.Title, doc.Author));
         }
 
         [Fact]
@@ -477,13 +491,26 @@ namespace IXVARO.Dps.Tests
             var encrypted = OfficeEncryption.Encrypt(File.ReadAllBytes(Data("embed.docx")), "secret");
             File.WriteAllBytes(locked, encrypted);
             var fx = Expander(new List<DpsDocument>());
-            var doc = new DpsDocument(locked) { FileCat = FileCategory.OfficeXml, OfficeCategory = OfficeCategory.Word, Mapped = true, AppliedProcesses = SubProcessFlags.Identify };
+            var doc = new DpsDocument(locked);
             var buffer = encrypted;
             Assert.False(fx.Decrypt(doc, ref buffer, true));
             fx.DecryptionProvider.Passwords = new List<string> { "Secret", "" };
             Assert.False(fx.Decrypt(doc, ref buffer, true));
             Assert.Same(encrypted, buffer);
             Assert.True(string.IsNullOrEmpty(doc.Password) && doc.IsDecrypted != true);
+
+            // A Word 97 file is flagged by the fEncrypted bit of its FIB, and stays encrypted too.
+            var fib = new byte[4096];
+            new byte[] { 0xEC, 0xA5 }.CopyTo(fib, 0);
+            fib[11] = 1;
+            var ole = new NPOI.POIFS.FileSystem.POIFSFileSystem();
+            ole.CreateDocument(new MemoryStream(fib), "WordDocument");
+            var word97 = new DpsDocument(Path.Combine(_dir, "locked.doc"));
+            using (var file = File.Create(word97.WorkingFile))
+                ole.WriteFileSystem(file);
+            byte[] none = null;
+            fx.ExtractMetadata(word97);
+            Assert.Equal((FileCategory.OfficeBin, (bool?)true, false), (word97.FileCat, word97.IsEncrypted, fx.Decrypt(word97, ref none, true)));
 
             // A password zip is listed with its entry flagged until a password from the list opens
             // it; the password then travels in the entry's URI, by which it extracts.

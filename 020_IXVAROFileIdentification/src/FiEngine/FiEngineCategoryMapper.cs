@@ -247,7 +247,8 @@ namespace IXVARO.FileIdentification.FiEngine
 				WellKnownFileType.MsPowerPoint20072010SlidesMacros, WellKnownFileType.MsPowerPoint20072010Template, WellKnownFileType.MsPowerPoint20072010WithMacros,
 				WellKnownFileType.MsPowerPoint20072010AddInsMacros, WellKnownFileType.MsPowerPoint20072010TemplateMacros,
 				WellKnownFileType.MsPowerPoint20072010SlidesOpenXml, WellKnownFileType.MsPowerPoint20072010SlidesMacrosOpenXml,
-				WellKnownFileType.MsVisio2013OpenXml, WellKnownFileType.MsOfficeDataOpenXml, WellKnownFileType.MsOneNoteNoteXml);
+				WellKnownFileType.MsVisio2013OpenXml, WellKnownFileType.MsOfficeDataOpenXml, WellKnownFileType.MsOneNoteNoteXml,
+				WellKnownFileType.MsEncryptedStructuredStorageObject);
 			Add(FileCategory.MailFileMsg, WellKnownFileType.MsOutlookMessage, WellKnownFileType.MsOutlookFormTemplate);
 			Add(FileCategory.MailFileMime,
 				WellKnownFileType.AppleEmailMessage, WellKnownFileType.OpenWebMailEmailMessage, WellKnownFileType.EarthlinkEmailMessage,

@@ -15,6 +15,15 @@ namespace IXVARO.Dps.Decryption
         private const string EncryptedPackageStream = "EncryptedPackage";
         private const string EncryptionInfoStream = "EncryptionInfo";
 
+        /// <summary>
+        /// NPOI looks for the decryptor of Office 2010+ ("agile") encryption only among the
+        /// assemblies already loaded, and it lives in NPOI.OOXML, so that is loaded first.
+        /// </summary>
+        static OpenXmlDecryptor()
+        {
+            _ = typeof(NPOI.POIFS.Crypt.Agile.AgileDecryptor).Assembly;
+        }
+
         protected override bool IsEncrypted(string inputFile, byte[] inputBuffer)
         {
             using (var stream = inputFile.OpenRead(inputBuffer))

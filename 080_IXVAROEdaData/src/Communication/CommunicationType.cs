@@ -10,4 +10,6 @@ public enum CommunicationType : byte
     Calendar,
     Call,
     Sms,
+    Chat,
+    VoiceMail,
 }
