@@ -2,8 +2,9 @@
 // emulator (azurite-blob on PATH) as the storage, and the transfer-service stand-in on 127.0.0.1,
 // which hands out the Azurite container address and a SAS made here from the emulator account key,
 // and a listener that takes the SDK's telemetry.
-// It uploads a directory it makes with a job-based client, downloads it back, then does the same
-// with a full-path client, printing progress and the results.
+// It uploads a directory it makes with a job-based client, then items into the same job, downloads
+// it back, then does the same with a full-path client, with a file, items (one missing: reported as
+// failed, not thrown), a cloud upload, and a throughput check, printing progress and the results.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -70,6 +71,8 @@ internal static class Program
 			Guid uploadJob = Guid.NewGuid();
 			await new TransferJobBuilder(auth).NewJob().CreateUploadDirectoryJobAsync(uploadJob, new DirectoryPath(@"\\files\T001\Example\job-based"));
 			Print("job-based upload", await jobClient.UploadDirectoryAsync(uploadJob, new DirectoryPath(source), new UploadDirectoryOptions(), Progress(), CancellationToken.None));
+			// The same job, resumed by its id: a list of items into it.
+			Print("job-based upload items", await jobClient.UploadItemsAsync(uploadJob, Items(new TransferEntity(new FilePath(Path.Combine(source, "a.txt")), new FilePath("items/a.txt"))), Progress(), CancellationToken.None));
 			Guid downloadJob = Guid.NewGuid();
 			await new TransferJobBuilder(auth).FromExistingJob(uploadJob).CreateDownloadJobAsync(downloadJob);
 			string back = Path.Combine(work, "job-based-back");
@@ -85,6 +88,20 @@ internal static class Program
 			Directory.CreateDirectory(back2);
 			Print("full-path download", await fullPathClient.DownloadDirectoryAsync(Guid.NewGuid(), remote, new DirectoryPath(back2), new DownloadDirectoryOptions(), Progress(), CancellationToken.None));
 			ListFiles(back2);
+			Print("full-path upload file", await fullPathClient.UploadFileAsync(Guid.NewGuid(), new FilePath(Path.Combine(source, "a.txt")), remote, new UploadFileOptions(), Progress(), CancellationToken.None));
+			Print("full-path download file", await fullPathClient.DownloadFileAsync(Guid.NewGuid(), new FilePath(@"\\files\T001\Example\full-path\a.txt"), new DirectoryPath(back2), new DownloadFileOptions(), Progress(), CancellationToken.None));
+			// A missing item is reported through the progress handler and the result's state, not thrown.
+			Print("full-path upload items", await fullPathClient.UploadItemsAsync(Guid.NewGuid(), Items(
+				new TransferEntity(new FilePath(Path.Combine(source, "sub", "b.txt")), new FilePath("listed/b.txt")),
+				new TransferEntity(new FilePath(Path.Combine(source, "missing.txt")), new FilePath("listed/missing.txt"))), remote, new UploadListOfItemsOptions(), Progress(), CancellationToken.None));
+			// Cloud upload: the transfer service copies the blobs below a cloud address into the fileshare.
+			await container.GetBlobClient("incoming/c.txt").UploadAsync(BinaryData.FromString("from the cloud"));
+			Print("full-path cloud upload", await fullPathClient.CloudUploadAsync(Guid.NewGuid(), new CloudLocation($"{container.Uri}/incoming?{sas}"), remote, new CloudUploadOptions(), Progress(), CancellationToken.None));
+
+			// Diagnostic: a throughput check with generated test data.
+			var diagnosticClient = TransferClientBuilder.DiagnosticWorkflow.WithAuthentication(auth).WithClientName("example").WithStagingExplorerContext().Build();
+			DiagnosticJobResult check = await diagnosticClient.RunThroughputCheckUploadAsync(Guid.NewGuid(), new FileshareHost(@"\\files"), new ThroughputCheckUploadDirectoryOptions { FilesCount = 5, FileSize = 100000 }, Progress(), CancellationToken.None);
+			Console.WriteLine($"throughput check: {(check.IsSuccess ? $"{check.AverageTransferRate:0.00} Mbit/s" : check.FailureReason)}");
 			return 0;
 		}
 		finally
@@ -92,6 +109,15 @@ internal static class Program
 			azurite.Kill();
 			azurite.WaitForExit(5000);
 			try { Directory.Delete(work, true); } catch (IOException) { }
+		}
+	}
+
+	private static async IAsyncEnumerable<TransferEntity> Items(params TransferEntity[] items)
+	{
+		foreach (TransferEntity item in items)
+		{
+			await Task.Yield();
+			yield return item;
 		}
 	}
 

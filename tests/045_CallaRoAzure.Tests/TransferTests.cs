@@ -12,9 +12,11 @@ using Azure.Storage.Sas;
 using CallaRo.Core.ProgressReporting;
 using CallaRo.Interfaces;
 using CallaRo.Interfaces.Authentication;
+using CallaRo.Interfaces.Exceptions;
 using CallaRo.Interfaces.Options;
 using CallaRo.Interfaces.Paths;
 using CallaRo.Interfaces.ProgressReporting;
+using CallaRo.Interfaces.ProgressReporting.JobStates;
 using TransferService;
 using Xunit;
 
@@ -27,7 +29,7 @@ namespace CallaRo.Azure.Tests
 	public sealed class Storage : IDisposable
 	{
 		private readonly Azurite _azurite = new Azurite();
-		private readonly DataLakeEndpoint _dataLake;
+		private DataLakeEndpoint _dataLake;
 
 		public Storage()
 		{
@@ -50,6 +52,13 @@ namespace CallaRo.Azure.Tests
 		public BlobContainerClient Container { get; }
 
 		public TransferServiceHost Service { get; }
+
+		/// <summary>Stops the Data Lake endpoint stand-in, and starts it again when the result is disposed.</summary>
+		public IDisposable StopDataLake()
+		{
+			_dataLake.Dispose();
+			return System.Reactive.Disposables.Disposable.Create(() => _dataLake = new DataLakeEndpoint(_azurite.AccountUri).Start());
+		}
 
 		public void Dispose()
 		{
@@ -181,6 +190,95 @@ namespace CallaRo.Azure.Tests
 		}
 
 		[Fact]
+		public async Task JobBasedClientUploadsItemsIntoAnExistingJobAndResumesItById()
+		{
+			ITransferJobClient client = TransferClientBuilder.JobBasedWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
+			Guid first = Guid.NewGuid(), job = Guid.NewGuid();
+			await new TransferJobBuilder(_auth).NewJob().CreateUploadDirectoryJobAsync(first, new DirectoryPath(@"\\files\T001\Items"));
+			await new TransferJobBuilder(_auth).FromExistingJob(first).CreateUploadJobAsync(job);
+
+			TransferJobResult one = await client.UploadItemsAsync(job, Items(new TransferEntity(new FilePath(Local("src", "a.txt")), new FilePath("x/a.txt"))), new Seen().Handler, CancellationToken.None);
+			TransferJobResult two = await client.UploadItemsAsync(job, Items(new TransferEntity(new FilePath(Local("src", "sub", "b.txt")), new FilePath("y/b.txt"))), new Seen().Handler, CancellationToken.None);
+
+			Assert.Equal("Succeeded", one.State.Status);
+			Assert.Equal("Succeeded", two.State.Status);
+			Assert.Equal(new[] { "x/a.txt 5", "y/b.txt 3000" }, Blobs("files/T001/Items/"));
+		}
+
+		[Fact]
+		public async Task FullPathClientCopiesACloudLocationIntoTheFileshare()
+		{
+			_storage.Container.GetBlobClient("incoming/c1.txt").Upload(BinaryData.FromString("c1"));
+			_storage.Container.GetBlobClient("incoming/d/c2.txt").Upload(BinaryData.FromString("c22"));
+			ITransferFullPathClient client = TransferClientBuilder.FullPathWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
+			var seen = new Seen();
+
+			TransferJobResult result = await client.CloudUploadAsync(Guid.NewGuid(), new CloudLocation($"{_storage.Container.Uri}/incoming?{_storage.Service.SasToken}"),
+				new DirectoryPath(@"\\files\T001\Cloud"), new CloudUploadOptions(), seen.Handler, CancellationToken.None);
+
+			Assert.Equal("Succeeded", result.State.Status);
+			Assert.Equal(2, result.TotalFilesTransferred);
+			Assert.Equal(new[] { "c1.txt 2", "d/c2.txt 3" }, Blobs("files/T001/Cloud/"));
+			Assert.Contains(seen.Statistics, s => s.CurrentItemsTransferred == 2 && s.CurrentBytesTransferred == 5);
+		}
+
+		[Fact]
+		public async Task DiagnosticClientMeasuresTheThroughputOfGeneratedTestData()
+		{
+			ITransferDiagnosticClient client = TransferClientBuilder.DiagnosticWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
+			Guid id = Guid.NewGuid();
+
+			DiagnosticJobResult result = await client.RunThroughputCheckUploadAsync(id, new FileshareHost(@"\\files"),
+				new ThroughputCheckUploadDirectoryOptions { FilesCount = 3, FileSize = 100 }, new Seen().Handler, CancellationToken.None);
+
+			Assert.True(result.IsSuccess, result.FailureReason);
+			Assert.True(result.AverageTransferRate > 0);
+			Assert.Equal(3, Blobs($"files/transfer/Throughput-check-{id}/").Length);
+		}
+
+		[Fact]
+		public async Task AThroughputCheckWithoutFilesAndACloudUploadIntoADownloadJobAreRefused()
+		{
+			ITransferDiagnosticClient diagnostic = TransferClientBuilder.DiagnosticWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
+			await Assert.ThrowsAsync<ArgumentException>(() => diagnostic.RunThroughputCheckUploadAsync(Guid.NewGuid(), new FileshareHost(@"\\files"),
+				new ThroughputCheckUploadDirectoryOptions { FilesCount = 0 }, new Seen().Handler, CancellationToken.None));
+
+			Guid download = Guid.NewGuid();
+			await new TransferJobBuilder(_auth).NewJob().CreateDownloadDirectoryJobAsync(download, new DirectoryPath(@"\\files\T001\Down"));
+			ITransferFullPathClient client = TransferClientBuilder.FullPathWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
+			await Assert.ThrowsAsync<RegisterTransferException>(() => client.CloudUploadAsync(download, new CloudLocation($"{_storage.Container.Uri}/none?{_storage.Service.SasToken}"),
+				new DirectoryPath(@"\\files\T001\Down"), new CloudUploadOptions(), new Seen().Handler, CancellationToken.None));
+		}
+
+		[Fact]
+		public async Task ADirectoryDownloadWhoseDataLakeIsUnreachableRetriesTheListingUntilCancelled()
+		{
+			ITransferFullPathClient client = TransferClientBuilder.FullPathWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
+			var remote = new DirectoryPath(@"\\files\T001\NoLake");
+			await client.UploadFileAsync(Guid.NewGuid(), new FilePath(Local("src", "a.txt")), remote, new UploadFileOptions(), new Seen().Handler, CancellationToken.None);
+			Directory.CreateDirectory(Local("back"));
+			using (_storage.StopDataLake())
+			using (var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(5)))
+			{
+				// The listing is retried (10 tries, up to 2 min apart, as the Data Lake client is set up);
+				// cancelling ends the job: thrown, or with a state that depends on where it lands.
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				try
+				{
+					await client.DownloadDirectoryAsync(Guid.NewGuid(), remote, new DirectoryPath(Local("back")), new DownloadDirectoryOptions(), new Seen().Handler, cancel.Token);
+				}
+				catch (OperationCanceledException)
+				{
+				}
+
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), watch.Elapsed.ToString());
+			}
+
+			// The files arrived all the same.
+			Assert.Equal(new[] { "NoLake/a.txt" }, Files(Local("back")));
+		}
+
+		[Fact]
 		public async Task AMissingItemIsReportedAsFailedNotThrown()
 		{
 			ITransferFullPathClient client = TransferClientBuilder.FullPathWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
@@ -192,7 +290,7 @@ namespace CallaRo.Azure.Tests
 
 			Assert.Equal(1, result.TotalFilesTransferred);
 			Assert.Equal(1, result.TotalFilesFailed);
-			Assert.NotEqual("Succeeded", result.State.Status);
+			Assert.IsType<TransferJobFailed>(result.State);
 			TransferItemState failed = Assert.Single(seen.Failed);
 			Assert.EndsWith("gone.txt", failed.Source);
 			Assert.NotNull(failed.Exception);

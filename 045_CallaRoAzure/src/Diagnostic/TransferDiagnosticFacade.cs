@@ -48,7 +48,7 @@ namespace CallaRo.Azure.Diagnostic
 			ITransferProgressHandler transferProgressHandler,
 			CancellationToken cancellationToken)
 		{
-			using IThroughputCheckTestDataGenerator generator = _testDataGeneratorFactory.Create(options.FilesCount ?? 0, options.FileSize ?? 0);
+			using IThroughputCheckTestDataGenerator generator = _testDataGeneratorFactory.Create(options.FilesCount ?? 10, options.FileSize ?? 5 * 1024 * 1024);
 			await generator.GenerateAsync().ConfigureAwait(false);
 
 			var source = new DirectoryPath(generator.Location);

@@ -1,6 +1,6 @@
 // Stand-in for the transfer service's REST backend (/transfer-service/api/...), which runs inside
 // the review platform and can't be had here. It keeps the registered jobs in memory and answers
-// from what it was sent.
+// from what it was sent; a cloud upload's copy it does itself, from the blobs at the source address.
 namespace TransferService
 {
 	using System;
@@ -11,6 +11,8 @@ namespace TransferService
 	using System.Net;
 	using System.Text;
 	using System.Threading.Tasks;
+	using Azure.Storage.Blobs;
+	using Azure.Storage.Blobs.Models;
 	using Newtonsoft.Json;
 	using Newtonsoft.Json.Linq;
 
@@ -183,7 +185,12 @@ namespace TransferService
 			}
 			else if (method == "POST" && lower == "v2/transfer/jobs")
 			{
-				this.Register(json, (string)json["destinationPath"], (string)json["sourcePath"], (string)json["transferType"] ?? "Local");
+				RegisteredJob job = this.Register(json, (string)json["destinationPath"], (string)json["sourcePath"], (string)json["transferType"] ?? "Local");
+				if (job.TransferType == "Cloud")
+				{
+					this.CopyFromCloud(job);
+				}
+
 				Write(response, 200, "application/json", new JObject());
 			}
 			else if (method == "POST" && lower == "v1/transfer/gettoken")
@@ -241,11 +248,11 @@ namespace TransferService
 			}
 		}
 
-		private void Register(JObject json, string destination, string source, string transferType)
+		private RegisteredJob Register(JObject json, string destination, string source, string transferType)
 		{
 			Guid id = (Guid)json["transferJobID"];
 			var tags = json["tags"] is JObject t ? t.Properties().ToDictionary(p => p.Name, p => (string)p.Value) : new Dictionary<string, string>();
-			this.Jobs[id] = new RegisteredJob
+			return this.Jobs[id] = new RegisteredJob
 			{
 				TransferJobId = id,
 				WorkspaceId = (int?)json["workspaceID"] ?? -1,
@@ -254,6 +261,29 @@ namespace TransferService
 				TransferType = transferType,
 				Tags = tags,
 			};
+		}
+
+		/// <summary>
+		/// A cloud upload's work, done before the registration is answered: copies the blobs below the
+		/// source address (a container address and folder, a SAS in its query) into the job's
+		/// fileshare path in the storage, and records the counts and the end.
+		/// </summary>
+		private void CopyFromCloud(RegisteredJob job)
+		{
+			var source = new BlobUriBuilder(new Uri(job.SourceFullPath));
+			string prefix = string.IsNullOrEmpty(source.BlobName) ? string.Empty : source.BlobName.TrimEnd('/') + "/";
+			source.BlobName = null;
+			var from = new BlobContainerClient(source.ToUri());
+			var to = new BlobContainerClient(new Uri(this.StorageUrl.TrimEnd('/') + (this.SasToken.StartsWith("?") ? this.SasToken : "?" + this.SasToken)));
+			string destination = Uri.UnescapeDataString(StoragePath(job)).TrimStart('/');
+			foreach (BlobItem blob in from.GetBlobs(BlobTraits.None, BlobStates.None, prefix, default))
+			{
+				to.GetBlobClient(destination + "/" + blob.Name.Substring(prefix.Length)).Upload(from.GetBlobClient(blob.Name).DownloadContent().Value.Content, true);
+				job.FilesTransferred++;
+				job.BytesTransferred += blob.Properties.ContentLength ?? 0;
+			}
+
+			job.Status = "Completed";
 		}
 
 		private bool TryGetJob(JObject json, HttpListenerResponse response, out RegisteredJob job)
@@ -292,6 +322,8 @@ namespace TransferService
 			["status"] = job.Status,
 			["transferStatus"] = job.Status,
 			["tags"] = JObject.FromObject(job.Tags),
+			["transferStatistics"] = new JObject { ["successfulFiles"] = job.FilesTransferred, ["successfulBytes"] = job.BytesTransferred },
+			["enumerationStatistics"] = new JObject { ["totalFiles"] = job.FilesTransferred, ["totalSize"] = job.BytesTransferred },
 		};
 
 		private static void Write(HttpListenerResponse response, int status, string contentType, object content)
