@@ -5,8 +5,8 @@
 -- import sessions, custodians, sources, inventory items and their content, e-document, e-mail and
 -- appointment metadata, and export items; then the rest in the order of the engine's jobs. Columns
 -- and types follow what the repositories read and bind and what the writers insert. The review
--- schema ([review]), the stored procedure [dbo].[DeleteDocumentsForJobId] and the TAR job
--- parameters (JobParameters_Insert/_Update) are not written.
+-- schema ([review]) comes last. The stored procedure [dbo].[DeleteDocumentsForJobId] and the TAR
+-- job parameters (JobParameters_Insert/_Update) are not written.
 -- Columns read as non-null get a default so the engine's inserts may leave them out.
 -- The list types the repositories bind; the IXVARO part of the case may already hold IntList.
 IF TYPE_ID(N'[dbo].[IntList]') IS NULL
@@ -994,5 +994,804 @@ BEGIN
     SET NOCOUNT ON;
     INSERT INTO [dbo].[SavedSearchResults] ([SavedSearchID], [InventoryItemID])
     SELECT @searchId, r.[Value] FROM @resultsToSave r;
+END
+GO
+-- The review schema: review projects (016's review repositories, through Dapper, and 048's tag
+-- and source checks). A review holds its chosen inventory items (ReviewInventoryItems), split
+-- into batches (ReviewBatches) whose items (ReviewBatchItems) reviewers claim and code; its
+-- users, the users a batch is assigned to, its tags (one primary tag, ReviewTagTypeId 1, and
+-- optional tags, 2) and the document sources it was built from (tags, saved searches or exports
+-- by id). State and type columns hold the engine's byte enums: review states (1 Pending,
+-- 2 InProgress, 3 Complete, 4 CreationInProgress, 5 Paused), batch states (1 Available,
+-- 2 Assigned, 3 Completed), item states (0 Pending, 1 Skipped, 2 Complete, 3 PrimaryYes,
+-- 4 PrimaryNo); a document source id names a tag (source type 1), a saved search (2) or an
+-- export (5). Durations are milliseconds.
+GO
+CREATE SCHEMA [review];
+GO
+CREATE TABLE [review].[Reviews] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_Reviews] PRIMARY KEY,
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Reviews_Name] DEFAULT (N''),
+    [ParentId] INT NULL,
+    [ReviewTypeId] TINYINT NOT NULL CONSTRAINT [DF_Reviews_ReviewTypeId] DEFAULT (1),
+    [ReviewStateId] TINYINT NOT NULL CONSTRAINT [DF_Reviews_ReviewStateId] DEFAULT (1),
+    [DocumentSourceTypeId] TINYINT NOT NULL CONSTRAINT [DF_Reviews_DocumentSourceTypeId] DEFAULT (3),
+    [SamplingTypeId] TINYINT NOT NULL CONSTRAINT [DF_Reviews_SamplingTypeId] DEFAULT (4),
+    [PercentDocuments] DECIMAL(18,4) NULL,
+    [ConfidenceLevelId] TINYINT NULL,
+    [ConfidenceIntervalId] TINYINT NULL,
+    [DocumentCount] INT NULL,
+    [SourceDocumentCount] INT NOT NULL CONSTRAINT [DF_Reviews_SourceDocumentCount] DEFAULT (0),
+    [FixedDocumentCount] INT NULL,
+    [Instruction] NVARCHAR(MAX) NULL,
+    [MaxBatchSize] INT NOT NULL CONSTRAINT [DF_Reviews_MaxBatchSize] DEFAULT (0),
+    [BatchMethodId] TINYINT NOT NULL CONSTRAINT [DF_Reviews_BatchMethodId] DEFAULT (4),
+    [BatchSortDirection] INT NOT NULL CONSTRAINT [DF_Reviews_BatchSortDirection] DEFAULT (0),
+    [DocumentSourceIncludeFamilyId] TINYINT NOT NULL CONSTRAINT [DF_Reviews_DocumentSourceIncludeFamilyId] DEFAULT (0),
+    [CreatedBy] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Reviews_CreatedBy] DEFAULT (N''),
+    [CreatedOn] DATETIME NOT NULL CONSTRAINT [DF_Reviews_CreatedOn] DEFAULT (GETUTCDATE()),
+    [UpdatedBy] NVARCHAR(255) NOT NULL CONSTRAINT [DF_Reviews_UpdatedBy] DEFAULT (N''),
+    [UpdatedOn] DATETIME NOT NULL CONSTRAINT [DF_Reviews_UpdatedOn] DEFAULT (GETUTCDATE())
+);
+
+CREATE TABLE [review].[ReviewInventoryItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ReviewInventoryItems] PRIMARY KEY,
+    [ReviewId] INT NOT NULL,
+    [InventoryItemId] INT NOT NULL,
+    CONSTRAINT [UQ_ReviewInventoryItems_ReviewId_InventoryItemId] UNIQUE ([ReviewId], [InventoryItemId])
+);
+
+CREATE TABLE [review].[ReviewBatches] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ReviewBatches] PRIMARY KEY,
+    [ReviewId] INT NOT NULL,
+    [Name] NVARCHAR(255) NOT NULL CONSTRAINT [DF_ReviewBatches_Name] DEFAULT (N''),
+    [DocumentCount] INT NOT NULL CONSTRAINT [DF_ReviewBatches_DocumentCount] DEFAULT (0),
+    [ReviewBatchStateId] TINYINT NOT NULL CONSTRAINT [DF_ReviewBatches_ReviewBatchStateId] DEFAULT (1),
+    [CreatedBy] NVARCHAR(255) NOT NULL CONSTRAINT [DF_ReviewBatches_CreatedBy] DEFAULT (N''),
+    [CreatedOn] DATETIME NOT NULL CONSTRAINT [DF_ReviewBatches_CreatedOn] DEFAULT (GETUTCDATE())
+);
+
+CREATE TABLE [review].[ReviewBatchItems] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ReviewBatchItems] PRIMARY KEY,
+    [ReviewBatchId] INT NOT NULL,
+    [ReviewInventoryItemId] INT NOT NULL,
+    [ReviewBatchItemStateId] TINYINT NOT NULL CONSTRAINT [DF_ReviewBatchItems_ReviewBatchItemStateId] DEFAULT (0),
+    [ClaimTime] DATETIME NULL,
+    [ClaimFlag] NVARCHAR(255) NULL,
+    [Duration] BIGINT NOT NULL CONSTRAINT [DF_ReviewBatchItems_Duration] DEFAULT (0),
+    [ReviewedBy] NVARCHAR(255) NULL,
+    [ReviewedByUserId] UNIQUEIDENTIFIER NULL,
+    [ReviewedOn] DATETIME NULL
+);
+
+CREATE TABLE [review].[ReviewBatchUsers] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ReviewBatchUsers] PRIMARY KEY,
+    [ReviewBatchId] INT NOT NULL,
+    [UserId] UNIQUEIDENTIFIER NOT NULL
+);
+
+CREATE TABLE [review].[ReviewUsers] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ReviewUsers] PRIMARY KEY,
+    [ReviewId] INT NOT NULL,
+    [UserId] UNIQUEIDENTIFIER NOT NULL
+);
+
+CREATE TABLE [review].[ReviewTags] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_ReviewTags] PRIMARY KEY,
+    [ReviewId] INT NOT NULL,
+    [TagId] INT NOT NULL,
+    [ReviewTagTypeId] TINYINT NOT NULL CONSTRAINT [DF_ReviewTags_ReviewTagTypeId] DEFAULT (2),
+    [Order] INT NOT NULL CONSTRAINT [DF_ReviewTags_Order] DEFAULT (0)
+);
+
+CREATE TABLE [review].[DocumentSources] (
+    [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_DocumentSources] PRIMARY KEY,
+    [ReviewId] INT NOT NULL,
+    [DocumentSourceTypeId] TINYINT NOT NULL,
+    [DocumentSourceId] INT NOT NULL
+);
+
+-- Batch figures: items, skipped and decided items (Complete, PrimaryYes, PrimaryNo) and the time
+-- spent on them.
+GO
+CREATE VIEW [review].[ReviewBatchStatistics_View]
+AS
+SELECT rb.[Id] AS [ReviewBatchId], rb.[ReviewId], rb.[ReviewBatchStateId] AS [ReviewBatchState],
+       COUNT(rbi.[Id]) AS [TotalItems],
+       ISNULL(SUM(CASE WHEN rbi.[ReviewBatchItemStateId] = 1 THEN 1 ELSE 0 END), 0) AS [Skipped],
+       ISNULL(SUM(CASE WHEN rbi.[ReviewBatchItemStateId] IN (2, 3, 4) THEN 1 ELSE 0 END), 0) AS [Reviewed],
+       ISNULL(SUM(rbi.[Duration]), CAST(0 AS BIGINT)) AS [TotalDuration]
+FROM [review].[ReviewBatches] rb
+    LEFT JOIN [review].[ReviewBatchItems] rbi ON rbi.[ReviewBatchId] = rb.[Id]
+GROUP BY rb.[Id], rb.[ReviewId], rb.[ReviewBatchStateId];
+GO
+-- Primary tag figures of a batch: an item counts as reviewed yes when it was coded PrimaryYes and
+-- still carries the review's primary tag, and as reviewed no when it was coded PrimaryNo and does
+-- not; an item whose tag was changed elsewhere counts in neither, so its batch is not finished.
+CREATE VIEW [review].[ReviewBatchTagStats_View]
+AS
+SELECT rb.[Id] AS [ReviewBatchId], rb.[ReviewId], ISNULL(pt.[TagId], 0) AS [TagId], t.[Name] AS [TagName],
+       ISNULL(SUM(CASE WHEN rbi.[ReviewBatchItemStateId] = 3 AND tg.[Tagged] = 1 THEN 1 ELSE 0 END), 0) AS [ReviewedTaggedYes],
+       ISNULL(SUM(CASE WHEN rbi.[ReviewBatchItemStateId] = 4 AND tg.[Tagged] IS NULL THEN 1 ELSE 0 END), 0) AS [ReviewedTaggedNo]
+FROM [review].[ReviewBatches] rb
+    LEFT JOIN [review].[ReviewTags] pt ON pt.[ReviewId] = rb.[ReviewId] AND pt.[ReviewTagTypeId] = 1
+    LEFT JOIN [dbo].[Tags] t ON t.[ID] = pt.[TagId]
+    LEFT JOIN [review].[ReviewBatchItems] rbi ON rbi.[ReviewBatchId] = rb.[Id]
+    LEFT JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+    OUTER APPLY (SELECT TOP 1 1 AS [Tagged] FROM [dbo].[InventoryItemTags] iit
+                 WHERE iit.[InventoryItemID] = rii.[InventoryItemId] AND iit.[TagID] = pt.[TagId] AND iit.[IsTagged] = 1) tg
+GROUP BY rb.[Id], rb.[ReviewId], pt.[TagId], t.[Name];
+GO
+-- A review with its primary tag and the totals of its batches.
+CREATE VIEW [review].[ReviewInfo_View]
+AS
+SELECT r.[Id] AS [ReviewId], ISNULL(r.[ParentId], 0) AS [ParentId], r.[Name], r.[ReviewStateId] AS [ReviewState],
+       r.[ReviewTypeId] AS [ReviewType], r.[DocumentSourceTypeId] AS [DocumentSourceType],
+       r.[ConfidenceIntervalId] AS [ConfidenceInterval], r.[ConfidenceLevelId] AS [ConfidenceLevel], r.[CreatedOn],
+       ISNULL(r.[DocumentCount], 0) AS [DocumentCount], r.[Instruction] AS [Instructions],
+       ISNULL(pt.[TagId], 0) AS [TagId], t.[Name] AS [TagName],
+       ISNULL(bs.[TaggedYes], 0) AS [TaggedYes], ISNULL(bs.[TaggedNo], 0) AS [TaggedNo],
+       ISNULL(bs.[DocumentsReviewed], 0) AS [DocumentsReviewed], ISNULL(bs.[Skipped], 0) AS [Skipped],
+       ISNULL(bs.[TotalDuration], CAST(0 AS BIGINT)) AS [TotalDuration]
+FROM [review].[Reviews] r
+    LEFT JOIN [review].[ReviewTags] pt ON pt.[ReviewId] = r.[Id] AND pt.[ReviewTagTypeId] = 1
+    LEFT JOIN [dbo].[Tags] t ON t.[ID] = pt.[TagId]
+    LEFT JOIN (
+        SELECT s.[ReviewId], SUM(ts.[ReviewedTaggedYes]) AS [TaggedYes], SUM(ts.[ReviewedTaggedNo]) AS [TaggedNo],
+               SUM(s.[Reviewed]) AS [DocumentsReviewed], SUM(s.[Skipped]) AS [Skipped], SUM(s.[TotalDuration]) AS [TotalDuration]
+        FROM [review].[ReviewBatchStatistics_View] s
+            JOIN [review].[ReviewBatchTagStats_View] ts ON ts.[ReviewBatchId] = s.[ReviewBatchId]
+        GROUP BY s.[ReviewId]
+    ) bs ON bs.[ReviewId] = r.[Id];
+GO
+-- The name of each document source of a review: the tag, saved search or export it names.
+CREATE VIEW [review].[ReviewDocumentSourceNames_View]
+AS
+SELECT ds.[ReviewId], ds.[DocumentSourceId], ds.[DocumentSourceTypeId] AS [DocumentSourceType],
+       CASE ds.[DocumentSourceTypeId] WHEN 1 THEN t.[Name] WHEN 2 THEN ss.[Name] WHEN 5 THEN ex.[Name] ELSE N'' END AS [Name]
+FROM [review].[DocumentSources] ds
+    LEFT JOIN [dbo].[Tags] t ON ds.[DocumentSourceTypeId] = 1 AND t.[ID] = ds.[DocumentSourceId]
+    LEFT JOIN [dbo].[SavedSearches] ss ON ds.[DocumentSourceTypeId] = 2 AND ss.[ID] = ds.[DocumentSourceId]
+    LEFT JOIN [dbo].[Exports] ex ON ds.[DocumentSourceTypeId] = 5 AND ex.[Id] = ds.[DocumentSourceId];
+GO
+-- The document list of a batch: each batch item with its document's list columns (e-mail and
+-- e-document metadata, custodian) and whether the document carries the review's primary tag.
+CREATE VIEW [review].[ReviewItemDocList_View]
+AS
+SELECT rbi.[ReviewBatchId], rbi.[Id] AS [ReviewBatchItemId], rbi.[ReviewBatchItemStateId],
+       rbi.[ReviewBatchItemStateId] AS [ReviewItemState],
+       CAST(CASE WHEN tg.[Tagged] = 1 THEN 1 ELSE 0 END AS BIT) AS [PrimaryTagState],
+       ii.[Id] AS [InventoryItemId], ii.[Uuid], ii.[Filename], ii.[FileCat], ii.[ParentCat], ii.[Pid], ii.[InventoryPid],
+       ii.[Lvl], ii.[HasChildren], ii.[FamilyCount], CAST(ii.[Size] AS INT) AS [Size], ii.[FileType] AS [FileTypeId],
+       ii.[FileTypeDesc] AS [FileTypeDescription], ii.[ContentAbstract] AS [Content], c.[Name] AS [CustodianName],
+       CAST(CASE WHEN e.[InventoryId] IS NULL THEN 0 ELSE 1 END AS BIT) AS [IsEmail],
+       CAST(CASE WHEN ed.[InventoryId] IS NULL THEN 0 ELSE 1 END AS BIT) AS [IsEdoc],
+       e.[Subject] AS [EmailSubject], e.[From], e.[To], e.[CC], e.[BCC], e.[Attach], e.[Domain], e.[Sent], e.[Received],
+       ed.[DocTitle], ed.[DocSubject], ed.[DocCategory],
+       COALESCE(ed.[DocCreated], ii.[FsCreated]) AS [CreatedDate], COALESCE(ed.[DocLastMod], ii.[FsLastMod]) AS [LastModDate]
+FROM [review].[ReviewBatchItems] rbi
+    JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbi.[ReviewBatchId]
+    JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+    JOIN [dbo].[InventoryItems] ii ON ii.[Id] = rii.[InventoryItemId]
+    LEFT JOIN [dbo].[Custodians] c ON c.[Id] = ii.[CustodianId]
+    LEFT JOIN [dbo].[Emails] e ON e.[InventoryId] = ii.[Id]
+    LEFT JOIN [dbo].[EDocuments] ed ON ed.[InventoryId] = ii.[Id]
+    LEFT JOIN [review].[ReviewTags] pt ON pt.[ReviewId] = rb.[ReviewId] AND pt.[ReviewTagTypeId] = 1
+    OUTER APPLY (SELECT TOP 1 1 AS [Tagged] FROM [dbo].[InventoryItemTags] iit
+                 WHERE iit.[InventoryItemID] = ii.[Id] AND iit.[TagID] = pt.[TagId] AND iit.[IsTagged] = 1) tg;
+GO
+-- Reviews. A filter left out (NULL) does not filter.
+CREATE PROCEDURE [review].[Reviews_Select]
+    @Id INT = NULL,
+    @ReviewType TINYINT = NULL,
+    @ReviewState TINYINT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT r.[Id], r.[Name], r.[ParentId], r.[ReviewTypeId] AS [ReviewType], r.[ReviewStateId] AS [ReviewState],
+           r.[DocumentSourceTypeId] AS [DocumentSourceType], r.[SamplingTypeId] AS [SamplingType], r.[PercentDocuments],
+           r.[ConfidenceLevelId] AS [ConfidenceLevel], r.[ConfidenceIntervalId] AS [ConfidenceInterval], r.[DocumentCount],
+           r.[SourceDocumentCount], r.[FixedDocumentCount], r.[Instruction], r.[MaxBatchSize], r.[BatchMethodId] AS [BatchMethod],
+           r.[BatchSortDirection], r.[DocumentSourceIncludeFamilyId] AS [DocumentSourceIncludeFamily],
+           r.[CreatedBy], r.[CreatedOn], r.[UpdatedBy], r.[UpdatedOn]
+    FROM [review].[Reviews] r
+    WHERE (@Id IS NULL OR r.[Id] = @Id)
+        AND (@ReviewType IS NULL OR r.[ReviewTypeId] = @ReviewType)
+        AND (@ReviewState IS NULL OR r.[ReviewStateId] = @ReviewState)
+    ORDER BY r.[Id];
+END
+GO
+-- The review and the reviews whose parent it is.
+CREATE PROCEDURE [review].[Reviews_Select_WithChildren]
+    @Id INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT r.[Id], r.[Name], r.[ParentId], r.[ReviewTypeId] AS [ReviewType], r.[ReviewStateId] AS [ReviewState],
+           r.[DocumentSourceTypeId] AS [DocumentSourceType], r.[SamplingTypeId] AS [SamplingType], r.[PercentDocuments],
+           r.[ConfidenceLevelId] AS [ConfidenceLevel], r.[ConfidenceIntervalId] AS [ConfidenceInterval], r.[DocumentCount],
+           r.[SourceDocumentCount], r.[FixedDocumentCount], r.[Instruction], r.[MaxBatchSize], r.[BatchMethodId] AS [BatchMethod],
+           r.[BatchSortDirection], r.[DocumentSourceIncludeFamilyId] AS [DocumentSourceIncludeFamily],
+           r.[CreatedBy], r.[CreatedOn], r.[UpdatedBy], r.[UpdatedOn]
+    FROM [review].[Reviews] r
+    WHERE r.[Id] = @Id OR r.[ParentId] = @Id
+    ORDER BY r.[Id];
+END
+GO
+CREATE PROCEDURE [review].[Reviews_Insert]
+    @Name NVARCHAR(255),
+    @ParentId INT = NULL,
+    @ReviewType TINYINT,
+    @ReviewState TINYINT,
+    @DocumentSourceType TINYINT,
+    @SamplingType TINYINT,
+    @PercentDocuments DECIMAL(18,4) = NULL,
+    @ConfidenceLevel TINYINT = NULL,
+    @ConfidenceInterval TINYINT = NULL,
+    @DocumentCount INT = NULL,
+    @SourceDocumentCount INT,
+    @Instruction NVARCHAR(MAX) = NULL,
+    @CreatedBy NVARCHAR(255),
+    @FixedDocumentCount INT = NULL,
+    @MaxBatchSize INT,
+    @BatchMethod TINYINT,
+    @DocumentSourceIncludeFamily TINYINT,
+    @BatchSortDirection INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [review].[Reviews] ([Name], [ParentId], [ReviewTypeId], [ReviewStateId], [DocumentSourceTypeId], [SamplingTypeId],
+        [PercentDocuments], [ConfidenceLevelId], [ConfidenceIntervalId], [DocumentCount], [SourceDocumentCount], [Instruction],
+        [CreatedBy], [CreatedOn], [UpdatedBy], [UpdatedOn], [FixedDocumentCount], [MaxBatchSize], [BatchMethodId],
+        [DocumentSourceIncludeFamilyId], [BatchSortDirection])
+    VALUES (ISNULL(@Name, N''), @ParentId, @ReviewType, @ReviewState, @DocumentSourceType, @SamplingType,
+        @PercentDocuments, @ConfidenceLevel, @ConfidenceInterval, @DocumentCount, @SourceDocumentCount, @Instruction,
+        ISNULL(@CreatedBy, N''), GETUTCDATE(), ISNULL(@CreatedBy, N''), GETUTCDATE(), @FixedDocumentCount, @MaxBatchSize, @BatchMethod,
+        @DocumentSourceIncludeFamily, @BatchSortDirection);
+    SELECT CAST(SCOPE_IDENTITY() AS INT);
+END
+GO
+-- Parent, type, creator and batch sort direction stay as created.
+CREATE PROCEDURE [review].[Reviews_Update]
+    @Id INT,
+    @Name NVARCHAR(255),
+    @ReviewState TINYINT,
+    @DocumentSourceType TINYINT,
+    @SamplingType TINYINT,
+    @PercentDocuments DECIMAL(18,4) = NULL,
+    @ConfidenceLevel TINYINT = NULL,
+    @ConfidenceInterval TINYINT = NULL,
+    @DocumentCount INT = NULL,
+    @SourceDocumentCount INT,
+    @Instruction NVARCHAR(MAX) = NULL,
+    @UpdatedBy NVARCHAR(255) = NULL,
+    @FixedDocumentCount INT = NULL,
+    @MaxBatchSize INT,
+    @BatchMethod TINYINT,
+    @DocumentSourceIncludeFamily TINYINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    UPDATE [review].[Reviews]
+    SET [Name] = ISNULL(@Name, N''), [ReviewStateId] = @ReviewState, [DocumentSourceTypeId] = @DocumentSourceType,
+        [SamplingTypeId] = @SamplingType, [PercentDocuments] = @PercentDocuments, [ConfidenceLevelId] = @ConfidenceLevel,
+        [ConfidenceIntervalId] = @ConfidenceInterval, [DocumentCount] = @DocumentCount, [SourceDocumentCount] = @SourceDocumentCount,
+        [Instruction] = @Instruction, [UpdatedBy] = ISNULL(@UpdatedBy, N''), [UpdatedOn] = GETUTCDATE(),
+        [FixedDocumentCount] = @FixedDocumentCount, [MaxBatchSize] = @MaxBatchSize, [BatchMethodId] = @BatchMethod,
+        [DocumentSourceIncludeFamilyId] = @DocumentSourceIncludeFamily
+    WHERE [Id] = @Id;
+END
+GO
+-- Deletes the review, its child reviews and everything that belongs to them.
+CREATE PROCEDURE [review].[Reviews_Delete]
+    @Id INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET XACT_ABORT ON;
+    DECLARE @ReviewIds TABLE ([Id] INT PRIMARY KEY);
+    INSERT INTO @ReviewIds ([Id]) SELECT [Id] FROM [review].[Reviews] WHERE [Id] = @Id OR [ParentId] = @Id;
+    BEGIN TRANSACTION;
+    DELETE rbu FROM [review].[ReviewBatchUsers] rbu
+        JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbu.[ReviewBatchId] JOIN @ReviewIds ids ON ids.[Id] = rb.[ReviewId];
+    DELETE rbi FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbi.[ReviewBatchId] JOIN @ReviewIds ids ON ids.[Id] = rb.[ReviewId];
+    DELETE rb FROM [review].[ReviewBatches] rb JOIN @ReviewIds ids ON ids.[Id] = rb.[ReviewId];
+    DELETE rii FROM [review].[ReviewInventoryItems] rii JOIN @ReviewIds ids ON ids.[Id] = rii.[ReviewId];
+    DELETE rt FROM [review].[ReviewTags] rt JOIN @ReviewIds ids ON ids.[Id] = rt.[ReviewId];
+    DELETE ru FROM [review].[ReviewUsers] ru JOIN @ReviewIds ids ON ids.[Id] = ru.[ReviewId];
+    DELETE ds FROM [review].[DocumentSources] ds JOIN @ReviewIds ids ON ids.[Id] = ds.[ReviewId];
+    DELETE r FROM [review].[Reviews] r JOIN @ReviewIds ids ON ids.[Id] = r.[Id];
+    COMMIT TRANSACTION;
+END
+GO
+-- Undoes the part of a review update that added documents: the batch items and review items of
+-- these inventory items, the batches left empty, and the listed document sources.
+CREATE PROCEDURE [review].[Reviews_DeleteBatchDetails]
+    @ReviewId INT,
+    @InventoryIds [dbo].[IntList] READONLY,
+    @DocumentSourceIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET XACT_ABORT ON;
+    BEGIN TRANSACTION;
+    DELETE rbi FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbi.[ReviewBatchId]
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+        JOIN @InventoryIds ids ON ids.[Value] = rii.[InventoryItemId]
+    WHERE rb.[ReviewId] = @ReviewId;
+    DELETE rbu FROM [review].[ReviewBatchUsers] rbu
+        JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbu.[ReviewBatchId]
+    WHERE rb.[ReviewId] = @ReviewId AND NOT EXISTS (SELECT 1 FROM [review].[ReviewBatchItems] rbi WHERE rbi.[ReviewBatchId] = rb.[Id]);
+    DELETE rb FROM [review].[ReviewBatches] rb
+    WHERE rb.[ReviewId] = @ReviewId AND NOT EXISTS (SELECT 1 FROM [review].[ReviewBatchItems] rbi WHERE rbi.[ReviewBatchId] = rb.[Id]);
+    DELETE rii FROM [review].[ReviewInventoryItems] rii
+        JOIN @InventoryIds ids ON ids.[Value] = rii.[InventoryItemId]
+    WHERE rii.[ReviewId] = @ReviewId;
+    DELETE ds FROM [review].[DocumentSources] ds
+        JOIN @DocumentSourceIds ids ON ids.[Value] = ds.[DocumentSourceId]
+    WHERE ds.[ReviewId] = @ReviewId;
+    COMMIT TRANSACTION;
+END
+GO
+-- The number of the review's batches that are not in the given state.
+CREATE PROCEDURE [review].[Reviews_GetUncompletedBatchCount]
+    @ReviewId INT,
+    @State TINYINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(rb.[Id]) FROM [review].[ReviewBatches] rb
+    WHERE rb.[ReviewId] = @ReviewId AND rb.[ReviewBatchStateId] <> @State;
+END
+GO
+-- The state of the review's (latest) child review of the given type.
+CREATE PROCEDURE [review].[Reviews_GetChildState]
+    @ReviewId INT,
+    @ChildReviewTypeId TINYINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT TOP 1 r.[ReviewStateId] FROM [review].[Reviews] r
+    WHERE r.[ParentId] = @ReviewId AND r.[ReviewTypeId] = @ChildReviewTypeId
+    ORDER BY r.[Id] DESC;
+END
+GO
+-- The review a batch reports to: the parent of the batch's review, or that review itself when it
+-- has no parent.
+CREATE PROCEDURE [review].[Reviews_GetParentIdByBatch]
+    @ReviewBatchId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(r.[ParentId], r.[Id]) FROM [review].[ReviewBatches] rb
+        JOIN [review].[Reviews] r ON r.[Id] = rb.[ReviewId]
+    WHERE rb.[Id] = @ReviewBatchId;
+END
+GO
+-- One review (or all of them) with the totals of its batches, for administrators.
+CREATE PROCEDURE [review].[Reviews_GetAdminReviewInfo]
+    @ReviewId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT v.[ReviewId], v.[ParentId], v.[Name], v.[ReviewState], v.[ReviewType], v.[DocumentSourceType], v.[ConfidenceInterval],
+           v.[ConfidenceLevel], v.[CreatedOn], v.[DocumentCount], v.[Instructions], v.[TagId], v.[TagName], v.[TaggedYes],
+           v.[TaggedNo], v.[DocumentsReviewed], v.[Skipped], v.[TotalDuration]
+    FROM [review].[ReviewInfo_View] v
+    WHERE @ReviewId IS NULL OR v.[ReviewId] = @ReviewId
+    ORDER BY v.[ReviewId];
+END
+GO
+-- The reviews a user is assigned to (or one of them), with the review's totals and the user's
+-- share: open (available) batches, the user's open batches, the user's own decisions, skips and
+-- time.
+CREATE PROCEDURE [review].[Reviews_GetUserReviewInfo]
+    @UserId UNIQUEIDENTIFIER,
+    @ReviewId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT v.[ReviewId], v.[ParentId], v.[Name], v.[ReviewState], v.[ReviewType], v.[DocumentSourceType], v.[ConfidenceInterval],
+           v.[ConfidenceLevel], v.[CreatedOn], v.[DocumentCount], v.[Instructions], v.[TagId], v.[TagName], v.[TaggedYes],
+           v.[TaggedNo],
+           b.[CompletedBatches], b.[OpenBatches], b.[FirstAvailableBatch],
+           ub.[UserBatches], ub.[FirstAssignedBatch],
+           ui.[UserReviewed], ui.[UserSkipped], ui.[UserDuration]
+    FROM [review].[ReviewInfo_View] v
+        CROSS APPLY (
+            SELECT ISNULL(SUM(CASE WHEN rb.[ReviewBatchStateId] = 3 THEN 1 ELSE 0 END), 0) AS [CompletedBatches],
+                   ISNULL(SUM(CASE WHEN rb.[ReviewBatchStateId] = 1 THEN 1 ELSE 0 END), 0) AS [OpenBatches],
+                   MIN(CASE WHEN rb.[ReviewBatchStateId] = 1 THEN rb.[Id] END) AS [FirstAvailableBatch]
+            FROM [review].[ReviewBatches] rb WHERE rb.[ReviewId] = v.[ReviewId]) b
+        CROSS APPLY (
+            SELECT COUNT(rb.[Id]) AS [UserBatches], MIN(rb.[Id]) AS [FirstAssignedBatch]
+            FROM [review].[ReviewBatches] rb
+            WHERE rb.[ReviewId] = v.[ReviewId] AND rb.[ReviewBatchStateId] <> 3
+                AND EXISTS (SELECT 1 FROM [review].[ReviewBatchUsers] rbu WHERE rbu.[ReviewBatchId] = rb.[Id] AND rbu.[UserId] = @UserId)) ub
+        CROSS APPLY (
+            SELECT ISNULL(SUM(CASE WHEN rbi.[ReviewBatchItemStateId] IN (2, 3, 4) THEN 1 ELSE 0 END), 0) AS [UserReviewed],
+                   ISNULL(SUM(CASE WHEN rbi.[ReviewBatchItemStateId] = 1 THEN 1 ELSE 0 END), 0) AS [UserSkipped],
+                   ISNULL(SUM(rbi.[Duration]), CAST(0 AS BIGINT)) AS [UserDuration]
+            FROM [review].[ReviewBatchItems] rbi
+                JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbi.[ReviewBatchId]
+            WHERE rb.[ReviewId] = v.[ReviewId] AND rbi.[ReviewedByUserId] = @UserId) ui
+    WHERE (@ReviewId IS NULL OR v.[ReviewId] = @ReviewId)
+        AND EXISTS (SELECT 1 FROM [review].[ReviewUsers] ru WHERE ru.[ReviewId] = v.[ReviewId] AND ru.[UserId] = @UserId)
+    ORDER BY v.[ReviewId];
+END
+GO
+-- Batches.
+CREATE PROCEDURE [review].[ReviewBatches_Select]
+    @Id INT = NULL,
+    @ReviewId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rb.[Id], rb.[ReviewId], rb.[Name], rb.[DocumentCount], rb.[ReviewBatchStateId] AS [ReviewBatchState], rb.[CreatedBy], rb.[CreatedOn]
+    FROM [review].[ReviewBatches] rb
+    WHERE (@Id IS NULL OR rb.[Id] = @Id) AND (@ReviewId IS NULL OR rb.[ReviewId] = @ReviewId)
+    ORDER BY rb.[Id];
+END
+GO
+CREATE PROCEDURE [review].[ReviewBatches_Insert]
+    @ReviewId INT,
+    @Name NVARCHAR(255),
+    @DocumentCount INT,
+    @CreatedBy NVARCHAR(255)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [review].[ReviewBatches] ([ReviewId], [Name], [DocumentCount], [ReviewBatchStateId], [CreatedBy], [CreatedOn])
+    VALUES (@ReviewId, ISNULL(@Name, N''), @DocumentCount, 1, ISNULL(@CreatedBy, N''), GETUTCDATE());
+    SELECT CAST(SCOPE_IDENTITY() AS INT);
+END
+GO
+-- Deletes one batch (@Id) or all batches of a review (@ReviewId), with their items and users.
+CREATE PROCEDURE [review].[ReviewBatches_Delete]
+    @Id INT = NULL,
+    @ReviewId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET XACT_ABORT ON;
+    DECLARE @BatchIds TABLE ([Id] INT PRIMARY KEY);
+    INSERT INTO @BatchIds ([Id]) SELECT [Id] FROM [review].[ReviewBatches] WHERE [Id] = @Id OR [ReviewId] = @ReviewId;
+    BEGIN TRANSACTION;
+    DELETE rbu FROM [review].[ReviewBatchUsers] rbu JOIN @BatchIds ids ON ids.[Id] = rbu.[ReviewBatchId];
+    DELETE rbi FROM [review].[ReviewBatchItems] rbi JOIN @BatchIds ids ON ids.[Id] = rbi.[ReviewBatchId];
+    DELETE rb FROM [review].[ReviewBatches] rb JOIN @BatchIds ids ON ids.[Id] = rb.[Id];
+    COMMIT TRANSACTION;
+END
+GO
+-- The review's first batch that no one holds.
+CREATE PROCEDURE [review].[ReviewBatches_GetFirstAvailableBatch]
+    @ReviewId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT TOP 1 rb.[Id], rb.[ReviewId], rb.[Name], rb.[DocumentCount], rb.[ReviewBatchStateId] AS [ReviewBatchState], rb.[CreatedBy], rb.[CreatedOn]
+    FROM [review].[ReviewBatches] rb
+    WHERE rb.[ReviewId] = @ReviewId AND rb.[ReviewBatchStateId] = 1
+    ORDER BY rb.[Id];
+END
+GO
+-- The number of the review's batches, or of those assigned to the user when one is given.
+CREATE PROCEDURE [review].[ReviewBatches_Select_BatchCount]
+    @UserId UNIQUEIDENTIFIER = NULL,
+    @ReviewId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(rb.[Id]) FROM [review].[ReviewBatches] rb
+    WHERE rb.[ReviewId] = @ReviewId
+        AND (@UserId IS NULL OR EXISTS (SELECT 1 FROM [review].[ReviewBatchUsers] rbu WHERE rbu.[ReviewBatchId] = rb.[Id] AND rbu.[UserId] = @UserId));
+END
+GO
+-- A page of the review's batches (of those assigned to the user when one is given) with their
+-- figures; a batch counts as paused while its review is paused.
+CREATE PROCEDURE [review].[ReviewBatches_Select_BatchDetails]
+    @ReviewId INT,
+    @UserId UNIQUEIDENTIFIER = NULL,
+    @SkipBatches INT,
+    @TakeBatches INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rb.[Name], CAST(CASE WHEN r.[ReviewStateId] = 5 THEN 1 ELSE 0 END AS BIT) AS [IsBatchPaused], rb.[Id] AS [ReviewBatchId],
+           s.[Reviewed] AS [ReviewedDocuments], s.[Skipped] AS [SkippedDocuments], ts.[ReviewedTaggedNo] AS [TaggedNo],
+           ts.[ReviewedTaggedYes] AS [TaggedYes], ts.[TagId], ts.[TagName], s.[TotalItems] AS [TotalDocuments], s.[TotalDuration],
+           rb.[ReviewBatchStateId] AS [ReviewBatchState], bu.[UserId]
+    FROM [review].[ReviewBatches] rb
+        JOIN [review].[Reviews] r ON r.[Id] = rb.[ReviewId]
+        JOIN [review].[ReviewBatchStatistics_View] s ON s.[ReviewBatchId] = rb.[Id]
+        JOIN [review].[ReviewBatchTagStats_View] ts ON ts.[ReviewBatchId] = rb.[Id]
+        OUTER APPLY (SELECT TOP 1 rbu.[UserId] FROM [review].[ReviewBatchUsers] rbu
+                     WHERE rbu.[ReviewBatchId] = rb.[Id] AND (@UserId IS NULL OR rbu.[UserId] = @UserId) ORDER BY rbu.[Id]) bu
+    WHERE rb.[ReviewId] = @ReviewId AND (@UserId IS NULL OR bu.[UserId] IS NOT NULL)
+    ORDER BY rb.[Id]
+    OFFSET @SkipBatches ROWS FETCH NEXT @TakeBatches ROWS ONLY;
+END
+GO
+-- Batch items. The values given are review inventory item ids.
+CREATE PROCEDURE [review].[ReviewBatchItems_Insert]
+    @ReviewBatchId INT,
+    @InventoryItemIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [review].[ReviewBatchItems] ([ReviewBatchId], [ReviewInventoryItemId])
+    SELECT @ReviewBatchId, ids.[Value] FROM @InventoryItemIds ids;
+END
+GO
+-- Adds inventory items to a batch through the review items of the batch's review, or of the
+-- given parent review whose items the batch is made from.
+CREATE PROCEDURE [review].[ReviewBatchItems_Insert_InventoryIds]
+    @ReviewBatchId INT,
+    @InventoryItemIds [dbo].[IntList] READONLY,
+    @ParentReviewId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @ItemsReviewId INT = ISNULL(@ParentReviewId, (SELECT [ReviewId] FROM [review].[ReviewBatches] WHERE [Id] = @ReviewBatchId));
+    INSERT INTO [review].[ReviewBatchItems] ([ReviewBatchId], [ReviewInventoryItemId])
+    SELECT @ReviewBatchId, rii.[Id]
+    FROM @InventoryItemIds ids
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[InventoryItemId] = ids.[Value] AND rii.[ReviewId] = @ItemsReviewId;
+END
+GO
+-- Batch items with their documents and primary tag state. A filter left out does not filter;
+-- an empty state list takes every state.
+CREATE PROCEDURE [review].[ReviewBatchItems_Select]
+    @ReviewBatchItemId INT = NULL,
+    @ReviewBatchId INT = NULL,
+    @InventoryItemIds INT = NULL,
+    @ReviewBatchItemStateIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rbi.[Id] AS [ReviewBatchItemId], rbi.[ReviewBatchId], rii.[InventoryItemId], rii.[Id] AS [ReviewInventoryItemId],
+           CAST(CASE WHEN tg.[Tagged] = 1 THEN 1 ELSE 0 END AS BIT) AS [PrimaryTagState],
+           rbi.[ReviewedBy], rbi.[ReviewedOn], rbi.[ReviewBatchItemStateId] AS [ReviewItemState]
+    FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbi.[ReviewBatchId]
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+        LEFT JOIN [review].[ReviewTags] pt ON pt.[ReviewId] = rb.[ReviewId] AND pt.[ReviewTagTypeId] = 1
+        OUTER APPLY (SELECT TOP 1 1 AS [Tagged] FROM [dbo].[InventoryItemTags] iit
+                     WHERE iit.[InventoryItemID] = rii.[InventoryItemId] AND iit.[TagID] = pt.[TagId] AND iit.[IsTagged] = 1) tg
+    WHERE (@ReviewBatchItemId IS NULL OR rbi.[Id] = @ReviewBatchItemId)
+        AND (@ReviewBatchId IS NULL OR rbi.[ReviewBatchId] = @ReviewBatchId)
+        AND (@InventoryItemIds IS NULL OR rii.[InventoryItemId] = @InventoryItemIds)
+        AND (NOT EXISTS (SELECT 1 FROM @ReviewBatchItemStateIds)
+             OR rbi.[ReviewBatchItemStateId] IN (SELECT [Value] FROM @ReviewBatchItemStateIds))
+    ORDER BY rbi.[Id];
+END
+GO
+CREATE PROCEDURE [review].[ReviewBatchItems_Select_InventoryIds]
+    @ReviewBatchId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rii.[InventoryItemId]
+    FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+    WHERE rbi.[ReviewBatchId] = @ReviewBatchId
+    ORDER BY rbi.[Id];
+END
+GO
+-- Each tag of the item's review (primary first, then the optional tags in order) and whether the
+-- item's document carries it.
+CREATE PROCEDURE [review].[ReviewBatchItems_GetTagStates]
+    @ReviewBatchItemId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT CAST(CASE WHEN tg.[Tagged] = 1 THEN 1 ELSE 0 END AS BIT) AS [IsTagged], rt.[ReviewTagTypeId] AS [ReviewTagType],
+           rt.[TagId], t.[Name] AS [TagName]
+    FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewBatches] rb ON rb.[Id] = rbi.[ReviewBatchId]
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+        JOIN [review].[ReviewTags] rt ON rt.[ReviewId] = rb.[ReviewId]
+        LEFT JOIN [dbo].[Tags] t ON t.[ID] = rt.[TagId]
+        OUTER APPLY (SELECT TOP 1 1 AS [Tagged] FROM [dbo].[InventoryItemTags] iit
+                     WHERE iit.[InventoryItemID] = rii.[InventoryItemId] AND iit.[TagID] = rt.[TagId] AND iit.[IsTagged] = 1) tg
+    WHERE rbi.[Id] = @ReviewBatchItemId
+    ORDER BY rt.[ReviewTagTypeId], rt.[Order], rt.[Id];
+END
+GO
+-- One page (numbered from 1) of a batch's document list; an empty state list takes every state.
+CREATE PROCEDURE [review].[ReviewBatchInventroyItems_SelectDocList]
+    @ReviewBatchId INT,
+    @Page INT,
+    @PageSize INT,
+    @ReviewBatchItemStateIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT dl.[Attach], dl.[BCC], dl.[CC], dl.[Content], dl.[CreatedDate], dl.[CustodianName], dl.[DocCategory], dl.[DocSubject],
+           dl.[DocTitle], dl.[Domain], dl.[EmailSubject], dl.[FamilyCount], dl.[FileCat], dl.[Filename], dl.[FileTypeDescription],
+           dl.[FileTypeId], dl.[From], dl.[HasChildren], dl.[InventoryItemId], dl.[InventoryPid], dl.[IsEdoc], dl.[IsEmail],
+           dl.[LastModDate], dl.[Lvl], dl.[ParentCat], dl.[Pid], dl.[Received], dl.[Sent], dl.[Size], dl.[To], dl.[Uuid],
+           dl.[PrimaryTagState], dl.[ReviewBatchItemId], dl.[ReviewItemState]
+    FROM [review].[ReviewItemDocList_View] dl
+    WHERE dl.[ReviewBatchId] = @ReviewBatchId
+        AND (NOT EXISTS (SELECT 1 FROM @ReviewBatchItemStateIds)
+             OR dl.[ReviewBatchItemStateId] IN (SELECT [Value] FROM @ReviewBatchItemStateIds))
+    ORDER BY dl.[ReviewBatchItemId]
+    OFFSET (@Page - 1) * @PageSize ROWS FETCH NEXT @PageSize ROWS ONLY;
+END
+GO
+-- Replaces the users a batch is assigned to with the given list (an empty list clears it).
+CREATE PROCEDURE [review].[ReviewBatchUsers_SetUsers]
+    @ReviewBatchId INT,
+    @UserIds [dbo].[GuidList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE rbu FROM [review].[ReviewBatchUsers] rbu
+    WHERE rbu.[ReviewBatchId] = @ReviewBatchId
+        AND NOT EXISTS (SELECT 1 FROM @UserIds u WHERE u.[Value] = rbu.[UserId]);
+    INSERT INTO [review].[ReviewBatchUsers] ([ReviewBatchId], [UserId])
+    SELECT DISTINCT @ReviewBatchId, u.[Value] FROM @UserIds u
+    WHERE u.[Value] IS NOT NULL
+        AND NOT EXISTS (SELECT 1 FROM [review].[ReviewBatchUsers] rbu WHERE rbu.[ReviewBatchId] = @ReviewBatchId AND rbu.[UserId] = u.[Value]);
+END
+GO
+-- Replaces the users of a review with the given list.
+CREATE PROCEDURE [review].[ReviewUsers_SetUsers]
+    @ReviewId INT,
+    @UserIds [dbo].[GuidList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE ru FROM [review].[ReviewUsers] ru
+    WHERE ru.[ReviewId] = @ReviewId
+        AND NOT EXISTS (SELECT 1 FROM @UserIds u WHERE u.[Value] = ru.[UserId]);
+    INSERT INTO [review].[ReviewUsers] ([ReviewId], [UserId])
+    SELECT DISTINCT @ReviewId, u.[Value] FROM @UserIds u
+    WHERE u.[Value] IS NOT NULL
+        AND NOT EXISTS (SELECT 1 FROM [review].[ReviewUsers] ru WHERE ru.[ReviewId] = @ReviewId AND ru.[UserId] = u.[Value]);
+END
+GO
+-- Review items: the inventory items a review is made of.
+CREATE PROCEDURE [review].[ReviewInventoryItems_Insert]
+    @ReviewId INT,
+    @InventoryIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [review].[ReviewInventoryItems] ([ReviewId], [InventoryItemId])
+    SELECT DISTINCT @ReviewId, ids.[Value] FROM @InventoryIds ids
+    WHERE ids.[Value] IS NOT NULL
+        AND NOT EXISTS (SELECT 1 FROM [review].[ReviewInventoryItems] rii WHERE rii.[ReviewId] = @ReviewId AND rii.[InventoryItemId] = ids.[Value]);
+END
+GO
+-- Removes inventory items from a review, with their batch items.
+CREATE PROCEDURE [review].[ReviewInventoryItems_Delete]
+    @ReviewId INT,
+    @InventoryIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE rbi FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+        JOIN @InventoryIds ids ON ids.[Value] = rii.[InventoryItemId]
+    WHERE rii.[ReviewId] = @ReviewId;
+    DELETE rii FROM [review].[ReviewInventoryItems] rii
+        JOIN @InventoryIds ids ON ids.[Value] = rii.[InventoryItemId]
+    WHERE rii.[ReviewId] = @ReviewId;
+END
+GO
+-- The inventory item ids of a review, or of the given review items.
+CREATE PROCEDURE [review].[ReviewInventoryItems_Select]
+    @ReviewId INT = NULL,
+    @ReviewInventoryItemIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rii.[InventoryItemId] FROM [review].[ReviewInventoryItems] rii
+    WHERE (@ReviewId IS NOT NULL AND rii.[ReviewId] = @ReviewId)
+        OR rii.[Id] IN (SELECT [Value] FROM @ReviewInventoryItemIds)
+    ORDER BY rii.[Id];
+END
+GO
+-- The review item ids of a review.
+CREATE PROCEDURE [review].[ReviewInventoryItems_Select_Ids]
+    @ReviewId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rii.[Id] FROM [review].[ReviewInventoryItems] rii
+    WHERE rii.[ReviewId] = @ReviewId
+    ORDER BY rii.[Id];
+END
+GO
+-- Review tags.
+CREATE PROCEDURE [review].[ReviewTags_Insert]
+    @ReviewId INT,
+    @TagId INT,
+    @ReviewTagType TINYINT,
+    @Order INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [review].[ReviewTags] ([ReviewId], [TagId], [ReviewTagTypeId], [Order])
+    VALUES (@ReviewId, @TagId, @ReviewTagType, @Order);
+    SELECT CAST(SCOPE_IDENTITY() AS INT);
+END
+GO
+-- Makes the given tags the review's optional tags: optional tags not in the list go, listed tags
+-- the review does not hold yet are added after the others; the primary tag stays.
+CREATE PROCEDURE [review].[ReviewTags_Update]
+    @ReviewId INT,
+    @TagIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE rt FROM [review].[ReviewTags] rt
+    WHERE rt.[ReviewId] = @ReviewId AND rt.[ReviewTagTypeId] = 2
+        AND NOT EXISTS (SELECT 1 FROM @TagIds ids WHERE ids.[Value] = rt.[TagId]);
+    DECLARE @LastOrder INT = ISNULL((SELECT MAX([Order]) FROM [review].[ReviewTags] WHERE [ReviewId] = @ReviewId), 0);
+    INSERT INTO [review].[ReviewTags] ([ReviewId], [TagId], [ReviewTagTypeId], [Order])
+    SELECT @ReviewId, n.[Value], 2, @LastOrder + ROW_NUMBER() OVER (ORDER BY n.[Value])
+    FROM (SELECT DISTINCT ids.[Value] FROM @TagIds ids
+          WHERE ids.[Value] IS NOT NULL
+              AND NOT EXISTS (SELECT 1 FROM [review].[ReviewTags] rt WHERE rt.[ReviewId] = @ReviewId AND rt.[TagId] = ids.[Value])) n;
+END
+GO
+CREATE PROCEDURE [review].[ReviewTags_Select]
+    @Id INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rt.[Id], t.[Name], rt.[ReviewTagTypeId] AS [ReviewTagType], rt.[TagId]
+    FROM [review].[ReviewTags] rt
+        LEFT JOIN [dbo].[Tags] t ON t.[ID] = rt.[TagId]
+    WHERE rt.[Id] = @Id;
+END
+GO
+CREATE PROCEDURE [review].[ReviewTags_SelectForReview]
+    @ReviewId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT rt.[Id], t.[Name], rt.[ReviewTagTypeId] AS [ReviewTagType], rt.[TagId]
+    FROM [review].[ReviewTags] rt
+        LEFT JOIN [dbo].[Tags] t ON t.[ID] = rt.[TagId]
+    WHERE rt.[ReviewId] = @ReviewId
+    ORDER BY rt.[ReviewTagTypeId], rt.[Order], rt.[Id];
+END
+GO
+-- Document sources: the tags, saved searches or exports a review was built from.
+CREATE PROCEDURE [review].[DocumentSources_Insert]
+    @ReviewId INT,
+    @DocumentSourceTypeId TINYINT,
+    @DocumentSourceIds [dbo].[IntList] READONLY
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO [review].[DocumentSources] ([ReviewId], [DocumentSourceTypeId], [DocumentSourceId])
+    SELECT DISTINCT @ReviewId, @DocumentSourceTypeId, ids.[Value] FROM @DocumentSourceIds ids
+    WHERE ids.[Value] IS NOT NULL
+        AND NOT EXISTS (SELECT 1 FROM [review].[DocumentSources] ds WHERE ds.[ReviewId] = @ReviewId AND ds.[DocumentSourceId] = ids.[Value]);
+END
+GO
+CREATE PROCEDURE [review].[DocumentSources_Delete]
+    @ReviewId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DELETE FROM [review].[DocumentSources] WHERE [ReviewId] = @ReviewId;
+END
+GO
+CREATE PROCEDURE [review].[DocumentSources_Select]
+    @ReviewId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ds.[DocumentSourceId] FROM [review].[DocumentSources] ds
+    WHERE ds.[ReviewId] = @ReviewId
+    ORDER BY ds.[Id];
 END
 GO
