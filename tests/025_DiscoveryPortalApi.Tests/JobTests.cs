@@ -58,6 +58,32 @@ namespace DiscoveryPortal.Api.Tests
         }
 
         [Fact]
+        public void Native_review_job_builds_a_pst_of_the_listed_folders_date_filtered()
+        {
+            string Reply(Received r) => r.Query["method"] == "get.userdata" ? "{\"userID\":7,\"userName\":\"jdoe\"}" : "{\"FtpURL\":\"ftp://127.0.0.1/\",\"uploadPath\":\"/1/\"}";
+            using (var review = new ReviewServiceStandIn(r => (200, Reply(r))))
+            using (var portal = ReviewPortal(review))
+            {
+                var pst = WranglerTests.WriteStore(portal);
+                var id = (string)portal.PostJson("api/wrangler/pst/retrievefolders", new { pstFilePaths = new[] { pst }, filterStartDate = "2023-01-01", filterEndDate = "2023-12-31" }, HttpStatusCode.Created);
+                JToken data = null;
+                for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until && data?["status"]?.Value<bool>() != true; Thread.Sleep(250))
+                    data = portal.GetJson($"api/wrangler/pst/getfolderdata?requestId={id}");
+                // The group's root is the temporary folder, so the output keeps this portal's own folders.
+                var psts = new[] { new { name = "Alice", path = Path.GetTempPath(), file = pst, folderIds = data["folders"].Select(f => (string)f["entryId"]) } };
+                portal.PostJson("api/jobs/native/review", new { project = Project, timeZone = Zone(portal), uploadName = "pst", uploadType = 0, fileGroups = new object[0], psts }, HttpStatusCode.Created);
+                portal.WaitForJob("pst");
+
+                // The output store is written under a timestamped temporary folder, in the group's layout.
+                var output = Directory.GetDirectories(Path.GetTempPath(), "20*").Select(d => Path.Combine(d, Path.GetFileName(portal.Root))).Single(Directory.Exists);
+                using (var store = Aspose.Email.Storage.Pst.PersonalStorage.FromFile(Path.Combine(output, "files", "sources", "Alice", "mail.pst")))
+                    Assert.Equal(new[] { "New" }, store.RootFolder.GetSubFolder("Inbox").EnumerateMessages().Select(m => m.Subject));
+                Directory.Delete(output, true);
+                if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(output)).Any()) Directory.Delete(Path.GetDirectoryName(output));
+            }
+        }
+
+        [Fact]
         public void Load_file_and_ixvaro_exports_to_review_jobs_are_run()
         {
             using (var review = new ReviewServiceStandIn(r => (401, "")))
