@@ -67,8 +67,8 @@ public static class FileValidator
 	/// <returns>The <see cref="EncodingTypes"/> result.</returns>
 	public static EncodingTypes GetEncodingType(Encoding encoding, bool hasBom)
 	{
-		// Code page 1252 is built into the Framework; elsewhere it is available only after the
-		// code pages provider is registered, as GetEncoding(byte list) does.
+		// Code page 1252 is only available after the code pages provider is registered, as
+		// GetEncoding(byte list) does.
 		if (encoding.Equals(Encoding.GetEncoding(1252)))
 		{
 			return EncodingTypes.Ansi;
@@ -266,13 +266,8 @@ public static class FileValidator
 	/// <returns>The encoding type as detected.</returns>
 	private static EncodingTypes GetEncoding(IReadOnlyList<byte> testBytes)
 	{
-#if !NETFRAMEWORK
-		// Registering the provider more than once is allowed, so it is done on every call. The
-		// Framework has the code pages built in; there the provider's Framework build would ask
-		// Windows for the ANSI code page, which under Mono fails in every later
-		// Encoding.GetEncoding(0) (HttpListener requests then go unanswered).
+		// Registering the provider more than once is allowed, so it is done on every call.
 		Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-#endif
 
 		EncodingTypes result;
 		try

@@ -8,6 +8,7 @@ using DiscoveryPortal.Domain.Relativity;
 using DiscoveryPortal.Ixvaro;
 using DiscoveryPortal.Ixvaro.Fields;
 using DiscoveryPortal.Jobs.IxvaroToRelativity;
+using DiscoveryPortal.Jobs.IxvaroToRelativityOne;
 using DiscoveryPortal.Templates.IxvaroToRelativity;
 using RelativityPlatform;
 using DiscoveryPortal.Infrastructure.Tests;
@@ -30,6 +31,7 @@ namespace DiscoveryPortal.Templates.Tests
         {
             var data = new PlatformData();
             data.Users.Add(new PlatformUser { Name = "anna", Password = "pw", ArtifactID = 9 });
+            data.OAuthClients.Add(new OAuthClient { ClientId = "portal", ClientSecret = "s3cret" });
             var first = new PlatformWorkspace { ArtifactID = 1001, Name = "Matter A", RootFolderID = 1002 };
             first.Fields.Add(new PlatformField { ArtifactID = 1003, Name = "Control Number", Category = 2 });
             first.Fields.Add(new PlatformField { ArtifactID = 1004, Name = "Custodian" });
@@ -112,6 +114,29 @@ namespace DiscoveryPortal.Templates.Tests
             // Text that is not a template comes back as null.
             Assert.Null(manager.ReadFromText(1001, caseId, "{ \"name\": \"not a template\" }"));
             Assert.Null(manager.ReadFromText(1001, caseId, "not json"));
+        }
+
+        [Fact]
+        public void Cloud_platform_templates_are_kept_and_remembered_per_workspace_with_its_fields()
+        {
+            portal.Get<ICredentialRepository>().Store(new DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration
+            {
+                Credentials = new RelativityLoginCredentials { Login = "anna", Password = "pw", Url = server.BaseAddress },
+                ClientId = "portal", ClientSecret = "s3cret", StagingURL = "staging"
+            });
+            var manager = portal.Get<IxvaroToRelativityOneConfigurationSettingsTemplateManager>();
+            var caseId = new IxvaroCaseId(Guid.NewGuid());
+            var mappings = Mappings(caseId, 1001);
+
+            var created = manager.Create("Cloud", 1001, caseId, mappings, new IxvaroRelativityOneConfiguration());
+            manager.Update(manager.Get(created.Id) with { Name = "Cloud 2" });
+            Assert.Equal(new[] { "DocID>Control Number", "Custodian>Custodian", "DateSent>Date Sent" }, manager.Get(created.Id).FieldMappings.Select(m => m.Source.Name + ">" + m.Target.Name));
+            Assert.Equal("Cloud 2", manager.Get(created.Id).Name);
+            manager.SaveLastUsedTemplate(1001, caseId, mappings.Take(1).ToList(), new IxvaroRelativityOneConfiguration());
+            Assert.Single(manager.GetLastUsedForWorkspace(1001, caseId).FieldMappings);
+            Assert.Null(manager.GetLastUsedForWorkspace(2001, caseId));
+            manager.Delete(manager.Get(created.Id));
+            Assert.Equal(new[] { "Last Used in Workspace" }, manager.GetAll().Select(t => t.Name));
         }
 
         private System.Collections.Generic.List<IxvaroToRelativityFieldMapping> Mappings(IxvaroCaseId caseId, int workspace)
