@@ -251,7 +251,7 @@ namespace CallaRo.Azure.Tests
 		}
 
 		[Fact]
-		public async Task ADirectoryDownloadWhoseDataLakeIsUnreachableRetriesTheListingUntilCancelled()
+		public async Task ADirectoryDownloadWhoseDataLakeIsUnreachableEndsWhenCancelled()
 		{
 			ITransferFullPathClient client = TransferClientBuilder.FullPathWorkflow.WithAuthentication(_auth).WithClientName("t045").WithStagingExplorerContext().Build();
 			var remote = new DirectoryPath(@"\\files\T001\NoLake");

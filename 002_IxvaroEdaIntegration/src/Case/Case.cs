@@ -468,8 +468,8 @@ namespace Ixvaro.EdaIntegration.Case
 
             if (caseListing.WorkPending)
             {
-                // Pending work with no agent running in the case is reported as Paused rather than
-                // Running.
+                // Pending work with no agent running in the case is reported as Pending rather than
+                // Working.
                 return _apiEnvironment.EdaEnvironment.EdaAgents.AnyAgentsRunningInCase(caseListing.Uuid) ? ProcessingStatus.Working : ProcessingStatus.Pending;
             }
 

@@ -100,7 +100,7 @@ namespace Ixvaro.EdaIntegration.Case
             ValidateForCreate(createOptions);
 
             // The database name is built from the raw name, not the truncated validated one;
-            // Traditional cases add "-EDA", e.g. "Smith v Jones" becomes "Smith v Jones-EDA" if no
+            // DalveVan cases add "-EDA", e.g. "Smith v Jones" becomes "Smith v Jones-EDA" if no
             // characters are replaced.
             var dbName = caseName.ToSafeWindowsFileName("_");
             if (apiEnvironment.ProcessingType == CaseProcessingType.DalveVan)

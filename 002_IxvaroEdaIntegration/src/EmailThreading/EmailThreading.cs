@@ -40,8 +40,8 @@ namespace Ixvaro.EdaIntegration.EmailThreading
 
             if (disabledThreading && hasItems)
             {
-                // Read after CopyTo, so this is the newly applied setting: Enabled queues
-                // maintenance, DelayTwoDays stops running maintenance.
+                // Read after CopyTo, so this is the newly applied setting: StartAutomatically queues
+                // maintenance, WaitForUser stops running maintenance.
                 switch (EdaCase.Properties.EmailThreadingDelay)
                 {
                     case ProcessDelayActions.StartAutomatically:
@@ -80,8 +80,8 @@ namespace Ixvaro.EdaIntegration.EmailThreading
 		}
 
         /// <summary>
-        /// Writing back maps false to DelayTwoDays, so a case loaded with some other delay value is
-        /// rewritten to DelayTwoDays.
+        /// Writing back maps false to WaitForUser, so a case loaded with some other delay value is
+        /// rewritten to WaitForUser.
         /// </summary>
         internal override void CopyTo(CaseProperties caseProperties)
         {

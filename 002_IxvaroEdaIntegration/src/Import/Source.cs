@@ -22,8 +22,8 @@ namespace Ixvaro.EdaIntegration.Import
             Name = source.Name;
             CustodianId = source.Custodian.Id;
             Description = source.Description;
-            // Builder sources are not imported yet, so every state is Waiting and both set Ids are
-            // -1.
+            // Builder sources are not imported yet, so every state is the not-yet-started one and both
+            // set Ids are -1.
             AnalysisState = AnalysisStates.None;
             InventoryState = InventoryStates.Unconfigured;
             SourceState = SourceStates.Pending;

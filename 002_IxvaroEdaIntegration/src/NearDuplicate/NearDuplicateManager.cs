@@ -52,8 +52,8 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
                     alterTheCase = true;
                 }
             }
-            // The delay read here was just written by CopyTo, so DoImmediately means enabled and
-            // DoNever means disabled.
+            // The delay read here was just written by CopyTo, so StartAutomatically means enabled
+            // and WaitForUser means disabled.
             if (weHaveAToggleChange && hasItems)
             {
                 switch (EdaCase.Properties.NearDupeDelay)

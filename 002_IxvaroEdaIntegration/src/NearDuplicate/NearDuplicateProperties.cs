@@ -15,8 +15,8 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
         internal NearDuplicateProperties(CaseProperties caseProperties)
         {
             NearDupeComparisonThreshold = caseProperties.NearDupeComparisonThreshold;
-            // Any delay other than DoImmediately reads as disabled, and saving writes DoNever
-            // back, so such a value does not survive a round trip.
+            // Any delay other than StartAutomatically reads as disabled, and saving writes
+            // WaitForUser back, so such a value does not survive a round trip.
             NearDupeEnabled = caseProperties.NearDupeDelay == ProcessDelayActions.StartAutomatically;
         }
         #endregion ctor
