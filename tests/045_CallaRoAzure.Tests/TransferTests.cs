@@ -17,6 +17,7 @@ using CallaRo.Interfaces.Options;
 using CallaRo.Interfaces.Paths;
 using CallaRo.Interfaces.ProgressReporting;
 using CallaRo.Interfaces.ProgressReporting.JobStates;
+using Relativity.TransferApi.Azure.Tests;
 using TransferService;
 using Xunit;
 
@@ -31,15 +32,18 @@ namespace CallaRo.Azure.Tests
 		private readonly Azurite _azurite = new Azurite();
 		private DataLakeEndpoint _dataLake;
 
+		// The transfer SDK takes only host-style storage addresses (account.blob.localhost:port).
+		private Uri AccountHost => new Uri($"http://{_azurite.AccountName}.blob.localhost:{_azurite.AccountUri.Port}");
+
 		public Storage()
 		{
 			try
 			{
 				var key = new StorageSharedKeyCredential(_azurite.AccountName, _azurite.AccountKey);
-				Container = new BlobContainerClient(new Uri(_azurite.AccountUri, "/transfers"), key);
+				Container = new BlobContainerClient(new Uri(AccountHost, "/transfers"), key);
 				Container.CreateIfNotExists();
 				string sas = new BlobSasBuilder(BlobContainerSasPermissions.All, DateTimeOffset.UtcNow.AddHours(1)) { BlobContainerName = "transfers" }.ToSasQueryParameters(key).ToString();
-				_dataLake = new DataLakeEndpoint(_azurite.AccountUri).Start();
+				_dataLake = new DataLakeEndpoint(AccountHost).Start();
 				Service = new TransferServiceHost(TransferServiceHost.FreePort(), Container.Uri.ToString(), sas, "http://127.0.0.1:" + TransferServiceHost.FreePort()).Start();
 			}
 			catch
@@ -57,7 +61,7 @@ namespace CallaRo.Azure.Tests
 		public IDisposable StopDataLake()
 		{
 			_dataLake.Dispose();
-			return System.Reactive.Disposables.Disposable.Create(() => _dataLake = new DataLakeEndpoint(_azurite.AccountUri).Start());
+			return System.Reactive.Disposables.Disposable.Create(() => _dataLake = new DataLakeEndpoint(AccountHost).Start());
 		}
 
 		public void Dispose()

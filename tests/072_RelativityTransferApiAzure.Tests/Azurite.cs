@@ -12,12 +12,13 @@ namespace Relativity.TransferApi.Azure.Tests
 	/// <summary>
 	/// Runs the Azurite blob emulator (npm package azurite) on 127.0.0.1 with a free port and a
 	/// fresh account for the tests that share it, and stops it afterwards. azurite-blob is looked up
-	/// on PATH (installed by .ci/run).
+	/// on PATH (installed by .ci/run). The 045 tests compile this file too: their account name is
+	/// the one .ci/run's /etc/hosts lines address by host.
 	/// </summary>
 	public sealed class Azurite : IDisposable
 	{
 		private readonly Process _process;
-		private readonly string _location = Path.Combine(Path.GetTempPath(), "azurite072-" + Guid.NewGuid().ToString("N"));
+		private readonly string _location = Path.Combine(Path.GetTempPath(), "azurite-" + Guid.NewGuid().ToString("N"));
 
 		public Azurite()
 		{
@@ -61,7 +62,7 @@ namespace Relativity.TransferApi.Azure.Tests
 			AccountUri = listening.Task.Result;
 		}
 
-		public string AccountName => "tapi072";
+		public string AccountName => "callaro";
 
 		public string AccountKey { get; }
 
