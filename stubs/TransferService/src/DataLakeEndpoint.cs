@@ -23,9 +23,8 @@ namespace TransferService
 	/// The listener. Given the blob account address (http://account.blob.host:port), it listens on
 	/// http://account.dfs.host:port/.
 	/// </summary>
-	public sealed class DataLakeEndpoint : IDisposable
+	public sealed class DataLakeEndpoint : LoopbackListener
 	{
-		private readonly HttpListener _listener = new HttpListener();
 		private readonly Uri _blobAccount;
 
 		public DataLakeEndpoint(Uri blobAccount)
@@ -41,46 +40,11 @@ namespace TransferService
 
 		public DataLakeEndpoint Start()
 		{
-			this._listener.Start();
-			_ = Task.Run(this.LoopAsync);
+			this.StartListening();
 			return this;
 		}
 
-		public void Dispose()
-		{
-			try
-			{
-				this._listener.Stop();
-				this._listener.Close();
-			}
-			catch (ObjectDisposedException)
-			{
-			}
-		}
-
-		private async Task LoopAsync()
-		{
-			while (this._listener.IsListening)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = await this._listener.GetContextAsync().ConfigureAwait(false);
-				}
-				catch (Exception) when (!this._listener.IsListening)
-				{
-					return;
-				}
-				catch (HttpListenerException)
-				{
-					return;
-				}
-
-				_ = Task.Run(() => this.HandleAsync(context));
-			}
-		}
-
-		private async Task HandleAsync(HttpListenerContext context)
+		protected override async Task HandleAsync(HttpListenerContext context)
 		{
 			HttpListenerResponse response = context.Response;
 			try

@@ -43,11 +43,9 @@ namespace TransferService
 	/// The listener. Requests must carry a bearer token (any non-empty one, or the one set in
 	/// <see cref="RequiredToken"/>), else the answer is 401.
 	/// </summary>
-	public sealed class TransferServiceHost : IDisposable
+	public sealed class TransferServiceHost : LoopbackListener
 	{
 		private const string _PREFIX = "/transfer-service/api/";
-		private readonly HttpListener _listener = new HttpListener();
-		private Task _loop;
 
 		/// <param name="port">The port on 127.0.0.1.</param>
 		/// <param name="storageUrl">The storage container address handed out with tokens (e.g. an Azurite container).</param>
@@ -93,43 +91,14 @@ namespace TransferService
 
 		public TransferServiceHost Start()
 		{
-			this._listener.Start();
-			this._loop = Task.Run(this.LoopAsync);
+			this.StartListening();
 			return this;
 		}
 
-		public void Dispose()
+		protected override Task HandleAsync(HttpListenerContext context)
 		{
-			try
-			{
-				this._listener.Stop();
-				this._listener.Close();
-			}
-			catch (ObjectDisposedException)
-			{
-			}
-		}
-
-		private async Task LoopAsync()
-		{
-			while (this._listener.IsListening)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = await this._listener.GetContextAsync().ConfigureAwait(false);
-				}
-				catch (Exception) when (!this._listener.IsListening)
-				{
-					return;
-				}
-				catch (HttpListenerException)
-				{
-					return;
-				}
-
-				_ = Task.Run(() => this.Handle(context));
-			}
+			this.Handle(context);
+			return Task.CompletedTask;
 		}
 
 		private void Handle(HttpListenerContext context)
