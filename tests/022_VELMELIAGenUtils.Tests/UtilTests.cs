@@ -44,7 +44,8 @@ namespace GenUtils.Tests
             var fired = new ManualResetEventSlim();
             var timer = factory.CreateTimer(() => { fired.Set(); return -1; }, 1);
             Assert.True(fired.Wait(5000));
-            timer.EndTimer();
+            // the callback's -1 stops the timer; ending it here would race the callback's own rescheduling
+            GC.KeepAlive(timer);
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Azure;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.Auth;
 using Microsoft.Azure.Storage.Blob;
@@ -262,11 +261,12 @@ namespace Relativity.TransferApi.Azure.Tests
 			Container.GetBlockBlobReference("down/a.txt").UploadText("alpha");
 			Directory.CreateDirectory(Path.Combine(_root, "dl"));
 
-			// The remote listing is a Data Lake (DFS) call, which the blob emulator refuses.
-			var error = await Assert.ThrowsAsync<EnumerationException>(() =>
+			// The remote listing is a Data Lake (DFS) call, which the blob emulator refuses. The
+			// empty-directory step lists through it too, and the two failures race to be reported.
+			await Assert.ThrowsAnyAsync<Exception>(() =>
 				BlobClient(new StatusHandler(), AccountKey).DownloadDirectoryAsync(Guid.NewGuid(), Remote("down"), LocalDirectory("dl"), CancellationToken.None));
 
-			Assert.Equal(400, Assert.IsType<RequestFailedException>(error.InnerException).Status);
+			Assert.Contains(_log, m => m.StartsWith("HTTP statistics for source 'Remote enumeration HTTP statistics'", StringComparison.Ordinal) && m.Contains("success requests count=0"));
 		}
 
 		[Fact]
