@@ -217,6 +217,18 @@ namespace Relativity.TransferApi.Azure.Tests
 		}
 
 		[Fact]
+		public async Task UploadOfItemsFailsAMissingFileWithItsMessage()
+		{
+			var handler = new StatusHandler();
+			var missing = new TransferItem(new FileNode("gone.txt", LocalDirectory("src"), DateTime.UtcNow, 1), "gone.txt");
+
+			TransferResult result = await BlobClient(handler, Sas).UploadItemsAsync(Guid.NewGuid(), new[] { missing }.ToAsyncEnumerable(), Remote("m"), CancellationToken.None);
+
+			Assert.Equal(1, result.TotalFilesFailed);
+			Assert.Equal("Cannot open file", Assert.Single(handler.Failed).Exception.Message);
+		}
+
+		[Fact]
 		public async Task OverwritePolicyDecidesWhetherAnExistingBlobIsReplaced()
 		{
 			Container.GetBlockBlobReference("ow/a.txt").UploadText("old");

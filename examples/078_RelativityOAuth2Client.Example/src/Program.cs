@@ -34,7 +34,17 @@ namespace RelativityOAuth2Client.Example
 				Watch(factory.Events, output);
 				var provider = factory.GetTokenProvider("example-service", new[] { "read", "write" });
 
-				var first = await provider.GetAccessTokenAsync();
+				string first;
+				try
+				{
+					first = await provider.GetAccessTokenAsync();
+				}
+				catch (CredentialsException e)
+				{
+					output.WriteLine("credentials refused: " + e.GetType().Name + ": " + e.Message);
+					return 1;
+				}
+
 				var second = await provider.GetAccessTokenAsync();
 				output.WriteLine("token: " + Short(first) + ", reused from the cache: " + (first == second));
 				output.WriteLine("same provider for the service: " + ReferenceEquals(provider, factory.GetTokenProvider("example-service", new[] { "read" })));
