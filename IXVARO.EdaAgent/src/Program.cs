@@ -2,9 +2,11 @@ using System;
 using VELMELIA.GenUtils.Sql;
 using VELMELIA.Logging;
 using IXVARO.Eda;
+using IXVARO.Eda.Config;
 using IXVARO.Eda.Management;
 using IXVARO.Eda.Processes;
 using IXVARO.Eda.Roots;
+using IXVARO.Eda.Services.Licensing;
 using IXVARO.EdaData;
 
 namespace IXVARO.EdaAgent
@@ -56,9 +58,19 @@ namespace IXVARO.EdaAgent
                 }
 
                 var edaCase = environment.Management.OpenCase(listing.GetDbConnector(), listing.HomeDir);
+                var licenseProcess = activity.GetLicenseProcess(edaCase.Properties);
+                using (var licensing = AuthorizeProcess(licenseProcess, environment.SharedProperties.LicenseServer))
                 using (var process = ProcessFactory.CreateProcess(activity, edaCase, config))
                 {
-                    process.StartProcess();
+                    try
+                    {
+                        process.StartProcess();
+                    }
+                    finally
+                    {
+                        if (licenseProcess != LicenseProcess.None)
+                            licensing.DeAuthorizeProcess(licenseProcess);
+                    }
                     return process.Cancelled ? AgentExitCodes.Cancelled : AgentExitCodes.Completed;
                 }
             }
@@ -74,6 +86,25 @@ namespace IXVARO.EdaAgent
                 Log.Error(ex);
                 return AgentExitCodes.Failed;
             }
+        }
+
+        /// <summary>
+        /// Connects the licensing service with the environment's licence configuration and checks
+        /// out the activity's licence process; a process of None needs no licence. A refusal throws.
+        /// </summary>
+        public static ILicensingService AuthorizeProcess(LicenseProcess licenseProcess, string licenseServer)
+        {
+            var licensing = LicensingServiceFactory.CreateLicensingService();
+            if (licenseProcess != LicenseProcess.None)
+            {
+                licensing.Connect(new LicensingConfiguration
+                {
+                    TemporarySerial = new TemporaryLicenseConfiguration().TemporaryLicenseSerial,
+                    LicenseServer = licenseServer
+                });
+                licensing.AuthorizeProcess(licenseProcess);
+            }
+            return licensing;
         }
     }
 }

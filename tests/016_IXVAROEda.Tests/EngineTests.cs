@@ -8,6 +8,8 @@ using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.Review;
 using IXVARO.Eda.Processes.Export;
 using IXVARO.Eda.Processes.Export.LoadFiles;
+using IXVARO.Eda.Services.Licensing;
+using IXVARO.EdaData;
 using IXVARO.EdaData.Exports;
 using Xunit;
 
@@ -34,6 +36,17 @@ namespace IXVARO.Eda.Tests
             var failed = EdaAgent.Program.Run(new[] { "Server=127.0.0.1,1;Database=EdaManagement;User Id=sa;Password=x;Connect Timeout=2", "case", "Inventory" }, output);
             Assert.Equal(AgentExitCodes.Failed, failed);
             Assert.Contains("SqlException", output.ToString());
+        }
+
+        [Fact]
+        public void Agent_is_refused_the_licence_of_a_licensed_activity_before_its_process_runs()
+        {
+            // Processing checks out the agent licence: the licence server refuses the connection
+            var refused = Assert.Throws<IXVARO.Eda.Licensing.CannotConnectException>(() => EdaAgent.Program.AuthorizeProcess(Activities.Processing.GetLicenseProcess(new CaseProperties()), "127.0.0.1"));
+            Assert.Contains("Unable to connect to license server", refused.Message);
+
+            // Inventory needs no licence, so the agent does not connect for it
+            EdaAgent.Program.AuthorizeProcess(Activities.Inventory.GetLicenseProcess(null), "127.0.0.1").Dispose();
         }
 
         [Fact]
