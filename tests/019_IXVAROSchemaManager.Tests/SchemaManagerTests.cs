@@ -76,6 +76,7 @@ namespace IXVARO.SchemaManager.Tests
             Assert.Equal(new[] { false, false, true }, ordered.Select(OptionalJournalingSqlScript.IsJournalable));
             Assert.Contains("CREATE TABLE [dbo].[tblDoc]", ordered[0].Contents);
             Assert.Contains("CREATE TABLE [dbo].[InventoryItems]", ordered[1].Contents);
+            Assert.Contains("CREATE PROCEDURE [dbo].[DeleteDocumentsForJobId]", ordered[1].Contents);
 
             // Latest versions come from the migration scripts (and a case's code migrations).
             Assert.Equal(1, new ManagementMigrationManager(null).GetLatestSchemaVersion());

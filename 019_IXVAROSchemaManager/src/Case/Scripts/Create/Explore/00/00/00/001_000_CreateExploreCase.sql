@@ -5,8 +5,8 @@
 -- import sessions, custodians, sources, inventory items and their content, e-document, e-mail and
 -- appointment metadata, and export items; then the rest in the order of the engine's jobs. Columns
 -- and types follow what the repositories read and bind and what the writers insert. The review
--- schema ([review]) comes last. The stored procedure [dbo].[DeleteDocumentsForJobId] and the TAR
--- job parameters (JobParameters_Insert/_Update) are not written.
+-- schema ([review]) and then the document delete ([dbo].[DeleteDocumentsForJobId]) come last. The
+-- TAR job parameters (JobParameters_Insert/_Update) are not written.
 -- Columns read as non-null get a default so the engine's inserts may leave them out.
 -- The list types the repositories bind; the IXVARO part of the case may already hold IntList.
 IF TYPE_ID(N'[dbo].[IntList]') IS NULL
@@ -1793,5 +1793,115 @@ BEGIN
     SELECT ds.[DocumentSourceId] FROM [review].[DocumentSources] ds
     WHERE ds.[ReviewId] = @ReviewId
     ORDER BY ds.[Id];
+END
+GO
+-- Deletes the documents of one delete (016's DeleteManager, for the DocumentDelete process): the
+-- inventory items and IXVARO documents (tblDoc) that 048 flagged with DeletePending = @DeletedId,
+-- with their rows in the case tables; the surviving parents of their families are marked for
+-- recalculation. Returns the deleted documents (IXVARO id, EDA id; 0 where that side has none),
+-- then the IXVARO native-file folders left without a document (volume 1's $EDD\$NativeFiles\AA\BB\CC
+-- holds the files of ids AABBCC00 to AABBCC99, as 077's file manager lays them out; relative to the
+-- IXVARO case folder when volume 1 is that folder, "."). With @UpdateDedup, an IXVARO dup group that
+-- lost its primary ("P") takes its first remaining top-level document and that document's family
+-- as primary, and a group left with one top-level document is no longer a duplicate ("N"). The
+-- delete is audited (Delete, Documents) under the user's name, the agent instance in its text.
+CREATE PROCEDURE [dbo].[DeleteDocumentsForJobId]
+    @DeletedId INT,
+    @UpdateDedup BIT,
+    @UserName NVARCHAR(255),
+    @AgentInstanceId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET XACT_ABORT ON;
+    -- 0 is the DeletePending of every document that is not flagged.
+    IF @DeletedId <= 0
+        RETURN;
+    DECLARE @Deleted TABLE ([IxvaroId] INT NOT NULL, [EdaId] INT NOT NULL);
+    DECLARE @DupIds TABLE ([Id] INT PRIMARY KEY, [LostPrimary] BIT NOT NULL);
+    BEGIN TRANSACTION;
+    INSERT INTO @Deleted ([IxvaroId], [EdaId])
+    SELECT ISNULL(d.[ID], 0), ii.[Id]
+    FROM [dbo].[InventoryItems] ii
+        LEFT JOIN [dbo].[tblDoc] d ON d.[EdaId] = ii.[Id] AND d.[DeletePending] = @DeletedId
+    WHERE ii.[DeletePending] = @DeletedId
+    UNION ALL
+    SELECT d.[ID], 0
+    FROM [dbo].[tblDoc] d
+    WHERE d.[DeletePending] = @DeletedId
+        AND NOT EXISTS (SELECT 1 FROM [dbo].[InventoryItems] ii WHERE ii.[Id] = d.[EdaId] AND ii.[DeletePending] = @DeletedId);
+    INSERT INTO @DupIds ([Id], [LostPrimary])
+    SELECT [_DupID], MAX(CASE WHEN [DupStatus] = 'P' THEN 1 ELSE 0 END) FROM [dbo].[tblDoc]
+    WHERE [DeletePending] = @DeletedId AND [_DupID] > 0 AND @UpdateDedup = 1 GROUP BY [_DupID];
+
+    UPDATE p SET p.[RecalcFamily] = 1
+    FROM [dbo].[InventoryItems] p JOIN [dbo].[InventoryItems] ii ON ii.[FamilyPid] = p.[Id]
+    WHERE ii.[DeletePending] = @DeletedId AND p.[DeletePending] <> @DeletedId;
+    DELETE t FROM [dbo].[ContentItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EDocuments] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[Emails] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EmailAppointments] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[ExportItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryItemID] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[ExportQueueItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[ExportErrors] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[ProcessingSessionItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryItemId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[AnalyzerQueueItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[ProcessQueueItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[IndexerQueueItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[MailStores] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[CustomProps] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[DistributionListMembers] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EmailContacts] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EmailJournals] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EmailTasks] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[CommunicationItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[LotusNotesAccounts] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[LotusNotesGroups] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[LotusNotesRules] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[ExtractedFiles] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[Exceptions] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryID] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[InventoryItemFilters] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[FamilyPid] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[DedupeSession] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[FamilyPid] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EmailHashArchive] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EmailHashHistory] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[InventoryItemPeopleMonikers] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryItemID] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[InventoryItemLanguages] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryID] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[EDLCompatibilityValues] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[SavedSearchResults] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryItemID] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[InventoryItemTags] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryItemID] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE rbi FROM [review].[ReviewBatchItems] rbi
+        JOIN [review].[ReviewInventoryItems] rii ON rii.[Id] = rbi.[ReviewInventoryItemId]
+        JOIN [dbo].[InventoryItems] ii ON ii.[Id] = rii.[InventoryItemId]
+    WHERE ii.[DeletePending] = @DeletedId;
+    DELETE t FROM [review].[ReviewInventoryItems] t JOIN [dbo].[InventoryItems] ii ON ii.[Id] = t.[InventoryItemId] WHERE ii.[DeletePending] = @DeletedId;
+    DELETE FROM [dbo].[InventoryItems] WHERE [DeletePending] = @DeletedId;
+
+    DELETE t FROM [dbo].[tblExtendedProps] t JOIN [dbo].[tblDoc] d ON d.[ID] = t.[DocID] WHERE d.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[tblPage] t JOIN [dbo].[tblDoc] d ON d.[ID] = t.[ID] WHERE d.[DeletePending] = @DeletedId;
+    DELETE t FROM [dbo].[tblTextIndexQueue] t JOIN [dbo].[tblDoc] d ON d.[ID] = t.[DocId] WHERE d.[DeletePending] = @DeletedId;
+    DELETE FROM [dbo].[tblDoc] WHERE [DeletePending] = @DeletedId;
+    UPDATE d SET d.[DupStatus] = 'P'
+    FROM [dbo].[tblDoc] d
+        JOIN (SELECT MIN(g.[ID]) AS [Id] FROM [dbo].[tblDoc] g JOIN @DupIds ids ON ids.[Id] = g.[_DupID]
+              WHERE g.[AttachLvl] = 0 AND ids.[LostPrimary] = 1 GROUP BY g.[_DupID] HAVING MAX(CASE WHEN g.[DupStatus] = 'P' THEN 1 ELSE 0 END) = 0) p
+        ON d.[ID] = p.[Id] OR d.[AttachPID] = p.[Id];
+    UPDATE d SET d.[DupStatus] = 'N'
+    FROM [dbo].[tblDoc] d
+        JOIN (SELECT g.[_DupID] FROM [dbo].[tblDoc] g JOIN @DupIds ids ON ids.[Id] = g.[_DupID]
+              WHERE g.[AttachLvl] = 0 GROUP BY g.[_DupID] HAVING COUNT(*) = 1) s ON s.[_DupID] = d.[_DupID];
+
+    INSERT INTO [dbo].[Audits] ([UserName], [Action], [Type], [AffectedID], [AffectedDescription], [Value])
+    SELECT ISNULL(@UserName, N''), N'Delete', N'Documents', @DeletedId,
+           CONCAT(COUNT(*), N' documents were deleted (Delete Id: ', @DeletedId, N', agent instance: ', @AgentInstanceId, N')'), CONCAT(COUNT(*), N'')
+    FROM @Deleted HAVING COUNT(*) > 0;
+    COMMIT TRANSACTION;
+
+    SELECT [IxvaroId], [EdaId] FROM @Deleted;
+    SELECT DISTINCT CASE v.[Path] WHEN N'.' THEN N'' ELSE v.[Path] + N'\' END + N'$EDD\$NativeFiles\'
+           + STUFF(STUFF(LEFT(RIGHT('0000000' + CAST(x.[IxvaroId] AS VARCHAR(8)), 8), 6), 5, 0, '\'), 3, 0, '\') AS [Folder]
+    FROM @Deleted x
+        JOIN [dbo].[tblVolume] v ON v.[ID] = 1
+    WHERE x.[IxvaroId] > 0
+        AND NOT EXISTS (SELECT 1 FROM [dbo].[tblDoc] d WHERE d.[ID] / 100 = x.[IxvaroId] / 100);
 END
 GO
