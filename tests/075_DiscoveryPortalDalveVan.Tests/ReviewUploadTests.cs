@@ -260,7 +260,8 @@ namespace DiscoveryPortal.DalveVan.Tests
                         return (404, "");
                 }
             });
-            var settings = new ReviewSettings { AuthenticationUrl = service.Url, UploadType = UploadType.Ftp, UploadDestination = "ftp://127.0.0.1:2121/" };
+            // UploadDestination keeps its default "FTP", which is no address: the receipt's FTP URL is used.
+            var settings = new ReviewSettings { AuthenticationUrl = service.Url, UploadType = UploadType.Ftp };
             using var provider = Services(settings);
             var manifest = provider.GetRequiredService<IReviewProcessorFactory>()
                 .CreateManifestProcessor(Upload(), new JobDefinitionId(Guid.NewGuid()), null, CancellationToken.None);
@@ -280,7 +281,7 @@ namespace DiscoveryPortal.DalveVan.Tests
             Assert.Equal("Review", (string)sent["targetApplication"]);
             Assert.Equal("UTC", (string)sent["targetTimeZone"]);
 
-            Assert.Equal(new Uri("ftp://127.0.0.1:2121/jdoe/123"), container.UploadUri);
+            Assert.Equal(new Uri("ftp://127.0.0.1/jdoe/123"), container.UploadUri);
             Assert.Equal("ftpuser", container.UserName);
             Assert.Equal("ftppass", container.Password);
 

@@ -84,22 +84,20 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
         }
 
         /// <summary>
-        /// Returns false only when the job has no stored result; true with an empty list when it
-        /// has no PST files.
+        /// Returns false only when the job has no stored result or was cancelled; true with an
+        /// empty list when it has no PST files.
         /// </summary>
         public bool GetRequestedPstFilePaths(JobDefinitionId jobId, out IList<string> pstFilePaths)
         {
             pstFilePaths = new List<string>();
 
-            if (!RetrieveSourcesResults.ContainsKey(jobId))
+            if (!RetrieveSourcesResults.ContainsKey(jobId) || RetrieveSourcesResults[jobId] == null)
             {
                 return false;
             }
 
             var result = RetrieveSourcesResults[jobId];
 
-            // A cancelled job stores a null result, so reading Files here throws
-            // NullReferenceException for cancelled jobs.
             if (result.Files.All(f => f.Filetype != ApiUtilities.TypeString(Filetype.PST)))
             {
                 return true;
@@ -117,8 +115,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
         {
             bool success;
             
-            // A cancelled job's stored result is null, so result.Files below throws for it.
-            if (RetrieveSourcesResults.ContainsKey(jobId))
+            if (RetrieveSourcesResults.ContainsKey(jobId) && RetrieveSourcesResults[jobId] != null)
             {
                 var result = RetrieveSourcesResults[jobId];
                 

@@ -47,6 +47,8 @@ namespace DiscoveryPortal.Domain.DataWrangling
         public CreateWranglerReportResult CreateSourceSelectionFiletypeReport(
             SourceSelectionReportConfiguration reportConfig)
         {
+            if (sourceFileWranglerRepository.RetrieveSourcesResults.TryGetValue(reportConfig.JobId, out var retrieved) && retrieved == null)
+                return CouldNotGetResults(reportConfig.JobId);
             // Overwrites whatever metadata the config already held, so the report sees only the
             // files listed by id.
             reportConfig.FileMetadataByFiletype = GetMetadataByFiletypeFromIds(reportConfig.JobId,
@@ -57,6 +59,8 @@ namespace DiscoveryPortal.Domain.DataWrangling
         public CreateWranglerReportResult CreateSourceSelectionMetadataReport(
             SourceSelectionReportConfiguration reportConfig)
         {
+            if (sourceFileWranglerRepository.RetrieveSourcesResults.TryGetValue(reportConfig.JobId, out var retrieved) && retrieved == null)
+                return CouldNotGetResults(reportConfig.JobId);
             reportConfig.FileMetadataByFiletype = GetMetadataByFiletypeFromIds(reportConfig.JobId,
                                                                                reportConfig.FileIdsByFiletype);
             return reportWranglerRepository.CreateSourceSelectionMetadataReport(reportConfig);
@@ -154,6 +158,16 @@ namespace DiscoveryPortal.Domain.DataWrangling
         public WranglerPstsValidationResult ValidateRequestedPsts(IList<string> pstFilePaths)
         {
             return pstWranglerRepository.ValidateRequestedPsts(pstFilePaths);
+        }
+
+        /// <summary>
+        /// A cancelled retrieval stores no result, so there is nothing to report on.
+        /// </summary>
+        private static CreateWranglerReportResult CouldNotGetResults(JobDefinitionId jobId)
+        {
+            var statusText = $"Could not get results for request with job ID: {jobId}";
+            Log.Warning(statusText);
+            return new CreateWranglerReportResult(false, statusText, new List<string>(), new List<string>());
         }
 
         /// <summary>

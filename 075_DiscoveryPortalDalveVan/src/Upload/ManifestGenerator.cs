@@ -129,9 +129,9 @@ namespace DiscoveryPortal.DalveVan.Upload
                                   : uploadData.receipt.FtpURL;
 
             // A configured UploadDestination overrides both the local path and the receipt's FTP
-            // URL.
-            var uploadUri = !string.IsNullOrEmpty(settings.UploadDestination)
-                ? new Uri(settings.UploadDestination)
+            // URL when it is an address; the default "FTP" is none.
+            var uploadUri = Uri.TryCreate(settings.UploadDestination, UriKind.Absolute, out var destination)
+                ? destination
                 : new Uri(baseUploadUri);
 
             if (settings.UploadType == UploadType.Ftp)
