@@ -595,7 +595,7 @@ namespace IXVARO.Eda
             var jObj = EdaCase.JobsModel;
             if (queueNist)
             {
-                jObj.AddJob(Activities.NistDeNist, 0, String.Empty, procSessId);
+                jObj.AddJob(Activities.NistFilter, 0, String.Empty, procSessId);
             }
             jObj.AddJob(Activities.WordIndexer, 0, String.Empty, procSessId);
         }

@@ -3,7 +3,8 @@ namespace IXVARO.EdaData;
 /// <summary>
 /// The process codes of [dbo].[ProcessQueueItems].[Process]. Codes the SQL compares with keep
 /// its numbers: OCR is counted as [Process] = 1, and an export's populate rows are deleted as
-/// [Process] IN (512, 1024); the rest are numbered in turn.
+/// [Process] IN (512, 1024); the rest are numbered in turn. A code queued under one name and
+/// read under another carries both names.
 /// </summary>
 public enum Processes
 {
@@ -24,9 +25,9 @@ public enum Processes
     Image = 15,
     Local = 16,
     MD5 = 17,
-    OcrContainers = 18,
-    PopulateCaseMap = 19,
-    PopulateDalmemex = 20,
+    OcrContainers = OcrByContainer,
+    PopulateCaseMap = PopulateIxvaroDirect,
+    PopulateDalmemex = ExportToPriviDor,
     PopulateIxvaro = 21,
     PopulateLANROZO = 22,
     Rehash = 23,

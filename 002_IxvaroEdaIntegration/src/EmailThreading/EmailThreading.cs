@@ -45,7 +45,7 @@ namespace Ixvaro.EdaIntegration.EmailThreading
                 switch (EdaCase.Properties.EmailThreadingDelay)
                 {
                     case ProcessDelayActions.StartAutomatically:
-                        EdaCase.JobsModel.AddJob(Activities.ekaTPIEmailThreadMaintainV2);
+                        EdaCase.JobsModel.AddJob(Activities.EmailThreading);
                         // Flags the case listing as having pending work so the queued job is
                         // noticed.
                         _apiEnvironment.EdaEnvironment.CaseListings.SetWorkPendingState(EdaCase, true);
@@ -54,7 +54,7 @@ namespace Ixvaro.EdaIntegration.EmailThreading
                         // Only running agents of the maintenance activity are cancelled; other
                         // activities for the case are left alone.
                         var agents = EdaCase.EdaEnvironment.EdaAgents.GetAllNonCancelledAgentsForCase(EdaCase.Properties.Uuid)
-                            .Where(x => x.IsProcessRunning() && x.Activity == Activities.ekaTPIEmailThreadMaintainV2);
+                            .Where(x => x.IsProcessRunning() && x.Activity == Activities.EmailThreading);
 
                         foreach (var agent in agents)
                         {

@@ -66,7 +66,7 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
                         // other activities are left alone.
                         var ndAlls = EdaCase.EdaEnvironment.EdaAgents
                             .GetAllNonCancelledAgentsForCase(EdaCase.Properties.Uuid)
-                            .Where(x => x.IsProcessRunning() && x.Activity == Activities.NearDupeFind);
+                            .Where(x => x.IsProcessRunning() && x.Activity == Activities.NearDuplicateIndexing);
 
                         foreach (var ndAgent in ndAlls)
                         {
@@ -78,7 +78,7 @@ namespace Ixvaro.EdaIntegration.NearDuplicate
             // A threshold change and an enable in the same call still add just one job.
             if (alterTheCase)
             {
-                EdaCase.JobsModel.AddJob(Activities.NearDupeFind);
+                EdaCase.JobsModel.AddJob(Activities.NearDuplicateIndexing);
                 _environment.EdaEnvironment.CaseListings.SetWorkPendingState(EdaCase, true);
             }
         }

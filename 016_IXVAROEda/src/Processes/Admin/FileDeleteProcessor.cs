@@ -141,7 +141,7 @@ namespace IXVARO.Eda.Processes.Admin
 			if (_ixvaroCase == null)
 			{
 				var export =  EdaCase.ExportModel.GetActiveExport();
-				if ((export == null) || (export.Type != ExportType.Ixvaro))
+				if ((export == null) || (export.Type != ExportType.IXVARODirect))
 				{
 					throw new IxvaroIntegrationException("Failed to get IXVARO Direct Export.");
 				}

@@ -42,7 +42,7 @@ namespace IXVARO.Eda.Processes.Analysis
 					// id was assigned.
 					if (!EdaCase.Properties.ProcessingSessionsEnabled || (ap.ProcessingSessionId > 0 && EdaCase.Properties.ProcessingSessionsEnabled))
 					{
-						EdaCase.JobsModel.AddJob(Activities.Finalization, 0, "", ap.ProcessingSessionId); //Adding a finalize job prompts a compact/backup for SQLITE
+						EdaCase.JobsModel.AddJob(Activities.FinalizeAnalysis, 0, "", ap.ProcessingSessionId); //Adding a finalize job prompts a compact/backup for SQLITE
 					}
 				}
 				catch (Exception e)
@@ -53,7 +53,7 @@ namespace IXVARO.Eda.Processes.Analysis
 						SourceId = null,
 						AgentInstanceId = AgentInstanceId,
 						InventoryId = null,
-						Activity = Activities.Finalization,
+						Activity = Activities.FinalizeAnalysis,
 						Category = EdaExceptionCategory.System,
 						ExceptionType = EdaExceptionType.SystemNetworkError,
 						FileRef = null,

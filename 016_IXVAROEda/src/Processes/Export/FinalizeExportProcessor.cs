@@ -80,7 +80,7 @@ namespace IXVARO.Eda.Processes.Export
                 return;
             }
 
-            if (export.Type == ExportType.Ixvaro)
+            if (export.Type == ExportType.IXVARODirect)
             {
                 Log.Info("Finalizing IXVARO.");
                 string sIxvaroCaseIni = export.GetExportConfig().IxvaroCaseIni;

@@ -6,7 +6,7 @@ using IXVARO.Eda.Models.CaseModels.Operations;
 namespace IXVARO.Eda.Processes.Export
 {
     /// <summary>
-    /// Worker for GenerateExportFiles jobs: takes one queued job, runs the export processor for it,
+    /// Worker for GenerateExport jobs: takes one queued job, runs the export processor for it,
     /// and always closes the job as completed or cancelled.
     /// </summary>
     public class GenerateExportProcess : ProcessBase
@@ -17,14 +17,14 @@ namespace IXVARO.Eda.Processes.Export
 
         protected override EdaData.Activities Activity
         {
-            get { return EdaData.Activities.GenerateExportFiles; }
+            get { return EdaData.Activities.GenerateExport; }
         }
 
         protected override void ExecuteProcess()
         {
             IJobsModel jobModel = EdaCase.JobsModel;
 
-            var job = jobModel.GetJob(EdaData.Activities.GenerateExportFiles, ProcessAgent);
+            var job = jobModel.GetJob(EdaData.Activities.GenerateExport, ProcessAgent);
             // Start the job (if we're waiting for one)
             if (job == null)
             {

@@ -12,7 +12,7 @@ public class FinalizeIndexingProcess : JobProcessBase
     {
     }
 
-    protected override Activities Activity => Activities.IndexItem;
+    protected override Activities Activity => Activities.Indexer_Finalize;
 
     /// <summary>
     /// Returns the processor's LastException rather than throwing, so a failure is reported for

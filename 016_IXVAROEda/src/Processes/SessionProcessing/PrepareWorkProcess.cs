@@ -74,7 +74,7 @@ namespace IXVARO.Eda.Processes.SessionProcessing
             ExportConfig exportConfig = export.GetExportConfig();
             Log.Info($"Queuing Export Name: {export.Name}, Type: {export.Type}, Export Directory: {exportConfig.ExportDirectory}");
 
-            if (export.Type == ExportType.Ixvaro)
+            if (export.Type == ExportType.IXVARODirect)
             {
                 Log.Info($"IXVARO Case Name: {exportConfig.IxvaroCaseName}, IXVARO Case INI: {exportConfig.IxvaroCaseIni}");
             }

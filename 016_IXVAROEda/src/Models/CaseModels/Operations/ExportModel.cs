@@ -561,7 +561,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
             switch (export.Type)
             {
-                // Subset exports skip imaging: location ids are assigned first, items are queued,
+                // Subset exports skip generation: location ids are assigned first, items are queued,
                 // then a job is added and the state goes straight to Exporting.
                 case ExportType.Subset:
 
@@ -574,10 +574,10 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     break;
                 case ExportType.IXVARODirect:
                 case ExportType.GARSAVIK:
-                    Activities activityType = Activities.Imaging;
+                    Activities activityType = Activities.GenerateExport;
                     string config = string.Empty;
 
-                    // IXVARO Direct and GARSAVIK exports normally queue an imaging job, but while case
+                    // IXVARO Direct and GARSAVIK exports normally queue a generate job, but while case
                     // processing is running and checks are requested they become a HoldExport job
                     // carrying ExportAfterProcessing as config.
                     if (checkCaseProcessingForDirectExports)
@@ -593,8 +593,8 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     break;
                 default:
                     // Any other export type, including LoadFile and Unknown, falls back to a plain
-                    // imaging job with no config.
-                    this.QueueJobAndResetExportIfNotExists(Activities.Imaging, export.ID, string.Empty, procSessId);
+                    // generate job with no config.
+                    this.QueueJobAndResetExportIfNotExists(Activities.GenerateExport, export.ID, string.Empty, procSessId);
                     break;
             }
 
