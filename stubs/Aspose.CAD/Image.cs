@@ -1,4 +1,4 @@
-// Stand-in for Aspose.CAD: licence (takes the stream, unlocks nothing), the loaded drawing, and
+// Stand-in for Aspose.CAD: licence (refused, see LicenseRefusal), the loaded drawing, and
 // the TIFF rasterisation options. The renderer draws no CAD entity: a saved page is white.
 using System;
 using System.IO;
@@ -8,7 +8,7 @@ namespace Aspose.CAD
 {
     public class License
     {
-        public void SetLicense(Stream licenseStream) { }
+        public void SetLicense(Stream licenseStream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public struct Size

@@ -1,5 +1,5 @@
 // Stand-in for Aspose.Cells (added for 044 Production.Imaging): opening a workbook file (with a
-// password option), the licence from a stream, fitting columns, and saving to PDF. Saving to PDF
+// password option), the licence from a stream (refused), fitting columns, and saving to PDF. Saving to PDF
 // is the plain renderer of the stand-ins: each sheet's name, then its rows (cell values separated
 // by tabs), on letter pages; the page saving callback is told of each page. An encrypted workbook
 // can't be decrypted here: every password is refused.
@@ -22,8 +22,8 @@ namespace Aspose.Cells
 
     public partial class License
     {
-        /// <summary>The stand-in holds no licence: the stream is taken and nothing is unlocked.</summary>
-        public void SetLicense(Stream stream) { }
+        /// <summary>A licence stream is not accepted (AsposeStandIn.LicenseRefusal).</summary>
+        public void SetLicense(Stream stream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public partial class LoadOptions

@@ -1,5 +1,5 @@
 // Stand-in for Aspose.Diagram (added for 044 Production.Imaging): opening a drawing by file name
-// and saving it to PDF, and the licence from a stream. As with a stream, no Visio engine is here:
+// and saving it to PDF, and the licence from a stream (refused). As with a stream, no Visio engine is here:
 // opening a drawing is refused, so the save is never reached.
 using System.IO;
 
@@ -9,8 +9,8 @@ namespace Aspose.Diagram
 
     public partial class License
     {
-        /// <summary>The stand-in holds no licence: the stream is taken and nothing is unlocked.</summary>
-        public void SetLicense(Stream stream) { }
+        /// <summary>A licence stream is not accepted (AsposeStandIn.LicenseRefusal).</summary>
+        public void SetLicense(Stream stream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public partial class Diagram

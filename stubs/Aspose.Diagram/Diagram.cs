@@ -10,10 +10,8 @@ namespace Aspose.Diagram
 {
     public partial class License
     {
-        /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
-        public void SetLicense(string licenseName)
-        {
-        }
+        /// <summary>No licence file ships, so a licence name is not found (AsposeStandIn.LicenseRefusal).</summary>
+        public void SetLicense(string licenseName) => throw AsposeStandIn.LicenseRefusal.NotFound(licenseName);
     }
 
     public enum PropType { String, Number, Date, Boolean, Duration, Currency }

@@ -8,12 +8,10 @@ using Aspose.Email.Mime;
 
 namespace Aspose.Email
 {
-    /// <summary>The stand-in holds no licence: the stream is taken and nothing is unlocked.</summary>
+    /// <summary>A licence stream is not accepted (AsposeStandIn.LicenseRefusal).</summary>
     public class License
     {
-        public void SetLicense(Stream licenseStream)
-        {
-        }
+        public void SetLicense(Stream licenseStream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public class LoadOptions

@@ -1,4 +1,4 @@
-// Stand-in for Aspose.SVG: licence (takes the stream, unlocks nothing), the SVG document (read for
+// Stand-in for Aspose.SVG: licence (refused, see LicenseRefusal), the SVG document (read for
 // its size) and the image rendering device, which writes a white page of that size.
 using System;
 using System.Globalization;
@@ -12,7 +12,7 @@ namespace Aspose.Svg
 {
     public class License
     {
-        public void SetLicense(Stream licenseStream) { }
+        public void SetLicense(Stream licenseStream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public class SVGDocument : IDisposable

@@ -8,10 +8,8 @@ namespace Aspose.Tasks
 {
     public class License
     {
-        /// <summary>The stand-in holds no licence: the file name is taken and nothing is unlocked.</summary>
-        public void SetLicense(string licenseName)
-        {
-        }
+        /// <summary>No licence file ships, so a licence name is not found (AsposeStandIn.LicenseRefusal).</summary>
+        public void SetLicense(string licenseName) => throw AsposeStandIn.LicenseRefusal.NotFound(licenseName);
     }
 
     public enum ApplicationInfo { Microsoft200020022003, Microsoft2003, Microsoft2007, Microsoft2010, Microsoft2013, Microsoft2016, Unknown }

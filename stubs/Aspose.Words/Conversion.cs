@@ -29,8 +29,8 @@ namespace Aspose.Words
 
     public partial class License
     {
-        /// <summary>The stand-in holds no licence: the stream is taken and nothing is unlocked.</summary>
-        public void SetLicense(Stream stream) { }
+        /// <summary>A licence stream is not accepted (AsposeStandIn.LicenseRefusal).</summary>
+        public void SetLicense(Stream stream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public partial class PageSetup

@@ -9,12 +9,10 @@ using System.IO.Compression;
 
 namespace Aspose.Zip
 {
-    /// <summary>The stand-in holds no licence: the stream is taken and nothing is unlocked.</summary>
+    /// <summary>A licence stream is not accepted (AsposeStandIn.LicenseRefusal).</summary>
     public class License
     {
-        public void SetLicense(Stream licenseStream)
-        {
-        }
+        public void SetLicense(Stream licenseStream) => throw AsposeStandIn.LicenseRefusal.NotAccepted();
     }
 
     public class ArchiveEntry

@@ -204,15 +204,16 @@ namespace NearNativeImagingLib.Tests
                 ResizingItemCompleted = completed.Add
             }).Wait();
 
+            // The resizing engine sets its Aspose licence by file name; none ships, so the item
+            // stops there with the engine's message.
             var resized = completed.Single();
-            Assert.Equal(ResizingItemState.DownsizedEightFiveByEleven, resized.ResizingItemState);
-            Assert.Equal(2, resized.TotalPages);
-            Assert.Equal(string.Empty, resized.ErrorMessage);
-            Assert.Equal(2, store.Sessions[id].ResizedPages);
+            Assert.Equal(ResizingItemState.ResizeOversizeCriticalError, resized.ResizingItemState);
+            Assert.Contains("Cannot find license 'Aspose.Total.NET.lic'.", resized.ErrorMessage);
+            Assert.Equal(0, store.Sessions[id].ResizedPages);
 
             Assert.Equal(id, worker.GetSessionIdToFinalizeResizing());
             worker.FinalizeResizingSession(id);
-            // No item failed in either pass, so the session completes without errors.
+            // Only items in the Fail state count as errors, so the session still completes.
             Assert.Equal(ImagingSessionState.ResizingCompleted, State(id));
             Assert.True(store.Sessions[id].IsFinalized);
         }
@@ -221,15 +222,6 @@ namespace NearNativeImagingLib.Tests
         public void ResizingProvider_MapsEngineResultsOntoItemStates()
         {
             string letter = Copy("OnePage9x12.tif");
-
-            // A page already within 11 x 17 needs no resize: no error, nothing resized.
-            var notRequired = new ResizingProvider().ResizeImage(new ProductionImagingQueueItem
-            {
-                ImagingItemId = 5, ImageFilePaths = new List<string> { letter }, ResizingType = ResizingTypes.ElevenBySeventeen
-            });
-            Assert.Equal(ResizingItemState.ResizeNotRequired, notRequired.ResizingItemState);
-            Assert.Equal(string.Empty, notRequired.ErrorMessage);
-            Assert.Equal(0, notRequired.TotalPages);
 
             // A file the engine can't read is a critical error that stops the item before its
             // next file, keeping the engine's message.

@@ -91,13 +91,6 @@ namespace DiscoveryPortal.Ixvaro.Api.Tests
             Assert.Equal(new IxvaroDocumentId[] { 2 }, api.GetExport(caseId, "Hot").CompletedDocumentIds);
             api.ResetExportedDocuments(caseId, export);
             Assert.Empty(api.GetExport(caseId, "Hot").CompletedDocumentIds);
-
-            var exporter = new IxvaroExporter(new DiscoveryPortal.Common.ImageConvert(), repository);
-            var counts = exporter.GetFileCounts(caseId, "Hot");
-            Assert.Equal((4, 2, 1), (counts.ImageFileCount, counts.NativeFileCount, counts.TextFileCount));
-            exporter.RemoveExport(caseId, "Hot");
-            counts = exporter.GetFileCounts(caseId, "Hot");
-            Assert.Equal((0, 0, 0), (counts.ImageFileCount, counts.NativeFileCount, counts.TextFileCount));
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using IXVARO.FileIdentification;
 using IXVARO.FileIdentification.Verifiers;
 using Xunit;
@@ -14,20 +13,13 @@ namespace IXVARO.FileIdentification.Tests
     {
         public readonly string Dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fi-tests-" + Guid.NewGuid().ToString("N"));
 
-        public const string Eml = "From: Ann <ann@example.com>\r\nTo: Bob <bob@example.com>\r\nSubject: Hello\r\nMessage-ID: <1@example.com>\r\nMIME-Version: 1.0\r\nContent-Type: text/plain\r\n\r\nHi Bob\r\n";
         public const string Ics = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:1@example.com\r\nSUMMARY:Review\r\nDTSTART:20240101T100000Z\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n";
-        public const string Pdf = "%PDF-1.4\n1 0 obj << /Type /Catalog /Pages 2 0 R >> endobj\n2 0 obj << /Type /Pages /Kids [] /Count 0 >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n";
 
         public Samples()
         {
             Directory.CreateDirectory(Dir);
-            File.WriteAllText(Path("mail.eml"), Eml);
             File.WriteAllText(Path("meeting.ics"), Ics);
-            File.WriteAllText(Path("doc.pdf"), Pdf);
             File.WriteAllText(Path("notes.txt"), "Just some plain notes.\nSecond line.\n");
-            File.WriteAllBytes(Path("blob.bin"), Enumerable.Range(0, 300).Select(i => (byte)(i * 7 % 251 + 1)).ToArray());
-            using (var zip = ZipFile.Open(Path("bundle.zip"), ZipArchiveMode.Create))
-                Write(zip, "a.txt", "alpha");
             WriteOoxml(Path("letter.docx"), "word/document.xml", "application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml");
             WriteOoxml(Path("macro.docx"), "word/document.xml", "application/vnd.ms-word.document.macroEnabled.main+xml");
             WriteOoxml(Path("book.xlsx"), "xl/workbook.xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml");
@@ -69,70 +61,22 @@ namespace IXVARO.FileIdentification.Tests
             _s = s;
         }
 
+        /// <summary>
+        /// The engine verifies no key here (the placeholder key of FiEngine.GetLicenseKey), so it
+        /// refuses to identify or describe, and the refusal comes back as FileIdentificationException
+        /// with the engine's code. The extended types are the library's own and resolve without it.
+        /// </summary>
         [Fact]
-        public void IdentifyFileType_ByPath_GivesTypeDescriptionMimeAndCategory()
+        public void IdentifyFileType_StopsAtTheEngineKey_ExceptForExtendedTypes()
         {
-            var zip = _provider.IdentifyFileType(_s.Path("bundle.zip"));
-            Assert.Equal(WellKnownFileType.PkZipArchive, zip.FileType);
-            Assert.Equal(FileCategory.Pk, zip.FileCategory);
-            Assert.Equal("application/zip", zip.MimeType);
-            Assert.Equal("ZIP", zip.FileTypeActiveExtension);
+            const int expiredRegistrationKey = (int)TalleTia.FileInvestigator.ErrorReturnCodes.ExpiredRegistrationKey;
+            var byPath = Assert.Throws<FileIdentificationException>(() => _provider.IdentifyFileType(_s.Path("notes.txt")));
+            Assert.Equal(expiredRegistrationKey, byPath.ErrorCode);
+            var byId = Assert.Throws<FileIdentificationException>(() => _provider.IdentifyFileType(WellKnownFileType.SevenZipArchive));
+            Assert.Equal(expiredRegistrationKey, byId.ErrorCode);
 
-            var pdf = _provider.IdentifyFileType(_s.Path("doc.pdf"));
-            Assert.Equal((WellKnownFileType.AdobePdf, FileCategory.Pdf, "application/pdf"), (pdf.FileType, pdf.FileCategory, pdf.MimeType));
-
-            var mail = _provider.IdentifyFileType(_s.Path("mail.eml"));
-            Assert.Equal((WellKnownFileType.InternetMessageMime, FileCategory.MailFileMime), (mail.FileType, mail.FileCategory));
-
-            var word = _provider.IdentifyFileType(_s.Path("letter.docx"));
-            Assert.Equal((WellKnownFileType.MsWord20072010OpenXml, FileCategory.OfficeXml, OfficeCategory.Word), (word.FileType, word.FileCategory, word.OfficeCategory));
-
-            var text = _provider.IdentifyFileType(_s.Path("notes.txt"));
-            Assert.Equal((WellKnownFileType.TextFile, FileCategory.None, "text/plain"), (text.FileType, text.FileCategory, text.MimeType));
-
-            var blob = _provider.IdentifyFileType(_s.Path("blob.bin"));
-            Assert.Equal(WellKnownFileType.Unknown, blob.FileType);
-            Assert.Equal(FileTypeDescriptionsUnidentified, blob.FileTypeDescription);
-            Assert.Equal(FileCategory.None, blob.FileCategory);
-        }
-
-        private const string FileTypeDescriptionsUnidentified = "Unidentified";
-
-        [Fact]
-        public void IdentifyFileType_ByNameAndBuffer_AndByTypeId()
-        {
-            byte[] buffer = Encoding.ASCII.GetBytes(Samples.Ics);
-            var ics = _provider.IdentifyFileType("meeting.ics", ref buffer);
-            Assert.Equal((WellKnownFileType.CalendarFile, FileCategory.Ics), (ics.FileType, ics.FileCategory));
-
-            var byId = _provider.IdentifyFileType(WellKnownFileType.SevenZipArchive);
-            Assert.Equal(FileCategory.SevenZip, byId.FileCategory);
-            Assert.Equal("application/x-7z-compressed", byId.MimeType);
-            Assert.True(byId.FileCategory.IsArchive());
-
-            // An extended (library-defined) type id resolves from the library's own table.
             var portfolio = _provider.IdentifyFileType(WellKnownFileType.PdfPortfolio);
-            Assert.Equal(("Adobe Portable Document Format (Portfolio)", FileCategory.PdfPortfolio), (portfolio.FileTypeDescription, portfolio.FileCategory));
-        }
-
-        [Fact]
-        public void IdentifyFileType_VerifiersCorrectTheEngine_AndRejectWhatDoesNotVerify()
-        {
-            // A text file with message headers but no real message body is not kept as mail when
-            // the MIME verifier cannot find three qualifying headers.
-            File.WriteAllText(_s.Path("weak.eml"), "Received: x\r\nReturn-Path: <a@b>\r\nX-Other: y\r\n\r\nbody");
-            var weak = _provider.IdentifyFileType(_s.Path("weak.eml"));
-            Assert.Equal(WellKnownFileType.InternetMessage, weak.FileType);
-            Assert.Equal(FileCategory.None, weak.FileCategory);
-
-            // A .tar.gz name turns a gzip hit into TarGz.
-            using (var gz = new GZipStream(File.Create(_s.Path("set.tar.gz")), CompressionMode.Compress))
-                gz.Write(new byte[] { 1, 2, 3 }, 0, 3);
-            Assert.Equal(FileCategory.TarGz, _provider.IdentifyFileType(_s.Path("set.tar.gz")).FileCategory);
-
-            // A missing file is an engine error.
-            var x = Assert.Throws<FileIdentificationException>(() => _provider.IdentifyFileType(_s.Path("missing.doc")));
-            Assert.Equal((int)TalleTia.FileInvestigator.ErrorReturnCodes.FileNotFound, x.ErrorCode);
+            Assert.Equal(("Adobe Portable Document Format (Portfolio)", FileCategory.PdfPortfolio, "PDF"), (portfolio.FileTypeDescription, portfolio.FileCategory, portfolio.FileTypeActiveExtension));
         }
 
         [Fact]
@@ -140,9 +84,9 @@ namespace IXVARO.FileIdentification.Tests
         {
             var descriptions = _provider.GetAllDescriptions();
             var extensions = _provider.GetAllExtensions();
-            Assert.Equal("7-Zip Archive", descriptions[WellKnownFileType.SevenZipArchive]);
+            // The engine's types are probed until its first refusal, so only the extended types are listed.
+            Assert.Equal(new[] { WellKnownFileType.PdfPortfolio, WellKnownFileType.RawForensicImageSegment }, descriptions.Keys.OrderBy(k => k));
             Assert.Equal("Forensic Image Segment File", descriptions[WellKnownFileType.RawForensicImageSegment]);
-            Assert.Contains("7Z", extensions[WellKnownFileType.SevenZipArchive]);
             Assert.Equal(new[] { string.Empty }, extensions[0]);
             Assert.Equal(new[] { "002", "###" }, extensions[WellKnownFileType.RawForensicImageSegment]);
 
@@ -180,10 +124,10 @@ namespace IXVARO.FileIdentification.Tests
         [Fact]
         public void Verifiers_ConfirmFormats()
         {
-            Assert.True(new MimeVerifier().Verify(_s.Path("mail.eml")));
-            // Two of the qualifying headers and no Message-Id or Reply-To are not enough.
-            Assert.False(new MimeVerifier().Verify("x.eml", Encoding.ASCII.GetBytes("From: a@b.c\r\nSubject: s\r\n\r\nbody")));
-            Assert.False(new MimeVerifier().Verify(_s.Path("blob.bin")));
+            // The MIME verifier sets the Aspose licence from its embedded resource, which is not
+            // shipped: the licence is refused before any message is read.
+            var refused = Assert.Throws<TypeInitializationException>(() => new MimeVerifier());
+            Assert.Equal("The license is not accepted: no licence can be verified here.", refused.InnerException.Message);
 
             Assert.True(new IcsVerifier().Verify(_s.Path("meeting.ics")));
             Assert.False(new IcsVerifier().Verify(_s.Path("notes.txt")));

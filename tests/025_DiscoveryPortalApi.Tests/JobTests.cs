@@ -38,8 +38,22 @@ namespace DiscoveryPortal.Api.Tests
             }
         }
 
+        /// <summary>
+        /// A review upload job is made with the PST wrangler store, whose wrangler sets its Aspose
+        /// licence as it is made; no licence ships, so each job ends there.
+        /// </summary>
+        private static void AssertStoppedAtTheWranglerLicence(PortalHost portal, params string[] uploadNames)
+        {
+            foreach (var name in uploadNames)
+            {
+                var job = portal.WaitForJob(name);
+                Assert.Equal(Fatal, (int)job["status"]);
+                Assert.EndsWith("The license is not accepted: no licence can be verified here.", (string)job["statusMessage"]);
+            }
+        }
+
         [Fact]
-        public void Native_cloud_explore_cloud_connector_and_purview_jobs_are_run()
+        public void Native_cloud_explore_cloud_connector_and_purview_jobs_stop_at_the_wrangler_licence()
         {
             using (var review = new ReviewServiceStandIn(r => (401, "")))
             using (var portal = ReviewPortal(review))
@@ -52,39 +66,12 @@ namespace DiscoveryPortal.Api.Tests
                 portal.PostJson("api/jobs/native/cloudConnector", new { project = Project, timeZone = zone, uploadName = "m365", uploadType = 8, custodianName = "Ann", cloudConnectorName = "M365" }, HttpStatusCode.Created);
                 portal.PostJson("api/jobs/native/purview", new { project = Project, timeZone = zone, uploadName = "purview", uploadType = 9, custodianName = "Ann", purviewCaseName = "c", purviewCaseId = "1", purviewExportName = "e", purviewExportId = "2", passwordFile = "", cloudConnectorName = "Purview" }, HttpStatusCode.Created);
 
-                AssertRunUpToTheReviewService(portal, "native", "explore", "m365", "purview");
-                Assert.Equal(4, review.Requests.Count(r => r.Query["method"] == "get.userdata" && r.Headers["Authorization"] == "Bearer token-1"));
+                AssertStoppedAtTheWranglerLicence(portal, "native", "explore", "m365", "purview");
             }
         }
 
         [Fact]
-        public void Native_review_job_builds_a_pst_of_the_listed_folders_date_filtered()
-        {
-            string Reply(Received r) => r.Query["method"] == "get.userdata" ? "{\"userID\":7,\"userName\":\"jdoe\"}" : "{\"FtpURL\":\"ftp://127.0.0.1/\",\"uploadPath\":\"/1/\"}";
-            using (var review = new ReviewServiceStandIn(r => (200, Reply(r))))
-            using (var portal = ReviewPortal(review))
-            {
-                var pst = WranglerTests.WriteStore(portal);
-                var id = (string)portal.PostJson("api/wrangler/pst/retrievefolders", new { pstFilePaths = new[] { pst }, filterStartDate = "2023-01-01", filterEndDate = "2023-12-31" }, HttpStatusCode.Created);
-                JToken data = null;
-                for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until && data?["status"]?.Value<bool>() != true; Thread.Sleep(250))
-                    data = portal.GetJson($"api/wrangler/pst/getfolderdata?requestId={id}");
-                // The group's root is the temporary folder, so the output keeps this portal's own folders.
-                var psts = new[] { new { name = "Alice", path = Path.GetTempPath(), file = pst, folderIds = data["folders"].Select(f => (string)f["entryId"]) } };
-                portal.PostJson("api/jobs/native/review", new { project = Project, timeZone = Zone(portal), uploadName = "pst", uploadType = 0, fileGroups = new object[0], psts }, HttpStatusCode.Created);
-                portal.WaitForJob("pst");
-
-                // The output store is written under a timestamped temporary folder, in the group's layout.
-                var output = Directory.GetDirectories(Path.GetTempPath(), "20*").Select(d => Path.Combine(d, Path.GetFileName(portal.Root))).Single(Directory.Exists);
-                using (var store = Aspose.Email.Storage.Pst.PersonalStorage.FromFile(Path.Combine(output, "files", "sources", "Alice", "mail.pst")))
-                    Assert.Equal(new[] { "New" }, store.RootFolder.GetSubFolder("Inbox").EnumerateMessages().Select(m => m.Subject));
-                Directory.Delete(output, true);
-                if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(output)).Any()) Directory.Delete(Path.GetDirectoryName(output));
-            }
-        }
-
-        [Fact]
-        public void Load_file_and_ixvaro_exports_to_review_jobs_are_run()
+        public void Load_file_and_ixvaro_exports_to_review_jobs_stop_at_the_wrangler_licence()
         {
             using (var review = new ReviewServiceStandIn(r => (401, "")))
             using (var portal = ReviewPortal(review))
@@ -93,7 +80,7 @@ namespace DiscoveryPortal.Api.Tests
                 portal.PostJson("api/jobs/concordance/review", new { project = Project, timeZone = Zone(portal), uploadName = "concordance", notes = "n", dataDirectory = export }, HttpStatusCode.Created);
                 portal.PostJson("api/jobs/ixvaro/review", new { project = Project, timeZone = Zone(portal), uploadName = "ixvaro", exportDirectory = export }, HttpStatusCode.Created);
 
-                AssertRunUpToTheReviewService(portal, "concordance", "ixvaro");
+                AssertStoppedAtTheWranglerLicence(portal, "concordance", "ixvaro");
             }
         }
 
@@ -214,8 +201,10 @@ namespace DiscoveryPortal.Api.Tests
                 try
                 {
                     Assert.True((bool)portal.GetJson("api/jobs/canCreateJob")["canCreateJob"]);
-                    var native = portal.WriteFile("natives/a.txt", "first");
-                    portal.PostJson("api/jobs/native/review", new { project = Project, timeZone = Zone(portal), uploadName = "held", uploadType = 0, fileGroups = new[] { new { name = "", path = Path.GetDirectoryName(native), files = new[] { native } } }, psts = new object[0] }, HttpStatusCode.Created);
+                    // An ESIA export upload, held at the review service (a native upload stops at the
+                    // wrangler licence as it is made).
+                    portal.PostJson("api/esia/configuration", new { sid = "s1", token = "t1", username = "esia@example.test", domain = "https://127.0.0.1" });
+                    portal.PostJson("api/jobs/esia/review", new { project = Project, timeZone = Zone(portal), uploadName = "held", esiaExportManifestUrl = review.Url, esiaExportId = 3, esiaProjectId = 4, esiaProjectName = "P", esiaRecordCount = 1 }, HttpStatusCode.Created);
                     JToken active = null;
                     for (var until = DateTime.UtcNow.AddSeconds(30); active == null && DateTime.UtcNow < until; Thread.Sleep(250))
                         active = portal.GetJson("api/jobs/active")["jobs"].SingleOrDefault();

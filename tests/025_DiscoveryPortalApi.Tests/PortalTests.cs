@@ -31,6 +31,25 @@ namespace DiscoveryPortal.Api.Tests
         }
 
         [Fact]
+        public void The_log_is_written_to_the_machine_logs_folder_at_the_configured_level()
+        {
+            using (var portal = new PortalHost())
+            {
+                // As Program.Main starts it: the shipped DiscoveryPortal.json's LogLevel (info), and
+                // NLog's configuration read from the NLog.config shipped beside the exe.
+                Program.LoggerFactory.InitializeLogging();
+                var mark = Guid.NewGuid().ToString("N");
+                VELMELIA.Logging.Log.Info("info " + mark);
+                VELMELIA.Logging.Log.Debug("debug " + mark);
+                VELMELIA.Logging.Log.Logger.Default = null;
+
+                var log = File.ReadAllText(Path.Combine(DiscoveryPortal.Common.Paths.LogFileDirectory.FullPath, "DiscoveryPortal.log"));
+                Assert.Contains("|INFO|NLog|info " + mark, log);
+                Assert.DoesNotContain("debug " + mark, log);
+            }
+        }
+
+        [Fact]
         public void Time_zones_are_listed_with_one_system_default()
         {
             using (var portal = new PortalHost())
@@ -198,48 +217,6 @@ namespace DiscoveryPortal.Api.Tests
                 var (code, body) = portal.GetText("api/ixvaro/cases");
                 Assert.Equal(HttpStatusCode.InternalServerError, code);
                 Assert.True((bool)JToken.Parse(body)["isPortalError"]);
-            }
-        }
-
-        [Fact]
-        public void Data_wrangling_reports_pst_state()
-        {
-            using (var portal = new PortalHost())
-            {
-                Assert.Equal("ScanPST is not installed", (string)portal.GetJson("api/wrangler/pst/scanpststatus")["statusText"]);
-                var missing = Path.Combine(portal.Root, "mail.pst");
-                Assert.Contains("does not exist", (string)portal.GetJson($"api/wrangler/pst/pststatus?pstFilePath={missing}")["statusText"]);
-            }
-        }
-
-        [Fact]
-        public void Data_wrangling_retrieves_sources_reports_them_and_keeps_filter_templates()
-        {
-            using (var portal = new PortalHost())
-            {
-                var text = portal.WriteFile("sources/a.txt", "hello");
-                portal.WriteFile("sources/b.pdf", "%PDF-1.4\n");
-                var id = (string)portal.PostJson("api/wrangler/sourcefile/retrieve", new { selectedSourcesPaths = new[] { Path.GetDirectoryName(text) } }, HttpStatusCode.Created);
-                JToken data = null;
-                for (var until = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < until && data?["status"]?.Value<bool>() != true; System.Threading.Thread.Sleep(250))
-                    data = portal.GetJson($"api/wrangler/sourcefile/getfiledata?requestId={id}");
-                var files = data["files"].ToDictionary(f => (string)f["name"], f => (string)f["filetype"]);
-                Assert.Equal("Plain Text", files["a.txt"]);
-                Assert.Equal("PDF", files["b.pdf"]);
-
-                var reports = Directory.CreateDirectory(Path.Combine(portal.Root, "reports")).FullName;
-                var request = new { requestId = id, fileIdsByFiletype = data["files"].GroupBy(f => (string)f["filetype"]).ToDictionary(g => g.Key, g => g.Select(f => (int)f["id"])), reportPath = reports };
-                Assert.EndsWith(".pdf", (string)portal.PostJson("api/wrangler/reports/sourceselectionfiletype", request)["reportFileFullPath"]);
-                var csv = (string)portal.PostJson("api/wrangler/reports/sourceselectionmetadata", request)["reportFileFullPath"];
-                Assert.Contains("\"a.txt\",\"txt\",\"Plain Text\"", File.ReadAllText(csv));
-
-                var template = Path.Combine(portal.Root, "filter.dwft");
-                var (status, saved) = portal.Send(HttpMethod.Get, "api/wrangler/datafile/savefiltertemplate", new { filetypesToExclude = new[] { "PDF" }, filePath = template, overwrite = true });
-                Assert.True((bool)JToken.Parse(saved)["success"], saved);
-                Assert.Equal(new[] { "PDF" }, portal.GetJson($"api/wrangler/datafile/retrievefiltertemplate?filePath={template}")["filetypesToExclude"].ToObject<string[]>());
-                // Another extension is refused in the wrangler's own error list.
-                var (_, refused) = portal.Send(HttpMethod.Get, "api/wrangler/datafile/savefiltertemplate", new { filetypesToExclude = new[] { "PDF" }, filePath = template + ".json", overwrite = true });
-                Assert.Contains("does not have the correct extension", (string)JToken.Parse(refused)["errors"]);
             }
         }
 

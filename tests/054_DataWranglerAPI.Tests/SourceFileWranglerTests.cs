@@ -38,7 +38,7 @@ namespace Data.Wrangler.API.Tests
             var b = dir.Sub("sources", "Bob", "old");
             File.WriteAllBytes(Path.Combine(a, "report.pdf"), Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj<<>>endobj\ntrailer<<>>\n%%EOF\n"));
             File.WriteAllText(Path.Combine(a, "note.eml"), "From: a@example.com\r\nTo: b@example.com\r\nSubject: hi\r\nMessage-ID: <1@x>\r\nDate: Mon, 1 Jan 2024 10:00:00 +0000\r\n\r\nbody\r\n");
-            // A PDF hiding behind a text extension: content identification changes its type.
+            // A PDF hiding behind a text extension: content identification would change its type.
             File.WriteAllBytes(Path.Combine(b, "renamed.txt"), Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj<<>>endobj\ntrailer<<>>\n%%EOF\n"));
         }
 
@@ -56,11 +56,14 @@ namespace Data.Wrangler.API.Tests
             Assert.Equal(3, result.FileCount);
             Assert.True(monitor.Started_);
             var files = result.RetrievedFilesById.Values.ToList();
+            // The file-identification engine verifies no key (the blank key of
+            // FileIdentificationEngine), so content identification is refused for each file: a
+            // warning each, and every file keeps its type by extension.
+            Assert.Equal(3, result.Warnings.Count(w => w.Contains("FileIdentificationException")));
             var renamed = files.Single(f => f.FullPath.EndsWith("renamed.txt"));
-            Assert.Equal(Filetype.PDF, renamed.Filetype);
-            Assert.True(renamed.FiletypeChanged);
+            Assert.Equal(Filetype.Plain_Text, renamed.Filetype);
+            Assert.False(renamed.FiletypeChanged);
             Assert.Equal(Filetype.EML, files.Single(f => f.FullPath.EndsWith("note.eml")).Filetype);
-            Assert.Contains(Filetype.PDF, result.FileIdsByFiletype.Keys);
 
             // The copy root is cut from the path at a backslash (Windows paths); here the files
             // keep their path below the file-system root instead.
