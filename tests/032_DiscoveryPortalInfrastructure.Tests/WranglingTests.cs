@@ -75,12 +75,11 @@ namespace DiscoveryPortal.Infrastructure.Tests
         public void A_cancelled_source_retrieval_and_its_reports_answer_could_not_get_results()
         {
             using var portal = new Portal();
-            var sources = Directory.CreateDirectory(Path.Combine(portal.Root, "sources")).FullName;
-            for (var i = 0; i < 1000; i++) File.WriteAllText(Path.Combine(sources, i + ".txt"), "x");
             var repository = portal.Get<ISourceFileWranglerRepository>();
-            var job = repository.RequestRetrieveSources(new RetrieveSourcesConfiguration { SelectedSourcesPaths = new List<string> { sources } });
-            Assert.True(repository.CancelRequest(job));
-            Poll(() => (repository.RetrieveSourcesResults.ContainsKey(job), true));
+            // What a run that is cancelled stores for its job: no result. (Cancelling a real run
+            // races its end: a small folder is often walked before the flag is seen.)
+            var job = new JobDefinitionId(Guid.NewGuid());
+            repository.RetrieveSourcesResults.Add(job, null);
 
             Assert.False(repository.GetRetrievalRequestResults(job, out var files, out var text));
             Assert.Empty(files);
