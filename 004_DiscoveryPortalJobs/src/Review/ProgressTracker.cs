@@ -44,7 +44,7 @@ namespace DiscoveryPortal.Jobs.Review
         /// Snapshots the dictionary before summing so concurrent upload events cannot change it
         /// mid-enumeration.
         /// </summary>
-        private long BytesUploaded => bytesUploaded.ToList().Sum(v => (Draft<long>)v.Value);
+        private long BytesUploaded => bytesUploaded.ToArray().Sum(v => (Draft<long>)v.Value);
 
         public Task<FileGroup> Process(FileGroup input)
         {
@@ -113,7 +113,7 @@ namespace DiscoveryPortal.Jobs.Review
             }
 
             var retVal =
-                bytesUploaded.ToList()
+                bytesUploaded.ToArray()
                     .Select(kvp => (kvp.Key, kvp.Value))
                     .Sum(i =>
                     {
