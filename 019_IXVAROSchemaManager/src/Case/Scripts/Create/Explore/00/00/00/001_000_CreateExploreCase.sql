@@ -100,6 +100,7 @@ CREATE TABLE [dbo].[InventoryItems] (
     [Analyzed] BIT NOT NULL CONSTRAINT [DF_InventoryItems_Analyzed] DEFAULT (0),
     [AnalysisFailed] BIT NOT NULL CONSTRAINT [DF_InventoryItems_AnalysisFailed] DEFAULT (0),
     [Duplicate] INT NOT NULL CONSTRAINT [DF_InventoryItems_Duplicate] DEFAULT (0),
+    [IxvaroParentDupId] INT NOT NULL CONSTRAINT [DF_InventoryItems_IxvaroParentDupId] DEFAULT (0),
     [Nist] INT NOT NULL CONSTRAINT [DF_InventoryItems_Nist] DEFAULT (0),
     [CustomFileHash] INT NULL,
     [MetaType] TINYINT NOT NULL CONSTRAINT [DF_InventoryItems_MetaType] DEFAULT (0),
@@ -144,6 +145,7 @@ CREATE TABLE [dbo].[InventoryItems] (
     [Hash] NVARCHAR(255) NOT NULL CONSTRAINT [DF_InventoryItems_Hash] DEFAULT (N''),
     [Md5Hash] NVARCHAR(255) NOT NULL CONSTRAINT [DF_InventoryItems_Md5Hash] DEFAULT (N''),
     [Sha1Hash] NVARCHAR(255) NOT NULL CONSTRAINT [DF_InventoryItems_Sha1Hash] DEFAULT (N''),
+    [EmailHashVersion] INT NOT NULL CONSTRAINT [DF_InventoryItems_EmailHashVersion] DEFAULT (0),
     [FileType] INT NOT NULL CONSTRAINT [DF_InventoryItems_FileType] DEFAULT (0),
     [FileTypeDesc] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_InventoryItems_FileTypeDesc] DEFAULT (N''),
     [MimeType] NVARCHAR(MAX) NOT NULL CONSTRAINT [DF_InventoryItems_MimeType] DEFAULT (N''),
@@ -733,6 +735,7 @@ CREATE TABLE [dbo].[IndexerDeleteQueueItems] (
 
 CREATE TABLE [dbo].[IndexOperationQueue] (
     [Id] INT IDENTITY(1,1) NOT NULL CONSTRAINT [PK_IndexOperationQueue] PRIMARY KEY,
+    [Attempts] INT NOT NULL CONSTRAINT [DF_IndexOperationQueue_Attempts] DEFAULT (0),
     [AgentUid] NVARCHAR(50) NOT NULL CONSTRAINT [DF_IndexOperationQueue_AgentUid] DEFAULT (N''),
     [IndexOperation] NVARCHAR(50) NOT NULL CONSTRAINT [DF_IndexOperationQueue_IndexOperation] DEFAULT (N''),
     [IndexStorageId] INT NOT NULL CONSTRAINT [DF_IndexOperationQueue_IndexStorageId] DEFAULT (0),
