@@ -30,7 +30,7 @@ namespace IXVARO.NistConfiguration
 
             return activeWindow != null && activeWindow.IsVisible
                 ? activeWindow
-                : Application.Current.MainWindow.IsVisible
+                : Application.Current.MainWindow?.IsVisible == true
                     ? Application.Current.MainWindow
                     : null;
         }
@@ -42,11 +42,11 @@ namespace IXVARO.NistConfiguration
         private static Forms.IWin32Window GetWin32window()
         {
             var activeWindow = GetActiveWindow();
+            // Without a visible window the Forms dialog is shown unparented.
+            if (activeWindow == null) return null;
 
             // Create a Win32 window helper object initialized with the WPF window pointer (HWND).
             var win32Window = new Forms.NativeWindow();
-            // WindowInteropHelper on a null window throws, so this path needs a visible window to
-            // exist.
             win32Window.AssignHandle(new WindowInteropHelper(activeWindow).Handle);
             return win32Window;
         }
@@ -67,7 +67,8 @@ namespace IXVARO.NistConfiguration
             {
                 // Passing the owner window keeps the picker modal to it; a null owner leaves the
                 // dialog unparented.
-                var result = dialog.ShowDialog(GetActiveWindow());
+                var owner = GetActiveWindow();
+                var result = owner != null ? dialog.ShowDialog(owner) : dialog.ShowDialog();
 
                 // Any result carrying the Cancel flag maps to null, matching the older dialog's
                 // contract.

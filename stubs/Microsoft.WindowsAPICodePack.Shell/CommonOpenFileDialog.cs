@@ -31,6 +31,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public abstract CommonFileDialogResult ShowDialog(Window window);
 
+        public CommonFileDialogResult ShowDialog() => ShowDialog(null);
+
         public void Dispose()
         {
         }
