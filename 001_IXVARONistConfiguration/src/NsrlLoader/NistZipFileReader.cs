@@ -68,7 +68,7 @@ namespace IXVARO.NistConfiguration.NsrlLoader
 
             ResetTempFile();
 
-            using Stream inputStream = new FileStream(nsrlZipFile, FileMode.Open);
+            using Stream inputStream = new FileStream(nsrlZipFile, FileMode.Open, FileAccess.Read);
             return ExtractNistFile(inputStream);
         }
         
@@ -76,7 +76,7 @@ namespace IXVARO.NistConfiguration.NsrlLoader
         {
             // A missing file returns false, but a zip without the entry still throws.
             if ( ! File.Exists(nsrlZipFile)) return false;
-            using Stream inputStream = new FileStream(nsrlZipFile, FileMode.Open);
+            using Stream inputStream = new FileStream(nsrlZipFile, FileMode.Open, FileAccess.Read);
             return Validate(inputStream);
         }
 
