@@ -120,7 +120,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
         /// </summary>
         public IEnumerable<IExceptionItem> NextPage(int lastItemId, int pageSize, IExceptionFilter filter = null, bool excludeItems = false)
         {
-            return EdaCase.ExceptionsModel.GetFilteredExceptions(lastItemId, pageSize, ConvertToEdaExceptionTypes(filter), ConvertToEdaFilters(filter), true, excludeItems).Select(x => new ExceptionItem(x));
+            return EdaCase.ExceptionsModel.GetFilteredExceptions(lastItemId, pageSize, ConvertToEdaExceptionTypes(filter), ConvertToEdaFilters(filter), filter?.IncludeExceptionsForExcludedDocuments ?? true, excludeItems).Select(x => new ExceptionItem(x));
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
             bool excludeItems = false)
         {
             EdaCase.ExceptionsModel.SaveFilteredExceptionsToFile(filename, exceptionIdsToSkip, ConvertToEdaExceptionTypes(filter),
-                ConvertToEdaFilters(filter), true, true, excludeItems);
+                ConvertToEdaFilters(filter), filter?.IncludeExceptionsForExcludedDocuments ?? true, true, excludeItems);
         }
 
         public void SaveExcludedToCsv(string filename, bool append)
