@@ -225,8 +225,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
                         }
                     }
                 }
-                // Message comes from export.Exception, not from the error, so every record in the
-                // list carries the same message; a null Exception throws here.
+                // Message comes from the error itself, so each record carries its own message.
                 UnifiedException item = new UnifiedException
                 {
                     Type = UnifiedExceptionType.DataPopulationCritical,
@@ -237,7 +236,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
                     DocumentId = new int?(exportError.DocumentId),
                     FileReference = fileReference,
                     Id = exportError.Id,
-                    Message = export.Exception.Message,
+                    Message = message,
                     ExportId = exportError.ExportId,
                     SourceId = new int?(-1)
                 };
