@@ -113,11 +113,11 @@ namespace Ixvaro.EdaIntegration.Exceptions
                         .Where(ex => !UnifiedException.CriticalExceptionTypes.Contains(ex.Type))
                         .Select(UnifiedException.FromExceptionItem);
                 case UnifiedExceptionType.Critical:
-                    return GetAllCriticalErrors(filter?.ExceptionFilter);
+                    return GetAllCriticalErrors(filter?.ExceptionFilter, excludeItems);
                 case UnifiedExceptionType.DataPopulation:
                     // Unlike ActiveCategories, this path expects an active export and does not
                     // guard against its absence.
-                    return _exportManager.ActiveExport.Errors.All(filter?.ExceptionFilter).Select(UnifiedException.FromExportError);
+                    return _exportManager.ActiveExport.Errors.All(filter?.ExceptionFilter, excludeItems).Select(UnifiedException.FromExportError);
                 default:
                     // Types other than Processing, Critical and DataPopulation return null rather
                     // than an empty sequence.
