@@ -319,6 +319,7 @@ namespace Ixvaro.EdaIntegration.Exports
             // _exportSetOrderByMapping. A null ExportSetOrderBys throws as well.
             edaConfig.ExportSetOrderBys = ExportSetOrderBys.Select(x => _exportSetOrderByMapping[x]).ToArray();
             edaConfig.UseNestedFilenames = UseNestedFilenames;
+            edaConfig.UseLegacyFolderStructure = UseLegacyFolderStructure;
 
             // ToDictionary throws on two fields with the same Name, so field names must be unique.
             var fieldMap = Fields.ToDictionary(f => f.Name);
