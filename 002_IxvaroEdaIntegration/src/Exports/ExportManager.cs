@@ -255,7 +255,7 @@ namespace Ixvaro.EdaIntegration.Exports
 
       var validStates = new[] { IXVARO.EdaData.ExportState.Processing, IXVARO.EdaData.ExportState.Cancelling };
       // With forceStart set, the state check is skipped.
-      if (!validStates.Contains(export.State) && !forceStart)
+      if (validStates.Contains(export.State) && !forceStart)
       {
         throw new EdaIntegrationContract.EdaApiException("Unable to start the export because it is already being processed");
       }
