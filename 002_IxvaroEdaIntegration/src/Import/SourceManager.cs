@@ -178,11 +178,11 @@ namespace Ixvaro.EdaIntegration.Import
                 whereClauseList.Add($"c.[Name] = '{custodian.Replace("'", "''")}'");
             }
 
-            // When previous sources are excluded, only sources whose state is Previous, Final or
+            // When previous sources are excluded, only sources whose state is Final or
             // Updated are returned.
             if (!includePreviousSources)
             {
-                whereClauseList.Add($"s.[SourceState] IN ('{SourceStates.Previous}', '{SourceStates.Final}', '{SourceStates.Updated}')");
+                whereClauseList.Add($"s.[SourceState] IN ('{SourceStates.Final}', '{SourceStates.Updated}')");
             }
 
             var whereClause = !whereClauseList.Any() ? string.Empty : $"WHERE {string.Join(" AND ", whereClauseList)}";
