@@ -78,6 +78,7 @@ namespace Ixvaro.EdaIntegration.Indexing
             set
             {
                 _indexedFields = value;
+                _indexedFieldsReplaced = true;
                 ReindexingRequired = true;
             }
         }
@@ -252,6 +253,7 @@ namespace Ixvaro.EdaIntegration.Indexing
                 ContainerPath = !caseProperties.ExcludedIndexFields.HasFlag(IndexItemFields.ContainerPath),
                 IndexedFieldsChanged = false
             };
+            _indexedFieldsReplaced = false;
         }
 
         internal override void CopyTo(IXVARO.Eda.CaseProperties caseProperties)
@@ -284,7 +286,7 @@ namespace Ixvaro.EdaIntegration.Indexing
             }
             // When no IndexedFields setter ran, the case's existing mask is kept as is, including
             // any bits this class does not map.
-            if (IndexedFields.IndexedFieldsChanged)
+            if (_indexedFieldsReplaced || IndexedFields.IndexedFieldsChanged)
             {
                 // Starting from zero means fields left indexed drop their exclusion bit, and any
                 // case bits not mapped here are also cleared.
@@ -336,6 +338,7 @@ namespace Ixvaro.EdaIntegration.Indexing
         private bool _caseSensitive;
         private HyphenTreatmentType _hyphenTreatment;
         private IndexedFields _indexedFields;
+        private bool _indexedFieldsReplaced;
         private int _maxIndexingWorkers;
         private int _maxSearchWorkers;
         private bool _useLocalTempFolder;
