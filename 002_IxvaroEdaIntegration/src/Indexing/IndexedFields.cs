@@ -162,10 +162,14 @@ namespace Ixvaro.EdaIntegration.Indexing
             set { _isCompound = value; IndexedFieldsChanged = true; }
         }
         /// <summary>
-        /// This flag is auto-implemented and does not raise IndexedFieldsChanged, so changing only
-        /// this one is not saved to the case.
+        /// Like the other flags, setting this raises IndexedFieldsChanged so the change is saved
+        /// to the case.
         /// </summary>
-        public bool IsCompoundChild { get; set; }
+        public bool IsCompoundChild 
+        {
+            get { return _isCompoundChild; }
+            set { _isCompoundChild = value; IndexedFieldsChanged = true; }
+        }
 
         public bool Languages 
         {
@@ -242,6 +246,7 @@ namespace Ixvaro.EdaIntegration.Indexing
         private bool _importSession;
         private bool _inventoryId;
         private bool _isCompound;
+        private bool _isCompoundChild;
         private bool _languages;
         private bool _messageClass;
         private bool _messageHeaders;
