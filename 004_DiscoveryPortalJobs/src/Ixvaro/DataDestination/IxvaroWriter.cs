@@ -83,6 +83,7 @@ internal sealed class IxvaroWriter : IIxvaroWriter, IDataWriter<IxvaroImportDocu
 		catch (Exception ex)
 		{
 			Log.Error($"Could not create IXVARO case with name '{configuration.CaseName}' and path '{configuration.CaseFullPath}'. Exception: {ex.ToLogMessage()}");
+			throw;
 		}
 		finally
 		{
@@ -123,13 +124,11 @@ internal sealed class IxvaroWriter : IIxvaroWriter, IDataWriter<IxvaroImportDocu
 		this.ixvaroWriterProgress = progressUpdate;
 		if (ixvaroWriterProgress == null || !ixvaroWriterProgress.BatchIsComplete)
 		{
-			// BeginInvoke hands intermediate progress off without blocking the reporting thread;
+			// Intermediate progress is passed on to listeners;
 			// totals from earlier batches are added so the count is cumulative.
-			UploadProgress?.BeginInvoke(
+			UploadProgress?.Invoke(
 				totalDocumentsProcessed + progressUpdate.DocumentsProcessed,
-				totalBytesProcessed + progressUpdate.BytesProcessed,
-				null,
-				null);
+				totalBytesProcessed + progressUpdate.BytesProcessed);
 		}
 		// This line dereferences the update, so a null progress value would throw here.
 		Log.Trace($"Processed {ixvaroWriterProgress.DocumentsProcessed} of {ixvaroWriterProgress.DocumentCount} documents ({ixvaroWriterProgress.PercentComplete:P0}). Bytes processed: {ixvaroWriterProgress.BytesProcessed}. Batch is complete: {ixvaroWriterProgress.BatchIsComplete}");
@@ -151,6 +150,7 @@ internal sealed class IxvaroWriter : IIxvaroWriter, IDataWriter<IxvaroImportDocu
 
 	private async ValueTask WriteBatch(IxvaroCaseId ixvaroCaseId, string ixvaroCaseName, IEnumerable<IxvaroImportDocument> ixvaroDocs)
 	{
+		ixvaroWriterProgress = null;
 		var progress = new Progress<IxvaroWriterProgress>(GetProgressUpdate);
 		ixvaroRepository.AddDocumentsToIxvaroCase(ixvaroCaseId, ixvaroCaseName, GetNormalizedFolderStructure(), ftmDbConnectionString, ixvaroDocs.ToList(), configuration.TagName, cancellationToken, progress);
 		// A missing progress report counts as not complete, so the loop keeps polling until the
