@@ -68,13 +68,13 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource.FieldReaders
 			if (ShouldUseParentValue(document))
 			{
 				value = this.GetParentFieldValue(document);
+				this.fieldValues[document.Id] = value;
 			}
 			else
 			{
 				value = this.fieldReader.Read(document, ixvaroCase);
 
-				// Only top-level documents are cached; reading the same document twice makes Add
-				// throw.
+				// Reading the same top-level document twice makes Add throw.
 				this.fieldValues.Add(document.Id, value);
 			}
 
@@ -113,8 +113,7 @@ namespace DiscoveryPortal.Jobs.Ixvaro.DataSource.FieldReaders
 		/// </exception>
 		private object GetParentFieldValue(IxvaroExportDocument document)
 		{
-			// Parents must be read before their children, otherwise this throws; a grandchild
-			// whose parent is itself a child is not in the cache either.
+			// Parents must be read before their children, otherwise this throws.
 			if (this.fieldValues.ContainsKey(document.ParentDocId) == false)
 			{
 				throw new InvalidOperationException(
