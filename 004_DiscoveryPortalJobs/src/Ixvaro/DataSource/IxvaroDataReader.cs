@@ -159,9 +159,9 @@ internal sealed class IxvaroDataReader(
                 InitializationMessage?.Invoke("Preparing errors for processing");
                 // ToDictionary throws if two definitions in the batch share an Id.
                 var idMap = docs.ToDictionary(d => (IDocumentIdentifier)new IxvaroExportDocumentIdentifier(d.Id.ToString()), d => d.Id);
-                // Every retryable identifier must map to a document in this batch; one that is
-                // missing makes the dictionary lookup throw and ends the enumeration.
-                var documentsToReset = retryables.Select(r => idMap[r]).ToList();
+                // Only retryable identifiers that map to a document in this batch are reset here;
+                // the others belong to other pages.
+                var documentsToReset = retryables.Where(idMap.ContainsKey).Select(r => idMap[r]).ToList();
                 ixvaroRepository.ResetExportedDocuments(configuration.CaseId, modifiedExport, documentsToReset);
                 Log.Info($"Reset Ixvaro {retryables.Count} export document errors status on export {export.Name} of case {ixvaroCase.Name} in {stopWatch.ElapsedMilliseconds}ms");
             }
