@@ -67,9 +67,9 @@ public sealed record IxvaroToRelativityOneConfiguration : JobConfiguration, IIxv
 		configuration.AppendLine($"\t\tName: '{IxvaroExportDefinition.Name}'");
 		configuration.AppendLine($"\t\tSelectedTagName: '{IxvaroExportDefinition.SelectedTagName}'");
 		configuration.Append("\t\tTextPriorities:");
-		// Unlike the other configuration, this assumes TextPriorities is not null; a null
-		// collection throws here.
-		if (IxvaroExportDefinition.TextPriorities.Any())
+		// As in the other configuration, a null TextPriorities
+		// collection prints as none.
+		if (IxvaroExportDefinition.TextPriorities?.Any() == true)
 		{
 			configuration.AppendLine();
 			foreach (var textPriority in IxvaroExportDefinition.TextPriorities)
