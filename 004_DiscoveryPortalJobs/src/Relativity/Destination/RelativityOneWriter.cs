@@ -412,18 +412,18 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 if (fieldName == RelativityFieldId.ExtractedText.Value)
                 {
                      var extractedTextPath = GetDocumentText(document);
-                    // The extracted text cell holds only the file name relative to the load file,
-                    // even for in-memory text, because GetDocumentText returns the contents in
-                    // that case.
+                    // For text on disk the cell holds the file name relative to the load file. For
+                    // in-memory text it holds the contents, because GetDocumentText returns the
+                    // contents in that case.
                     if (!string.IsNullOrWhiteSpace(extractedTextPath) && !fieldsToExclude.Contains(RelativityFieldId.ExtractedText))
                     {
-                        row[fieldName] = GetRelativePathForLoadFile(extractedTextPath);
+                        row[fieldName] = document.ExtractedText is ExtractedTextInMemory ? extractedTextPath : GetRelativePathForLoadFile(extractedTextPath);
                     }
                 }
                 else if (fieldName == RelativityFieldId.ImageFilePaths.Value)
                 {
-                    // Image paths are never written to the .DAT row. They only set a flag that
-                    // stays on for every later batch, since nothing but Initialize resets it.
+                    // Image paths are never written to the .DAT row. They only set a flag, which
+                    // WriteBatch resets at the start of each batch.
                     this.containsImageFilePaths |= !string.IsNullOrWhiteSpace(document.GetValueAsString(field.FieldId, ";")) ;
                 }
                 else if (fieldName != RelativityFieldId.ImageFileSizes.Value)
@@ -697,6 +697,12 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 Field = GetFieldName(field.FieldId),
                 ContainsID = false
             });
+            var extractedTextIndex = fields.ToList().FindIndex(f => f.FieldId == RelativityFieldId.ExtractedText);
+            // In-memory text sits in its own cell, so it is mapped like any other field instead of
+            // as a column of text file paths.
+            var textMapping = batchType == BatchType.TextInDatabase && extractedTextIndex >= 0
+                ? new[] { new global::Relativity.Import.V1.Models.Settings.FieldMapping { ColumnIndex = extractedTextIndex, Field = GetFieldName(RelativityFieldId.ExtractedText), ContainsID = false } }
+                : new global::Relativity.Import.V1.Models.Settings.FieldMapping[0];
             var rOConfig = factory.GetRelativityOneConfiguration();
             ImportJobSettings settings = new ImportJobSettings
             {
@@ -708,9 +714,9 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 SourceOPTFilePath = Path.Combine(exportFolderPath, loadFileFileName + ".OPT"),
                 NativeFileNameIndex = fields.ToList().FindIndex(f => f.FieldId == RelativityFieldId.FileName),
                 NativeFilePathIndex = fields.ToList().FindIndex(f => f.FieldId == RelativityFieldId.NativeFilePath),
-                ExtractedTextFileIndex = fields.ToList().FindIndex(f => f.FieldId == RelativityFieldId.ExtractedText),
+                ExtractedTextFileIndex = batchType == BatchType.TextInDatabase ? -1 : extractedTextIndex,
                 RelativityFolderNameIndex = fields.ToList().FindIndex(f => f.FieldId == RelativityFieldId.FolderPath),
-                FieldMappings = mappings.ToList(),
+                FieldMappings = mappings.Concat(textMapping).ToList(),
                 OverwriteModeEnum = this.configuration.OverwriteMode.ToRelApi(),
                 IncludeExtractedText = !fieldsToExclude.Contains(RelativityFieldId.ExtractedText),
                 IncludeNatives = !fieldsToExclude.Contains(RelativityFieldId.NativeFilePath) && nativeFileCopyMode != RelativityEnums.RelativityNativeFileCopyModeEnum.DoNotImportNativeFiles,
@@ -819,6 +825,7 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 var first = documents.First();
                 // The first document's fields decide the columns for the whole batch.
                 var dataTable = CreateDataTable(first, fieldsToExclude);
+                this.containsImageFilePaths = false;
                 foreach (var document in documents)
                 {
                     this.cancellationToken.ThrowIfCancellationRequested();
@@ -851,7 +858,7 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 var timeToCheck = TimeSpan.FromMinutes(2);
                 
                 // Execute starts the job, and this loop polls until it reports complete. The delay
-                // takes the token, so cancellation during the wait throws without calling Abort.
+                // takes the token, and cancellation during the wait aborts the job before it throws.
                 job.Execute(HandleImportJobProgress);
                 do
                 {
@@ -867,7 +874,15 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                         HandleImportJobProgress(null);
                         timeElapsed.Restart();
                     }
-                    await Task.Delay(this.configuration.CompletionWait, this.cancellationToken);
+                    try
+                    {
+                        await Task.Delay(this.configuration.CompletionWait, this.cancellationToken);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        job.Abort();
+                        throw;
+                    }
                 } while (!job.IsComplete);
 
                 Log.Debug($"Relativity One batch completed in {stopWatch.ElapsedMilliseconds}ms");
