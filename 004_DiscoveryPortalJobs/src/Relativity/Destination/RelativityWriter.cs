@@ -715,7 +715,15 @@ namespace DiscoveryPortal.Jobs.Relativity.Destination
 
                 // Completion is polled at the configured interval. The delay also throws at once
                 // if cancellation is requested while waiting.
-                await Task.Delay(configuration.CompletionWait, cancellationToken);
+                try
+                {
+                    await Task.Delay(configuration.CompletionWait, cancellationToken);
+                }
+                catch (OperationCanceledException)
+                {
+                    relJob.Abort();
+                    throw;
+                }
             }
 
             Log.Debug($"Relativity batch completed in {sw.ElapsedMilliseconds}ms");
@@ -758,7 +766,15 @@ namespace DiscoveryPortal.Jobs.Relativity.Destination
                     cancellationToken.ThrowIfCancellationRequested();
                 }
 
-                await Task.Delay(configuration.CompletionWait, cancellationToken);
+                try
+                {
+                    await Task.Delay(configuration.CompletionWait, cancellationToken);
+                }
+                catch (OperationCanceledException)
+                {
+                    importImageJob.Abort();
+                    throw;
+                }
             }
 
             Log.Debug($"Relativity batch completed in {sw.ElapsedMilliseconds}ms");
