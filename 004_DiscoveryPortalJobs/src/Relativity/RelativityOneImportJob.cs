@@ -83,6 +83,15 @@ namespace DiscoveryPortal.Jobs.Relativity
                 catch (Exception exception)
                 {
                     Log.Error($"Relativity One import job failed unexpectedly, error: {exception.ToLogMessage()}");
+                    ReaderWriterLock.EnterWriteLock();
+                    try
+                    {
+                        IsStarted = false;
+                    }
+                    finally
+                    {
+                        ReaderWriterLock.ExitWriteLock();
+                    }
                     throw;
                 }
             });
