@@ -106,6 +106,6 @@ namespace DiscoveryPortal.Jobs.Review.Configuration
 	/// </summary>
 	public sealed record DatFileDelimiters(
 		int Comma = 20,
-		int Newline = 254,
-		int Quote = 174);
+		int Newline = 174,
+		int Quote = 254);
 }
