@@ -281,7 +281,7 @@ namespace BriviTec
                 bw.DoWork += (obj, args) =>
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(m_settings.UploadUriHandler + "?method=auth" +
-                        "&username=" + m_userName +
+                        "&username=" + Uri.EscapeDataString(m_userName) +
                         "&password=" + clsHash.GetHash(m_password, clsHash.HashType.sha256) +
                         "&version=" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
 
@@ -296,6 +296,8 @@ namespace BriviTec
                     catch (Exception ex)
                     {
                         RaiseOnSystemMessageEvent(null);
+                        uploadData.userData = null;
+                        return;
                     }
 
                      
@@ -309,7 +311,7 @@ namespace BriviTec
 
                 bw.RunWorkerCompleted += (obj, args) =>
                 {
-                    if (uploadData.userData.bValidLogin)
+                    if (args.Error == null && uploadData.userData != null && uploadData.userData.bValidLogin)
                     {
                         uploadData.manifest.userID = uploadData.userData.userID;
                         uploadData.manifest.userName = uploadData.userData.userName;
@@ -412,6 +414,7 @@ namespace BriviTec
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message); //something wrong with the local upload folder, or container zip file name
+                throw;
             }
         }
 
@@ -421,6 +424,11 @@ namespace BriviTec
 
         private void backgroundWorkerCompression_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                RaiseOnSystemMessageEvent(e.Error.Message);
+                return;
+            }
             FileInfo f = new FileInfo(uploadData.manifest.clientContainerPath);
 
             //send the compression complete event
@@ -447,7 +455,8 @@ namespace BriviTec
         {
             if (e.Cancelled || e.Error != null)
             {
-                throw new NotImplementedException("Upload canceled");
+                RaiseOnSystemMessageEvent(e.Cancelled ? "Upload canceled" : e.Error.Message);
+                return;
             }
 
             if (uploadData.manifest.uploadType == clsClientUploaderUploadType.FOLDER)
@@ -899,6 +908,7 @@ namespace BriviTec
                     var partialFileSizeFTPResponse = (FtpWebResponse)partialFileSizeFTPRequest.GetResponse(); // Send the request and read the response
                     bHaveExistingFile = true;
                     partialFileSize = partialFileSizeFTPResponse.ContentLength;
+                    partialFileSizeFTPResponse.Close();
 
                     if (partialFileSize == u.byteCount)
                     {
@@ -916,13 +926,13 @@ namespace BriviTec
                 catch (WebException wex)
                 {
                     FtpWebResponse response = (FtpWebResponse)wex.Response;
-                    if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                    if (response != null && response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                     {
                         bHaveExistingFile = false;
                         partialFileSize = 0;
                         AppLog("\r\npartial file not found");
                     }
-                    if (response.StatusCode == FtpStatusCode.NotLoggedIn)
+                    if (response != null && response.StatusCode == FtpStatusCode.NotLoggedIn)
                         throw new NotImplementedException("Unable to login to the server.");
 
 
