@@ -263,11 +263,11 @@ namespace valmeNix.Client.Uploader
                     sb.AppendLine("\t\tTimeZone: " + targetTimeZone);
                     break;
                 case clsClientUploaderProjectType.UNDEFINED:
-                    // An UNDEFINED project type throws here, so calling ToString on a manifest
-                    // whose projectType was never set fails. That includes any use by string
-                    // concatenation or a debugger display. An enum field left unassigned holds 0;
-                    // whether that is UNDEFINED depends on the enum's declaration.
-                    throw new NotImplementedException("Project selection: clsClientUploaderProjectType.UNDEFINED not implimented");
+                    // An UNDEFINED project type writes only the project type line, so a manifest
+                    // whose projectType was never set still gives a summary. An enum field left
+                    // unassigned holds 0; whether that is UNDEFINED depends on the enum's declaration.
+                    sb.AppendLine("\tproject type: " + Enum.GetName(typeof(clsClientUploaderProjectType), projectType));
+                    break;
             }
             switch (uploadType)
             {
