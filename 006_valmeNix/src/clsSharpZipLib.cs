@@ -321,6 +321,8 @@ namespace valmeNix
                         // The next part gets the next free name, for example "backup (1).zip"
                         // after "backup.zip".
                         zipStream = this.getZipStream(zipFile, ref newZipFileName);
+                        zipStream.SetLevel(3);
+                        zipStream.Password = password;
                     }
 
                     zipStream.PutNextEntry(newEntry);
