@@ -22,6 +22,7 @@ namespace NearNativeImagingLib
     internal sealed class ResizingProvider : IResizingProvider
     {
         private ResizingOptions options;
+        private ResizingTypes optionsType;
         private IImagingItem resizedItem;
 
         public IImagingItem ResizeImage(ProductionImagingQueueItem sourceItem)
@@ -120,10 +121,10 @@ namespace NearNativeImagingLib
         private void SetResizingOptions(ProductionImagingQueueItem item)
         {
             var resizingOptions = new ResizingOptions((int)item.ResizingType);
-            // The existing options are reused when the oversize target dimensions match, which
-            // skips the log lines below. Two resizing types that share those dimensions but differ
-            // otherwise would therefore keep the earlier type's options.
-            if (options != null && options.NewOversizeWidth.Equals(resizingOptions.NewOversizeWidth) &&
+            // The existing options are reused when the resizing type and the oversize target
+            // dimensions match, which skips the log lines below.
+            if (options != null && optionsType == item.ResizingType &&
+                                   options.NewOversizeWidth.Equals(resizingOptions.NewOversizeWidth) &&
                                    options.NewOversizeHeight.Equals(resizingOptions.NewOversizeHeight))
             {
                 return;
@@ -145,6 +146,7 @@ namespace NearNativeImagingLib
             // The options are stored only after logging, so the next item can be compared against
             // them.
             options = resizingOptions;
+            optionsType = item.ResizingType;
         }
     }
 }
