@@ -68,6 +68,7 @@ namespace IxvaroMetadataLib.Office
                 Thread workbookOpeningProcess = new Thread(OpenWorkbook);
 
                 _fileName = fileName;
+                _threadException = null;
                 workbookOpeningProcess.Start();
 
                 // We will wait 60 seconds for extraction of metadata, 
