@@ -146,8 +146,8 @@ namespace IxvaroMetadataLib.Office
                 if (speakerNotes != null)
                 {
                     // Takes the second shape on the notes slide (index 1) as the notes text
-                    // placeholder; a shape that is not an auto shape makes the cast throw.
-                    IAutoShape autoShape = (IAutoShape)speakerNotes.Shapes[1];
+                    // placeholder; a missing shape or one that is not an auto shape is skipped.
+                    IAutoShape autoShape = speakerNotes.Shapes.Count > 1 ? speakerNotes.Shapes[1] as IAutoShape : null;
                     if (autoShape != null && autoShape.TextFrame != null)
                     {
                         ITextFrame textFrame = autoShape.TextFrame;
@@ -195,7 +195,7 @@ namespace IxvaroMetadataLib.Office
                 _items.Add(new DocumentProperty(TITLE, props.Title.ToString(), PropertyType.String, "", false));
 
                 // Added this as an exception for setting Last Printed as default in a foreach loop
-                _items.Add(new DocumentProperty(LASTPRINTED, props.LastPrinted.ToString() != "1/1/0001 12:00:00 AM" ? props.LastPrinted.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt") : "", PropertyType.DateTime, "", false));
+                _items.Add(new DocumentProperty(LASTPRINTED, props.LastPrinted != DateTime.MinValue ? props.LastPrinted.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt") : "", PropertyType.DateTime, "", false));
                 _items.Add(new DocumentProperty(APPLICATIONTEMPLATE, props.ApplicationTemplate.ToString(), PropertyType.String, "", false));
             }
             if ((flags & PropertyFlags.CUSTOM_OFFICE_PROPERTIES) > 0)
