@@ -67,11 +67,10 @@ namespace IxvaroMetadataLib.Office
                 _items.Add(new DocumentProperty(COMMENTS, project.Get<String>(Prj.Comments), PropertyType.String, "", false));
                 _items.Add(new DocumentProperty(COMPANY, project.Get<String>(Prj.Company), PropertyType.String, "", false));
                 // A date equal to DateTime.MinValue is written as an empty string. The test
-                // compares the default ToString text, so it only matches under a culture that
-                // prints MinValue as "1/1/0001 12:00:00 AM".
-                _items.Add(new DocumentProperty(CREATEDTIME, project.Get<DateTime>(Prj.CreationDate).ToString() == "1/1/0001 12:00:00 AM" ? "" : project.Get<DateTime>(Prj.CreationDate).ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.String, "", false));
-                _items.Add(new DocumentProperty(LASTPRINTED, project.Get<DateTime>(Prj.LastPrinted).ToString() == "1/1/0001 12:00:00 AM" ? "" : project.Get<DateTime>(Prj.LastPrinted).ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.String, "", false));
-                _items.Add(new DocumentProperty(LASTSAVEDTIME, project.Get<DateTime>(Prj.LastSaved).ToString() == "1/1/0001 12:00:00 AM" ? "" : project.Get<DateTime>(Prj.LastSaved).ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.String, "", false));
+                // compares the value itself, so it matches under any culture.
+                _items.Add(new DocumentProperty(CREATEDTIME, project.Get<DateTime>(Prj.CreationDate) == DateTime.MinValue ? "" : project.Get<DateTime>(Prj.CreationDate).ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.String, "", false));
+                _items.Add(new DocumentProperty(LASTPRINTED, project.Get<DateTime>(Prj.LastPrinted) == DateTime.MinValue ? "" : project.Get<DateTime>(Prj.LastPrinted).ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.String, "", false));
+                _items.Add(new DocumentProperty(LASTSAVEDTIME, project.Get<DateTime>(Prj.LastSaved) == DateTime.MinValue ? "" : project.Get<DateTime>(Prj.LastSaved).ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.String, "", false));
                 _items.Add(new DocumentProperty(LASTAUTHOR, project.Get<String>(Prj.LastAuthor), PropertyType.String, "", false));
                 _items.Add(new DocumentProperty(APPLICATIONTEMPLATE, project.Get<String>(Prj.Template), PropertyType.String, "", false));
                 _items.Add(new DocumentProperty(KEYWORDS, project.Get<String>(Prj.Keywords), PropertyType.String, "", false));
@@ -85,8 +84,9 @@ namespace IxvaroMetadataLib.Office
                 // left out and the other properties are kept.
                 try
                 {
-                    // This reads the same stream again after the Project constructor has consumed
-                    // it.
+                    // The stream is rewound so it can be read again after the Project constructor
+                    // has consumed it.
+                    stream.Seek(0, SeekOrigin.Begin);
                     ApplicationInfo appInfo = Project.GetProjectFileInfo(stream).ProjectApplicationInfo;
                     _items.Add(new DocumentProperty(NAMEOFAPPLICATION, GetApplicationInfo(appInfo), PropertyType.String, "", false));
                 }
