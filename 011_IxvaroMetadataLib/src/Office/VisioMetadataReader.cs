@@ -45,11 +45,11 @@ namespace IxvaroMetadataLib.Office
                 _items.Add(new DocumentProperty("Title", document.DocumentProps.Title, PropertyType.String, "", false));
                 // A MinValue date becomes an empty string, yet the entry is still typed DateTime,
                 // so consumers must accept an empty DateTime value.
-                _items.Add(new DocumentProperty("TimeCreated", document.DocumentProps.TimeCreated.ToString() == "1/1/0001 12:00:00 AM" ? "" : document.DocumentProps.TimeCreated.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.DateTime, "", false));
+                _items.Add(new DocumentProperty("TimeCreated", document.DocumentProps.TimeCreated == DateTime.MinValue ? "" : document.DocumentProps.TimeCreated.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.DateTime, "", false));
                 _items.Add(new DocumentProperty("Subject", document.DocumentProps.Subject, PropertyType.String, "", false));
                 _items.Add(new DocumentProperty("Template", document.DocumentProps.Template, PropertyType.String, "", false));
-                _items.Add(new DocumentProperty("ModifiedDate", document.DocumentProps.TimeSaved.ToString() == "1/1/0001 12:00:00 AM" ? "" : document.DocumentProps.TimeSaved.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.DateTime, "", false));
-                _items.Add(new DocumentProperty("LastPrint", document.DocumentProps.TimePrinted.ToString() == "1/1/0001 12:00:00 AM" ? "" : document.DocumentProps.TimePrinted.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.DateTime, "", false));
+                _items.Add(new DocumentProperty("ModifiedDate", document.DocumentProps.TimeSaved == DateTime.MinValue ? "" : document.DocumentProps.TimeSaved.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.DateTime, "", false));
+                _items.Add(new DocumentProperty("LastPrint", document.DocumentProps.TimePrinted == DateTime.MinValue ? "" : document.DocumentProps.TimePrinted.ToLocalTime().ToString("yyyy-MM-dd hh:mm:ss tt"), PropertyType.DateTime, "", false));
             }
 
             if ((flags & PropertyFlags.CUSTOM_OFFICE_PROPERTIES) > 0)
