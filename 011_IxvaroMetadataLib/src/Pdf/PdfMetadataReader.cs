@@ -273,7 +273,7 @@ namespace IxvaroMetadataLib.Pdf
             // which has 'Z' value instead.
             if ((date.Contains("Z")) && (dt == DateTime.MinValue))
             {
-                dt = DateTime.ParseExact(date, @"D:yyyyMMddHHmmssZ", ci);
+                DateTime.TryParseExact(date, @"D:yyyyMMddHHmmssZ", ci, DateTimeStyles.None, out dt);
             }
 
             dt = dt.ToLocalTime();
