@@ -52,11 +52,10 @@ namespace PriviDor.QuaroVik.ExtensionLibrary
         {
             DateTimeOffset dto;
 
-            // A value ending in Z must have exactly three fraction digits, for example
-            // 2021-03-04T05:06:07.123Z, or ParseExact throws out of the constructor.
-            if (string8601.EndsWith("Z"))
+            // A value ending in Z with exactly three fraction digits, for example
+            // 2021-03-04T05:06:07.123Z, is read here; other shapes fall through to the general parse.
+            if (string8601.EndsWith("Z") && DateTimeOffset.TryParseExact(string8601, "yyyy-MM-ddTHH:mm:ss.fffZ", null, DateTimeStyles.None, out dto))
             {
-                dto = DateTimeOffset.ParseExact(string8601, "yyyy-MM-ddTHH:mm:ss.fffZ", null);
                 return dto.DateTime;
             }
 
@@ -70,6 +69,11 @@ namespace PriviDor.QuaroVik.ExtensionLibrary
             // Last resort for any other shape. It parses with the current culture and throws if
             // the text is unreadable.
             DateTime tempDt = DateTime.Parse(string8601);
+            if (tempDt.Kind != DateTimeKind.Unspecified)
+            {
+                // The text carried its own offset or Z, so the fallback zone does not apply.
+                return tempDt.ToUniversalTime();
+            }
             if (TimeZoneWhenNotSpecified != null)
             {
                 // Converts the naive wall-clock time from the fallback zone. For example, 10:00 in
