@@ -417,17 +417,16 @@ namespace DiscoveryPortal.Ixvaro.Api
                     if (begDoc == null || string.IsNullOrEmpty(begDoc.ToString()))
                     {
                         unprocessedDocuments.Add((document.Id, "Cannot upload files for this document to Relativity - Field mapped to BegDoc is NULL."));
-                        // break leaves the whole loop. Documents after this one are neither
-                        // exported nor added to unprocessedDocuments in this call.
-                        break;
+                        // Only this document is skipped. The loop goes on with the next one.
+                        continue;
                     }
 
                     var exportableDocument = ixvaroExport.ExportableDocuments.FirstOrDefault(e => (int)e.DocumentId == document.Id);
                     if (exportableDocument == null)
                     {
-                        // A document that is not in the export's list also ends the loop, and no
-                        // reason is recorded for it.
-                        break;
+                        // A document that is not in the export's list is skipped with a reason.
+                        unprocessedDocuments.Add((document.Id, "This document is not among the exportable documents of the export."));
+                        continue;
                     }
 
                     // Documents without a tblDoc row or extended data get empty defaults here. The
@@ -468,7 +467,7 @@ namespace DiscoveryPortal.Ixvaro.Api
                     // With batchSize 500, the 500th document counted since the last rollover opens
                     // a fresh folder, such as Batch2 after Batch1, and the counter restarts at 0.
                     // The counter rises only for documents that get past the checks above.
-                    if (currentBatchIndex == batchSize)
+                    if (currentBatchIndex >= batchSize)
                     {
                         var baseBatchPath = GetNextAvailableFolder(PathUtils.Combine(ixvaroExport.ExportDirectory, ixvaroExport.ExportId), "Batch");
                         destinationBatchPath = new DirectoryPath(baseBatchPath);
@@ -684,7 +683,7 @@ namespace DiscoveryPortal.Ixvaro.Api
                 // "A\B\C" gives "\B\C", and then "B". The parent itself is excluded, so it never
                 // lists itself as its own child.
                 var childFolders = allFolders.Select(d => d.Path)
-                    .Where(d => d.StartsWith(searchString) && !d.Equals(searchString, System.StringComparison.OrdinalIgnoreCase))
+                    .Where(d => d.StartsWith(searchString + "\\") && !d.Equals(searchString, System.StringComparison.OrdinalIgnoreCase))
                     .Select(p => p.Substring(p.IndexOf(searchString, System.StringComparison.OrdinalIgnoreCase) + searchString.Length).Split(new[] { '\\' }, System.StringSplitOptions.RemoveEmptyEntries).First())
                     .Distinct()
                     .ToList();
@@ -1939,7 +1938,7 @@ namespace DiscoveryPortal.Ixvaro.Api
             var ixvaroCase = this.GetIxvaroCase(checkCaseFileExistence: false, caseConfigurationPath: ref caseConfigurationPath);
             var caseRoot = ixvaroCase.HomeDirectory;
             var countsByFile = new Dictionary<IxvaroDocumentId, FileCounts>();
-            var documents = selectedDocs ?? GetSelectedDocuments(ixvaroCase, definition.SelectedTagName);
+            var documents = selectedDocs != null && selectedDocs.Any() ? selectedDocs : GetSelectedDocuments(ixvaroCase, definition.SelectedTagName);
             // Null here means the document read failed, and StartNewExport then stops after
             // storing the bare export.
             if (documents == null)
@@ -1953,9 +1952,9 @@ namespace DiscoveryPortal.Ixvaro.Api
                 var nativeFileCount = 0;
                 var textFileCount = 0;
                 var currentDocumentIncludeNatives = definition.IncludeNatives;
-                // When the tag is set, the tag alone decides whether a native is counted for this
-                // document, whatever IncludeNatives says.
-                if (!string.IsNullOrEmpty(definition.IncludeRecordsForTaggedDocumentsTag))
+                // When natives are requested and the tag is set, the tag decides whether a native
+                // is counted for this document.
+                if (currentDocumentIncludeNatives && !string.IsNullOrEmpty(definition.IncludeRecordsForTaggedDocumentsTag))
                 {
                     currentDocumentIncludeNatives = document.Tags.Any(t => t.Name == definition.IncludeRecordsForTaggedDocumentsTag && (t.Value ?? false));
                 }
