@@ -101,10 +101,10 @@ public class IxvaroExporter : IIxvaroExporter
               }
               else
               {
-                // Natives are named by DocID alone and copied with overwrite. A second native with
-                // the same DocID and extension replaces the first, unlike text files, which get a
-                // copy suffix.
-                var nativeDestinationPath = new FilePath(PathUtils.Combine(destination.FullPath, $"{document.DocID}{sourceFilePath.Extension}"));
+                // Natives are named by DocID, or by the padded Id without one, and copied with
+                // overwrite. A second native with the same DocID and extension replaces the first,
+                // unlike text files, which get a copy suffix.
+                var nativeDestinationPath = new FilePath(PathUtils.Combine(destination.FullPath, $"{(!string.IsNullOrEmpty(document.DocID) ? document.DocID : $"{document.Id:D8}")}{sourceFilePath.Extension}"));
                 // Here continue leaves the switch and moves to the next key, so a failed copy adds
                 // no path and no count.
                 if (!ExportFile(sourceFilePath, nativeDestinationPath)) continue;
@@ -294,7 +294,7 @@ public class IxvaroExporter : IIxvaroExporter
                 }
                 else
                 {
-                  var nativeDestinationPath = new FilePath(PathUtils.Combine(expDestination.FullPath, $"{document.DocID}{sourceFilePath.Extension}"));
+                  var nativeDestinationPath = new FilePath(PathUtils.Combine(expDestination.FullPath, $"{(!string.IsNullOrEmpty(document.DocID) ? document.DocID : $"{document.Id:D8}")}{sourceFilePath.Extension}"));
                   // Here break only leaves the switch, so progress is still reported after a
                   // failed copy.
                   if (!ExportFile(sourceFilePath, nativeDestinationPath)) break;
@@ -485,7 +485,11 @@ public class IxvaroExporter : IIxvaroExporter
   public void ReportExportProgress(int totalFilesExported)
   {
     // Progress is reported without waiting for the handlers. Nothing is sent when no handler is
-    // attached.
-    ExportProgress?.BeginInvoke(totalFilesExported, null, null);        
+    // attached, and a failing handler is logged so it cannot end the process from the pool thread.
+    if (ExportProgress is { } handler) ThreadPool.QueueUserWorkItem(_ =>
+    {
+      try { handler(totalFilesExported); }
+      catch (Exception ex) { Log.Warning($"Export progress could not be reported: {ex.Message}"); }
+    });
   }
 }
