@@ -143,6 +143,9 @@ namespace DiscoveryPortal.Ixvaro.Api
                 catch (Exception ex)
                 {
                     Log.Error($"Could not move file '{document.FileName}' to new native file location '{nativeFilePath.FullPath}'. Exception: {ex.ToLogMessage()}");
+                    progressObject.Errors.Add((document.DocId, $"Could not move native file '{document.FileName}' to the case native location"));
+                    if (progress is not null)
+                        progress.Report(progressObject);
                     continue;
                 }
             }
