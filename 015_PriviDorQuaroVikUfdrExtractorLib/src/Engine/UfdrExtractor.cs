@@ -176,16 +176,20 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
             reader.MoveToContent(); 
 
             //Hydrate 1 item at a time
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 if (processCancel.IsCancellationRequested) throw new OperationCanceledException();
 
                 //only detect start elements
                 if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
                     continue;
+                }
 
-                // ReadFrom consumes the whole element and leaves the reader on the next node. The
-                // loop's Read() may therefore skip an adjacent sibling element.
+                // ReadFrom consumes the whole element and leaves the reader on the next node, so
+                // the loop only calls Read() itself on non-element nodes.
                 XElement node = XNode.ReadFrom(reader) as XElement;
                 if(node == null)
                     continue;
@@ -389,9 +393,9 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
 
         public void ReInitializeForChunk(string newChunkName)
         {
-            // Returns without change when the name matches the current Options.ChunkName.
+            // Returns without change when the name matches the chunk currently loaded.
             // InitializeFromChunk does not update ChunkName.
-            if (newChunkName == Options.ChunkName)  return;
+            if (newChunkName == ChunkForSearchingRecords?.Name)  return;
             CellebriteChunkFile ccf = Options.GetChunk(newChunkName);
             InitializeFromChunk(ccf);
         }
@@ -449,7 +453,8 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
         }
         /// <summary>
         /// This is a lazy iterator. Nothing, including the cancellation check and initialization,
-        /// runs until enumeration starts. The XmlReader is never disposed here.
+        /// runs until enumeration starts. The XmlReader is disposed when enumeration ends or the
+        /// enumerator is disposed.
         /// </summary>
         public IEnumerable<ICellebriteModelIdentifier> GetRecords(CellebriteChunkFile chunk, CancellationToken processCancel, ulong ufdrOffsetToStartAt = 0)
         {
@@ -475,7 +480,7 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                 chunkFilePathItemStart = ufdrOffsetToStartAt - ChunkForSearchingRecords.Chunk.UfdrItemStart;
             }
 
-            XmlReader reader = XmlReader.Create(ChunkForSearchingRecords.Chunk.FilePath);
+            using XmlReader reader = XmlReader.Create(ChunkForSearchingRecords.Chunk.FilePath);
             if (processCancel.IsCancellationRequested) throw new OperationCanceledException();
 
             reader.MoveToContent(); // read up to first element at report.xml - just skip the metadata section because it isn't needed
@@ -512,14 +517,18 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
             }
 
             //Hydrate 1 item at a time
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 if (processCancel.IsCancellationRequested)
                     throw new OperationCanceledException();
 
                 //only detect start elements
                 if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
                     continue;
+                }
 
                 // ReadFrom advances past the element, as in GetRecord.
                 if(!(XNode.ReadFrom(reader) is XElement node))
