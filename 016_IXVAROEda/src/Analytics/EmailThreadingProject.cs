@@ -62,10 +62,10 @@ namespace IXVARO.Eda.Analytics
             foreach (ThreadMember member in members)
             {
                 int docId = int.Parse(member.DocId);
-                // A DocId with no inventory row yields null here, and the IsEmail read below then
-                // throws.
+                // A DocId with no inventory row yields null here; such a member is kept only when
+                // it carries its own email details.
                 EmailThreadingInventoryData inventoryItem = inventoryItems.GetValueOrDefault(docId);
-                if (inventoryItem.IsEmail)
+                if (inventoryItem != null && inventoryItem.IsEmail)
                 {
                     yield return new EdaThreadItem(true, member, inventoryItem.Subject, inventoryItem.Sent, inventoryItem.From);
                 }
@@ -79,7 +79,7 @@ namespace IXVARO.Eda.Analytics
                         var parent = (ThreadEmailMember) member;
                         yield return new EdaThreadItem(true, member, parent.Subject, parent.Sent, parent.From);
                     }
-                    else
+                    else if (inventoryItem != null)
                     {
                         yield return new EdaThreadItem(false, member, inventoryItem.Filename, inventoryItem.DocCreated, null);
                     }
