@@ -188,12 +188,12 @@ namespace IXVARO.Eda
         // Database and Objects Behavior
         private int _schemaVersion = 1;
         /// <summary>
-        /// SchemaVersion and InitialSchemaVersion share one backing field. Setting either one
-        /// changes both. Each name is saved separately under its own change event, so the stored
-        /// row for the other name can become stale.
+        /// SchemaVersion and InitialSchemaVersion each have their own backing field and are saved
+        /// separately under their own change event.
         /// </summary>
         public int SchemaVersion { get { return _schemaVersion; } set { if (value == _schemaVersion) return; _schemaVersion = value; RaisePropertyChanged(); } }
-        public int InitialSchemaVersion { get { return _schemaVersion; } set { if (value == _schemaVersion) return; _schemaVersion = value; RaisePropertyChanged(); } }
+        private int _initialSchemaVersion = 1;
+        public int InitialSchemaVersion { get { return _initialSchemaVersion; } set { if (value == _initialSchemaVersion) return; _initialSchemaVersion = value; RaisePropertyChanged(); } }
 
         private string _uuid = string.Empty;
         public string Uuid { get { return _uuid; } set { if (value == _uuid) return; _uuid = value; RaisePropertyChanged(); } }
