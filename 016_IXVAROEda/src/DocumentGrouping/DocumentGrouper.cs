@@ -42,12 +42,12 @@ namespace IXVARO.Eda.DocumentGrouping {
         /// </summary>
         private string BaseSelectPart {
             get {
-                var part = "Count(0) AS 'Count'";
+                var part = "COUNT(DISTINCT InventoryItems.Id) AS 'Count'";
                 if (this.ExtendedStats) {
                     // Family totals come from the parent row, joined in GetBaseJoinPart under the
                     // same ExtendedStats flag. SUM(DISTINCT) adds each distinct parent value once
                     // per group rather than once per child row.
-                    part = "Count(0) AS 'Count', SUM(DISTINCT ParentInventoryItems.familycount) AS 'Family Count', SUM(DISTINCT ParentInventoryItems.size) AS 'Size'";
+                    part = "COUNT(DISTINCT InventoryItems.Id) AS 'Count', SUM(DISTINCT ParentInventoryItems.familycount) AS 'Family Count', SUM(DISTINCT ParentInventoryItems.size) AS 'Size'";
                 }
 
                 return part;
@@ -213,6 +213,7 @@ WHERE {2}", this.BaseSelectPart, this.GetBaseJoinPart(searchTermExists), this.Ge
                         case DocumentGroupTypes.Conversants:
                             selectClauseParts.Add(string.Format("InventoryItemPeopleMonikers.PeopleMonikerID AS '{0}'", this.GetColumnName(documentGroupType)));
                             groupByClauseParts.Add("InventoryItemPeopleMonikers.PeopleMonikerID");
+                            joinParts.Add("JOIN InventoryItemPeopleMonikers ON InventoryItems.Id = InventoryItemPeopleMonikers.InventoryItemID");
                             break;
                         // Each type adds its alias, its GROUP BY column and any joins it needs. An
                         // enum value without a case fails here, before any SQL runs.
@@ -301,8 +302,8 @@ WHERE {2}", this.BaseSelectPart, this.GetBaseJoinPart(searchTermExists), this.Ge
                                 //initialize Root Level Document Group
                                 rootLevelDocumentGroup = new DocumentGroup() {
                                     Count = Convert.ToInt32(dr["Count"]),
-                                    FamilyCount = this.ExtendedStats ? Convert.ToInt32(dr["Family Count"]) : 0,
-                                    Size = this.ExtendedStats ? Convert.ToDouble(dr["Size"]) : 0,
+                                    FamilyCount = this.ExtendedStats && !(dr["Family Count"] is DBNull) ? Convert.ToInt32(dr["Family Count"]) : 0,
+                                    Size = this.ExtendedStats && !(dr["Size"] is DBNull) ? Convert.ToDouble(dr["Size"]) : 0,
                                     Children = new List<DocumentGroup>(),
                                 };
                             } else {
