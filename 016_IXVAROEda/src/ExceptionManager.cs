@@ -381,7 +381,7 @@ namespace IXVARO.Eda
                             // Remove, Rebuild and Supplement skip the exception and keep it.
                             var success = Int32.TryParse(ex.Config, out index);
 
-                            var wfModelI = GetWorkflow(DefinedWorkflowType.Indexing, ex);
+                            WorkflowModel wfModelI = null;
 
                             switch (ex.Activity)
                             {
