@@ -122,12 +122,16 @@ namespace IXVARO.Eda.Filters
 				if ( null == _sqlConnection )
 				{
 					_sqlConnection = GetNistConnection();
-					_sqlCommand = new SqlCommand( "SELECT TOP(1) 1 FROM EdaNsrlHashes WHERE [Sha1Hash]=@DocHash", _sqlConnection );
-					_sqlCommand.Parameters.Add( new SqlParameter( "@DocHash", SqlDbType.VarChar ) );
 				}
 				else if ( _sqlConnection.State != ConnectionState.Open )
 				{
 					_sqlConnection.Open();
+				}
+
+				if ( null == _sqlCommand || _sqlCommand.Connection != _sqlConnection )
+				{
+					_sqlCommand = new SqlCommand( "SELECT TOP(1) 1 FROM EdaNsrlHashes WHERE [Sha1Hash]=@DocHash", _sqlConnection );
+					_sqlCommand.Parameters.Add( new SqlParameter( "@DocHash", SqlDbType.VarChar ) );
 				}
 
 				_sqlCommand.Parameters[ "@DocHash" ].Value = sha1;
