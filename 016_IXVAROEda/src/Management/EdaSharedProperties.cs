@@ -168,14 +168,21 @@ namespace IXVARO.Eda.Management
             if (p == null)
                 return;
             //Convert property value to a string.
-            string settingValue = SettingsHelper.GetPropertyInfoValue(this, p);
+            string settingValue = GetStoredPropertyValue(p);
             //Write new property value to database;
             PropertiesRepo.SetPropertyValue(propertyName, settingValue);
         }
 
         public ICollection<EdaSharedProperty> GetSharedProperties()
         {
-            return SettingProperties.Select(x => new EdaSharedProperty {Name = x.Name, Value = SettingsHelper.GetPropertyInfoValue(this, x)}).ToList();
+            return SettingProperties.Select(x => new EdaSharedProperty {Name = x.Name, Value = GetStoredPropertyValue(x)}).ToList();
+        }
+
+        private string GetStoredPropertyValue(PropertyInfo p)
+        {
+            return p.Name == nameof(ActiveDirectoryPassword)
+                ? _activeDirectoryPassword ?? string.Empty
+                : SettingsHelper.GetPropertyInfoValue(this, p);
         }
 
         /// <summary>
@@ -916,9 +923,11 @@ namespace IXVARO.Eda.Management
             {
                 // Compares against the decrypted current value, so assigning the same password
                 // causes no new encryption and no save.
-                if (value == PassProtector.Unprotect(_activeDirectoryPassword))
+                var decrypted = PassProtector.Unprotect(value);
+                var plain = string.IsNullOrWhiteSpace(decrypted) ? value : decrypted;
+                if (plain == PassProtector.Unprotect(_activeDirectoryPassword))
                     return;
-                _activeDirectoryPassword = Encryptor.Encrypt(value);
+                _activeDirectoryPassword = string.IsNullOrWhiteSpace(decrypted) ? Encryptor.Encrypt(value) : value;
                 RaisePropertyChanged();
             }
         }
