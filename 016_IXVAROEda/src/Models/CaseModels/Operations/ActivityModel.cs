@@ -287,6 +287,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         public IEnumerable<ActivityFamily> PendingActivitiesInCaseCondensed()
         {
             var pending = PendingActivitiesInCase();
+            pending.Remove(Activities.MsgAttachmentImages);
             if (!EdaCase.Properties.NearDupeEnabled)
             {
                 pending.Remove(Activities.NearDupe);
