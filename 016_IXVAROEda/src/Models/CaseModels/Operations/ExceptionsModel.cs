@@ -342,9 +342,9 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     singleLineOutput.Append('"').Append(exceptionItem.ExceptionType.GetDescription()).Append('"').Append(',');
                     // A null text field becomes an empty quoted value, so every row keeps ten
                     // columns.
-                    singleLineOutput.Append('"').Append(exceptionItem.FileRef ?? "").Append('"').Append(',');
-                    singleLineOutput.Append('"').Append(exceptionItem.Message ?? "").Append('"').Append(',');
-                    singleLineOutput.Append('"').Append(exceptionItem.Detail ?? "").Append('"');
+                    singleLineOutput.Append('"').Append((exceptionItem.FileRef ?? "").Replace("\"", "\"\"")).Append('"').Append(',');
+                    singleLineOutput.Append('"').Append((exceptionItem.Message ?? "").Replace("\"", "\"\"")).Append('"').Append(',');
+                    singleLineOutput.Append('"').Append((exceptionItem.Detail ?? "").Replace("\"", "\"\"")).Append('"');
                     outputBatch.AppendLine(singleLineOutput.ToString());
                     singleLineOutput.Clear();
                     // Rows are flushed every 100 lines to keep the buffer small. For example, 250
