@@ -61,9 +61,16 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
             else
             {
                 int sessionCount = ImportSessionRepo.GetCountOfSessions();
-                // Based only on the session count, so with 7 sessions this gives "Import Set 008"
-                // even if that label already exists; no uniqueness check is made here.
-                return "Import Set " + (sessionCount + 1).ToString().PadLeft(3, '0');
+                // Starts from the session count, so with 7 sessions the first try is "Import Set 008";
+                // any label that already exists is skipped.
+                HashSet<string> previousLabels = new HashSet<string>((ImportSessionRepo.GetAllLabels()));
+                string newLabel;
+                do
+                {
+                    newLabel = "Import Set " + (++sessionCount).ToString().PadLeft(3, '0');
+                }
+                while (previousLabels.Contains(newLabel));
+                return newLabel;
             }
         }
 
