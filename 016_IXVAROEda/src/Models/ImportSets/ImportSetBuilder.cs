@@ -211,7 +211,7 @@ namespace IXVARO.Eda.Models.ImportSets
       {
         importCustodian = new ImportCustodian()
         {
-          Id = -1 * (this._localCustodians.Count + 1),
+          Id = Math.Min(0, this._localCustodians.Select<ImportCustodian, int>((Func<ImportCustodian, int>) (x => x.Id)).DefaultIfEmpty(0).Min()) - 1,
           Name = custodianName
         };
       }
