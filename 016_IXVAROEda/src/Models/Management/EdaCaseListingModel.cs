@@ -236,9 +236,8 @@ namespace IXVARO.Eda.Models.Management
 
             EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByName(name);
 
-            // A null listing from the repository throws here, because Name is read without a
-            // check.
-            return nonTicases.Contains(retVal.Name) ? null : retVal;
+            // A null listing from the repository gives null.
+            return retVal == null || nonTicases.Contains(retVal.Name) ? null : retVal;
         }
 
         /// <summary>
@@ -250,7 +249,7 @@ namespace IXVARO.Eda.Models.Management
 
             EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByUuid(caseUuid);
 
-            return nonTicases.Contains(retVal.Name) ? null : retVal;
+            return retVal == null || nonTicases.Contains(retVal.Name) ? null : retVal;
         }
 
         /// <summary>
@@ -266,7 +265,7 @@ namespace IXVARO.Eda.Models.Management
 
             // The filter is reversed: a listing is returned only when its name is in the non-TI
             // set.
-            return nonTicases.Contains(retVal.Name) ? retVal : null;
+            return retVal != null && nonTicases.Contains(retVal.Name) ? retVal : null;
         }
 
         /// <summary>
@@ -278,7 +277,7 @@ namespace IXVARO.Eda.Models.Management
 
             EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByUuid(caseUuid);
 
-            return nonTicases.Contains(retVal.Name) ? retVal : null;
+            return retVal != null && nonTicases.Contains(retVal.Name) ? retVal : null;
         }
 
         public ICollection<EdaCaseListStatusInfo> GetCaseListStatusInfo(string caseId)
@@ -309,6 +308,7 @@ namespace IXVARO.Eda.Models.Management
             if (String.IsNullOrWhiteSpace(uuid)) return null;
 
             EdaCaseListing currentCase = GetCaseListingByUuid(uuid);
+            if (currentCase == null) return null;
 
             try
             {
