@@ -281,16 +281,39 @@ namespace IXVARO.Eda.Models.Management
         /// <returns>A response from the StreamReader.</returns>
         private static string ReadBuffer(StreamReader reader)
         {
-            // A single read of up to 4096 chars is taken as the whole reply; a multi-line reply
-            // split across reads may leave text for the next command.
+            // Reads of up to 4096 chars are repeated until the final line of a multi-line reply
+            // has arrived.
             var buffer = new char[4096];
             var readFromBuffer = reader.Read(buffer, 0, buffer.Length);
+            var received = new StringBuilder(new string(buffer, 0, readFromBuffer));
+            while (readFromBuffer > 0 && !IsCompleteReply(received.ToString()))
+            {
+                readFromBuffer = reader.Read(buffer, 0, buffer.Length);
+                received.Append(buffer, 0, readFromBuffer);
+            }
             // Buffered data is discarded so leftover text is not mistaken for the reply to the
             // next command.
             reader.DiscardBufferedData();
-            var javaReply = new char[readFromBuffer];
-            Array.Copy(buffer, javaReply, readFromBuffer);
+            var javaReply = new char[received.Length];
+            received.CopyTo(0, javaReply, 0, received.Length);
             return new string(javaReply);
+        }
+
+        /// <summary>
+        /// Determines whether the text read so far ends with the final line of an SMTP reply.
+        /// </summary>
+        /// <param name="reply">The text read so far.</param>
+        /// <returns>True if the last line is complete and is not a continuation line.</returns>
+        private static bool IsCompleteReply(string reply)
+        {
+            if (!reply.EndsWith("\n", StringComparison.Ordinal))
+            {
+                return false;
+            }
+
+            var lines = reply.TrimEnd('\r', '\n').Split('\n');
+            var last = lines[lines.Length - 1].TrimEnd('\r');
+            return last.Length < 4 || last[3] != '-';
         }
 
         /// <summary>
