@@ -42,7 +42,7 @@ namespace IXVARO.Eda.Models.ReviewProjects.Creation
 				var batchName = _batchNameGenerator.GenerateBatchName(1, batchConfig.BatchType);
 				var newReviewBatch = _reviewBatchRepository.Create(batchReviewId, batchName, sourceInventoryIds.Count,
 					createdBy);
-				_reviewBatchItemRepository.CreateWithInventoryIds(newReviewBatch.Id, sourceInventoryIds);
+				_reviewBatchItemRepository.CreateWithInventoryIds(newReviewBatch.Id, sourceInventoryIds.ToList(), parentReviewId);
 			}
 			else
 			{
