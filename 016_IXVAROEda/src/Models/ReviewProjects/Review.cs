@@ -92,8 +92,8 @@ namespace IXVARO.Eda.Models.ReviewProjects
         public SamplingTypes SampleType { get; set; }
 
         /// <summary>
-        /// Equality here is one-way: each list only has to be a subset of the other review's list,
-        /// so {1} equals {1,2} but not the reverse, and duplicates or order are ignored.
+        /// Each list has to hold the same items as the other review's list; duplicates and order
+        /// are ignored.
         /// </summary>
         public bool Equals(Review other)
         {
@@ -109,8 +109,8 @@ namespace IXVARO.Eda.Models.ReviewProjects
                 ReviewType == other.ReviewType &&
                 Creator == other.Creator &&
                 SampleType == other.SampleType && SampleConfig.Equals(other.SampleConfig) && BatchConfiguration.Equals(other.BatchConfiguration) &&
-                AssignedUsers.All(c => other.AssignedUsers.Contains(c)) &&
-                AdditionalTags.All(c => other.AdditionalTags.Contains(c)) && DocumentSourceIds.All(c => other.DocumentSourceIds.Contains(c));
+                new HashSet<Guid>(AssignedUsers).SetEquals(other.AssignedUsers) &&
+                new HashSet<int>(AdditionalTags).SetEquals(other.AdditionalTags) && new HashSet<int>(DocumentSourceIds).SetEquals(other.DocumentSourceIds);
         }
 
     }
