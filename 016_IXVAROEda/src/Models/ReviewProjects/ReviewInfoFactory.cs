@@ -50,7 +50,7 @@ namespace IXVARO.Eda.Models.ReviewProjects
                 PrimaryTagName = reviewInfo.TagName,
                 ReviewedDocuments = reviewInfo.DocumentsReviewed,
                 NotReviewedDocuments = GetItemsNotReviewed(reviewInfo.DocumentCount, totalReviewed, reviewInfo.Skipped),
-                DocumentsPerHour = _progressCalculator.GetItemsPerHour(reviewInfo.DocumentCount, totalTime),
+                DocumentsPerHour = _progressCalculator.GetItemsPerHour(totalReviewed, totalTime),
                 TimeRemaining = _progressCalculator.GetTimeRemaining(totalReviewed, reviewInfo.DocumentCount, totalTime),
                 SampleConfiguration =
                 {
@@ -82,7 +82,7 @@ namespace IXVARO.Eda.Models.ReviewProjects
                 Name = reviewInfo.Name,
                 Created = reviewInfo.CreatedOn,
                 NotReviewedDocuments = GetItemsNotReviewed(reviewInfo.DocumentCount, totalReviewed, reviewInfo.UserSkipped),
-                DocumentsPerHour = _progressCalculator.GetItemsPerHour(reviewInfo.DocumentCount, totalTime),
+                DocumentsPerHour = _progressCalculator.GetItemsPerHour(totalReviewed, totalTime),
                 TimeRemaining = _progressCalculator.GetTimeRemaining(totalReviewed, reviewInfo.DocumentCount, totalTime),
                 RichnessPercentage = 0,
                 AvailableBatches = reviewInfo.OpenBatches,
