@@ -80,9 +80,9 @@ namespace IXVARO.Eda.Models.Tagging
                 throw new InvalidTagException("A tag with the supplied ID does not exist: " + tagId);
             }
 
-            // Unlike AddTag(ICollection<int>, Tag), this path does not mark dependent saved
+            // Like AddTag(ICollection<int>, Tag), this path marks dependent saved
             // searches as out of date.
-            return TagRepository.AddTagToInventoryItems(inventoryItemIds, tag);
+            return AddTag(inventoryItemIds, tag);
         }
 
         /// <summary>
