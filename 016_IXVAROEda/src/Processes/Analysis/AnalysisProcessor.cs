@@ -254,7 +254,7 @@ namespace IXVARO.Eda.Processes.Analysis
                         {
                             if (currentQueueItem.Attempts == -1)
                             {
-                                analyzerQueue.ResetAttempts(currentItem.Id, EdaCase.Properties.MaxAgentAttempts, currentQueueItem.ProcessState);
+                                analyzerQueue.ResetAttempts(currentQueueItem.Id, EdaCase.Properties.MaxAgentAttempts, currentQueueItem.ProcessState);
                             }
                             else
                             {
@@ -1187,7 +1187,7 @@ namespace IXVARO.Eda.Processes.Analysis
                     }
                     else
                     {
-                        if (document.WorkingFile.IsLongPath())
+                        if (!document.WorkingFile.IsLongPath())
                         {
                             var cachedContainerPath = _containerCache.CopyToContainerCache(document, document.WorkingFile, false);
                             document.CachedContainerPath = cachedContainerPath;
