@@ -2425,7 +2425,7 @@ UPDATE [dbo].[InventoryItems] SET
     [MimeType]=@MimeType, [Platform]=@Platform, [DateFilterLowerBound]=@MinDate, [DateFilterUpperBound]=@MaxDate,
     [IsExportable]=@IsExportable, [IsCompound]=@IsCompound, [IsCompoundChild]=@IsCompoundChild, [ExtractedNativeFilePath]=@ExtractedNativeFilePath,
     [HasChildren]=@HasChildren, [Filename]=@Filename, [CompositeName]=@CompositeName, [Size]=@Size, [DocExt]=@DocExt, [IsSuspectExt]=@IsSuspectExt,
-    [IsFilterable]=(CASE WHEN @FamilyPid=0 THEN 1 WHEN @FileType IN ({containerFileTypes}) OR [Id] <> @FamilyPid THEN 0 ELSE 1 END)
+    [IsFilterable]=(CASE WHEN @FileType IN ({containerFileTypes}) THEN 0 WHEN @FamilyPid=0 THEN 1 WHEN [Id] <> @FamilyPid THEN 0 ELSE 1 END)
 WHERE [Id]=@InventoryId;
 
 IF NOT @FileType IN ({nonArchiveContainerFileTypes})
