@@ -339,7 +339,7 @@ namespace IXVARO.Eda.Processes.Export
 		        }
 		        else
 		        {
-			        _currentFamilyHash = doc.Hash;
+			        _currentFamilyHash = doc.Hash.Trim();
 			        _isCurrentFamilyDuplicate = doc.IsDuplicate;
 		        }
 
