@@ -724,6 +724,7 @@ namespace IXVARO.Eda.Processes.Export
                         if (parent == null)
                         {
                             Log.Error($"Fail in getting family parent of {item.Id.ToString()}.  Expected {item.FamilyPid.ToString()}, got nothing.");
+                            continue;
                         }
                     }
 
