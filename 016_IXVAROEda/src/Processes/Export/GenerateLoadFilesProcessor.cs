@@ -26,6 +26,7 @@ namespace IXVARO.Eda.Processes.Export
         {
             Log.Info($"Load file generation starting for export id: {ExportId}");
             UpdateProcess();
+            ILookup<int, LoadFile> loadFiles = null;
             try
             {
                 var export = EdaCase.ExportModel.GetExport(ExportId);
@@ -73,7 +74,7 @@ namespace IXVARO.Eda.Processes.Export
                 Log.Info($"{exportLocations.Count()} Locations will have new load files generated");
                 // Load files are created, and existing target files deleted, before the reader is
                 // opened, so a failure here writes no documents.
-                var loadFiles = SetupLoadFiles(export, exportLocations);
+                loadFiles = SetupLoadFiles(export, exportLocations);
 
                 var docCountPerLoc = new Dictionary<int, int>();
                 var docReader = SetupExportSetReader(export, exportLocations);
@@ -141,6 +142,14 @@ namespace IXVARO.Eda.Processes.Export
             {
                 Log.Error($"Error generating load files: {e.Message}");
                 EdaCase.ExportModel.ExportFailed(ExportId, e);
+                try
+                {
+                    CloseLoadFiles(loadFiles);
+                }
+                catch (Exception closeEx)
+                {
+                    Log.Error($"Error closing load files: {closeEx.Message}");
+                }
                 // Rethrown after the failure is recorded so the caller also sees the error.
                 throw;
             }
