@@ -52,8 +52,8 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             }
             else
             {
-                Log.Warning($"Unable to open IXVARO File Type Database at [{ixvaroCase.FileTypeManager.FileTypeDatabase}]",
-                    ixvaroCase.FileTypeManager.FileTypeDatabase);
+                Log.Warning($"Unable to open IXVARO File Type Database at [{ixvaroCase.FileTypeManager.FileTypeDatabase.RemovePassword()}]",
+                    ixvaroCase.FileTypeManager.FileTypeDatabase.RemovePassword());
                 Log.Warning("   ... File type management initialization returned: " + ixvaroCase.FileTypeManager.Error.Message);
                 Log.Warning("   ... SourceApp values will not be populated in IXVARO.");
             }
