@@ -30,8 +30,10 @@ namespace IXVARO.Eda.Processes.Export.LoadFiles
                                     "\\u000D" + // CARRIAGE RETURN (CR)
                                     "\\u0020-\\uD7FF" +
                                     "\\uE000-\\uFFFD" +
-                                    "\\u10000-\\u10FFFF" +
-                                    "]";
+                                    "\\uD800-\\uDFFF" + // surrogates; unpaired halves are matched below
+                                    "]" +
+                                    "|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])" +
+                                    "|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]";
 
         private static readonly Regex InvalidXml = new Regex(Spec, RegexOptions.Compiled);
 
