@@ -217,6 +217,10 @@ namespace IXVARO.Eda.Processes.Imaging
                     }
                 }
             }
+            catch (AggregateException aggEx) when (aggEx.InnerException is OperationCanceledException && IsCancelled())
+            {
+                Log.Info("Imaging session Id: " + imagingSessionId + " stopped after agent processing canceled");
+            }
             catch (AggregateException aggEx)
             {
                 HandleError(Activities.NearNativeImagingProcess, $"Failed to process Near Native Imaging session Id: {imagingSessionId}", aggEx);
