@@ -23,8 +23,16 @@ public class CompactIndexProcess : ProcessBase
 
 		var indexerThread = new Thread(() =>
 		{
-			indexerProcessor.CompactIndexes();
-			success = true;
+			try
+			{
+				indexerProcessor.CompactIndexes();
+				success = true;
+			}
+			catch (Exception ex) when (!(ex is ThreadAbortException))
+			{
+				// success stays false and is reported after the thread ends.
+				VELMELIA.Logging.Log.Error(ex);
+			}
 		});
 
 		indexerThread.Start();
