@@ -428,7 +428,7 @@ namespace IXVARO.Eda.Processes.Indexing
                         {
                             var verifyIndexTimeoutMinutes = EdaCase.Properties.VerifyIndexTimeoutMinutes;
 
-                            // The timer fires on a thread-pool thread. Its callback throws there,
+                            // The timer fires on a thread-pool thread. Its callback logs an error there,
                             // not on this thread, so VerifyIndex itself is not interrupted by it.
                             // The timer is disposed as soon as VerifyIndex returns.
                             using (Timer verifyIndexTimer = new Timer(IndexVerificationTimerCallback, verifyIndexTimeoutMinutes,
@@ -904,7 +904,7 @@ namespace IXVARO.Eda.Processes.Indexing
         {
             // The state is the timeout in minutes, passed when the timer was created.
             int timeoutMinutes = (int)state;
-            throw new Exception($"Verifying the index exceeded the [{timeoutMinutes.ToString()}] minutes set in the [VerifyIndexTimeoutMinutes] case property.");
+            VELMELIA.Logging.Log.Error($"Verifying the index exceeded the [{timeoutMinutes.ToString()}] minutes set in the [VerifyIndexTimeoutMinutes] case property.");
         }
 
         /// <summary>
