@@ -218,7 +218,13 @@ namespace IXVARO.Eda.Processes.Inventory
 
             if (_controller.IsCancelled())
             {
+                _writeWaitHandle.Set();
                 return;
+            }
+
+            if (_commitException != null)
+            {
+                _writeWaitHandle.Set();
             }
 
             if (CheckException())
