@@ -16,6 +16,8 @@ public class DirectoryCrawler
     #region Win32 API Imports
 
     private const int FileAttributeDirectory = 0x10;
+    private const int FileAttributeReparsePoint = 0x400;
+    private const uint ReparseTagNameSurrogate = 0x20000000; // symbolic links and junctions
 
     /// <summary>
     /// The class that handles the output of the crawl.
@@ -278,7 +280,8 @@ public class DirectoryCrawler
             if ((WFD.dwFileAttributes & FileAttributeDirectory) != 0)
             {
                 // if we're crawling subdirs, add it to the list
-                if (crawlSubDirectories && WFD.cFileName != "." & WFD.cFileName != "..")
+                if (crawlSubDirectories && WFD.cFileName != "." & WFD.cFileName != ".." &&
+                    ((WFD.dwFileAttributes & FileAttributeReparsePoint) == 0 || (WFD.dwReserved0 & ReparseTagNameSurrogate) == 0))
                     _directoryQueue.Enqueue(startDir + WFD.cFileName);
             }
             else // it's a file, so output the information
