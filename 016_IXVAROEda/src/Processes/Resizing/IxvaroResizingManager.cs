@@ -187,6 +187,7 @@ namespace IXVARO.Eda.Processes.Resizing
                     }
                     
                     UpdateIxvaroDocErrorMessage(ixvaroDoc, item.ErrorMessage);
+                    IxvaroCase.Documents.Update(ixvaroDoc);
                     PopulateIxvaroCount++;
 
                     // Only items still in the Processing state get a Log Viewer entry.
