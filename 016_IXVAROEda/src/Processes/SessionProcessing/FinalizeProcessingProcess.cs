@@ -57,6 +57,7 @@ namespace IXVARO.Eda.Processes.SessionProcessing
                 {
                     Log.Error("Exception thrown: {0}", ex.ToLogMessage());
                     jobsModel.JobAborted(currentJob);
+                    firstPass = true;
 
                     // Don't terminate agent
                 }
