@@ -31,7 +31,7 @@ namespace IXVARO.Eda.Processes.SessionProcessing
         private HashSet<int> SourceIds { get; set; } = new HashSet<int>();
 
         /// <summary>
-        /// Overwritten by every job, so after the loop it reflects only the last job processed.
+        /// Set once any job requests an export, so after the loop it reflects every job processed.
         /// </summary>
         private bool _queueExport;
         private int _exportProcSessId;
@@ -159,15 +159,16 @@ namespace IXVARO.Eda.Processes.SessionProcessing
 
             // StartImport follows the into-IXVARO turbo setting, ReExport and ExportOnly always
             // export, every other type follows the general turbo setting.
-            _queueExport = workType switch
+            var queueExport = workType switch
             {
                 WorkType.StartImport => EdaCase.Properties.IsTurboImportProcessingIntoIXVARO,
                 WorkType.ReExport or WorkType.ExportOnly => true,
                 _ => EdaCase.Properties.IsTurboImportProcessing
             };
 
-            if (_queueExport)
+            if (queueExport)
             {
+                _queueExport = true;
                 _exportProcSessId = job.ProcSessId;
             }
         }
