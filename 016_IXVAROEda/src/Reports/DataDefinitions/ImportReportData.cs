@@ -491,7 +491,7 @@ namespace IXVARO.Eda.Reports.DataDefinitions
             // The session filter is used only for the session-based groupings, and the custodian
             // filter only for the custodian-based ones. An empty id list means no filter is
             // applied.
-            if (groupBy == PivotReportBy.Session || groupBy == PivotReportBy.FileTypeAndSession)
+            if (groupBy == PivotReportBy.Session || groupBy == PivotReportBy.SessionOnly || groupBy == PivotReportBy.FileTypeAndSession)
             {
                 if (!string.IsNullOrEmpty(limitByIds))
                     sql += " And Sources.ImportSessionId in (" + limitByIds + ")";
