@@ -98,9 +98,16 @@ namespace IXVARO.Eda.Reports.DataDefinitions
 
 			cmd.Connection.Open();
 
-			adapter.SelectCommand = cmd;
+			try
+			{
+				adapter.SelectCommand = cmd;
 
-			adapter.Fill(totalsTable);
+				adapter.Fill(totalsTable);
+			}
+			finally
+			{
+				cmd.Connection.Close();
+			}
 
 			dataSet.Tables.Add(totalsTable);
 
