@@ -699,11 +699,11 @@ SELECT  II.id, II.ContainerId,
                 query.AppendLine("JOIN Sources S ON II.SourceId = S.Id");
                 query.AppendLine("JOIN ImportSessions IMS ON IMS.Id = S.ImportSessionId");
             }
-            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.Id");
+            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.Id AND PQI.Process IN (@OCR, @OcrByContainer)");
             // Leaves out items that already have an OCR or OcrByContainer row in
             // ProcessQueueItems, so nothing is queued twice for OCR. Items with no queue row, or
             // with only rows for other processes, pass.
-            query.AppendLine("WHERE (PQI.InventoryId IS NULL OR PQI.Process NOT IN (@OCR, @OcrByContainer))");
+            query.AppendLine("WHERE PQI.InventoryId IS NULL");
             // ExceptionType is matched against the enum names, because the callers bind each value
             // with ToString().
             query.AppendLine("AND E.ExceptionType IN ({0})");
@@ -731,8 +731,8 @@ SELECT  II.id, II.ContainerId,
                 query.AppendLine("JOIN Sources S ON II.SourceId = S.Id");
                 query.AppendLine("JOIN ImportSessions IMS ON IMS.Id = S.ImportSessionId");
             }
-            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.Id");
-            query.AppendLine("WHERE (PQI.InventoryId IS NULL OR PQI.Process NOT IN (@OCR, @OcrByContainer))");
+            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.Id AND PQI.Process IN (@OCR, @OcrByContainer)");
+            query.AppendLine("WHERE PQI.InventoryId IS NULL");
             query.AppendLine("AND II.[IsFilteredFamily] = 1");
             query.AppendLine("AND E.ExceptionType IN ({0})");
             query.AppendLine("AND [FileType] IN ({1})");
@@ -761,12 +761,12 @@ SELECT  II.id, II.ContainerId,
             {
                 query.AppendLine("JOIN ImportSessions IMS  ON IMS.Id = S.ImportSessionId");
             }
-            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.Id");
+            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.Id AND PQI.Process IN (@OCR, @OcrByContainer)");
             // OcrStatus = 1 selects items that already went through OCR, so queuing them runs it
             // again.
             query.AppendLine("WHERE II.[OcrStatus] = 1");
             query.AppendLine("AND II.[IsFilteredFamily] = 1");
-            query.AppendLine("AND (PQI.InventoryId IS NULL OR PQI.Process NOT IN (@OCR, @OcrByContainer))");
+            query.AppendLine("AND PQI.InventoryId IS NULL");
             query.AppendLine("AND [FILETYPE] IN ({0})");
             if (selectedFilterValue > 0 && selectedFilterType == 1)
             {
@@ -797,7 +797,7 @@ SELECT  II.id, II.ContainerId,
             }
             query.AppendLine("LEFT OUTER JOIN [ContentItems] CI ON CI.InventoryId = II.Id");
             query.AppendLine("LEFT OUTER JOIN [EDocuments] EDOC ON EDOC.InventoryId = II.Id");
-            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.id");
+            query.AppendLine("LEFT OUTER JOIN [ProcessQueueItems] PQI ON PQI.InventoryId = II.id AND PQI.Process IN (@OCR, @OcrByContainer)");
             query.AppendLine("WHERE II.[IsFilteredFamily] = 1");
             // A row passes if it has no content item, has content from a non-zero Source, or meets
             // HasOcrableContent. Only content with Source 0 has to meet the image and size rule.
@@ -807,7 +807,7 @@ SELECT  II.id, II.ContainerId,
             query.AppendLine("AND II.[OcrStatus] IS NULL");
             // Encrypted items are included only once they have been decrypted.
             query.AppendLine("AND (II.Encrypted = 0 OR II.Decrypted = 1)");
-            query.AppendLine("AND (PQI.InventoryId IS NULL OR PQI.Process NOT IN (@OCR, @OcrByContainer))");
+            query.AppendLine("AND PQI.InventoryId IS NULL");
             query.AppendLine("AND [FileType] IN ({0})");
             if (selectedFilterValue > 0 && selectedFilterType == 1)
                 query.AppendLine($"AND II.[CustodianId] = (@CustodianId)");
