@@ -433,10 +433,9 @@ WHERE eha.NewMd5Hash <> ''
         if (!string.IsNullOrEmpty(InputType))
         {
           var payload = SerializedInput;
-          // InputType holds the type's full name without an assembly name. Type.GetType then
-          // searches only the calling assembly and mscorlib. A null result falls back to the
-          // cached object.
-          var objectType = Type.GetType(InputType);
+          // InputType holds the type's full name without an assembly name, so the type is looked
+          // up in every loaded assembly. A null result falls back to the cached object.
+          var objectType = FindType(InputType);
 
           if (!string.IsNullOrEmpty(payload) && objectType != null)
           {
@@ -482,7 +481,7 @@ WHERE eha.NewMd5Hash <> ''
         if (!string.IsNullOrEmpty(OutputType))
         {
           var payload = SerializedOutput;
-          var objectType = Type.GetType(OutputType);
+          var objectType = FindType(OutputType);
 
           if (!string.IsNullOrEmpty(payload) && objectType != null)
           {
@@ -522,6 +521,15 @@ WHERE eha.NewMd5Hash <> ''
     #endregion Properties
 
     #region Methods
+
+    /// <summary>
+    /// Finds a type by its full name in this assembly, mscorlib or any other loaded assembly.
+    /// </summary>
+    private static Type FindType(string typeName)
+    {
+      return Type.GetType(typeName)
+        ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+    }
 
     public JobParameterEntity ToEntity()
     {
