@@ -88,11 +88,11 @@ namespace IXVARO.Eda.Repositories.Review
 
             using (var conn = GetConnection())
             {
-                // The LIKE match is a substring match, so every matching name must end in a number
+                // The LIKE match is a prefix match, so every matching name must end in a number
                 // after the separator or the int conversion fails the whole query.
                 var result = conn.Query<int>(@"
                     SELECT ISNULL(MAX(CONVERT(int, SUBSTRING(Name,@StartIndex,LEN(Name)))), 0)  FROM review.ReviewBatches 
-                    WHERE Name LIKE '%'+ @GroupName +'%' AND ReviewId = @ReviewId", new { ReviewId = reviewId, GroupName = groupName, StartIndex = startIndex });
+                    WHERE Name LIKE @GroupName +'%' AND ReviewId = @ReviewId", new { ReviewId = reviewId, GroupName = groupName, StartIndex = startIndex });
                 return result.FirstOrDefault();
             }
         }
@@ -105,18 +105,14 @@ namespace IXVARO.Eda.Repositories.Review
         {
             using (var conn = GetConnection())
             {
-                conn.Execute(
+                var result = conn.Execute(
                 @"UPDATE review.ReviewBatches
                 SET ReviewBatches.ReviewBatchStateId = @ReviewBatchState
                 WHERE ReviewBatches.Id = @ReviewBatchId AND ReviewBatches.ReviewBatchStateId <> @ReviewBatchState",
                 new { ReviewBatchState = reviewBatchState, ReviewBatchId = reviewBatchId });
 
-                // @@ROWCOUNT is read in a separate command on the same open connection, so the
-                // update must run just before it on this connection with nothing in between.
-                var result = conn.Query<int>(
-                    @"SELECT @@ROWCOUNT");
-
-                return result.FirstOrDefault();
+                // The update's own affected-row count is returned.
+                return result;
             }
         }
 
