@@ -103,7 +103,7 @@ namespace IXVARO.Eda.Review
     {
       // The result is rounded up, so any non-zero share yields at least one document. For example,
       // 0.1 × 25 = 2.5 becomes 3.
-      return (int) Math.Ceiling(percentDocuments * totalDocumentsToChooseFrom);
+      return (int) Math.Ceiling((decimal) percentDocuments * totalDocumentsToChooseFrom);
     }
   }
 }
