@@ -383,13 +383,13 @@ ORDER BY igt.[ID], ss.[ID], ssf.[ID]
 			var savedSearchesToMark = searchesToExecute
 			.Join(GetAllSavedSearches(), x => x.ID, y => y.ID, (x, y) => new { x, y })
 			.Where(a => (a.y.Status == SavedSearchState.Error || a.y.Status == SavedSearchState.Canceled || a.y.Status == SavedSearchState.OutOfDate))
-			.Select(a => a.x);
+			.Select(a => a.x)
+			.ToList();
 
 			MarkSearches(savedSearchesToMark, SavedSearchState.Ready);
 
-			// savedSearchesToMark is a deferred query, so Count runs the join again, including
-			// another GetAllSavedSearches. By then the marked searches are Ready and no longer
-			// match the filter.
+			// savedSearchesToMark is materialized before marking, so Count reflects the searches
+			// that were marked Ready.
 			if (queueSearchJob && savedSearchesToMark.Count() > 0)
 			{
 				// The workflow record and the Search job are created together, then the workflow
