@@ -107,11 +107,11 @@ namespace IXVARO.Eda.Searches
                     searchJob.SetFilter(filter);
                     searchJob.Execute();
                     // The filter allows at most one document, so result 0 is the only candidate.
-                    searchJob.Results.GetNthDoc(0);
+                    bool hasDoc = searchJob.Results.GetNthDoc(0);
 
                     // The display name holds the inventory id; if it does not match, nothing is
                     // rendered and an empty result is returned.
-                    if (Convert.ToInt32(searchJob.Results.CurrentItem.DisplayName) == item.Id)
+                    if (hasDoc && Convert.ToInt32(searchJob.Results.CurrentItem.DisplayName) == item.Id)
                     {
                         //Get content item
                         var contentItem = EdaCase.ContentItemModel.GetContentItem(item.Id) ?? new ContentItem { Content = string.Empty };
