@@ -67,9 +67,9 @@ namespace IXVARO.Eda.Searches
                 {
                     int indexPathId = filter.AddIndex(index.Path);
 
-                    // Items are matched by comparing their storage ID with the id that AddIndex
-                    // returns for each path, so the two numbering schemes must agree.
-                    int[] indexIds = itemsToSearch.Where(x => x.IndexStorageID == indexPathId).Select(x => x.IndexID).ToArray();
+                    // Items are matched by comparing their storage ID with the storage ID of each
+                    // index, then selected using the id that AddIndex returns for its path.
+                    int[] indexIds = itemsToSearch.Where(x => x.IndexStorageID == index.StorageId).Select(x => x.IndexID).ToArray();
 
                     // An index with no matching items still gets an empty selection, which leaves
                     // it with no selected documents.
