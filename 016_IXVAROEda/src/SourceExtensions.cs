@@ -80,10 +80,10 @@ namespace IXVARO.Eda {
         public static string LooseFileListToInputString(List<string> looseFiles) {
             Log.Debug("Extensions.LooseFileListToInputString():");
 
-            if (looseFiles == null)
+            if (looseFiles == null || looseFiles.Count == 0)
                 return string.Empty;
 
-            // Builds "commonfolder\?relative|relative". An empty list reaches Min and throws.
+            // Builds "commonfolder\?relative|relative".
             var folder = GetLongestCommonDirectoryPath(from f in looseFiles
                 select f.GetDirectoryNameSafe());
 
@@ -177,9 +177,10 @@ namespace IXVARO.Eda {
 
                     if (distinctPaths.Count() == 1) {
                         if (length == maxLength) {
-                            commonLength = maxLength;
                             if (distinctPaths.First().EndsWith("\\"))
-                                commonLength--;
+                                commonLength = maxLength - 1;
+                            else if (directoryPaths.All(p => p.Length == maxLength || p[maxLength] == '\\'))
+                                commonLength = maxLength;
                         } else if (distinctPaths.First().EndsWith("\\") && length >= 3)
                             commonLength = length - 1;
                     } else
