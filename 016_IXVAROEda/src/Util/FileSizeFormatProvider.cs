@@ -48,20 +48,21 @@ namespace IXVARO.Eda.Util
             string suffix = string.Empty;
             string significance = string.Empty;
 
-            // A format starting with "B" is not accepted here and falls back to default
-            // formatting, so the "B" case noted in the remarks is never reached. The prefix match
-            // ignores case.
+            // A format starting with "B" is accepted here, so the "B" case noted in the remarks
+            // is reached. The prefix match ignores case.
             if (string.IsNullOrWhiteSpace(format) || !format.StartsWith(FileSizeFormatProvider.FileSizeFormat, StringComparison.OrdinalIgnoreCase)
                 && !format.StartsWith(FileSizeFormatProvider.KiloByteFormat, StringComparison.OrdinalIgnoreCase)
                 && !format.StartsWith(FileSizeFormatProvider.MegaByteFormat, StringComparison.OrdinalIgnoreCase)
-                && !format.StartsWith(FileSizeFormatProvider.GigaByteFormat, StringComparison.OrdinalIgnoreCase))
+                && !format.StartsWith(FileSizeFormatProvider.GigaByteFormat, StringComparison.OrdinalIgnoreCase)
+                && !format.StartsWith(FileSizeFormatProvider.ByteFormat, StringComparison.OrdinalIgnoreCase))
             {
                 return DefaultFormat(format, arg, formatProvider);
             }
 
-            // Whatever follows the two-letter unit is the decimal count, for example "MB1" gives
+            // Whatever follows the unit is the decimal count, for example "MB1" gives
             // 1. It is inserted directly into an N format.
-            significance = format.Substring(2);
+            int unitLength = format.StartsWith(FileSizeFormatProvider.ByteFormat, StringComparison.OrdinalIgnoreCase) ? 1 : 2;
+            significance = format.Substring(unitLength);
 
             // Double is accepted as well as the types listed in the remarks.
             if (!(arg is long) && !(arg is decimal) && !(arg is int) && !(arg is ulong) && !(arg is double))
@@ -77,7 +78,7 @@ namespace IXVARO.Eda.Util
             {
                 return DefaultFormat(format, arg, formatProvider);
             }
-            switch (format.Substring(0, 2).ToUpper())
+            switch (format.Substring(0, unitLength).ToUpper())
             {
                 case KiloByteFormat:
                     fileSize = fileSize / OneKiloByte;
@@ -153,8 +154,8 @@ namespace IXVARO.Eda.Util
             }
             else
             {
-                // Here a null arg would throw NullReferenceException.
-                return arg.ToString();
+                // A null arg gives an empty string.
+                return arg == null ? string.Empty : arg.ToString();
             }
         }
     }
