@@ -28,6 +28,7 @@ namespace IXVARO.Eda.Util {
 			using (var xmlWriter = System.Xml.XmlWriter.Create(writer, settings))
 			{
 				serializer.Serialize(xmlWriter, obj, ns);
+				xmlWriter.Flush();
 				return writer.ToString();
 			}
 		}
