@@ -206,7 +206,7 @@ internal class Excel : HiddenTextExtractorBase
                         hiddenContent.AppendLine(""); //Cell -line-Break
                     }
                 }
-                else if (sp is GroupShape && sp.IsHidden)
+                else if (sp is GroupShape)
                 {
                     ExtractGroupShape(sp, sp.IsHidden);
                 }
@@ -374,11 +374,11 @@ internal class Excel : HiddenTextExtractorBase
             mShape = ((GroupShape)groupShape)[i];
             if (mShape is GroupShape)
             {
-                ExtractGroupShape(mShape, shapeHidden);
+                ExtractGroupShape(mShape, shapeHidden || mShape.IsHidden);
             }
             else
             {
-                ExtractTextFromShape(mShape, shapeHidden);
+                ExtractTextFromShape(mShape, shapeHidden || mShape.IsHidden);
             }
         }
     }
