@@ -282,7 +282,7 @@ public abstract class HiddenTextExtractorBase : ITextExtractor
             if (HiddentContent != null)
             {
                 textContent = HiddentContent.ToString();
-                HiddentContent.Clear();
+                HiddentContent = null;
             }
             else
             {
@@ -316,7 +316,7 @@ public abstract class HiddenTextExtractorBase : ITextExtractor
             if (HiddentContent != null)
             {
                 textContent = HiddentContent.ToString();
-                HiddentContent.Clear();
+                HiddentContent = null;
             }
             else
             {
