@@ -30,7 +30,7 @@ internal class PowerPoint : HiddenTextExtractorBase
     {
         _textWriter = new Slides.PowerPointTextWriter(this);
 
-        var fileInfo = Path.GetExtension(DocumentFile);
+        var fileInfo = Path.GetExtension(DocumentFile).ToLowerInvariant();
 
         // Only .ppt and .pptx extensions are opened; any other file yields no output and no error.
         if (fileInfo is ".ppt" or ".pptx")
@@ -70,11 +70,11 @@ internal class PowerPoint : HiddenTextExtractorBase
 
     /// <summary>
     /// Charts, pictures, connectors and OLE frames are skipped because no text extractor is defined
-    /// for them.
+    /// for them. Only tables, auto shapes and SmartArt have an extractor and are read.
     /// </summary>
     private static bool CanReadShape(IPresentationComponent shape)
     {
-        return shape is not IChart and not IPictureFrame and not IConnector and not IOleObjectFrame;
+        return shape is not IChart and not IPictureFrame and not IConnector and not IOleObjectFrame && shape is ITable or IAutoShape or ISmartArt;
     }
 
     private static bool IsGroupShape(IPresentationComponent shape)
@@ -136,7 +136,7 @@ internal class PowerPoint : HiddenTextExtractorBase
             case ISmartArt:
                 return new Slides.SmartArtTextExtractor(paragraphTextExtractor);
         }
-        // Any other readable shape type makes the scan of the presentation fail.
+        // Any other shape type is rejected; CanReadShape keeps such shapes from reaching here.
         throw new ArgumentException("A IShapeTextExtractor has not been defined for type: " + shape.GetType().Name,
             "shape");
     }
