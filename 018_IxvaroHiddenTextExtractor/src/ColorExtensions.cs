@@ -6,7 +6,7 @@ static class ColorExtensions
 {
     public static bool IsTransparent(this Color color)
     {
-        return color.A > 255;
+        return color.A < 255;
     }
 
     /// <summary>

@@ -42,7 +42,7 @@ namespace IxvaroHiddenTextExtractor.Slides
                 {
                     text.Append(p.Text).Append(" ");
                 }
-                else if (foreColor.IsRgbEquivalentTo(backColor))
+                else if (!backColor.IsTransparent() && foreColor.IsRgbEquivalentTo(backColor))
                 {
                     text.Append(p.Text).Append(" ");
                 }
