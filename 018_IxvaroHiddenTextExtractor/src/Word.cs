@@ -123,26 +123,27 @@ internal partial class Word : HiddenTextExtractorBase
         {
             foreach (Node nd in cNode.GetChildNodes(NodeType.Any, false))
             {
+                var childBckColor = bckColor;
                 if (nd.NodeType == NodeType.Shape)
                 {
                     // Each shape or cell resets the background, so an unfilled or transparent
                     // container falls back to the page colour for its content.
-                    bckColor = Color.Empty;
+                    childBckColor = Color.Empty;
                     shp = (Shape)nd;
                     // Only fully opaque fills count, since a partly transparent fill does not hide
                     // matching text.
                     if (shp.Filled && CheckOpacity(shp))
-                        bckColor = shp.Fill.ForeColor;
+                        childBckColor = shp.Fill.ForeColor;
                 }
                 else if (nd.NodeType == NodeType.Cell)
                 {
-                    bckColor = Color.Empty;
+                    childBckColor = Color.Empty;
                     cell = (Cell)nd;
                     if (cell.CellFormat.Shading.BackgroundPatternColor.Name != "0")
-                        bckColor = cell.CellFormat.Shading.BackgroundPatternColor;
+                        childBckColor = cell.CellFormat.Shading.BackgroundPatternColor;
                 }
 
-                processNodes(nd, bckColor, ref nodelist);
+                processNodes(nd, childBckColor, ref nodelist);
             }
         }
     }
