@@ -490,7 +490,7 @@ namespace IXVARO.FileIdentification
                 else
                 {
                     var potential = fileTitle.Substring(lastDotIndex2).ToLower();
-                    if (potential.StartsWith(startsWith, StringComparison.CurrentCultureIgnoreCase))
+                    if (potential.StartsWith(startsWith, StringComparison.CurrentCultureIgnoreCase) && startsWith.Length >= lastDotIndex - lastDotIndex2)
                     {
                         return potential;
                     }
