@@ -24,10 +24,12 @@ internal class TiffResizingProcessor : ImageResizingProcessor, ITiffResizingProc
 
     private int newHorizontalResolution;
     private int newVerticalResolution;
+    private readonly int targetResolution;
 
     public TiffResizingProcessor(int newResolution)
     {
         newHorizontalResolution = newVerticalResolution = newResolution;
+        targetResolution = newResolution;
     }
 
     public override ResultStatus ProcessFile(ResizingOptions options)
@@ -35,6 +37,7 @@ internal class TiffResizingProcessor : ImageResizingProcessor, ITiffResizingProc
         double newOversizeWidth = options.NewOversizeWidth;
         double newOversizeHeight = options.NewOversizeHeight;
         SetNewSize(newOversizeWidth, newOversizeHeight);
+        newHorizontalResolution = newVerticalResolution = targetResolution;
 
         // Dimensions is reused between calls, so it must be emptied before this file's pages are
         // measured, or indexes would point at earlier pages.
@@ -121,7 +124,8 @@ internal class TiffResizingProcessor : ImageResizingProcessor, ITiffResizingProc
                 
                 bool pageResized = false;
 
-                if (options.IsProcessingOversized || options.IsFitToPage)
+                if ((options.IsProcessingOversized || options.IsFitToPage)
+                    && (!dimension.IsUndersize || (options.IsProcessingUndersized && options.IsFitToPage)))
                 {
                     pageResized = ResizeOversizePageOrUndersizeFitToPage(frame, dimension);
 
@@ -147,6 +151,7 @@ internal class TiffResizingProcessor : ImageResizingProcessor, ITiffResizingProc
                 {
                     Log.Debug("        Page does not need to be resized.");
                     status.SetStatus(ResizingErrorCodes.SomePagesResized, "Some but not all pages were resized");
+                    frames.Add(TiffFrame.CopyFrame(frame));
                 }
 
                 if (pageResized)
