@@ -32,9 +32,8 @@ public sealed class ResizingManager
          return Task.FromResult(status);
       }
 
-      // Options is shared and mutated per call, so concurrent calls on one manager overwrite each
-      // other's path.
-      Options.FilePath = path;
+      // Options is shared, so its path is set and used under a lock to keep concurrent calls on one
+      // manager apart.
       return Task.Factory.StartNew(o =>
       {
          try
@@ -44,11 +43,15 @@ public sealed class ResizingManager
             using (cancellationToken.Register(Thread.CurrentThread.Abort))
             {
                var options = (ResizingOptions)o;
-               // Only FileType decides the processor here; GetFileType's result is not stored into
-               // options by this method.
-               status = options.FileType == FileType.Tiff
-                           ? Factory.TiffResizingProcessor.ProcessFile(options)
-                           : Factory.PdfResizingProcessor.ProcessFile(options);
+               lock (options)
+               {
+                  options.FilePath = path;
+                  // Only FileType decides the processor here; GetFileType's result is not stored into
+                  // options by this method.
+                  status = options.FileType == FileType.Tiff
+                              ? Factory.TiffResizingProcessor.ProcessFile(options)
+                              : Factory.PdfResizingProcessor.ProcessFile(options);
+               }
             }
          }
          catch (Exception ex)
