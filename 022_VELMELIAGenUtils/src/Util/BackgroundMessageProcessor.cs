@@ -91,7 +91,7 @@ namespace VELMELIA.GenUtils.Util
         {
             var startTime = DateTime.Now;
 
-            while (this.isCurrentlyProcessingMessage || this.messageQueue.Count > 0)
+            while (this.isCurrentlyProcessingMessage || this.messageQueue?.Count > 0)
             {
                 if ((DateTime.Now - startTime).TotalSeconds > timeout)
                 {
@@ -107,7 +107,7 @@ namespace VELMELIA.GenUtils.Util
         {
             var startTime = DateTime.Now;
 
-            while (this.isCurrentlyProcessingMessage || this.messageQueue.Count > 0)
+            while (this.isCurrentlyProcessingMessage || this.messageQueue?.Count > 0)
             {
                 if ((DateTime.Now - startTime).TotalSeconds > timeout)
                 {
