@@ -53,10 +53,13 @@ namespace VELMELIA.GenUtils.Util
         /// </summary>
         public static string GetDisplayName(string timeZoneId)
         {
-            // The cache is read after the lock is released, so another thread may replace it
-            // between these two lines.
-            UpdateTzCache(timeZoneId);
-            return TimezoneCache.DisplayName;
+            // The update and the read share one lock, so no other thread can replace the cache
+            // between them.
+            lock (TimezoneCache)
+            {
+                UpdateTzCache(timeZoneId);
+                return TimezoneCache.DisplayName;
+            }
         }
 
         public static TimeZoneInfo SupportedTimeZoneFromId(string timeZoneId)
@@ -72,9 +75,14 @@ namespace VELMELIA.GenUtils.Util
 
         public static DateTime UtcToTimeZone(this DateTime utcDate, string timeZoneId)
         {
-            UpdateTzCache(timeZoneId);
-            // Reads the cached zone outside the lock, with the same race as GetDisplayName.
-            return TimeZoneInfo.ConvertTime(utcDate, TimeZoneInfo.Utc, TimezoneCache.TimeZone);
+            TimeZoneInfo tz;
+            // Reads the cached zone under the same lock as the update, as GetDisplayName does.
+            lock (TimezoneCache)
+            {
+                UpdateTzCache(timeZoneId);
+                tz = TimezoneCache.TimeZone;
+            }
+            return TimeZoneInfo.ConvertTime(utcDate, TimeZoneInfo.Utc, tz);
         }
 
         public static string UtcToTimeZoneString(DateTime utcDate, string timeZoneId, string dateTimeFormat) => UtcToTimeZone(utcDate, timeZoneId).ToString(dateTimeFormat) + " " + GetDisplayName(timeZoneId);
