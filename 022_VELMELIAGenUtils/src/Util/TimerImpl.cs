@@ -14,7 +14,8 @@ namespace VELMELIA.GenUtils.Util
         public TimerImpl(Func<int> callback, int dueTime, int period)
         {
             Callback = callback;
-            timer = new Timer(CallbackForTimer, null, GetValidTimePeriod(dueTime), GetValidTimePeriod(period));
+            timer = new Timer(CallbackForTimer, null, Timeout.Infinite, Timeout.Infinite);
+            timer.Change(GetValidTimePeriod(dueTime), GetValidTimePeriod(period));
         }
 
         private void CallbackForTimer(object data)
@@ -45,7 +46,15 @@ namespace VELMELIA.GenUtils.Util
         {
             // A period of -1 makes each firing one-shot; the next firing comes only from this
             // method.
-            timer.Change(GetValidTimePeriod(dueTime), -1);
+            var current = timer;
+            if (current == null) return;
+            try
+            {
+                current.Change(GetValidTimePeriod(dueTime), -1);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
     }
 }
