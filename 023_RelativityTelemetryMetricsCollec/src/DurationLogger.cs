@@ -11,10 +11,9 @@ namespace Relativity.Telemetry.MetricsCollection
 	{
 		private Stopwatch _sw;
 		/// <summary>
-		/// Static: every construction overwrites it, so all instances report to the collector most
-		/// recently passed in.
+		/// Per instance: each logger reports to the collector passed to its own constructor.
 		/// </summary>
-		private static IMetricsCollector _collector;
+		private IMetricsCollector _collector;
 		private string _bucket;
 		private Guid _workspaceGuid;
 		private Guid _clientDomainGuid;
