@@ -226,9 +226,9 @@ namespace Relativity.Telemetry.MetricsCollection
 								MetricTarget = key.MetricTarget
 							};
 							counterMetricData.Add(obj);
-							// The counter is set back to zero, not removed, so its key stays in
-							// the dictionary and later calls keep adding to it.
-							this._counterBucket[item.Key] = 0;
+							// The sent amount is taken off the counter, which is not removed, so
+							// its key stays in the dictionary and later calls keep adding to it.
+							this._counterBucket.AddOrUpdate(item.Key, 0, (k, v) => v - item.Value);
 						}
 					}
 					AllMetricData.AddRange(counterMetricData);
