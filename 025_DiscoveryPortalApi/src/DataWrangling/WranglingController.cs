@@ -225,6 +225,7 @@ namespace DiscoveryPortal.Api.DataWrangling
     }
 
     [HttpGet]
+    [HttpPost]
     [Route("datafile/savefiltertemplate")]
     public IHttpActionResult RequestSaveFilterTemplateFile([FromBody] SaveFilterTemplateFileRequest templateFileRequest)
     {
