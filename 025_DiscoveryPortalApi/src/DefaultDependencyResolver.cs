@@ -19,9 +19,15 @@ namespace DiscoveryPortal.Api
 
 
 
-		public IDependencyScope BeginScope() => new DefaultDependencyResolver(ServiceProvider.CreateScope().ServiceProvider);
+		private IServiceScope scope;
 
-		public void Dispose() { }
+		public IDependencyScope BeginScope()
+		{
+			var newScope = ServiceProvider.CreateScope();
+			return new DefaultDependencyResolver(newScope.ServiceProvider) { scope = newScope };
+		}
+
+		public void Dispose() => scope?.Dispose();
 
 		public object GetService(Type serviceType) => ServiceProvider.GetService(serviceType);
 
