@@ -13,6 +13,7 @@ internal class ThrottledAction<TParam> : IDisposable
     private bool disposedValue;
     private ConcurrentStack<TParam> stack = new();
     private Timer? timer;
+    private readonly object timerLock = new();
 
     public ThrottledAction(
         int intervalMs,
@@ -26,16 +27,19 @@ internal class ThrottledAction<TParam> : IDisposable
     public void Dispatch(TParam param)
     {
         stack.Push(param);
-        // A pending timer will pick up this value, so no new timer is started.
-        if (timer != null)
+        lock (timerLock)
         {
-            return;
-        }
-        StopTimer();
+            // A pending timer will pick up this value, so no new timer is started.
+            if (timer != null)
+            {
+                return;
+            }
+            StopTimer();
 
-        // Due time and period are both intervalMs; Tick stops it after the first firing, so it
-        // fires once per burst.
-        timer = new Timer(Tick, null, intervalMs, intervalMs);
+            // Due time and period are both intervalMs; Tick stops it after the first firing, so it
+            // fires once per burst.
+            timer = new Timer(Tick, null, intervalMs, intervalMs);
+        }
     }
 
     public void Dispose()
