@@ -87,7 +87,7 @@ public sealed class RelativityController : PortalController
             {
                 Login = credentials?.Login,
                 Url = credentials?.Url,
-                Password = credentials?.Password,
+                Password = null,
                 IsValidLogin = result.IsValid,
                 Message = result.ErrorMessage
             };
