@@ -58,10 +58,10 @@ public sealed class RelativityOneController : PortalController
             {
                 Login = config?.Credentials.Login,
                 Url = config?.Credentials.Url,
-                Password = config?.Credentials.Password,
+                Password = null,
                 StagingURL = config?.StagingURL,
                 ClientId = config?.ClientId,
-                ClientSecret = config?.ClientSecret,
+                ClientSecret = null,
                 IsValidLogin = result.IsValid,
                 Message = result.ErrorMessage
             };
