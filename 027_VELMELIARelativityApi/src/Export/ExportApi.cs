@@ -33,7 +33,9 @@ namespace VELMELIA.RelativityApi.Export
         private const int DocumentArtifactTypeId = 10;
         private const int FieldArtifactTypeId = 14;
         private string _IdentityField;
+        private int _IdentityFieldWorkspaceId;
         private int _documentCount;
+        private (int, int) _documentCountSearch;
         /// <summary>
         /// Page size used when counting documents; ReadDocuments takes its own batch size from the
         /// caller.
@@ -109,9 +111,13 @@ namespace VELMELIA.RelativityApi.Export
         /// </summary>
         public IEnumerable<Document> ReadDocuments(int workspaceId, int searchId, int batchSize, int startIndex, CancellationToken cancellationToken, IProgress<int> progress = null, int retryAttempts = 0)
         {
-            // The total is counted only on the first call and cached for progress reporting on
-            // later pages.
-            this._documentCount = (this._documentCount == 0) ? GetDocumentCount(workspaceId, searchId).Result : this._documentCount;
+            // The total is counted on the first call for a search and cached for progress
+            // reporting on its later pages.
+            if (this._documentCount == 0 || this._documentCountSearch != (workspaceId, searchId))
+            {
+                this._documentCount = GetDocumentCount(workspaceId, searchId).Result;
+                this._documentCountSearch = (workspaceId, searchId);
+            }
             int retryAttemptsCount = retryAttempts == 0 ? RetryAttempts : retryAttempts;
             using var objectManager = ServiceFactory.CreateProxy<IObjectManager>();
             using var fileManager = ServiceFactory.CreateProxy<IDocumentFileManager>();
@@ -251,8 +257,13 @@ namespace VELMELIA.RelativityApi.Export
             try
             {
                 var propertiesList = new List<FieldRef>();
-                // The identity field name is looked up once and cached on this instance.
-                propertiesList.Add(new FieldRef { Name = this._IdentityField = string.IsNullOrWhiteSpace(this._IdentityField) ? GetIdentityField(workspaceId) : this._IdentityField });
+                // The identity field name is looked up once per workspace and cached on this instance.
+                if (string.IsNullOrWhiteSpace(this._IdentityField) || this._IdentityFieldWorkspaceId != workspaceId)
+                {
+                    this._IdentityField = GetIdentityField(workspaceId);
+                    this._IdentityFieldWorkspaceId = workspaceId;
+                }
+                propertiesList.Add(new FieldRef { Name = this._IdentityField });
                 
                 foreach (var property in ExportedFields.FieldList)
                 {
