@@ -60,17 +60,17 @@ namespace VELMELIA.RelativityApi.Import
 
         /// <summary>
         /// This is an int?, so Required takes effect and it must be set. The int property with the
-        /// same name differing only in case maps to the same target, and whichever is copied later
-        /// wins.
+        /// same name differing only in case maps to the same target and reads and writes this
+        /// value.
         /// </summary>
         [Required]
         public int? DestinationFolderArtifactId { get; set; }
 
         /// <summary>
-        /// This is an int, so a value of 0 is still copied and can overwrite the value from
-        /// DestinationFolderArtifactId.
+        /// This is an int view of DestinationFolderArtifactId, so copying it passes on the same
+        /// value; it reads 0 while that is unset.
         /// </summary>
-        public int DestinationFolderArtifactID { get; set; }
+        public int DestinationFolderArtifactID { get => DestinationFolderArtifactId ?? 0; set => DestinationFolderArtifactId = value; }
 
         // Set true if you would like to override the encoding check of the extracted text.
         public bool? DisableExtractedTextEncodingCheck { get; set; }
