@@ -25,7 +25,11 @@ public class ImportJobSettings
     [Required]
     public int? DestinationFolderArtifactId { get; set; }
 
-    public int DestinationFolderArtifactID { get; set; }
+    public int DestinationFolderArtifactID
+    {
+        get => DestinationFolderArtifactId ?? 0;
+        set => DestinationFolderArtifactId = value;
+    }
 
     public bool Billable { get; set; } = true;
 
