@@ -22,6 +22,7 @@ namespace VELMELIA.Solder
         /// </summary>
         private readonly HashSet<AssemblyIdentifier> loadingAssemblyNames = new HashSet<AssemblyIdentifier>();
         private readonly AssemblyLoader reflectionAssemblyLoader;
+        private readonly object syncRoot = new object();
         private readonly AssemblyCache reflectionOnlyAssemblyCache = new AssemblyCache();
 
         public AssemblyResolver(AppDomain appDomain, string[] lookupLocations)
@@ -36,8 +37,11 @@ namespace VELMELIA.Solder
             appDomain.ReflectionOnlyAssemblyResolve += ReflectionOnlyAssemblyResolve;
             // Pre-fills each cache with what the domain already holds, so those names are returned
             // without searching the file system.
-            LoadCache(assemblyCache, assemblyLoader);
-            LoadCache(reflectionOnlyAssemblyCache, reflectionAssemblyLoader);
+            lock (syncRoot)
+            {
+                LoadCache(assemblyCache, assemblyLoader);
+                LoadCache(reflectionOnlyAssemblyCache, reflectionAssemblyLoader);
+            }
         }
 
         public IEnumerable<string> AssemblyLookupLocations => assemblyLookupLocations;
@@ -68,13 +72,19 @@ namespace VELMELIA.Solder
         {
             // GetAssemblyName reads the identity from the file without loading it into the domain.
             var assemblyName = AssemblyName.GetAssemblyName(file);
-            return LoadAssembly(assemblyCache, assemblyName, assemblyLoader);
+            lock (syncRoot)
+            {
+                return assemblyCache.GetAssembly(assemblyName) ?? GetAppDomainAssembly(assemblyName, assemblyLoader) ?? assemblyLoader.LoadAssembly(file);
+            }
         }
 
         internal Assembly ReflectionOnlyLoadFrom(string file)
         {
             var assemblyName = AssemblyName.GetAssemblyName(file);
-            return LoadAssembly(reflectionOnlyAssemblyCache, assemblyName, reflectionAssemblyLoader);
+            lock (syncRoot)
+            {
+                return reflectionOnlyAssemblyCache.GetAssembly(assemblyName) ?? GetAppDomainAssembly(assemblyName, reflectionAssemblyLoader) ?? reflectionAssemblyLoader.LoadAssembly(file);
+            }
         }
 
         private static void LoadCache(AssemblyCache cache, AssemblyLoader assemblyLoader)
@@ -99,7 +109,7 @@ namespace VELMELIA.Solder
 
         private Assembly GetAppDomainAssembly(AssemblyIdentifier identifier, AssemblyLoader assemblyLoader)
         {
-            return assemblyLoader.GetAssemblies().FirstOrDefault(a => a.Equals(identifier));
+            return assemblyLoader.GetAssemblies().FirstOrDefault(a => new AssemblyIdentifier(a.FullName).Equals(identifier));
         }
 
         private string GetFilePath(AssemblyIdentifier identifier)
@@ -221,13 +231,19 @@ namespace VELMELIA.Solder
         private Assembly ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args)
         {
             Log.Trace($"Resolving reflection only assembly '{args.Name}'", nameof(ReflectionOnlyAssemblyResolve));
-            return LoadAssembly(reflectionOnlyAssemblyCache, new AssemblyIdentifier(args.Name), reflectionAssemblyLoader);
+            lock (syncRoot)
+            {
+                return LoadAssembly(reflectionOnlyAssemblyCache, new AssemblyIdentifier(args.Name), reflectionAssemblyLoader);
+            }
         }
 
         private Assembly ResolveAssembly(object sender, ResolveEventArgs args)
         {
             Log.Trace($"Resolving assembly '{args.Name}'", nameof(ResolveAssembly));
-            return LoadAssembly(assemblyCache, new AssemblyIdentifier(args.Name), assemblyLoader);
+            lock (syncRoot)
+            {
+                return LoadAssembly(assemblyCache, new AssemblyIdentifier(args.Name), assemblyLoader);
+            }
         }
 
         /// <summary>
