@@ -7,7 +7,7 @@ namespace IxvaroMimeStoreExpander
     {
         public static byte[] RemoveQuotedPrintableSoftReturns(this byte[] input)
         {
-            return input.Replace(new byte[]{0x3D, 0x0A}, new byte[0]);
+            return input.Replace(new byte[]{0x3D, 0x0D, 0x0A}, new byte[0]).Replace(new byte[]{0x3D, 0x0A}, new byte[0]);
         }
         
         public static byte[] Replace(this byte[] input, byte[] pattern, byte[] replacement)
