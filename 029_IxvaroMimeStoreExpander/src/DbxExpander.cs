@@ -441,6 +441,7 @@ namespace IxvaroMimeStoreExpander
                         ptrRecord = ptrLocalHeader + localHeaderPtrBytes.Length;
 
                         hasExtPtr = false;
+                        ptrMessageBody = -1;
                         for (int z = 0; z < itemCount; ptrRecord = ptrRecord + 4, z++)
                         {
                             GetBytes(fs, reader, ref recordBytes, ptrRecord, recordBytes.Length);
@@ -458,7 +459,7 @@ namespace IxvaroMimeStoreExpander
 
                         if (ptrMessageBody == -1)
                         {
-                            continue;
+                            ptrMessageBody = 0;
                         }
                         
                         if (ptrMessageBody != 0)
@@ -523,6 +524,7 @@ namespace IxvaroMimeStoreExpander
                         ptrRecord = ptrLocalHeader + localHeaderPtrBytes.Length;
 
                         hasExtPtr = false;
+                        ptrMessageBody = -1;
                         for (int z = 0; z < itemCount; ptrRecord = ptrRecord + 4, z++)
                         {
                             System.Array.Copy(this.sourceStream, ptrRecord, recordBytes, 0, recordBytes.Length);
@@ -540,7 +542,7 @@ namespace IxvaroMimeStoreExpander
 
                         if (ptrMessageBody == -1)
                         {
-                            continue;
+                            ptrMessageBody = 0;
                         }
                         if (ptrMessageBody != 0)
                         {
