@@ -1397,7 +1397,7 @@ public class EMSWrapper<T>
         httpParams.Add("productVersion", productVersion);
         httpParams.Add("productName", productName);
         httpParams.Add("pageIndex", pageIndex == null ? "" : pageIndex.ToString());
-        HTTPSession<T> session = new HTTPSession<T>("searchProducts.xml", httpParams, token, "GET", false);
+        HTTPSession<T> session = new HTTPSession<T>("searchProducts.xml", httpParams, token, "GET", useSSL);
         T response = session.processRequest();
         EMSUtil.CheckForError(response);
         return response;
@@ -2809,7 +2809,7 @@ public class EMSWrapper<T>
         httpParams.Add("activationAllowed", activationAllowed);
         httpParams.Add("contactEmailId", contactEmailId);
 
-        HTTPSession<T> session = new HTTPSession<T>("createEntitlement.xml", httpParams, token, "POST", false);
+        HTTPSession<T> session = new HTTPSession<T>("createEntitlement.xml", httpParams, token, "POST", useSSL);
         T response = session.processRequest();
         EMSUtil.CheckForError(response);
         return response;
