@@ -132,6 +132,7 @@ using System.Configuration;
 				{
 					XMLFormatClass<T> formatter = new XMLFormatClass<T>();
 					result = formatter.formatResponse(response.Headers.Get("Location"));
+					response.Close();
 					return "OK";
 				}
 			}
