@@ -75,9 +75,11 @@ internal class JsonFormatClass<T>
     {
         string json = (string)getJsonFromResponse(httpResponse);
         // The reply is wrapped under a single "items" key so the converter gets one root element
-        // even when the reply is an array or has several top-level properties.
+        // even when the reply has several top-level properties; an array reply also gets an
+        // "items" root element holding one "items" element per entry.
+        bool isArray = json.TrimStart().StartsWith("[");
         json = "{items:" + json+"}";
-        XmlDocument xmlDoc = JsonConvert.DeserializeXmlNode(json);
+        XmlDocument xmlDoc = isArray ? JsonConvert.DeserializeXmlNode(json, "items") : JsonConvert.DeserializeXmlNode(json);
         return xmlDoc;
     }
 
