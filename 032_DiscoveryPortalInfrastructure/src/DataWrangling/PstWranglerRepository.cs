@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -84,9 +85,9 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             retrievePstFoldersProgressMonitors = new Dictionary<JobDefinitionId, IRetrievePstFoldersProgressMonitor>();
             scanPstProgressDefinitions = new Dictionary<JobDefinitionId, ScanPstProgressDefinition>();
             scanPstProgressMonitors = new Dictionary<JobDefinitionId, IScanPstProgressMonitor>();
-            retrievePstFoldersResults = new Dictionary<JobDefinitionId, WranglerRetrievePstFoldersResult>();
-            scanAndRepairPstsResults = new Dictionary<JobDefinitionId, WranglerScanAndRepairPstsResult>();
-            pstFoldersByFilePath = new Dictionary<string, IList<IPstFolder>>();
+            retrievePstFoldersResults = new ConcurrentDictionary<JobDefinitionId, WranglerRetrievePstFoldersResult>();
+            scanAndRepairPstsResults = new ConcurrentDictionary<JobDefinitionId, WranglerScanAndRepairPstsResult>();
+            pstFoldersByFilePath = new ConcurrentDictionary<string, IList<IPstFolder>>();
         }
 
         public event IPstWranglerRepository.PstWranglingProgressDelegate? PstWranglingProgress;
@@ -585,7 +586,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                     // newest retrieval and filter.
                     if (!pstFoldersByFilePath.ContainsKey(getFoldersResult.InputFilePath))
                     {
-                        pstFoldersByFilePath.Add(getFoldersResult.InputFilePath, getFoldersResult.FoldersAsList);
+                        pstFoldersByFilePath[getFoldersResult.InputFilePath] = getFoldersResult.FoldersAsList;
                     }
                     else
                     {
@@ -656,9 +657,8 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 // ContainsKey checks that end polling.
                 if (apiResultList.Any(r => r.Cancelled))
                 {
-                    // The result and cache dictionaries are plain Dictionary objects written from
-                    // pool threads while the pollers read them, so there is no locking between
-                    // them.
+                    // The result and cache dictionaries are concurrent dictionaries, because they
+                    // are written from pool threads while the pollers read them.
                     retrievePstFoldersResults.Add(jobId, null);
                 }
                 else
