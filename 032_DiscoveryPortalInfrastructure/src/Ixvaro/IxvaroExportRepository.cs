@@ -108,7 +108,8 @@ internal class IxvaroExportRepository : IIxvaroExportRepository
             file.Delete();
         }
                 
-        foreach (var subDirectory in directory.GetDirectories("*", SearchOption.AllDirectories))
+        foreach (var subDirectory in directory.GetDirectories("*", SearchOption.AllDirectories)
+                     .OrderByDescending(d => d.FullName.Length))
         {
             subDirectory.Attributes = FileAttributes.Normal;
             subDirectory.Delete(true);
