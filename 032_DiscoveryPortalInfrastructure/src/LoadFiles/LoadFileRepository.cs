@@ -72,10 +72,9 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
       // Only the segment positions that every path has are compared. Paths are split on '\' only.
       int numPathFolders = splitPaths.Min(p => p.Count);
 
-      // Works down from the deepest shared level and stops at the first level where all paths have
-      // the same segment. Segments above that level are not compared, so paths that share only a
-      // final folder name count as matching at that level.
-      for (int pf = numPathFolders; pf > 0; pf--)
+      // Works up from the first level and stops at the first level where the paths differ, so only
+      // an unbroken run of matching segments from the start counts as common.
+      for (int pf = 1; pf <= numPathFolders; pf++)
       {
         bool foundCommonPath = true;
         List<string> previousPath = splitPaths[0];
@@ -90,12 +89,13 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
           previousPath = currentPath;
         }
 
-        if (foundCommonPath)
+        if (!foundCommonPath)
         {
-          // This is the zero-based index of the matching segment.
-          commonPathLength = pf - 1;
           break;
         }
+
+        // This is the zero-based index of the matching segment.
+        commonPathLength = pf - 1;
       }
 
       if (commonPathLength == -1)
@@ -103,12 +103,16 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
         return string.Empty;
       }
 
-      // Cuts the first path at the last occurrence of the matching segment's text. This is a plain
-      // text search, so an identical name deeper in the path is the one used.
-      string commonPath = splitPaths.First()[commonPathLength];
+      // Cuts the first path just after the matching segment, found by walking its segments in order.
+      int commonPathEnd = 0;
+      foreach (string commonPath in splitPaths.First().Take(commonPathLength + 1))
+      {
+        commonPathEnd = referenceFilePath.IndexOf(commonPath, commonPathEnd, StringComparison.Ordinal) + commonPath.Length;
+      }
+
       return referenceFilePath.Substring(
         0,
-        referenceFilePath.LastIndexOf(commonPath) + commonPath.Length);
+        commonPathEnd);
     }
 
     /// <inheritdoc />
@@ -191,14 +195,14 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
         foreach (LfpDocPage page in lfpDocument.DocumentPages)
         {
           string imageFileName = page.ImageName;
-          // Pages are de-duplicated by image file name alone, so the same name in two folders is
-          // kept only once.
-          if (imageFileList.Contains(imageFileName))
+          // Pages are de-duplicated by image folder and file name together.
+          string imageFileKey = $"{page.ImagePath}{Path.DirectorySeparatorChar}{imageFileName}";
+          if (imageFileList.Contains(imageFileKey))
           {
             continue;
           }
 
-          imageFileList.Add(imageFileName);
+          imageFileList.Add(imageFileKey);
 
           string folderPath = page.ImagePath;
           if (!string.IsNullOrEmpty(page.VolumeName) && folderPath.StartsWith(page.VolumeName))
@@ -728,8 +732,8 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
         {
           loadFileValue = loadFileValue.Substring(3);
           // There is no check against running out of segments, so more "..\" prefixes than folder
-          // levels makes Last() throw on an empty list.
-          folderPathSlices.Remove(folderPathSlices.Last());
+          // levels makes RemoveAt throw on an empty list.
+          folderPathSlices.RemoveAt(folderPathSlices.Count - 1);
         }
 
         // Without the separator, Path.Combine would join "C:" and "vol" into the drive-relative
