@@ -193,8 +193,8 @@ namespace DiscoveryPortal.Infrastructure.LoadFiles
             foreach (var fileExtension in ExtensionMap.Select(tp => tp.Item1))
             {
                 // The pattern "*.dat" on Windows also matches longer extensions starting with it;
-                // such files then fail the extension lookup in IdentifyLoadFile and throw.
-                foreach (var loadFile in dirPath.GetFiles($"*{fileExtension}", searchSubFolders))
+                // such files are skipped here by an exact extension check.
+                foreach (var loadFile in dirPath.GetFiles($"*{fileExtension}", searchSubFolders).Where(f => fileExtension.Equals(f.Extension, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     loadFileInfos.Add(IdentifyLoadFile(loadFile));
                 }
