@@ -108,7 +108,7 @@ namespace VELMELIA.Communicator
         public void SetValue( FieldId fieldId, Type type, object? value )
         {
             this.ValidateFieldId( fieldId );
-            this.ValidateTypeAgainstFieldDefinition( fieldId, type );
+            this.ValidateTypeForWrite( fieldId, type, value );
             this.ValidateNullable( fieldId, value );
             // A string field written with a number, decimal or enum is stored as its ToString()
             // text, e.g. 42 becomes "42", so it can later be read back through
@@ -203,6 +203,24 @@ namespace VELMELIA.Communicator
             return underlyingType != null;
         }
         private bool CanConvertTo( Type source, Type target ) => target.IsAssignableFrom( source );
+        private void ValidateTypeForWrite( FieldId fieldId, Type type, object? value )
+        {
+            Type fieldType = this.fieldDefinitions[fieldId].Type;
+            if ( this.CanConvertTo( type, fieldType ) || ( value != null && this.CanConvertTo( value.GetType(), fieldType ) ) )
+            {
+                return;
+            }
+            if ( this.CanConvertTo( fieldType, type ) )
+            {
+                if ( value == null )
+                {
+                    return;
+                }
+                throw new InvalidOperationException( $"Cannot use a value of type {value.GetType().FullName} with " +
+                    $"a field of type {fieldType.FullName}. (FieldId: {fieldId.Value})" );
+            }
+            this.ValidateTypeAgainstFieldDefinition( fieldId, type );
+        }
         /// <summary>
         /// Text conversion applies only when the field is declared as string and the requested type
         /// is a primitive, decimal, enum or nullable primitive; a nullable enum does not qualify.
