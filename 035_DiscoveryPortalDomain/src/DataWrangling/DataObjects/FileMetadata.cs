@@ -53,6 +53,34 @@ public sealed record FileMetadata(
     private FilePath FilePath => filePath ??= new FilePath(FullPath);
 
     /// <summary>
+    /// Compares all state except the lazily built path cache.
+    /// </summary>
+    /// <param name="other">The record to compare with.</param>
+    /// <returns>True if the records hold equal values.</returns>
+    public bool Equals(FileMetadata? other) =>
+        other is not null
+        && FullPath == other.FullPath
+        && FiletypeByExtension == other.FiletypeByExtension
+        && Custodian == other.Custodian
+        && FileCopyRoot == other.FileCopyRoot
+        && Size == other.Size
+        && CreationTime == other.CreationTime
+        && LastAccessTime == other.LastAccessTime
+        && LastWriteTime == other.LastWriteTime
+        && Attributes == other.Attributes
+        && AlreadyAccessed == other.AlreadyAccessed
+        && filetype == other.filetype
+        && identifiedDescription == other.identifiedDescription
+        && EqualityComparer<IList<string>>.Default.Equals(identifiedExtensions, other.identifiedExtensions);
+
+    /// <summary>
+    /// Hashes the record's values that Equals compares, without the lazily built path cache.
+    /// </summary>
+    /// <returns>The hash code.</returns>
+    public override int GetHashCode() =>
+        (FullPath, FiletypeByExtension, Custodian, FileCopyRoot, Size, CreationTime, LastAccessTime, LastWriteTime, Attributes, AlreadyAccessed, filetype, identifiedDescription, identifiedExtensions).GetHashCode();
+
+    /// <summary>
     /// Gets the extension of the file.
     /// </summary>
     public string Extension => FilePath.Extension;
