@@ -165,9 +165,12 @@ namespace DiscoveryPortal.Domain.Jobs
 
         public void ShutdownEngine()
         {
-            // Only jobs in Running are cancelled; Paused or Resuming jobs are left as they are
+            // Only jobs in Running are aborted; Paused or Resuming jobs are left as they are
             // before the shutdown message.
-            CancelJobs(GetActiveJobs());
+            foreach (JobDefinition job in GetActiveJobs())
+            {
+                AbortJob(job.Id);
+            }
             messageBus.SendMessage(new EngineShutdownMessage());
         }
 
