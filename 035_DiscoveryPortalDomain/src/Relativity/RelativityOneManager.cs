@@ -35,9 +35,9 @@ public class RelativityOneManager
 	public (RelativityLoginResult Result, RelativityOneConfiguration? SavedConfiguration) CheckSavedCredentials()
 	{
 		RelativityOneConfiguration? configuration = GetConfiguration();
-		// Only the credential part is tested here; staging URL, client id and secret are checked
-		// later by Login, which throws if any is blank.
-		if (!IsTestableConfig(configuration?.Credentials))
+		// The credentials, staging URL, client id and secret are all tested here, so that Login
+		// is only called with a complete configuration.
+		if (!IsTestableConfig(configuration?.Credentials) || string.IsNullOrWhiteSpace(configuration?.StagingURL) || string.IsNullOrWhiteSpace(configuration?.ClientId) || string.IsNullOrWhiteSpace(configuration?.ClientSecret))
 		{
 			return (Result: new RelativityLoginResult
 			{
@@ -45,8 +45,8 @@ public class RelativityOneManager
 				ErrorMessage = "No configuration saved"
 			}, SavedConfiguration: configuration);
 		}
-		// A saved configuration with credentials but no staging URL, client id or secret makes
-		// this call throw instead of returning an invalid result.
+		// A saved configuration with credentials but no staging URL, client id or secret returns
+		// an invalid result above instead of reaching this call.
 		return (Result: Login(configuration), SavedConfiguration: configuration);
 	}
 
