@@ -75,8 +75,7 @@ namespace VELMELIA.WorkflowEngine.Common
             {
                 if (workflowStep.IsWorkflowStep)
                 {
-                    // More than one active or more than one interrupted child for the same step
-                    // makes SingleOrDefault throw.
+                    // A retried step may have more than one child workflow for the same step.
                     var correspondingworkflows = childWorkflows.Where(x => x.WorkflowStep == workflowStep.Sequence)
                         .ToList();
                     if (correspondingworkflows.Count == 0)
@@ -84,14 +83,14 @@ namespace VELMELIA.WorkflowEngine.Common
                         return workflowStep;
                     }
 
-                    if (correspondingworkflows.SingleOrDefault(IsActiveWorkflow) != null)
+                    if (correspondingworkflows.Any(IsActiveWorkflow))
                     {
                         return workflowStep;
                     }
 
                     // A cancelled, failed or undequeued child workflow keeps this step as the
                     // current one rather than moving past it.
-                    if (correspondingworkflows.SingleOrDefault(IsInterruptedWorkflow) != null)
+                    if (correspondingworkflows.Any(IsInterruptedWorkflow))
                     {
                         return workflowStep;
                     }
