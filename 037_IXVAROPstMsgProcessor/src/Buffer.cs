@@ -44,7 +44,13 @@ public class Buffer
                     var bytes = new byte[bytesToRead];
 
                     stream.Seek(currentPosition, SeekOrigin.Begin);
-                    stream.Read(bytes, 0, bytesToRead);
+                    var totalRead = 0;
+                    while (totalRead < bytesToRead)
+                    {
+                        var read = stream.Read(bytes, totalRead, bytesToRead - totalRead);
+                        if (read == 0) throw new EndOfStreamException();
+                        totalRead += read;
+                    }
 
                     _chunkList.Add(index, bytes);
 
@@ -99,14 +105,21 @@ public class Buffer
         // we might have cross the chunk boundaries
         if (!_chunkList.ContainsKey(initialBlockNumber + 1)) LoadBytes(initialBlockNumber + 1);
 
-        // Only the next chunk is read, so a range can cross at most one chunk boundary. With chunk
+        // Following chunks are read as needed, so a range can cross any number of chunk boundaries. With chunk
         // size 10, position 8 and length 5, the offset is 8, two bytes come from chunk 0 and three
         // from chunk 1.
         var bytesFirstPart = _chunkList[initialBlockNumber].Length - initialPositionOffSet;
         var bytesLastPart = length - bytesFirstPart;
 
         Array.Copy(_chunkList[initialBlockNumber], initialPositionOffSet, result, 0, bytesFirstPart);
-        Array.Copy(_chunkList[initialBlockNumber + 1], 0, result, bytesFirstPart, bytesLastPart);
+        var copied = bytesFirstPart;
+        for (var block = initialBlockNumber + 1; copied < length; block++)
+        {
+            if (!_chunkList.ContainsKey(block)) LoadBytes(block);
+            var part = Math.Min(_chunkList[block].Length, Math.Min(bytesLastPart, length - copied));
+            Array.Copy(_chunkList[block], 0, result, copied, part);
+            copied += part;
+        }
 
         return result;
     }
@@ -156,7 +169,13 @@ public class Buffer
                 var bytes = new byte[bytesToRead];
 
                 stream.Seek(position, SeekOrigin.Begin);
-                stream.Read(bytes, 0, bytesToRead);
+                var totalRead = 0;
+                while (totalRead < bytesToRead)
+                {
+                    var read = stream.Read(bytes, totalRead, bytesToRead - totalRead);
+                    if (read == 0) throw new EndOfStreamException();
+                    totalRead += read;
+                }
 
                 _chunkList.Add(index, bytes);
 
