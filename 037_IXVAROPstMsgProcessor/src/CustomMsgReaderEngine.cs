@@ -227,8 +227,8 @@ namespace IXVARO.PstMsgProcessor
                         var returnArray = new DateTime[arrayLength];
                         for (var i = 0; i < arrayLength; i++)
                         {
-                            zeroTime = (propertyType == PropertyType.PtypTime) ? new DateTime(1601, 1, 1) : new DateTime(1899, 12, 30);
-                            returnArray[i] = (propertyType == PropertyType.PtypTime)
+                            zeroTime = (propertyType == PropertyType.PtypMultipleTime) ? new DateTime(1601, 1, 1) : new DateTime(1899, 12, 30);
+                            returnArray[i] = (propertyType == PropertyType.PtypMultipleTime)
                                                  ? zeroTime.AddTicks(BitConverter.ToInt64(data, i * 8))
                                                  : zeroTime.AddDays(BitConverter.ToDouble(data, i * 8));
                         }
