@@ -84,6 +84,7 @@ namespace IXVARO.PstMsgProcessor
         public int GetMessageCount()
         {
             _currentActivity = Activity.CountMessages;
+            _messageCount = 0;
             WalkTheBlocks(_brefNbt);
             return _messageCount;
         }
@@ -91,6 +92,7 @@ namespace IXVARO.PstMsgProcessor
         public List<MessageData> GetMessageDataList()
         {
             _currentActivity = Activity.GetMessageIds;
+            _messageDataList = new List<MessageData>();
             WalkTheBlocks(_brefNbt);
             return _messageDataList;
         }
@@ -123,7 +125,7 @@ namespace IXVARO.PstMsgProcessor
 
             WalkTheBlocks(_brefNbt);
 
-            return _messages.Count > 0 ? _messages[_searchNidValue] : null;
+            return _foundMatchingMessage && _messages.ContainsKey(_searchNidValue) ? _messages[_searchNidValue] : null;
         }
 
         public Email RetrieveMessageByMessageData(MessageData messageData)
@@ -726,7 +728,7 @@ namespace IXVARO.PstMsgProcessor
                     else // SIBLOCK
                     {
                         var siBlockSize = (uint)(FileType == FileType.Ansi ? (rgbFillLevel + 1)*8 : rgbFillLevel*16 + 8);
-                        if (rgbFillLevel != 0 && compareSize == 8 + (rgbFillLevel)*siBlockSize)
+                        if (rgbFillLevel != 0 && compareSize == siBlockSize)
                         {
                             dataPointer.BlockType = BlockType.SiBlock;
                             _blockPointers[bidData] = dataPointer;
@@ -1530,7 +1532,7 @@ namespace IXVARO.PstMsgProcessor
                             CurrentMessage.Content = emailValue != null ? emailValue.ToString() : null ?? string.Empty;
                             break;
                         case PropertyIdentifier.PidTagBodyHtml:
-                            CurrentMessage.HtmlContent = emailValue == null ? string.Empty : Encoding.ASCII.GetString((byte[])emailValue);
+                            CurrentMessage.HtmlContent = emailValue == null ? string.Empty : Encoding.UTF8.GetString((byte[])emailValue);
                             break;
                         case PropertyIdentifier.PidTagClientSubmitTime:
                             CurrentMessage.Sent = ((DateTime)emailValue).ToLocalTime();
