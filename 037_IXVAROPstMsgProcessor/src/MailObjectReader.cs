@@ -75,7 +75,7 @@ namespace IXVARO.PstMsgProcessor
 				return result;
 			}
 
-			var bytes = GetByteArrayPropertyAsMultipleByteArrays(propertyType, bytesObj);
+			var bytes = GetByteArrayPropertyAsMultipleByteArrays(PropertyType.PtypMultipleBinary, bytesObj);
 			result.AddRange(bytes.Select(array => Encoding.Unicode.GetString(array)));
 			return result;
 		}
