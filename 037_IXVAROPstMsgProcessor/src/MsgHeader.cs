@@ -41,6 +41,13 @@ namespace IXVARO.PstMsgProcessor
 			MiniFatSectorCount = BitConverter.ToUInt32(header, 64);
 			DiFatSectorStart = BitConverter.ToUInt32(header, 68);
 			DiFatSectorCount = BitConverter.ToUInt32(header, 72);
+			FatSectorLocations = new List<uint>();
+
+			// The header DIFAT array always holds 109 entries, starting at offset 76.
+			for (var i = 0; i < 109; i++)
+			{
+				FatSectorLocations.Add(BitConverter.ToUInt32(header, 76 + i * 4));
+			}
 		}
 
 		public uint DiFatSectorCount { get; set; }
