@@ -338,7 +338,12 @@ namespace IXVARO.PstMsgProcessor.Util
                 memoryStream.ReadByte();
                 using (var deflateStream = new DeflateStream(memoryStream, CompressionMode.Decompress))
                 {
-                    deflateStream.Read(inflatedBytes, 0, inflatedBytes.Length);
+                    int total = 0;
+                    int read;
+                    while (total < inflatedBytes.Length && (read = deflateStream.Read(inflatedBytes, total, inflatedBytes.Length - total)) > 0)
+                    {
+                        total += read;
+                    }
                 }
             }
 
