@@ -27,10 +27,16 @@ namespace IXVARO.Analytics.Common.Database
         {
             object cachedBinding;
             var signature = QuerySignature.Create(typeof(T), reader);
-            // The dictionary is read without a lock while writes are locked. Two threads can both
+            // The dictionary is read and written under a lock, but the binding is built outside it. Two threads can both
             // build the same binding; only the first one is stored, and the second caller still
             // returns its own copy.
-            if (!_bindings.TryGetValue(signature, out cachedBinding))
+            bool found;
+            lock (_bindings)
+            {
+                found = _bindings.TryGetValue(signature, out cachedBinding);
+            }
+
+            if (!found)
             {
                 cachedBinding = _base.TryGetBinding<T>(reader);
                 lock (_bindings)
