@@ -16,6 +16,6 @@ namespace IXVARO.Analytics.Common.Database
         TimeoutWaitingForMemoryResource = 8645,
         ConnectionBroken = -1,
         CommandTimeout = -2,
-        UniqueKeyViolation = -2146232060,
+        UniqueKeyViolation = 2601,
     }
 }
