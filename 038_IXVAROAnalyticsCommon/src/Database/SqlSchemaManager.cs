@@ -66,7 +66,7 @@ namespace IXVARO.Analytics.Common.Database
 
         public bool IsSchemaInstalled(IDatabase database)
         {
-            var count = database.ExecuteScalar(@"select count(*) from [Information_Schema].[Schemata] where [schema_name] = @schemaName",
+            var count = database.ExecuteScalar(@"select count(*) from [Information_Schema].[Tables] where [table_schema] = @schemaName and [table_name] = 'VersionHistory'",
                 r => r.GetInt32(0),
                 CommandType.Text,
                 new SqlParameter("@schemaName", _schemaName));
