@@ -76,8 +76,8 @@ namespace IXVARO.Analytics.Common.Monads
         /// <returns>A Some or None Maybe instance, based on the inferred type of the input</returns>
         public static Maybe<T> Infer<T>(T value)
         {
-            // A null reference becomes None. A value type never does, so Infer(0) gives Some(0).
-            return (!typeof(T).IsValueType && value == null) ? None<T>() : Some(value);
+            // A null reference or an empty nullable becomes None. Any other value type never does, so Infer(0) gives Some(0).
+            return (value == null) ? None<T>() : Some(value);
         }
 
         /// <summary>
