@@ -112,10 +112,17 @@ namespace IXVARO.Analytics.Common.Processing
 
 			for (int i = 0; i < _maxDegreeOfParallelism; i++)
 			{
-				threads[i] = Task.Factory.StartNew(x => ProcessLoop(), _cancellationToken, TaskCreationOptions.LongRunning);
+				threads[i] = Task.Factory.StartNew(ProcessLoop, _cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 			}
 
-			Task.WaitAll(threads);
+			try
+			{
+				Task.WaitAll(threads);
+			}
+			catch (AggregateException) when (threads.All(t => !t.IsFaulted))
+			{
+				throw new OperationCanceledException(_cancellationToken);
+			}
 		}
 
 		private void ProcessLoop()
