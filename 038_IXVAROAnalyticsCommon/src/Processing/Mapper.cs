@@ -144,10 +144,14 @@ namespace IXVARO.Analytics.Common.Processing
 			{
 				for (int i = 0; i < _maxConcurrency; i++)
 				{
-					threads.Add(Task.Factory.StartNew(x => ProcessLoop(), _cancellationToken, TaskCreationOptions.LongRunning));
+					threads.Add(Task.Factory.StartNew(ProcessLoop, _cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default));
 				}
 
 				Task.WaitAll(threads.ToArray());
+			}
+			catch (AggregateException) when (_cancellationToken.IsCancellationRequested)
+			{
+				_cancellationToken.ThrowIfCancellationRequested();
 			}
 			finally
 			{
