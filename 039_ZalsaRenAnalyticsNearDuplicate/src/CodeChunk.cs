@@ -154,7 +154,7 @@ namespace ZalsaRen.Analytics.NearDuplicate
             var start = 0;
             while (start < Length) {
                 var index = IndexOf(aChunk, start);
-                if (index >= 0) {
+                if (index >= 0 && aChunk.Length > 0) {
                     // The piece before the separator may be empty when separators are adjacent or
                     // one starts the chunk.
                     var newChunk = new CodeChunk(this, start, index - start);
