@@ -78,10 +78,15 @@ namespace ZalsaRen.Analytics.NearDuplicate.Collections
 
         public bool Add(int value)
         {
-            // Zero is also passed to the probe below, which finds an empty bucket and writes zero
-            // into it, counting it as a new element.
+            // Zero is tracked by the flag alone and never reaches the probe below.
             if (value == default(int))
+            {
+                if (containsZero)
+                    return false;
                 containsZero = true;
+                _elementCount++;
+                return true;
+            }
             if (_elementCount >= _resizeAt)
             {
                 // The check runs before the insert and even when the value is a duplicate, so a
@@ -193,7 +198,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Collections
             var lps = new Int32LinearProbeSet();
             // Example: 100 items give (int)(100 / 0.95) = 105 slots; the size is not prime, and
             // the threshold becomes 99, so the 100th insert resizes.
-            lps.Resize((int)(count / MaxLoadFactor));
+            lps.Resize(Math.Max(1, (int)(count / MaxLoadFactor)));
             return lps;
         }
         /// <summary>
@@ -432,7 +437,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Collections
         public static Int64LinearProbeSet CreateForKnownSize(int count)
         {
             var lps = new Int64LinearProbeSet();
-            lps.Resize((int)(count / MaxLoadFactor));
+            lps.Resize(Math.Max(1, (int)(count / MaxLoadFactor)));
             return lps;
         }
     }
