@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -109,10 +110,15 @@ namespace ZalsaRen.Analytics.NearDuplicate.Collections
 
         public bool Add(uint value)
         {
-            // Zero is still passed on to the bucket insert below, where an empty slot equals the
-            // value and the insert reports a duplicate.
+            // Zero is tracked by the flag alone and never reaches the bucket insert below.
             if (value == 0)
+            {
+                if (containsZero)
+                    return false;
                 containsZero = true;
+                _elementCount++;
+                return true;
+            }
 
             // The set grows before inserting, to the next prime larger than the current length;
             // the rehash walks the old buckets through the enumerator.
@@ -222,7 +228,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Collections
             var result = new UInt32LinearProbeSet();
             // This sizes the table so that count elements fit under the load limit, though the
             // size is not rounded to a prime.
-            result.Resize((int)(count / MaxLoadFactor));
+            result.Resize(Math.Max((int)(count / MaxLoadFactor), 1));
             return result;
         }
     }
