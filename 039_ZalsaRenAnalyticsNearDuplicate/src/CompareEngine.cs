@@ -167,7 +167,7 @@ namespace ZalsaRen.Analytics.NearDuplicate
             if (rowStr == colStr) return 0;
 
             int commonStartChars = CountCommonStartChars(rowStr, colStr);
-            int commonEndChars   = CountCommonEndChars(rowStr, colStr);
+            int commonEndChars   = Math.Min(CountCommonEndChars(rowStr, colStr), Math.Min(rowStr.Length, colStr.Length) - commonStartChars);
 
             List<CodeChunk> rowChunks;
             // Short chunks split at every delimiter with pieces of at least 3 units; longer ones
