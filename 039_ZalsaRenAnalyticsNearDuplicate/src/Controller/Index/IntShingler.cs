@@ -279,8 +279,8 @@ namespace ZalsaRen.Analytics.NearDuplicate.Controller.Index
             var decoySubstrings = set1.Where(x => x.Length >= 10).Distinct().ToArray();
             var substrings = new HashSet<CodeChunk>();
             int denominator = 2;
-            // Max throws on an empty set1.
-            int maxLength = set1.Select(x => x.Length).Max();
+            // An empty set1 gives a maxLength of 0.
+            int maxLength = set1.Select(x => x.Length).DefaultIfEmpty(0).Max();
             int substringLength = maxLength / denominator;
             var targets = set2.OrderByDescending(x => x.Length).ToArray();
 
