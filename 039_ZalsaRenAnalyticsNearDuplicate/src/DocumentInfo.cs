@@ -28,7 +28,10 @@ namespace ZalsaRen.Analytics.NearDuplicate
                 {
                     try
                     {
-                        _timeStamp = File.GetLastWriteTime(_docText);
+                        if (File.Exists(_docText))
+                        {
+                            _timeStamp = File.GetLastWriteTime(_docText);
+                        }
                     }
                     catch (Exception)
                     {
