@@ -117,12 +117,15 @@ namespace ZalsaRen.Analytics.NearDuplicate
                 try {
                     results = this.ProcessWorkUnit(unit, cancelToken);
                 } catch (Exception ex) {
-                    LogIndexingError(new AggregateException(new[] {ex}));
+                    if (!(ex is OperationCanceledException))
+                        LogIndexingError(new AggregateException(new[] {ex}));
                     // Hands the unit back so another loop can claim it; a database error while
                     // releasing is ignored.
                     try {
                         controller.ReleaseWorkUnit(unit);
                     } catch (System.Data.SqlClient.SqlException) { }
+                    if (ex is OperationCanceledException)
+                        throw;
                     continue;
                 }
                 
