@@ -176,7 +176,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Families
 
         // Must make deep copy of
         // the docs list not to pass by reference
-        internal Family(Family fam) : this(fam._similarities, fam.Documents, -1)
+        internal Family(Family fam) : this(fam._similarities, fam.Documents, fam._mandatoryMasterDocument)
         {
         }
 
