@@ -65,7 +65,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Families
     internal class SimilarityCache
     {
         private readonly Dictionary<int, SortedList<int, byte>> _lookup = new Dictionary<int, SortedList<int, byte>>();
-        private readonly List<int> _docList = new List<int>();
+        private readonly HashSet<int> _docList = new HashSet<int>();
         #region Properties
 
         internal IEnumerable<int> Documents => _docList;
@@ -107,6 +107,8 @@ namespace ZalsaRen.Analytics.NearDuplicate.Families
 
                 // A repeated pair overwrites its earlier score instead of throwing.
                 current[id2] = score;
+                _docList.Add(id1);
+                _docList.Add(id2);
             }
         }
 
