@@ -99,8 +99,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Grouping
 			{
 				//it was a temporary node that has been emptied, so throw it
 				var parent = node.Parent;
-				parent.Children.Remove(node);
-				if (node.Children.Count == 1)
+				if (parent.Children.Remove(node) && node.Children.Count == 1)
 				{
 					//need to move the child up to the temp node's parent
 					var child = node.Children.Single();
