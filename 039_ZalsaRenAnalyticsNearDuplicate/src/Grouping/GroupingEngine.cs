@@ -305,9 +305,8 @@ namespace ZalsaRen.Analytics.NearDuplicate.Grouping
             }
 
             ExportStat lastSet = _repository.GetMostRecentResultSet();
-            // Example: with the most recent id 10, a value of 0 gives 10 - 1 = 9 and -2 gives 10 -
-            // (-1) = 11.
-            return lastSet == null ? ResultSet.Empty : _repository.GetResultSet(lastSet.Id - (setId + 1));
+            // Example: with the most recent id 10, a value of 0 gives 10 and -2 gives 10 + (-2) = 8.
+            return lastSet == null ? ResultSet.Empty : _repository.GetResultSet(lastSet.Id + setId);
         }
 
         /// <summary>
@@ -364,9 +363,13 @@ namespace ZalsaRen.Analytics.NearDuplicate.Grouping
                 // longer written to.
                 GenerateExport(export, clusters, families, hashes);
             }
-            catch (AggregateException)
+            catch (AggregateException ex)
             {
                 // Task was canceled. Expected if operation is canceled.
+                if (!ex.Flatten().InnerExceptions.All(x => x is OperationCanceledException))
+                {
+                    throw;
+                }
             }
         }
 
