@@ -356,7 +356,7 @@ namespace ZalsaRen.Analytics.NearDuplicate
                 else
                 {
                     var point = aString[i];
-                    if (IsValidCodePoint(point))
+                    if (!char.IsSurrogate(point) && IsValidCodePoint(point))
                         cleanString.Append(point);
                     else
                         cleanString.Append(replacement);
