@@ -284,7 +284,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Processing
 				// GetCurrentGroups released its read lock. If they have already collapsed to one
 				// group, nothing is written.
 				List<int> groupids = (from id in idsToMerge
-											where id < scratchpad.Length
+											where id < scratchpad.Length && scratchpad[id] >= 0
 											select scratchpad[id]).Distinct().ToList();
 				if(groupids.Count <= 1)
 					return;
