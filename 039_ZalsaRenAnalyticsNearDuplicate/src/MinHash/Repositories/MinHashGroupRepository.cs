@@ -86,6 +86,8 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
             // MERGE makes this an upsert: repeating a call for the same result set and fingerprint
             // overwrites clusterMaster rather than failing on a duplicate row. All assignments go
             // in one statement, without the batching used by the lookups.
+            var records = assignments.Select(SqlHelpers.ToSqlDataRecord).ToList();
+            if (records.Count == 0) { return; }
             _database.ExecuteNonQuery(@"
                 SET NOCOUNT ON;
                 MERGE INTO [NearDupe].[Grouping] AS g
@@ -99,7 +101,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
                 CommandType.Text,
                 new SqlParameter("@resultSet", resultSet),
                 new SqlParameter("@assignments", SqlDbType.Structured)
-                    { TypeName = "NearDupe.ClusterAssignment", Value = assignments.Select(SqlHelpers.ToSqlDataRecord) });
+                    { TypeName = "NearDupe.ClusterAssignment", Value = records });
         }
 
         public int CreateResultSet(string name)
@@ -245,10 +247,12 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
 
         public void BulkSetFamily(int resultSet, IEnumerable<SimilarFingerprintRecord> batch)
         {
+            var records = batch.Select(SqlHelpers.ToSqlDataRecord).ToList();
+            if (records.Count == 0) { return; }
             var parameters = new SqlParameter[]
             {
                 new SqlParameter("@resultSet", resultSet),
-                new SqlParameter("@input", SqlDbType.Structured) { TypeName = "NearDupe.SimilarityRecord", Value = batch.Select(SqlHelpers.ToSqlDataRecord) }
+                new SqlParameter("@input", SqlDbType.Structured) { TypeName = "NearDupe.SimilarityRecord", Value = records }
             };
             // Updates only rows that already exist for this result set, so BulkSetCluster must
             // have inserted the fingerprint first. Each master document is the lowest docId
