@@ -145,7 +145,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
 
             // Only fingerprints listed in the input are marked up to date. Their similars are
             // replaced, not merged.
-            _database.ExecuteNonQuery("UPDATE NearDupe.Fingerprint SET indexUpToDate = 1, lastActivity = GETDATE(), fingerprint.similars = i.similars FROM NearDupe.Fingerprint f INNER JOIN @input i ON f.id = i.id;", CommandType.Text, p) ;
+            _database.ExecuteNonQuery("UPDATE NearDupe.Fingerprint SET indexUpToDate = 1, lastActivity = GETDATE(), similars = i.similars FROM NearDupe.Fingerprint f INNER JOIN @input i ON f.id = i.id;", CommandType.Text, p) ;
         }
         public IList<FingerprintRecord> GetFingerprintsInSizeRange(int minSize,int maxSize)
         {
