@@ -59,7 +59,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Project.Database
                 new SqlParameter("@input", SqlDbType.Structured)
                 {
                     TypeName = "Polaris.DocIdList",
-                    Value = docIds.Select(ToSqlDataRecord),
+                    Value = docIds.Count == 0 ? null : docIds.Select(ToSqlDataRecord),
                 });
         }
 
