@@ -241,7 +241,9 @@ WHERE [Hashes].docset = @docset";
 
         // The NOT EXISTS check skips pairs already stored, so resubmitting a unit does not add
         // duplicate rows. A family score of 0 is stored as NULL.
-        this._database.ExecuteNonQuery(
+        SqlDatabase.ExecuteNonQuery(
+          connection,
+          transaction,
           @"INSERT INTO [Polaris].[Similars]
 	( [hash1], [hash2], [ClusterScore], [FamilyScore] )
 SELECT hash1, hash2, clusterScore, NULLIF(familyScore, 0)
