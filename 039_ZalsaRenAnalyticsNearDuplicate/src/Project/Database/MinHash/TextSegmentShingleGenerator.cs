@@ -31,7 +31,8 @@ namespace ZalsaRen.Analytics.NearDuplicate.Project.Database.MinHash
             // Example: "abcd" with length 3 gives "abc" and "bcd".
             for (var i = 0; i < _gramLength - 1; i ++)
             {
-                enumerator.MoveNext();
+                if (!enumerator.MoveNext())
+                    return new[] { Encoding.UTF8.GetBytes(text) };
                 queue.AddLast(enumerator.GetTextElement());
             }
 
