@@ -351,8 +351,8 @@ namespace ZalsaRen.Analytics.NearDuplicate
             using (var cmd = con.CreateCommand()) {
                 cmd.CommandText = "select max([familySort]) from [Polaris].[ExportResults] where [ExportId] = @exportId";
                 cmd.Parameters.AddWithValue("@exportId", id);
-                // Throws when the result set has no rows, because MAX returns DBNull.
-                return (int)cmd.ExecuteScalar();
+                object maxId = cmd.ExecuteScalar(); // Null when the result set has no rows.
+                return maxId == DBNull.Value ? 0 : (int)maxId;
             }
         }
     }
