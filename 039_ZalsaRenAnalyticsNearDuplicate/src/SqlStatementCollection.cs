@@ -68,17 +68,30 @@ namespace ZalsaRen.Analytics.NearDuplicate
             }
 
             // Now that all the statements have been created, handle the references
+            var resolved = new HashSet<SqlStatement>();
             foreach (var statement in statements.Where(s => !string.IsNullOrEmpty(s._referenceSource)))
             {
                 // References are resolved only after every statement exists, so a statement may
                 // refer to one defined later in the file. First throws if no statement has the
                 // referenced name; with duplicate names the first one wins.
-                statement.ResolveReference(statements.Where(s => s.Name == statement._referenceSource).First());
+                ResolveInOrder(statement, statements, resolved);
             }
 
             // The collection wraps this list, and nothing outside holds the list, so the
             // statements cannot be changed afterwards.
             return new SqlStatementCollection(statements, version);
+        }
+
+        private static void ResolveInOrder(SqlStatement statement, List<SqlStatement> statements, HashSet<SqlStatement> resolved)
+        {
+            if (string.IsNullOrEmpty(statement._referenceSource) || !resolved.Add(statement))
+            {
+                return;
+            }
+
+            var source = statements.Where(s => s.Name == statement._referenceSource).First();
+            ResolveInOrder(source, statements, resolved);
+            statement.ResolveReference(source);
         }
 
         private static void ValidateXml(XDocument data)
