@@ -17,7 +17,7 @@ namespace IXVARO.NistConfiguration.NsrlLoader
         public override string ExtractNistFile(string nsrlFile)
         {
             // Open the ISO file for reading
-            using Stream isoStream = new FileStream(nsrlFile, FileMode.Open);
+            using Stream isoStream = new FileStream(nsrlFile, FileMode.Open, FileAccess.Read);
             // Create a UDF file system reader to read the ISO contents
             using var isoReader = new UdfReader(isoStream);
             // Find the first nested zip file within the ISO
@@ -39,7 +39,7 @@ namespace IXVARO.NistConfiguration.NsrlLoader
                 throw new FileNotFoundException($"File not found at ({nsrlFile})");
 
             // Open the ISO file for reading
-            using Stream isoStream = new FileStream(nsrlFile, FileMode.Open);
+            using Stream isoStream = new FileStream(nsrlFile, FileMode.Open, FileAccess.Read);
             // Create a UDF file system reader to read the ISO contents
             using var isoReader = new UdfReader(isoStream);
 
