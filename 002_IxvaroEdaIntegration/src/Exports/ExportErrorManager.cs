@@ -269,7 +269,7 @@ namespace Ixvaro.EdaIntegration.Exports
         exportId: _exportId,
         exceptionFilters: filters,
         errorIdsToSkip: errorIdsToSkip,
-        includeFilteredDocuments: true,
+        includeFilteredDocuments: filter?.IncludeExceptionsForExcludedDocuments ?? true,
         excludeItems: excludeItems);
     }
 
