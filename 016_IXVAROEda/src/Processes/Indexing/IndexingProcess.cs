@@ -28,7 +28,7 @@ namespace IXVARO.Eda.Processes.Indexing
 
             // success is set only if the call returns; any exception escaping the worker thread
             // leaves it false.
-            Thread indexThread = new Thread(() => { processor.ProcessIndexAdditions(); success = true; });
+            Thread indexThread = new Thread(() => { try { processor.ProcessIndexAdditions(); success = true; } catch (Exception ex) when (!(ex is ThreadAbortException)) { VELMELIA.Logging.Log.Error(ex); } });
             indexThread.Start();
 
             // Polls every two seconds, refreshing progress and aborting the worker once Cancelled
@@ -43,8 +43,7 @@ namespace IXVARO.Eda.Processes.Indexing
             // A cancelled run returns quietly, even though the aborted worker left success false.
             if (Cancelled) return;
 
-            // Reached when the worker died without returning, so the original exception is not
-            // available here.
+            // Reached when the worker ended by an exception; the worker has logged it.
             if (!success)
                 throw new Exception("Unhandled exception occurred attempting to process index updates");
 
@@ -75,7 +74,7 @@ namespace IXVARO.Eda.Processes.Indexing
             var processor = GetAgentProcessor<IndexerProcessor>();
             bool success = false;
 
-            Thread indexThread = new Thread(() => { processor.ProcessIndexDeletes(); success = true; });
+            Thread indexThread = new Thread(() => { try { processor.ProcessIndexDeletes(); success = true; } catch (Exception ex) when (!(ex is ThreadAbortException)) { VELMELIA.Logging.Log.Error(ex); } });
             indexThread.Start();
 
             while (indexThread.IsAlive)
@@ -141,7 +140,7 @@ namespace IXVARO.Eda.Processes.Indexing
             var processor = GetAgentProcessor<IndexerProcessor>();
             bool success = false;
 
-            Thread indexThread = new Thread(() => { processor.RebuildIndexes(); success = true; });
+            Thread indexThread = new Thread(() => { try { processor.RebuildIndexes(); success = true; } catch (Exception ex) when (!(ex is ThreadAbortException)) { VELMELIA.Logging.Log.Error(ex); } });
             indexThread.Start();
 
             while (indexThread.IsAlive)
