@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using DiscoveryPortal.Domain.DataWrangling;
@@ -57,7 +58,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             enhancedFileIdentificationProgressDefinitions = new Dictionary<JobDefinitionId, EnhancedFileIdentificationProgressDefinition>();
             retrieveSourcesProgressMonitors = new Dictionary<JobDefinitionId, IRetrieveSourcesProgressMonitor>();
             retrieveSourcesProgressDefinitions = new Dictionary<JobDefinitionId, RetrieveSourcesProgressDefinition>();
-            RetrieveSourcesResults = new Dictionary<JobDefinitionId, WranglerRetrieveSourcesResult>();
+            RetrieveSourcesResults = new ConcurrentDictionary<JobDefinitionId, WranglerRetrieveSourcesResult>();
         }
 
         public IDictionary<JobDefinitionId, WranglerRetrieveSourcesResult> RetrieveSourcesResults { get; }
