@@ -117,7 +117,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
                     new System.Data.SqlClient.SqlParameter("@input", System.Data.SqlDbType.Structured)
                     {
                         TypeName = $"NearDupe.DocIdList",
-                        Value = list
+                        Value = docIds.Count == 0 ? null : list
                     }
                 });
         }
