@@ -29,9 +29,15 @@ namespace VELMELIA.GenUtils.Sql.InternalUtility
 			// The signature is built from the reader's fields, so the same type read from
 			// differently shaped results gets separate entries.
 			var signature = QuerySignature.Create(typeof(T), reader);
-			// This lookup runs outside the lock, so two threads can both miss and both build a
-			// binding; only the first one added is kept.
-			if (!_bindings.TryGetValue(signature, out result))
+			// The lookup runs under the lock, but the binding is built outside it, so two threads can
+			// both miss and both build a binding; only the first one added is kept.
+			bool found;
+			lock (_bindings)
+			{
+				found = _bindings.TryGetValue(signature, out result);
+			}
+
+			if (!found)
 			{
 				result = _base.TryGetBinding<T>(reader);
 				lock (_bindings)
