@@ -316,12 +316,18 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
             }
 
             // Process the Xml reading until we reach the end of the buffered header and start of each record
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 processCancel.ThrowIfCancellationRequested();
 
+                // ReadFrom leaves the reader on the next node, so Read() is called only on other
+                // nodes.
                 if (reader.NodeType != XmlNodeType.Element)
+                {
+                    reader.Read();
                     continue;
+                }
 
                 // Split all records at each report level and place into their 'XDocument'
                 if (!(XNode.ReadFrom(reader) is XElement element))
