@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using EdaIntegrationContract;
+using EdaIntegrationContract.Exports;
 using EdaIntegrationContract.OCR;
 using EdaIntegrationContract.OCR.Vintasoft;
 using Ixvaro.EdaIntegration.EDLConversion;
@@ -8,6 +11,7 @@ using IXVARO.Eda;
 using IXVARO.Eda.Config;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.Management;
+using IXVARO.EdaData.Indexing;
 using Moq;
 using VELMELIA.GenUtils;
 using VELMELIA.GenUtils.Sql;
@@ -71,6 +75,71 @@ namespace Ixvaro.EdaIntegration.Tests
             // Nothing listens on port 1: the connection error comes back as the driver gives it.
             var refused = Record.Exception(() => new EdaIntegration().ConnectToTurboImport("Server=127.0.0.1,1;Database=Mgmt;User Id=sa;Password=pw;Connect Timeout=2"));
             Assert.IsType<Microsoft.Data.SqlClient.SqlException>(refused);
+        }
+
+        [Fact]
+        public void StartQueuesANewExportAndRefusesOneStillProcessing()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "002-" + Guid.NewGuid().ToString("N"));
+            var export = new IXVARO.EdaData.Exports.Export { ID = 7, Name = "Prod", State = IXVARO.EdaData.ExportState.New };
+            export.SetExportConfig(new IXVARO.Eda.Models.ExportConfig { ExportDirectory = dir });
+            var edaCase = new Mock<IEdaCase> { DefaultValue = DefaultValue.Mock };
+            edaCase.Setup(c => c.Properties).Returns(new CaseProperties());
+            edaCase.Setup(c => c.ExportModel.GetExport(7)).Returns(export);
+            var exports = new Exports.ExportManager(null, edaCase.Object);
+            try
+            {
+                exports.Start(7);
+                edaCase.Verify(c => c.ExportModel.QueueExportJob(export, true, 0), Times.Once);
+                Assert.True(Directory.Exists(dir));
+
+                export.State = IXVARO.EdaData.ExportState.Processing;
+                var running = Assert.Throws<EdaApiException>(() => exports.Start(7));
+                Assert.Contains("already being processed", running.Message);
+                edaCase.Verify(c => c.ExportModel.QueueExportJob(export, true, 0), Times.Once);
+            }
+            finally
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void IndexedFieldsTakenFromAnotherCaseAreSavedToTheCase()
+        {
+            var other = new Indexing.IndexProperties(new CaseProperties { ExcludedIndexFields = IndexItemFields.Custodian });
+            var caseProperties = new CaseProperties { ExcludedIndexFields = 0 };
+            var properties = new Indexing.IndexProperties(caseProperties);
+
+            properties.IndexedFields = other.IndexedFields;
+            properties.CopyTo(caseProperties);
+
+            Assert.True(properties.ReindexingRequired);
+            Assert.Equal(IndexItemFields.Custodian, caseProperties.ExcludedIndexFields);
+        }
+
+        [Fact]
+        public void ExportErrorsExpandedWithoutAnExportExceptionKeepTheirOwnMessages()
+        {
+            IExportError Error(int id, string message)
+            {
+                var error = new Mock<IExportError>();
+                error.Setup(e => e.Id).Returns(id);
+                error.Setup(e => e.Message).Returns(message);
+                return error.Object;
+            }
+            var export = new Mock<IExport> { DefaultValue = DefaultValue.Mock };
+            export.Setup(e => e.Exception).Returns((Exception)null);
+            export.Setup(e => e.Errors.All(null, false)).Returns(new[]
+            {
+                Error(1, "Export failed for \"a.pdf\". Reason: locked"),
+                Error(2, "Export failed for \"b.msg\". Reason: missing")
+            });
+
+            var records = Exceptions.UnifiedException.FromExportExpanded(export.Object);
+
+            Assert.Equal(new[] { "Export failed for \"a.pdf\". Reason: locked", "Export failed for \"b.msg\". Reason: missing" }, records.Select(r => r.Message));
+            Assert.Equal(new[] { "a.pdf", "b.msg" }, records.Select(r => r.FileReference));
         }
     }
 }
