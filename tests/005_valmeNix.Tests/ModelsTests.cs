@@ -47,8 +47,8 @@ namespace valmeNix.Tests
             Assert.Contains("project type: EXISTING_PROJECT", summary);
             Assert.Contains("Source Application: Native files", summary);
 
-            // A manifest whose project type was never chosen cannot be summarised.
-            Assert.Throws<NotImplementedException>(() => new clsClientUploaderManifest().ToString());
+            // A manifest whose project type was never chosen is still summarised.
+            Assert.Contains("project type: UNDEFINED", new clsClientUploaderManifest().ToString());
         }
     }
 }
