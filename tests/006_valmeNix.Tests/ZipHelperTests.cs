@@ -104,5 +104,27 @@ namespace valmeNix.Tests
             var expected = new[] { "case/a.txt", "case/sub/b.txt", "case/sub/r0.bin", "case/sub/r1.bin", "case/sub/r2.bin", "case/sub/r3.bin" };
             Assert.Equal(expected, entries.OrderBy(e => e, StringComparer.Ordinal));
         }
+
+        [Fact]
+        public void Split_zip_with_a_password_encrypts_the_later_parts_too()
+        {
+            string folder = MakeFolder("locked");
+            File.WriteAllBytes(Path.Combine(folder, "sub", "r.bin"), new byte[3000]);
+            string zipFile = Path.Combine(root, "out", "locked.zip");
+            var zip = new clsSharpZipLib();
+            var closed = new List<string>();
+            zip.CloseZipEvent += (s, e) => closed.Add(e.zipFileName);
+
+            zip.zipFolder(folder, zipFile, "secret", false, 1);
+
+            Assert.True(closed.Count > 1);
+            foreach (var part in closed)
+            {
+                using (var zf = new ZipFile(part))
+                {
+                    Assert.All(zf.Cast<ZipEntry>(), e => Assert.True(e.IsCrypted));
+                }
+            }
+        }
     }
 }
