@@ -68,6 +68,14 @@ namespace PriviDor.QuaroVik.ExtensionLibrary.Tests
         }
 
         [Fact]
+        public void Timestamps_InZuluWithoutFractionAreReadAsUtc()
+        {
+            var berlin = CellebriteDateTime.GetTimeZone("W. Europe Standard Time");
+            var zulu = new CellebriteDateTime(Field("2021-03-04T05:06:07Z"), "value", berlin);
+            Assert.Equal(new DateTime(2021, 3, 4, 5, 6, 7), zulu.GetUtcDateTime());
+        }
+
+        [Fact]
         public void TimeZones_ResolveByIdLegacyUnderscoreOrOffsetInTheName()
         {
             Assert.Equal(TimeSpan.FromHours(1), CellebriteDateTime.GetTimeZone("W. Europe Standard Time").BaseUtcOffset);
