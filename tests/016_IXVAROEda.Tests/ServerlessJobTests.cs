@@ -67,6 +67,14 @@ namespace IXVARO.Eda.Tests
         }
 
         [Fact]
+        public void Loose_files_of_sibling_folders_are_stored_under_their_common_parent()
+        {
+            var input = SourceExtensions.LooseFileListToInputString(new List<string> { @"C:\data\a\x.txt", @"C:\data\ab\y.txt" });
+
+            Assert.Equal(@"C:\data\?a\x.txt|ab\y.txt", input);
+        }
+
+        [Fact]
         public void Dedup_key_follows_the_method_and_only_eligible_items_get_one()
         {
             Assert.Equal("m5", DeduplicationHashProvider.GetHashValue("m5", "s1", DeduplicationMethods.Md5, 7));
@@ -84,6 +92,19 @@ namespace IXVARO.Eda.Tests
             Assert.Equal("m5|3", Key(FileCategory.Pdf, 2, FileCategory.Pk));
             Assert.Equal("", Key(FileCategory.Pdf, 2, FileCategory.Pk, emailDescendant: true));
             Assert.Equal("", Key(FileCategory.Pdf, 2, FileCategory.OutlookStore));
+        }
+
+        [Fact]
+        public void Search_filter_selects_items_in_the_index_that_stores_them()
+        {
+            var indexes = new[] { new IXVARO.EdaData.Search.Index { StorageId = 5, Path = "idx5" }, new IXVARO.EdaData.Search.Index { StorageId = 7, Path = "idx7" } };
+            var items = new[] { new IndexItem { IndexStorageID = 7, IndexID = 20 }, new IndexItem { IndexStorageID = 5, IndexID = 10 }, new IndexItem { IndexStorageID = 5, IndexID = 11 } };
+
+            using (var filter = IXVARO.Eda.Searches.SearchBase.GetSearchFilter(indexes, items))
+            {
+                Assert.Equal(new[] { 10, 11 }, filter.GetItems(0));
+                Assert.Equal(new[] { 20 }, filter.GetItems(1));
+            }
         }
 
         [Fact]
@@ -117,6 +138,19 @@ namespace IXVARO.Eda.Tests
             Assert.Equal(new[] { "1", "2" }, root.Descendants("Folders").Descendants("Document").Select(d => (string)d.Attribute("DocId")));
             var relationship = root.Descendants("Relationship").Single();
             Assert.Equal("2>1 Attachment", $"{relationship.Attribute("ChildDocId").Value}>{relationship.Attribute("ParentDocId").Value} {relationship.Attribute("Type").Value}");
+        }
+
+        [Fact]
+        public void Edrm_load_file_keeps_characters_beyond_the_basic_plane()
+        {
+            var config = new ExportConfig { EdrmDateTimeFormat = "s", ExportFields = new List<ExportField> { ExportField.GetExportField("Title", 1, FieldCategory.General, ExportFieldTypes.String) } };
+            var target = Path.Combine(_dir, "export.xml");
+            var edrm = new Edrm(CaseWith(new CaseProperties { Name = "Smith", TimeZoneId = TimeZoneInfo.Utc.Id }).Object, new Export { Name = "Batch A", InnerConfig = ExportConfig.Serialize(config) }, target);
+            edrm.Setup();
+            edrm.WriteDocument(new ExportLoadFileDocument { EdaId = 1, Custodian = "Smith", Source = "Files", FileCat = FileCategory.Pdf, NativeFilePath = "a.pdf", Title = "Smile \uD83D\uDE00 \uD800!" });
+            edrm.Close();
+
+            Assert.Equal("Smile \uD83D\uDE00 !", XDocument.Load(target).Descendants("Tag").Single(t => (string)t.Attribute("TagName") == "#Title").Attribute("TagValue").Value);
         }
 
         [Fact]
