@@ -20,5 +20,26 @@ namespace IxvaroHiddenTextExtractor.Tests
 			var none = Assert.Throws<Exception>(() => new HiddenTextExtractorFactory().GetHiddenTextExtractor(HiddenTextExtractorType.None));
 			Assert.Equal("Invalid hidden text extractor specified.", none.Message);
 		}
+
+		/// <summary>Writes the given line as hidden text, or nothing when it is null.</summary>
+		private sealed class LineExtractor : HiddenTextExtractorBase
+		{
+			public string Hidden;
+			public override void ReadHiddenText() { }
+			public override void ReadHiddenTextFromStream() { if (Hidden != null) WriteLineToFile(Hidden); }
+		}
+
+		[Fact]
+		public void AReusedExtractorReportsNothingWhenTheNextDocumentHasNoHiddenText()
+		{
+			var extractor = new LineExtractor { Hidden = "secret" };
+			var text = "";
+			Assert.True(extractor.ExtractHiddenTextFromBufferToString(new byte[1], ref text));
+			Assert.Contains("secret", text);
+
+			extractor.Hidden = null;
+			Assert.False(extractor.ExtractHiddenTextFromBufferToString(new byte[1], ref text));
+			Assert.Equal("", text);
+		}
 	}
 }
