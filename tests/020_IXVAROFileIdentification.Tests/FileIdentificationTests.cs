@@ -122,6 +122,12 @@ namespace IXVARO.FileIdentification.Tests
         }
 
         [Fact]
+        public void MapExtension_TakesTheLastExtensionWhenTheMiddleOneOnlyStartsLikeTar()
+        {
+            Assert.Equal(FileCategory.Gz, FileCategoryExtensions.MapExtension("backup.tarball.gz"));
+        }
+
+        [Fact]
         public void Verifiers_ConfirmFormats()
         {
             // The MIME verifier sets the Aspose licence from its embedded resource, which is not
