@@ -84,6 +84,15 @@ namespace GenUtils.Tests
         }
 
         [Fact]
+        public void WaitingOnAStoppedBackgroundProcessorReturnsAtOnce()
+        {
+            var processor = new UtilityFactory().CreateBackgroundMessageProcessor<int>(m => { }, 50);
+            processor.StopProcessing();
+            Assert.True(processor.WaitUntilProcessingDone(10));
+            Assert.True(processor.WaitUntilProcessingDoneAsync(10).Result);
+        }
+
+        [Fact]
         public void ResourcesFindTheEmbeddedFilesOfAFolderByExtension()
         {
             var found = Resources.FromThisAssembly().InDirectory("GenUtils.Tests.Data").WithExtension("sql").ToList();
