@@ -113,6 +113,27 @@ public sealed class RelativityApiTests : IDisposable
 	}
 
 	[Fact]
+	public void ImportJob_PutsDocumentsInTheFolderGivenByTheRequiredFolderIdAlone()
+	{
+		var table = new DataTable();
+		table.Columns.Add("Control Number");
+		table.Rows.Add("DOC9");
+		int inbox;
+		using (var folders = new FolderManagerApi(Auth()))
+			inbox = folders.CreateFolder(1001, 1002, "Inbox");
+		var job = new ImportApi(Auth()).CreateImportJob();
+		job.ConfigureJob(new ImportJobSettings
+		{
+			WorkspaceArtifactId = 1001, DestinationFolderArtifactId = inbox, IdentityFieldId = 1003,
+			SelectedIdentifierFieldName = "Control Number", NativeFilePathSourceFieldName = "",
+			NativeFileCopyMode = NativeFileCopyModeEnum.DoNotImportNativeFiles, OverwriteMode = OverwriteModeEnum.Append
+		});
+		job.Execute(table);
+
+		Assert.Equal(inbox, _server.Data.Workspaces[0].Documents.Single().FolderID);
+	}
+
+	[Fact]
 	public void ImageJob_AttachesPagesAndReportsMissingFiles()
 	{
 		var page = Path.Combine(_dir, "p1.tif");
