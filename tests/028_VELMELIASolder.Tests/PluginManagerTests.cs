@@ -86,6 +86,18 @@ namespace Plugins
         }
 
         [Fact]
+        public void APluginFileNamedOtherThanItsAssemblyIsCreatedFromThatFile()
+        {
+            // The resolver looks for "<assembly name>.dll" in its folders; this file is named
+            // otherwise, so only the given file itself holds the plug-in.
+            var renamed = Path.Combine(pluginDir, "sub", "Renamed.dll");
+            File.Move(pluginFile, renamed);
+            var definition = new PluginManager<ICalculator>().GetPluginDefinitionsFromFile(renamed, testDir).Single();
+            Assert.Equal(5, definition.CreateInstance(testDir).Add(2, 3));
+            definition.Dispose();
+        }
+
+        [Fact]
         public void OnlyPublicConcreteRemotableImplementationsCountAndDirectoriesAreSearchedDeep()
         {
             // A plug-in folder ships its contract; the scan domain resolves it there. NotRemotable
