@@ -102,6 +102,20 @@ namespace IxvaroMimeStoreExpander.Tests
 			Assert.False(fromBuffer.IsValidStoreStream(new byte[] { 0xCF, 0xAD, 0x12, 0xFE, 0x00 }));
 		}
 
+		[Fact]
+		public void DbxEntryWithoutABodyRecordStillLeadsToItsChildMessages()
+		{
+			// The root entry's local header keeps only its 0x01 record; its child node holds message 2.
+			var dbx = BuildDbx();
+			dbx[716] = 0x01;
+			var file = Path.Combine(_dir, "NoBody.dbx");
+			File.WriteAllBytes(file, dbx);
+
+			var expander = new MimeStoreExpanderFactory().GetMimeStoreExpander(IxvaroMimeStoreExpanderType.DbxExpander);
+			Assert.Equal(1, expander.ParseFile(file));
+			Assert.Equal(2200, ((MimeStoreItem)expander.GetItems()[0]).Offset);
+		}
+
 		/// <summary>
 		/// A two-message store: the root tree node's entry points at message 1 (direct 0x84 record)
 		/// and at a child node whose entry points at message 2 (indirect 0x04 record). Message 1
