@@ -61,5 +61,12 @@ namespace DiscoveryPortal.Infrastructure.Tests
             Assert.Equal(mappings, manager.LoadFieldMappings(saved));
             Assert.Null(manager.LoadFieldMappings(Path.Combine(portal.Root, "missing.json")));
         }
+
+        [Fact]
+        public void The_common_path_of_image_folders_stops_where_the_folders_part()
+        {
+            using var portal = new Portal();
+            Assert.Equal(@"C:\vol", portal.Get<ILoadFileRepository>().GetCommonFilePath(new[] { @"C:\vol\a\images", @"C:\vol\b\images" }));
+        }
     }
 }
