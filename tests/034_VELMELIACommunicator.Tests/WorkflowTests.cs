@@ -176,5 +176,13 @@ namespace VELMELIA.Communicator.Tests
             list.SetValue<IEnumerable<string>>(Title, new[] { "a", "b" });
             Assert.Equal("a;b", list.GetValueAsString(Title));
         }
+
+        [Fact]
+        public void A_sequence_field_takes_an_array_written_as_its_own_type()
+        {
+            var list = new Document(new[] { new FieldDefinition(Title, typeof(IEnumerable<string>)) });
+            list.SetValue(Title, new[] { "a", "b" });
+            Assert.Equal("a;b", list.GetValueAsString(Title));
+        }
     }
 }
