@@ -54,6 +54,15 @@ namespace VELMELIA.WorkflowEngine.Common.Tests
         }
 
         [Fact]
+        public void AStepWhoseChildWorkflowFailedTwiceStaysCurrent()
+        {
+            var tasks = new List<ActiveTaskData> { Task(1, 1, TaskWorkStatus.Completed, 3), Task(2, 2, TaskWorkStatus.Completed, 2), Task(3, 3, TaskWorkStatus.Completed, 1) };
+            ActiveWorkflowData Child(int id) => new ActiveWorkflowData(new WorkflowId(id), new WorkflowDefinitionId(2), new StepSequence(4), "ws", 1, "", WorkflowStatus.Cancelled,
+                                                                       StepSequence.NotAStep, "", new WorkflowId(1), DateTime.UtcNow, DateTime.UtcNow, null);
+            Assert.Equal(4, (int)Definitions().GetLatestUncompletedWorkflowStep(Flow, new List<ActiveWorkflowData> { Child(8), Child(9) }, tasks).Sequence);
+        }
+
+        [Fact]
         public void StepsRunTogetherUntilTheNextBlockingOrWorkflowStep()
         {
             var definitions = Definitions();
