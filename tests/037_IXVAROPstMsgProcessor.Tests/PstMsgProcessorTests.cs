@@ -92,6 +92,21 @@ namespace IXVARO.PstMsgProcessor.Tests
         }
 
         [Fact]
+        public void ChunkedBuffer_CopiesARangeAcrossSeveralChunks()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
+            File.WriteAllBytes(path, Enumerable.Range(0, 40).Select(n => (byte)n).ToArray());
+            try
+            {
+                Assert.Equal(Enumerable.Range(5, 25).Select(n => (byte)n), new PstBuffer(path, 10).CopyBytes(5L, 25));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void WrittenMsg_ReadsBackWithRecipientsAttachmentsAndRtf()
         {
             var email = new Email { Subject = "Quarterly numbers", MessageClass = "IPM.Note", Content = "Plain body", RtfContent = Rtf };
