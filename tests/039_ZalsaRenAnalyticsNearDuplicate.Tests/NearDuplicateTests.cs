@@ -7,6 +7,8 @@ using ZalsaRen.Analytics.NearDuplicate;
 using ZalsaRen.Analytics.NearDuplicate.Controller.Grouping;
 using ZalsaRen.Analytics.NearDuplicate.Grouping;
 using ZalsaRen.Analytics.NearDuplicate.MinHash.Algorithm;
+using ZalsaRen.Analytics.NearDuplicate.MinHash.Processing;
+using ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories;
 using ZalsaRen.Analytics.NearDuplicate.Project.Database;
 using Xunit;
 
@@ -105,6 +107,59 @@ namespace ZalsaRen.Analytics.NearDuplicate.Tests
             Assert.Throws<ArgumentException>(() => new GroupingEngine(repository, 95, 80, "bad", null));
         }
 
+        [Fact]
+        public void TextRepeatedTwiceIsNotAFamilyDuplicateOfItsHalf()
+        {
+            ushort[] Code(string s) => s.Select(c => (ushort)c).ToArray();
+            var result = CompareEngine.Compare(new TCode(1, 2 * Report.Length, Code(Report + Report)), new TCode(2, Report.Length, Code(Report)), -1, 0, 0);
+            Assert.True(result.FamilyScore < 100);
+        }
+
+        [Fact]
+        public void GroupingReportsARepositoryFailureInsteadOfAnEmptyResultSet()
+        {
+            Framework.InitializeFramework();
+            var repository = new MemoryGroupingRepository(new Dictionary<string, int> { { "A", 1 } }) { FailSimilarReads = true };
+            var engine = new GroupingEngine(repository, 80, 95, "failing", null);
+            Assert.Throws<AggregateException>(() => engine.GroupDocuments());
+        }
+
+        [Fact]
+        public void MinHashGroupingJoinsGroupsThroughAFingerprintOutsideTheRun()
+        {
+            // Fingerprint 1 is similar to 2 and 3; only 1 and 3 are grouped in this run.
+            var repository = new MemoryMinHashRepository(new SimilarFingerprintRecord(1, 2, 0.9f), new SimilarFingerprintRecord(1, 3, 0.9f));
+            new MinHashGroupEngine(repository, repository).GroupDocuments("set", new[] { "A", "C" });
+            Assert.Equal(new[] { 1, 1 }, new[] { repository.Clusters[1], repository.Clusters[3] });
+        }
+
+        private sealed class MemoryMinHashRepository : IMinHashGroupRepository, ISimilarityRepository
+        {
+            private readonly SimilarFingerprintRecord[] _similars;
+            public MemoryMinHashRepository(params SimilarFingerprintRecord[] similars) { _similars = similars; }
+            public Dictionary<int, int> Clusters { get; } = new Dictionary<int, int>();
+
+            public IDictionary<string, int> GetFingerprintIdsForDocuments(IEnumerable<string> docIds) => docIds.ToDictionary(d => d, d => d[0] - 'A' + 1);
+            public IDictionary<string, int> GetDocumentIdsForFingerprints(IEnumerable<int> fingerprints) => fingerprints.ToDictionary(f => ((char)('A' + f - 1)).ToString(), f => f);
+            public void BulkSetCluster(int resultSet, IEnumerable<KeyValuePair<int, int>> assignments) { foreach (var a in assignments) Clusters[a.Key] = a.Value; }
+            public int CreateResultSet(string name) => 1;
+            public bool TryGetResultSetId(string name, out int result) { result = -1; return false; }
+            public string GetNotesForResultSet(int id) => null;
+            public void SetNotesForResultSet(int id, string value) { }
+            public IEnumerable<KeyValuePair<string, GroupingInfo>> GetDocumentLevelResults(int resultSet, IEnumerable<string> docIds = null) => Enumerable.Empty<KeyValuePair<string, GroupingInfo>>();
+            public IList<int> GetClusterIds(int resultSet) => Clusters.Values.Distinct().ToList();
+            public IList<int> GetFingerprintsForCluster(int resultSet, int clusterId) => Clusters.Where(c => c.Value == clusterId).Select(c => c.Key).ToList();
+            public void BulkSetFamily(int resultSet, IEnumerable<SimilarFingerprintRecord> batch) { }
+            public IList<FamilyMember> GetFamilyForDocument(int resultSet, int fingerprintId) => new List<FamilyMember>();
+
+            public IEnumerable<SimilarityRecord> GetSimilarDocuments(string id) => Enumerable.Empty<SimilarityRecord>();
+            public bool HasSimilarDocuments(string id) => false;
+            public bool GetIsUpToDate() => true;
+            public IEnumerable<SimilarFingerprintRecord> GetSimilars(int fingerprintId) => _similars.Where(s => s.BaseId == fingerprintId);
+            public IEnumerable<KeyValuePair<int, IList<SimilarFingerprintRecord>>> GetSimilars(IList<int> fingerprints) =>
+                fingerprints.Select(f => new KeyValuePair<int, IList<SimilarFingerprintRecord>>(f, GetSimilars(f).ToList()));
+        }
+
         private sealed class MemoryGroupingRepository : IGroupingRepository
         {
             private readonly Dictionary<string, int> _hashes;
@@ -118,6 +173,8 @@ namespace ZalsaRen.Analytics.NearDuplicate.Tests
             }
 
             public List<ExportResult> Results { get; } = new List<ExportResult>();
+
+            public bool FailSimilarReads { get; set; }
 
             public IEnumerable<string> GetDocIds() => _hashes.Keys;
 
@@ -139,7 +196,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Tests
                 lock (Results) Results.Add(result);
             }
 
-            public IList<Similar> GetSimilarsForHash1(int hashId) => _similars.Where(s => s.Hash1Id == hashId).ToList();
+            public IList<Similar> GetSimilarsForHash1(int hashId) => FailSimilarReads ? throw new InvalidOperationException("read failed") : _similars.Where(s => s.Hash1Id == hashId).ToList();
 
             public bool IsGroupingRequired() => true;
         }
