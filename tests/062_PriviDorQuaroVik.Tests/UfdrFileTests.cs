@@ -202,6 +202,21 @@ namespace PriviDor.QuaroVik.Tests
         }
 
         [Fact]
+        public void PreParse_KeepsRecordsThatFollowEachOtherWithNothingBetween()
+        {
+            using var scratch = new Scratch();
+            var path = Path.Combine(scratch.Root, "report.xml");
+            File.WriteAllText(path, "<project><decodedData><modelType type=\"Call\">" +
+                "<model type=\"Call\" id=\"call-1\"/><model type=\"Call\" id=\"call-2\"/><model type=\"Call\" id=\"call-3\"/>" +
+                "</modelType></decodedData></project>");
+
+            var calls = new CellebriteXmlFile(path, scratch.Dir("temp"), scratch.Dir("out"), ParsingFilters.CallLogs, 1, 1024);
+            calls.PreParseReportXml(10, CancellationToken.None).GetAwaiter().GetResult();
+            Assert.Equal(new[] { "call-1", "call-2", "call-3" },
+                XDocument.Load(calls.CellebriteChunkFiles.Values.Single().FilePath).Root.Elements().Select(e => e.Attribute("id").Value).ToArray());
+        }
+
+        [Fact]
         public void ProtectedOrDamagedArchives_GiveTheCodesErrors()
         {
             using var scratch = new Scratch();
