@@ -256,12 +256,12 @@ using System.Linq;
 		private Object getXMLFromJson(WebResponse httpResponse)
 		{
 			String responseText = (String)getJsonFromResponse(httpResponse);
-			// Wrapping under "items" gives a JSON array a single root, which an XML document
-			// needs. For [1,2] this gives <items>1</items><items>2</items>, which still fails to
-			// load as a document, so only object replies convert.
+			// Wrapping under "items" gives the converter one root element; an array reply also
+			// gets an "items" root element holding one "items" element per entry.
+			bool isArray = responseText.TrimStart().StartsWith("[");
 			responseText = "{items:" + responseText + "}";
 
-			XmlDocument json = JsonConvert.DeserializeXmlNode(responseText);
+			XmlDocument json = isArray ? JsonConvert.DeserializeXmlNode(responseText, "items") : JsonConvert.DeserializeXmlNode(responseText);
 
 			return json;
 		}
