@@ -8,13 +8,20 @@ using IXVARO.Dps;
 using IXVARO.Eda.Filters;
 using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels.Operations;
+using IXVARO.Eda.Models.ImportSets;
+using IXVARO.Eda.Models.Management;
 using IXVARO.Eda.Processes.Export;
 using IXVARO.Eda.Processes.Export.LoadFiles;
 using IXVARO.Eda.Processes.Inventory.Crawlers;
 using IXVARO.Eda.Reports;
 using IXVARO.Eda.Search;
+using IXVARO.EdaData;
 using IXVARO.EdaData.Audit;
+using IXVARO.EdaData.Exceptions;
 using IXVARO.EdaData.Exports;
+using IXVARO.EdaData.Management;
+using IXVARO.EdaRepository.CaseRepos.Operations;
+using IXVARO.EdaRepository.Management;
 using IXVARO.FileIdentification;
 using Moq;
 using Xunit;
@@ -196,6 +203,51 @@ namespace IXVARO.Eda.Tests
             properties.FuzzySearchValue = 11;
             Assert.Equal(SearchFlags.dtsSearchSynonyms | SearchFlags.dtsSearchWordNetSynonyms, options.GetSearchFlags() & (SearchFlags.dtsSearchSynonyms | SearchFlags.dtsSearchWordNetSynonyms | SearchFlags.dtsSearchUserSynonyms));
             Assert.Equal(0, options.GetFuzziness());
+        }
+
+        [Fact]
+        public void A_new_custodian_never_takes_the_id_of_one_still_in_the_import_set()
+        {
+            var sessions = new Mock<IImportSessionModel>();
+            sessions.Setup(s => s.ValidateSessionName(It.IsAny<string>())).Returns(true);
+            var edaCase = new Mock<IEdaCase>();
+            edaCase.Setup(c => c.ImportSessionsModel).Returns(sessions.Object);
+            edaCase.Setup(c => c.CustodianModel).Returns(new Mock<ICustodianModel>().Object);
+            var builder = new ImportSetBuilder(edaCase.Object);
+
+            var ann = builder.CreateCustodian("Ann");
+            var bob = builder.CreateCustodian("Bob");
+            builder.RemoveCustodian(ann);
+            var cat = builder.CreateCustodian("Cat");
+
+            Assert.NotEqual(bob.Id, cat.Id);
+            Assert.True(cat.Id < 0);
+        }
+
+        [Fact]
+        public void Exceptions_csv_doubles_the_quotes_inside_a_text_field()
+        {
+            var model = new ExceptionsModel(new Mock<IExceptionItemRepository>().Object, new Mock<IEdaCase>().Object);
+            var file = Path.Combine(_dir, "exceptions.csv");
+            var item = new ExceptionItem { Activity = Activities.Inventory, FileRef = "a.txt", Message = "Bad \"x\" value", Detail = "d" };
+
+            model.SaveExceptionsToFile(file, new[] { item });
+
+            Assert.EndsWith(",\"a.txt\",\"Bad \"\"x\"\" value\",\"d\"", File.ReadAllLines(file)[1]);
+        }
+
+        [Fact]
+        public void A_case_name_or_uuid_with_no_listing_gives_no_listing()
+        {
+            var repo = new Mock<IEdaCaseListingRepository>();
+            repo.Setup(r => r.GetNonTiIxvaroCases()).Returns(new List<string>());
+            var model = new EdaCaseListingModel(new Mock<IEdaEnvironment>().Object, repo.Object);
+
+            Assert.Null(model.GetCaseListingWithoutNonTICasesByName("none"));
+            Assert.Null(model.GetCaseListingWithoutNonTICasesByUuid("none"));
+            Assert.Null(model.GetCaseListingNonTICasesOnlyByName("none"));
+            Assert.Null(model.GetCaseListingNonTICasesOnlyByUuid("none"));
+            Assert.Null(model.GetCaseStatistics("none"));
         }
     }
 }
