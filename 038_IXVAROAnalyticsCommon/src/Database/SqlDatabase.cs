@@ -69,7 +69,7 @@ namespace IXVARO.Analytics.Common.Database
                     "SELECT SERVERPROPERTY('productversion')", x => x.GetStringNullable(0), CommandType.Text);
 
                 // The comparison is numeric on each dot-separated part, so "10.0" sorts above "9.0".
-                if(string.IsNullOrEmpty(version) || CompareVersions(version, requiredVersion) < 0)
+                if(string.IsNullOrEmpty(version) || new Version(version) < new Version(requiredVersion))
                 {
                     throw new DatabaseVersionException(string.Format(
                         "SQL Server version {0} is not supported.  Version {1} or later required.", version, requiredVersion));
@@ -86,25 +86,6 @@ namespace IXVARO.Analytics.Common.Database
             var result = new SqlConnection(this._connectionString);
             result.Open();
             return result;
-        }
-
-        private static int CompareVersions(string left, string right)
-        {
-            var l = left.Split('.');
-            var r = right.Split('.');
-            for (int i = 0; i < Math.Max(l.Length, r.Length); i++)
-            {
-                var a = i < l.Length ? l[i].Trim() : "0";
-                var b = i < r.Length ? r[i].Trim() : "0";
-                long x, y;
-                int c = long.TryParse(a, out x) && long.TryParse(b, out y) ? x.CompareTo(y) : string.CompareOrdinal(a, b);
-                if (c != 0)
-                {
-                    return c;
-                }
-            }
-
-            return 0;
         }
 
         private static string QuoteIdentifier(string name)
