@@ -46,6 +46,9 @@ namespace ZalsaRen.Analytics.NearDuplicate
                     }
                     prevTask = Task.Factory.StartNew(() => _controller.CompleteWorkUnit(currentUnit, results));
                 }
+                if (prevTask != null) {
+                    prevTask.Wait();
+                }
             }
             catch (Exception ex)
             {
