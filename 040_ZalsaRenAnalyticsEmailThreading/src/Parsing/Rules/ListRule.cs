@@ -37,19 +37,20 @@ namespace ZalsaRen.Analytics.EmailThreading.Parsing.Rules
             {
                 end = nextState;
                 nextState = end.ConsumeWhitespace();
+                ParseNode sep = null;
                 if (nodes.Count > 0 && _separator != null)
                 {
-                    var sep = _separator.TryMatch(nextState, out nextState, tr);
+                    sep = _separator.TryMatch(nextState, out nextState, tr);
                     if (sep == null)
                         break;
-                    nodes.Add(sep);
-                    end = nextState.ConsumeWhitespace();
-                    nextState = end;
+                    nextState = nextState.ConsumeWhitespace();
                 }
 
                 var node = _member.TryMatch(nextState, out nextState, tr);
                 if (node == null)
                     break;
+                if (sep != null)
+                    nodes.Add(sep);
                 nodes.Add(node);
             }
             while (true);
