@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -52,6 +53,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing
             // Starts one long-running worker per allowed thread, all draining the same input; zero
             // workers completes the output at once.
             var workers = Enumerable.Range(0, _maxConcurrentProcessingThreads).Select(i=>StartWorkerTask()).ToArray();
+            var errors = new List<Exception>();
             while(workers.Length>0)
             {
                 int index = Task.WaitAny(workers);
@@ -61,6 +63,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing
                 // finished normally is dropped because the input is complete.
                 if (task.IsFaulted)
                 {
+                    errors.AddRange(task.Exception.InnerExceptions);
                     workers[index] = StartWorkerTask();
                 }
                 workers = workers.Where(x => x != null).ToArray();
@@ -68,6 +71,10 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing
             // Marks the output complete only after every worker has ended, so consumers see the
             // full set before their enumeration stops.
             _output.CompleteAdding();
+            if (errors.Count > 0)
+            {
+                throw new AggregateException(errors);
+            }
         }
 
         private Task StartWorkerTask()
