@@ -125,7 +125,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing
                     }
                     else
                     {
-                        var laterRange = ranges.FirstOrDefault(x => x.Item1 >= startIndex);
+                        var laterRange = ranges.FirstOrDefault(x => x.Item1 >= startIndex && x.Item2 >= x.Item1);
                         if (laterRange!=null)
                         {
                             // With no run ending in reach, the piece ends at the start of the next
