@@ -129,7 +129,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.MessageThreading
             // Longest matching prefix wins, giving the nearest ancestor in the index chain; the
             // comparison ignores case.
             return candidateSet
-                .Where(c => !string.IsNullOrEmpty(c.ConversationIndex) && msg.ConversationIndex.StartsWith(c.ConversationIndex, StringComparison.OrdinalIgnoreCase))
+                .Where(c => !string.IsNullOrEmpty(c.ConversationIndex) && c.ConversationIndex.Length < msg.ConversationIndex.Length && msg.ConversationIndex.StartsWith(c.ConversationIndex, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(c => c.ConversationIndex.Length)
                 .FirstOrDefault();
         }
