@@ -77,7 +77,9 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.MessageThreading
         private void GenerateToDoList()
         {
             var subjectSets = _threadRepository.GetSubjects()
-                .Select(s => new HashSet<string>{s.ToLowerInvariant()})
+                .Select(s => s.ToLowerInvariant())
+                .Distinct()
+                .Select(s => new HashSet<string>{s})
                 .ToDictionary(x => x.First(), y => y);
 
             var similarSetsByConversationIds = _messageRepository.GetSubjectsThatAppearTogether();
