@@ -297,10 +297,14 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Parsing
             int hour = GetHour(node);
 
             // Converts a 12-hour clock to 24-hour: "3 pm" gives 15. "12 pm" stays 12, and "12 am"
-            // also stays 12.
+            // gives 0.
             if (hour < 12 && IsPmTime(node))
             {
                 hour += 12;
+            }
+            else if (hour == 12 && node.GetChild("amPm") != null && !IsPmTime(node))
+            {
+                hour = 0;
             }
 
             int minute = GetMinute(node);
