@@ -28,9 +28,14 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
         private readonly MemoryCache _cache = new MemoryCache("EmailThreading.IngestionRepository");
         private readonly object _insertLock = new object();
         /// <summary>
-        /// Shared by every cache entry; entries are only removed when the cache itself is disposed.
+        /// Shared by every cache entry; entries are only removed when the cache itself is disposed
+        /// or when the document write that added them does not commit.
         /// </summary>
         private static readonly CacheItemPolicy Policy = new CacheItemPolicy { AbsoluteExpiration = ObjectCache.InfiniteAbsoluteExpiration };
+        /// <summary>
+        /// Keys cached while the current document is being written; null outside InsertDocument.
+        /// </summary>
+        private List<string> _pendingKeys;
 
         /// <summary>
         /// Creates a repository instance; a database instance is required.
@@ -61,6 +66,9 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
             // or paragraph and cache different ids for it.
             lock (_insertLock)
             {
+                _pendingKeys = new List<string>();
+                try
+                {
                 using (SqlConnection connection = _database.CreateConnection())
                 {
                     using (var transaction = connection.BeginTransaction())
@@ -73,7 +81,22 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
                         transaction.Commit();
                     }
                 }
+                }
+                catch
+                {
+                    foreach (var key in _pendingKeys) _cache.Remove(key);
+                    throw;
+                }
+                finally
+                {
+                    _pendingKeys = null;
+                }
             }
+        }
+
+        private void AddToCache(string key, int id)
+        {
+            if (_cache.Add(key, id, Policy)) _pendingKeys?.Add(key);
         }
 
         private void InsertDocument(SqlConnection connection, SqlTransaction transaction, string docid, string parentid, int batch, string fileHash)
@@ -177,7 +200,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
             {
                 // Keyed on the NameSet returned by the upsert, so later lookups match what the
                 // database stored.
-                _cache.Add(item.Key.ToString().ToLowerInvariant(), item.Value, Policy);
+                AddToCache(item.Key.ToString().ToLowerInvariant(), item.Value);
                 resultIdList.Add(item.Value);
             }
             return resultIdList;
@@ -218,7 +241,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
             if (!TryGetIdFromCache(paragraph, out paragraphId))
             {
                 paragraphId = UpsertParagraph(CreateParagraphTable(paragraph), connection, transaction);
-                _cache.Add(paragraph.HashCode.ToString(), paragraphId, Policy);
+                AddToCache(paragraph.HashCode.ToString(), paragraphId);
             }
 
             return paragraphId;
