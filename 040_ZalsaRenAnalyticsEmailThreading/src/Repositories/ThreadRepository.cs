@@ -348,9 +348,8 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
         }
 
         /// <summary>
-        /// Picks the old thread whose id matches the message nearest the new tree's root, keeping
-        /// the most senior existing thread id when threads merge; with no match a new id is
-        /// created.
+        /// Picks the old thread holding the message nearest the new tree's root, keeping the most
+        /// senior existing thread id when threads merge; with no match a new id is created.
         /// </summary>
         private int SelectThreadId(MessageThread newThread, List<MessageThread> existingThreads)
         {
@@ -361,11 +360,14 @@ namespace ZalsaRen.Analytics.EmailThreading.Repositories
                 var minDepthForMatch = int.MaxValue;
                 foreach (var existingThread in existingThreads)
                 {
-                    int depthOfThreadInNewThreadTree;
-                    // Old thread ids are looked up among message ids of the new tree; an old
-                    // thread whose id is not a message id in that tree is never chosen.
-                    if (!depthMap.TryGetValue(existingThread.Id, out depthOfThreadInNewThreadTree) 
-                        || depthOfThreadInNewThreadTree >= minDepthForMatch)
+                    // An old thread's depth is the smallest depth of any of its messages in the
+                    // new tree; an old thread sharing no message with that tree is never chosen.
+                    int depthOfThreadInNewThreadTree = existingThread.Messages
+                        .Where(m => depthMap.ContainsKey(m.Id))
+                        .Select(m => depthMap[m.Id])
+                        .DefaultIfEmpty(int.MaxValue)
+                        .Min();
+                    if (depthOfThreadInNewThreadTree >= minDepthForMatch)
                     {
                         continue;
                     }
