@@ -109,7 +109,7 @@ namespace Imaging.CustomAnnotations
             // Size, then move to the center location.
             PointF[] pts = GetReferencePointsInContentSpace();
             // update the result points according to the specified size, location and rotation angle
-            AnnotationsMath.RotatePointsAt(pts, PointF.Empty, this.Rotation);
+            AnnotationsMath.RotatePointsAt(pts, PointF.Empty, rotation);
             // For Size 100x40 and size 200x40 the factors are 2 and 1. A zero Size width or height
             // makes a factor infinite or NaN.
             AnnotationsMath.ScalePoints(pts, size.Width / this.Size.Width, size.Height / this.Size.Height);
