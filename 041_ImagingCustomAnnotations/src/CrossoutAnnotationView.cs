@@ -100,7 +100,7 @@ namespace Imaging.CustomAnnotations
         /// </remarks>
         public override bool IsPointOnFigure(PointF point, bool ignoreContainmentCheckDistance = false)
         {
-            return base.IsPointOnFigure(point);
+            return base.IsPointOnFigure(point, ignoreContainmentCheckDistance);
         }
 
         /// <summary>
