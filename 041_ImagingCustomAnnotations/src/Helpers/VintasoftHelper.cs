@@ -377,6 +377,7 @@ namespace Imaging.CustomAnnotations.Helpers
                     // Keeps removing characters until the filter finds room or the text is empty.
                     do
                     {
+                        ann.Text = buffer2.ToString();
                         result = BinaryCalcForReason(buffer2, source, ann, filter);
                     } while (result.IsEmpty && buffer2.Length > 0);
                 }
@@ -582,7 +583,7 @@ namespace Imaging.CustomAnnotations.Helpers
             mediaBox = page.MediaBox;
 
             // fill the whole page by white color
-            using (PdfGraphics pdfGraphics = PdfGraphics.FromPage(page, PdfGraphicsCreationMode.ReplaceContent))
+            using (PdfGraphics pdfGraphics = PdfGraphics.FromPage(page, PdfGraphicsCreationMode.AppendBelow))
             {
                 PdfBrush pdfBrushGray = new PdfBrush(Color.White);
                 pdfGraphics.FillRectangle(pdfBrushGray, mediaBox);
@@ -591,9 +592,9 @@ namespace Imaging.CustomAnnotations.Helpers
             // redraw the content of the page again by the White color with the Color Blending graphics state mode, 
             // this action converts all white colors of content (and Annotations) to gray colors,
             // but preserves other colors
-            using (PdfGraphics pdfGraphics = PdfGraphics.FromPage(page, PdfGraphicsCreationMode.AppendBelow))
+            using (PdfGraphics pdfGraphics = PdfGraphics.FromPage(page, PdfGraphicsCreationMode.Append))
             {
-                // Adds a white fill in Color blend mode beneath the content; the comment above
+                // Adds a white fill in Color blend mode over the content; the comment above
                 // gives its aim.
                 PdfBrush pdfBrushWhite = new PdfBrush(Color.White, GraphicsStateBlendMode.Color);
                 pdfGraphics.FillRectangle(pdfBrushWhite, mediaBox);
