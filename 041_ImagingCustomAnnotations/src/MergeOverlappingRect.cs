@@ -788,7 +788,7 @@ namespace Imaging.CustomAnnotations
                                     if (outerHorzEdge.Start >= horzEdgeToCandidateSweepForWidth.Start)
                                         horzStopX = Math.Min(horzStopX, outerHorzEdge.Start);
                                     if (outerHorzEdge.End <= horzEdgeToCandidateSweepForWidth.End)
-                                        horzStartX = Math.Max(horzStartX, outerHorzEdge.Start);
+                                        horzStartX = Math.Max(horzStartX, outerHorzEdge.End);
                                 }
                             }
                             if (horzStopX - horzStartX < minimumWidth - Epsilon)
