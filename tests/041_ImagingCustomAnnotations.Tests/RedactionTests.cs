@@ -113,7 +113,7 @@ namespace ImagingCustomAnnotations.Tests
         }
 
         [Fact]
-        public void Redact_reports_empty_and_unredacted_collections_and_polygons_outside_pdf()
+        public void Redact_reports_empty_and_unredacted_collections_and_boxes_polygons_outside_pdf()
         {
             var (images, image) = WhitePage();
             using (images)
@@ -127,12 +127,13 @@ namespace ImagingCustomAnnotations.Tests
                 Assert.Equal(RedactionHandler.Result.ErrorTypes.NoRedactionAnnotationsFound,
                     handler.Redact(image, other, new Dictionary<Guid, string>(), false).ErrorType);
 
-                // a polygon mark always goes to the PDF text handler, which needs a PDF page
+                // outside a PDF a polygon mark goes to the image handler, which boxes it
                 var polygon = new AnnotationDataCollection();
-                polygon.Add(new PolygonRedactionAnnotationData { Points = new[] { new PointF(10, 10), new PointF(60, 10), new PointF(10, 60) } });
+                polygon.Add(new PolygonRedactionAnnotationData { Points = new[] { new PointF(10, 10), new PointF(60, 10), new PointF(10, 60) }, FillBrush = new AnnotationSolidBrush(Color.Blue) });
                 var result = handler.Redact(image, polygon, new Dictionary<Guid, string>(), false);
-                Assert.Equal(RedactionHandler.Result.ErrorTypes.Exception, result.ErrorType);
-                Assert.NotNull(result.Exception);
+                Assert.Equal(RedactionHandler.Result.ErrorTypes.Successful, result.ErrorType);
+                Assert.Equal(new SizeF(50, 50), polygon.OfType<TextAnnotationData>().Single().Size);
+                Assert.Equal(Color.Blue.ToArgb(), Burn(images, image, polygon, 20, 20).ToArgb());
             }
         }
 
@@ -166,6 +167,24 @@ namespace ImagingCustomAnnotations.Tests
                     Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(150, 150).ToArgb());
                     Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(5, 195).ToArgb());
                 }
+            }
+        }
+
+        [Fact]
+        public void ConvertToGrayUseColorBlending_keeps_the_page_content()
+        {
+            var (images, image) = PdfPage();
+            using (images)
+            {
+                var page = Vintasoft.Imaging.Pdf.PdfDocumentController.GetPageAssociatedWithImage(image);
+                using (var g = Vintasoft.Imaging.Pdf.Drawing.PdfGraphics.FromPage(page))
+                    g.FillRectangle(new Vintasoft.Imaging.Pdf.Drawing.PdfBrush(Color.Black), new RectangleF(50, 50, 100, 100));
+
+                Imaging.CustomAnnotations.Helpers.VintasoftHelper.ConvertToGrayUseColorBlending(image);
+
+                image.Reload(true);
+                using (var bmp = image.GetAsBitmap())
+                    Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(100, 100).ToArgb());
             }
         }
 

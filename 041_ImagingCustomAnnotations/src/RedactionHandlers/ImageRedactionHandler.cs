@@ -15,9 +15,9 @@ namespace Imaging.CustomAnnotations.RedactionHandlers
         /// </summary>
         public AnnotationData Execute(VintasoftImage image, AnnotationData annData, Color penColor, Color brushColor, Color reasonBrushColor, IDictionary<Guid, string> reasons, byte fillBrushThreshold)
         {
-            RedactionAnnotationData data = annData as RedactionAnnotationData;
+            IRedactionReason data = annData as IRedactionReason;
             if (data == null)
-                throw new Exception("Invalid object. Expecting RedactionAnnotationData");
+                throw new Exception("Invalid object. Expecting RedactionAnnotationData or PolygonRedactionAnnotationData");
 
             // An unknown ReasonId gives empty text and no error.
             string text = "";

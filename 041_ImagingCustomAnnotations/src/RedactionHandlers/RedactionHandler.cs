@@ -85,11 +85,18 @@ namespace Imaging.CustomAnnotations.RedactionHandlers
                         }
                     }
                     IRedactionHandler redactionHandler = null;
-                    // Polygon marks always go to the PDF text handler, even when the image is not
-                    // a PDF page.
+                    // Polygon marks go to the PDF text handler on a PDF page and to the image
+                    // handler otherwise.
                     if (redactionAnnotation is PolygonRedactionAnnotationData)
                     {
-                        redactionHandler = new PdfTextRedactionHandler();
+                        if (_isPdfPage)
+                        {
+                            redactionHandler = new PdfTextRedactionHandler();
+                        }
+                        else
+                        {
+                            redactionHandler = new ImageRedactionHandler();
+                        }
                     }
                     else if (redactionAnnotation is RedactionAnnotationData)
                     {
