@@ -93,9 +93,8 @@ namespace Imaging.CustomAnnotations.Wpf
         /// </returns>
         public override bool IsPointOnFigure(Point point, bool ignoreContainmentCheckDistance = false)
         {
-            // The ignoreContainmentCheckDistance argument is not passed on, so the base default
-            // always applies.
-            return base.IsPointOnFigure(point);
+            // The ignoreContainmentCheckDistance argument is passed on to the base check.
+            return base.IsPointOnFigure(point, ignoreContainmentCheckDistance);
         }
 
         /// <summary>
