@@ -246,12 +246,11 @@ namespace VELMELIA.GenUtils.Sql
         }
 
         /// <summary>
-        /// Unlike the other nullable helpers, a null array is passed through as is and is not
-        /// turned into DBNull.
+        /// Like the other nullable helpers, a null array is turned into DBNull.
         /// </summary>
         public static SqlParameter CreateVarBlobNullableDbParameter(string parameterName, byte[] parameterValue)
         {
-            return new SqlParameter(parameterName, SqlDbType.VarBinary) { IsNullable = true, Value = parameterValue };
+            return new SqlParameter(parameterName, SqlDbType.VarBinary) { IsNullable = true, Value = parameterValue == null ? (object)DBNull.Value : parameterValue };
         }
 
         public static SqlParameter CreateVarCharNullableSqlParameter(string parameterName, string parameterValue, int size)
