@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlTypes;
 using System.Data.Common;
+using System.Globalization;
 using Microsoft.Data.SqlClient;
 
 namespace VELMELIA.GenUtils.Sql
@@ -76,7 +77,7 @@ namespace VELMELIA.GenUtils.Sql
         public static string ToSqlDateSqlString(this DateTime d)
         {
             return d.ToSqlDateTime().IsNull ? "NULL" :
-                $"'{d.ToString("yyyy-MM-dd HH:mm:ss").EscapeSqlString()}'";
+                $"'{d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture).EscapeSqlString()}'";
         }
 
         /// <summary>
