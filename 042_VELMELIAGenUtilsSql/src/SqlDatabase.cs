@@ -496,12 +496,12 @@ ALTER DATABASE [{dbName.Replace("]", "]]")}]
             {
                 // SINGLE_USER WITH ROLLBACK IMMEDIATE disconnects other sessions and rolls back
                 // their work so the drop is not blocked.
-                var forceUsersOffQueryText = $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;";
+                var forceUsersOffQueryText = "IF EXISTS (SELECT name FROM master.dbo.sysdatabases WHERE name = @databaseName) " + $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;";
 
                 using (var connection = new SqlConnection(masterDbConnectionString))
                 {
                     connection.Open();
-                    this.ExecuteNonQuery(connection, new Query { Text = forceUsersOffQueryText });
+                    this.ExecuteNonQuery(connection, new Query { Text = forceUsersOffQueryText }.AddParameter(new SqlParameter("@databaseName", dbName)));
                 }
             }
 
@@ -537,14 +537,14 @@ ALTER DATABASE [{dbName.Replace("]", "]]")}]
 
             if (forceUsersOff)
             {
-                var forceUsersOffQueryText = $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;";
+                var forceUsersOffQueryText = "IF EXISTS (SELECT name FROM master.dbo.sysdatabases WHERE name = @databaseName) " + $"ALTER DATABASE [{dbName.Replace("]", "]]")}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE;";
 
                 using (var connection = new SqlConnection(masterDbConnectionString))
                 {
                     await connection.OpenAsync(cancelToken).ConfigureAwait(false);
                     await this.ExecuteNonQueryAsync(
                         connection,
-                        new Query { Text = forceUsersOffQueryText, CancelAsyncToken = cancelToken }).ConfigureAwait(false);
+                        new Query { Text = forceUsersOffQueryText, CancelAsyncToken = cancelToken }.AddParameter(new SqlParameter("@databaseName", dbName))).ConfigureAwait(false);
                 }
             }
 
