@@ -74,8 +74,8 @@ END")
         }
 
         /// <summary>
-        /// Queues every item of the session still in state 0. Any scalar returned by the insert is
-        /// the result; the shown SQL selects no count.
+        /// Queues every item of the session still in state 0 and returns how many rows were
+        /// queued.
         /// </summary>
         public int Enqueue(int sessionId)
         {
@@ -84,7 +84,8 @@ END")
 INSERT INTO [img].[ImagingQueueItems] ([ImagingSessionId], [ImagingItemId])
 SELECT [ImagingSessionId], [Id]
 FROM [img].[ImagingItems]
-WHERE [ItemStateId]=0 AND [ImagingSessionId]=@sessionId
+WHERE [ItemStateId]=0 AND [ImagingSessionId]=@sessionId;
+SELECT @@ROWCOUNT
 ")
             .AddIntParameter("@sessionId", sessionId)
             .Execute();
