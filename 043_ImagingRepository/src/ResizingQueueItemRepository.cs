@@ -82,11 +82,12 @@ DELETE FROM [img].[ResizingQueueItems] WHERE [Locked] = 1 AND [Id] IN (SELECT [V
 INSERT INTO [img].[ResizingQueueItems] ([ImagingSessionId], [ImagingItemId])
 SELECT [ImagingSessionId], [Id]
 FROM [img].[ImagingItems]
-WHERE [ImagingSessionId] = @sessionId AND [ResizingItemStateId] = 0
+WHERE [ImagingSessionId] = @sessionId AND [ResizingItemStateId] = 0;
+SELECT @@ROWCOUNT
 ";
 
-            // A plain INSERT returns no result set, so the scalar read here does not report the
-            // inserted row count.
+            // A plain INSERT returns no result set, so the trailing SELECT reports the inserted
+            // row count.
             var result = Qex.ReturnsScalar<int>()
                 .WithText(sql)
                 .AddIntParameter("@sessionId", sessionId)
