@@ -60,9 +60,10 @@ namespace Production.Imaging.FileHandlers
                 opts.CssStyles = updatedStyles;
             }
 
-            // Word loads from this same stream, and where reading starts depends on the stream's
-            // position after the save.
+            // Word loads from this same stream, so reading starts from the beginning once the
+            // position is reset after the save.
             mail.Save(stream, opts);
+            stream.Position = 0;
 
             //load the saved time stamped message as html
             var html = new Aspose.Words.Loading.HtmlLoadOptions
