@@ -48,6 +48,11 @@ namespace Production.Imaging.FileHandlers
                     // An aborted run gives false instead of the function's result.
                     return false;
                 }
+                catch (Exception ex)
+                {
+                    ThreadException = ex;
+                    return false;
+                }
                 finally
                 {
                     // This is set even when the function throws an exception other than a thread

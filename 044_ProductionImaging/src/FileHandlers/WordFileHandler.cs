@@ -88,6 +88,10 @@ namespace Production.Imaging.FileHandlers
                 // worker thread.
                 throw new OperationCanceledException($"Timed out saving the document.\n{aborter.ThreadException}");
             }
+            if (aborter.ThreadException != null)
+            {
+                throw new ProductionImagingException($"Error saving the document.\n{aborter.ThreadException}");
+            }
         }
     }
 
