@@ -158,6 +158,10 @@ namespace Production.Imaging.HeaderFooters
 			// The dictionary is reused across calls and returned to the caller, so sections from a
 			// previous image must be cleared before any are added for this one.
 			_sectionList.Clear();
+			HeaderHeight = 0;
+			FooterHeight = 0;
+			LeftWidth = 0;
+			RightWidth = 0;
 
 			// Header and footer must be measured before the sides, because the side text length is
 			// the image height minus HeaderHeight and FooterHeight.
@@ -193,8 +197,7 @@ namespace Production.Imaging.HeaderFooters
 			{
 				const float rotation = 0;
 				// With a 792 high image, a 30 header and a 20 footer, the left text gets 742 of
-				// length. If there is no header or footer in this call, the heights are not reset
-				// here and can keep values from an earlier call.
+				// length. If there is no header or footer in this call, its height is zero.
 				var realTextSize = imageHeight - (HeaderHeight + FooterHeight);
 				TextAnnotationData left = CreateTextAnnotation(leftText.Left, font, realTextSize, image.Resolution.Vertical,
 				                                               AnchorType.Left, LeftRotation);
