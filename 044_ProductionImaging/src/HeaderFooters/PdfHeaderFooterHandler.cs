@@ -58,10 +58,10 @@ namespace Production.Imaging.HeaderFooters
             float rightWidth = (float)UnitOfMeasureConverter.ConvertToPoints(RightWidth, UnitOfMeasure.DeviceIndependentPixels, page.DefaultResolution.Horizontal);
 
             PointF delta;
-            // At 270 degrees of rotation the page's width and height swap as seen on screen, so
+            // At 90 or 270 degrees of rotation the page's width and height swap as seen on screen, so
             // header and footer reduce the horizontal scale and the side widths reduce the
             // vertical scale.
-            if (page.Rotate > 180)
+            if (page.Rotate % 180 != 0)
             {                
                 horizontalScale = global::Imaging.CustomAnnotations.Helpers.GraphicsHelpers.GetScale(page.Size.Height - (headerHeigth + footerHeigth), 0, page.Size.Height, 0, 1);
                 verticalScale = global::Imaging.CustomAnnotations.Helpers.GraphicsHelpers.GetScale(page.Size.Width - (leftWidth + rightWidth), 0, page.Size.Width, 0, 1);
@@ -149,10 +149,10 @@ namespace Production.Imaging.HeaderFooters
 
             // scale annotations            
             if (page.Annotations == null) return;
-            // Annotations are shifted only by the centring amounts, not by the extra offset, so
-            // they can sit off from the moved content by that offset.
+            // Annotations are shifted by the centring amounts and the extra offset, so they stay
+            // aligned with the moved content.
             foreach (PdfAnnotation annotation in page.Annotations)
-                ScaleAnnotation(annotation, centerX, centerY, scaleX, scaleY);
+                ScaleAnnotation(annotation, centerX + offset.X, centerY + offset.Y, scaleX, scaleY);
         }
 
         /// <summary>
