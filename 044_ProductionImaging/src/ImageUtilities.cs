@@ -114,10 +114,9 @@ namespace Production.Imaging
 			}
 			else
 			{
-				// On this branch the margins are added in points to a size in pixels; the canvas
-				// grows by the margin values as they are.
-				width += leftWidth + rightWidth;
-				height += headerHeight + footerHeight;
+				// On this branch the pixel margins are added to the original pixel size.
+				width += (int)(lw + rw);
+				height += (int)(hh + fh);
 			}
 
 			// Execute operation for resizing canvas.
