@@ -40,8 +40,9 @@ namespace MigraDoc.DocumentObjectModel
             // Realize builds the measure context on first use and rebuilds the PdfSharp font
             // whenever Font has changed.
             PdfSharp.Drawing.XGraphics graphics = Realize();
-            // The using disposes the cached _graphics here, yet the field stays set, so later
-            // calls get this same instance back from Realize.
+            // The using disposes this context here, so the field is cleared and later
+            // calls get a new instance from Realize.
+            this._graphics = null;
             using (graphics)
             {
                 // Parameter of TextMeasurement.MeasureString are in Point no matter which unit is specified for PDF creation.
