@@ -50,9 +50,9 @@ namespace Production.Imaging.Models
         public int GetScaledFont(int fontSize)
         {
             // Converts points to pixels at 96 DPI, applies the ratio, and then maps back to 72 DPI
-            // using the image's horizontal resolution. Integer division truncates 96 / 72 to 1
-            // before the ratio is applied, so a size of 12 with ratio 1 at 96 DPI gives 9.
-            return (int)Math.Round(fontSize * 96 / 72 * _ratio / Image.Resolution.Horizontal * 72.0);
+            // using the image's horizontal resolution. Floating-point division keeps the pixel size
+            // exact before the ratio is applied, so a size of 12 with ratio 1 at 96 DPI gives 12.
+            return (int)Math.Round(fontSize * 96.0 / 72 * _ratio / Image.Resolution.Horizontal * 72.0);
         }
     }
 }
