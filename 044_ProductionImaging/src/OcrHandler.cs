@@ -37,8 +37,15 @@ namespace Production.Imaging
                             // Pages are rendered at 300 DPI for recognition.
                             images.SetRenderingSettings(new RenderingSettings(new Resolution(300, 300))
                             { OptimizeImageDrawing = false });
-                            images.Add(file);
-                            target.Execute(CreateTargetFileName(file, options), images, options);
+                            try
+                            {
+                                images.Add(file);
+                                target.Execute(CreateTargetFileName(file, options), images, options);
+                            }
+                            finally
+                            {
+                                images.ClearAndDisposeItems();
+                            }
                         }
                     }
                 }
