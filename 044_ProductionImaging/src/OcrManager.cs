@@ -79,7 +79,7 @@ namespace Production.Imaging
             {
                 status = new ResultStatus();
 
-                status = await Task.Run(() => OcrHandler.Execute(ocrOptions));
+                status = await Task.Run(() => OcrHandler.Execute(ocrOptions)).ConfigureAwait(false);
 
                 // Cancellation is recognized only from the text "canceled" in the description.
                 if (status.Description != null && status.Description.Contains("canceled"))
