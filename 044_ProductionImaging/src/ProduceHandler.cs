@@ -23,6 +23,11 @@ namespace Production.Imaging
         private static bool subscribedToAuthRequestEvent;
 
         /// <summary>
+        /// Passwords of the latest call, read by the attached handler.
+        /// </summary>
+        private static ICollection<string> authenticatePasswords;
+
+        /// <summary>
         /// Determine the output converter and execute.
         /// </summary>
         /// <param name="options">The complete options that describe the conversion</param>
@@ -41,14 +46,15 @@ namespace Production.Imaging
             {
                 var targetOptions = options.TargetFileOptions;
                 var passwords = targetOptions.Passwords;
+                authenticatePasswords = passwords;
 
-                // The first call that has passwords attaches the handler. Its lambda captures that
-                // call's options, so later calls decrypt with those first passwords.
+                // The first call that has passwords attaches the handler. Its lambda reads the
+                // passwords of the latest call.
                 if (!subscribedToAuthRequestEvent && passwords != null && passwords.Count > 0)
                 {
                     PdfDocumentController.AuthenticateRequest +=
                         (sender, e) =>
-                        PdfDocumentController_AuthenticateRequest(sender, e, options.TargetFileOptions.Passwords);
+                        PdfDocumentController_AuthenticateRequest(sender, e, authenticatePasswords);
                     subscribedToAuthRequestEvent = true;
                 }
 
