@@ -124,7 +124,7 @@ namespace Production.Imaging
         {
             // Blocks the caller until the task finishes. No cancellation is possible through this
             // path.
-            return ExecuteAsync(productionOptions, CancellationToken.None)
+            return Task.Run(() => ExecuteAsync(productionOptions, CancellationToken.None))
                 .GetAwaiter().GetResult();
         }
 
