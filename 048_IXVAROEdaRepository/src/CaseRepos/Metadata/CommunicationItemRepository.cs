@@ -108,7 +108,8 @@ CREATE TABLE #CommHashTemp (
 );
 
 INSERT INTO #CommHashTemp (InventoryId, [Hash], Md5Hash, Sha1Hash, DailyThreadId, MasterThreadId)
-VALUES {inSql};
+SELECT v.InventoryId, v.[Hash], v.Md5Hash, v.Sha1Hash, v.DailyThreadId, v.MasterThreadId
+FROM (VALUES {inSql}) AS v (InventoryId, [Hash], Md5Hash, Sha1Hash, DailyThreadId, MasterThreadId);
 
 UPDATE ii
 SET
