@@ -38,14 +38,18 @@ namespace IXVARO.EdaRepository.CaseRepos.Metadata
         from languageToAdd in languagesToAdd
         from languageId in languageToAdd.Value
         select $"({languageToAdd.Key.ToString()}, {languageId.ToString()})";
-      string valuesForMergeStatement = string.Join(", ", query);
+      string valuesForMergeStatement = string.Join(Environment.NewLine, query
+        .Select((row, index) => new { row, index })
+        .GroupBy(x => x.index / 1000)
+        .Select(g => "INSERT INTO [dbo].[InventoryItemLanguages] ( [InventoryID], [LanguageID] ) VALUES "
+          + string.Join(", ", g.Select(x => x.row))));
       
       // The DELETE runs first so that each listed item ends up with exactly the languages given
       // here and no earlier rows. An item whose list is empty adds no VALUES row, so if every list
-      // is empty the INSERT has nothing to insert.
+      // is empty no INSERT is emitted. Rows are inserted in groups of at most 1000 per VALUES list.
       string sqlBatchCommand = string.Format(@"
 DELETE FROM [dbo].[InventoryItemLanguages] WHERE [InventoryID] IN ( SELECT [Value] FROM @idList );
-INSERT INTO [dbo].[InventoryItemLanguages] ( [InventoryID], [LanguageID] ) VALUES {0}
+{0}
 ", valuesForMergeStatement);
 
       try
