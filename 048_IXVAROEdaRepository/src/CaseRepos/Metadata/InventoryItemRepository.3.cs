@@ -147,7 +147,7 @@ BEGIN
     [Id] [int] NOT NULL PRIMARY KEY,
     [LangIdStatus] [tinyint] NOT NULL);
 END
-INSERT INTO #StatusTemp ( [Id], [LangIdStatus] ) VALUES {joinedIdAndStatus}
+INSERT INTO #StatusTemp ( [Id], [LangIdStatus] ) SELECT v.[Id], v.[LangIdStatus] FROM ( VALUES {joinedIdAndStatus} ) v ( [Id], [LangIdStatus] )
 
 UPDATE ii
 SET [LangIdStatus] = st.[LangIdStatus]
