@@ -416,7 +416,7 @@ INNER JOIN [dbo].[ContentItems] ci ON ci.[InventoryId] = ii.[Id]
         /// </summary>
         public ICollection<InventoryItemEDLCompatInfo> GetEDLCompatibilityItems(IEnumerable<int> inventoryIDs, IEnumerable<int> fileCats)
         {
-            if (inventoryIDs.IsNullOrEmpty())
+            if (inventoryIDs.IsNullOrEmpty() || fileCats.IsNullOrEmpty())
                 return new List<InventoryItemEDLCompatInfo>();
 
             // Query is getting filtered InventoryItems before joining Emails and Directories and doing string manipulations
