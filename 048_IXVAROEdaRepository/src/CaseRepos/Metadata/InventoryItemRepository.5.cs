@@ -33,7 +33,7 @@ namespace IXVARO.EdaRepository.CaseRepos.Metadata
                 
                 SELECT [Id], [FamilyPid]
                 FROM [dbo].[InventoryItems]
-                WHERE [Originator] IN ({fileCategoryString})
+                WHERE [FileCat] IN ({fileCategoryString})
                 """;
 
             return Qex
