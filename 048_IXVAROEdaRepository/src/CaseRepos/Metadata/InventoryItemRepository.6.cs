@@ -325,6 +325,10 @@ SET II.[GUID] = DD.[GUID]
 FROM [dbo].[InventoryItems] II
     JOIN [dbo].[DeletedDocuments] DD ON DD.[InventoryId] = II.[Id]
 WHERE DD.[InventoryId] = @InventoryId;
+
+SELECT TOP 1 DD.[GUID]
+FROM [dbo].[DeletedDocuments] DD
+WHERE DD.[InventoryId] = @InventoryId;
 ";
 
 		#endregion
