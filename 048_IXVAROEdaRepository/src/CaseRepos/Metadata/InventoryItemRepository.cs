@@ -158,7 +158,7 @@ ORDER BY ii.[Id]
             return Qex.ReturnsCollection<InventoryItem>(ParseInventoryItem)
                 .WithText(
                     $@"
-SELECT DISTINCT *
+SELECT DISTINCT {InventoryItemFields}
 FROM [dbo].[InventoryItems] ii
   JOIN [dbo].[Emails] e ON e.[InventoryId] = ii.[Id]
 WHERE ii.[IsFilterable] = 1 AND e.[Domain] = @domain 
