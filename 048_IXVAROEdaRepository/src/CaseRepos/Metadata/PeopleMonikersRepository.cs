@@ -170,7 +170,7 @@ WHERE ii.[IsFilteredFamily] = 1
 
             #region Protected properties
 
-            protected sealed override int PropertyCount => 3;
+            protected sealed override int PropertyCount => 4;
 
             #endregion Protected properties
 
