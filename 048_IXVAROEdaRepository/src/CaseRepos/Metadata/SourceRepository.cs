@@ -742,7 +742,7 @@ WHERE [ImportSessionId] = @importSessionId
                 this.Qex
                     .ReturnsCollection(this.ParseSource)
                     .WithText(queryTextAll)
-                    .AddIntParameter("@importSessionId ", importSetId)
+                    .AddIntParameter("@importSessionId", importSetId)
                     .If(
                         custodianId > 0,
                         c =>
@@ -1329,7 +1329,7 @@ XmlSources ( [SourceId] )AS
 	SELECT XmlSources.[SourceId], SUM(i.[FamilyCount]), SUM(i.[FamilySize])
 	FROM XmlSources
 		LEFT OUTER JOIN [dbo].[InventoryItems] i WITH(NOLOCK) ON i.[SourceId] = XmlSources.[SourceId] AND I.[IsFilteredFamily] = 0
-		LEFT OUTER JOIN FilterDefinitions fd ON fd.FilterType IN ( 'FileTypeFilter' ) AND fd.ValueID = i.FileType AND fd.IncludeItems = 0
+		JOIN FilterDefinitions fd ON fd.FilterType IN ( 'FileTypeFilter' ) AND fd.ValueID = i.FileType AND fd.IncludeItems = 0
 	GROUP BY XmlSources.[SourceId]
 )
 UPDATE S
