@@ -160,9 +160,9 @@ INSERT INTO [dbo].[DocumentDeleteQueueItems] ([InventoryId], [IxvaroId], [UserNa
 SELECT 
     CASE WHEN EE.[EdaId] = -1 THEN NULL ELSE EE.[EdaId] END, 
     LL.[IxvaroId], @UserName, @ProcSessId
-FROM (SELECT ROW_NUMBER() OVER (ORDER BY (SELECT 1)) AS [Num], [IxvaroId] from @IxvaroIds) LL
+FROM (SELECT ROW_NUMBER() OVER (ORDER BY (SELECT 1)) AS [Num], [Value] AS [IxvaroId] from @IxvaroIds) LL
 JOIN 
-(SELECT ROW_NUMBER() OVER (ORDER BY (SELECT 1)) AS [Num], [EdaId] from @EdaIds) EE
+(SELECT ROW_NUMBER() OVER (ORDER BY (SELECT 1)) AS [Num], [Value] AS [EdaId] from @EdaIds) EE
 ON LL.[Num] = EE.[Num];
 SELECT @@ROWCOUNT
 ";
