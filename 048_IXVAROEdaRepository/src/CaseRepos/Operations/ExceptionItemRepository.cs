@@ -1130,9 +1130,9 @@ WHERE [Id]={sourceId}
                                        (exceptionFilters.First().FilterType == ExceptionFilterType.ImportSession ||
                                         exceptionFilters.First().FilterType == ExceptionFilterType.Source);
 
-            var joinString = !filterOnIeCountsOnly && 
-                             (exceptionFilters != null ||
-                              !includeFilteredDocuments) ? "LEFT OUTER JOIN [dbo].[InventoryItems] ii ON ii.[Id] = ei.[InventoryId]" : String.Empty;
+            var joinString = (!filterOnIeCountsOnly && 
+                              exceptionFilters != null) ||
+                             !includeFilteredDocuments ? "LEFT OUTER JOIN [dbo].[InventoryItems] ii ON ii.[Id] = ei.[InventoryId]" : String.Empty;
             var groupBy = requestType == RequestType.GroupCount ? "GROUP BY ei.[ExceptionType]" : String.Empty;
 
             var sql = $@"SELECT {aliasedColumns}
