@@ -49,7 +49,7 @@ namespace IXVARO.EdaRepository.CaseRepos.Operations
 
 			// The InventoryItems join is needed whenever filter conditions or the IsFilteredFamily
 			// condition may refer to the ii alias.
-			var innerJoins = exceptionFilters != null || includeFilteredDocuments
+			var innerJoins = exceptionFilters != null || !includeFilteredDocuments
 				? @"INNER JOIN [dbo].[InventoryItems] ii ON ii.[Id] = ee.[InventoryId]"
 				: string.Empty;
 
@@ -244,9 +244,9 @@ ORDER BY ee.[Id]
 			var excludeItemsClause = excludeItems ? "AND ee.[ExcludeItem] <> 1" : string.Empty;
 
 			// The ii alias is referenced by the filter conditions and by the IsFilteredFamily
-			// condition. When exceptionFilters is null and includeFilteredDocuments is false, the
-			// joins are left out, but the IsFilteredFamily condition still refers to ii.
-			var joinInventoryItems = exceptionFilters != null || includeFilteredDocuments;
+			// condition. The joins are left out only when exceptionFilters is null and
+			// includeFilteredDocuments is true, since then nothing refers to ii.
+			var joinInventoryItems = exceptionFilters != null || !includeFilteredDocuments;
 			// The extra Sources join and the s.[Id] condition are added only when the filter list
 			// holds exactly one filter and that filter is of type Source. Source filters mixed
 			// with other filters add no condition here, and GetFilteredErrorsQuery ignores the
@@ -324,13 +324,13 @@ ORDER BY [Id] DESC";
 		{
 			var excludeItemsClause = excludeItems ? "AND ee.[ExcludeItem] <> 1" : string.Empty;
 			// The inner joins to ExportItems and Sources drop any error whose inventory item has
-			// no row in either table. The ExportItems join does not filter on ExportId, so an item
-			// exported more than once can repeat one error per ExportItems row.
+			// no row in either table. The ExportItems join also matches on ExportId, so each error
+			// appears once with the export number of its own export.
 			var query = @"
 SELECT ee.[Id], ee.[ExportId], ee.[InventoryId], ee.[Category], ee.[Message], ee.[Detail], ee.[Data], ee.[Created], ee.[DeletePending], ei.[ExportNumber], s.[Label]
 FROM [dbo].[InventoryItems] ii
   INNER JOIN [dbo].[ExportErrors] ee ON ii.[Id] = ee.[InventoryId] 
-  JOIN [dbo].[ExportItems] ei ON ii.[Id] = ei.[InventoryItemID] 
+  JOIN [dbo].[ExportItems] ei ON ii.[Id] = ei.[InventoryItemID] AND ei.[ExportID] = ee.[ExportId] 
   JOIN [dbo].[Sources] s ON ii.[SourceId] = s.[Id] 
 WHERE ee.[ExportId] = @exportId 
 " + excludeItemsClause + @"
