@@ -1032,8 +1032,10 @@ UPDATE [dbo].[ExportItems] SET [dbo].[ExportItems].[ExpandedCountExpected]=
     ON i.[InventoryPid]=e.[InventoryItemId]
     WHERE i.[InventoryPid] IN (SELECT [InventoryPid] FROM [InventoryItems] WHERE [FileCat] IN ({fileCategories}) AND [Lvl]=0) AND
         e.[ExportId]=@ExportId AND
-        e.[ExpandedCountExpected]=0
-);
+        e.[ExpandedCountExpected]=0 AND
+        e.[InventoryItemId]=[dbo].[ExportItems].[InventoryItemId]
+)
+WHERE [dbo].[ExportItems].[ExportId]=@ExportId AND [dbo].[ExportItems].[ExpandedCountExpected]=0;
 ";
 				Qex.ReturnsNothing()
 					.WithText(query1)
