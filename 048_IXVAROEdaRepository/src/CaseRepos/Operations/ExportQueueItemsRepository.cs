@@ -166,6 +166,10 @@ AS
                        AND eq.[ExportAction]=@action
                        AND [AgentUid] = ''
                    ORDER BY [CfgId])
+        AND [ExportId]=@exportId
+        AND [Locked]=0
+        AND [ExportAction]=@action
+        AND [AgentUid] = ''
 )
 UPDATE CTE
 SET [AgentUid]=@agentUid
