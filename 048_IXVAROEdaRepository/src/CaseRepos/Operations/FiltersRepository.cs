@@ -4,6 +4,7 @@ using IXVARO.EdaData;
 using IXVARO.EdaData.Filtering;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace IXVARO.EdaRepository.CaseRepos.Operations
@@ -314,8 +315,8 @@ From DateRangeRows r
 Where [r].[Row] Between @skip + 1 AND @skip + @take
 Order By [r].[Row]
 ")
-            .AddStringParameter("@startDate", startDate.ToSqlSmallDate().ToString())
-            .AddStringParameter("@endDate", endDate.ToSqlSmallDate().ToString())
+            .AddStringParameter("@startDate", startDate.ToSqlSmallDate().Value.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture))
+            .AddStringParameter("@endDate", endDate.ToSqlSmallDate().Value.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture))
             .AddIntParameter("@skip", Skip)
             .AddIntParameter("@take", Take)
             .Execute();
