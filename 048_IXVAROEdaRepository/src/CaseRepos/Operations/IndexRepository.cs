@@ -145,6 +145,7 @@ FROM gen
     LEFT JOIN Indexes IND ON gen.[StorageId] = IND.[StorageID]
 GROUP BY gen.[StorageId], IND.[StorageID]
 ORDER BY gen.[StorageId]
+OPTION (MAXRECURSION 0)
 ";
             var counts = Qex.ReturnsCollection(IndexStorageCountParser).WithText(sql)
                 .AddIntParameter("@MaxIndexes", maxIndexes)
