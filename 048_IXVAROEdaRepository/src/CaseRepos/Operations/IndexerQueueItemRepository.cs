@@ -428,6 +428,7 @@ UPDATE [dbo].[InventoryItems] SET [IndexStatus] = 0, [IndexId] = 0, [IndexStorag
                 if (custodianId == null)
                     return new IndexerItem
                     {
+                        InventoryId   = inventoryId,
                         Attempts      = 88,
                         HasDataError  = true,
                         ErrorMessages = "Error locating InventoryItem for: " + inventoryId
