@@ -318,6 +318,9 @@ AS
                        --QueueByProcSessWhereClause--
                        AND [ExclusiveTo] = ''
                    ORDER BY [Id])
+        AND [Process] = @Process
+        AND [ExclusiveTo] = ''
+        --QueueByProcSessWhereClause--
 )
 UPDATE CTE
 SET [ExclusiveTo] = @ExclusiveTo
