@@ -513,7 +513,7 @@ AND IT.IsTagged = 1;
 (
     SELECT TagID, InventoryItemID, IsTagged,
            RN = ROW_NUMBER() OVER (PARTITION BY TagID, InventoryItemID ORDER BY TagID, InventoryItemID, IsTagged)
-    FROM InventoryItemTags
+    FROM TaggedGroupItems_View
     WHERE TagID IN (__IDS__)
 )
 INSERT INTO InventoryItemTags
