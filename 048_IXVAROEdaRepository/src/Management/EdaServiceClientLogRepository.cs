@@ -66,7 +66,7 @@ VALUES {allEntries}
 
             if (startTime != null && endTime != null)
             {
-                whereClause = "escl.[Created] >= @startDate AND escl.[Created] <= @endDate";
+                whereClause = "WHERE escl.[Created] >= @startDate AND escl.[Created] <= @endDate";
                 countQuery
                     .AddDateTimeParameter("@startDate", startTime.Value)
                     .AddDateTimeParameter("@endDate", endTime.Value);
@@ -97,8 +97,7 @@ SELECT {"COUNT(*)"}
 FROM [dbo].[EdaServiceClientLog] escl
 {string.Join(Environment.NewLine, joins)}
 {whereClause}
-ORDER BY escl.[Created] DESC
-  {string.Empty})
+  {string.Empty}
 ";
 
             // The count runs now, so it reflects the log at this moment, not at the time a page is
@@ -111,7 +110,7 @@ FROM [dbo].[EdaServiceClientLog] escl
 {string.Join(Environment.NewLine, joins)}
 {whereClause}
 ORDER BY escl.[Created] DESC
-  {"OFFSET @startingIndex ROWS\r\n  FETCH NEXT @countOfRows ROWS ONLY"})
+  {"OFFSET @startingIndex ROWS\r\n  FETCH NEXT @countOfRows ROWS ONLY"}
 ";
 
             lazySqlQuery.WithText(sqlText);
