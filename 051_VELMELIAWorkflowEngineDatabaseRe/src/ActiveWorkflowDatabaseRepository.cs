@@ -115,7 +115,7 @@ VALUES (
 
             var workflowId = new WorkflowId(id);
 
-            if (workflowId == WorkflowId.NotChildWorkflowId)
+            if (newWorkflow.ParentWorkflowId == WorkflowId.NotChildWorkflowId)
             {
                 await this.AuditLog.AddLogEntryAsync($"{AuditLogPrefix}Added new workflow ID: {id}");
             }
