@@ -37,6 +37,9 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
 
 		private readonly QueryExecutor Qex;
 
+		// Rows per INSERT so that sixteen parameters per row stay within 2100 parameters per command.
+		private const int MaxRowsPerInsert = 2100 / 16;
+
 		internal TaskHistoryDatabaseRepository(QueryExecutor qex)
 		{
 			Qex = qex;
@@ -49,6 +52,14 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
 			if (historyData.IsNullOrEmpty())
 				return;
 
+			var rows = historyData.ToList();
+			if (rows.Count > MaxRowsPerInsert)
+			{
+				for (int start = 0; start < rows.Count; start += MaxRowsPerInsert)
+					AddHistoryEntries(rows.Skip(start).Take(MaxRowsPerInsert).ToList());
+				return;
+			}
+
 			// The counter must move in step with paramList, or a VALUES row would name parameters
 			// that were never added.
 			int i = 0;
@@ -58,7 +69,7 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
 			// after the loop, once every VALUES row is known.
 			var executor = Qex.ReturnsNothing();
 
-			foreach (var item in historyData)
+			foreach (var item in rows)
 			{
 				// Each row gets its own parameter names with the suffix i, so row 0 uses @id0 and
 				// row 2 uses @id2, and one command can carry every row.
