@@ -16,6 +16,10 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
         /// This column list matches the order used by the INSERT and SELECT statements below.
         /// </summary>
         private const string TaskInstanceHistoryDataColumns = @"[ID], [ParentTaskID], [StartTime], [LastUpdate], [Status], [StatusComment], [TaskWorkComplete], [ServerName], [ProcessID], [Activity]";
+        /// <summary>
+        /// Each row binds ten parameters and a command allows at most 2100, so rows are inserted in batches of this size.
+        /// </summary>
+        private const int MaxRowsPerInsert = 200;
         private readonly QueryExecutor Qex;
         internal TaskInstanceHistoryDatabaseRepository(QueryExecutor qex)
         {
@@ -31,12 +35,20 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
             if (historyData.IsNullOrEmpty())
                 return;
 
+            var rows = historyData.ToList();
+            if (rows.Count > MaxRowsPerInsert)
+            {
+                for (int start = 0; start < rows.Count; start += MaxRowsPerInsert)
+                    AddHistoryEntries(rows.GetRange(start, Math.Min(MaxRowsPerInsert, rows.Count - start)));
+                return;
+            }
+
             int i = 0;
             List<string> valuesToInsert = new List<string>();
 
             var Q = Qex.ReturnsNothing();
 
-            foreach (var hd in historyData)
+            foreach (var hd in rows)
             {
                 // The parameters are bound on the same query object that later gets the text.
                 // Every @name{i} in the VALUES list must have been added here before Execute runs.
