@@ -20,6 +20,11 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
         /// </summary>
         const string WorkflowHistoryDataColumns = "[ID], [StartTime], [LastUpdate], [ParentWorkflowID], [WorkflowDefinitionID], [WorkflowStep], " +
                                                   "[Workspace], [Status], [Priority], [ApplicationVersions], [TaskInformation], [Name], [ApplicationVersionsDescription]";
+        /// <summary>
+        /// Rows per insert statement, so that the 13 parameters per row stay under the server's
+        /// 2100-parameter limit.
+        /// </summary>
+        private const int MaxRowsPerStatement = 2100 / 13;
         	private readonly QueryExecutor Qex;
 
 		internal WorkflowHistoryDatabaseRepository(QueryExecutor qex) => Qex = qex;
@@ -37,6 +42,14 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
             NonQueryExecutor exec = Qex.ReturnsNothing();
             foreach (WorkflowHistoryData data in historyData)
             {
+                if (index == MaxRowsPerStatement)
+                {
+                    exec.WithText($"INSERT INTO [dbo].[WorkflowHistory] ({WorkflowHistoryDataColumns}) VALUES {string.Join("," + System.Environment.NewLine, allValues)}").Execute();
+                    allValues.Clear();
+                    exec = Qex.ReturnsNothing();
+                    index = 0;
+                }
+
                 // Application versions are stored as one string built by the active-workflow
                 // repository. The reader below parses it back by splitting on commas and parsing
                 // each part as an int, so both sides must stay in the same format.
