@@ -244,8 +244,13 @@ public static class FileValidator
 			// Single byte below 192 (0xc0)
 			else
 			{
-				// Bytes 0x80 to 0xBF that are not after a lead byte are skipped here, not treated
-				// as invalid.
+				// Bytes 0x80 to 0xBF that are not after a lead byte cannot start a UTF-8 sequence,
+				// so they are treated as invalid.
+				if (IsContinuationByte(b))
+				{
+					isUtf8 = false;
+					break;
+				}
 				testIndex++;
 				if (testIndex >= testBytes.Count)
 				{
