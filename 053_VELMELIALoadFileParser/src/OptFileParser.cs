@@ -9,8 +9,8 @@ namespace VELMELIA.LoadFileParser
     public class OptFileParser : IOptFileParser
     {
         /// <summary>
-        /// These counters are never reset, so parsing a second file with the same instance adds to
-        /// the totals of the first.
+        /// These counters are reset at the start of each parse, so they hold the totals of the
+        /// current file only.
         /// </summary>
         private long totalProcessedPageCount = 0;
         private long totalParsedPageCount = 0;
@@ -69,6 +69,8 @@ namespace VELMELIA.LoadFileParser
             IDictionary<string, CombinedRecordData> combinedRecords)
         {
             var newOptPages = new List<OptPageData>();
+            totalProcessedPageCount = 0;
+            totalParsedPageCount = 0;
 
             foreach (var line in lines)
             {

@@ -16,8 +16,7 @@ namespace VELMELIA.LoadFileParser
         {
             var serviceCollection = new ServiceCollection();
 
-            // Transient registration gives every parse a fresh parser, which the non-resetting OPT
-            // counters depend on.
+            // Transient registration gives every parse a fresh parser.
             serviceCollection.AddTransient<IDatFileParser, DatFileParser>();
             serviceCollection.AddTransient<ILfpFileParser, LfpFileParser>();
             serviceCollection.AddTransient<IOptFileParser, OptFileParser>();
