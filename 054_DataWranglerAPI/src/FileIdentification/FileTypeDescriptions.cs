@@ -137,7 +137,7 @@ namespace Data.Wrangler.API.FileIdentification
          }
 
          // An unrecognised code at or above the threshold gives an empty struct with FileTypeId 0;
-         // it does not throw. Extended entries never get Extensions filled in here.
+         // it does not throw. Extended entries take their Extensions from the cache.
          var extendedFileDesctiptions = GetExtendedDescriptions();
 
          var descriptionStruct = new DescriptionStruct();
@@ -149,6 +149,7 @@ namespace Data.Wrangler.API.FileIdentification
             descriptionStruct.PlatformFlags = extendedFileDesctiptions[fileTypeId].PlatformFlags;
             descriptionStruct.StorageFlags = extendedFileDesctiptions[fileTypeId].StorageFlags;
             descriptionStruct.MimeType = extendedFileDesctiptions[fileTypeId].MimeType;
+            descriptionStruct.Extensions = GetExtensionsForFileId(fileTypeId);
          }
 
          return descriptionStruct;
