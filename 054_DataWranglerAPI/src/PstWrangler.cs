@@ -342,6 +342,12 @@ namespace Data.Wrangler.API
                 while (newPstName.Equals(existingNameFull, StringComparison.OrdinalIgnoreCase));
             }
 
+            while (existingPsts.Any(e => e.Equals(newPstName, StringComparison.OrdinalIgnoreCase)))
+            {
+                newPstName = $"{pstName}_{number}";
+                number++;
+            }
+
             return newPstName;
         }
 
@@ -1159,6 +1165,11 @@ namespace Data.Wrangler.API
                     // really taken. Lock order here is _getFoldersInput, then _filesInProcess;
                     // keep that order anywhere both are taken.
                     Monitor.TryEnter(_getFoldersInput, timeOut, ref isLockInputAcquired);
+                    if (!isLockInputAcquired)
+                    {
+                        continue;
+                    }
+
                     found = _getFoldersInput.Any();
 
                     if (found)
@@ -1170,10 +1181,15 @@ namespace Data.Wrangler.API
                                 // Picks the first queued path that no other task has claimed in
                                 // _filesInProcess. The path is removed from the input list only
                                 // once it is claimed, so each PST goes to exactly one task.
+                                Monitor.TryEnter(_filesInProcess, timeOut, ref isLockProcessingAcquired);
+                                if (!isLockProcessingAcquired)
+                                {
+                                    continue;
+                                }
+
                                 for (var i = 0; i < _getFoldersInput.Count; i++)
                                 {
                                     pstFilePath = _getFoldersInput[i];
-                                    Monitor.TryEnter(_filesInProcess, timeOut, ref isLockProcessingAcquired);
 
                                     if (_filesInProcess.Values.Contains(pstFilePath))
                                     {
@@ -1241,6 +1257,11 @@ namespace Data.Wrangler.API
                     // input order. Each path is removed under the lock, so no two tasks get the
                     // same file.
                     Monitor.TryEnter(_pstsToScan, timeOut, ref isLockInputAcquired);
+                    if (!isLockInputAcquired)
+                    {
+                        continue;
+                    }
+
                     found = _pstsToScan.Any();
 
                     if (found)
@@ -1274,6 +1295,11 @@ namespace Data.Wrangler.API
                 while (!saveResults)
                 {
                     Monitor.TryEnter(_getFoldersResults, timeOut, ref saveResults);
+                    if (!saveResults)
+                    {
+                        continue;
+                    }
+
                     _getFoldersResults.Add(results);
                     Log.Debug($"{nameof(PstWrangler)}.{nameof(FinishGetFoldersTaskProcessing)}(). Successfully updated results for thread: {taskId}.");
                 }
@@ -1291,6 +1317,10 @@ namespace Data.Wrangler.API
                 while (!postResults)
                 {
                     Monitor.TryEnter(_filesInProcess, timeOut, ref postResults);
+                    if (!postResults)
+                    {
+                        continue;
+                    }
 
                     // Frees this task's claim so the same path could be acquired again. A task
                     // with no entry only logs.
@@ -1767,6 +1797,11 @@ namespace Data.Wrangler.API
                     // Lock order is _getFoldersStatus, then _getFoldersMonitor. The monitor
                     // therefore always sees a status that already includes these details.
                     Monitor.TryEnter(_getFoldersStatus, timeOut, ref updateStatus);
+                    if (!updateStatus)
+                    {
+                        continue;
+                    }
+
                     _getFoldersStatus.AddDetails(guid, details);
 
                     try
@@ -1774,6 +1809,10 @@ namespace Data.Wrangler.API
                         while (!sendDetailsToMonitor)
                         {
                             Monitor.TryEnter(_getFoldersMonitor, timeOut, ref sendDetailsToMonitor);
+                            if (!sendDetailsToMonitor)
+                            {
+                                continue;
+                            }
 
                             // A completed file gets SetCompletedStatus instead of UpdateStatus.
                             // The continue only re-tests the loop flag, which is already true, so
@@ -1815,6 +1854,10 @@ namespace Data.Wrangler.API
                 while (!isLockProcessingAcquired)
                 {
                     Monitor.TryEnter(_scanResultsByFilePath, timeOut, ref isLockProcessingAcquired);
+                    if (!isLockProcessingAcquired)
+                    {
+                        continue;
+                    }
 
                     // A path seen twice keeps its first result. The later result is dropped, and a
                     // warning is added to the saved one.
