@@ -609,11 +609,9 @@ namespace Data.Wrangler.API
                         row4.Cells.Add(cell2);
 
                         fileTypeIndex++;
-                        // New graph pages start every MaxGraphRowsPerPage rows, but a table is
-                        // added to a page every MaxTableRowsPerPage rows or at the last type. The
-                        // two constants differ (48 and 38), so changing either one changes which
-                        // tables reach a page.
-                        if (fileTypeIndex % MaxTableRowsPerPage == 0 || fileTypeIndex == summaryData.FiletypeData.Count)
+                        // New graph pages start every MaxGraphRowsPerPage rows, and a table is
+                        // added to its page when that page is full or at the last type.
+                        if (fileTypeIndex % MaxGraphRowsPerPage == 0 || fileTypeIndex == summaryData.FiletypeData.Count)
                         {
                             page.Paragraphs.Add(graphTable);
                         }
