@@ -636,6 +636,10 @@ namespace Data.Wrangler.API
                     // The ref flag stays true once the lock is held. The queue is only read after
                     // the lock is taken.
                     Monitor.TryEnter(_enhancedFileIdChunks, timeRemaining, ref lockTaken);
+                    if (!lockTaken)
+                    {
+                        continue;
+                    }
                     acquired = _enhancedFileIdChunks.Any();
                     if (acquired)
                     {
@@ -929,8 +933,8 @@ namespace Data.Wrangler.API
 
                 Log.Info("Resetting the file type{0} of {1} file{0} because Enhanced File Type Identification was cancelled.",
                     _identifiedFiles.Count == 1 ? string.Empty : "s", _identifiedFiles.Count);
-                // Only changes reported by workers that saw the cancel are listed here. Changes
-                // made by workers that finished before the cancel keep their new types.
+                // Changes reported by every worker, including those that finished before the
+                // cancel, are listed here.
                 foreach (int identifiedFileId in _identifiedFiles)
                 {
                     var fileData = _retrievalResult.RetrievedFilesById[identifiedFileId];
@@ -1026,7 +1030,7 @@ namespace Data.Wrangler.API
 
         /// <summary>
         /// Identifies one chunk with its own provider instance. Changed IDs are handed to the
-        /// shared set only on cancel, for rollback.
+        /// shared set when the chunk ends, for rollback on cancel.
         /// </summary>
         private void PerformEnhancedIdentification(IList<int> chunk, int threadId, ICancelToken cancelToken)
         {
@@ -1042,7 +1046,6 @@ namespace Data.Wrangler.API
                 if (cancelToken != null && cancelToken.RequestCancel)
                 {
                     Log.Info("SourceFileWrangler.PerformEnhancedIdentification(). Cancel requested while doing enhanced file type identification on Thread {0}. {1:N0} files will be rolled back.", threadId, identifiedFiles.Count);
-                    UpdateIdentifiedFiles(identifiedFiles);
                     break;
                 }
 
@@ -1062,6 +1065,8 @@ namespace Data.Wrangler.API
                     }
                 }
             }
+
+            UpdateIdentifiedFiles(identifiedFiles);
 
             // Flushes the remainder so that FilesIdentified ends up equal to the number of
             // successful identifications.
@@ -1436,6 +1441,7 @@ namespace Data.Wrangler.API
             }
 
             bool hasError = false;
+            filesToExcludeData = filesToExcludeData ?? new Dictionary<string, DateTime>();
             foreach (var filePath in filesToExcludeData.Keys)
             {
                 var lastModifiedDate = filesToExcludeData[filePath];
@@ -1570,6 +1576,10 @@ namespace Data.Wrangler.API
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_identifiedFiles, timeRemaining, ref lockTaken);
+                    if (!lockTaken)
+                    {
+                        continue;
+                    }
                     foreach (int fileId in fileIds)
                     {
                         _identifiedFiles.Add(fileId);
@@ -1600,6 +1610,10 @@ namespace Data.Wrangler.API
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_retrievalStatus, timeRemaining, ref lockTaken);
+                    if (!lockTaken)
+                    {
+                        continue;
+                    }
                     _retrievalStatus.FilesIdentified += updateCount;
                     // The log fires when a count crosses a multiple of 1000 within one batch. For
                     // example, a total of 1010 logs, but 1030 does not.
@@ -1615,6 +1629,10 @@ namespace Data.Wrangler.API
                             while (!progressLockTaken)
                             {
                                 Monitor.TryEnter(_retrievalProgressMonitor, timeRemaining, ref progressLockTaken);
+                                if (!progressLockTaken)
+                                {
+                                    continue;
+                                }
                                 _retrievalProgressMonitor?.UpdateStatus(_retrievalStatus);
                             }
                         }
@@ -1646,6 +1664,7 @@ namespace Data.Wrangler.API
         {
             if (cancelToken != null && cancelToken.RequestCancel)
             {
+                DoRetrievalCancellation("SourceFileWrangler.WalkDirectoryStructure(). Cancel requested before walking directory.");
                 return null;
             }
 
