@@ -109,7 +109,10 @@ namespace Data.Wrangler.API.Tools
                 }
 
                 // A null input path is stored under the empty string.
-                originalAndCreatedFilePaths.Add(outputOptions.InputFilePath ?? string.Empty, new List<string>());
+                if (!originalAndCreatedFilePaths.ContainsKey(outputOptions.InputFilePath ?? string.Empty))
+                {
+                    originalAndCreatedFilePaths.Add(outputOptions.InputFilePath ?? string.Empty, new List<string>());
+                }
 
                 CreatePstsFromPst(outputOptions, splitSize, errors, warnings, cancelToken, originalAndCreatedFilePaths,
                     inputDetails, outputDetails);
@@ -128,7 +131,10 @@ namespace Data.Wrangler.API.Tools
                 }
 
                 // Input file completed.
-                result.CompletedInputFilePaths.Add(outputOptions.InputFilePath);
+                if (_copiedFiles.Contains(outputOptions.InputFilePath))
+                {
+                    result.CompletedInputFilePaths.Add(outputOptions.InputFilePath);
+                }
                 Log.Debug("PstCreator.CreateMultiplePstsFromMultiplePsts(). Output file completed.");
                 outputDetails.OutputFileCompleted = true;
                 UpdateStatus(inputDetails, outputDetails);
