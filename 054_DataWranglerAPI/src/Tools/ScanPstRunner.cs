@@ -118,6 +118,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanStatusDetails, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     // Add throws ArgumentException if this guid is already registered, so each
                     // scan needs a fresh guid.
                     _scanStatusDetails.Add(guid, details);
@@ -185,6 +187,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanStatusDetails, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     _scanStatusDetails.Add(guid, details);
                     Log.Info("Creating ScanPstStatusDetails object for guid: {0}.", guid);
                 }
@@ -338,6 +342,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanStatusDetails, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     // The indexer throws KeyNotFoundException for an unknown guid, so in practice
                     // details is only null if null was stored.
                     details = _scanStatusDetails[guid];
@@ -415,6 +421,8 @@ namespace Data.Wrangler.API.Tools
                                     while (!lockTaken)
                                     {
                                         Monitor.TryEnter(_scanStatusDetails, timeout, ref lockTaken);
+                                        if (!lockTaken)
+                                            continue;
                                         _scanStatusDetails[guid] = details;
                                     }
                                 }
@@ -497,8 +505,10 @@ namespace Data.Wrangler.API.Tools
                     Log.Error("ScanPstRunner.RunScanPst(). Guid: {0}. Scanning {1} repair for PST: '{2}', threw the " +
                               "following exception: {3}", guid, scanType, pstFilePath, ex.ToLogMessage());
                     // On a start failure the scan is marked Completed with exit code 1.
-                    // EventHandled stays false, so the wait loop below still runs until the
-                    // timeout, and GetResults then runs against a process that never started.
+                    // EventHandled is set, so the wait loop below ends at once and GetResults
+                    // is not run against a process that never started.
+                    _scanParameters[pstFilePath].EventHandled = true;
+                    _scanResults[pstFilePath].ScanFinished = true;
                     _scanParameters[pstFilePath].Status = Enums.ScanStatus.Completed;
                     _scanResults[pstFilePath].ElapsedTime = DateTime.Now - _scanParameters[pstFilePath].StartTime;
                     _scanResults[pstFilePath].ExitCode = 1;
@@ -536,7 +546,7 @@ namespace Data.Wrangler.API.Tools
                 UpdateScanPstStatus(guid);
 
                 // The Exited handler already called GetResults when it ran, so this covers only
-                // timeouts and start failures.
+                // timeouts.
                 if (!_scanParameters[pstFilePath].EventHandled)
                 {
                     GetResults(pstFilePath);
@@ -550,17 +560,17 @@ namespace Data.Wrangler.API.Tools
         }
 
         /// <summary>
-        /// WhenAny resumes as soon as the scan, the log reader or the cancel watcher finishes. The
-        /// remaining tasks keep running, including a WaitForCancel that only stops once cancel is
-        /// requested.
+        /// WhenAny resumes once both the scan and the log reader have ended, or as soon as the
+        /// cancel watcher finishes. The remaining tasks keep running, including a WaitForCancel
+        /// that only stops once cancel is requested.
         /// </summary>
         private async void RunScanPstWithCancel(string pstFilePath, Guid guid)
         {
-            var task = Task.WhenAny(RunScanPstTask(pstFilePath, guid),
-                                    ReadLogFile(guid),
+            var task = Task.WhenAny(Task.WhenAll(RunScanPstTask(pstFilePath, guid),
+                                    ReadLogFile(guid)),
                                     WaitForCancel(pstFilePath, guid));
 
-            // the following awaits will complete when any of the above tasks complete
+            // the following await completes when both of the first two tasks or the cancel watcher complete
             await task;
 
             if (CancelToken.RequestCancel &&
@@ -592,8 +602,8 @@ namespace Data.Wrangler.API.Tools
             }
             else
             {
-                // Reached both when the scan finished and when the log reader ended first.
-                // Completion is counted here even if the process is still running.
+                // Reached once the scan and the log reader have both ended, so the process has
+                // exited or timed out.
                 Log.Info("Guid {0}: Run stopping because SCANPST completed.", guid);
                 ScanStatus.FilesCompleted++;
                 if (_scanStatusDetails[guid].Repaired)
@@ -608,17 +618,16 @@ namespace Data.Wrangler.API.Tools
         }
 
         /// <summary>
-        /// Without a cancel token the run continues as soon as either the scan or the log reader
-        /// ends; the reader can stop after about 5 seconds if no log file appears, so this path may
-        /// count a file as completed before the tool exits.
+        /// Without a cancel token the run continues once both the scan and the log reader have
+        /// ended, so a file is counted as completed only after the tool exits or times out.
         /// </summary>
         private async void RunScanPstWithoutCancel(string pstFilePath, Guid guid)
         {
-            var task = Task.WhenAny(RunScanPstTask(pstFilePath, guid),
+            var task = Task.WhenAll(RunScanPstTask(pstFilePath, guid),
                                     ReadLogFile(guid));
 
-            // the following awaits will complete when any of the above tasks complete
-            await task;
+            // the following await completes when both of the above tasks complete
+            await Task.WhenAny(task);
             Log.Info("Guid {0}: Run stopping.", guid);
             ScanStatus.FilesCompleted++;
             if (_scanStatusDetails[guid].Repaired)
@@ -640,10 +649,16 @@ namespace Data.Wrangler.API.Tools
             if (!(sender is Process p))
                 return;
 
-            foreach (var pstFilePath in _scanParameters.Keys)
+            List<string> keys;
+            lock (_scanParameters)
             {
-                // The key was just taken from Keys, so this check always passes; enumerating the
-                // keys still throws if another thread changes the dictionary meanwhile.
+                keys = new List<string>(_scanParameters.Keys);
+            }
+
+            foreach (var pstFilePath in keys)
+            {
+                // The keys are a copy taken under the lock, so this check skips any key that is
+                // no longer present by the time it is reached.
                 if (!_scanParameters.ContainsKey(pstFilePath))
                     continue;
                 if (_scanParameters[pstFilePath].Status == Enums.ScanStatus.Completed)
@@ -653,7 +668,6 @@ namespace Data.Wrangler.API.Tools
                     continue;
 
                 Log.Info("ScanPstRunner.RunScanPst() exited normally.");
-                _scanParameters[pstFilePath].EventHandled = true;
                 _scanResults[pstFilePath].ScanFinished = true;
                 // Any exit that reaches this handler is recorded as exit code 0 and success; the
                 // tool's own exit code is not read.
@@ -662,6 +676,7 @@ namespace Data.Wrangler.API.Tools
                 _scanParameters[pstFilePath].Status = Enums.ScanStatus.Completed;
 
                 GetResults(pstFilePath);
+                _scanParameters[pstFilePath].EventHandled = true;
 
                 break;
             }
@@ -680,6 +695,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanParameters, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     if (_scanParameters.ContainsKey(pstFilePath))
                     {
                         _scanParameters[pstFilePath] = scanParams;
@@ -705,6 +722,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanResults, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     var scanResults = new ScanPstResult { LogFileEncoding = Encoding.Unicode };
 
                     if (_scanResults.ContainsKey(pstFilePath))
@@ -737,6 +756,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanResults, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     // A missing key leads to continue with lockTaken already true, which ends the
                     // loop, so nothing is updated for that file.
                     if (!_scanResults.ContainsKey(pstFilePath))
@@ -777,6 +798,8 @@ namespace Data.Wrangler.API.Tools
                 while (!lockTaken)
                 {
                     Monitor.TryEnter(_scanStatusDetails, timeout, ref lockTaken);
+                    if (!lockTaken)
+                        continue;
                     if (_scanStatusDetails.ContainsKey(guid))
                     {
                         details = _scanStatusDetails[guid];
@@ -805,12 +828,16 @@ namespace Data.Wrangler.API.Tools
                             while (!lockTaken2)
                             {
                                 Monitor.TryEnter(ScanStatus, timeout, ref lockTaken2);
+                                if (!lockTaken2)
+                                    continue;
                                 ScanStatus.AddDetails(guid, details);
                                 try
                                 {
                                     while (!lockTaken3)
                                     {
                                         Monitor.TryEnter(ProgressMonitor, timeout, ref lockTaken3);
+                                        if (!lockTaken3)
+                                            continue;
                                         // A completed detail reports the whole ScanStatus through
                                         // SetCompletedStatus, even while other files are still
                                         // scanning.
