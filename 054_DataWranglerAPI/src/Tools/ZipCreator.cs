@@ -100,7 +100,10 @@ namespace Data.Wrangler.API.Tools
 					continue;
 				}
 
-				originalAndCreatedFilePaths.Add(oos.InputFilePath,new List<string>());
+				if (!originalAndCreatedFilePaths.ContainsKey(oos.InputFilePath))
+				{
+					originalAndCreatedFilePaths.Add(oos.InputFilePath,new List<string>());
+				}
 
 				CreateOneZipFromOnePstImpl(oos, splitSize, innerErrors, innerWarnings, cancelToken,
 					originalAndCreatedFilePaths, inputDetails, outputDetails);
