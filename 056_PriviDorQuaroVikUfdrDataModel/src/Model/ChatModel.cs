@@ -296,8 +296,8 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
                          .Where(eParty => eParty.SafeAttribute("type").ToUpper() == "PARTY"))
             {
                 var party = new PartyModel();
-                // The response is overwritten by each party, so only the result of the last party
-                // is returned; earlier failures are dropped and only successful parties are kept.
+                // The response is overwritten by each party; the chat succeeds when any party was
+                // read, and only successful parties are kept.
                 response = party.ReadXmlToObject(eParty, chunkFile, options, processCancel);
 
                 if (response == UfdrResponse.Success)
@@ -306,7 +306,7 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
                 }
             }
 
-            return response;
+            return Parties.Count > 0 ? UfdrResponse.Success : response;
         }
 
 
