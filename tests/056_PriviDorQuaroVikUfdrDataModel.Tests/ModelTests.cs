@@ -190,12 +190,12 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Tests
             var participant = new PartyModel { Identifier = "Second", IsPhoneOwner = true };
             Assert.Equal("second@example.com", PartyModel.MatchAndFixParticipantOwner(new HashSet<PartyModel> { participant }, options).Identifier);
 
-            // Reading parties stops at the first one without identifier.
+            // Reading parties skips one without identifier and goes on.
             var parties = PartyModel.GetParties(XElement.Parse("<f>" +
                 "<model type=\"Party\">" + F("Identifier", "a@x") + "</model>" +
                 "<model type=\"Party\">" + F("Name", "nobody") + "</model>" +
                 "<model type=\"Party\">" + F("Identifier", "b@x") + "</model></f>"), Chunk, options, None).ToList();
-            Assert.Equal(new[] { "a@x" }, parties.Select(p => p.Identifier));
+            Assert.Equal(new[] { "a@x", "b@x" }, parties.Select(p => p.Identifier));
         }
 
         [Fact]

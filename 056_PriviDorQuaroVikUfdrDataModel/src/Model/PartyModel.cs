@@ -254,10 +254,10 @@ public class PartyModel : ICellebriteModelIdentifier, ICellebriteModelConverter
             item.ReadXmlToObject(partyElement, chunkFile, options, processCancel);
             //missing identifier means the party element is null
             if (string.IsNullOrWhiteSpace(item.Identifier))
-                yield break;
+                continue;
 
-            // Lazily yielded, so the first blank identifier ends the whole sequence and any
-            // parties after it are never read or returned.
+            // Lazily yielded; a party with a blank identifier is skipped and the parties after it
+            // are still read and returned.
             yield return item;
         }
     }
