@@ -28,6 +28,8 @@ namespace Norbenor.Transfer
 
         private Thread listenThread;
 
+        private Exception listenError = null;
+
         private bool debugEnabled = false;
 
         private Hashtable _sessionHash;
@@ -116,9 +118,14 @@ namespace Norbenor.Transfer
             }
             catch (Exception e)
             {
-                // This thread has no caller to catch it, so the exception ends the listen thread;
-                // it does not reach start().
-                throw new FaspManagerException("Unable to start fasp manager: " + e.Message, e);
+                // This thread has no caller to catch it, so the failure is recorded and start()
+                // is woken to report it.
+                Logger.Log(TraceEventType.Error, "Unable to start fasp manager: " + e.Message);
+                lock (syncObject)
+                {
+                    listenError = e;
+                    Monitor.PulseAll(syncObject);
+                }
             }
             finally
             {
@@ -193,9 +200,10 @@ namespace Norbenor.Transfer
             }
             catch (SocketException e)
             {
-                // After a socket error workerSocket stays null, and the WaitForData call below
-                // then fails with a null reference that neither catch here handles.
+                // After a socket error there is no worker socket; the accept loop is re-armed.
                 Logger.Log(TraceEventType.Error, "OnClientConnect: Listener socket exception. Code - " + e.ErrorCode);
+                ListenSync.Set();
+                return;
             }
 
             try
@@ -471,9 +479,12 @@ namespace Norbenor.Transfer
 
                 listenThread.Start();
 
-                // Blocks until startListen pulses after Listen; if startListen throws before the
-                // pulse, this wait never returns.
+                // Blocks until startListen pulses after Listen, or after recording a failure.
                 Monitor.Wait(syncObject);
+                if (listenError != null)
+                {
+                    throw new FaspManagerException("Unable to start fasp manager: " + listenError.Message, listenError);
+                }
             }
         }
 
@@ -741,7 +752,11 @@ namespace Norbenor.Transfer
         private void cleanUpSessions()
         {
             Logger.Log(TraceEventType.Verbose, "Cleaning job and session hash tables.");
-            ICollection sessions = _sessionHash.Values;
+            ICollection sessions;
+            lock (_sessionHash.SyncRoot)
+            {
+                sessions = new ArrayList(_sessionHash.Values);
+            }
             // Remote sessions are skipped because only the remote application can finish them.
             foreach (Session session in sessions)
             {
