@@ -321,7 +321,7 @@ namespace Norbenor.Transfer
 
         public FileStats getCurrentFileStats()
         {
-            return currentFileStats.Clone();
+            return currentFileStats != null ? currentFileStats.Clone() : null;
         }
 
         /// <summary>
