@@ -506,8 +506,8 @@ namespace Norbenor.Transfer
 
 		public long getTotalElapsedMs()
 		{
-			// Convert.ToInt64 throws OverflowException if ElapsedUsec exceeds long.MaxValue.
-			return Convert.ToInt64(ElapsedUsec);
+			// ElapsedUsec is in microseconds, so it is converted to milliseconds here.
+			return Convert.ToInt64(ElapsedUsec / 1000);
 		}
 
 		public ulong getTotalLostBytes()
