@@ -33,6 +33,8 @@ namespace Norbenor.Transfer
         {
             // Deletion waits for exit because the tool reads the file list while it runs; deleting
             // earlier would take the list away from it.
+            // Standard error is drained while the tool runs so that a full pipe cannot keep it from exiting.
+            string errorOutput = _ascp.StartInfo.RedirectStandardError ? _ascp.StandardError.ReadToEnd() : null;
             _ascp.WaitForExit();
 
             // DELETE the file at the given path.
@@ -51,8 +53,8 @@ namespace Norbenor.Transfer
             {
                 _session.errNum = _ascp.ExitCode;
                 // Reading standard error only works if the process was started with standard error
-                // redirected; this runs after exit, so it collects whatever the tool wrote.
-                _session.errDescription = _ascp.StandardError.ReadToEnd();
+                // redirected; it was read to the end above, so it holds whatever the tool wrote.
+                _session.errDescription = errorOutput;
                 _session.state = SessionState.FAILED;
                 Logger.Log(TraceEventType.Error, "ascp process exited with error: " + _session.errDescription + " (Exit value: " + _session.errNum + ")");
                 // The session fields are set before handleAscpCrash is called, so it sees the
