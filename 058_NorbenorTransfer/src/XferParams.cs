@@ -574,8 +574,7 @@ namespace Norbenor.Transfer
             }
             if (this.sourceBase != null && this.sourceBase.Trim().Length > 0)
             {
-                command.Add("--src-base=");
-                command.Add(this.sourceBase);
+                command.Add("--src-base=" + this.sourceBase);
 
             }
 
