@@ -304,7 +304,7 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
 			return fieldMappings.Select(f => new IxvaroToRelativityFieldMapping
 			{
 				Source = this.GetIxvaroField(ixvaroFields, f.Source.Id),
-				Target = this.GetRelativityField(relativityFields, f.Target.Id)
+				Target = f.Target == null ? null : this.GetRelativityField(relativityFields, f.Target.Id)
 			}).ToList();
 		}
 
@@ -389,7 +389,7 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
 			// targets are skipped rather than matched by name. The query is deferred and only runs
 			// inside AddRange.
 			var unmapped = template.FieldMappings.Where(m => ixvaroFields.ContainsKey(m.Source.Id))
-				.Where(f => f.Target.Type != FieldType.SingleChoice).Select(f =>
+				.Where(f => f.Target?.Type != FieldType.SingleChoice).Select(f =>
 				{
 					return new IxvaroToRelativityFieldMapping
 					{
@@ -414,7 +414,7 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
 				this.relativityRepository.GetFields(relativityWorkspaceId)
 					.ToDictionary(f => f.Id, f => f);
 			var ixvaroFields = this.ixvaroRepository.GetFields(ixvaroCaseId).ToDictionary(f => f.Id, f => f);
-			return fieldMappings.Where(f => relativityFields.ContainsKey(f.Target.Id) && ixvaroFields.ContainsKey(f.Source.Id)).Select(f => new IxvaroToRelativityFieldMapping
+			return fieldMappings.Where(f => f.Target != null && relativityFields.ContainsKey(f.Target.Id) && ixvaroFields.ContainsKey(f.Source.Id)).Select(f => new IxvaroToRelativityFieldMapping
 			{
 				Source = this.GetIxvaroField(ixvaroFields, f.Source.Id),
 				Target = this.GetRelativityField(relativityFields, f.Target.Id)
