@@ -244,11 +244,11 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
             var relativityFields = relativityRepository.GetFields(workspaceId).ToDictionary(f => f.Id, f => f);
             var ixvaroFields = ixvaroRepository.GetFields(ixvaroCaseId).ToDictionary(f => f.Id, f => f);
             // Mappings keep their input order. Unknown IDs become null Source or Target, and a
-            // null Source or Target on the input itself throws.
+            // null Target on the input stays null.
             return fieldMappings.Select(f => new IxvaroToRelativityFieldMapping
                                 {
                                     Source = GetIxvaroField(ixvaroFields, f.Source.Id),
-                                    Target = GetRelativityField(relativityFields, f.Target.Id)
+                                    Target = f.Target == null ? null : GetRelativityField(relativityFields, f.Target.Id)
                                 })
                                 .ToList();
         }
@@ -332,7 +332,7 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
             // been rewritten by UpdateIxvaroCustomFields, so renamed or recreated custom fields still
             // match here.
             IEnumerable<IxvaroToRelativityFieldMapping> remapped = template.FieldMappings.Where(m => ixvaroFields.ContainsKey(m.Source.Id))
-                                                                                       .Where(f => f.Target.Type != FieldType.System)// Ignore system fields
+                                                                                       .Where(f => f.Target?.Type != FieldType.System)// Ignore system fields
                                                                                        .Select(f => new IxvaroToRelativityFieldMapping
                                                                                        {
                                                                                            Source = GetIxvaroField(ixvaroFields, f.Source.Id),
@@ -349,7 +349,7 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
             // Mappings whose field has disappeared from either the workspace or the case are
             // dropped silently rather than failing. The entries kept are replaced by the current
             // field objects, so renamed fields show their new data.
-            return fieldMappings.Where(f => relativityFields.ContainsKey(f.Target.Id) && ixvaroFields.ContainsKey(f.Source.Id))
+            return fieldMappings.Where(f => f.Target != null && relativityFields.ContainsKey(f.Target.Id) && ixvaroFields.ContainsKey(f.Source.Id))
                                 .Select(f => new IxvaroToRelativityFieldMapping
                                 {
                                     Source = GetIxvaroField(ixvaroFields, f.Source.Id),
