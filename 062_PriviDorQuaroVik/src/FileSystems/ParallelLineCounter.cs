@@ -58,8 +58,14 @@ public class ParallelLineCounter
                 // concurrently. Chunks never overlap, so no newline is counted twice.
                 var lineCounts = new ConcurrentBag<int>();
 
-                // With an empty file no chunks run, but mapping a zero-length file can throw
-                // before the loop, and the catch below rethrows that exception.
+                // With an empty file no chunks run, and mapping a zero-length file can throw,
+                // so an empty file returns 0 before any mapping.
+                if (fileInfo.Length == 0)
+                {
+                    totalLineCount = 0;
+                    return totalLineCount;
+                }
+
                 using var mmf = MemoryMappedFile.CreateFromFile(FilePath, FileMode.Open);
 
                 Parallel.For(0, totalChunks,
