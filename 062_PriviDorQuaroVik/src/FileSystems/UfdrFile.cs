@@ -433,10 +433,10 @@ public class UfdrFile : IDisposable
 
         for (int i = 0; i < _zipArchive.Entries.Length; i++)
         {
-            // Add throws on duplicate names, including names that differ only by case. That
-            // exception fails the whole lookup, which the search methods turn into
-            // LocationException.
-            map.Add(_zipArchive.Entries[i].FileName, i);
+            // On duplicate names, including names that differ only by case, the first entry
+            // is kept.
+            if (!map.ContainsKey(_zipArchive.Entries[i].FileName))
+                map.Add(_zipArchive.Entries[i].FileName, i);
         }
 
         SZE_nameToIndex = map;
