@@ -73,6 +73,8 @@ public class XmlExtractor
       for (var chunkStart = startPageOffset; chunkStart < fileLength - alignedOffset;)
       {
         var n = (int)Math.Min(totalReadIn.Length, fileLength - alignedOffset - chunkStart);
+        if (n < totalReadIn.Length)
+          Array.Resize(ref totalReadIn, n);
         view.ReadArray(chunkStart, totalReadIn, 0, n);
         var pos = SearchBytes(totalReadIn, searchBytes, failureFunction);
 
