@@ -292,11 +292,13 @@ namespace IXVARO.Dps.Archive
                 {
                     if (buffer != null)
                     {
-                        bz.UncompressMemToFile(buffer, navigator.OutputFile);
+                        if (!bz.UncompressMemToFile(buffer, navigator.OutputFile))
+                            throw new ExtractionException(ChilkatErrorToString(bz.LastErrorXml));
                     }
                     else
                     {
-                        bz.UncompressFile(fileName, navigator.OutputFile);
+                        if (!bz.UncompressFile(fileName, navigator.OutputFile))
+                            throw new ExtractionException(ChilkatErrorToString(bz.LastErrorXml));
                     }
                 }
                 else
@@ -542,11 +544,13 @@ namespace IXVARO.Dps.Archive
 
                     if (buffer != null)
                     {
-                        gzip.UncompressMemToFile(buffer, navigator.OutputFile);
+                        if (!gzip.UncompressMemToFile(buffer, navigator.OutputFile))
+                            throw new ExtractionException(ChilkatErrorToString(gzip.LastErrorXml));
                     }
                     else
                     {
-                        gzip.UncompressFile(fileName, navigator.OutputFile);
+                        if (!gzip.UncompressFile(fileName, navigator.OutputFile))
+                            throw new ExtractionException(ChilkatErrorToString(gzip.LastErrorXml));
                     }
                 }
                 else

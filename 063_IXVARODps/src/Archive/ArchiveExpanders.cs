@@ -321,9 +321,9 @@ namespace IXVARO.Dps.Archive
 
         private DpsDocument ExpandTarStreamSingle(DpsDocument parent, TarInputStream tarStream, int index)
         {
-            // The zero-based index is stored as the current offset before the document is built,
-            // and the document records that value.
-            CurrentOffset = index;
+            // The zero-based index is stored as a one-based current offset before the document is
+            // built, and the document records that value.
+            CurrentOffset = index + 1;
             tarStream.Reset();
 
             var entry = SelectTarEntry(tarStream, index);
@@ -551,9 +551,12 @@ namespace IXVARO.Dps.Archive
                 if (navigator.IsEndPoint)
                 {
                     if (buffer != null)
-                        z.UncompressMemToFile(buffer, navigator.OutputFile);
-                    else
-                        z.UncompressFile(filename, navigator.OutputFile);
+                    {
+                        if (!z.UncompressMemToFile(buffer, navigator.OutputFile))
+                            throw new ExtractionException(ChilkatErrorToString(z.LastErrorXml));
+                    }
+                    else if (!z.UncompressFile(filename, navigator.OutputFile))
+                        throw new ExtractionException(ChilkatErrorToString(z.LastErrorXml));
                     return;
                 }
                  
