@@ -178,7 +178,8 @@ namespace IXVARO.Dps.Archive
                     {
                         foreach (var p in DecryptionProvider.Passwords)
                         {
-                            // Every attempt writes into the same output stream.
+                            // Every attempt writes into the same output stream, emptied first.
+                            outputStream.SetLength(0);
                             extracted = archiveInstance.Archive.ExtractToStream((uint)entry.Index, outputStream, p);
                             if (extracted == OperationResult.Success)
                                 break;
@@ -267,10 +268,10 @@ namespace IXVARO.Dps.Archive
                 }
                 catch (Exception x)
                 {
-                    if (doc == null)
+                    if (doc == null && extendedEntry != null)
                         doc = DpsDocFromExtendedEntry(parentDoc, extendedEntry, false, true);
-                    doc.Exceptions.Add(new ListingException(ExpanderType, "Error extracting file from parent", x));
-                    Log.Error($@"Error extracting file! Parent:{parentDoc.FullPath}  Offset:{CurrentOffset}  File:{doc.FileTitle}{Environment.NewLine}{x.ToLogMessage()}");
+                    (doc ?? parentDoc).Exceptions.Add(new ListingException(ExpanderType, "Error extracting file from parent", x));
+                    Log.Error($@"Error extracting file! Parent:{parentDoc.FullPath}  Offset:{CurrentOffset}  File:{doc?.FileTitle}{Environment.NewLine}{x.ToLogMessage()}");
                 }
                 finally
                 {
@@ -280,7 +281,7 @@ namespace IXVARO.Dps.Archive
                 // If opening failed before extendedEntry was assigned, extendedEntry is still null
                 // here. Only a ContainerSizeProgress is expected on this path, unlike the count
                 // progress used by ExpandAll.
-                if (parentDoc.ContainerProgress != null)
+                if (parentDoc.ContainerProgress != null && extendedEntry != null)
                     ((ContainerSizeProgress)parentDoc.ContainerProgress).TotalSizeCompleted += (long)(extendedEntry.Entry.IsSolid ? 0UL : extendedEntry.Entry.PackedSize);
 
                 return doc;
@@ -313,6 +314,7 @@ namespace IXVARO.Dps.Archive
                     var extracted = OperationResult.IncorrectPassword;
                     foreach (var p in passwords)
                     {
+                        outputStream.SetLength(0);
                         extracted = archiveInstance.Archive.ExtractToStream((uint)extendedEntry.Entry.Index, outputStream, p);
                         if (extracted == OperationResult.Success)
                         {
