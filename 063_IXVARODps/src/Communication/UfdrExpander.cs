@@ -98,7 +98,10 @@ namespace IXVARO.Dps.Communication
                     var results = SplitUfdr(parentDoc);
                     if (!InventoryContainers)
                         foreach (var ufdrChunkFile in results)
+                        {
                             ProcessChunk(parentDoc, ufdrChunkFile);
+                            StartAtOffset = 0;
+                        }
                 }
                 // process chunk
                 else
@@ -533,8 +536,8 @@ namespace IXVARO.Dps.Communication
         private void SetContent(DpsCommunication doc, string content)
         {
             doc.AppliedProcesses |= SubProcessFlags.Content;
-            doc.Content = content;
-            // Content must not be null here. Callers pass string.Empty for calls and voicemails,
+            doc.Content = content ?? string.Empty;
+            // A null body is stored as empty content. Callers pass string.Empty for calls and voicemails,
             // and an empty body leaves HasValidContent false.
             doc.ContentSize = doc.Content.Length;
             doc.HasValidContent = doc.ContentSize > 0;
