@@ -382,7 +382,7 @@ namespace IXVARO.Dps.Compound
                 return embedFile.Data;
             }
 
-            return null;
+            return data;
         }
 
         private void ExpandEmbed(DpsDocument parentDoc, PptEmbedInfo embedDescriptor, StoragePointer persistObject, byte[] pptBuffer)
