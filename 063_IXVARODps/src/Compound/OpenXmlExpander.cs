@@ -115,8 +115,7 @@ namespace IXVARO.Dps.Compound
                     else
                     {
                         //need to extract
-                        entry.FileName = GenerateUniqueFileName(navigator.PreviousPoint.CompositeName);
-                        var outputFile = Path.Combine(TempDirectory, entry.FileName);
+                        var outputFile = Path.Combine(TempDirectory, GenerateUniqueFileName(navigator.PreviousPoint.CompositeName));
                         ExtractEmbedToFile(entry, outputFile);
 
                         navigator.CurrentPoint.TempFile = outputFile;
