@@ -339,11 +339,11 @@ namespace IXVARO.Dps.Content
                     case ErrorCodes.EncryptedFile:
                         // The first encryption error throws before any later errors are collected.
                         if (!ignoreEncryptionErrors) throw new EncryptedFileException(ErrorCodes.EncryptedFile.ToString());
-                        break;
+                        continue;
 
                     case ErrorCodes.Converting: continue; //not a true error. a cab file or zip file may contain this error. just discard.
                 }
-                // An ignored encryption error falls through to here and is still reported as an
+                // An ignored encryption error is skipped above and is not reported as an
                 // error.
                 sb.AppendLine($"Code: {((ErrorCodes) fc.Errors.Code(i)).ToString()}, Arg1: {fc.Errors.Arg1(i)}, Arg2: {fc.Errors.Arg2(i)}");
             }
