@@ -98,9 +98,9 @@ namespace IXVARO.Dps
             if (string.IsNullOrWhiteSpace(messageClass))
                 return MessageClassMappings.Unknown;
 
-            // ToUpper uses the current culture, so the result of the prefix tests can depend on
+            // ToUpperInvariant is used, so the result of the prefix tests does not depend on
             // the thread culture.
-            string messageClassUpper = messageClass.ToUpper();
+            string messageClassUpper = messageClass.ToUpperInvariant();
 
             if (messageClassUpper.StartsWith("IPM.APPOINTMENT") || messageClassUpper.StartsWith("APPOINTMENT") || messageClassUpper.StartsWith("NOTICE"))
                 return MessageClassMappings.Appointment;
