@@ -38,10 +38,11 @@ namespace IXVARO.Dps
         public ListingException(Expanders lister, string message, Exception inner) : base(Dps.SubProcessFlags.Expand, message, inner) { Lister = lister; }
 
         /// <summary>
-        /// This constructor does not set Lister, so after a round trip through serialization Lister
-        /// holds its default value.
+        /// This constructor restores Lister from the serialized data.
         /// </summary>
-        protected ListingException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        protected ListingException(SerializationInfo info, StreamingContext context) : base(info, context) { foreach (SerializationEntry e in info) if (e.Name == "Lister") Lister = (Expanders)info.GetValue(e.Name, typeof(Expanders)); }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context) { base.GetObjectData(info, context); info.AddValue("Lister", Lister); }
         
         public Expanders Lister { get; set; }
 
@@ -235,9 +236,8 @@ namespace IXVARO.Dps
     public abstract class DpsProcessExceptionBase : Exception
     {
         /// <summary>
-        /// Set only by the non-serialization constructors. The serialization constructor leaves it
-        /// at the enum default, so an exception received from a child process carries no stage
-        /// unless it is restored somewhere else.
+        /// Set by the constructors. The serialization constructor restores it, so an exception
+        /// received from a child process carries its stage.
         /// </summary>
         public SubProcessFlags AssociatedProcess { get; private set; }
 
@@ -245,6 +245,8 @@ namespace IXVARO.Dps
 
         protected DpsProcessExceptionBase(SubProcessFlags affectedProcess, string message, Exception inner) : base(message, inner) { AssociatedProcess = affectedProcess; }
 
-        protected DpsProcessExceptionBase(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        protected DpsProcessExceptionBase(SerializationInfo info, StreamingContext context) : base(info, context) { foreach (SerializationEntry e in info) if (e.Name == "AssociatedProcess") AssociatedProcess = (SubProcessFlags)info.GetValue(e.Name, typeof(SubProcessFlags)); }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context) { base.GetObjectData(info, context); info.AddValue("AssociatedProcess", AssociatedProcess); }
     }
 }
