@@ -737,7 +737,7 @@ namespace IXVARO.Dps
 		private void ReorganizeContentItem(DpsDocument doc, string hiddenText, string contentStorage)
 		{
 			// If adding the hidden text would push the content past MaxContentBuffer, the hidden
-			// text is put ahead of the stored content in a new UTF-8 file that replaces
+			// text is put ahead of the in-memory content in a new UTF-8 file that becomes
 			// contentStorage. Otherwise it is prepended to the in-memory content. Hidden text
 			// always ends up first.
 			if ((hiddenText.Length + doc.ContentSize > this.MaxContentBuffer) && (contentStorage.Length > 0))
@@ -746,11 +746,7 @@ namespace IXVARO.Dps
 				using (var sw = new StreamWriter(tempFile, true, new UTF8Encoding(true)))
 				{
 					sw.WriteLine(hiddenText);
-					using (var sr = new StreamReader(contentStorage))
-					{
-						sw.WriteLine(sr.ReadToEnd());
-						sr.Close();
-					}
+					sw.WriteLine(doc.Content);
 					sw.Close();
 				}
 				File.Delete(contentStorage);
@@ -758,6 +754,7 @@ namespace IXVARO.Dps
 				// ContentSize counts characters from hiddenText.Length; the added line breaks are
 				// not counted.
 				doc.ContentSize += hiddenText.Length;
+				doc.ContentStorage = contentStorage;
 				doc.IsContentInStorage = true;
 			}
 			else
@@ -1274,7 +1271,7 @@ namespace IXVARO.Dps
 					}
 				}, cancellationToken);
 
-				while (!task.Wait(500))
+				while (Task.WaitAny(new Task[] { task }, 500) < 0)
 				{
 					if (Cancelled)
 					{
