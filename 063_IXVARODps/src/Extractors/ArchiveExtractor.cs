@@ -117,7 +117,7 @@ namespace IXVARO.Dps.Extractors
 
         public override void Extract(string fileName, UriNavigator navigator)
         {
-            Extract(fileName, navigator, null);
+            Extract(fileName, navigator, Passwords?.ToArray());
         }
 
         public virtual void Extract(string fileName, UriNavigator navigator, string[] passwords)
