@@ -98,6 +98,7 @@ namespace IXVARO.Dps.Extractors
                 expander = ExpanderMappings.CreateExpander(navigator.CurrentPoint.Provider, PstIngestionTool, false) 
                     as ForensicImageExpanderBase;
 
+                expander.TempDirectory = TempDirectory;
                 ImageExpanders[navigator.CurrentPoint.Provider] = expander;
                 FlushCache();
                 FileName = fileName;
