@@ -138,7 +138,9 @@ namespace IXVARO.Dps.Extractors
         protected override void Close()
         {
             GCHelper.DisposeIfDisposable(_fileExpander);
-            _fileExpander = null;
+            _fileExpander = new FileExpander();
+            _fileExpander.TempDirectory = TempDirectory;
+            _fileExpander.PstExpanderOptions.PstIngestionTool = PstIngestionTool;
         }
 
         #endregion
