@@ -129,6 +129,7 @@ namespace IXVARO.Dps.Extractors
                         using (var mem = new MemoryStream())
                         {
                             message.Save(mem);
+                            mem.Position = 0;
                             var indepMessage = new Independentsoft.Msg.Message(mem);
                             mc.RtfBody = indepMessage.BodyRtf;
                         }
@@ -267,7 +268,7 @@ namespace IXVARO.Dps.Extractors
 
             if (bytes == null)
             {
-                bytes = att.BinaryData ?? att.ObjectData.Data;
+                bytes = att.BinaryData ?? (att.ObjectData != null ? att.ObjectData.Data : null) ?? new byte[0];
             }
 
             return bytes;
@@ -283,6 +284,7 @@ namespace IXVARO.Dps.Extractors
             using (var mem = new MemoryStream())
             {
                 att.Save(mem);
+                mem.Position = 0;
                 
                 return MapiMessage.Load(mem);
             }
