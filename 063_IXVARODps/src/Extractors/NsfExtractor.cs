@@ -371,6 +371,10 @@ namespace IXVARO.Dps.Extractors
             if (newFile || _db == null) {
                 fileName.TryRemoveReadOnlyAttribute();
                 if (_db != null) {
+                    if (_dxl != null) {
+                        _dxl.Dispose();
+                        _dxl = null;
+                    }
                     _db.Dispose();
                     _db = null;
                 }
