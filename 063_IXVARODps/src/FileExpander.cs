@@ -55,6 +55,7 @@ namespace IXVARO.Dps
 
             // Only the cached single-item expanders are disposed here; per-call expanders are
             // disposed in each call's finally block.
+            VELMELIA.GenUtils.Util.GCHelper.DisposeIfDisposable(_customEnginePstExpander);
             _asposeSingleExpander?.Dispose();
             _pstNetSingleExpander?.Dispose();
         }
@@ -148,7 +149,12 @@ namespace IXVARO.Dps
             }
             finally
             {
-                VELMELIA.GenUtils.Util.GCHelper.DisposeIfDisposable(expander);
+                if (!ReferenceEquals(expander, _customEnginePstExpander) &&
+                    !ReferenceEquals(expander, _asposeSingleExpander) &&
+                    !ReferenceEquals(expander, _pstNetSingleExpander))
+                {
+                    VELMELIA.GenUtils.Util.GCHelper.DisposeIfDisposable(expander);
+                }
                 FinalizeExpansion();
             }
         }
@@ -255,7 +261,9 @@ namespace IXVARO.Dps
 
             ParentItem = parentDoc;
 
-            // Subscribed on every call, so repeated runs on one instance add the handlers again.
+            // Removed before subscribing, so repeated runs on one instance keep a single handler.
+            CheckForCancel -= FileExpander_CheckForCancel;
+            BeforeDocumentExpanded -= FileExpander_BeforeDocumentExpanded;
             CheckForCancel += FileExpander_CheckForCancel;
             BeforeDocumentExpanded += FileExpander_BeforeDocumentExpanded;
 
