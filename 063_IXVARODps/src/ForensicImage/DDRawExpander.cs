@@ -121,7 +121,8 @@ namespace IXVARO.Dps.ForensicImage
             // if given no vol info, get the first fs in the image
             else
             {
-                using (var fileStream = GetStreamFromSegments(filename))
+                // The stream stays open because the returned file system reads from it.
+                var fileStream = GetStreamFromSegments(filename);
                 {
                     var imageFs = FileSystemManager.DetectFileSystems(fileStream);
 
