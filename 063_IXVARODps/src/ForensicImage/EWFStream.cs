@@ -66,12 +66,12 @@ namespace IXVARO.Dps.ForensicImage
                     // Current is turned into an absolute position taken from the handle's offset.
                     var pos = _handle.GetOffset();
                     pos += offset;
-                    return _handle.SeekOffset(pos, origin);
+                    return _handle.SeekOffset(pos, SeekOrigin.Begin);
 
                 case SeekOrigin.End:
-                    // An End offset is subtracted from the length: offset 10 on 1000-byte media
+                    // An End offset is added to the length: offset -10 on 1000-byte media
                     // seeks to 990.
-                    return _handle.SeekOffset(this._len - offset, origin);
+                    return _handle.SeekOffset(this._len + offset, SeekOrigin.Begin);
                 default:
                     throw new System.ApplicationException("Unsupported SeekOrigin");
             }
