@@ -58,6 +58,6 @@ namespace IXVARO.Dps.FormatHelpers
         /// <summary>
         /// The STATSTG layout comes from the ComTypes definitions.
         /// </summary>
-        void Stat(out STATSTG[] pstatstg, uint grfStatFlag);
+        void Stat(out STATSTG pstatstg, uint grfStatFlag);
     }
 }
