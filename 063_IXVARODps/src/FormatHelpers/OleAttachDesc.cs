@@ -2,6 +2,7 @@ namespace IXVARO.Dps.FormatHelpers
 {
     using System;
     using System.IO;
+    using System.Text;
 
     /// <summary>
     /// Reads the file name out of an attachment descriptor stream made of length-prefixed ANSI
@@ -44,14 +45,14 @@ namespace IXVARO.Dps.FormatHelpers
             }
         }
         /// <summary>
-        /// A one-byte length is followed by that many chars, so each string is at most 255 chars. A
+        /// A one-byte length is followed by that many bytes, so each string is at most 255 bytes. A
         /// read failure yields an empty string, and the fields that follow it may then be
         /// misaligned.
         /// </summary>
         private static String ReadLPAnsiString (BinaryReader reader) {
             try {
                 Int32 count = reader.ReadByte();
-                return new String(reader.ReadChars(count));
+                return Encoding.Default.GetString(reader.ReadBytes(count));
             } catch {
                 return "";
             }
