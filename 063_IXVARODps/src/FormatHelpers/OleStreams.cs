@@ -11,14 +11,14 @@ namespace IXVARO.Dps.FormatHelpers
         /// Stream names start with a control character, as OLE uses for reserved streams.
         /// </summary>
         public const string Ole10Native = "\x01OLE10NATIVE";
-        public const string CompObj = "\x01COMPOBJ";
+        public const string CompObj = "\u0001COMPOBJ";
         public const string PdfContents = "CONTENTS";
         public const string MailStream = "\x03MAILSTREAM";
         /// <summary>
-        /// The leading octal escape is three digits long, so the string starts with a NUL followed
-        /// by 02OLEPRES.
+        /// The leading unicode escape is four hex digits long, so the string starts with U+0002
+        /// followed by OLEPRES, the name without its numbered suffix.
         /// </summary>
-        public const string OlePres = "\00002OLEPRES";
+        public const string OlePres = "\u0002OLEPRES";
     }
 
     /// <summary>
