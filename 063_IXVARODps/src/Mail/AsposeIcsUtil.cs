@@ -45,8 +45,8 @@ namespace IXVARO.Dps.Mail
                 // The flag is set before the work, so it stays set even when extraction fails
                 // partway.
                 doc.AppliedProcesses |= SubProcessFlags.Meta;
-                // Parsed values run first. SetCalendarMetadata then resets IsPrivate to false and
-                // replaces From, so those parsed values do not survive.
+                // Parsed values run first. SetCalendarMetadata then keeps IsPrivate in line with
+                // the parsed sensitivity and replaces From.
                 SetParsedCalendarMetadata(doc, calendarContent);
                 SetCalendarMetadata(doc, calendar);
                 if (calendar.Recurrence == null)
@@ -192,11 +192,11 @@ namespace IXVARO.Dps.Mail
             if (!string.IsNullOrEmpty(start))
             {
                 // A 'T' at index 8 marks a date-time, e.g. "20200101T093000". A date-only value
-                // parses but sets no flag, so it adds no time text. A trailing 'Z' or other form
-                // makes ParseExact throw.
+                // parses but sets no flag, so it adds no time text. A trailing 'Z' is accepted;
+                // any other form makes ParseExact throw.
                 isStart = start.IndexOf("T") == 8;
                 var format = isStart ? "yyyyMMddTHHmmss" : "yyyyMMdd";
-                dtStart = DateTime.ParseExact(start, format, CultureInfo.CurrentCulture);
+                dtStart = DateTime.ParseExact(start, new[] { format, format + "Z" }, CultureInfo.CurrentCulture, DateTimeStyles.None);
                 // Gives a 12-hour time such as "09:30 AM".
                 start = dtStart.ToString("hh:mm tt");
             }
@@ -205,7 +205,7 @@ namespace IXVARO.Dps.Mail
             {
                 isEnd = end.IndexOf("T") == 8;
                 var format = isEnd ? "yyyyMMddTHHmmss" : "yyyyMMdd";
-                dtEnd = DateTime.ParseExact(end, format, CultureInfo.CurrentCulture);
+                dtEnd = DateTime.ParseExact(end, new[] { format, format + "Z" }, CultureInfo.CurrentCulture, DateTimeStyles.None);
                 end = dtEnd.ToString("hh:mm tt");
             }
 
@@ -410,7 +410,7 @@ namespace IXVARO.Dps.Mail
             doc.UnSent = false;
             doc.ReadReciept = false;
             doc.DeliveryReceipt = false;
-            doc.IsPrivate = false;
+            doc.IsPrivate = doc.Sensitivity == 1;
             doc.FlagIcon = 0;
             doc.Label = -1L;
             doc.IconIndex = 0;
