@@ -37,6 +37,7 @@ namespace IXVARO.Dps.Mail
                 using (var icsStream = parent.WorkingFile.OpenRead(parentBuffer, 8096))
                 {
                     calendar = Appointment.Load(icsStream, options);
+                    icsStream.Seek(0, SeekOrigin.Begin);
                     calendarContent = ExtractCalendarContent(icsStream);
                 }
 
@@ -147,24 +148,21 @@ namespace IXVARO.Dps.Mail
                     if (processContent && !endOfContent)
                     {
                         var idx = line.IndexOf(":", StringComparison.CurrentCulture);
-                        if (idx >= 3)
+                        var t = idx >= 3 ? line.Substring(0, idx).Split(';')[0] : string.Empty;
+                        if (t.Length >= 3 && t.All(ch => Char.IsUpper(ch) || ch == '-'))
                         {
-                            var t = line.Substring(0, idx);
-                            if (t.All(Char.IsUpper))
+                            token = t;
+                            if (token != "BEGIN" && token != "END")
                             {
-                                token = t;
-                                if (token != "BEGIN" && token != "END")
-                                {
-                                    var c = line.Substring((idx = idx + 1));
-                                    if (content.ContainsKey(token))
-                                        content[token] = c;
-                                    else
-                                        content.Add(token, c);
-                                }
+                                var c = line.Substring((idx = idx + 1));
+                                if (content.ContainsKey(token))
+                                    content[token] = c;
+                                else
+                                    content.Add(token, c);
                             }
-                            else if (!string.IsNullOrEmpty(token))
-                                content[token] += Environment.NewLine + line;
                         }
+                        else if (!string.IsNullOrEmpty(token))
+                            content[token] += Environment.NewLine + line;
                     }
 
                     if (!processContent && line == "BEGIN:VEVENT")
