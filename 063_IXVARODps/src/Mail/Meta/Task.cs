@@ -59,8 +59,11 @@ namespace IXVARO.Dps.Mail.Meta
             AddIfNotNullOrWhiteSpace(fields, "Status", taskData.Status);
             AddIfNotNullOrWhiteSpace(fields, "Priority", taskData.Priority);
 
-            // "Percent Complete" is given the TotalWork value here, not PercentComplete.
-            AddIfGreaterThanZero(fields, "Percent Complete", taskData.TotalWork);
+            // "Percent Complete" is written only when it is greater than zero.
+            if (taskData.PercentComplete > 0)
+            {
+                AddIfNotNullOrWhiteSpace(fields, "Percent Complete", taskData.PercentComplete.ToString());
+            }
             AddIfGreaterThanZero(fields, "Total Work", taskData.TotalWork);
             AddIfGreaterThanZero(fields, "Actual Work", taskData.ActualWork);
 
