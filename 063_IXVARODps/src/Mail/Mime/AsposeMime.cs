@@ -217,11 +217,20 @@ namespace IXVARO.Dps.Mail.Mime
             // If the s/mime envelope parse has succeeded, return early.
             if (PreprocessSmimeEnvelope(msg, getSignedContent)) { return true; }
 
-            // If the envelope parse fails, a signed message can still be used after its signature
-            // part is dropped.
+            // If the envelope parse fails, a signed message whose signature part wraps the signed
+            // content (smime.p7m, multipart/signed) is unwrapped by the envelope step; otherwise
+            // a detached signature part is dropped and the message is used as is.
             if (securityType == MessageSecurityTypes.SMIME_Signed)
             {
+                var index = SmimeSignatureAttachmentIndex(msg);
+                var part = index == -1 ? null : msg.Attachments[index];
+                if (part != null && ((part.FileName ?? part.LongFileName ?? string.Empty).ToLower() == PstUtil.SecureAttachNames.Smimep7m
+                    || (part.MimeTag ?? string.Empty).ToLower() == Smime.ContentTypeSmime3))
+                {
+                    return false;
+                }
                 RemoveSmimeSignatureAttachment(msg);
+                return true;
             }
 
             // No attachments left means there is no envelope to unwrap, so callers stop here.
