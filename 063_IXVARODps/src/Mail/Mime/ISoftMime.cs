@@ -130,10 +130,9 @@ namespace IXVARO.Dps.Mail.Mime
                         {
                             break;
                         }
-                        // A body shorter than 25 characters after trimming makes Substring throw.
-                        // That lands in the empty catch, and the view's text is lost unless the
-                        // fallbacks supply it.
-                        var htmlCheckText = body.TrimStart().Substring(0, 25).ToUpper();
+                        // At most the first 25 characters after trimming are checked for an HTML
+                        // marker; a shorter body is checked whole.
+                        var htmlCheckText = body.TrimStart().Substring(0, Math.Min(25, body.TrimStart().Length)).ToUpper();
                         // Setting html and plain-test bodies
                         if (contentType == "text/html" || htmlCheckText.StartsWith("<!DOCTYPE HTML ") || htmlCheckText.StartsWith("<HTML "))
                         {
@@ -186,7 +185,7 @@ namespace IXVARO.Dps.Mail.Mime
                         {
                             break;
                         }
-                        var htmlCheckText = body.TrimStart().Substring(0, 25).ToUpper();
+                        var htmlCheckText = body.TrimStart().Substring(0, Math.Min(25, body.TrimStart().Length)).ToUpper();
                         // Setting html and plain-test bodies
                         if (contentType == "text/html" || htmlCheckText.StartsWith("<!DOCTYPE HTML ") || htmlCheckText.StartsWith("<HTML "))
                         {
