@@ -410,11 +410,15 @@ namespace IXVARO.Dps.Mail.Outlook
             // to key the cache on.
             if (string.IsNullOrWhiteSpace(parentDoc.WorkingFile))
             {
+                _expandSinglePstFile?.Dispose();
+                _expandSinglePstFile = null;
                 _expandSinglePstFile = OpenPst(parentDoc, parentBuffer);
                 ExpandSinglePstFileName = "";
             }
             else if (_expandSinglePstFile == null || parentDoc.WorkingFile != ExpandSinglePstFileName)
             {
+                _expandSinglePstFile?.Dispose();
+                _expandSinglePstFile = null;
                 _expandSinglePstFile = OpenPst(parentDoc, parentBuffer);
                 ExpandSinglePstFileName = parentDoc.WorkingFile;
             }
