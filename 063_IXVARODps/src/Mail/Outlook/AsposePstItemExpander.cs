@@ -38,6 +38,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 using (MemoryStream buffer = new MemoryStream())
                 {
                     embeddedMessage.Save(buffer);
+                    buffer.Position = 0;
                     MapiMessage.Load(buffer).Save(fileName);
                 }
             }
@@ -138,7 +139,7 @@ namespace IXVARO.Dps.Mail.Outlook
                     var subLister = CreateSubExpander(navigator.CurrentPoint.Provider, false);
                     if (subLister.ExpanderType == Expanders.PstItemExpander)
                     {
-                        (subLister as AsposePstItemExpander).ExtractFile(embeddedMessage, navigator);
+                        (subLister as AsposePstItemExpander).ExtractFile(navigator.PreviousPoint.CompositeName, AsposePstUtil.DeflateAttachment(attachment), navigator);
                     }
                     else if (subLister.SupportsBufferedInput)
                     {
