@@ -88,7 +88,7 @@ namespace IXVARO.Dps.Mail.Outlook
                     {
                         OleAttachmentUtil.ExtractOleAttachment(null, attachment.GetPropertyBytes(MapiPropertyTag.PR_ATTACH_DATA_OBJ), ms);
 
-                        return ms.GetBuffer();
+                        return ms.ToArray();
                     }
                 }
 
