@@ -63,6 +63,7 @@ namespace IXVARO.Dps.Mail.Outlook
 					{
 						throw new FileNotFoundException("The data for the attachment is missing in the message.");
 					}
+					File.WriteAllBytes(fileName, attachment.OleAttachment);
 				}
 			}
 		}
@@ -163,7 +164,7 @@ namespace IXVARO.Dps.Mail.Outlook
 			var subExpander = CreateSubExpander(navigator.CurrentPoint.Provider, false);
 			if (subExpander.ExpanderType == Expanders.PstItemExpander)
 			{
-				(subExpander as CustomEnginePstItemExpander).ExtractFile(innerMsg, navigator, true);
+				(subExpander as CustomEnginePstItemExpander).ExtractFile(IXVARO.PstMsgProcessor.CustomMsgReaderEngine.FromBuffer(CustomEnginePstUtil.DeflateAttachment(targetAtt)), navigator, true);
 			}
             else if (subExpander.SupportsBufferedInput)
             {
