@@ -842,7 +842,7 @@ namespace IXVARO.Dps.Mail.Outlook
             // The engine reports an absent sent-representing value as empty, not null.
             var name = (string.IsNullOrEmpty(email.From.SentRepresentingName) ? unprocessedName : email.From.SentRepresentingName).SanitizeMetadata();
             var smtpAddress = (string.IsNullOrEmpty(email.From.SentRepresentingEmailAddress) ? unprocessedEmail : email.From.SentRepresentingEmailAddress).SanitizeMetadata();
-            var type = (email.From.SentRepresentingAddressType ?? string.Empty).SanitizeMetadata();
+            var type = (string.IsNullOrEmpty(email.From.SentRepresentingAddressType) ? unprocessedType : email.From.SentRepresentingAddressType).SanitizeMetadata();
 
             // Uses the same recovery as above, for the case where only a sent-representing name
             // was stored.
