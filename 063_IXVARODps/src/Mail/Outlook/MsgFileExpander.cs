@@ -75,7 +75,8 @@ namespace IXVARO.Dps.Mail.Outlook
                             PreserveEmbeddedMessageFormat = true,
                             PreserveRtfContent = true
                         };
-                        // The retry reuses the same stream without rewinding it.
+                        // The retry reuses the same stream after rewinding it.
+                        stream.Position = 0;
                         msg = MapiMessage.Load(stream, options);
                     }
                 }
@@ -171,6 +172,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 {
                     // Any failure in the fallback is ignored, leaving the HTML body as the
                     // original parser had it.
+                    inputStream.Position = 0;
                     var apMsg = MapiMessage.Load(inputStream);
                     if (!string.IsNullOrEmpty(apMsg.BodyHtml))
                     {
