@@ -58,8 +58,9 @@ namespace IXVARO.Dps.Mail.Outlook
                     // The embedded message is rewritten through Aspose so the output is a
                     // standalone .msg file rather than raw attachment bytes.
                     att.EmbeddedMessage.Save(stream);
-                    // The stream is not rewound after saving, so loading relies on
-                    // MapiMessage.Load handling the stream position itself.
+                    // The stream is rewound after saving so loading starts from the
+                    // beginning of the saved message.
+                    stream.Position = 0;
                     var msg = MapiMessage.Load(stream);
                     msg.Save(fileName);
                 }
@@ -151,7 +152,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
                     if (subExpander.ExpanderType == Expanders.PstItemExpander)
                     {
-                        (subExpander as PstNetPstItemExpander).ExtractFile(att.EmbeddedMessage, navigator);
+                        (subExpander as PstNetPstItemExpander).ExtractFile(navigator.PreviousPoint.CompositeName, PstNetPstUtil.DeflateAttachment(att), navigator);
                     }
                     else if (subExpander.SupportsBufferedInput)
                     {
