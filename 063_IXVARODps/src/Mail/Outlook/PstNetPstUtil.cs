@@ -58,15 +58,14 @@ namespace IXVARO.Dps.Mail.Outlook
         {
             try
             {
-                // OLE attachments are unpacked from their storage into a stream. GetBuffer hands
-                // back the stream's internal array, which can be longer than the data that was
-                // written.
+                // OLE attachments are unpacked from their storage into a stream. ToArray hands
+                // back only the data that was written.
                 if (att.Method == AttachmentMethod.Ole)
                 {
                     using (var memStream = new MemoryStream())
                     {
                         OleAttachmentUtil.ExtractOleAttachment(att.DataObjectStorage, att.DataObject ?? att.Data, memStream);
-                        return memStream.GetBuffer();
+                        return memStream.ToArray();
                     }
                 }
 
@@ -650,7 +649,7 @@ namespace IXVARO.Dps.Mail.Outlook
             //
             var nSent = (msg.SentRepresentingName ?? nSender).SanitizeMetadata();
             var sSent = (msg.SentRepresentingEmailAddress ?? sSender).SanitizeMetadata();
-            var aSent = (msg.SentRepresentingAddressType ?? string.Empty).SanitizeMetadata();
+            var aSent = (msg.SentRepresentingAddressType ?? aSender).SanitizeMetadata();
 
             // This parse mirrors the sender block above. It runs only when the representing name
             // exists and its address is blank.
@@ -832,6 +831,7 @@ namespace IXVARO.Dps.Mail.Outlook
                 using (var stream = new System.IO.MemoryStream())
                 {
                     msg.Save(stream);
+                    stream.Position = 0;
                     AsposePstUtil.GetDistributionListDataFromStream(stream, doc);
                 }
             }
