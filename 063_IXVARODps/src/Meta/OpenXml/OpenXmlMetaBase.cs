@@ -255,9 +255,12 @@ namespace IXVARO.Dps.Meta.OpenXml
 							//docprops/core
 							else if (_coreEntries.IsMatch(name))
 							{
-								// Core processing stops at the closing pkg:part tag, so every
-								// property inside the part's nested XML is visited.
-								ProcessCoreMetadata(target, reader, "pkg:part");
+								// Core processing starts at the part's coreProperties root and stops
+								// at its closing tag, so every property inside it is visited.
+								if (reader.ReadToDescendant("cp:coreProperties"))
+								{
+									ProcessCoreMetadata(target, reader, reader.Name);
+								}
 							}
 							//docprops/app
 							else if (_appEntries.IsMatch(name))
