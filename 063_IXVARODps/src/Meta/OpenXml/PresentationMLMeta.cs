@@ -54,7 +54,8 @@ namespace IXVARO.Dps.Meta.OpenXml
 				}
 			}
 
-			reader.Read();
+			// The scan starts on the current node, because in a package entry that is the p:sld
+			// root that carries the show attribute.
 			while (!reader.EOF)
 			{
 				if (reader.NodeType == XmlNodeType.EndElement && reader.Name == endNode)
@@ -70,10 +71,10 @@ namespace IXVARO.Dps.Meta.OpenXml
 				var wasHidden = false;
 				if (reader.Name == "p:sld")
 				{
-					// A missing show attribute is treated as "0", so only show="1" sets
+					// A missing show attribute is treated as "1", so only show="0" sets
 					// HasHiddenSlides.
-					string hiddenStatus = reader.GetAttribute("show") ?? "0";
-					wasHidden = (hiddenStatus == "1");
+					string hiddenStatus = reader.GetAttribute("show") ?? "1";
+					wasHidden = (hiddenStatus == "0");
 					// Later slides overwrite the flag, so a hidden slide found earlier can be
 					// cleared by a visible one only if scanning continued; the early returns
 					// prevent that.
