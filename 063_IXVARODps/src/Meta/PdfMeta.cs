@@ -451,7 +451,7 @@ namespace IXVARO.Dps.Meta
             target.Categories = meta.FieldValue("Category");
             target.Author = meta.FieldValue("Author");
             target.Keywords = meta.FieldValue("Keywords");
-            target.Comments = meta.FieldValue("Commments");
+            target.Comments = meta.FieldValue("Comments");
             if (!meta.FieldValue("Producer").Contains("Aspose"))
                 target.Program = meta.FieldValue("Producer");
             target.Company = meta.FieldValue("Company");
@@ -676,7 +676,7 @@ namespace IXVARO.Dps.Meta
                 // The order of the mark selects the byte order: "ÿþ" means little-endian and "þÿ"
                 // means big-endian.
                 bool isLittleEndian = value.StartsWith("ÿþ");
-                byte[] bytes = Encoding.ASCII.GetBytes(value);
+                byte[] bytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(value);
                 // A value holding only the mark decodes to "".
                 if (bytes.Length <= 2)
                 {
