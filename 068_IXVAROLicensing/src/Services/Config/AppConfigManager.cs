@@ -1,6 +1,5 @@
 using System.Configuration;
 using System.Linq;
-using System.Reflection;
 
 namespace IXVARO.Licensing.Services.Config
 {
@@ -29,18 +28,15 @@ namespace IXVARO.Licensing.Services.Config
 
 		private void Write(string name, string value)
 		{
-			var assembly = Assembly.GetAssembly(typeof(AppConfigManager));
-			// The configuration opened is the one belonging to this assembly's file, not the host
-			// executable's.
-			var configFile = assembly.Location;
-			var configuration = ConfigurationManager.OpenExeConfiguration(configFile);
+			// The configuration opened is the host executable's, the same one that reads use.
+			var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 
 			SetAppSetting(configuration, name, value);
 
-			// The file is saved first, then the in-memory copy is updated, so later reads see the
-			// new value without a reload.
+			// The file is saved first, then the cached section is refreshed, so later reads see the
+			// new value.
 			configuration.Save();
-			ConfigurationManager.AppSettings.Set(name, value);
+			ConfigurationManager.RefreshSection("appSettings");
 		}
 	}
 }
