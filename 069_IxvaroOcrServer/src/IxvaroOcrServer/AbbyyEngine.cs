@@ -586,7 +586,7 @@ namespace IxvaroOcrServer
         private bool EnableLogging(string ini, bool defBool = false)
         {
             IniFile reader = new IniFile(ini, ";");
-            return Convert.ToBoolean(Convert.ToDouble(reader.GetValue(INI_SECTION, "EnableLog", Convert.ToString(defBool))));
+            return Convert.ToBoolean(Convert.ToDouble(reader.GetValue(INI_SECTION, "EnableLog", Convert.ToString(Convert.ToInt32(defBool)))));
         }
 
         private string GetActivationFile(string ini)
@@ -914,9 +914,8 @@ namespace IxvaroOcrServer
 
         private void SaveLogFile()
         {
-            // OpenOrCreate does not truncate, so a shorter log leaves the end of an earlier longer
-            // log in the file.
-            FileStream fs = new FileStream(CShell.GetAnsiFilename(Path.Combine(mstrOutputRoot, "_PerformanceLog.txt"),true), FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            // Create truncates any earlier log, so only the current log remains in the file.
+            FileStream fs = new FileStream(CShell.GetAnsiFilename(mstrOutputRoot + "_PerformanceLog.txt",true), FileMode.Create, FileAccess.ReadWrite);
             StreamWriter writer = new StreamWriter(fs);
             writer.Write(mstrLog);         
             writer.Close();
@@ -1329,7 +1328,7 @@ namespace IxvaroOcrServer
             {
                 // Invalid-argument failures for a single word are swallowed so the rest of the
                 // page is still collected; every other error propagates.
-                if (!(e.Message.ToString().Contains("*One or more arguments are invalid*")) && (e.GetHashCode() != E_INVALIDARG))
+                if (!(e.Message.ToString().Contains("One or more arguments are invalid")) && (e.HResult != E_INVALIDARG))
                     throw e;
             }
         }
