@@ -69,6 +69,7 @@ namespace IxvaroOcrServer
 
         string BaseDir = string.Empty, TempDir = string.Empty, CustomerID = string.Empty;
         private List<string> _tempFiles = new List<string>();
+        private static int s_LiveInstances;
 
         const int MAX_LONG = 2147483647;
         const short MAX_REPORTED_PAGE_ERRORS = 3;
@@ -292,6 +293,7 @@ namespace IxvaroOcrServer
         /// </summary>
         public ExpervisionEngine()
         {
+            System.Threading.Interlocked.Increment(ref s_LiveInstances);
             int nCapacity = 4096;
             StringBuilder TempPath = new StringBuilder(nCapacity);
 
@@ -310,11 +312,12 @@ namespace IxvaroOcrServer
                 BaseDir = _iniFile.GetValue(SERVER_NAME, "Engine", "");
             }
 
-            // ixvaro50.ini in the parent of the engine directory holds the options read below.
-            string ini = Path.Combine(Path.GetDirectoryName(BaseDir), "ixvaro50.ini");
             m_Installed = ExtendedFile.Exists(Path.Combine(BaseDir, "rtk.db"));
 
             if (!m_Installed) { return; }
+
+            // ixvaro50.ini in the parent of the engine directory holds the options read below.
+            string ini = Path.Combine(Path.GetDirectoryName(BaseDir), "ixvaro50.ini");
 
             //Set defaults
             m_AutoDeskew = true;
@@ -634,8 +637,9 @@ namespace IxvaroOcrServer
                         // by another process.
                         if (ExtendedFile.Exists(Global.OcrDest))
                         {
-                            m_Owner.DocFinish(0, "Error saving output - Access Denied. OCR output file may be open or in use.");
+                            m_Owner.DocFinish(-1, "Error saving output - Access Denied. OCR output file may be open or in use.");
                             CleanUp();
+                            return;
                         }
                     }
 
@@ -1074,11 +1078,12 @@ namespace IxvaroOcrServer
         #region Initialization and Termination
 
         /// <summary>
-        /// The finalizer releases the shared client only if one is still open.
+        /// The finalizer releases the shared client only if one is still open and no other
+        /// instance remains alive.
         /// </summary>
         ~ExpervisionEngine()
         {
-            if (Expervision.PRTKCLIENT != 0)
+            if (System.Threading.Interlocked.Decrement(ref s_LiveInstances) == 0 && Expervision.PRTKCLIENT != 0)
             {
                 Terminate();
             }
