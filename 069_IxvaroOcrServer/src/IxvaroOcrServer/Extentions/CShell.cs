@@ -25,9 +25,10 @@ namespace IxvaroOcrServer.Extentions
                 // Ansi (short) path (this short path will then exist).
                 if (ForceAnsi && PathAnsi == Path)
                 {
-                    // StreamWriter creates the file or truncates an existing one to zero length.
+                    // Only a missing file is created (empty); an existing one keeps its contents.
                     // This runs only when no short path came back.
-                    CreateEmptyFile(Path);
+                    if (!System.IO.File.Exists(Path))
+                        CreateEmptyFile(Path);
                     PathAnsi = GetShortPath(Path); // retry
                 }
                 
