@@ -88,7 +88,7 @@ namespace IxvaroOcrServer
                     CurPage.Unload();
                 }
 
-                CurPage = Pages[Conversions.ToString(value - 1)];
+                CurPage = Pages[Conversions.ToString(value)];
                 CurPage.Load(bReader);
                 m_PageIndex = value;
             }
@@ -118,7 +118,7 @@ namespace IxvaroOcrServer
             if (Conversions.ToInteger(PageNo) != CurPage.PageNo){
                 CurPage = new COcrPage();
                 CurPage.PageNo = PageNo;
-                Pages.Add(Guid.NewGuid().ToString(), CurPage);
+                Pages.Add(PageNo.ToString(), CurPage);
             }
             newWord.Confidence = 1;
             newWord.Left = nLeft;
@@ -129,6 +129,7 @@ namespace IxvaroOcrServer
             newWord.Bottom = (short)(nTop + nHeight);
             newWord.Text = sWord;
             CurPage.Words.Add(newWord);
+            CurPage.WordCount = CurPage.Words.Count;
         }
 
         /// <summary>
@@ -151,7 +152,7 @@ namespace IxvaroOcrServer
                 Pages = new Dictionary<string, COcrPage>();
                 CurPage = new COcrPage();
                 CurPage.PageNo = 1;
-                Pages.Add(Guid.NewGuid().ToString(), CurPage);
+                Pages.Add(CurPage.PageNo.ToString(), CurPage);
                 OutFile = FileSystem.FreeFile();
                 FileSystem.FileOpen(OutFile, sFile, OpenMode.Input, OpenAccess.Default, OpenShare.Shared);
                 lStart = Environment.TickCount;
@@ -177,6 +178,7 @@ namespace IxvaroOcrServer
                     }
                 }
 
+                m_PageCount = Pages.Count;
                 FileSystem.FileClose(OutFile);
                 return null;
             }
@@ -246,7 +248,7 @@ namespace IxvaroOcrServer
             // An empty sWord keeps the previous Target and TargetWords, so FindNextHit() with no
             // argument repeats the last search.
             if (Strings.Len(sWord) != 0) {
-                Target = "*" + sWord + "*";
+                Target = sWord;
                 string Tmp = " ";
                 // The phrase length in words is the number of spaces plus one, e.g. "due process
                 // clause" has 2 spaces and gives 3 words to compare at each position.
@@ -461,7 +463,7 @@ namespace IxvaroOcrServer
             string Temp = "";
             int CurIndex;
             try {
-                CurIndex = CurPage.WordIndex;
+                CurIndex = CurPage is object ? CurPage.WordIndex : 0;
                 // The old file is removed first. FileMode.OpenOrCreate does not truncate, so a
                 // longer old file would otherwise keep its trailing bytes.
                 if (Extentions.ExtendedFile.Exists(OutFile))
@@ -475,7 +477,7 @@ namespace IxvaroOcrServer
                 OutWriter.Write(Extentions.Unicode.EncodeUTF8("%ocr-1.0").ToCharArray());
                 // The header is "%ocr-1.0", then the page count as Int32, then zero padding.
                 OutWriter.Write(m_PageCount);
-                Temp = new string('\0', 118);
+                Temp = new string('\0', 116);
                 OutWriter.Write(Temp.ToCharArray());
                 foreach (COcrPage tempPage in Pages.Values) {
                     tempPage.Load(bReader);
@@ -517,8 +519,11 @@ namespace IxvaroOcrServer
                     tempPage.Unload();
                 }
 
-                PageIndex = m_PageIndex;
-                CurPage.WordIndex = CurIndex;
+                if (CurPage is object)
+                {
+                    PageIndex = m_PageIndex;
+                    CurPage.WordIndex = CurIndex;
+                }
                 SaveToFileRet = true;
             }
             catch {
@@ -761,8 +766,8 @@ namespace IxvaroOcrServer
             string Temp = "";
             try
             {
-                // The file is opened without truncation, so an existing longer file keeps its
-                // trailing bytes after this record.
+                // The file is opened without truncation: the header is rewritten in place and this
+                // record is appended after the pages saved before, so one file collects every page.
                 OutStream = new FileStream(OutFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
                 OutWriter = new BinaryWriter(OutStream, Encoding.UTF8);
                 OutWriter.Seek(0, SeekOrigin.Begin);
