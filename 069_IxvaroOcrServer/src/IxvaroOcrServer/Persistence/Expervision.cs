@@ -478,6 +478,7 @@ namespace IxvaroOcrServer.Persistence
 			TotalChars = 0;
 			// TotalChars is reset here and then grown by sGetCharsInWord during the region walk.
 			TotalSuspects = GetNumSuspects();
+			lpCurReRegion = lpReRegionHead;
 	
 			CurPage = new COcrPage();
 			CurPage.PageNo = Global.ActualPage;
@@ -516,10 +517,13 @@ namespace IxvaroOcrServer.Persistence
 			}
 			catch
 			{
+				UnlockPage();
+				CurPage = null;
+				throw;
 			}
 			
-			// The page is unlocked even when saving failed, because the catch above swallows every
-			// error.
+			// The page is unlocked here after a successful save; the catch above unlocks it before
+			// passing the error on.
 			UnlockPage();
 			CurPage = null;
 		}
