@@ -1621,7 +1621,6 @@ namespace IxvaroOcrServer
             // R7:Modified, because the ForeBackManager.exe was always running:
             if (frEngineManager.engine != null)
             {
-                frEngineManager.engine = null;
                 frEngineManager.Dispose();
             }
         }

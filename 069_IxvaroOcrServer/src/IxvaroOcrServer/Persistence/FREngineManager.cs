@@ -182,6 +182,12 @@ namespace IxvaroOcrServer.Persistence {
 				System.GC.WaitForPendingFinalizers();
 				System.GC.Collect();
 				System.GC.WaitForPendingFinalizers();
+
+				deinitializeEngine();
+				if (dllCanUnloadNow() == 0) {
+					FreeLibrary(dllHandle);
+					dllHandle = IntPtr.Zero;
+				}
 			}
 		}
 
