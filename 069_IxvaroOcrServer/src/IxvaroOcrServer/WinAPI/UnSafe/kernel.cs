@@ -8,10 +8,10 @@ namespace IxvaroOcrServer.WinAPI.UnSafe
     public static class kernel
     {
         /// <summary>
-        /// Binds to Kernel.dll rather than kernel32.dll and passes both strings as raw pointers, so
+        /// Binds to kernel32.dll and passes both strings as raw pointers, so
         /// the caller owns both buffers.
         /// </summary>
-        [DllImport("Kernel.dll", EntryPoint = "lstrcpy", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("kernel32.dll", EntryPoint = "lstrcpy", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         public static extern int lstrcpy(IntPtr lpstring1, IntPtr lpstring2);
     }
 }
