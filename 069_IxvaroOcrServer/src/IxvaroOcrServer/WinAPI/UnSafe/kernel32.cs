@@ -34,11 +34,10 @@ namespace IxvaroOcrServer.WinAPI.UnSafe
         public static extern int GetFileSize(int hFile, ref int lpFileSizeHigh);
 
         /// <summary>
-        /// The 64-bit size is marshalled into a decimal rather than a long, which fixes how the
-        /// output is read.
+        /// The 64-bit size (a LARGE_INTEGER) is marshalled into a long.
         /// </summary>
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern bool GetFileSizeEx(int hFile, ref decimal lpFileSize);
+        public static extern bool GetFileSizeEx(int hFile, ref long lpFileSize);
 
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
@@ -113,10 +112,10 @@ namespace IxvaroOcrServer.WinAPI.UnSafe
         public static extern void CopyMemory(out REChar hpvDest, int hpvSource, int cbCopy);
 
         /// <summary>
-        /// Shares the CopyMemory name but binds to lstrcpy in Kernel.dll, so it copies a
+        /// Shares the CopyMemory name but binds to lstrcpy in kernel32.dll, so it copies a
         /// null-terminated string, not a byte count.
         /// </summary>
-        [DllImport("Kernel.dll", EntryPoint = "lstrcpy", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("kernel32.dll", EntryPoint = "lstrcpy", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         public static extern int CopyMemory(IntPtr lpstring1, IntPtr lpstring2);
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
