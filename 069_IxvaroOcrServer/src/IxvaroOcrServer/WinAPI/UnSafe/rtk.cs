@@ -409,10 +409,10 @@ public static class rtk
     public static extern short RTKPageTextRgnNGet(IntPtr pRTKPage, short usIndex, ref Rect prcTextRgn);
 
     [DllImport("rtk.dll", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-    public static extern short RTKPageTextRgnPixelFlavorGet(object pRTKPage, short usN);
+    public static extern short RTKPageTextRgnPixelFlavorGet(IntPtr pRTKPage, short usN);
 
     [DllImport("rtk.dll", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
-    public static extern short RTKPageTextRgnPixelFlavorSet(object pRTKPage, short usN, ref short usStyle);
+    public static extern short RTKPageTextRgnPixelFlavorSet(IntPtr pRTKPage, short usN, ref short usStyle);
 
     [DllImport("rtk.dll", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = true)]
     public static extern short RTKPageTextRgnStyleGet(IntPtr pRTKPage, short usIndex);
