@@ -27,6 +27,12 @@ public sealed record DirectoryPath
     private readonly string bp;
 
     /// <inheritdoc />
+    public bool Equals(DirectoryPath other) => other is not null && string.Equals(bp, other.bp);
+
+    /// <inheritdoc />
+    public override int GetHashCode() => bp?.GetHashCode() ?? 0;
+
+    /// <inheritdoc />
     public DirectoryPath(string directory)
     {
         // The path is kept exactly as given; it is only made safe and resolved when DirectoryInfo
