@@ -85,6 +85,25 @@ public sealed record FilePath
     public string OriginalPath => originalPath;
 
     /// <summary>
+    /// Determines whether this instance and another refer to the same path.
+    /// </summary>
+    /// <param name="other">The other file path.</param>
+    /// <returns><c>true</c> if both were built from the same path; otherwise, <c>false</c>.</returns>
+    public bool Equals(FilePath other)
+    {
+        return other is not null && string.Equals(originalPath, other.originalPath, StringComparison.Ordinal);
+    }
+
+    /// <summary>
+    /// Returns a hash code based on the path.
+    /// </summary>
+    /// <returns>The hash code.</returns>
+    public override int GetHashCode()
+    {
+        return originalPath?.GetHashCode() ?? 0;
+    }
+
+    /// <summary>
     /// The full path: the record's generated text would read every property, and the version info
     /// of a missing file throws.
     /// </summary>
