@@ -96,15 +96,16 @@ namespace DiscoveryPortal.Common
                             // Each stream must be rewound, because saving left its position at the
                             // end.
                             memoryStream.Position = 0;
-                            var image = Image.Load(memoryStream);
-
-                            if (backToTiff)
+                            using (var image = Image.Load(memoryStream))
                             {
-                                image.Save(outputFileName, new TiffOptions(TiffExpectedFormat.TiffNoCompressionBw));
-                            }
-                            else
-                            {
-                                image.Save(outputFileName, new JpegOptions());
+                                if (backToTiff)
+                                {
+                                    image.Save(outputFileName, new TiffOptions(TiffExpectedFormat.TiffNoCompressionBw));
+                                }
+                                else
+                                {
+                                    image.Save(outputFileName, new JpegOptions());
+                                }
                             }
                             this.lastOutputMultipleFilePaths.Add(new FilePath(outputFileName));
                             pageNumber++;
