@@ -73,6 +73,11 @@ internal sealed class DriveInformation
     /// </summary>
     public static DriveInformation FromDriveInfo(DriveInfo driveInfo)
     {
+        if (!driveInfo.IsReady)
+        {
+            return new DriveInformation(null, driveInfo.DriveType, 0, 0, 0);
+        }
+
         // Available free space can be less than total free space, due to user quotas.
         return new DriveInformation(driveInfo.DriveFormat, driveInfo.DriveType, (ulong)driveInfo.TotalSize,
             (ulong)driveInfo.TotalFreeSpace, (ulong)driveInfo.AvailableFreeSpace);
