@@ -55,8 +55,8 @@ internal sealed class SizeBucket : IEquatable<SizeBucket>, IComparable<SizeBucke
 
     private bool IsPlusInfinite => RightSide == ulong.MaxValue;
     /// <summary>
-    /// A left bound of zero prints as closed "[" even though IsInRange excludes it, so a zero-byte
-    /// value fits in no bucket.
+    /// A left bound of zero prints as closed "[" and IsInRange includes it, so a zero-byte
+    /// value fits in a bucket starting at zero.
     /// </summary>
     private string LeftSideBracket => LeftSide == ulong.MinValue ? "[" : "(";
     /// <summary>
@@ -91,7 +91,7 @@ internal sealed class SizeBucket : IEquatable<SizeBucket>, IComparable<SizeBucke
     public bool IsInRange(ulong value)
     {
         // With (1023, 1048575], a value of 1023 is outside and 1048575 is inside.
-        return value > LeftSide && value <= RightSide;
+        return (value > LeftSide || (LeftSide == ulong.MinValue && value == ulong.MinValue)) && value <= RightSide;
     }
 
     /// <inheritdoc />
