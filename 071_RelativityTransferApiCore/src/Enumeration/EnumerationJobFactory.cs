@@ -12,16 +12,12 @@ namespace Relativity.TransferApi.Core.Enumeration
 	using System.Reactive.Subjects;
 
 	/// <summary>
-	/// The subjects are created once per factory and shared by every job it creates, so subscribers
-	/// to one job also see events from the others.
+	/// The subjects are created for each job, so subscribers to one job see only that job's events.
 	/// </summary>
 	internal class EnumerationJobFactory : IEnumerationJobFactory
 	{
-		private readonly ISubject<EnumerationStatistic> _enumerationSubject;
-		private readonly ISubject<IDirectory> _emptyDirectoriesSubject;
 		private readonly IEnumerationFactory _enumerationFactory;
 		private readonly ITimeProvider _timeProvider;
-		private readonly ISubject<IBucketsProvider> _bucketsSubject;
 		private readonly ILogger _logger;
 
 		public EnumerationJobFactory(IEnumerationFactory enumerationFactory, ITimeProvider timeProvider, ILogger logger)
@@ -29,9 +25,6 @@ namespace Relativity.TransferApi.Core.Enumeration
 			_enumerationFactory = enumerationFactory;
 			_timeProvider = timeProvider;
 			_logger = logger;
-			_enumerationSubject = new Subject<EnumerationStatistic>();
-			_emptyDirectoriesSubject = new Subject<IDirectory>();
-			_bucketsSubject = new Subject<IBucketsProvider>();
 		}
 
 		public IEnumerationJob Create(EnumerationRequest enumerationRequest)
@@ -39,9 +32,12 @@ namespace Relativity.TransferApi.Core.Enumeration
 			var enumerationStatisticAdapter = new EnumerationStatisticsAdapter();
 			// The same subjects act as observers for the enumeration pipeline and as observables
 			// for the job.
-			IEnumerationOrchestrator enumerationOrchestrator = _enumerationFactory.Create(enumerationRequest, _enumerationSubject, _emptyDirectoriesSubject, _bucketsSubject);
+			var enumerationSubject = new Subject<EnumerationStatistic>();
+			var emptyDirectoriesSubject = new Subject<IDirectory>();
+			var bucketsSubject = new Subject<IBucketsProvider>();
+			IEnumerationOrchestrator enumerationOrchestrator = _enumerationFactory.Create(enumerationRequest, enumerationSubject, emptyDirectoriesSubject, bucketsSubject);
 
-			return new EnumerationJob(enumerationRequest, enumerationStatisticAdapter, enumerationOrchestrator, _enumerationSubject, _emptyDirectoriesSubject, _bucketsSubject, _timeProvider, _logger);
+			return new EnumerationJob(enumerationRequest, enumerationStatisticAdapter, enumerationOrchestrator, enumerationSubject, emptyDirectoriesSubject, bucketsSubject, _timeProvider, _logger);
 		}
 	}
 }
