@@ -56,11 +56,39 @@ namespace Relativity.TransferApi.Core.Enumeration.Enumerators
 			IEnumerable<INode> enumerableNodes = AssertAndLog(nodes);
 			// Production begins at once on a background task, even if the returned enumerator is
 			// never iterated.
-			BlockingCollection<INode> producedNodes = CreateProducers(enumerableNodes, token);
+			var consumerCancellation = CancellationTokenSource.CreateLinkedTokenSource(token);
+			BlockingCollection<INode> producedNodes = CreateProducers(enumerableNodes, consumerCancellation.Token);
 
 			// This generator method is also responsible for throwing exceptions that are being
 			// caught in producer tasks.
-			return GetEnumeratorForConsumer(producedNodes);
+			return new CancellingEnumerator(GetEnumeratorForConsumer(producedNodes), consumerCancellation);
+		}
+
+		private sealed class CancellingEnumerator : IEnumerator<INode>
+		{
+			private readonly IEnumerator<INode> _inner;
+			private readonly CancellationTokenSource _cancellation;
+
+			public CancellingEnumerator(IEnumerator<INode> inner, CancellationTokenSource cancellation)
+			{
+				_inner = inner;
+				_cancellation = cancellation;
+			}
+
+			public INode Current => _inner.Current;
+
+			object System.Collections.IEnumerator.Current => _inner.Current;
+
+			public bool MoveNext() => _inner.MoveNext();
+
+			public void Reset() => _inner.Reset();
+
+			public void Dispose()
+			{
+				// Stops producers that would otherwise wait on the full collection.
+				_cancellation.Cancel();
+				_inner.Dispose();
+			}
 		}
 
 		private BlockingCollection<INode> CreateProducers(IEnumerable<INode> nodes, CancellationToken token)
