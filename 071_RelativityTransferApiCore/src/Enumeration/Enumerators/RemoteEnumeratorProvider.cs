@@ -79,6 +79,7 @@ namespace Relativity.TransferApi.Core.Enumeration.Enumerators
 			try
 			{
 				await WriteNodesToEnumerateToChannelAsync(nodesToEnumerate, cancellationToken).ConfigureAwait(false);
+				if (_enumerationChannelsProvider.EnumerationReader.Count > 0)
 				do
 				{
 					INode nodeToProcess = await _enumerationChannelsProvider.EnumerationReader.ReadAsync(cancellationToken).ConfigureAwait(false);
