@@ -134,7 +134,8 @@ internal sealed class WindowsNodeEnumerator : IEnumerator<INode>
             }
 
             isNativeEnumerationMade = FindNextFileWithErrorLogging();
-        } while (isNativeEnumerationMade && NativeMethodHelper.IsDotOrTwoDotPath(_findData));
+        } while (isNativeEnumerationMade &&
+                 (NativeMethodHelper.IsDotOrTwoDotPath(_findData) || (IsDirectory && IsSymbolicLink)));
 
         if (isNativeEnumerationMade && IsDirectory && !IsSymbolicLink)
         {
