@@ -34,7 +34,7 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
                     continue;
                 }
                 
-                string symlinkTargetPath = strBuffer.ToString();
+                string symlinkTargetPath = Path.GetFullPath(Path.Combine(fileInfo.DirectoryName, strBuffer.ToString()));
                 if (!File.Exists(symlinkTargetPath))
                 {
                     return 0;
@@ -88,7 +88,7 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
                     continue;
                 }
 
-                string symlinkTargetPath = strBuffer.ToString();
+                string symlinkTargetPath = Path.GetFullPath(Path.Combine(fileInfo.DirectoryName, strBuffer.ToString()));
                 // fileInfo is updated before the existence check, so a missing target is still
                 // returned.
                 fileInfo = new FileInfo(symlinkTargetPath);
