@@ -13,7 +13,8 @@ namespace Relativity.TransferApi.Core.Extensions
     {
 	    public static async IAsyncEnumerable<T> Buffer<T>(this IAsyncEnumerable<T> source, int bufferSize)
         {
-		    await using IAsyncEnumerator<IAsyncEnumerable<T>> e = Buffer(source.GetAsyncEnumerator(), bufferSize).GetAsyncEnumerator();
+		    await using IAsyncEnumerator<T> sourceEnumerator = source.GetAsyncEnumerator();
+		    await using IAsyncEnumerator<IAsyncEnumerable<T>> e = Buffer(sourceEnumerator, bufferSize).GetAsyncEnumerator();
 		    while (await e.MoveNextAsync())
 		    {
 			    IAsyncEnumerable<T> buffer = e.Current;
