@@ -91,8 +91,8 @@ namespace Relativity.TransferApi.Core.Interfaces.Dto
 			new TransferProgress(correlationId, TapiTimeProvider.Instance.UtcNow, 0, 0, 0, 0);
 
 		/// <summary>
-		/// Equality is decided by comparing hash codes only, so two distinct progress values whose
-		/// hashes collide compare as equal.
+		/// Equality is decided by comparing every field, so two distinct progress values whose
+		/// hashes collide still compare as different.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -103,7 +103,18 @@ namespace Relativity.TransferApi.Core.Interfaces.Dto
 
 			var transferProgress = obj as TransferProgress;
 
-			return transferProgress != null && GetHashCode() == transferProgress.GetHashCode();
+			return transferProgress != null
+				&& Type == transferProgress.Type
+				&& CorrelationId == transferProgress.CorrelationId
+				&& Timestamp == transferProgress.Timestamp
+				&& BytesTransferred == transferProgress.BytesTransferred
+				&& ItemsTransferred == transferProgress.ItemsTransferred
+				&& ItemsFailed == transferProgress.ItemsFailed
+				&& ItemsSkipped == transferProgress.ItemsSkipped
+				&& Status == transferProgress.Status
+				&& object.Equals(Source, transferProgress.Source)
+				&& object.Equals(Destination, transferProgress.Destination)
+				&& object.Equals(Exception, transferProgress.Exception);
 		}
 
 		public override int GetHashCode()
@@ -120,7 +131,7 @@ namespace Relativity.TransferApi.Core.Interfaces.Dto
 				hashCode = (hashCode * 397) ^ ItemsFailed.GetHashCode();
 				hashCode = (hashCode * 397) ^ ItemsSkipped.GetHashCode();
 				// Status does not take part in the hash, so entries differing only by Status
-				// compare as equal.
+				// hash alike.
 				hashCode = (hashCode * 397) ^ (Source != null ? Source.GetHashCode() : 0);
 				hashCode = (hashCode * 397) ^ (Destination != null ? Destination.GetHashCode() : 0);
 				hashCode = (hashCode * 397) ^ (Exception != null ? Exception.GetHashCode() : 0);
