@@ -142,6 +142,26 @@ Are you free for lunch on Friday?
         }
 
         [Fact]
+        public void ParserReadsTwelveAmAsMidnight()
+        {
+            var parser = new MessageParsingEngine();
+            Assert.Equal(new DateTime(2015, 3, 2, 0, 30, 0), parser.Parse("DOC0", Original.Replace("4:00 PM", "12:30 AM")).Sent);
+            Assert.Equal(new DateTime(2015, 3, 2, 12, 30, 0), parser.Parse("DOC0", Original.Replace("4:00 PM", "12:30 PM")).Sent);
+        }
+
+        [Fact]
+        public void ParentFinderSkipsACopyWithTheSameConversationIndex()
+        {
+            var finder = new ParentFindingEngine(new NameMatchingEngine(new MemoryNameRepository(new Dictionary<int, HashSet<int>>())));
+            var root = new string('A', 44);
+            var parent = Parse("DOC5", Unrelated, 5).SetValues(conversationIndex: root);
+            var child = Parse("DOC1", Reply, 2).SetValues(conversationIndex: root + "0123456789");
+            var copy = Parse("DOC7", Reply, 7).SetValues(conversationIndex: root + "0123456789");
+
+            Assert.Equal("DOC5", finder.FindParent(child, new[] { copy, parent }).DocID);
+        }
+
+        [Fact]
         public void ThreadingEngineBuildsThreadIndexSortAndInclusiveness()
         {
             Framework.InitializeFramework();
