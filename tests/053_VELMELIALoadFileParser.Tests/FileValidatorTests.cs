@@ -39,6 +39,13 @@ namespace VELMELIA.LoadFileParser.Tests
         }
 
         [Fact]
+        public void GetEncoding_reads_ansi_whose_extended_bytes_are_all_below_0xC0_as_ansi()
+        {
+            // "Price £5 ©" in code page 1252: 0xA3 and 0xA9 cannot start a UTF-8 sequence.
+            Assert.Equal(EncodingTypes.Ansi, Detect((byte)'P', (byte)'r', (byte)'i', (byte)'c', (byte)'e', (byte)' ', 0xA3, (byte)'5', (byte)' ', 0xA9));
+        }
+
+        [Fact]
         public void ValidateFile_checks_the_file_and_maps_encodings()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat");
