@@ -77,6 +77,17 @@ namespace Data.Wrangler.API.Tests
         }
 
         [Fact]
+        public void RetrieveSources_without_an_exclusion_map_finds_every_file()
+        {
+            using var dir = new TempDir();
+            MakeSources(dir, out var root);
+            var result = new SourceFileWrangler().RetrieveSources(new List<string> { root }, null, 50, true, false);
+
+            Assert.True(result.Success);
+            Assert.Equal(3, result.FileCount);
+        }
+
+        [Fact]
         public void RetrieveSources_cancelled_before_start_returns_cancelled_result_with_no_files()
         {
             using var dir = new TempDir();
