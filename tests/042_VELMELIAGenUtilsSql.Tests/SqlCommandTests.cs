@@ -79,6 +79,25 @@ namespace GenUtils.Sql.Tests
         }
 
         [Fact]
+        public void NullBlobsBecomeSqlNullAndDateLiteralsIgnoreTheThreadCulture()
+        {
+            Assert.Equal(DBNull.Value, DataUtil.CreateVarBlobNullableDbParameter("@b", null).Value);
+
+            var culture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.TimeSeparator = ".";
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            try
+            {
+                Assert.Equal("'2020-01-02 03:04:05'", new DateTime(2020, 1, 2, 3, 4, 5).ToSqlDateSqlString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
+        [Fact]
         public void SqlErrorsAreClassifiedByNumber()
         {
             Assert.Equal(SqlErrorCode.PrimaryKeyViolation, SqlExceptionHelper.Interpret(new TestDbException((int)SqlErrorCode.PrimaryKeyViolation)));
