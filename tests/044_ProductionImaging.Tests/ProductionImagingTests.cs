@@ -157,6 +157,30 @@ namespace ProductionImaging.Tests
         }
 
         [Fact]
+        public void WordFile_ASaveThatFails_IsReported()
+        {
+            var work = NewDir();
+            var source = Path.Combine(work, "memo.docx");
+            var memo = new Aspose.Words.Document(Path.Combine(DataDir, "memo.txt"), new Aspose.Words.Loading.LoadOptions());
+            using (var s = File.Create(source)) memo.Save(s, Aspose.Words.SaveFormat.Docx);
+            var fho = new FileHandlerOptions(source, Path.Combine(work, "missing", "memo.pdf"), null, null, PowerPointImagingTypes.Slides, default);
+
+            Assert.Throws<ProductionImagingException>(() => FileHandlerFactory.Get(fho).Execute());
+        }
+
+        [Fact]
+        public void ResizeCanvas_GrowsByTheMarginsInPixels()
+        {
+            using (var image = new Vintasoft.Imaging.VintasoftImage(300, 200, Vintasoft.Imaging.PixelFormat.Bgr24) { Resolution = new Vintasoft.Imaging.Resolution(144, 144) })
+            {
+                // A 36 pt header is 72 pixels at 144 dpi; the content moves down by that much.
+                image.ResizeCanvas(36, 0, 0, 0, out _, out _, Color.White);
+                Assert.Equal(272, image.Height);
+                Assert.Equal(300, image.Width);
+            }
+        }
+
+        [Fact]
         public void Ocr_BehindTheGate_ReportsNoEngine()
         {
             var dir = NewDir();
