@@ -350,7 +350,7 @@ namespace IXVARO.Dps.Mail.Outlook
         {
             if (string.IsNullOrWhiteSpace(doc.MessageClass)) 
             {
-                doc.MessageClass = message.MessageClass?.ToUpper() ?? string.Empty;
+                doc.MessageClass = message.MessageClass?.ToUpperInvariant() ?? string.Empty;
             }
             var secureAtt = message.Attachments.FirstOrDefault(x => PstUtil.SecureAttachNamesList.Contains(x.FileName?.ToLower() ?? string.Empty))?.FileName ?? string.Empty;
             if (secureAtt.Equals("smime.p7m", StringComparison.OrdinalIgnoreCase))
@@ -1415,7 +1415,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
             if (string.IsNullOrWhiteSpace(doc.MessageClass)) 
             {
-                doc.MessageClass = message.MessageClass?.ToUpper() ?? string.Empty;
+                doc.MessageClass = message.MessageClass?.ToUpperInvariant() ?? string.Empty;
             }
 
             doc.Subject = (message.Subject ?? string.Empty).Trim().SanitizeMetadata();

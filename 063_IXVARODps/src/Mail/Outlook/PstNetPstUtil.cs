@@ -757,7 +757,7 @@ namespace IXVARO.Dps.Mail.Outlook
 
             // The class is upper-cased so that later comparisons, such as the S/MIME classes, do
             // not depend on case.
-            doc.MessageClass = msg.MessageClass?.ToUpper() ?? string.Empty;
+            doc.MessageClass = msg.MessageClass?.ToUpperInvariant() ?? string.Empty;
 
             doc.Subject = (msg.Subject ?? string.Empty).Trim().SanitizeMetadata();
             doc.SubjectPrefix = (msg.SubjectPrefix ?? string.Empty).SanitizeMetadata();

@@ -204,7 +204,7 @@ namespace IXVARO.Dps.Mail.Outlook
             if (string.IsNullOrWhiteSpace(messageClass))
                 return MessageSecurityTypes.None;
 
-            messageClass = messageClass.ToUpper();
+            messageClass = messageClass.ToUpperInvariant();
             switch (messageClass)
             {
                 case MessageClassNames.IPM_NOTE_SMIME_SIGNED:
