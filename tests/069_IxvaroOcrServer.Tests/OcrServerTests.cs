@@ -68,6 +68,20 @@ namespace IxvaroOcrServer.Tests
         }
 
         [Fact]
+        public void PopulateEngines_ListsAbbyy_WhenTheIniNamesItsFolderWithoutFurtherOptions()
+        {
+            Environment.CurrentDirectory = _dir;
+            File.WriteAllLines(Path.Combine(_dir, Global.INI_FILE), new[] { "[ABBYY]", "Engine11=" + _dir });
+            File.WriteAllText(Path.Combine(_dir, "LanguageConfig.xml"),
+                "<Config><Languages><Language Name=\"English\" Visible=\"True\" ID=\"1\" /></Languages></Config>");
+
+            var server = NewServer(new List<string>());
+            server.PopulateEngines(OcrEngines.OCR_ENGINE_ABBYY);
+
+            Assert.True(server.Engines.Exists(((int)OcrEngines.OCR_ENGINE_ABBYY).ToString()));
+        }
+
+        [Fact]
         public void ConvertToFileFromFile_SplitsPages_ReportsEachPage_AndEndsWithTheNoEngineAnswer()
         {
             var events = new List<string>();
@@ -174,6 +188,35 @@ namespace IxvaroOcrServer.Tests
                 Assert.Equal(3, image.GetFrameCount(FrameDimension.Page));
             }
             Assert.False(viewer.SaveImageAsTIFF(Path.Combine(_dir, "missing.tif"), Path.Combine(_dir, "x.tif")));
+        }
+
+        [Fact]
+        public void WordLocationFile_CollectsThePages_AndASavedCopyOpensAgain()
+        {
+            // Each recognized page is appended to the one .ocr file of the document.
+            string ocr = Path.Combine(_dir, "doc.ocr");
+            foreach (short pageNo in new short[] { 1, 2 })
+            {
+                var page = new COcrPage { PageNo = pageNo };
+                page.Words.Add(new COcrWord { Text = "word" + pageNo, Left = 10, Top = 20, Right = 30, Bottom = 40 });
+                page.SaveToFile(ocr);
+            }
+
+            var doc = new COcrDoc();
+            Assert.True(doc.OpenFile(ocr), doc.LastError);
+            Assert.Equal(2, doc.PageCount);
+
+            // Saved straight after opening, before any page is loaded.
+            string copy = Path.Combine(_dir, "copy.ocr");
+            Assert.True(doc.SaveToFile(copy));
+            doc.Clear();
+
+            var reopened = new COcrDoc();
+            Assert.True(reopened.OpenFile(copy), reopened.LastError);
+            Assert.Equal(2, reopened.PageCount);
+            Assert.True(reopened.LoadPage(2));
+            Assert.Equal("word2", reopened.CurPage.Words.Single().Text);
+            reopened.Clear();
         }
 
         [Fact]
