@@ -8,7 +8,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Relativity.DataTransfer.Nodes;
 using Relativity.TransferApi.Core.Dto;
+using Relativity.TransferApi.Core.Enumeration.Adapters;
+using Relativity.TransferApi.Core.Enumeration.Enumerators;
+using Relativity.TransferApi.Core.Enumeration.Native;
 using Relativity.TransferApi.Core.Interfaces.Dto;
+using Relativity.TransferApi.Core.Interfaces.Enumeration.Native;
 using Relativity.TransferApi.Core.Interfaces.Transfers;
 using Relativity.TransferApi.Core.Nodes;
 using Relativity.TransferApi.Core.QualityCheck;
@@ -62,6 +66,68 @@ namespace Relativity.TransferApi.Core.Tests
 			Assert.Equal(Path.Combine(_root, "src", "sub", "b.txt"), b.AbsolutePath);
 			// The empty directory comes out as a node of its own so it can be created remotely.
 			Assert.Contains(kept, n => n is IDirectory d && d.Name == "empty");
+		}
+
+		[Fact]
+		public async Task ALinkWithARelativeTargetGetsTheSizeOfItsTarget()
+		{
+			using (var ln = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ln", "-s ../a.txt link.txt")
+				{ WorkingDirectory = Path.Combine(_root, "src", "sub"), UseShellExecute = false }))
+			{
+				ln.WaitForExit();
+			}
+
+			IDirectory source = NodeBuilder.Instance.WithAbsolutePath(Path.Combine(_root, "src")).Create<IDirectory>();
+			var nodes = await ToListAsync(new EnumerateSource(new[] { source }, Options(new NoPathExclusionPolicy()), Log.Logger).ExecuteAsync(CancellationToken.None));
+
+			Assert.Equal(5, nodes.OfType<IFile>().Single(f => f.Name == "link.txt").Size);
+		}
+
+		private sealed class FakeFindHandle : SafeFindHandle
+		{
+			public FakeFindHandle() => SetHandle((IntPtr)1);
+			protected override bool ReleaseHandle() => true;
+		}
+
+		/// <summary>Plays back a fixed directory listing in place of the native find calls.</summary>
+		private sealed class FakeListing : INativeMethods
+		{
+			private readonly Queue<(string Name, FileAttributes Attributes)> _entries;
+			public FakeListing(params (string, FileAttributes)[] entries) => _entries = new Queue<(string, FileAttributes)>(entries);
+			public SafeFindHandle FindFirstFile(string fileName, NativeFindData data) =>
+				FindNextFile(null, data) ? new FakeFindHandle() : null;
+			public bool FindNextFile(SafeFindHandle hndFindFile, NativeFindData data)
+			{
+				if (_entries.Count == 0)
+				{
+					return false;
+				}
+
+				(data.cFileName, data.dwFileAttributes) = _entries.Dequeue();
+				return true;
+			}
+			public bool FindClose(IntPtr handle) => true;
+			public uint GetFileAttributes(string lpFileName) => throw new NotSupportedException();
+			public NativeGetFileSizeResult GetFileSize(string fileName) => throw new NotSupportedException();
+		}
+
+		[Fact]
+		public void WindowsListingGoesOnPastALinkedFolder()
+		{
+			IDirectory source = NodeBuilder.Instance.WithAbsolutePath(Path.Combine(_root, "src")).Create<IDirectory>();
+			var listing = new FakeListing((".", FileAttributes.Directory), ("..", FileAttributes.Directory),
+				("linked", FileAttributes.Directory | FileAttributes.ReparsePoint), ("a.txt", FileAttributes.Normal));
+
+			var names = new List<string>();
+			using (var enumerator = new WindowsNodeEnumerator(source, new CachedNozallaNorry(), listing, Polly.Policy.NoOp(), Log.Logger, CancellationToken.None))
+			{
+				while (enumerator.MoveNext())
+				{
+					names.Add(enumerator.Current.Name);
+				}
+			}
+
+			Assert.Equal(new[] { "a.txt" }, names);
 		}
 
 		[Fact]
