@@ -181,6 +181,69 @@ namespace IXVARO.EdaRepository.Tests
         }
 
         [Fact]
+        public void Adding_languages_clears_items_with_empty_lists_and_splits_more_than_a_thousand_rows()
+        {
+            var languages = new InventoryItemLanguageRepository(Qex);
+
+            // Items whose lists are all empty: their old rows are deleted and no INSERT is sent.
+            languages.AddLanguages(new Dictionary<int, List<int>> { { 7, new List<int>() }, { 8, new List<int>() } });
+            Assert.Contains("DELETE FROM [dbo].[InventoryItemLanguages]", Db.Commands[0].Text);
+            Assert.DoesNotContain("VALUES", Db.Commands[0].Text);
+
+            // 1001 pairs: one VALUES list may hold at most 1000 rows.
+            languages.AddLanguages(new Dictionary<int, List<int>> { { 9, Enumerable.Range(1, 1001).ToList() } });
+            var inserts = Db.Commands[1].Text.Split(new[] { "INSERT INTO" }, StringSplitOptions.None).Skip(1).ToList();
+            Assert.Equal(new[] { 1000, 1 }, inserts.Select(i => i.Split(new[] { "), (" }, StringSplitOptions.None).Length));
+        }
+
+        [Fact]
+        public void Date_range_filter_pages_send_the_dates_in_a_culture_independent_form()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                new FiltersRepository(Qex).GetPagedDateRangeFilterItems(new DateTime(2020, 1, 2), new DateTime(2020, 3, 4, 23, 59, 0), 1, 10);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            var q = Db.Commands.Single();
+            Assert.Equal(("2020-01-02T00:00:00", "2020-03-04T23:59:00"), ((string)Param(q, "@startDate"), (string)Param(q, "@endDate")));
+        }
+
+        [Fact]
+        public void Indexer_item_for_a_deleted_inventory_row_keeps_its_inventory_id()
+        {
+            var table = FakeCaseDatabase.Table(("InventoryId", typeof(int)), ("CustodianID", typeof(int)));
+            table.Rows.Add(42, DBNull.Value);
+            Db.Results.Enqueue(new[] { table });
+
+            var item = new IndexerQueueItemRepository(Qex).GetItemDataToBeIndexed(3, 0, 5, 10).Single();
+
+            Assert.True(item.HasDataError);
+            Assert.Equal(42, item.InventoryId);
+        }
+
+        [Fact]
+        public void Service_client_log_query_filters_by_date_and_sends_valid_count_and_page_sql()
+        {
+            var (total, page) = new EdaServiceClientLogRepository(Qex)
+                .GetLogEntriesQuery(new DateTime(2021, 1, 1), new DateTime(2021, 2, 1), null, null);
+            page(2, 20);
+
+            foreach (var q in Db.Commands)
+            {
+                Assert.Contains("WHERE escl.[Created] >= @startDate AND escl.[Created] <= @endDate", q.Text);
+                Assert.Equal(q.Text.Count(c => c == '('), q.Text.Count(c => c == ')'));
+            }
+            Assert.DoesNotContain("ORDER BY", Db.Commands[0].Text);
+            Assert.Equal((20, 20), ((int)Param(Db.Commands[1], "@startingIndex"), (int)Param(Db.Commands[1], "@countOfRows")));
+        }
+
+        [Fact]
         public void Extracted_file_stream_reads_the_binary_column_in_chunks_and_owns_the_reader()
         {
             var table = FakeCaseDatabase.Table(("FileData", typeof(byte[])));
