@@ -217,6 +217,27 @@ namespace PriviDor.QuaroVik.Tests
         }
 
         [Fact]
+        public void PreParse_KeepsAChatWithNoMessagesAndReadsCompactReportSections()
+        {
+            using var scratch = new Scratch();
+            var path = Path.Combine(scratch.Root, "report.xml");
+            File.WriteAllText(path, "<project name=\"P\">\r\n" +
+                "<sourceExtractions><extractionInfo id=\"0\" /><extractionInfo id=\"1\" /></sourceExtractions>\r\n" +
+                "<metadata section=\"Device Info\"><item name=\"IMEI\"><![CDATA[1]]></item><item name=\"Model\"><![CDATA[X]]></item></metadata>\r\n" +
+                "<decodedData>\r\n<modelType type=\"Chat\">\r\n" +
+                "<model type=\"Chat\" id=\"chat-1\"><multiModelField name=\"Messages\" /></model>\r\n" +
+                "<model type=\"Chat\" id=\"chat-2\"><multiModelField name=\"Messages\"><model type=\"InstantMessage\" id=\"msg-1\" /></multiModelField></model>\r\n" +
+                "</modelType>\r\n</decodedData>\r\n</project>\r\n");
+
+            var chats = new CellebriteXmlFile(path, scratch.Dir("temp"), scratch.Dir("out"), ParsingFilters.Chats, 1, 1024);
+            chats.PreParseReportXml(10, CancellationToken.None).GetAwaiter().GetResult();
+            Assert.Equal(new[] { "chat-1", "chat-2" },
+                XDocument.Load(chats.CellebriteChunkFiles.Values.Single().FilePath).Root.Elements().Select(e => e.Attribute("id").Value).ToArray());
+            var device = chats.MetaData.Single(m => m.ContainsKey("metadata - Device Info"))["metadata - Device Info"][0];
+            Assert.Equal(("1", "X"), ((string)device["IMEI"], (string)device["Model"]));
+        }
+
+        [Fact]
         public void ProtectedOrDamagedArchives_GiveTheCodesErrors()
         {
             using var scratch = new Scratch();

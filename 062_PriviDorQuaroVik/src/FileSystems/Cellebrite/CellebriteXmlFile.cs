@@ -241,6 +241,7 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
                 throw new ArgumentException("maximumRecordsPerChunk is less than 1");
             }
             var currentChunkItemCount = (ulong)0;
+            var chunkStarted = false;
 
             ulong cumulativeMax = 0;
 
@@ -344,10 +345,12 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
                     // in the first chunk, the second chunk starts at 103.
                     ufdrOffset += currentChunkItemCount;
                     currentChunkItemCount = 0;
+                    chunkStarted = false;
                 }
 
-                if (currentChunkItemCount == 0)
+                if (!chunkStarted)
                 {
+                    chunkStarted = true;
                     curKeyName = CellebriteChunkFile.GenerateKeyName(modelName, curSubFileNum, keyDigits);
                     curSubFileNameTemp = Path.Combine(TempFolder, $"{curKeyName}.xml");
                     curSubFileNameTarget = Path.Combine(outputFolder, $"{curKeyName}.xml");
@@ -498,7 +501,8 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
 
             reader.ReadStartElement();
 
-            while (await reader.ReadAsync())
+            // ReadFrom already moves to the next node, so an element or end tag is taken as it is.
+            while (reader.NodeType == XmlNodeType.Element || reader.NodeType == XmlNodeType.EndElement || await reader.ReadAsync())
             {
                 processCancel.ThrowIfCancellationRequested();
 
@@ -553,7 +557,8 @@ namespace PriviDor.QuaroVik.FileSystems.Cellebrite
 
             reader.ReadStartElement();
 
-            while (await reader.ReadAsync())
+            // ReadFrom already moves to the next node, so an element or end tag is taken as it is.
+            while (reader.NodeType == XmlNodeType.Element || reader.NodeType == XmlNodeType.EndElement || await reader.ReadAsync())
             {
                 processCancel.ThrowIfCancellationRequested();
 
