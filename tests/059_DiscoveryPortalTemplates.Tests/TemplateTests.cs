@@ -139,6 +139,26 @@ namespace DiscoveryPortal.Templates.Tests
             Assert.Equal(new[] { "Last Used in Workspace" }, manager.GetAll().Select(t => t.Name));
         }
 
+        [Fact]
+        public void Mappings_left_without_a_target_are_saved_and_dropped_when_read_back()
+        {
+            portal.Get<ICredentialRepository>().Store(new DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration
+            {
+                Credentials = new RelativityLoginCredentials { Login = "anna", Password = "pw", Url = server.BaseAddress },
+                ClientId = "portal", ClientSecret = "s3cret", StagingURL = "staging"
+            });
+            var manager = portal.Get<IxvaroToRelativityConfigurationSettingsTemplateManager>();
+            var cloud = portal.Get<IxvaroToRelativityOneConfigurationSettingsTemplateManager>();
+            var caseId = new IxvaroCaseId(Guid.NewGuid());
+            var mappings = Mappings(caseId, 1001);
+            mappings[1] = mappings[1] with { Target = null };
+
+            var created = manager.Create("Partly matched", 1001, caseId, mappings, new IxvaroRelativityConfiguration());
+            Assert.Equal(new[] { "DocID>Control Number", "DateSent>Date Sent" }, Pairs(manager.Get(created.Id)));
+            var cloudCreated = cloud.Create("Partly matched", 1001, caseId, mappings, new IxvaroRelativityOneConfiguration());
+            Assert.Equal(new[] { "DocID>Control Number", "DateSent>Date Sent" }, cloud.Get(cloudCreated.Id).FieldMappings.Select(m => m.Source.Name + ">" + m.Target.Name));
+        }
+
         private System.Collections.Generic.List<IxvaroToRelativityFieldMapping> Mappings(IxvaroCaseId caseId, int workspace)
         {
             var ixvaro = portal.Get<IIxvaroRepository>();
