@@ -161,12 +161,12 @@ namespace DiscoveryPortal.Domain.DataWrangling
         }
 
         /// <summary>
-        /// A cancelled retrieval stores no result, so there is nothing to report on.
+        /// A cancelled retrieval stores no result, so there is nothing to report on; the
+        /// repository gives (and logs) the status text.
         /// </summary>
-        private static CreateWranglerReportResult CouldNotGetResults(JobDefinitionId jobId)
+        private CreateWranglerReportResult CouldNotGetResults(JobDefinitionId jobId)
         {
-            var statusText = $"Could not get results for request with job ID: {jobId}";
-            Log.Warning(statusText);
+            sourceFileWranglerRepository.GetRetrievalRequestResults(jobId, out _, out var statusText);
             return new CreateWranglerReportResult(false, statusText, new List<string>(), new List<string>());
         }
 
