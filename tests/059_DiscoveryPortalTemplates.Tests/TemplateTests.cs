@@ -119,11 +119,7 @@ namespace DiscoveryPortal.Templates.Tests
         [Fact]
         public void Cloud_platform_templates_are_kept_and_remembered_per_workspace_with_its_fields()
         {
-            portal.Get<ICredentialRepository>().Store(new DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration
-            {
-                Credentials = new RelativityLoginCredentials { Login = "anna", Password = "pw", Url = server.BaseAddress },
-                ClientId = "portal", ClientSecret = "s3cret", StagingURL = "staging"
-            });
+            StoreCloudCredentials();
             var manager = portal.Get<IxvaroToRelativityOneConfigurationSettingsTemplateManager>();
             var caseId = new IxvaroCaseId(Guid.NewGuid());
             var mappings = Mappings(caseId, 1001);
@@ -142,11 +138,7 @@ namespace DiscoveryPortal.Templates.Tests
         [Fact]
         public void Mappings_left_without_a_target_are_saved_and_dropped_when_read_back()
         {
-            portal.Get<ICredentialRepository>().Store(new DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration
-            {
-                Credentials = new RelativityLoginCredentials { Login = "anna", Password = "pw", Url = server.BaseAddress },
-                ClientId = "portal", ClientSecret = "s3cret", StagingURL = "staging"
-            });
+            StoreCloudCredentials();
             var manager = portal.Get<IxvaroToRelativityConfigurationSettingsTemplateManager>();
             var cloud = portal.Get<IxvaroToRelativityOneConfigurationSettingsTemplateManager>();
             var caseId = new IxvaroCaseId(Guid.NewGuid());
@@ -158,6 +150,12 @@ namespace DiscoveryPortal.Templates.Tests
             var cloudCreated = cloud.Create("Partly matched", 1001, caseId, mappings, new IxvaroRelativityOneConfiguration());
             Assert.Equal(new[] { "DocID>Control Number", "DateSent>Date Sent" }, cloud.Get(cloudCreated.Id).FieldMappings.Select(m => m.Source.Name + ">" + m.Target.Name));
         }
+
+        private void StoreCloudCredentials() => portal.Get<ICredentialRepository>().Store(new DiscoveryPortal.Domain.RelativityOne.RelativityOneConfiguration
+        {
+            Credentials = new RelativityLoginCredentials { Login = "anna", Password = "pw", Url = server.BaseAddress },
+            ClientId = "portal", ClientSecret = "s3cret", StagingURL = "staging"
+        });
 
         private System.Collections.Generic.List<IxvaroToRelativityFieldMapping> Mappings(IxvaroCaseId caseId, int workspace)
         {
