@@ -31,8 +31,8 @@ namespace Relativity.TransferApi.Core.Telemetry.Jobs
 		private readonly ITelemetrySender _telemetrySender;
 		private readonly TimeSpan _timeoutOnStop;
 		/// <summary>
-		/// Set after each send finishes; it is never reset, so once any event has been sent, a
-		/// later stop does not wait.
+		/// Set after each send finishes and reset when the next event arrives, so a stop waits
+		/// for a send in flight.
 		/// </summary>
 		private readonly AsyncManualResetEvent _resetEvent = new AsyncManualResetEvent(false);
 		private IDisposable _subscription;
@@ -62,7 +62,11 @@ namespace Relativity.TransferApi.Core.Telemetry.Jobs
 			// The flag is raised before the send starts, so a stop that arrives during a send
 			// waits for it.
 			_subscription = _eventProducer.EventProducer
-				.Do(_ => _isProcessingEvent = true)
+				.Do(_ =>
+				{
+					_resetEvent.Reset();
+					_isProcessingEvent = true;
+				})
 				.SubscribeAsync(SendEventAsync, OnEventSubscriptionError);
 
 			_logger.ForContext(LoggerProperty.Type, _eventProducer.GetType())
