@@ -23,6 +23,10 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 			{
 				return 0f;
 			}
+			if (!totalRequestedBytes.HasValue)
+			{
+				return null;
+			}
 			// 50 of 200 bytes gives 25; a byte count above the total is cut to 100.
 			float progress = (float)bytesTransferred / (float)totalRequestedBytes.Value * _ONE_HUNDRED_PERCENT;
 			return AssertOneHundredProgress(progress);
