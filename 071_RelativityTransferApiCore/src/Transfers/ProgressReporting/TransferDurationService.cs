@@ -29,9 +29,9 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
                 return TimeSpan.Zero;
             }
 
-            // When endTime is null this lifted comparison is false, so the default end passes
-            // through here.
-            if (endTime < startTime)
+            // When endTime is null the default end sorts before start, so it is caught
+            // here.
+            if (end < start)
             {
                 LogIssue("EndTime", start, end);
                 return TimeSpan.Zero;
