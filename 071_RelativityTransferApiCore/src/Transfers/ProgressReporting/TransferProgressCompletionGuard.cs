@@ -75,6 +75,7 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
         {
             await CreateTimeoutObservable()
                 .Where(_ => AllTransferProgressAlreadyReported(result))
+                .Take(1)
                 .DefaultIfEmpty();
         }
 
