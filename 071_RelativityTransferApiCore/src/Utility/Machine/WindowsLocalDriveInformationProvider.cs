@@ -6,7 +6,7 @@ using Serilog;
 namespace Relativity.TransferApi.Core.Utility.Machine
 {
     /// <summary>
-    /// Walks up from the node's parent until a drive root is found and reads that drive.
+    /// Walks up from the node until a drive root is found and reads that drive.
     /// </summary>
     internal sealed class WindowsLocalDriveInformationProvider : DriveInformationProvider
     {
@@ -16,7 +16,7 @@ namespace Relativity.TransferApi.Core.Utility.Machine
 
         protected override DriveInformation GetDriveInformationImpl()
         {
-            INode logicalRootNode = Node.Parent;
+            INode logicalRootNode = Node;
             // Assumes some ancestor is a drive; a chain without one would reach a null parent and
             // fail.
             while (!logicalRootNode.IsDrive())
