@@ -195,11 +195,11 @@ namespace Relativity.TransferApi.Azure.Authentication
 				return;
 			}
 
-			// IsRunning keeps repeated first calls from starting the timer twice. The first
-			// caller's cancellation token is the one passed to the timer.
+			// IsRunning keeps repeated first calls from starting the timer twice. The timer
+			// is not tied to any caller's cancellation token and stops when disposed.
 			if (!_periodicTimer.IsRunning)
 			{
-				_periodicTimer.Start(_configuration.CredentialsRefreshInterval, cancellationToken);
+				_periodicTimer.Start(_configuration.CredentialsRefreshInterval, CancellationToken.None);
 			}
 		}
 
