@@ -25,14 +25,14 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters.Blob
 		}
 
 		/// <summary>
-		/// Only the asynchronous-operation error wrapping a storage 404 is treated as a token
+		/// Only the asynchronous-operation error wrapping a storage 403 is treated as a token
 		/// problem. Every other error goes to the inner adapter unchanged.
 		/// </summary>
 		public TapiException Adapt(TransferException ex, string destinationPath = null, int authenticationTokenHashCode = 0)
 		{
 			if (ex.ErrorCode == ForkTransferErrorCode.TransferExceptionInAsyncOperations &&
 				ex.InnerException is StorageException storageException &&
-				storageException.RequestInformation.HttpStatusCode == 404)
+				storageException.RequestInformation.HttpStatusCode == 403)
 			{
 				_logger.Error(ex, "Transfer failed because of expired or invalid authentication token");
 				// The token hash code is passed on so callers can tell which token failed without
