@@ -41,7 +41,10 @@ namespace Relativity.TransferApi.Azure.Cloud.DataLake
 		public async Task CreateAsync(Uri absolutePath, string sasToken, CancellationToken cancellationToken)
 		{
 			// The anonymous path also goes through here, with an empty SAS string.
-			await CreateEmptyDirectory(new DataLakePathClient(absolutePath, new global::Azure.AzureSasCredential(sasToken), _dataLakeClientOptions.Value), cancellationToken).ConfigureAwait(false);
+			DataLakePathClient pathClient = string.IsNullOrEmpty(sasToken)
+				? new DataLakePathClient(absolutePath, _dataLakeClientOptions.Value)
+				: new DataLakePathClient(absolutePath, new global::Azure.AzureSasCredential(sasToken), _dataLakeClientOptions.Value);
+			await CreateEmptyDirectory(pathClient, cancellationToken).ConfigureAwait(false);
 		}
 
 		private static async Task CreateEmptyDirectory(DataLakePathClient pathClient, CancellationToken token)
