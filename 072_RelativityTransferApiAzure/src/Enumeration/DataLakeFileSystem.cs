@@ -108,9 +108,7 @@ namespace Relativity.TransferApi.Azure.Enumeration
 					continuationToken,
 					cancellationToken))
 				{
-					// Reset per page so only the final page decides whether the directory is
-					// reported as itself; an earlier non-empty page does not suppress this.
-					isRoot = true;
+					// Any page holding items keeps the directory from being reported as itself.
 					foreach (var item in page.Values)
 					{
 						isRoot = false;
@@ -121,7 +119,7 @@ namespace Relativity.TransferApi.Azure.Enumeration
 					continuationToken = page.ContinuationToken; // set the continuation token.
 				}
 
-				// add root path when the last page holds no items.
+				// add root path when no page holds items.
 				if (continuationToken == null && isRoot)
 				{
 					// An empty directory still yields one node for itself, so the caller sees it
@@ -140,9 +138,8 @@ namespace Relativity.TransferApi.Azure.Enumeration
 			var path = RelativePathParser.FormatUriPath(nodeToEnumerate.AbsolutePath);
 			var storageUri = new Uri(nodeToEnumerate.Context.FilesharePath);
 			var containerName = nodeToEnumerate.Context.FileshareName;
-			// ExecuteAndCaptureAsync does not rethrow; if every attempt fails, Result is null and
-			// a null node is yielded.
-			return (await this._retryPolicy.ExecuteAndCaptureAsync(
+			// If every attempt fails, the last exception is rethrown to the caller.
+			return (await this._retryPolicy.ExecuteAsync(
 					async () =>
 					{
 						// Credentials are fetched again on each attempt, so a retry can pick up
@@ -159,7 +156,7 @@ namespace Relativity.TransferApi.Azure.Enumeration
 								.GetPropertiesAsync(cancellationToken: cancellationToken)
 								.ConfigureAwait(false));
 					})
-				.ConfigureAwait(false)).Result;
+				.ConfigureAwait(false));
 		}
 
 		private async IAsyncEnumerable<Page<PathItem>> EnumerateInPagesAsync(
