@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,15 +15,17 @@ namespace Relativity.TransferApi.Azure.Policies
 	internal class ExcludeOutsideOfRangePolicy : IFileExclusionPolicy
 	{
 		private readonly IDictionary<int, IFile> _dictionary;
+		private readonly HashSet<string> _paths;
 
 		public ExcludeOutsideOfRangePolicy(
 			IEnumerable<IFile> filesToTransfer)
 		{
-			// The keys are 32-bit hashes of the paths, not the paths themselves. ToDictionary
-			// throws if two files hash to the same key, and any unrequested path that shares a
-			// hash with a requested one is not excluded.
+			// The keys are 32-bit hashes of the paths, not the paths themselves. Files sharing a
+			// key keep the first one, and the exact paths are kept separately for the lookup.
+			var files = filesToTransfer.ToList();
+			_paths = new HashSet<string>(files.Select(file => file.AbsolutePath), StringComparer.Ordinal);
 			_dictionary = new ConcurrentDictionary<int, IFile>(
-				filesToTransfer.ToDictionary(file => GetDeterministicHashCode(file.AbsolutePath), file => file));
+				files.GroupBy(file => GetDeterministicHashCode(file.AbsolutePath)).ToDictionary(group => group.Key, group => group.First()));
 		}
 
 		public Task<bool> ShouldExcludeAsync(IReadOnlyReference sourceItemReference)
@@ -30,7 +33,7 @@ namespace Relativity.TransferApi.Azure.Policies
 			var key = GetDeterministicHashCode(sourceItemReference.AbsolutePath);
 
 			// Exclude file when we cannot find it to be transferred
-			return Task.FromResult(!_dictionary.ContainsKey(key));
+			return Task.FromResult(!_dictionary.ContainsKey(key) || !_paths.Contains(sourceItemReference.AbsolutePath));
 		}
 
 		/// <summary>
