@@ -115,9 +115,15 @@ namespace Relativity.TransferApi.Azure.Synchronizators.Base
 					}
 
 					var result = new SynchronizerWithTimerAcquiredResource(this, queuer.SlotsToAcquire);
-					// A cancelled queuer is not removed from the queue, and SetResult on its task
-					// throws.
-					queuer.TaskCompletionSource.SetResult(result);
+					// A queuer cancelled meanwhile is not granted, and its slots are given back.
+					if (!queuer.TaskCompletionSource.TrySetResult(result))
+					{
+						_slotsAvailable += queuer.SlotsToAcquire;
+						lock (_TIMER_LOCKER)
+						{
+							_usedSlotsInInterval = Math.Max(0, _usedSlotsInInterval - queuer.SlotsToAcquire);
+						}
+					}
 				}
 			}
 		}
@@ -142,6 +148,8 @@ namespace Relativity.TransferApi.Azure.Synchronizators.Base
 			{
 				_usedSlotsInInterval = 0;
 			}
+
+			Release(0);
 		}
 
 		public void SetLimit(long newLimit)
