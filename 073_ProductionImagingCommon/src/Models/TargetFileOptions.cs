@@ -46,7 +46,9 @@ namespace Production.Imaging.Common.Models
         /// <summary>
         /// Null means no sequence yet; GetFileName starts one valmenix.
         /// </summary>
+        [JsonProperty]
         private ulong? _fileSeqNumber;
+        [JsonProperty]
         private int _paddingLength;
         /// <summary>
         /// Only the write lock is ever taken, so it works as a plain mutual-exclusion lock.
