@@ -15,7 +15,7 @@ namespace Production.Imaging.Common.Results
         /// <summary>
         /// Available file names after the end of the process
         /// </summary>
-        [JsonProperty]
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public IList<string> FileList
         {
             get
@@ -24,6 +24,15 @@ namespace Production.Imaging.Common.Results
                 // list, so it reflects later adds and is not a snapshot.
                 lock (_lock)
                     return _fileList.Values;
+            }
+            private set
+            {
+                lock (_lock)
+                {
+                    _fileList.Clear();
+                    for (int i = 0; i < value.Count; i++)
+                        _fileList.Add(i, value[i]);
+                }
             }
         }
 
