@@ -28,8 +28,8 @@ namespace DiscoveryPortal.DalveVan.Upload
         private string processTempDirectory;
         private string inputDir;
         /// <summary>
-        /// Once set this stays true, so every later container that also has a source directory
-        /// starts the engine again.
+        /// Set when the manifest container is seen and cleared once the engine is started, so a
+        /// later container with a source directory does not start it again.
         /// </summary>
         private bool manifestCopied = false;
         private const string exportManifestFileNameArchive = "export.manifest.zip";
@@ -91,6 +91,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                     }
                     else
                         Log.Error($"invalid project type {uploadSettings.ProjectType}");
+                    manifestCopied = false;
                 }
 
                 // The engine is started but never waited for, so completion only means the process
@@ -100,6 +101,7 @@ namespace DiscoveryPortal.DalveVan.Upload
             catch (Exception localException)
             {
                 Log.Error($"Failed run local upload process:{localException.Message}");
+                UploadContainerWriteComplete?.Invoke(input, 0);
             }
         }
 
