@@ -50,9 +50,10 @@ namespace DiscoveryPortal.DalveVan.Upload
             var sourceFile = new FilePath(sourceFilePath);
             var destinationFile = outputDir.ToFile(fileName);
             using var source = sourceFile.OpenRead();
-            // OpenWrite doesn't truncate, so copying a shorter file over an existing one leaves
-            // the old bytes past its end.
+            // OpenWrite doesn't truncate, so the target is cut to zero length before copying
+            // to drop any old bytes past the end of a shorter file.
             using var target = destinationFile.OpenWrite();
+            target.SetLength(0);
             var buffer = new byte[1024 * 1024];
             int bytesRead = 0;
             var uploadedBytes = 0L;
