@@ -52,6 +52,8 @@ namespace IXVARO.IxvaroInterop.Fields
 				// time, throws here.
 				if ( _dateField.Value == null && _timeField.Value == null )
 					_value.Value = null;
+				else if ( _timeField.Value == null )
+					_value.Value = _dateField.Value;
 				else
 					_value.Value = _dateField.Value.Value.Add( TimeSpan.Parse( _timeField.Value ) );
 
