@@ -64,7 +64,7 @@ namespace IXVARO.IxvaroInterop.Fields
                     throw new ArgumentException( $@"Cannot accept value of type ""{value.GetType().Name}"". {GetType().Name} only accepts values of type {typeof( T ).Name}." );
                 }
 
-                Value = ( T )value;
+                Value = value == null ? default( T ) : ( T )value;
             }
         }
     }
