@@ -29,11 +29,11 @@ namespace IXVARO.IxvaroInterop.Repositories
                 .WithText(
                     // This handles cases where the session has crashed during processing and appended duplicates to the database already
                     @"
-IF EXISTS (SELECT * FROM [dbo].[tblEDSources] WHERE [SessionID]=@SessionID AND [SourcePath]=@SourcePath AND [SourceFileName]=@SourceFileName)
+IF EXISTS (SELECT * FROM [dbo].[tblEDSources] WHERE [SessionID]=@SessionID AND ([SourcePath]=@SourcePath OR ([SourcePath] IS NULL AND @SourcePath IS NULL)) AND ([SourceFileName]=@SourceFileName OR ([SourceFileName] IS NULL AND @SourceFileName IS NULL)))
 BEGIN
     SELECT TOP(1) Id, SessionID, SourceType, SourceName, SourceName, SourcePath, SourceFileName, SourceOLFolderID
 	FROM [dbo].[tblEDSources] 
-    WHERE [SessionID]=@SessionID AND [SourcePath]=@SourcePath AND [SourceFileName]=@SourceFileName
+    WHERE [SessionID]=@SessionID AND ([SourcePath]=@SourcePath OR ([SourcePath] IS NULL AND @SourcePath IS NULL)) AND ([SourceFileName]=@SourceFileName OR ([SourceFileName] IS NULL AND @SourceFileName IS NULL))
 END
 ELSE
 BEGIN
