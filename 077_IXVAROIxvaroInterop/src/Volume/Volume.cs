@@ -18,9 +18,8 @@ namespace IXVARO.IxvaroInterop.Volume
 
         public override int GetHashCode()
         {
-            // Path hashing is case-sensitive, so two volumes that are equal may still get
-            // different hash codes. A null Path throws here.
-            return Path.GetHashCode();
+            // Path hashing ignores case, matching Equals. A null Path throws here.
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(Path);
         }
 
         public override string ToString()
