@@ -71,7 +71,9 @@ namespace Relativity.OAuth2Client.DelegatingHandler
 						false);
 				}
 			}
-			catch (Exception e)
+			// A cancellation of this request (the caller's token or the client's timeout) reaches the
+			// caller as is; a timeout of the token request still gives the 500 below.
+			catch (Exception e) when (!(e is OperationCanceledException && cancellationToken.IsCancellationRequested))
 			{
 				this._logger.LogError(e, "Failed sending Http Request to Server.");
 				response?.Dispose();
