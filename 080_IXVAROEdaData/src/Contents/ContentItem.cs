@@ -87,8 +87,8 @@ public sealed class ContentItem
                 return this.Content;
             }
 
-            // Takes the first readByteLimit characters of the stored string.
-            return this.Content.Substring(0, readByteLimit);
+            // Takes at most the first readByteLimit characters of the stored string.
+            return this.Content.Substring(0, System.Math.Min(readByteLimit, this.Content.Length));
         }
 
         var filePath = this.FilePath(caseHome);
