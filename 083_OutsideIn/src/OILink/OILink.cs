@@ -251,10 +251,10 @@ namespace OILink
                 // readiness all succeeded.
                 if (oilink.m_nativeProcess != null)
                 {
-                    _Status.setAvailable(true);
                     // The version check in GetVersionInfo can throw OILinkException, which is not
                     // caught here. The probe process is still ended in finally.
                     _Status.VersionInfo = oilink.GetVersionInfo();
+                    _Status.setAvailable(true);
                     OutsideInGlobals.Logger?.LogInformation("OILink executable to use: {@path}", new object[] {executable.FullName});
                 }
                 else
@@ -806,7 +806,7 @@ namespace OILink
         }
 
         /// <summary>
-        /// Clears every registered IO and reuses id 0 without advancing m_MaxFileID. Any document
+        /// Clears every registered IO and reuses id 0, keeping m_MaxFileID above it. Any document
         /// opened earlier loses its IO mappings.
         /// </summary>
         public int FIGetFileId(IBasicIO source, int FIFlags)
@@ -825,6 +825,7 @@ namespace OILink
             oilinkmessages.FIGetFileId getFileId = new oilinkmessages.FIGetFileId();
             m_fileslist.Clear();
             m_fileslist.Add(0, source);
+            if (m_MaxFileID == 0) m_MaxFileID = 1;
             getFileId.IoId = 0;
             getFileId.FIFlags = FIFlags;
             mes.FiGetFileId = getFileId;
