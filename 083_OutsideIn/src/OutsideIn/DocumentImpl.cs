@@ -66,6 +66,7 @@ namespace OutsideIn
 		/// </summary>
 		internal DocumentImpl( Document Original ) : base(( OptionsCacheImpl ) Original)
 		{
+			_OILinkFactory = ( ( DocumentImpl ) Original )._OILinkFactory;
 			_OILinkConfig = ( ( DocumentImpl ) Original )._OILinkConfig;
 			if ( _OILinkConfig == null )
 			{
@@ -577,8 +578,8 @@ namespace OutsideIn
 			{
 				if ( m_hdoc != null )
 				{
-					// Only parent, sub-document and archive handles are closed here. Object and
-					// Copy handles are only dropped from this instance.
+					// Parent, sub-document, archive and object handles are closed here. Copy
+					// handles are only dropped from this instance.
 					switch ( m_doctype )
 					{
 						case DocTypeValue.ParentDoc :
@@ -587,6 +588,9 @@ namespace OutsideIn
 							break;
 						case DocTypeValue.ArchiveNode :
 							m_lnk.DACloseTreeRecord( m_hdoc );
+							break;
+						case DocTypeValue.Object :
+							m_lnk.DACloseDocument( m_hdoc, false );
 							break;
 					}
 
