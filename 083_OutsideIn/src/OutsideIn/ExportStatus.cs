@@ -61,12 +61,12 @@ namespace OutsideIn
             // Flags merge by bitwise OR, so a flag raised by any exported document stays set.
             if (exportstatus.StatusFlags != 0)
                 StatusFlags |= exportstatus.StatusFlags;
-            // Counts add only when positive. A count still at -1 gains the first positive value
-            // less one: -1 plus 3 gives 2.
+            // Counts add only when positive. A count still at -1 takes the first positive value
+            // as it is: -1 then 3 gives 3.
             if (exportstatus.SubDocsPassed > 0)
-                SubDocsPassed += exportstatus.SubDocsPassed;
+                SubDocsPassed = System.Math.Max(SubDocsPassed, 0) + exportstatus.SubDocsPassed;
             if (exportstatus.SubDocsFailed > 0)
-                SubDocsFailed += exportstatus.SubDocsFailed;
+                SubDocsFailed = System.Math.Max(SubDocsFailed, 0) + exportstatus.SubDocsFailed;
             if (exportstatus.PageCount > 0)
                 PageCount += exportstatus.PageCount;
         }
