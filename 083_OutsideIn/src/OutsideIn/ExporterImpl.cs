@@ -111,10 +111,16 @@ namespace OutsideIn
 			}
 
 			// The flag makes CloseOutput close the export through EXCloseExportAsync and store the
-			// task returned here. It is cleared once Export returns normally.
+			// task returned here. It is cleared once Export returns or throws.
 			_RunningAsync = true;
-			Export();
-			_RunningAsync = false;
+			try
+			{
+				Export();
+			}
+			finally
+			{
+				_RunningAsync = false;
+			}
 			return _ExportTask;
 		}
 
@@ -905,7 +911,7 @@ namespace OutsideIn
 
 		public FileFormat Identify(FileInfo fileInfo, bool PerformExtendedTest)
 		{
-			FileIdentificationTestChoices testCase = PerformExtendedFI ? FileIdentificationTestChoices.Extended : FileIdentificationTestChoices.None;
+			FileIdentificationTestChoices testCase = PerformExtendedTest ? FileIdentificationTestChoices.Extended : FileIdentificationTestChoices.None;
 			return Identify(fileInfo, testCase);
 
 		}
