@@ -133,8 +133,8 @@ namespace OutsideIn
         {
             // DOS packed time: bits 25-31 hold years since 1980, bits 21-24 the month, 16-20 the
             // day, 11-15 the hour, 5-10 the minute, 0-4 the seconds halved. Example: 0x5A2B6C3E
-            // gives 2025-01-11 13:33:60? No: low five bits 30 double to 60 seconds, which DateTime
-            // rejects.
+            // gives 2025-01-11 13:33:60? No: low five bits 30 double to 60 seconds, which carry
+            // into the next minute.
             int year = (int)((DOSTime >> 25 & 127) + 1980);
             int month = (int)((DOSTime >> 21) & 15);
             int day = (int)((DOSTime >> 16) & 31);
@@ -143,9 +143,10 @@ namespace OutsideIn
             // The seconds field stores seconds divided by two, so only even seconds can be
             // represented.
             int second = (int)((DOSTime & 31) << 1);
-            // A zero month or day, or a doubled seconds field above 59, makes this constructor
-            // throw ArgumentOutOfRangeException, so a zero packed time cannot be converted.
-            return new DateTime(year, month, day, hour, minute, second);
+            // A zero month or day is read as 1, and fields past their range carry into the next
+            // unit, so a zero packed time converts to the start of 1980.
+            return new DateTime(year, 1, 1).AddMonths(Math.Max(month, 1) - 1).AddDays(Math.Max(day, 1) - 1)
+                .AddHours(hour).AddMinutes(minute).AddSeconds(second);
         }
 
     }
