@@ -13,12 +13,15 @@ using Relativity.TransferApi.Core.Enumeration.Enumerators;
 using Relativity.TransferApi.Core.Enumeration.Native;
 using Relativity.TransferApi.Core.Interfaces.Dto;
 using Relativity.TransferApi.Core.Interfaces.Enumeration.Native;
+using Relativity.TransferApi.Core.Interfaces.Telemetry;
 using Relativity.TransferApi.Core.Interfaces.Transfers;
 using Relativity.TransferApi.Core.Nodes;
 using Relativity.TransferApi.Core.QualityCheck;
 using Relativity.TransferApi.Core.Telemetry.Events;
+using Relativity.TransferApi.Core.Telemetry.Jobs;
 using Relativity.TransferApi.Core.Telemetry.Sinks.File;
 using Relativity.TransferApi.Core.Transfers;
+using Relativity.TransferApi.Core.Transfers.ProgressReporting;
 using Relativity.TransferApi.Core.Utility;
 using Relativity.TransferApi.Interfaces;
 using Relativity.TransferApi.Interfaces.Dto;
@@ -229,6 +232,57 @@ namespace Relativity.TransferApi.Core.Tests
 
 			string log = string.Concat(Directory.GetFiles(dataPath, "telemetry*.log").Select(File.ReadAllText));
 			Assert.Contains("[ItemFailed]", log);
+		}
+
+		private sealed class SlowSender : ITelemetrySender
+		{
+			public int Sent;
+			public Task SendMetricsAsync(IEnumerable<Relativity.TransferApi.Interfaces.Telemetry.ITelemetryMetric> metrics) => Task.CompletedTask;
+			public async Task SendEventAsync(Relativity.TransferApi.Interfaces.Telemetry.ITelemetryEvent telemetryEvent)
+			{
+				if (Sent > 0)
+				{
+					await Task.Delay(500);
+				}
+
+				Interlocked.Increment(ref Sent);
+			}
+		}
+
+		private sealed class SubjectProducer : IEventProducer
+		{
+			public Subject<Relativity.TransferApi.Interfaces.Telemetry.ITelemetryEvent> Events { get; } = new Subject<Relativity.TransferApi.Interfaces.Telemetry.ITelemetryEvent>();
+			public string Name => "test";
+			public IObservable<Relativity.TransferApi.Interfaces.Telemetry.ITelemetryEvent> EventProducer => Events;
+		}
+
+		[Fact]
+		public async Task DirectEventJobStopWaitsForTheSendInFlight()
+		{
+			var sender = new SlowSender();
+			var producer = new SubjectProducer();
+			var job = new DirectEventTelemetryJob(Log.Logger, sender, producer, TimeSpan.FromSeconds(30));
+			job.Start();
+			var state = new TransferElementState(Guid.NewGuid(), DateTime.UtcNow, "/src/a.txt", "x", TimeSpan.Zero, true, new IOException("boom"));
+
+			producer.Events.OnNext(new ItemFailedEvent(state));
+			producer.Events.OnNext(new ItemFailedEvent(state));
+			await job.StopAsync();
+
+			Assert.Equal(2, sender.Sent);
+		}
+
+		[Fact]
+		public async Task CompletionGuardReturnsOnceTheLastItemIsReported()
+		{
+			using var progress = new Subject<TransferProgress>();
+			using var guard = new TransferProgressCompletionGuard(Log.Logger, progress, new TransferProgressCounter(), TimeSpan.FromSeconds(20), true);
+			var item = new TransferProgress(Guid.Empty, DateTime.UtcNow, new TransferItemReference("/src/a.txt", isFile: true), new TransferItemReference("https://store/a.txt", isFile: true), (ItemWritingStatus?)null);
+
+			Task wait = guard.WaitForProgressAsync(new RawTransferResult(5, 1, 0, 0));
+			progress.OnNext(item);
+
+			Assert.Same(wait, await Task.WhenAny(wait, Task.Delay(TimeSpan.FromSeconds(5))));
 		}
 
 		private static async Task<List<T>> ToListAsync<T>(IAsyncEnumerable<T> source)
