@@ -20,6 +20,15 @@ namespace Production.Imaging.Common.Tests
         }
 
         [Fact]
+        public void ResultWithProducedFilesReadsBackFromJson()
+        {
+            var read = SerializerBase.Deserialize<ResultStatus>("{\"Production\":{\"FileList\":[\"DOC0001.Tif\",\"DOC0002.Tif\"],\"TotalPages\":2}}");
+
+            Assert.Equal(new[] { "DOC0001.Tif", "DOC0002.Tif" }, read.Production.FileList);
+            Assert.Equal(2, read.Production.TotalPages);
+        }
+
+        [Fact]
         public void ExceptionMessagesAndStatusChanges()
         {
             var friendly = new ResultStatus(ErrorCodes.Exception);
