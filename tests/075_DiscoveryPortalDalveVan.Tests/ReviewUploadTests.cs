@@ -354,6 +354,22 @@ namespace DiscoveryPortal.DalveVan.Tests
         }
 
         [Fact]
+        public async Task A_container_copied_over_a_longer_one_on_the_share_replaces_it_whole()
+        {
+            string share = Path.Combine(root, "share");
+            Directory.CreateDirectory(share);
+            File.WriteAllBytes(Path.Combine(share, "Case_A.zip"), new byte[5000]);
+            using var provider = Services(new ReviewSettings { UploadType = UploadType.Smb });
+            var writer = provider.GetRequiredService<IReviewProcessorFactory>()
+                .CreateContainerWriter(Upload(), new JobDefinitionId(Guid.NewGuid()), null, CancellationToken.None);
+
+            string archive = Archive("Case_A.zip", 1000, 13);
+            await writer.Write(new UploadContainer { ArchivePath = new FilePath(archive), CompressedBytes = 1000, UploadUri = new Uri(share) });
+
+            Assert.Equal(File.ReadAllBytes(archive), File.ReadAllBytes(Path.Combine(share, "Case_A.zip")));
+        }
+
+        [Fact]
         public async Task A_local_run_copies_the_export_manifest_and_starts_the_engine_on_the_source_folder()
         {
             string temp = Path.Combine(root, "engine-temp");
@@ -381,6 +397,26 @@ namespace DiscoveryPortal.DalveVan.Tests
             Assert.Equal(temp, args[2]);
             Assert.Equal(File.ReadAllBytes(manifest), File.ReadAllBytes(Path.Combine(inputDir, "export.manifest.json.zip")));
             Assert.Equal(new long[] { 500 }, completed);
+        }
+
+        [Fact]
+        public async Task A_local_run_starts_the_engine_once_and_not_again_for_later_containers()
+        {
+            string temp = Path.Combine(root, "engine-temp");
+            Directory.CreateDirectory(temp);
+            using var provider = Services(new ReviewSettings { UploadType = UploadType.Local, TempDataPath = temp, SlackEnginePath = "/bin/true" });
+            var writer = provider.GetRequiredService<IReviewProcessorFactory>()
+                .CreateContainerWriter(Upload(UploadProjectType.AutoSlack), new JobDefinitionId(Guid.NewGuid()), null, CancellationToken.None);
+
+            string manifest = Archive("export.manifest.json.zip", 200, 11);
+            await writer.Write(new UploadContainer { ArchivePath = new FilePath(manifest), SourceFilePath = WriteFile("slack/a.zip", 500, 12), CompressedBytes = 500 });
+            string copied = Path.Combine(root, "slack", "export.manifest.json.zip");
+            Assert.True(File.Exists(copied));
+            File.Delete(copied);
+
+            // Each start copies the manifest in first, so a second start would bring it back.
+            await writer.Write(new UploadContainer { ArchivePath = new FilePath(Archive("b.zip", 100, 13)), SourceFilePath = WriteFile("slack/b.zip", 500, 14), CompressedBytes = 500 });
+            Assert.False(File.Exists(copied));
         }
     }
 }
