@@ -53,6 +53,25 @@ namespace IXVARO.IxvaroInterop.Tests
         }
 
         [Fact]
+        public void ADateWithoutATimeReadsAsTheDate()
+        {
+            var date = new DateField(new FieldDefinition("DateSent", FieldType.Date)) { Value = new DateTime(2020, 5, 17) };
+            var time = new TextField(new FieldDefinition("TimeSent", FieldType.Text));
+            Assert.Equal(new DateTime(2020, 5, 17), new DateTimeField(date, time).Value);
+        }
+
+        [Fact]
+        public void VolumesEqualIgnoringCaseHashAlike()
+        {
+            var volumes = new System.Collections.Generic.HashSet<IXVARO.IxvaroInterop.Volume.Volume>
+            {
+                new IXVARO.IxvaroInterop.Volume.Volume { ID = 1, Path = @".\Vol1\" },
+                new IXVARO.IxvaroInterop.Volume.Volume { ID = 1, Path = @".\VOL1\" }
+            };
+            Assert.Single(volumes);
+        }
+
+        [Fact]
         public void FilePathsFollowTheCaseLayout()
         {
             var image = Path.Combine("cases", "c1");
