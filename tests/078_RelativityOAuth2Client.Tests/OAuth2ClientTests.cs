@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Relativity.OAuth2Client;
 using Relativity.OAuth2Client.Exceptions;
@@ -104,6 +106,46 @@ namespace RelativityOAuth2Client.Tests
 
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 				Assert.Equal(1, service.TokensIssued);
+			}
+		}
+
+		private class HangingHandler : HttpMessageHandler
+		{
+			protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+			{
+				await Task.Delay(Timeout.Infinite, cancellationToken);
+				return null;
+			}
+		}
+
+		[Fact]
+		public async Task Handler_passes_on_a_cancelled_request_and_answers_500_to_a_token_request_timeout()
+		{
+			using (var service = StartTokenService(3600))
+			using (var factory = new ClientTokenProviderFactory(new Uri(service.TokenAddress), ClientId, Secret))
+			using (var client = new HttpClient(factory.GetTokenProvider("svc", new[] { "a" }).GetDelegatingHandler(new HangingHandler())))
+			using (var cancel = new CancellationTokenSource(300))
+			{
+				await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.GetAsync(service.ResourceAddress, cancel.Token));
+			}
+
+			var silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			try
+			{
+				var configuration = new OAuth2ClientConfiguration(ClientId, Secret) { TimeOut = TimeSpan.FromMilliseconds(300) };
+				var tokenUrl = new Uri("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/connect/token");
+				using (var factory = new ClientTokenProviderFactory(tokenUrl, configuration))
+				using (var client = new HttpClient(factory.GetTokenProvider("svc", new[] { "a" }).GetDelegatingHandler(new HangingHandler())))
+				{
+					var response = await client.GetAsync("http://127.0.0.1:1/api/hello");
+
+					Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+				}
+			}
+			finally
+			{
+				silent.Stop();
 			}
 		}
 	}
