@@ -97,5 +97,14 @@ namespace IXVARO.EdaData.Tests
                 Thread.CurrentThread.CurrentCulture = old;
             }
         }
+
+        [Fact]
+        public void InlineContentShorterInCharactersThanTheByteLimitIsReturnedWhole()
+        {
+            // Three characters, six UTF-8 bytes, read with a limit of four bytes.
+            var item = new Contents.ContentItem { Content = "\u00e9\u00e9\u00e9", ContentSize = 6 };
+
+            Assert.Equal("\u00e9\u00e9\u00e9", item.GetTextualContent("case", 4, out _));
+        }
     }
 }
