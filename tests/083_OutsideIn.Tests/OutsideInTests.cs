@@ -114,6 +114,24 @@ namespace OutsideIn.Tests
         }
 
         [Fact]
+        public void OpensADocumentOnANewLinkAfterIdentifyingIt()
+        {
+            var txt = new FileInfo(_f.Write("d.txt", "identified, then opened\n"));
+            var link = new global::OILink.OILink(new LocalOILinkConfiguration());
+            try
+            {
+                Assert.Equal(FileFormat.FI_TEXT.GetId(), link.FIGetFileId(txt, 0));
+                var hdoc = link.DAOpenDocument(txt);
+                Assert.Equal(FileFormat.FI_TEXT.GetId(), link.DAGetFileId(hdoc).NormalId);
+                link.DACloseDocument(hdoc);
+            }
+            finally
+            {
+                link.endProcess();
+            }
+        }
+
+        [Fact]
         public void FormatTableAndByteBufferFollowTheProtocolRules()
         {
             // unknown codes fall back to UNMAPPEDSCCFI; known codes map back to their entry
