@@ -24,26 +24,26 @@ public sealed record DirectoryPath
 
     private DirectoryInfo directoryInfo;
 
-    private readonly string bp;
+    private readonly string originalPath;
 
     /// <inheritdoc />
-    public bool Equals(DirectoryPath other) => other is not null && string.Equals(bp, other.bp);
+    public bool Equals(DirectoryPath other) => other is not null && string.Equals(originalPath, other.originalPath);
 
     /// <inheritdoc />
-    public override int GetHashCode() => bp?.GetHashCode() ?? 0;
+    public override int GetHashCode() => originalPath?.GetHashCode() ?? 0;
 
     /// <inheritdoc />
     public DirectoryPath(string directory)
     {
         // The path is kept exactly as given; it is only made safe and resolved when DirectoryInfo
         // is first read, so a bad path fails there and not here.
-        bp = directory;
+        originalPath = directory;
     }
 
     /// <inheritdoc />
     public DirectoryPath(Environment.SpecialFolder specialFolder)
     {
-        bp = Environment.GetFolderPath(specialFolder);
+        originalPath = Environment.GetFolderPath(specialFolder);
     }
 
     /// <summary>
@@ -67,7 +67,7 @@ public sealed record DirectoryPath
     /// <summary>
     /// The unresolved string passed to the constructor, before any safe-path conversion.
     /// </summary>
-    public string OriginalPath => bp;
+    public string OriginalPath => originalPath;
 
     /// <summary>
     /// Gets the underlying directory information.
