@@ -49,10 +49,10 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 			{
 				return 0.0;
 			}
-			long num = bytesTransferred - BytesTransferredPreviously;
-			if (num >= 0)
+			long bytesSinceBaseline = bytesTransferred - BytesTransferredPreviously;
+			if (bytesSinceBaseline >= 0)
 			{
-				return ConvertToMbps(elapsedSeconds, num);
+				return ConvertToMbps(elapsedSeconds, bytesSinceBaseline);
 			}
 			_logger.Error("Unexpected data provided to calculate average rate.");
 			return 0.0;
@@ -61,8 +61,8 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 		private static double ConvertToMbps(double elapsedSeconds, double bytes)
 		{
 			// 8 / 1048576, so bytes become megabits; 1048576 bytes in 1 second gives 8.0.
-			double num = 7.62939453125E-06;
-			return bytes * num / elapsedSeconds;
+			double megabitsPerByte = 7.62939453125E-06;
+			return bytes * megabitsPerByte / elapsedSeconds;
 		}
 
 		private static bool NotNullStatistics(TransferProgress tp)

@@ -21,24 +21,22 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 			}
 			if (AssertZeroProgress(bytesTransferred))
 			{
-				return 0f;
+				return _ZERO_PERCENT;
 			}
 			if (!totalRequestedBytes.HasValue)
 			{
 				return null;
 			}
 			// 50 of 200 bytes gives 25; a byte count above the total is cut to 100.
-			float progress = (float)bytesTransferred / (float)totalRequestedBytes.Value * _ONE_HUNDRED_PERCENT;
+			float progress = (float)bytesTransferred / totalRequestedBytes.Value * _ONE_HUNDRED_PERCENT;
 			return AssertOneHundredProgress(progress);
 		}
 
 		private static bool AssertNoProgress(long bytesTransferred, long? totalRequestedBytes)
 		{
-			long? num = totalRequestedBytes;
-			long num2 = 0L;
 			if (!(bytesTransferred < 0))
 			{
-				return num < num2;
+				return totalRequestedBytes < 0L;
 			}
 			return true;
 		}

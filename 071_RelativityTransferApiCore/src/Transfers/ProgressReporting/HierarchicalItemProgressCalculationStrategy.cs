@@ -20,30 +20,26 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 			{
 				return null;
 			}
-			long num = AssertPositiveValue(bytesTransferred);
+			long normalizedBytesTransferred = AssertPositiveValue(bytesTransferred);
 			// Skipped items count as done; failed items do not.
-			long num2 = AssertPositiveValue(itemsTransferred + itemsSkipped);
+			long normalizedItemsTransferred = AssertPositiveValue(itemsTransferred + itemsSkipped);
 			// 100 only when both totals are present and both are reached; otherwise each half is
 			// clamped to 0..100.
-			float? num3 = AssertOneHundredProgress(totalRequestedBytes, totalRequestedItems, num, num2);
-			if (num3.HasValue)
+			float? completeProgress = AssertOneHundredProgress(totalRequestedBytes, totalRequestedItems, normalizedBytesTransferred, normalizedItemsTransferred);
+			if (completeProgress.HasValue)
 			{
-				return num3;
+				return completeProgress;
 			}
-			float num4 = AvgForBytes(num, totalRequestedBytes);
-			float num5 = AvgForItems(num2, totalRequestedItems);
-			return (num4 + num5) / 2f;
+			float bytesPercent = AvgForBytes(normalizedBytesTransferred, totalRequestedBytes);
+			float itemsPercent = AvgForItems(normalizedItemsTransferred, totalRequestedItems);
+			return (bytesPercent + itemsPercent) / 2f;
 		}
 
 		private static bool AssertNoProgress(long? totalRequestedBytes, long? totalRequestedItems)
 		{
-			long? num = totalRequestedBytes;
-			long num2 = 1L;
-			if (num < num2)
+			if (totalRequestedBytes < 1L)
 			{
-				long? num3 = totalRequestedItems;
-				num2 = 1L;
-				return num3 < num2;
+				return totalRequestedItems < 1L;
 			}
 			return false;
 		}
@@ -55,15 +51,11 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 
 		private static float? AssertOneHundredProgress(long? totalRequestedBytes, long? totalRequestedItems, long normalizedBytesTransferred, long normalizedItemsTransferred)
 		{
-			long bytes = normalizedBytesTransferred;
-			long? num = totalRequestedBytes;
-			if (bytes >= num.GetValueOrDefault() && num != null)
+			if (normalizedBytesTransferred >= totalRequestedBytes)
 			{
-				long items = normalizedItemsTransferred;
-				num = totalRequestedItems;
-				if (items >= num.GetValueOrDefault() && num != null)
+				if (normalizedItemsTransferred >= totalRequestedItems)
 				{
-					return 100f;
+					return _ONE_HUNDRED_PERCENT;
 				}
 			}
 			return null;
@@ -71,22 +63,18 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 
 		private static float AvgForBytes(long transferred, long? totalRequestedBytes)
 		{
-			long? num = totalRequestedBytes;
-			long num2 = 0L;
 			// A total of zero or null makes this half 0, which halves the combined result.
-			return NormalizePercents((num > num2) ? ((float)transferred / (float)totalRequestedBytes.Value * 100f) : 0f);
+			return NormalizePercents((totalRequestedBytes > 0L) ? ((float)transferred / totalRequestedBytes.Value * _ONE_HUNDRED_PERCENT) : _ZERO_PERCENT);
 		}
 
 		private static float NormalizePercents(float value)
 		{
-			return Math.Max(Math.Min(value, 100f), 0f);
+			return Math.Max(Math.Min(value, _ONE_HUNDRED_PERCENT), _ZERO_PERCENT);
 		}
 
 		private static float AvgForItems(long transferredAndSkipped, long? totalRequestedItems)
 		{
-			long? num = totalRequestedItems;
-			long num2 = 0L;
-			return NormalizePercents((num > num2) ? ((float)transferredAndSkipped / (float)totalRequestedItems.Value * 100f) : 0f);
+			return NormalizePercents((totalRequestedItems > 0L) ? ((float)transferredAndSkipped / totalRequestedItems.Value * _ONE_HUNDRED_PERCENT) : _ZERO_PERCENT);
 		}
 	}
 }

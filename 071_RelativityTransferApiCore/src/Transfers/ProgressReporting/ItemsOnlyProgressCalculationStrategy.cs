@@ -22,22 +22,18 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 			// A total of zero returns 0 here, before the division can run.
 			if (AssertZeroProgress(sumOfTransferredAndSkipped, totalRequestedItems))
 			{
-				return 0f;
+				return _ZERO_PERCENT;
 			}
-			float num = sumOfTransferredAndSkipped;
-			long? num2 = totalRequestedItems;
 			// 3 done plus 1 skipped of 8 gives 50.
-			float progress = num / (float)num2.Value * 100f;
+			float progress = (float)sumOfTransferredAndSkipped / totalRequestedItems.Value * _ONE_HUNDRED_PERCENT;
 			return AssertOneHundredProgress(progress);
 		}
 
 		private static bool AssertNoProgress(long sumOfTransferredAndSkipped, long? totalRequestedItems)
 		{
-			long? num = totalRequestedItems;
-			long num2 = 0L;
 			if (!(sumOfTransferredAndSkipped < 0))
 			{
-				return num < num2;
+				return totalRequestedItems < 0L;
 			}
 			return true;
 		}
@@ -49,16 +45,14 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 		{
 			if (sumOfTransferredAndSkipped != 0)
 			{
-				long? num = totalRequestedItems;
-				long num2 = 0L;
-				return num == num2;
+				return totalRequestedItems == 0L;
 			}
 			return true;
 		}
 
 		private static float AssertOneHundredProgress(float progress)
 		{
-			return Math.Min(progress, 100f);
+			return Math.Min(progress, _ONE_HUNDRED_PERCENT);
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 		private const float _ONE_HUNDRED_PERCENT = 100f;
 
 		internal ProgressCalculationStrategy()
-			: this(new HierarchicalItemProgressCalculationStrategy(), new BytesOnlyProgressCalculationStrategy(), new ItemsOnlyProgressCalculationStrategy(), new FixedPercentCalculationStrategy(100f))
+			: this(new HierarchicalItemProgressCalculationStrategy(), new BytesOnlyProgressCalculationStrategy(), new ItemsOnlyProgressCalculationStrategy(), new FixedPercentCalculationStrategy(_ONE_HUNDRED_PERCENT))
 		{
 		}
 
@@ -38,9 +38,8 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 			{
 				return null;
 			}
-			long? num = totalRequestedBytes;
 			// Zero requested bytes means only items can measure progress.
-			if (num.GetValueOrDefault() == 0L && num.HasValue)
+			if (totalRequestedBytes == 0L)
 			{
 				return _itemsOnlyProgressCalculationStrategy.CalculateProgress(bytesTransferred, itemsTransferred, itemsFailed, itemsSkipped, totalRequestedBytes, totalRequestedItems);
 			}
@@ -78,9 +77,7 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 
 		private static bool MoreThanOneItemRequested(long? totalRequestedItems)
 		{
-			long? num = totalRequestedItems;
-			long num2 = 1L;
-			return num > num2;
+			return totalRequestedItems > 1L;
 		}
 	}
 }
