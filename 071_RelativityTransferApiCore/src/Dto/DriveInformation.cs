@@ -27,9 +27,9 @@ internal sealed class DriveInformation
         TotalFreeSpace = totalFreeSpace;
         // A total size of zero gives 0% instead of dividing by zero. Example: 25 GiB free of 100
         // GiB gives 25.0.
-        TotalFreeSpacePercent = totalSize == 0 ? 0 : totalFreeSpace * 100d / (double)totalSize;
+        TotalFreeSpacePercent = totalSize == 0 ? 0 : totalFreeSpace * 100d / totalSize;
         AvailableFreeSpace = availableFreeSpace;
-        AvailableFreeSpacePercent = totalSize == 0 ? 0 : availableFreeSpace * 100d / (double)totalSize;
+        AvailableFreeSpacePercent = totalSize == 0 ? 0 : availableFreeSpace * 100d / totalSize;
     }
 
     /// <summary>
