@@ -5,7 +5,7 @@ namespace DiscoveryPortal.Jobs.Relativity.Source
 	/// <summary>
 	/// Marks the data reader that yields Relativity source documents.
 	/// </summary>
-	internal interface IRelativityReader : IDataReader<RelativitySourceDocument>
+	internal partial interface IRelativityReader : IDataReader<RelativitySourceDocument>
 	{
 	}
 }

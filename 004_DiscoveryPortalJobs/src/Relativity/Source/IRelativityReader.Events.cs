@@ -5,7 +5,7 @@ namespace DiscoveryPortal.Jobs.Relativity.Source;
 /// <summary>
 /// Reader that reports download progress and completion by events.
 /// </summary>
-internal interface IRelativityReader: IDataReader<RelativitySourceDocument>
+internal partial interface IRelativityReader: IDataReader<RelativitySourceDocument>
 {
     event DownloadCompleteDelegate DownloadComplete;
 
