@@ -1316,7 +1316,7 @@ namespace IxvaroOcrServer
                 curWord = new COcrWord();
                 // Average of per-symbol scores of 98 or 75, e.g. 3 clean and 1 suspicious symbol
                 // gives (294+75)/4 = 92.25, rounded to 92.
-                curWord.Confidence = (short)Math.Round(((double)iconfidenceTotal / (double)strWord.Length));
+                curWord.Confidence = (short)Math.Round(((double)iconfidenceTotal / strWord.Length));
                 curWord.Text = strWord;
                 curWord.Left = l;
                 curWord.Top = t;

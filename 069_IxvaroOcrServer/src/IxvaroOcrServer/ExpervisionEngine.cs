@@ -566,8 +566,7 @@ namespace IxvaroOcrServer
                             {
                                 //recognition process depending on output type...was successful,
                                 //so write output to file
-                                object sOut = TextFile;
-                                ErrCode = SafeInvoke.rtk.RTKClientExport(Expervision.PRTKCLIENT, (int)m_ExportFormat, (string)(sOut));
+                                ErrCode = SafeInvoke.rtk.RTKClientExport(Expervision.PRTKCLIENT, (int)m_ExportFormat, TextFile);
 
                                 if (ErrCode != 0)
                                 {
@@ -644,8 +643,7 @@ namespace IxvaroOcrServer
                     }
 
                     TextFile = Global.OcrDest;
-                    object sOut = TextFile;
-                    CumulativeErrors = SafeInvoke.rtk.RTKClientExport(Expervision.PRTKCLIENT, (short)m_ExportFormat, (string)(sOut));
+                    CumulativeErrors = SafeInvoke.rtk.RTKClientExport(Expervision.PRTKCLIENT, (short)m_ExportFormat, TextFile);
 
                     if (CumulativeErrors != RTK_E.OK)
                     {
@@ -704,8 +702,7 @@ namespace IxvaroOcrServer
                 SafeInvoke.rtk.RTKClientSplitOptionSet(Expervision.PRTKCLIENT, (int)RTKExportSplitOption.RTKSPLIT_FORMFEED);
 
                 //Send the extraction to temp file
-                object sOut2 = tmpTextFile;
-                SafeInvoke.rtk.RTKClientExport(Expervision.PRTKCLIENT, (int)RTKExportFormats.RTKEXPORT_SMARTASCII, (string)(sOut2));
+                SafeInvoke.rtk.RTKClientExport(Expervision.PRTKCLIENT, (int)RTKExportFormats.RTKEXPORT_SMARTASCII, tmpTextFile);
 
                 //Open temp file, read out the data as ANSI
                 brTemp = new System.IO.BinaryReader(new System.IO.StreamReader(tmpTextFile).BaseStream);
@@ -727,7 +724,7 @@ namespace IxvaroOcrServer
                     }
 
                     System.Array oReturn = Array.CreateInstance(bytes.GetType().GetElementType(), bytes.Length);
-                    oReturn = brTemp.ReadBytes((int)bytes.Length);
+                    oReturn = brTemp.ReadBytes(bytes.Length);
                     System.Array.Copy(oReturn, bytes, oReturn.Length);
                     lRemainder -= bytes.Length;
 
