@@ -1265,10 +1265,10 @@ namespace IxvaroOcrServer
 
             CharParams charParams;
             string strWord;
-            short l = 0;
-            short t = 0;
-            short r = 0;
-            short b = 0;
+            short left = 0;
+            short top = 0;
+            short right = 0;
+            short bottom = 0;
             try
             {
                 strWord = oWord.Text;
@@ -1296,21 +1296,21 @@ namespace IxvaroOcrServer
                         miTotalSuspects++;
                     if (iLetter == firstCharIndex)
                     {
-                        l = (short)charParams.Left;
-                        t = (short)charParams.Top;
-                        b = (short)charParams.Bottom;
-                        r = (short)charParams.Right;
+                        left = (short)charParams.Left;
+                        top = (short)charParams.Top;
+                        bottom = (short)charParams.Bottom;
+                        right = (short)charParams.Right;
                     }
                     else
                     {
                         // Left comes only from the first symbol and right only from the last,
                         // while top and bottom widen to cover every symbol in the word.
                         if (iLetter == endChar)
-                            r = (short)charParams.Right;
-                        if (charParams.Top < t)
-                            t = (short)charParams.Top;
-                        if (charParams.Bottom > b)
-                            b = (short)charParams.Bottom;
+                            right = (short)charParams.Right;
+                        if (charParams.Top < top)
+                            top = (short)charParams.Top;
+                        if (charParams.Bottom > bottom)
+                            bottom = (short)charParams.Bottom;
                     }
                 }
                 curWord = new COcrWord();
@@ -1318,10 +1318,10 @@ namespace IxvaroOcrServer
                 // gives (294+75)/4 = 92.25, rounded to 92.
                 curWord.Confidence = (short)Math.Round(((double)iconfidenceTotal / strWord.Length));
                 curWord.Text = strWord;
-                curWord.Left = l;
-                curWord.Top = t;
-                curWord.Right = r;
-                curWord.Bottom = b;
+                curWord.Left = left;
+                curWord.Top = top;
+                curWord.Right = right;
+                curWord.Bottom = bottom;
                 curPage.Words.Add(curWord);
             }
             catch (Exception e)

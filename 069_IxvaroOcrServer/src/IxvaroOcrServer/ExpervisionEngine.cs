@@ -681,11 +681,11 @@ namespace IxvaroOcrServer
         /// </summary>
         private bool SaveAsText()
         {
-            bool functionReturnValue = false;            
+            bool saved = false;            
             byte[] bytes = null;
             long lRemainder = 0L;
             string[] asPages = null;
-            int n = 0;
+            int lastSegmentIndex = 0;
             string tmpTextFile = "";
             StringBuilder tmpText = new StringBuilder();
             int ErrCode = 0;
@@ -730,13 +730,13 @@ namespace IxvaroOcrServer
 
                     //Convert to UTF-8
                     asPages = Encoding.GetEncoding(1252).GetString(bytes).Split('\f');
-                    n = asPages.GetUpperBound(0);
-                    for (int i = 0; i <= n; i += 1)
+                    lastSegmentIndex = asPages.GetUpperBound(0);
+                    for (int i = 0; i <= lastSegmentIndex; i += 1)
                     {
                         // The last segment of a chunk that is not the final one may be an
                         // incomplete page. It is carried in tmpText and joined to the first
                         // segment of the next chunk.
-                        if (i == n && (lRemainder > 0L))
+                        if (i == lastSegmentIndex && (lRemainder > 0L))
                         {
                             //Last chunk, set boundaries before proceeding
                             tmpText.Append(asPages[i]);
@@ -763,7 +763,7 @@ namespace IxvaroOcrServer
 
                 }
 
-                functionReturnValue = true;
+                saved = true;
             }
             catch (Exception ex)
             {
@@ -774,7 +774,7 @@ namespace IxvaroOcrServer
                 brTemp?.Close();
                 File.Delete(tmpTextFile);
             }
-            return functionReturnValue;
+            return saved;
         }
 
         #endregion Recognition
@@ -1115,7 +1115,7 @@ namespace IxvaroOcrServer
         /// </summary>
         public bool Initialize(IOCRClient Owner)
         {
-            bool functionReturnValue = false;
+            bool initialized = false;
             try
             {
                 m_Owner = Owner;
@@ -1127,7 +1127,7 @@ namespace IxvaroOcrServer
                 {
                     //Changes we make to current settings outside of OCR process
                     RefreshSettings();
-                    functionReturnValue = true;
+                    initialized = true;
                 }
 
                 return true;
@@ -1137,7 +1137,7 @@ namespace IxvaroOcrServer
             {
             }
 
-            return functionReturnValue;
+            return initialized;
         }
 
         /// <summary>

@@ -596,7 +596,7 @@ namespace IxvaroOcrServer
         /// the text length per word. For example, the words "the" and "court" give 15 + 17 = 32.
         /// </summary>
         public int GetLength() {
-            int functionReturnValue = default;
+            int totalLength = default;
             int lLength;
             foreach (COcrWord tempWord in Words) {
                 lLength = 0;
@@ -620,9 +620,9 @@ namespace IxvaroOcrServer
                     lLength = tempWord.Text.Length;
                 }
 
-                functionReturnValue += 12 + lLength;
+                totalLength += 12 + lLength;
             }
-            return functionReturnValue;
+            return totalLength;
         }
 
         /// <summary>
