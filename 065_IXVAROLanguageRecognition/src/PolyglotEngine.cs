@@ -123,7 +123,7 @@ namespace IXVARO.LanguageRecognition
         }
 
         [DllImport("Polyglot3000.dll", CharSet = CharSet.Unicode)]
-        private static extern int R1([MarshalAs(UnmanagedType.BStr)] string Buffer, int longPath);
+        private static extern int R1([MarshalAs(UnmanagedType.BStr)] string Buffer, int length);
 
         /// <summary>
         /// Converts the language ID to a string
@@ -298,15 +298,15 @@ namespace IXVARO.LanguageRecognition
                 if (useLang)
                 {
                     // Linear search, because the list holds at most one entry per language.
-                    var tc = matchedLanguages.FirstOrDefault(item => item.Language == langID);
+                    var matched = matchedLanguages.FirstOrDefault(item => item.Language == langID);
 
                     // matched - add or increase the count
-                    if (tc == null)
+                    if (matched == null)
                     {
-                        tc = new LanguageRecognitionResult(langID);
-                        matchedLanguages.Add(tc);
+                        matched = new LanguageRecognitionResult(langID);
+                        matchedLanguages.Add(matched);
                     }
-                    tc.HitCount++;
+                    matched.HitCount++;
                 }
             }
         }
