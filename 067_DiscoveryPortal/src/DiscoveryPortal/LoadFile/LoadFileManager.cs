@@ -369,12 +369,12 @@ namespace DiscoveryPortal.LoadFile
         /// <returns>The number of files that reside in the supplied directories.</returns>
         public int RetrieveNativeOrTextFileCount(string datFilePath, string filePathFieldName, int columnDelim, int quoteDelim, int requestedEncoding)
         {
-            // Retrieve the paths referenced in the LFP.
-            IReadOnlyCollection<string> filePaths = RetrieveNativeOrTextDirectoryPaths(datFilePath, filePathFieldName,
+            // Retrieve the directories of the paths referenced in the LFP.
+            IReadOnlyCollection<string> directoryPaths = RetrieveNativeOrTextDirectoryPaths(datFilePath, filePathFieldName,
                 columnDelim, quoteDelim, requestedEncoding);
 
-            // Count the number of files identified by the collection of file paths.
-            return filePaths.Sum(filePath => Directory.EnumerateFiles(filePath, "*", SearchOption.AllDirectories).Count());
+            // Count the files found under each of those directories.
+            return directoryPaths.Sum(directoryPath => Directory.EnumerateFiles(directoryPath, "*", SearchOption.AllDirectories).Count());
         }
 
         /// <summary>
