@@ -46,21 +46,20 @@ public class ReviewDocumentWriter : IDataProcessor<ReviewTargetDocument[], FileG
 	{
 		// Interlocked makes batch numbers unique when batches run concurrently; the first batch
 		// gets 1, so its files are named 00000001.parquet, 00000001.ntv.zip and 00000001.txt.zip.
-		int num = Interlocked.Add(ref this.fileNumber, 1);
+		int batchNumber = Interlocked.Add(ref this.fileNumber, 1);
 		// The Parquet file is written before any zip, so LoadFileWriteCompleted fires before any
 		// DocumentPackaged event for the same batch.
-		FilePath filePath = this.WriteParquetFile(num, input);
-		FilePath filePath2 = this.WriteNativeFiles(num, input);
-		FilePath filePath3 = await this.WriteTextFiles(num, input);
+		FilePath parquetFile = this.WriteParquetFile(batchNumber, input);
+		FilePath nativesZip = this.WriteNativeFiles(batchNumber, input);
+		FilePath textZip = await this.WriteTextFiles(batchNumber, input);
 		// The group name is the same eight-digit number as the file names, so batch 42 becomes
 		// group "00000042".
-		FileGroup @group = new FileGroup((FileGroupName)string.Format("{0:D8}", num), (NativeDirectory)"", new NativeFile[]
+		return new FileGroup((FileGroupName)string.Format("{0:D8}", batchNumber), (NativeDirectory)"", new NativeFile[]
 		{
-			new NativeFile(filePath.FullPath),
-			new NativeFile(filePath2.FullPath),
-			new NativeFile(filePath3.FullPath)
+			new NativeFile(parquetFile.FullPath),
+			new NativeFile(nativesZip.FullPath),
+			new NativeFile(textZip.FullPath)
 		});
-		return @group;
 	}
 
 	private FilePath WriteNativeFiles(int fileId, ReviewTargetDocument[] input)
@@ -72,12 +71,12 @@ public class ReviewDocumentWriter : IDataProcessor<ReviewTargetDocument[], FileG
 			{
 				foreach (ReviewTargetDocument reviewTargetDocument in input)
 				{
-					FilePath filePath2 = new FilePath(reviewTargetDocument.NativeFileFullPath);
+					FilePath nativeFile = new FilePath(reviewTargetDocument.NativeFileFullPath);
 					// Entries are named by the bare file name, so two natives with the same name
 					// in one batch produce duplicate entry names in the zip.
-					using (Stream stream2 = zipArchive.CreateEntry(filePath2.FileName).Open())
+					using (Stream entryStream = zipArchive.CreateEntry(nativeFile.FileName).Open())
 					{
-						filePath2.CopyTo(stream2);
+						nativeFile.CopyTo(entryStream);
 						// The event is raised only after the native bytes have been copied into
 						// its entry.
 						DocumentPackagedDelegate documentPackaged = this.DocumentPackaged;
@@ -117,23 +116,23 @@ public class ReviewDocumentWriter : IDataProcessor<ReviewTargetDocument[], FileG
 			{
 				foreach (ReviewTargetDocument reviewTargetDocument in input)
 				{
-					ExtractedTextOnDisk text;
+					ExtractedTextOnDisk textOnDisk;
 					// Text held on disk is added straight from its file; text held in memory is
 					// UTF-8 encoded into a new entry. Any other kind of text gets no entry at all.
-					if ((text = reviewTargetDocument.Text as ExtractedTextOnDisk) != null)
+					if ((textOnDisk = reviewTargetDocument.Text as ExtractedTextOnDisk) != null)
 					{
-						zipArchive.CreateEntryFromFile(text.Path, reviewTargetDocument.TextFileName);
+						zipArchive.CreateEntryFromFile(textOnDisk.Path, reviewTargetDocument.TextFileName);
 					}
 					else
 					{
-						ExtractedTextInMemory text2;
-						if ((text2 = reviewTargetDocument.Text as ExtractedTextInMemory) != null)
+						ExtractedTextInMemory textInMemory;
+						if ((textInMemory = reviewTargetDocument.Text as ExtractedTextInMemory) != null)
 						{
-							using (Stream stream2 = zipArchive.CreateEntry(reviewTargetDocument.TextFileName, CompressionLevel.Optimal).Open())
+							using (Stream entryStream = zipArchive.CreateEntry(reviewTargetDocument.TextFileName, CompressionLevel.Optimal).Open())
 							{
-								using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(text2.Contents)))
+								using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(textInMemory.Contents)))
 								{
-									await memoryStream.CopyToAsync(stream2);
+									await memoryStream.CopyToAsync(entryStream);
 								}
 							}
 						}
