@@ -51,15 +51,15 @@ internal static class ChilkatTaskExtensions
                 while (task.KeepProgressLog && task.ProgressLogSize >= 1)
                 {
                     var name = task.ProgressInfoName(0);
-                    var val = task.ProgressInfoValue(0);
-                    VELMELIALogger.Trace($"name: {name}, value: {val}");
+                    var value = task.ProgressInfoValue(0);
+                    VELMELIALogger.Trace($"name: {name}, value: {value}");
 #nullable enable
                     switch (name)
                     {
                         // long.Parse throws on a non-numeric value, which faults the returned
                         // task.
-                        case "SendByteCount": tracker.SendByteCount = long.Parse(val); break;
-                        case "SendBytesPerSec": tracker.SendBytesPerSec = long.Parse(val); break;
+                        case "SendByteCount": tracker.SendByteCount = long.Parse(value); break;
+                        case "SendBytesPerSec": tracker.SendBytesPerSec = long.Parse(value); break;
                     }
 #nullable disable
 

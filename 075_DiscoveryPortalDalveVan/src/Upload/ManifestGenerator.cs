@@ -181,7 +181,7 @@ namespace DiscoveryPortal.DalveVan.Upload
             }
 
             // Process runs for several containers at once and the list is not thread-safe.
-            lock (stopMultiples) uploadData.manifest.uploadContainers.Add(new clsUploadContainer(input.ArchivePath.FullPath, (double)input.CompressedBytes));
+            lock (stopMultiples) uploadData.manifest.uploadContainers.Add(new clsUploadContainer(input.ArchivePath.FullPath, input.CompressedBytes));
             return Task.FromResult(input with
             {
                 UploadUri = uploadUri,
