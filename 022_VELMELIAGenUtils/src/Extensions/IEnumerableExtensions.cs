@@ -68,11 +68,11 @@ namespace VELMELIA.GenUtils.Extensions
                 throw new ArgumentNullException(nameof(distinctSelector));
             // A null comparer means default equality; the first item wins for each key.
             var distinctCollection = new HashSet<TDistinct>(comparer);
-            foreach (var obj in source)
+            foreach (var item in source)
             {
                 // Lazy and streaming; the first item seen for each key is kept in source order.
-                if (distinctCollection.Add(distinctSelector(obj)))
-                    yield return obj;
+                if (distinctCollection.Add(distinctSelector(item)))
+                    yield return item;
             }
         }
 

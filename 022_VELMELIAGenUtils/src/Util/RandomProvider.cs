@@ -12,8 +12,7 @@ namespace VELMELIA.GenUtils.Util
         /// </summary>
         public int GetRandomNumber(int minValue, int maxValue)
         {
-            var randomNumber = RandomGenerator.Next(minValue, maxValue);
-            return randomNumber;
+            return RandomGenerator.Next(minValue, maxValue);
         }
     }
 }

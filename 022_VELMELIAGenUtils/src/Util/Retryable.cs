@@ -79,13 +79,13 @@ namespace VELMELIA.GenUtils.Util
             if (action == null) throw new ArgumentNullException(nameof(action));
             if (retryWhen == null) throw new ArgumentNullException(nameof(retryWhen));
             if (waitTime == null) throw new ArgumentNullException(nameof(waitTime));
-            // num is the 1-based number of the attempt that just ran. It is passed to retryWhen
+            // attempt is the 1-based number of the attempt that just ran. It is passed to retryWhen
             // and waitTime.
-            var num = 0;
+            var attempt = 0;
 
             while (true)
             {
-                ++num;
+                ++attempt;
                 try
                 {
                     action();
@@ -95,11 +95,11 @@ namespace VELMELIA.GenUtils.Util
                 {
                     // A bare throw keeps the original stack trace. Exceptions thrown by retryWhen,
                     // logRetry or waitTime leave the loop without a retry.
-                    if (!retryWhen(num, ex)) throw;
-                    if (logRetry != null) logRetry(GetLogMessage(num, ex));
+                    if (!retryWhen(attempt, ex)) throw;
+                    if (logRetry != null) logRetry(GetLogMessage(attempt, ex));
                     // Blocks the calling thread. waitTime must return a delay in milliseconds that
                     // Thread.Sleep accepts.
-                    System.Threading.Thread.Sleep(waitTime(num, ex));
+                    System.Threading.Thread.Sleep(waitTime(attempt, ex));
                 }
             }
         }
@@ -110,10 +110,10 @@ namespace VELMELIA.GenUtils.Util
             if (action == null) throw new ArgumentNullException(nameof(action));
             if (retryWhen == null) throw new ArgumentNullException(nameof(retryWhen));
             if (waitTime == null) throw new ArgumentNullException(nameof(waitTime));
-            var num = 0;
+            var attempt = 0;
             while (true)
             {
-                ++num;
+                ++attempt;
                 try
                 {
                     // Returning from inside try ends the loop on the first success.
@@ -121,9 +121,9 @@ namespace VELMELIA.GenUtils.Util
                 }
                 catch (Exception ex)
                 {
-                    if (!retryWhen(num, ex)) throw;
-                    if (logRetry != null) logRetry(GetLogMessage(num, ex));
-                    System.Threading.Thread.Sleep(waitTime(num, ex));
+                    if (!retryWhen(attempt, ex)) throw;
+                    if (logRetry != null) logRetry(GetLogMessage(attempt, ex));
+                    System.Threading.Thread.Sleep(waitTime(attempt, ex));
                 }
             }
         }
@@ -159,10 +159,10 @@ namespace VELMELIA.GenUtils.Util
             if (action == null) throw new ArgumentNullException(nameof(action));
             if (retryWhen == null) throw new ArgumentNullException(nameof(retryWhen));
             if (waitTime == null) throw new ArgumentNullException(nameof(waitTime));
-            var num = 0;
+            var attempt = 0;
             while (true)
             {
-                ++num;
+                ++attempt;
                 try
                 {
                     // Awaiting inside try catches both a synchronous throw from action and a
@@ -171,11 +171,11 @@ namespace VELMELIA.GenUtils.Util
                 }
                 catch (Exception ex)
                 {
-                    if (!retryWhen(num, ex)) throw;
-                    logRetry?.Invoke(GetLogMessage(num, ex));
+                    if (!retryWhen(attempt, ex)) throw;
+                    logRetry?.Invoke(GetLogMessage(attempt, ex));
                     // Waits without blocking a thread. ConfigureAwait(false) resumes without the
                     // caller's synchronization context.
-                    await Task.Delay(waitTime(num, ex)).ConfigureAwait(false);
+                    await Task.Delay(waitTime(attempt, ex)).ConfigureAwait(false);
                 }
             }
         }
@@ -186,10 +186,10 @@ namespace VELMELIA.GenUtils.Util
             if (action == null) throw new ArgumentNullException(nameof(action));
             if (retryWhen == null) throw new ArgumentNullException(nameof(retryWhen));
             if (waitTime == null) throw new ArgumentNullException(nameof(waitTime));
-            var num = 0;
+            var attempt = 0;
             while (true)
             {
-                ++num;
+                ++attempt;
                 try
                 {
                     await action().ConfigureAwait(false);
@@ -197,9 +197,9 @@ namespace VELMELIA.GenUtils.Util
                 }
                 catch (Exception ex)
                 {
-                    if (!retryWhen(num, ex)) throw;
-                    logRetry?.Invoke(GetLogMessage(num, ex));
-                    await Task.Delay(waitTime(num, ex)).ConfigureAwait(false);
+                    if (!retryWhen(attempt, ex)) throw;
+                    logRetry?.Invoke(GetLogMessage(attempt, ex));
+                    await Task.Delay(waitTime(attempt, ex)).ConfigureAwait(false);
                 }
             }
         }
