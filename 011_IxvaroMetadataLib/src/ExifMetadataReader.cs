@@ -138,9 +138,9 @@ namespace IxvaroMetadataLib
                     type = PropertyType.Double;
                     for (int i = 0; i + 8 <= v.Length; i += 8)
                     {
-                        double num = BitConverter.ToInt32(v, i);
-                        double denom = BitConverter.ToInt32(v, i + 4);
-                        parts.Add(Math.Round(num / denom, 2).ToString(CultureInfo.InvariantCulture));
+                        double numerator = BitConverter.ToInt32(v, i);
+                        double denominator = BitConverter.ToInt32(v, i + 4);
+                        parts.Add(Math.Round(numerator / denominator, 2).ToString(CultureInfo.InvariantCulture));
                     }
                     break;
                 default: // UNDEFINED and anything else
