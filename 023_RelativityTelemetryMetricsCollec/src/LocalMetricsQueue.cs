@@ -214,7 +214,7 @@ namespace Relativity.Telemetry.MetricsCollection
 						if (this._counterBucket[item.Key] > 0)
 						{
 							var key = item.Key;
-							var obj = new Services.DataContracts.DTOs.MetricsCollection.Metric
+							var counterMetric = new Services.DataContracts.DTOs.MetricsCollection.Metric
 							{
 								Timestamp = timestamp,
 								MetricType = MetricTypes.Counter,
@@ -225,7 +225,7 @@ namespace Relativity.Telemetry.MetricsCollection
 								Value = item.Value,
 								MetricTarget = key.MetricTarget
 							};
-							counterMetricData.Add(obj);
+							counterMetricData.Add(counterMetric);
 							// The sent amount is taken off the counter, which is not removed, so
 							// its key stays in the dictionary and later calls keep adding to it.
 							this._counterBucket.AddOrUpdate(item.Key, 0, (k, v) => v - item.Value);
