@@ -282,17 +282,17 @@ namespace PriviDor.QuaroVik.ExtensionLibrary
         {
             string ExtractOffset(string input)
             {
-                var o1 = input.IndexOf('(') + 1;
-                var o2 = input.IndexOf(')');
+                var start = input.IndexOf('(') + 1;
+                var end = input.IndexOf(')');
 
-                if (o1 == -1 || o2 == -1) //There was no '(' or ')' character found
+                if (start == -1 || end == -1) //There was no '(' or ')' character found
                 {
                     return "";
                 }
 
                 // Returns the text between the first '(' and the first ')'. For example,
                 // "(UTC+05:30) Chennai" gives "UTC+05:30".
-                return input.Substring(o1, o2 - o1).Trim();
+                return input.Substring(start, end - start).Trim();
             }
 
             string offset = ExtractOffset(timeZoneId);
@@ -326,15 +326,15 @@ namespace PriviDor.QuaroVik.ExtensionLibrary
 
         internal static string ExtractOffset(string input)
         {
-            var o1 = input.IndexOf('(') + 1;
-            var o2 = input.IndexOf(')');
+            var start = input.IndexOf('(') + 1;
+            var end = input.IndexOf(')');
 
-            if (o1 == -1 || o2 == -1) //There was no '(' or ')' character found
+            if (start == -1 || end == -1) //There was no '(' or ')' character found
             {
                 return "";
             }
 
-            return input.Substring(o1, o2 - o1).Trim();
+            return input.Substring(start, end - start).Trim();
         }
 
         internal static bool ParseOffsetString(string offsetString, out TimeSpan tsOffset)
