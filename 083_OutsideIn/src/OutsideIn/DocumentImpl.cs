@@ -246,7 +246,7 @@ namespace OutsideIn
 				// Any MaxOILinkAge other than 200 is accepted only when ApplicationName starts
 				// with "OITesting.". Everyone else gets a test-only exception before any process
 				// is acquired.
-				if ( m_srcInfo.exporterOpts.MaxOILinkAge != 200 && ! ( ApplicationName.StartsWith("OITesting.") ) )
+				if ( m_srcInfo.exporterOpts.MaxOILinkAge != SourceFileInfo.OILINK_DEFAULT_RESET_THRESHOLD && ! ( ApplicationName.StartsWith("OITesting.") ) )
 				{
 					throw new OutsideInTestOnlyFeatureException("TestingMaxOILinkAge");
 				}

@@ -1251,14 +1251,14 @@ namespace OutsideIn
 		public OptionsCache SetExportTimeout( int millisecondsTimeout )
 		{
 			// Values under 60000 ms are ignored with a warning, and the previous timeout is kept.
-			if( millisecondsTimeout >= 60000 )
+			if( millisecondsTimeout >= SourceFileInfo.MIN_PROCESS_TIMEOUT )
 			{
 				m_cumulativeInfo.exporterOpts.ExportTimeout = m_srcInfo.exporterOpts.ExportTimeout = millisecondsTimeout;
 			}
 			else
 			{
 				OutsideInGlobals.Logger?.LogWarning("Export timeout not set - requested value {@millisecondsTimeout} below {@MIN_PROCESS_TIMEOUT}",
-					millisecondsTimeout, 60000);
+					millisecondsTimeout, SourceFileInfo.MIN_PROCESS_TIMEOUT);
 			}
 			return ( this );
 		}
@@ -1292,14 +1292,14 @@ namespace OutsideIn
 		{
 			// 0 is accepted as is. Other values must be at least 5000 ms, otherwise they are
 			// ignored with a warning.
-			if( millisecondsTimeout == 0 || millisecondsTimeout >= 5000 )
+			if( millisecondsTimeout == 0 || millisecondsTimeout >= SourceFileInfo.MIN_PULSE_TIMEOUT )
 			{
 				m_cumulativeInfo.exporterOpts.PulseTimeout = m_srcInfo.exporterOpts.PulseTimeout = millisecondsTimeout;
 			}
 			else
 			{
 				OutsideInGlobals.Logger?.LogWarning("Pulse timeout not set - requested value {@millisecondsTimeout} below {@MIN_PULSE_TIMEOUT}",
-					millisecondsTimeout, 5000);
+					millisecondsTimeout, SourceFileInfo.MIN_PULSE_TIMEOUT);
 			}
 			return ( this );
 		}

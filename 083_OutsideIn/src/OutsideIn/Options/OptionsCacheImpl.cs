@@ -4006,7 +4006,7 @@ namespace OutsideIn.Options
                 // A pulse timeout of 0 is passed on, and so is any value of 5000 or more. Values
                 // from 1 to 4999 are not sent, which leaves the engine's own lower value in place
                 // for tests.
-                if (m_cumulativeInfo.exporterOpts.PulseTimeout == 0 || m_cumulativeInfo.exporterOpts.PulseTimeout >= 5000) //don't override lower value on tests
+                if (m_cumulativeInfo.exporterOpts.PulseTimeout == 0 || m_cumulativeInfo.exporterOpts.PulseTimeout >= SourceFileInfo.MIN_PULSE_TIMEOUT) //don't override lower value on tests
                 {
                     m_lnk.DASetOption(hdoc, 501, m_cumulativeInfo.exporterOpts.PulseTimeout);
                 }
@@ -4071,10 +4071,10 @@ namespace OutsideIn.Options
                         // sent as full chunks under option 268713987 until under 25000 remain.
                         // Example: 60000 characters become two 25000-character chunks, then the
                         // last 10000 go out under OILINK_FEATURETOGGLES_OPTIONID.
-                        while(toggleValues.Length > 25000)
+                        while(toggleValues.Length > OILinkConstants.MAX_STRLEN_PER_ITERATION)
                         {
-                            string piece = toggleValues.Substring(0, 25000);
-                            toggleValues = toggleValues.Substring(25000);
+                            string piece = toggleValues.Substring(0, OILinkConstants.MAX_STRLEN_PER_ITERATION);
+                            toggleValues = toggleValues.Substring(OILinkConstants.MAX_STRLEN_PER_ITERATION);
 
                             m_lnk.DASetOption(hdoc, 268713987, piece);
                         }
@@ -4438,12 +4438,12 @@ namespace OutsideIn.Options
                 }
                 else
                 {
-                    return 1024;
+                    return OILinkConfigurationConstants.DEFAULT_PROCESS_MEM_LIMIT;
                 }
             }
             set
             {
-                if (value >= 200 && _OILinkConfig != null)
+                if (value >= OILinkConfigurationConstants.MINIMUM_PROCESS_MEM_LIMIT && _OILinkConfig != null)
                 {
                     _OILinkConfig.ProcessMemoryLimit = value;
                 }
