@@ -75,7 +75,7 @@ namespace IXVARO.IxvaroInterop.Pages
                 return _pages;
             }
 
-            var list = new List<Page>();
+            var pages = new List<Page>();
 
             var fileList = files as List<string> ?? files.ToList();
             var resultCount = fileList.Count;
@@ -92,12 +92,12 @@ namespace IXVARO.IxvaroInterop.Pages
                     ocrFlag: ocrFlag ? 'Y' : 'N',
                     sourceId: (short) source,
                     colorId: colorID);
-                list.Add(page);
+                pages.Add(page);
             }
 
             // The new pages replace the cache in memory only. Nothing is written until SavePages
             // runs.
-            _pages = list.ToArray();
+            _pages = pages.ToArray();
             return _pages;
         }
 

@@ -562,12 +562,12 @@ GROUP BY EdaID")
             // Replace the EDA Ids with the real EDA Ids instead of the deleted EDA Ids
             foreach (var key in edaDelDocMap.Keys)
             {
-                var val = edaDelDocMap[key];
-                if (edaIdLookup.ContainsKey(val))
+                var mappedEdaId = edaDelDocMap[key];
+                if (edaIdLookup.ContainsKey(mappedEdaId))
                 {
-                    var val2 = edaIdLookup[val];
-                    edaIdLookup.Remove(val);
-                    edaIdLookup.Add(key, val2);
+                    var docId = edaIdLookup[mappedEdaId];
+                    edaIdLookup.Remove(mappedEdaId);
+                    edaIdLookup.Add(key, docId);
                 }
             }
 
@@ -638,8 +638,7 @@ GROUP BY EdaID")
             }
 
             sb.Append("</list>");
-            var str = sb.ToString();
-            return str;
+            return sb.ToString();
         }
 
         /// <summary>
