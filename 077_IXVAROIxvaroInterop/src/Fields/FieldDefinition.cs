@@ -117,7 +117,7 @@ namespace IXVARO.IxvaroInterop.Fields
 
 		public override bool Equals(object obj)
 		{
-			return ((object)obj != null && obj is FieldDefinition) ? Equals((FieldDefinition)obj) : false;
+			return (obj != null && obj is FieldDefinition) ? Equals((FieldDefinition)obj) : false;
 		}
 
 		private bool Equals(FieldDefinition obj)

@@ -59,15 +59,15 @@ namespace IXVARO.IxvaroInterop.Fields
 		{
 			if (obj is bool boolValue)
 			{
-				return base.Value.GetValueOrDefault() == boolValue && base.Value.HasValue;
+				return base.Value == boolValue;
 			}
 			if (obj is byte byteValue)
 			{
-				return (byteValue == 1) == base.Value.GetValueOrDefault() && base.Value.HasValue;
+				return (byteValue == 1) == base.Value;
 			}
 			if (obj is TagField tagField)
 			{
-				return base.Value.GetValueOrDefault() == tagField.Value.GetValueOrDefault() && base.Value.HasValue == tagField.Value.HasValue;
+				return base.Value == tagField.Value;
 			}
 			return false;
 		}
