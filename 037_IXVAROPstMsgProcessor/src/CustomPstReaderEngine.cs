@@ -1032,15 +1032,15 @@ namespace IXVARO.PstMsgProcessor
                 uint inflatedSize = pointer.InflatedSize;
 
                 uint blockSize = GetBlockSize(storedSize);
-                byte[] array = _buffer.CopyBytes(position, blockSize);
-                rawBlocks.Add(array);
+                byte[] blockBytes = _buffer.CopyBytes(position, blockSize);
+                rawBlocks.Add(blockBytes);
 
                 // Only the first block is considered for the structure type
                 if (j == 0)
                 {
                     BlockData blockData;
                     Nid structureLocation;
-                    structure = BlockReader_Data_GetStructure(array, j, matchBids[j], storedSize, inflatedSize, out blockData, out structureLocation);
+                    structure = BlockReader_Data_GetStructure(blockBytes, j, matchBids[j], storedSize, inflatedSize, out blockData, out structureLocation);
                 }
             }
 
@@ -1057,13 +1057,13 @@ namespace IXVARO.PstMsgProcessor
         {
             // Till gone through all entries in the BTPAGE collect the BREFs - Both for the ANSI and Unicode style BTPAGEs
             //      but they are applied differently in the way the data is layed out
-            byte[] array = _buffer.CopyBytes(bref.Ib, _pageSize);
+            byte[] pageBytes = _buffer.CopyBytes(bref.Ib, _pageSize);
             uint cEnt;
             uint cbEnt;
             uint cLevel;
             ushort pType;
-            if (!GetTrailerValues(array, FileType, out cEnt, out cbEnt, out cLevel, out pType))
-                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(array, 0, _pageSize));
+            if (!GetTrailerValues(pageBytes, FileType, out cEnt, out cbEnt, out cLevel, out pType))
+                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             uint i = 0;
             for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
@@ -1071,19 +1071,19 @@ namespace IXVARO.PstMsgProcessor
                 if (cLevel > 0)
                 {
                     uint offset = (uint)(FileType == FileType.Ansi ? 4 : 8);
-                    bref = GetBrefData(array, i + offset);
+                    bref = GetBrefData(pageBytes, i + offset);
                     CollectBlockPointers(bref);
                 }
                 else
                 {
                     if (pType == (byte)PageType.BlockBTree)
                     {
-                        bref = GetBrefData(array, i);
+                        bref = GetBrefData(pageBytes, i);
                         int offset = FileType == FileType.Ansi ? 8 : 16;
-                        var size = BitConverter.ToUInt16(array, (int)i + offset);
+                        var size = BitConverter.ToUInt16(pageBytes, (int)i + offset);
                         ushort inflatedSize = 0;
                         if (FileType == FileType.Ost2013)
-                            inflatedSize = BitConverter.ToUInt16(array, (int)i + 18);
+                            inflatedSize = BitConverter.ToUInt16(pageBytes, (int)i + 18);
 
                         // Setup new block pointer
                         var pointer = new BlockPointer { Position = bref.Ib, StoredSize = size, InflatedSize = inflatedSize };
@@ -1985,13 +1985,13 @@ namespace IXVARO.PstMsgProcessor
         private List<byte[]> FindDataForBid(Bref bref, ulong matchBid)
         {
             var returnValue = new List<byte[]>();
-            byte[] array = _buffer.CopyBytes(bref.Ib, _pageSize);
+            byte[] pageBytes = _buffer.CopyBytes(bref.Ib, _pageSize);
             uint cEnt;
             uint cbEnt;
             uint cLevel;
             ushort pType;
-            if (!GetTrailerValues(array, FileType, out cEnt, out cbEnt, out cLevel, out pType))
-                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(array, 0, _pageSize));
+            if (!GetTrailerValues(pageBytes, FileType, out cEnt, out cbEnt, out cLevel, out pType))
+                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             long location = 0;
             for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
@@ -1999,7 +1999,7 @@ namespace IXVARO.PstMsgProcessor
                 if (cLevel > 0)
                 {
                     uint offset = (uint)(FileType == FileType.Ansi ? 4 : 8);
-                    bref = GetBrefData(array, (uint)location + offset);
+                    bref = GetBrefData(pageBytes, (uint)location + offset);
                     returnValue = FindDataForBid(bref, matchBid);
                     if (returnValue.Count > 0)
                         break;
@@ -2008,7 +2008,7 @@ namespace IXVARO.PstMsgProcessor
                 {
                     if (pType == (byte)PageType.BlockBTree)
                     {
-                        bref = GetBrefData(array, (uint)location);
+                        bref = GetBrefData(pageBytes, (uint)location);
                         if (bref.Bid == matchBid)
                         {
                             // Grab entry data for position and size
@@ -2070,13 +2070,13 @@ namespace IXVARO.PstMsgProcessor
         private ulong FindMatchingBidInBbt(Bref bref, ulong matchBid, Nid matchNid, bool findBidData, bool foundBidInBref)
         {
             ulong returnValue = ulong.MaxValue;
-            byte[] array = _buffer.CopyBytes(bref.Ib, _pageSize);
+            byte[] pageBytes = _buffer.CopyBytes(bref.Ib, _pageSize);
             uint cEnt;
             uint cbEnt;
             uint cLevel;
             ushort pType;
-            if (!GetTrailerValues(array, FileType, out cEnt, out cbEnt, out cLevel, out pType))
-                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(array, 0, _pageSize));
+            if (!GetTrailerValues(pageBytes, FileType, out cEnt, out cbEnt, out cLevel, out pType))
+                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             uint location = 0;
             for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
@@ -2084,7 +2084,7 @@ namespace IXVARO.PstMsgProcessor
                 if (cLevel > 0)
                 {
                     uint offset = (uint)(FileType == FileType.Ansi ? 4 : 8);
-                    bref = GetBrefData(array, location + offset);
+                    bref = GetBrefData(pageBytes, location + offset);
                     returnValue = FindMatchingBidInBbt(bref, matchBid, matchNid, findBidData, foundBidInBref);
                     if (returnValue != ulong.MaxValue)
                         break;
@@ -2093,7 +2093,7 @@ namespace IXVARO.PstMsgProcessor
                 {
                     if (pType == (byte)PageType.BlockBTree)
                     {
-                        bref = GetBrefData(array, location);
+                        bref = GetBrefData(pageBytes, location);
 
                         BlockPointer target = _blockPointers[bref.Bid];
                         ulong position = target.Position;
@@ -2145,13 +2145,13 @@ namespace IXVARO.PstMsgProcessor
         private ulong FindMatchingSubInNbt(Bref bref, ulong tableBid, Nid tableNid)
         {
             ulong returnValue = ulong.MaxValue;
-            byte[] array = _buffer.CopyBytes(bref.Ib, _pageSize);
+            byte[] pageBytes = _buffer.CopyBytes(bref.Ib, _pageSize);
             uint cEnt;
             uint cbEnt;
             uint cLevel;
             ushort pType;
-            if (!GetTrailerValues(array, FileType, out cEnt, out cbEnt, out cLevel, out pType))
-                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(array, 0, _pageSize));
+            if (!GetTrailerValues(pageBytes, FileType, out cEnt, out cbEnt, out cLevel, out pType))
+                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             uint location = 0;
             for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
@@ -2159,7 +2159,7 @@ namespace IXVARO.PstMsgProcessor
                 if (cLevel > 0)
                 {
                     uint offset = (uint)(FileType == FileType.Ansi ? 4 : 8);
-                    bref = GetBrefData(array, location + offset);
+                    bref = GetBrefData(pageBytes, location + offset);
                     returnValue = FindMatchingSubInNbt(bref, tableBid, tableNid);
                     if (returnValue != ulong.MaxValue)
                         break;
@@ -2169,11 +2169,11 @@ namespace IXVARO.PstMsgProcessor
                     if (pType == (byte)PageType.NodeBTree)
                     {
                         // NBT entries for specific NIDs
-                        var tmpNid = FileType == FileType.Ansi ? BitConverter.ToUInt32(array, (int)location) : BitConverter.ToUInt64(array, (int)location);
+                        var tmpNid = FileType == FileType.Ansi ? BitConverter.ToUInt32(pageBytes, (int)location) : BitConverter.ToUInt64(pageBytes, (int)location);
                         var pbeNid = new Nid((uint)tmpNid, FileType);
-                        ulong bid = GetBid(array, (int)location + 4, (int)location + 8);
+                        ulong bid = GetBid(pageBytes, (int)location + 4, (int)location + 8);
                         if (pbeNid.Equals(tableNid) && bid == tableBid)
-                            return GetBid(array, (int)location + 8, (int)location + 16);
+                            return GetBid(pageBytes, (int)location + 8, (int)location + 16);
                     }
                 }
 
@@ -2414,9 +2414,9 @@ namespace IXVARO.PstMsgProcessor
         /// </summary>
         private void GetHeaderInfo()
         {
-            byte[] array = _buffer.CopyBytes(0, 564);
-            var wVer = BitConverter.ToInt16(array, 10);
-            byte bCryptMethod = array[513];
+            byte[] headerBytes = _buffer.CopyBytes(0, 564);
+            var wVer = BitConverter.ToInt16(headerBytes, 10);
+            byte bCryptMethod = headerBytes[513];
             int bCryptMethodResult = Enum.IsDefined(typeof(EncryptionType), (int)bCryptMethod) ? bCryptMethod : 0;
             EncryptionType = (EncryptionType)bCryptMethodResult;
 
@@ -2428,22 +2428,22 @@ namespace IXVARO.PstMsgProcessor
                 case 14: // ANSI
                 case 15:
                     FileType = FileType.Ansi;
-                    bCryptMethod = array[461];
+                    bCryptMethod = headerBytes[461];
                     bCryptMethodResult = Enum.IsDefined(typeof(EncryptionType), (int)bCryptMethod) ? bCryptMethod : 0;
                     EncryptionType = (EncryptionType)bCryptMethodResult;
-                    _brefNbt = GetBrefData(array, 0xB8);
-                    _brefBbt = GetBrefData(array, 0xC0);
+                    _brefNbt = GetBrefData(headerBytes, 0xB8);
+                    _brefBbt = GetBrefData(headerBytes, 0xC0);
                     break;
                 case 23: // Unicode
                     FileType = FileType.Unicode;
-                    _brefNbt = GetBrefData(array, 0xD8);
-                    _brefBbt = GetBrefData(array, 0xE8);
+                    _brefNbt = GetBrefData(headerBytes, 0xD8);
+                    _brefBbt = GetBrefData(headerBytes, 0xE8);
                     break;
                 case 36: // OST 2013
                     FileType = FileType.Ost2013;
                     _pageSize = 4096;
-                    _brefNbt = GetBrefData(array, 0xD8);
-                    _brefBbt = GetBrefData(array, 0xE8);
+                    _brefNbt = GetBrefData(headerBytes, 0xD8);
+                    _brefBbt = GetBrefData(headerBytes, 0xE8);
                     break;
             }
         }
@@ -2694,13 +2694,13 @@ namespace IXVARO.PstMsgProcessor
         private void WalkTheBlocks(Bref bref)
         {
             // Get the next page and start itrating
-            byte[] array = _buffer.CopyBytes(bref.Ib, _pageSize);
+            byte[] pageBytes = _buffer.CopyBytes(bref.Ib, _pageSize);
             uint cEnt;
             uint cbEnt;
             uint cLevel;
             ushort pType;
-            if (!GetTrailerValues(array, FileType, out cEnt, out cbEnt, out cLevel, out pType))
-                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(array, 0, _pageSize));
+            if (!GetTrailerValues(pageBytes, FileType, out cEnt, out cbEnt, out cLevel, out pType))
+                throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             // Go through all the entries and handle those NODE entry types
             uint i = 0;
@@ -2710,7 +2710,7 @@ namespace IXVARO.PstMsgProcessor
                 if (cLevel > 0)
                 {
                     uint offset = (uint)(FileType == FileType.Ansi ? 4 : 8);
-                    bref = GetBrefData(array, i + offset);
+                    bref = GetBrefData(pageBytes, i + offset);
                     WalkTheBlocks(bref);
                     if (_currentActivity == Activity.GetMessageStore || (_currentActivity == Activity.Search && _foundMatchingMessage))
                         break;
@@ -2727,17 +2727,17 @@ namespace IXVARO.PstMsgProcessor
                         Nid parentNid;
                         if (FileType == FileType.Ansi)
                         {
-                            nid = new Nid(BitConverter.ToUInt32(array, (int)i), FileType);
-                            bidData = BitConverter.ToUInt32(array, (int)i + 4);
-                            bidSub = BitConverter.ToUInt32(array, (int)i + 8);
-                            parentNid = new Nid(BitConverter.ToUInt32(array, (int)i + 12), FileType);
+                            nid = new Nid(BitConverter.ToUInt32(pageBytes, (int)i), FileType);
+                            bidData = BitConverter.ToUInt32(pageBytes, (int)i + 4);
+                            bidSub = BitConverter.ToUInt32(pageBytes, (int)i + 8);
+                            parentNid = new Nid(BitConverter.ToUInt32(pageBytes, (int)i + 12), FileType);
                         }
                         else
                         {
-                            nid = new Nid((uint)BitConverter.ToUInt64(array, (int)i), FileType);
-                            bidData = BitConverter.ToUInt64(array, (int)i + 8);
-                            bidSub = BitConverter.ToUInt64(array, (int)i + 16);
-                            parentNid = new Nid(BitConverter.ToUInt32(array, (int)i + 24), FileType);
+                            nid = new Nid((uint)BitConverter.ToUInt64(pageBytes, (int)i), FileType);
+                            bidData = BitConverter.ToUInt64(pageBytes, (int)i + 8);
+                            bidSub = BitConverter.ToUInt64(pageBytes, (int)i + 16);
+                            parentNid = new Nid(BitConverter.ToUInt32(pageBytes, (int)i + 24), FileType);
                         }
 
                         // These have to be fixed if they are odd - They get padded to even if they are odd when they are stored MS-PST 2.2.2.7.7.4.4
