@@ -15,13 +15,11 @@ namespace IXVARO.Analytics.Common.Combinators
             List<Exception> failures = null;
 
             bool shouldRetry;
-            T rslt;
             do
             {
                 tryCount++;
                 try {
-                    rslt = func();
-                    return rslt;
+                    return func();
                 } catch (Exception e) {
                     if (failures == null) {
                         failures = new List<Exception>();

@@ -59,16 +59,16 @@ namespace IXVARO.Analytics.Common.ExtensionMethods
 		/// </summary>
 		private static object GetXml(object content)
 		{
-			XElement val;
+			XElement element;
 
-			if (TryGetValAsException(content, out val))
+			if (TryGetValAsException(content, out element))
 			{
-				return val;
+				return element;
 			}
 
-			if (TryGetValAsEnumerable(content, out val))
+			if (TryGetValAsEnumerable(content, out element))
 			{
-				return val;
+				return element;
 			}
 
 			return content;
