@@ -201,16 +201,16 @@ namespace ZalsaRen.Analytics.NearDuplicate
         /// <summary>
         /// Only IngestionException reaches subscribers; returns false when nothing was reported.
         /// </summary>
-        private bool ReportError(Exception obj)
+        private bool ReportError(Exception exception)
         {
-            var ingObj = obj as IngestionException;
+            var ingestionException = exception as IngestionException;
 
-            if (ingObj != null)
+            if (ingestionException != null)
             {
                 var ingestionError = IngestionError;
                 if (ingestionError != null)
                 {
-                    ingestionError(this, new EventArgs<IngestionException>(ingObj));
+                    ingestionError(this, new EventArgs<IngestionException>(ingestionException));
                     return true;
                 }
             }
@@ -218,24 +218,24 @@ namespace ZalsaRen.Analytics.NearDuplicate
             return false;
         }
 
-        private IngestionRecord ReadDocument(IDocumentInfo arg)
+        private IngestionRecord ReadDocument(IDocumentInfo documentInfo)
         {
-            var docId = arg.DocumentId;
+            var docId = documentInfo.DocumentId;
             string docText;
-            if (arg.ContainsFullText)
+            if (documentInfo.ContainsFullText)
             {
-                docText = arg.DocumentText;
+                docText = documentInfo.DocumentText;
             }
             else
             {
-                if (string.IsNullOrWhiteSpace(arg.DocumentText))
+                if (string.IsNullOrWhiteSpace(documentInfo.DocumentText))
                 {
                     throw new IngestionException(docId, "Text file not specified");
                 }
 
                 try
                 {
-                    docText = File.ReadAllText(arg.DocumentText);
+                    docText = File.ReadAllText(documentInfo.DocumentText);
                 }
                 catch (Exception e)
                 {
@@ -245,19 +245,19 @@ namespace ZalsaRen.Analytics.NearDuplicate
 
             // Hash, code and byte count are filled in by the hashing stage; -1 marks the byte
             // count as not yet known.
-            return new IngestionRecord(docId, docText, null, null, -1, arg.TimeStamp);
+            return new IngestionRecord(docId, docText, null, null, -1, documentInfo.TimeStamp);
         }
 
-        private IngestionRecord HashDocument(IngestionRecord arg)
+        private IngestionRecord HashDocument(IngestionRecord record)
         {
-            string docText = TenaciousNormalize(arg.Text);
+            string docText = TenaciousNormalize(record.Text);
 
             int byteCount;
             var hashCode = HashDocument(docText, _hashMethod, out byteCount);
             var tCode = TCode.GenerateTCode(docText);
 
             // Text is dropped after hashing so large bodies are not held through batching.
-            return new IngestionRecord(arg.DocID, null, hashCode, tCode, byteCount, arg.SourceTimeStamp);
+            return new IngestionRecord(record.DocID, null, hashCode, tCode, byteCount, record.SourceTimeStamp);
         }
 
         /// <summary>
@@ -312,9 +312,9 @@ namespace ZalsaRen.Analytics.NearDuplicate
             ReportError(new IngestionException(id, "Duplicate document ID"));
         }
 
-        private List<string> InsertDocumentSet(DocSetRecord obj)
+        private List<string> InsertDocumentSet(DocSetRecord docSet)
         {
-            return _ingestionRepository.CreateDocSet(obj.IngestionRecords).ToList();
+            return _ingestionRepository.CreateDocSet(docSet.IngestionRecords).ToList();
         }
 
         #region - Tenaciously Normalize -
