@@ -390,17 +390,17 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Parsing
         /// Two-digit years are placed at or before the current year. For example, 05 becomes 2005,
         /// but 95 becomes 1995, since 2095 would be in the future.
         /// </summary>
-        private static int GetYear(int num)
+        private static int GetYear(int year)
         {
-            if (num < 100)
+            if (year < 100)
             {
-                num += 2000;
-                if (num > (DateTime.Now.Year))
+                year += 2000;
+                if (year > (DateTime.Now.Year))
                 {
-                    num -= 100;
+                    year -= 100;
                 }
             }
-            return num;
+            return year;
         }
 
         private static int GetMonth(ParseNode node)
