@@ -334,7 +334,7 @@ namespace Imaging.CustomAnnotations.Helpers
                 return RectangleF.Empty;
             }
 
-            var list = new Dictionary<int, string>();
+            var fittedTextBySize = new Dictionary<int, string>();
 
             //Old code does not search the size of the result text, uses the original text (size 8 font)
             if (source == null && filter == null)
@@ -346,43 +346,43 @@ namespace Imaging.CustomAnnotations.Helpers
 
             //New code - it reduces the font size until the result text fits the source region
             var result = RectangleF.Empty;
-            // Each font size adds one entry to list. This stops at the first size where the full
+            // Each font size adds one entry to fittedTextBySize. This stops at the first size where the full
             // text fits.
             for (var fontSize = maxFont; fontSize >= minFont; fontSize--)
             {
                 ann.Font.Size = fontSize;
-                result = BinaryCalcSearch(text, ann, source, filter, list,
+                result = BinaryCalcSearch(text, ann, source, filter, fittedTextBySize,
                     fontSize, out var buffer);
-                if (list.Any(d => d.Value.Length == text.Length))
+                if (fittedTextBySize.Any(d => d.Value.Length == text.Length))
                     break;
             }
 
             // The longest fitted text wins, whatever font size it was found at.
-            var returnValue = list.OrderByDescending(o => o.Value.Length).First().Value;
-            var buffer2 = new StringBuilder(returnValue);
+            var longestFit = fittedTextBySize.OrderByDescending(o => o.Value.Length).First().Value;
+            var label = new StringBuilder(longestFit);
 
-            if (returnValue.Length < text.Length)
+            if (longestFit.Length < text.Length)
             {
                 // Replaces the trailing characters with the ellipsis, so the length stays the
                 // same. For example, "Confidential" cut to 8 characters becomes "Confi...".
-                if (buffer2.Length - tooLongText.Length > 0)
-                    buffer2.Remove(buffer2.Length - tooLongText.Length, tooLongText.Length);
+                if (label.Length - tooLongText.Length > 0)
+                    label.Remove(label.Length - tooLongText.Length, tooLongText.Length);
                 else
-                    buffer2.Clear();
+                    label.Clear();
 
-                buffer2.Append(tooLongText);
+                label.Append(tooLongText);
                 ann.TextAlign = AnchorType.Left;
                 if (filter != null)
                 {
                     // Keeps removing characters until the filter finds room or the text is empty.
                     do
                     {
-                        ann.Text = buffer2.ToString();
-                        result = BinaryCalcForReason(buffer2, source, ann, filter);
-                    } while (result.IsEmpty && buffer2.Length > 0);
+                        ann.Text = label.ToString();
+                        result = BinaryCalcForReason(label, source, ann, filter);
+                    } while (result.IsEmpty && label.Length > 0);
                 }
             }
-            ann.Text = buffer2.ToString();
+            ann.Text = label.ToString();
 
             // Text that has shrunk to nothing but ellipsis characters is centred again.
             if (ann.Text.All(a => a == tooLongText.FirstOrDefault()))
@@ -425,11 +425,11 @@ namespace Imaging.CustomAnnotations.Helpers
         /// <param name="ann">The text annotation.</param>
         /// <param name="source">The source.</param>
         /// <param name="filter">The region fitter.</param>
-        /// <param name="list">The fitted text per font size.</param>
+        /// <param name="fittedTextBySize">The fitted text per font size.</param>
         /// <param name="fontSize">The font size.</param>
         /// <param name="buffer">The fitted text.</param>
         /// <returns>The found region, or an empty rectangle.</returns>
-        private static RectangleF BinaryCalcSearch(string text, TextAnnotationData ann, AnnotationData source, MergeOverlappingRect.IBestFitter filter, Dictionary<int, string> list,
+        private static RectangleF BinaryCalcSearch(string text, TextAnnotationData ann, AnnotationData source, MergeOverlappingRect.IBestFitter filter, Dictionary<int, string> fittedTextBySize,
             int fontSize, out StringBuilder buffer)
         {
             buffer = new StringBuilder(text);
@@ -455,8 +455,8 @@ namespace Imaging.CustomAnnotations.Helpers
                 }
             }
             // Adding a second entry for the same font size would throw, so each size must be
-            // searched only once per list.
-            list.Add(fontSize, buffer.ToString());
+            // searched only once per dictionary.
+            fittedTextBySize.Add(fontSize, buffer.ToString());
 
             return result;
         }
