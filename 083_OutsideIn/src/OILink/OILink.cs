@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Security;
+using System.Security.Cryptography;
 using System.Diagnostics;
 using System.Text;
 using System.Threading;
@@ -12,6 +13,7 @@ using System.Runtime.CompilerServices ;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Google.Protobuf;
+using Newtonsoft.Json;
 using oilinkmessages;
 using Relativity.Logging;
 using OILink.API;
@@ -159,7 +161,7 @@ namespace OILink
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static IOILinkStatus init(DirectoryInfo OILinkDir, IOILinkConfiguration Config)
         {
-            return init(OILinkDir, 10000, Config);
+            return init(OILinkDir, OILinkMonitor.DEFAULT_IDLE_PROCESSTIMEOUT, Config);
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -1139,17 +1141,17 @@ namespace OILink
                     });
                     // Each acknowledgement id must be the one the native side waits for after this
                     // callback type. Changing an id desynchronises the exchange.
-                    SendAcknowledgementMessage(36);
+                    SendAcknowledgementMessage((int)ToClient.Types.Type.Pulsemessage);
                 }
                 else if (resp.Type == ToClient.Types.Type.Logmessage)
                 {
                     HandleLogMessage(resp.LogMessageInfo);
-                    SendAcknowledgementMessage(35);
+                    SendAcknowledgementMessage((int)ToClient.Types.Type.Logmessage);
                 }
                 else if (resp.Type == ToClient.Types.Type.Metricsmessage)
                 {
                     HandleMetricsMessage(resp.MetricsMessageInfo);
-                    SendAcknowledgementMessage(37);
+                    SendAcknowledgementMessage((int)ToClient.Types.Type.Metricsmessage);
                 }
                 else if (resp.Type == ToClient.Types.Type.Iodata)
                 {
@@ -1184,7 +1186,7 @@ namespace OILink
                         // already been closed.
                         throw new Exception("IO id of " + query.IoId + " is invalid");
                     }
-                    SendAcknowledgementMessage(22);
+                    SendAcknowledgementMessage((int)ToClient.Types.Type.Ioopen);
                 }
                 else if (resp.Type == ToClient.Types.Type.Iodataeof)
                 {
@@ -1206,7 +1208,7 @@ namespace OILink
                         // After EOF the id is gone. Any later request for it fails with an
                         // out-of-range error.
                         m_fileslist.Remove(query.IoId);
-                        SendAcknowledgementMessage(17);
+                        SendAcknowledgementMessage((int)ToClient.Types.Type.Iodataeof);
                     }
                 }
                 else if (resp.Type == ToClient.Types.Type.Iowritebytes)
@@ -1227,7 +1229,7 @@ namespace OILink
                             _oiLinkMetricsData.UpdateHashBlock(data.Buffer, query.Count);
                         }
                         m_fileslist[query.IoId].writeAt(query.Position, data);
-                        SendAcknowledgementMessage(18);
+                        SendAcknowledgementMessage((int)ToClient.Types.Type.Iowritebytes);
                     }
                     else
                     {
@@ -2311,7 +2313,7 @@ namespace OILink
                     }
                 }
 
-                SendAcknowledgementMessage(25);
+                SendAcknowledgementMessage((int)ToClient.Types.Type.Newfileinfocallback);
             }
             catch(IOException ex)
             {
@@ -2369,7 +2371,7 @@ namespace OILink
                 m_callback.PageInfoVisibility(pageInfoCallback.DwPageNumber, !pageInfoCallback.BHidden);
             }
 
-            SendAcknowledgementMessage(28);
+            SendAcknowledgementMessage((int)ToClient.Types.Type.Pageinfocallback);
         }
 
         /// <summary>
@@ -2910,10 +2912,10 @@ namespace OILink
             foreach (string str in stringslist)
             {
                 // The size > 0 check ensures a chunk always holds at least one string.
-                if (str.Length + size > 25000 && size > 0)
+                if (str.Length + size > OILinkConstants.MAX_STRLEN_PER_ITERATION && size > 0)
                 {
                     DASetOption(hdoc, options, data);
-                    options |= 32768;
+                    options |= OILinkConstants.OILINK_OPTIONDATA_APPEND_FLAG;
                     size = 0;
                     data = new DASetOption.Types.StringList();
                 }
