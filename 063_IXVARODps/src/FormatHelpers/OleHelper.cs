@@ -466,45 +466,45 @@ namespace IXVARO.Dps.FormatHelpers {
             compObjId = "";
             try {
                 // Skip CompObj Version + Byte Order + WindowsVersion + reserved (28 Bytes)
-                var posDate1 = 28;
-                var tmpId1 = BitConverter.ToUInt32(buffer, posDate1);
-                posDate1 += 4;
-                var tmpVal1 = "";
+                var offset = 28;
+                var length = BitConverter.ToUInt32(buffer, offset);
+                offset += 4;
+                var userType = "";
                 // Lengths include the terminating zero, which is why one byte is dropped. For
                 // example, a length of 5 reads 4 chars.
-                if (tmpId1 > 0) {
-                    tmpVal1 = Encoding.ASCII.GetString(buffer.Skip(posDate1).Take((int)tmpId1 - 1).ToArray());
+                if (length > 0) {
+                    userType = Encoding.ASCII.GetString(buffer.Skip(offset).Take((int)length - 1).ToArray());
                 }
-                posDate1 += (int)tmpId1;
+                offset += (int)length;
 
-                tmpId1 = BitConverter.ToUInt32(buffer, posDate1);
-                posDate1 += 4;
+                length = BitConverter.ToUInt32(buffer, offset);
+                offset += 4;
                 // Both of these markers are followed by a 4-byte clipboard format id instead of a
                 // string.
-                if (tmpId1 == 0xFFFFFFFF || tmpId1 == 0xFFFFFFFE) {
+                if (length == 0xFFFFFFFF || length == 0xFFFFFFFE) {
                     // Clipboard format identifier
-                    posDate1 += 4;
-                } else if (tmpId1 > 0) {
-                    posDate1 += (int)tmpId1;
+                    offset += 4;
+                } else if (length > 0) {
+                    offset += (int)length;
                 }
 
-                var tmpVal2 = "";
-                tmpId1 = BitConverter.ToUInt32(buffer, posDate1);
-                posDate1 += 4;
+                var reservedString = "";
+                length = BitConverter.ToUInt32(buffer, offset);
+                offset += 4;
                 // Lengths above 0x28 are treated as garbage and ignored, leaving the second string
                 // empty.
-                if (tmpId1 > 0x28) {
-                    tmpVal2 = "";
-                } else if (tmpId1 > 0) {
-                    tmpVal2 = Encoding.ASCII.GetString(buffer.Skip(posDate1).Take((int)tmpId1 - 1).ToArray());
-                    posDate1 += (int)tmpId1;
+                if (length > 0x28) {
+                    reservedString = "";
+                } else if (length > 0) {
+                    reservedString = Encoding.ASCII.GetString(buffer.Skip(offset).Take((int)length - 1).ToArray());
+                    offset += (int)length;
                 }
 
-                if (!string.IsNullOrWhiteSpace(tmpVal2)) {
-                    compObjId = tmpVal2;
+                if (!string.IsNullOrWhiteSpace(reservedString)) {
+                    compObjId = reservedString;
                     return true;
-                } else if (!string.IsNullOrWhiteSpace(tmpVal1)) {
-                    compObjId = tmpVal1;
+                } else if (!string.IsNullOrWhiteSpace(userType)) {
+                    compObjId = userType;
                     return true;
                 } else {
                     return false;
