@@ -460,11 +460,11 @@ namespace IXVARO.Dps
 				}
 				else
 				{
-					var p = DecryptionProvider.Passwords.ToList();
-					if (!p.Any() || p[0] != string.Empty)
+					var passwords = DecryptionProvider.Passwords.ToList();
+					if (!passwords.Any() || passwords[0] != string.Empty)
 					{
-						p.Insert(0, string.Empty);
-						DecryptionProvider.Passwords = p;
+						passwords.Insert(0, string.Empty);
+						DecryptionProvider.Passwords = passwords;
 					}
 				}
 			}

@@ -57,11 +57,11 @@ namespace IXVARO.Dps
                     if (!string.IsNullOrEmpty(value))
                     {
                         // initialize the output path if it doesnt exist.
-                        string p = Path.GetDirectoryName(value);
+                        string directory = Path.GetDirectoryName(value);
 
-                        if (!Directory.Exists(p))
+                        if (!Directory.Exists(directory))
                         {
-                            Directory.CreateDirectory(p);
+                            Directory.CreateDirectory(directory);
                         }
                     }
 
@@ -278,10 +278,10 @@ namespace IXVARO.Dps
 
             for (int i = 0; i < storeParts.Length; i++)
             {
-                string u;
-                Expanders ex = ExpanderMappings.GetExpanderForUriPart(storeParts[i], out u);
+                string locator;
+                Expanders expander = ExpanderMappings.GetExpanderForUriPart(storeParts[i], out locator);
 
-                points.Add(new UriPoint(ex, i, u));
+                points.Add(new UriPoint(expander, i, locator));
             }
 
             var navigate = new UriNavigator(points)

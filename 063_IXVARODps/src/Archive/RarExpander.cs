@@ -235,11 +235,11 @@ namespace IXVARO.Dps.Archive
         {
             try
             {
-                var ms = new byte[rarEntry.Size];
-                using (MemoryStream unzipped = new MemoryStream(ms))
+                var buffer = new byte[rarEntry.Size];
+                using (MemoryStream unzipped = new MemoryStream(buffer))
                     rarEntry.WriteTo(unzipped);
 
-                return ms;
+                return buffer;
             }
             catch (RarExtractionException rarE)
             {

@@ -224,10 +224,10 @@ namespace IXVARO.Dps.Compound
                         buffer = GetBytesFromStream(entries, "AttachContents");
                     if (buffer != null)
                     {
-                        var cf = OleHelper.FindStream(entries, "AttachDesc");
-                        if (cf != null)
+                        var attachDesc = OleHelper.FindStream(entries, "AttachDesc");
+                        if (attachDesc != null)
                         {
-                            var fname = OleAttachDesc.GetFileName(cf.GetStream());
+                            var fname = OleAttachDesc.GetFileName(attachDesc.GetStream());
                             if (string.IsNullOrEmpty(fname) == false)
                                 embed.FileTitle = fname;
                         }
@@ -367,12 +367,12 @@ namespace IXVARO.Dps.Compound
 
         private static byte[] GetBytesFromStream(DirectoryEntryList entries, string streamName)
         {
-            var f = OleHelper.FindStream(entries, streamName);
-            if (f != null)
+            var entry = OleHelper.FindStream(entries, streamName);
+            if (entry != null)
             {
-                var s = f as Independentsoft.IO.StructuredStorage.Stream;
-                if (s != null && s.Buffer != null && s.Buffer.Any())
-                    return s.Buffer;
+                var stream = entry as Independentsoft.IO.StructuredStorage.Stream;
+                if (stream != null && stream.Buffer != null && stream.Buffer.Any())
+                    return stream.Buffer;
             }
             return null;
         }

@@ -78,9 +78,9 @@ namespace IXVARO.Dps.Compound
                 var annotations = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(i).Get(PdfName.Annots));
                 if (annotations == null) continue;
 
-                foreach (var idx in annotations.ArrayList)
+                foreach (var annotationRef in annotations.ArrayList)
                 {
-                    var annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)idx);
+                    var annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)annotationRef);
                     var subType = (PdfName)PdfReader.GetPdfObject(annot.Get(PdfName.Subtype));
                     if (PdfName.Fileattachment.Equals(subType))
                         yield return (PdfDictionary)PdfReader.GetPdfObject(annot.Get(PdfName.Fs));

@@ -165,15 +165,15 @@ namespace IXVARO.Dps.Compound
 
 
             //-------------------- Annotation attachments ---------------------
-            int n = reader.NumberOfPages;
-            for (int i = 1; i <= n; i++)
+            int pageCount = reader.NumberOfPages;
+            for (int i = 1; i <= pageCount; i++)
             {
                 var annotations = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(i).Get(PdfName.Annots));
                 if (annotations == null) continue;
 
-                foreach (var idx in annotations.ArrayList)
+                foreach (var annotationRef in annotations.ArrayList)
                 {
-                    PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)idx);
+                    PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)annotationRef);
                     PdfName subType = (PdfName)PdfReader.GetPdfObject(annot.Get(PdfName.Subtype));
                     // Assumes every annotation has a Subtype; a missing one makes subType null and
                     // throws here.

@@ -356,13 +356,13 @@ namespace IXVARO.Dps.Content
         {
             // An override takes precedence over detection so the same type drives exclusion and
             // conversion.
-            var t = doc.DtSearchFileTypeOverride != TypeId.None ? doc.DtSearchFileTypeOverride : DetectType(inputFile);
+            var fileType = doc.DtSearchFileTypeOverride != TypeId.None ? doc.DtSearchFileTypeOverride : DetectType(inputFile);
 
-            if (ExcludeType(t))
+            if (ExcludeType(fileType))
             {
                 // Records which type caused the skip, so callers can tell excluded documents from
                 // empty ones.
-                doc.FileContentExcludeFilter = (int) t;
+                doc.FileContentExcludeFilter = (int) fileType;
                 return true;
             }
 
@@ -371,11 +371,11 @@ namespace IXVARO.Dps.Content
 
         private bool ExcludeType(DpsDocument doc, byte[] inputBuffer)
         {
-            var t = doc.DtSearchFileTypeOverride != TypeId.None ? doc.DtSearchFileTypeOverride : DetectType(inputBuffer);
+            var fileType = doc.DtSearchFileTypeOverride != TypeId.None ? doc.DtSearchFileTypeOverride : DetectType(inputBuffer);
 
-            if (ExcludeType(t))
+            if (ExcludeType(fileType))
             {
-                doc.FileContentExcludeFilter = (int) t;
+                doc.FileContentExcludeFilter = (int) fileType;
                 return true;
             }
 

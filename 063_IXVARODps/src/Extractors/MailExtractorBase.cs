@@ -302,9 +302,9 @@ namespace IXVARO.Dps.Extractors
             {
                 var embeddedMessage = MapiMessageFromAttachment(att);
                 // CreateNew throws if the output file already exists.
-                using (var ms = new FileStream(outputFile, FileMode.CreateNew))
+                using (var fileStream = new FileStream(outputFile, FileMode.CreateNew))
                 {
-                    embeddedMessage.Save(ms);
+                    embeddedMessage.Save(fileStream);
                 }
             }
             else if ((att.FileName ?? "").Equals("OleData.mso", StringComparison.OrdinalIgnoreCase))

@@ -107,7 +107,7 @@ namespace IXVARO.Dps.ForensicImage
         /// </summary>
         public override DiscFileSystem GetDiscFileSystemFromImage(string filename, UriPoint uriPoint)
         {
-            DiscFileSystem retval;
+            DiscFileSystem fileSystem;
 
             // check if vol info is given - if so, attempt to only open that file system in the container
             VolumeInfo volInfo = GetVolumeManagerFromSegments(filename).GetVolume(uriPoint.LocatorVolumeName);
@@ -116,7 +116,7 @@ namespace IXVARO.Dps.ForensicImage
             if (volInfo != null)
             {
                 var volFsInfo = FileSystemManager.DetectFileSystems(volInfo);
-                retval = volFsInfo[0].Open(volInfo);
+                fileSystem = volFsInfo[0].Open(volInfo);
             }
             // if given no vol info, get the first fs in the image
             else
@@ -126,13 +126,13 @@ namespace IXVARO.Dps.ForensicImage
                 {
                     var imageFs = FileSystemManager.DetectFileSystems(fileStream);
 
-                    retval = imageFs[0].Open(fileStream);
+                    fileSystem = imageFs[0].Open(fileStream);
                 }
             }
 
-            SetDiscFileSystemOptions(retval);
+            SetDiscFileSystemOptions(fileSystem);
 
-            return retval;
+            return fileSystem;
         }
 
 

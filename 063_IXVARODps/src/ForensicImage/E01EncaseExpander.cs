@@ -160,7 +160,7 @@ namespace IXVARO.Dps.ForensicImage
         /// </summary>
         public override DiscFileSystem GetDiscFileSystemFromImage(string filename, UriPoint uriPoint)
         {
-            DiscFileSystem retval = null;
+            DiscFileSystem fileSystem = null;
 
             // .L01 files are very similar to .E01 files
             // For simplicity we just treat it as .E01 after renaming if needed
@@ -189,7 +189,7 @@ namespace IXVARO.Dps.ForensicImage
             // only one file system allowed by discUtils
             if (volInfo != null)
             {
-                retval = FileSystemManager.DetectFileSystems(volInfo)[0].Open(volInfo);
+                fileSystem = FileSystemManager.DetectFileSystems(volInfo)[0].Open(volInfo);
             }
             // if given no vol info, get the first fs in the image
             else
@@ -198,13 +198,13 @@ namespace IXVARO.Dps.ForensicImage
 
                 if (imageFileSystems.Any())
                 {
-                    retval = imageFileSystems[0].Open(_ewfStream);
+                    fileSystem = imageFileSystems[0].Open(_ewfStream);
                 }
             }
 
-            SetDiscFileSystemOptions(retval);
+            SetDiscFileSystemOptions(fileSystem);
 
-            return retval;
+            return fileSystem;
         }
 
         protected override void Dispose(bool disposing)

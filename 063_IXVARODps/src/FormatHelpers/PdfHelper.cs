@@ -156,14 +156,14 @@ namespace IXVARO.Dps.FormatHelpers {
         // name tree in the catalog.
         public static Boolean HasEmbeddedFilesInPages(PdfReader reader) {
             // Page numbers are 1-based in PdfReader.
-            for (var n = 1; n <= reader.NumberOfPages; n++) {
-                PdfArray annots1 = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(n).Get(PdfName.Annots));
-                if (annots1 != null) {
-                    foreach (var obj in annots1.ArrayList) {
+            for (var page = 1; page <= reader.NumberOfPages; page++) {
+                PdfArray annotations = (PdfArray)PdfReader.GetPdfObject(reader.GetPageN(page).Get(PdfName.Annots));
+                if (annotations != null) {
+                    foreach (var annotation in annotations.ArrayList) {
                         // The cast assumes that every annotation is a dictionary with a /Subtype,
                         // and an annotation without one throws here.
-                        PdfName subtype2 = (PdfName)PdfReader.GetPdfObject(((PdfDictionary)PdfReader.GetPdfObject(obj)).Get(PdfName.Subtype));
-                        if (subtype2.Equals(PdfName.Fileattachment)) {
+                        PdfName subtype = (PdfName)PdfReader.GetPdfObject(((PdfDictionary)PdfReader.GetPdfObject(annotation)).Get(PdfName.Subtype));
+                        if (subtype.Equals(PdfName.Fileattachment)) {
                             return true;
                         }
                     }

@@ -1267,15 +1267,15 @@ namespace IXVARO.Dps.Mail.Notes
 
     internal static int GetImportance(NotesDocument note)
     {
-      var imp = note.GetItemText("Importance");
-      int res = 0;
-      int.TryParse(imp, out res);
+      var importanceText = note.GetItemText("Importance");
+      int importance = 0;
+      int.TryParse(importanceText, out importance);
       // Missing, unparsable or zero importance all map to 1, the normal level.
-      if (res == 0)
+      if (importance == 0)
       {
-        res = 1; //Normal
+        importance = 1; //Normal
       }
-      return res;
+      return importance;
     }
 
     internal static string GetMessageClass(NotesDocument note)
