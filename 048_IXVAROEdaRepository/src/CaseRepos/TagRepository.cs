@@ -308,14 +308,14 @@ OUTPUT INSERTED.InventoryItemID;
             // The count is read from the current row before NextResult, because moving to the next
             // result set discards the first one. Each row of the second set is one item id that
             // changed.
-            var (item1, item2) = (reader.GetInt32(0), new List<int>());
+            var (count, changedIds) = (reader.GetInt32(0), new List<int>());
             reader.NextResult();
             while (reader.Read())
             {
-                item2.Add(reader.GetInt32(0));
+                changedIds.Add(reader.GetInt32(0));
             }
 
-            return (item1, item2);
+            return (count, changedIds);
         }
 
 
@@ -331,11 +331,11 @@ OUTPUT INSERTED.InventoryItemID;
             var start = 0;
             // This sets the batch size for up to 2000 saved search ids per statement. For example,
             // 4500 ids run as 2000, 2000 and 500. An empty list gives 0, and the loop never runs.
-            int num = (searches.Count > 2000 ? 2000 : searches.Count);
+            int batchSize = (searches.Count > 2000 ? 2000 : searches.Count);
 
             while (start < searches.Count)
             {
-                var batchSearchIds = searches.GetRange(start, num);
+                var batchSearchIds = searches.GetRange(start, batchSize);
                 string concatIds = string.Join(",",
                     (from search in batchSearchIds
                      select search.ToString()));
@@ -361,14 +361,14 @@ WHERE ss.ID IN (__IDS__)
                 var newTag = Qex
                     .ReturnsCollection(ParseInventoryGroupTag)
                     .WithText(sql)
-                    .WithEstimatedNumberReturnedRows(num)
+                    .WithEstimatedNumberReturnedRows(batchSize)
                     .Execute();
                 newTags.AddRange(newTag);
 
-                start = start + num;
+                start = start + batchSize;
                 // The last batch takes only what remains, so GetRange never reads past the end of
                 // the list.
-                num = (start + 2000 > searches.Count ? searches.Count - start : 2000);
+                batchSize = (start + 2000 > searches.Count ? searches.Count - start : 2000);
             }
 
             AuditTagModification(tag, newTags, "SavedSearch", AuditAction.InventoryGroupTaggedAdd);
@@ -1242,10 +1242,10 @@ WHERE NOT EXISTS (SELECT 1 FROM InventoryItemTags it
             VELMELIA.Logging.Log.Info($"Tagging - Start removing tagID: {tag.ID.ToString()}, tagName: {tag.Name}, input documents count: {invItems.Count()}");
             var itemsGettingTagged = new List<InventoryItemTag>();
             var start = 0;
-            int num = (invItems.Count > 2000 ? 2000 : invItems.Count);
+            int batchSize = (invItems.Count > 2000 ? 2000 : invItems.Count);
             while (start < invItems.Count)
             {
-                var selectItems = invItems.GetRange(start, num);
+                var selectItems = invItems.GetRange(start, batchSize);
                 string concatIds = string.Join(",",
                         (from inv in selectItems
                          select inv.ToString()));
@@ -1275,7 +1275,7 @@ WHERE NOT EXISTS
                 var taggedItemsAdded = Qex
                     .ReturnsCollection(ParseInventoryItemTag)
                     .WithText(sql)
-                    .WithEstimatedNumberReturnedRows(num)
+                    .WithEstimatedNumberReturnedRows(batchSize)
                     .Execute();
 
                 itemsGettingTagged.AddRange(taggedItemsAdded);
@@ -1290,13 +1290,13 @@ WHERE TagID = @tagId
                 var taggedItemsRemoved = Qex.ReturnsCollection(ParseInventoryItemTag)
                     .WithText(sql)
                     .AddIntParameter("@tagId", tag.ID)
-                    .WithEstimatedNumberReturnedRows(num)
+                    .WithEstimatedNumberReturnedRows(batchSize)
                     .Execute();
 
                 itemsGettingTagged.AddRange(taggedItemsRemoved);
 
-                start = start + num;
-                num = (start + 2000 > invItems.Count ? invItems.Count - start : 2000);
+                start = start + batchSize;
+                batchSize = (start + 2000 > invItems.Count ? invItems.Count - start : 2000);
             }
 
             VELMELIA.Logging.Log.Info($"Tagging - Finished removing tagID: {tag.ID.ToString()}, tagName: {tag.Name}, affected documents count: {itemsGettingTagged.Count}");
@@ -1372,10 +1372,10 @@ WHERE igts.GroupType = EXCS.GroupType
             var savedSearches = searches.ToList();
             var savedSearchTags = new List<InventoryGroupTag>();
             var start = 0;
-            int num = (savedSearches.Count > 2000 ? 2000 : savedSearches.Count);
+            int batchSize = (savedSearches.Count > 2000 ? 2000 : savedSearches.Count);
             while (start < savedSearches.Count)
             {
-                var searchesToRemove = savedSearches.GetRange(start, num);
+                var searchesToRemove = savedSearches.GetRange(start, batchSize);
                 string concatSearchIds = string.Join(",", searchesToRemove);
 
                 var sql = @"
@@ -1391,13 +1391,13 @@ WHERE GroupType = @groupType
                     .WithText(sql)
                     .AddStringParameter("@groupType", InventoryGroupTagType.Search.ToString())
                     .AddIntParameter("@tagId", tag.ID)
-                    .WithEstimatedNumberReturnedRows(num)
+                    .WithEstimatedNumberReturnedRows(batchSize)
                     .Execute();
 
                 savedSearchTags.AddRange(removedTags);
 
-                start = start + num;
-                num = (start + 2000 > savedSearches.Count ? savedSearches.Count - start : 2000);
+                start = start + batchSize;
+                batchSize = (start + 2000 > savedSearches.Count ? savedSearches.Count - start : 2000);
             }
 
             AuditTagModification(tag, savedSearchTags, "SavedSearch", AuditAction.InventoryGroupTaggedRemove);
