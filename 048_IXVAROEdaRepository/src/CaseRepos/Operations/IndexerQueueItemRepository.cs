@@ -292,7 +292,7 @@ FROM @IndexedFiles
                 .AddIntParameter("@IndexStorageId", indexStorageId)
                 .AddIntParameter("@ProcSessId", procSessId);
 
-            foreach (var batchedIndexedFiles in ((IEnumerable<string>)indexedFiles).Batch(queueBatchSize))
+            foreach (var batchedIndexedFiles in indexedFiles.Batch(queueBatchSize))
             {
                 // Each file name is sent as a string of at most 4000 characters.
                 cmd.AddOrUpdateStringListParameter("@IndexedFiles", batchedIndexedFiles, 4000);

@@ -677,7 +677,7 @@ SELECT @@ROWCOUNT
                 Attempts = reader.GetInt32("Attempts"),
                 CfgId = reader.GetInt32("CfgId"),
                 ProcSessId = reader.GetInt32("ProcSessId"),
-                ProcessState = (short)reader.GetByte("ProcessState"),
+                ProcessState = reader.GetByte("ProcessState"),
             };
         }
 
@@ -694,7 +694,7 @@ SELECT @@ROWCOUNT
                 Locked = reader.GetBoolean("Locked"),
                 Process = (Processes)reader.GetInt32("Process"),
                 ErrorMessage = reader.GetString("ErrorMessage"),
-                ProcessState = (short)reader.GetByte("ProcessState"),
+                ProcessState = reader.GetByte("ProcessState"),
             };
         }
 

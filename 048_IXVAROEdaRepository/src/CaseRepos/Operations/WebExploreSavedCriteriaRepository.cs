@@ -67,10 +67,9 @@ VALUES (@userId,  @name,  @includeItemsWithoutDates,  @searchTerm,  @selectedCri
 
         public int GetCountOfSavedSearches()
         {
-            var num = Qex.ReturnsScalar<int>()
+            return Qex.ReturnsScalar<int>()
                 .WithText(@"SELECT COUNT(*) FROM [dbo].[WebExploreSavedCriteria]")
                 .Execute();
-            return num;
         }
 
         /// <summary>
