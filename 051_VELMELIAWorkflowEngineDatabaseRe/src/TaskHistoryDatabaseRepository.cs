@@ -105,12 +105,12 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
 
 			// Rows are joined with commas into one multi-row VALUES clause, so all rows go into
 			// the table in a single statement.
-			var paramText2 = string.Join(",", paramList);
+			var valueRows = string.Join(",", paramList);
 
 			var sql = $@"
 INSERT INTO [dbo].[TaskHistory] ({TaskHistoryDataColumns}) 
 VALUES 
-{paramText2}";
+{valueRows}";
 
 			executor.WithText(sql)
 				.Execute();
