@@ -85,8 +85,7 @@ WHERE LEFT([Label], 1) <> '_'
     public ConnectionTestResult Test(DbConnector connector)
     {
         var result = QueryStart.WithDatabase(connector).AsAdmin().TestConnection();
-        var cresult = new ConnectionTestResult(result);
-        return cresult;   
+        return new ConnectionTestResult(result);
     }
 
     #region helpers
