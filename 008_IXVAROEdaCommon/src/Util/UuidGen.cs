@@ -24,8 +24,7 @@ public static class UuidGen
 	private static string BuildFolderPath(UuidStruct u)
 	{
 		// Split up the folders so that there are only 1,000 items per directory.
-		string path = string.Format("{0}\\{1}\\{2}\\{3}", u.AgentInstanceId, u.SourceId, u.ParentId % FilesPerDirectory, u.AttachOffset % FilesPerDirectory);
-		return path;
+		return string.Format("{0}\\{1}\\{2}\\{3}", u.AgentInstanceId, u.SourceId, u.ParentId % FilesPerDirectory, u.AttachOffset % FilesPerDirectory);
 	}
 
 	private static string BuildFileName(UuidStruct u)
