@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using Azure;
 using Polly;
@@ -61,11 +62,11 @@ namespace Relativity.TransferApi.Azure.Authentication.Validation
 
 				return true;
 			}
-			catch (RequestFailedException ex) when (ex.Status == 404)
+			catch (RequestFailedException ex) when (ex.Status == (int)HttpStatusCode.NotFound)
 			{
 				return true;
 			}
-			catch (RequestFailedException ex) when (ex.Status == 403)
+			catch (RequestFailedException ex) when (ex.Status == (int)HttpStatusCode.Forbidden)
 			{
 				_logger.WithSensitiveData(LoggerProperty.Source, _remoteSource.AbsolutePath)
 					.Warning(ex, $"Authentication token does not have {PermissionName} permission associated with it.");

@@ -82,7 +82,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters
 			{
 				Recursive = transferOptions.Recursive,
 				DisableContentMD5Validation = transferOptions.DisableChecksumValidationForDownload,
-				RemoteEnumerationSegmentSize = 500,
+				RemoteEnumerationSegmentSize = AzureConstants.REMOTE_ENUMERATION_DEFAULT_PAGE_SIZE,
 			};
 
 			_logger.ForContext(AzureLoggerProperty.Recursive, downloadOptions.Recursive)

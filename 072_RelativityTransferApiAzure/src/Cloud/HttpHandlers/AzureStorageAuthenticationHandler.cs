@@ -113,7 +113,7 @@ namespace Relativity.TransferApi.Azure.Cloud.HttpHandlers
 		{
 			int statusCode = storageException.RequestInformation.HttpStatusCode;
 
-			return statusCode == 401 || statusCode == 403;
+			return statusCode == (int)HttpStatusCode.Unauthorized || statusCode == (int)HttpStatusCode.Forbidden;
 		}
 
 		/// <summary>

@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.Azure.Storage;
 using Microsoft.Azure.Storage.DataMovement;
 using Relativity.TransferApi.Core.Properties;
@@ -32,7 +33,7 @@ namespace Relativity.TransferApi.Azure.Cloud.Adapters.Blob
 		{
 			if (ex.ErrorCode == ForkTransferErrorCode.TransferExceptionInAsyncOperations &&
 				ex.InnerException is StorageException storageException &&
-				storageException.RequestInformation.HttpStatusCode == 403)
+				storageException.RequestInformation.HttpStatusCode == (int)HttpStatusCode.Forbidden)
 			{
 				_logger.Error(ex, "Transfer failed because of expired or invalid authentication token");
 				// The token hash code is passed on so callers can tell which token failed without
