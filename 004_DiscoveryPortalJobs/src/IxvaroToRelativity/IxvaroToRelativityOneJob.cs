@@ -279,8 +279,8 @@ internal sealed class IxvaroToRelativityOneJob : IJob, IFilteredMessageListener<
 	/// </summary>
 	private double GetPercentComplete(int documentsUploaded)
 	{
-		return (((double)progressTracker.FilesExported / (double)(fileCounts.NativeFileCount + fileCounts.TextFileCount + fileCounts.ImageFileCount)
-		         + (double)documentsUploaded / (double)(fileCounts.NativeFileCount + fileCounts.TextFileCount + fileCounts.ImageFileCount))
+		return (((double)progressTracker.FilesExported / (fileCounts.NativeFileCount + fileCounts.TextFileCount + fileCounts.ImageFileCount)
+		         + (double)documentsUploaded / (fileCounts.NativeFileCount + fileCounts.TextFileCount + fileCounts.ImageFileCount))
 		        / 2.0);
 	}
 

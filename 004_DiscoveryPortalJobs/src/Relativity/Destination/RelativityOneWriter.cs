@@ -430,23 +430,23 @@ namespace  DiscoveryPortal.Jobs.Relativity.Destination
                 {
                     if (!fieldsToExclude.Contains(field.FieldId))
                     {
-                        var innout = document.GetValueAsString(field.FieldId,";");
-                        if (!string.IsNullOrWhiteSpace(innout))
+                        var fieldValue = document.GetValueAsString(field.FieldId,";");
+                        if (!string.IsNullOrWhiteSpace(fieldValue))
                         {
                            
                             // A file name longer than 200 characters is replaced by a fresh GUID,
                             // so the stored name differs on every run.
-                            if ((string)RelativityFieldId.FileName == fieldName && innout.Length > 200)
+                            if ((string)RelativityFieldId.FileName == fieldName && fieldValue.Length > 200)
                             {
                                 row[fieldName] = Guid.NewGuid().ToString();
                             }
-                            else if (IsAbsoluteFullFilePath(innout))
+                            else if (IsAbsoluteFullFilePath(fieldValue))
                             {
-                                row[fieldName] = GetRelativePathForLoadFile(innout);
+                                row[fieldName] = GetRelativePathForLoadFile(fieldValue);
                             }
                             else
                             {
-                                row[fieldName] = innout;
+                                row[fieldName] = fieldValue;
                             }
                         }
 
