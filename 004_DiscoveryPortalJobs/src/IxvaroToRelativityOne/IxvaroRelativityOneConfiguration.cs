@@ -92,7 +92,7 @@ public class IxvaroRelativityOneConfiguration
 			SelectedTagName = SelectedTagName,
 			CaseId = caseId,
 
-			// NIST is not among 079's image formats, so the default format is requested
+			// NIST is not among the export's image formats, so the default format is requested
 			ImagesOutputFormat = ImagesOutputFormat.Default,
 
             #region Copy Options
