@@ -1529,10 +1529,10 @@ namespace Data.Wrangler.API
                     }
                     else if (null == folderStorage)
                     {
-                        string error2 = $"{nameof(PstWrangler)}.{nameof(GetFolderStructure)}(). Storage was null for PST {pstFilePath}.";
+                        string nullStorageError = $"{nameof(PstWrangler)}.{nameof(GetFolderStructure)}(). Storage was null for PST {pstFilePath}.";
                         // The text from OpenPst becomes the inner exception. Description names the
                         // PST whose storage was null.
-                        result.AddError(new ErrorData { Description = error2, Exception = new Exception(error), InputFile = pstFilePath});
+                        result.AddError(new ErrorData { Description = nullStorageError, Exception = new Exception(error), InputFile = pstFilePath});
                     }
                     else
                     {

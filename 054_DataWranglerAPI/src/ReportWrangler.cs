@@ -494,33 +494,33 @@ namespace Data.Wrangler.API
                         if (rowOnPage == totalNumPages)
                         {
                             var border = new BorderInfo(BorderSide.Top);
-                            var row2 = table.Rows.Add();
-                            row2.Border = border;
-                            row2.Cells.Add(" ");
+                            var totalsRow = table.Rows.Add();
+                            totalsRow.Border = border;
+                            totalsRow.Cells.Add(" ");
 
                             title = new TextFragment(string.Format("{0:n0}", summaryData.TotalFileCount)) 
                                 { TextState = { HorizontalAlignment = HorizontalAlignment.Right, FontStyle = FontStyles.Bold } };
                             cell = new Cell { Margin = cellMargin };
                             cell.Paragraphs.Add(title);
-                            row2.Cells.Add(cell);
+                            totalsRow.Cells.Add(cell);
 
                             title = new TextFragment(string.Format("{0:n3}", ApiUtilities.InGigabytes(summaryData.TotalFileSize)))
                                 { TextState = { HorizontalAlignment = HorizontalAlignment.Right, FontStyle = FontStyles.Bold } };
                             cell = new Cell { Margin = cellMargin };
                             cell.Paragraphs.Add(title);
-                            row2.Cells.Add(cell);
+                            totalsRow.Cells.Add(cell);
 
-                            row2.Cells.Add(" ");
+                            totalsRow.Cells.Add(" ");
 
                             title = new TextFragment(summaryData.MinDate.ToString("d")) { TextState = { FontStyle = FontStyles.Bold} };
                             cell = new Cell { Margin = cellMargin };
                             cell.Paragraphs.Add(title);
-                            row2.Cells.Add(cell);
+                            totalsRow.Cells.Add(cell);
 
                             title = new TextFragment(summaryData.MaxDate.ToString("d")) { TextState = { FontStyle = FontStyles.Bold } };
                             cell = new Cell { Margin = cellMargin };
                             cell.Paragraphs.Add(title);
-                            row2.Cells.Add(cell);
+                            totalsRow.Cells.Add(cell);
                         }
                         page.Paragraphs.Add(table);
                     }

@@ -590,15 +590,15 @@ namespace Data.Wrangler.API
                         }
                         else
                         {
-                            int val;
+                            int existingSuffix;
                             // A suffix that cannot be parsed reads as 0. The counter only advances
                             // when a suffix equals the current value, so it relies on the earlier
                             // names being in ascending order.
-                            int.TryParse(existing.Substring(maxLength + 1), out val);
+                            int.TryParse(existing.Substring(maxLength + 1), out existingSuffix);
 
-                            if (val == appendVal)
+                            if (existingSuffix == appendVal)
                             {
-                                appendVal = ++val;
+                                appendVal = ++existingSuffix;
                             }
                         }
                     }
@@ -894,7 +894,7 @@ namespace Data.Wrangler.API
             _enhancedFileIdChunks = new List<IList<int>>();
             // The ceiling makes sure no file is left out. The last chunk may be smaller than the
             // others.
-            var fileIdChunkSliceSize = (int)Math.Ceiling((double)fileCount / (double)EnhancedIdentificationThreadCount);
+            var fileIdChunkSliceSize = (int)Math.Ceiling((double)fileCount / EnhancedIdentificationThreadCount);
             var allFileIdsList = _retrievalResult.RetrievedFilesById.Keys.ToList();
             int numItemsSliced = 0;
             int chunkIdx = 0;
@@ -1184,8 +1184,8 @@ namespace Data.Wrangler.API
             DateTime startTime = DateTime.Now;
             Log.Info("Starting FileWrangler.RetrieveFilesAndFolders().");
 
-            var d = new Dictionary<string, string>();
-            var f = new Dictionary<string, string>();
+            var custodianByFile = new Dictionary<string, string>();
+            var custodianByFolder = new Dictionary<string, string>();
 
             Log.Debug("Assign Custodians: {0}; Assign Single Custodian: {1}; Existing Custodian: {2}.",
                 assignCustodians, assignSingleCustodian, string.IsNullOrEmpty(existingCustodian) ? "<null>" : existingCustodian);
@@ -1197,13 +1197,13 @@ namespace Data.Wrangler.API
                     {
                         // The single custodian is truncated without a suffix list, so no numeric
                         // suffix is ever added to it.
-                        var g = GetTruncatedCustodian(AssignSingleCustodian(selectedFiles, selectedFolderPaths), custodianMaxNameLength, out var wasTruncated);
+                        var singleCustodian = GetTruncatedCustodian(AssignSingleCustodian(selectedFiles, selectedFolderPaths), custodianMaxNameLength, out var wasTruncated);
                         _retrievalResult.CustodiansWereTruncated = wasTruncated;
                         if (selectedFiles != null && selectedFiles.Any())
                         {
                             foreach (var selectedFile in selectedFiles)
                             {
-                                if (d.ContainsKey(selectedFile))
+                                if (custodianByFile.ContainsKey(selectedFile))
                                 {
                                     var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the file '" + selectedFile + "'. Skipping.";
                                     Log.Warning(duplicateMessage);
@@ -1211,7 +1211,7 @@ namespace Data.Wrangler.API
                                     continue;
                                 }
 
-                                d.Add(selectedFile, g);
+                                custodianByFile.Add(selectedFile, singleCustodian);
                             }
                         }
 
@@ -1219,7 +1219,7 @@ namespace Data.Wrangler.API
                         {
                             foreach (var selectedFolderPath in selectedFolderPaths)
                             {
-                                if (f.ContainsKey(selectedFolderPath))
+                                if (custodianByFolder.ContainsKey(selectedFolderPath))
                                 {
                                     var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the path '" + selectedFolderPath + "'. Skipping.";
                                     Log.Warning(duplicateMessage);
@@ -1227,7 +1227,7 @@ namespace Data.Wrangler.API
                                     continue;
                                 }
 
-                                f.Add(selectedFolderPath, g);
+                                custodianByFolder.Add(selectedFolderPath, singleCustodian);
                             }
                         }
                     }
@@ -1240,7 +1240,7 @@ namespace Data.Wrangler.API
                         {
                             foreach (var selectedFile in selectedFiles)
                             {
-                                if (d.ContainsKey(selectedFile))
+                                if (custodianByFile.ContainsKey(selectedFile))
                                 {
                                     var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the file '" + selectedFile + "'. Skipping.";
                                     Log.Warning(duplicateMessage);
@@ -1254,7 +1254,7 @@ namespace Data.Wrangler.API
                                 {
                                     _retrievalResult.CustodiansWereTruncated = true;
                                 }
-                                d.Add(selectedFile, custodian);
+                                custodianByFile.Add(selectedFile, custodian);
                             }
                         }
 
@@ -1262,7 +1262,7 @@ namespace Data.Wrangler.API
                         {
                             foreach (var selectedFolderPath in selectedFolderPaths)
                             {
-                                if (f.ContainsKey(selectedFolderPath))
+                                if (custodianByFolder.ContainsKey(selectedFolderPath))
                                 {
                                     var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the path '" + selectedFolderPath + "'. Skipping.";
                                     Log.Warning(duplicateMessage);
@@ -1276,7 +1276,7 @@ namespace Data.Wrangler.API
                                 {
                                     _retrievalResult.CustodiansWereTruncated = true;
                                 }
-                                f.Add(selectedFolderPath, custodian);
+                                custodianByFolder.Add(selectedFolderPath, custodian);
                             }
                         }
                     }
@@ -1290,7 +1290,7 @@ namespace Data.Wrangler.API
                     {
                         foreach (var selectedFile in selectedFiles)
                         {
-                            if (d.ContainsKey(selectedFile))
+                            if (custodianByFile.ContainsKey(selectedFile))
                             {
                                 var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the file '" + selectedFile + "'. Skipping.";
                                 Log.Warning(duplicateMessage);
@@ -1298,7 +1298,7 @@ namespace Data.Wrangler.API
                                 continue;
                             }
 
-                            d.Add(selectedFile, UnassignedCustodianName);
+                            custodianByFile.Add(selectedFile, UnassignedCustodianName);
                         }
                     }
 
@@ -1306,7 +1306,7 @@ namespace Data.Wrangler.API
                     {
                         foreach (var selectedFolderPath in selectedFolderPaths)
                         {
-                            if (f.ContainsKey(selectedFolderPath))
+                            if (custodianByFolder.ContainsKey(selectedFolderPath))
                             {
                                 var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the path '" + selectedFolderPath + "'. Skipping.";
                                 Log.Warning(duplicateMessage);
@@ -1314,7 +1314,7 @@ namespace Data.Wrangler.API
                                 continue;
                             }
 
-                            f.Add(selectedFolderPath, UnassignedCustodianName);
+                            custodianByFolder.Add(selectedFolderPath, UnassignedCustodianName);
                         }
                     }
                 }
@@ -1325,7 +1325,7 @@ namespace Data.Wrangler.API
                 {
                     foreach (var selectedFile in selectedFiles)
                     {
-                        if (d.ContainsKey(selectedFile))
+                        if (custodianByFile.ContainsKey(selectedFile))
                         {
                             var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the file '" + selectedFile + "'. Skipping.";
                             Log.Warning(duplicateMessage);
@@ -1333,7 +1333,7 @@ namespace Data.Wrangler.API
                             continue;
                         }
 
-                        d.Add(selectedFile, existingCustodian);
+                        custodianByFile.Add(selectedFile, existingCustodian);
                     }
                 }
 
@@ -1342,7 +1342,7 @@ namespace Data.Wrangler.API
 
                     foreach (var selectedFolderPath in selectedFolderPaths)
                     {
-                        if (f.ContainsKey(selectedFolderPath))
+                        if (custodianByFolder.ContainsKey(selectedFolderPath))
                         {
                             var duplicateMessage = "SourceFileWrangler.RetrieveFilesAndFolders(). Could not add a second instance of the path '" + selectedFolderPath + "'. Skipping.";
                             Log.Warning(duplicateMessage);
@@ -1350,26 +1350,26 @@ namespace Data.Wrangler.API
                             continue;
                         }
 
-                        f.Add(selectedFolderPath, existingCustodian);
+                        custodianByFolder.Add(selectedFolderPath, existingCustodian);
                     }
                 }
             }
 
-            if (d.Any())
+            if (custodianByFile.Any())
             {
-                RetrieveFiles(d, fileIdOffset, filesToExcludeData, cancelToken);
+                RetrieveFiles(custodianByFile, fileIdOffset, filesToExcludeData, cancelToken);
             }
 
             // Folders are skipped when the file step was cancelled. The walk stops after the first
             // folder that cancels.
             if (!_retrievalResult.Cancelled)
             {
-                if (f.Any())
+                if (custodianByFolder.Any())
                 {
                     // Iterate through the input folder paths getting a file path listing for each one:
-                    foreach (var folder in f.Keys)
+                    foreach (var folder in custodianByFolder.Keys)
                     {
-                        RetrieveDirectoryContents(folder, f[folder], fileIdOffset, cancelToken, filesToExcludeData);
+                        RetrieveDirectoryContents(folder, custodianByFolder[folder], fileIdOffset, cancelToken, filesToExcludeData);
                         if (_retrievalResult.Cancelled)
                         {
                             break;

@@ -334,12 +334,12 @@ namespace Data.Wrangler.API.Tools
                 }
                 catch (Exception ex2)
                 {
-                    var message1 = string.Format("PstCreator.WalkSubfoldersToCopy(). Error adding message {0} of {1} from folder '{2}'. ", index + 1,
+                    var errorMessage = string.Format("PstCreator.WalkSubfoldersToCopy(). Error adding message {0} of {1} from folder '{2}'. ", index + 1,
                         messageCount, folderName);
-                    Log.Error(message1 + ex2.ToLogMessage());
+                    Log.Error(errorMessage + ex2.ToLogMessage());
                     errors.Add(new ErrorData
                     {
-                        Description = message1,
+                        Description = errorMessage,
                         Exception = ex2,
                         InputFile = outputOptions.InputFilePath,
                         FolderPath = outputFolderPath,
@@ -351,12 +351,12 @@ namespace Data.Wrangler.API.Tools
             }
             catch (Exception ex)
             {
-                var message1 = string.Format("PstCreator.WalkSubfoldersToCopy(). Error adding message {0} of {1} from folder '{2}'. ", index + 1,
+                var errorMessage = string.Format("PstCreator.WalkSubfoldersToCopy(). Error adding message {0} of {1} from folder '{2}'. ", index + 1,
                     messageCount, folderName);
-                Log.Error(message1 + ex.ToLogMessage());
+                Log.Error(errorMessage + ex.ToLogMessage());
                 errors.Add(new ErrorData
                 {
-                    Description = message1,
+                    Description = errorMessage,
                     Exception = ex,
                     InputFile = outputOptions.InputFilePath,
                     FolderPath = outputFolderPath,

@@ -788,17 +788,17 @@ namespace Data.Wrangler.API.Tools
         {
             var details = new ScanPstStatusDetails();
 
-            var lockTaken = false;
-            var lockTaken2 = false;
-            var lockTaken3 = false;
+            var statusDetailsLockTaken = false;
+            var scanStatusLockTaken = false;
+            var progressMonitorLockTaken = false;
             var timeout = TimeSpan.FromMilliseconds(SleepTimeIncrement);
 
             try
             {
-                while (!lockTaken)
+                while (!statusDetailsLockTaken)
                 {
-                    Monitor.TryEnter(_scanStatusDetails, timeout, ref lockTaken);
-                    if (!lockTaken)
+                    Monitor.TryEnter(_scanStatusDetails, timeout, ref statusDetailsLockTaken);
+                    if (!statusDetailsLockTaken)
                         continue;
                     if (_scanStatusDetails.ContainsKey(guid))
                     {
@@ -825,18 +825,18 @@ namespace Data.Wrangler.API.Tools
                     {
                         try
                         {
-                            while (!lockTaken2)
+                            while (!scanStatusLockTaken)
                             {
-                                Monitor.TryEnter(ScanStatus, timeout, ref lockTaken2);
-                                if (!lockTaken2)
+                                Monitor.TryEnter(ScanStatus, timeout, ref scanStatusLockTaken);
+                                if (!scanStatusLockTaken)
                                     continue;
                                 ScanStatus.AddDetails(guid, details);
                                 try
                                 {
-                                    while (!lockTaken3)
+                                    while (!progressMonitorLockTaken)
                                     {
-                                        Monitor.TryEnter(ProgressMonitor, timeout, ref lockTaken3);
-                                        if (!lockTaken3)
+                                        Monitor.TryEnter(ProgressMonitor, timeout, ref progressMonitorLockTaken);
+                                        if (!progressMonitorLockTaken)
                                             continue;
                                         // A completed detail reports the whole ScanStatus through
                                         // SetCompletedStatus, even while other files are still
@@ -853,7 +853,7 @@ namespace Data.Wrangler.API.Tools
                                 }
                                 finally
                                 {
-                                    if (lockTaken3)
+                                    if (progressMonitorLockTaken)
                                     {
                                         Monitor.Exit(ProgressMonitor);
                                     }
@@ -862,7 +862,7 @@ namespace Data.Wrangler.API.Tools
                         }
                         finally
                         {
-                            if (lockTaken2)
+                            if (scanStatusLockTaken)
                             {
                                 Monitor.Exit(ScanStatus);
                             }
@@ -872,7 +872,7 @@ namespace Data.Wrangler.API.Tools
             }
             finally
             {
-                if (lockTaken)
+                if (statusDetailsLockTaken)
                 {
                     Monitor.Exit(_scanStatusDetails);
                 }

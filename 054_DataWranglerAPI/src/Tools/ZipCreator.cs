@@ -253,9 +253,9 @@ namespace Data.Wrangler.API.Tools
 		/// </summary>
 		private static string CreateValidFileName(string value)
 		{
-			string value2 = value.Replace(":", "");
-			value2 = string.Join("_", value2.Split(Path.GetInvalidFileNameChars()));
-			return value2;
+			string fileName = value.Replace(":", "");
+			fileName = string.Join("_", fileName.Split(Path.GetInvalidFileNameChars()));
+			return fileName;
 		}
 
 
@@ -540,11 +540,11 @@ namespace Data.Wrangler.API.Tools
 										if (messagesProcessed != maxMessages)
 										{
 											int skippedCount = maxMessages - messagesProcessed;
-											string warning2 = (skippedCount == 1
+											string skippedMessagesWarning = (skippedCount == 1
 												? "1 message"
 												: $"{skippedCount:N0} messages") + " could not be processed in the folder '" + outputFolder.Name + "'.";
-											Log.Warning(warning2);
-											warnings.Add(warning2);
+											Log.Warning(skippedMessagesWarning);
+											warnings.Add(skippedMessagesWarning);
 										}
 									}
 
