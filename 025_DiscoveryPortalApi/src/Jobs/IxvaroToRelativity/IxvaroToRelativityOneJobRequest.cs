@@ -75,10 +75,10 @@ public sealed record IxvaroToRelativityOneJobRequest
 		stringBuilder.AppendLine("\tIxvaroCaseId: {" + this.IxvaroCaseId.ToString() + "}");
 		// Each line of the configuration's own text is re-indented one tab under this header;
 		// blank lines are dropped by RemoveEmptyEntries.
-		string[] array = (((object?)this.IxvaroRelativityConfiguration)?.ToString() ?? string.Empty).Split(new string[1] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-		for (int i = 0; i < array.Length; i++)
+		string[] configurationLines = (this.IxvaroRelativityConfiguration?.ToString() ?? string.Empty).Split(new string[1] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+		for (int i = 0; i < configurationLines.Length; i++)
 		{
-			stringBuilder.AppendLine("\t" + array[i]);
+			stringBuilder.AppendLine("\t" + configurationLines[i]);
 		}
 		stringBuilder.Append("\tMappedFields:");
 		if (this.MappedFields?.Any() == true)
