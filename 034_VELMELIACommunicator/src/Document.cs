@@ -56,11 +56,11 @@ namespace VELMELIA.Communicator
         public object? GetValue( FieldId fieldId )
         {
             this.ValidateFieldId( fieldId );
-            object? obj = this[fieldId];
+            object? value = this[fieldId];
             // A value-type field that was never set reads as null, so this throws for a
             // non-nullable field with no value yet.
-            this.ValidateNullable( fieldId, obj );
-            return obj;
+            this.ValidateNullable( fieldId, value );
+            return value;
         }
 
         /// <summary>
@@ -173,14 +173,14 @@ namespace VELMELIA.Communicator
         /// Never throws on bad input: a null, non-string or unparseable value yields the default of
         /// the type, e.g. "abc" read as int gives 0 and a null read as int? gives null.
         /// </summary>
-        private static object? ConvertFromStringObject( Type type, object? obj )
+        private static object? ConvertFromStringObject( Type type, object? value )
         {
-            if ( obj == null && IsNullable( type, out _ ) )
+            if ( value == null && IsNullable( type, out _ ) )
             {
                 //For nullable structures we must return "new" default value, it warps to null when needed.
                 return Activator.CreateInstance( type );
             }
-            if ( obj is not string s )
+            if ( value is not string s )
             {
                 // A string field always holds a string or null, so this is reached only for null
                 // with a non-nullable target, giving the default such as 0.
