@@ -73,22 +73,22 @@ namespace CallaRo.Core.Transfer.ProgressReporting
 			_logger.Error(ex, "Unknown exception occurred in JobStatistics reporting.");
 		}
 
-		private void OnNextJobItem(JobItemDto obj)
+		private void OnNextJobItem(JobItemDto jobItem)
 		{
 			// Report failures are caught and logged with the item's size and status, so one bad
 			// item does not fault the item subscription and stop later items.
 			try
 			{
-				switch (obj.Status)
+				switch (jobItem.Status)
 				{
 					case JobItemsStatus.Succeeded:
-						_transferProgressHandler.SucceededItem.Report(obj.ItemState);
+						_transferProgressHandler.SucceededItem.Report(jobItem.ItemState);
 						break;
 					case JobItemsStatus.Failed:
-						_transferProgressHandler.FailedItem.Report(obj.ItemState);
+						_transferProgressHandler.FailedItem.Report(jobItem.ItemState);
 						break;
 					case JobItemsStatus.Skipped:
-						_transferProgressHandler.SkippedItem.Report(obj.ItemState);
+						_transferProgressHandler.SkippedItem.Report(jobItem.ItemState);
 						break;
 					default:
 						// Any status other than Succeeded, Failed or Skipped lands in the catch
@@ -98,8 +98,8 @@ namespace CallaRo.Core.Transfer.ProgressReporting
 			}
 			catch (Exception ex)
 			{
-				_logger.ForContext(LoggerProperty.Size, obj.ItemSize)
-					.ForContext(LoggerProperty.Status, obj.Status)
+				_logger.ForContext(LoggerProperty.Size, jobItem.ItemSize)
+					.ForContext(LoggerProperty.Status, jobItem.Status)
 					.Error(ex, "Exception occurred in JobItems reporting.");
 			}
 		}
