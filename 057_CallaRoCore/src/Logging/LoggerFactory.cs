@@ -66,7 +66,7 @@ namespace CallaRo.Core.Logging
 				this._logger.Dispose();
 				this.OpenTelemetryLogger.Dispose();
 			}
-			catch (IOException ioexception) when (HrResultHelper.Win32NativeErrorCodeFromHResult(ioexception.HResult) == 112)
+			catch (IOException ioexception) when (HrResultHelper.Win32NativeErrorCodeFromHResult(ioexception.HResult) == Constants.DISK_FULL_ERROR_CODE)
 			{
 			}
 		}
