@@ -406,7 +406,7 @@ public class UfdrFile : IDisposable
 
     private SevenZipEntry? SZE_GetByIndex(int index)
     {
-        return _zipArchive!.Entries[(int)index];
+        return _zipArchive!.Entries[index];
     }
 
     private SevenZipEntry? SZE_GetByName(string name)
