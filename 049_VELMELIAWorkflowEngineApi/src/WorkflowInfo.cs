@@ -152,8 +152,8 @@ namespace VELMELIA.WorkflowEngine.Api
                 // The root is prepended because the step list holds only its children; without it
                 // GetRootWorkflow would return null. Distinct is applied before the concat, so if
                 // a step refers back to the root its id appears twice in the query.
-                var temp = new WorkflowDefinitionId[] { RootWorkflowDefinitionId }; // include the root workflow
-                IEnumerable<WorkflowDefinitionId> wfs = temp.Concat(workflowIds);
+                var rootWorkflowIds = new WorkflowDefinitionId[] { RootWorkflowDefinitionId }; // include the root workflow
+                IEnumerable<WorkflowDefinitionId> wfs = rootWorkflowIds.Concat(workflowIds);
 
                 workflows = DefinitionsRepo.WorkflowDefinitions.GetWorkflowDefinitions(wfs);
             }
@@ -173,8 +173,8 @@ namespace VELMELIA.WorkflowEngine.Api
                     .Distinct();
                 // Same as the synchronous path: the root id is added ahead of the embedded
                 // workflow ids.
-                var temp = new WorkflowDefinitionId[] { RootWorkflowDefinitionId }; // include the root workflow
-                IEnumerable<WorkflowDefinitionId> wfs = temp.Concat(workflowIds);
+                var rootWorkflowIds = new WorkflowDefinitionId[] { RootWorkflowDefinitionId }; // include the root workflow
+                IEnumerable<WorkflowDefinitionId> wfs = rootWorkflowIds.Concat(workflowIds);
 
                 workflows = await DefinitionsRepo.WorkflowDefinitions.GetWorkflowDefinitionsAsync(wfs).ConfigureAwait(false);
             }
