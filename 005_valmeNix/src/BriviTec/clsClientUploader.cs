@@ -278,7 +278,7 @@ namespace BriviTec
             {
                 BackgroundWorker bw = new BackgroundWorker();
 
-                bw.DoWork += (obj, args) =>
+                bw.DoWork += (sender, args) =>
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(m_settings.UploadUriHandler + "?method=auth" +
                         "&username=" + Uri.EscapeDataString(m_userName) +
@@ -309,7 +309,7 @@ namespace BriviTec
                     ResumeDataFileName = m_settings.StorageFolder + "\\upload-" + uploadData.userData.userID + ".json";
                 };
 
-                bw.RunWorkerCompleted += (obj, args) =>
+                bw.RunWorkerCompleted += (sender, args) =>
                 {
                     if (args.Error == null && uploadData.userData != null && uploadData.userData.bValidLogin)
                     {
