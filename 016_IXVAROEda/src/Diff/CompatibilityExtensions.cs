@@ -11,10 +11,10 @@ namespace IXVARO.Eda.Diff
     /// </summary>
     public static List<T> Splice<T>(this List<T> input, int start, int count, params T[] objects)
     {
-      List<T> list = input.GetRange(start, count);
+      List<T> removed = input.GetRange(start, count);
       input.RemoveRange(start, count);
-      input.InsertRange(start, (IEnumerable<T>) objects);
-      return list;
+      input.InsertRange(start, objects);
+      return removed;
     }
 
     /// <summary>

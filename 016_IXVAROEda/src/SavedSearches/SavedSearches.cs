@@ -1841,7 +1841,7 @@ FROM SearchTotals
 					comm.CommandTimeout = EdaCase.Properties.CommandTimeout;
 
 					//erase only 1000 rows at a time
-					while ((int)comm.ExecuteNonQuery() > 0)
+					while (comm.ExecuteNonQuery() > 0)
 					{
 					}
 				}

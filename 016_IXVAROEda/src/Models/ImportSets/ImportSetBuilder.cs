@@ -59,12 +59,12 @@ namespace IXVARO.Eda.Models.ImportSets
       List<ImportSource> importSourceList = new List<ImportSource>();
       // Folders are split first, so every UFDR inside one becomes its own source next to the
       // folder.
-      foreach (string fileOrFolderPath in ImportSetBuilder.SeparateUfdrFilesFromFolders((IEnumerable<string>) filesOrFolders))
+      foreach (string fileOrFolderPath in ImportSetBuilder.SeparateUfdrFilesFromFolders(filesOrFolders))
       {
         ImportSource source = this.CreateSourceForImportSet(fileOrFolderPath, custodian, fileListName);
         importSourceList.Add(source);
       }
-      return (IReadOnlyList<ImportSource>) importSourceList;
+      return importSourceList;
     }
 
     public IReadOnlyList<ImportSource> AddSources(
@@ -82,7 +82,7 @@ namespace IXVARO.Eda.Models.ImportSets
       string fileListName = "")
     {
       List<ImportSource> importSourceList = new List<ImportSource>();
-      IEnumerable<string> ufdrFilesFromFolders = ImportSetBuilder.SeparateUfdrFilesFromFolders((IEnumerable<string>) filesOrFolders);
+      IEnumerable<string> ufdrFilesFromFolders = ImportSetBuilder.SeparateUfdrFilesFromFolders(filesOrFolders);
       if (createMultipleCustodians)
       {
         foreach (string fileOrFolderPath in ufdrFilesFromFolders)
@@ -100,7 +100,7 @@ namespace IXVARO.Eda.Models.ImportSets
           custodianName = fileListName;
         else if (filesOrFolders.Count > 1)
         {
-          string directoryName = filesOrFolders.OrderBy<string, int>((Func<string, int>) (s => s.Length)).First<string>();
+          string directoryName = filesOrFolders.OrderBy(s => s.Length).First();
           custodianName = this.GenerateCustodianName(directoryName, true);
         }
         else
@@ -112,12 +112,12 @@ namespace IXVARO.Eda.Models.ImportSets
           importSourceList.Add(source);
         }
       }
-      return (IReadOnlyList<ImportSource>) importSourceList;
+      return importSourceList;
     }
 
     public void AddUncommittedSources(IEnumerable<Source> sources)
     {
-      Dictionary<int, ImportSource> dictionary = sources.Select<Source, ImportSource>((Func<Source, ImportSource>) (x => new ImportSource()
+      Dictionary<int, ImportSource> dictionary = sources.Select(x => new ImportSource()
       {
         Id = x.Id,
         Name = x.Label,
@@ -125,9 +125,9 @@ namespace IXVARO.Eda.Models.ImportSets
         SourceType = x.Type,
         Input = x.Input,
         Description = x.Description
-      })).ToDictionary<ImportSource, int, ImportSource>((Func<ImportSource, int>) (x => x.Id), (Func<ImportSource, ImportSource>) (y => y));
+      }).ToDictionary(x => x.Id, y => y);
       // The keys are source ids, so an id already held makes the add fail, depending on AddRange.
-      this._uncommittedSources.AddRange<int, ImportSource>((IDictionary<int, ImportSource>) dictionary);
+      this._uncommittedSources.AddRange(dictionary);
       // Marks the set as one whose sources came from an existing Source list, not from paths.
       this.IsExploreAppImport = true;
     }
@@ -137,10 +137,10 @@ namespace IXVARO.Eda.Models.ImportSets
 
     public ImportCustodian ChangeCustodianName(int custodianId, string newCustodianName)
     {
-      ImportCustodian custodian = this._localCustodians.FirstOrDefault<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Id == custodianId));
+      ImportCustodian custodian = this._localCustodians.FirstOrDefault(x => x.Id == custodianId);
       if (custodian == null)
         throw new Exception($"A custodian with the Id [{custodianId}] was not found in the Import Set");
-      ImportCustodian importCustodian = this._localCustodians.FirstOrDefault<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Name.Equals(newCustodianName, StringComparison.CurrentCultureIgnoreCase)));
+      ImportCustodian importCustodian = this._localCustodians.FirstOrDefault(x => x.Name.Equals(newCustodianName, StringComparison.CurrentCultureIgnoreCase));
       if (importCustodian != null && importCustodian.Id != custodianId)
         throw new ArgumentException("A custodian named [" + newCustodianName + "] already exists. Please choose another name for this custodian.");
       // The name belongs to this same custodian, differing at most in case, so nothing changes.
@@ -155,21 +155,21 @@ namespace IXVARO.Eda.Models.ImportSets
         custodian.AddUfdrPhoneNumbers(custodianByName.UfdrPhoneNumbers);
       }
       else if (custodianId > 0)
-        custodian.Id = this._localCustodians.Min<ImportCustodian>((Func<ImportCustodian, int>) (x => x.Id)) is int num && num < 0 ? num - 1 : -1;
+        custodian.Id = this._localCustodians.Min(x => x.Id) is int lowestId && lowestId < 0 ? lowestId - 1 : -1;
       custodian.Name = newCustodianName;
       return custodian;
     }
 
-    public IReadOnlyList<ImportCustodian> Custodians() => (IReadOnlyList<ImportCustodian>) this._localCustodians;
+    public IReadOnlyList<ImportCustodian> Custodians() => this._localCustodians;
 
     public void RemoveCustodian(ImportCustodian custodian)
     {
-      if (!this._localCustodians.Any<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Name.Equals(custodian.Name, StringComparison.CurrentCultureIgnoreCase))))
+      if (!this._localCustodians.Any(x => x.Name.Equals(custodian.Name, StringComparison.CurrentCultureIgnoreCase)))
         return;
       // Sources are removed by custodian id, while the match above is by name.
-      foreach (ImportSource importSource in this._uncommittedSources.Values.Where<ImportSource>((Func<ImportSource, bool>) (x => x.Custodian.Id == custodian.Id)).ToList<ImportSource>())
+      foreach (ImportSource importSource in this._uncommittedSources.Values.Where(x => x.Custodian.Id == custodian.Id).ToList())
         this._uncommittedSources.Remove(importSource.Id);
-      this._localCustodians.Remove(this._localCustodians.FirstOrDefault<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Id == custodian.Id)));
+      this._localCustodians.Remove(this._localCustodians.FirstOrDefault(x => x.Id == custodian.Id));
     }
 
     public void RemoveSources(List<ImportSource> sourcesToDelete)
@@ -184,17 +184,17 @@ namespace IXVARO.Eda.Models.ImportSets
       }
     }
 
-    public IReadOnlyList<ImportSource> Sources(ImportCustodian custodian) => (IReadOnlyList<ImportSource>) this._uncommittedSources.Values.Where<ImportSource>((Func<ImportSource, bool>) (x => x.Custodian.Id == custodian.Id)).ToList<ImportSource>();
+    public IReadOnlyList<ImportSource> Sources(ImportCustodian custodian) => this._uncommittedSources.Values.Where(x => x.Custodian.Id == custodian.Id).ToList();
 
-    public IReadOnlyList<ImportSource> Sources(int custodianId) => (IReadOnlyList<ImportSource>) this._uncommittedSources.Values.Where<ImportSource>((Func<ImportSource, bool>) (x => x.Custodian.Id == custodianId)).ToList<ImportSource>();
+    public IReadOnlyList<ImportSource> Sources(int custodianId) => this._uncommittedSources.Values.Where(x => x.Custodian.Id == custodianId).ToList();
 
-    public IReadOnlyList<ImportSource> Sources() => (IReadOnlyList<ImportSource>) this._uncommittedSources.Values.ToList<ImportSource>();
+    public IReadOnlyList<ImportSource> Sources() => this._uncommittedSources.Values.ToList();
 
     public string GetUfdrPhoneNumbersForCustodian(int custodianId) => this.GetCustodian(custodianId)?.UfdrPhoneNumbers ?? string.Empty;
 
     public void UpdateUfdrPhoneNumbers(int sourceId, int custodianId, string phoneNumbers)
     {
-      ImportSource importSource = this._uncommittedSources.FirstOrDefault<KeyValuePair<int, ImportSource>>((Func<KeyValuePair<int, ImportSource>, bool>) (s => s.Key == sourceId)).Value;
+      ImportSource importSource = this._uncommittedSources.FirstOrDefault(s => s.Key == sourceId).Value;
       if (importSource == null)
         return;
       importSource.UfdrPhoneNumbers = phoneNumbers;
@@ -203,7 +203,7 @@ namespace IXVARO.Eda.Models.ImportSets
 
     private ImportCustodian CreateOrGetCustodianForImportSet(string custodianName)
     {
-      ImportCustodian importCustodian = this._localCustodians.FirstOrDefault<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Name.Equals(custodianName, StringComparison.CurrentCultureIgnoreCase)));
+      ImportCustodian importCustodian = this._localCustodians.FirstOrDefault(x => x.Name.Equals(custodianName, StringComparison.CurrentCultureIgnoreCase));
       if (importCustodian != null)
         return importCustodian;
       IXVARO.EdaData.Custodian custodianByName = this.EdaCase.CustodianModel.GetCustodianByName(custodianName);
@@ -211,7 +211,7 @@ namespace IXVARO.Eda.Models.ImportSets
       {
         importCustodian = new ImportCustodian()
         {
-          Id = Math.Min(0, this._localCustodians.Select<ImportCustodian, int>((Func<ImportCustodian, int>) (x => x.Id)).DefaultIfEmpty(0).Min()) - 1,
+          Id = Math.Min(0, this._localCustodians.Select(x => x.Id).DefaultIfEmpty(0).Min()) - 1,
           Name = custodianName
         };
       }
@@ -238,7 +238,7 @@ namespace IXVARO.Eda.Models.ImportSets
         throw new FileNotFoundException("Could not find file or folder: " + path);
       // The custodian may have been built outside this builder. It is registered here so that
       // sources never refer to an unknown custodian.
-      bool custodianAdded = !this._localCustodians.Any<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Name.Equals(custodian.Name, StringComparison.CurrentCultureIgnoreCase)));
+      bool custodianAdded = !this._localCustodians.Any(x => x.Name.Equals(custodian.Name, StringComparison.CurrentCultureIgnoreCase));
       if (custodianAdded)
         this._localCustodians.Add(custodian);
       try
@@ -289,7 +289,7 @@ namespace IXVARO.Eda.Models.ImportSets
         {
           // With a file list, every file for this custodian joins one source, whatever folder it
           // is in.
-          sourceKey = (object) custodian.Id + "|" + fileListName;
+          sourceKey = custodian.Id + "|" + fileListName;
           name = fileListName;
         }
         // On a repeat key, the path is added to the existing source only if it is new, and the
@@ -302,7 +302,7 @@ namespace IXVARO.Eda.Models.ImportSets
             looseFileSource.LooseFiles.Add(path);
           string descriptionPrefix = string.IsNullOrEmpty(fileListName) ? looseFileSource.LooseFiles[0].GetDirectoryNameSafe() : "File List";
           looseFileSource.Input = SourceExtensions.LooseFileListToInputString(looseFileSource.LooseFiles);
-          looseFileSource.Description = $"{descriptionPrefix} ({(object) looseFileSource.LooseFiles.Count.ToString("N0")} files)";
+          looseFileSource.Description = $"{descriptionPrefix} ({looseFileSource.LooseFiles.Count.ToString("N0")} files)";
           return looseFileSource;
         }
         ImportSource source = new ImportSource()
@@ -316,7 +316,7 @@ namespace IXVARO.Eda.Models.ImportSets
           IsUfdr = isUfdr
         };
         source.LooseFiles.Add(path);
-        source.Description = isUfdr ? source.LooseFiles[0].GetDirectoryNameSafe() : $"{(object) source.LooseFiles[0].GetDirectoryNameSafe()} ({(object) source.LooseFiles.Count:N0} files)";
+        source.Description = isUfdr ? source.LooseFiles[0].GetDirectoryNameSafe() : $"{source.LooseFiles[0].GetDirectoryNameSafe()} ({source.LooseFiles.Count:N0} files)";
         this._uncommittedSources.Add(source.Id, source);
         this._looseFileSources.Add(sourceKey, source);
         return source;
@@ -325,7 +325,7 @@ namespace IXVARO.Eda.Models.ImportSets
       {
         // If creation fails, a custodian added by this call is removed only when no source refers
         // to it, so no custodian without sources is left behind.
-        if (custodianAdded && this._uncommittedSources.Values.All<ImportSource>((Func<ImportSource, bool>) (x => x.Custodian.Id != custodian.Id)))
+        if (custodianAdded && this._uncommittedSources.Values.All(x => x.Custodian.Id != custodian.Id))
           this._localCustodians.Remove(custodian);
         throw;
       }
@@ -349,7 +349,7 @@ namespace IXVARO.Eda.Models.ImportSets
     {
       // Looks first among local custodians, then in the case. A case custodian found this way is
       // cached locally. An unknown id throws.
-      ImportCustodian importCustodian = this._localCustodians.FirstOrDefault<ImportCustodian>((Func<ImportCustodian, bool>) (x => x.Id == custodianId));
+      ImportCustodian importCustodian = this._localCustodians.FirstOrDefault(x => x.Id == custodianId);
       if (importCustodian == null)
       {
         IXVARO.EdaData.Custodian custodianById = this.EdaCase.CustodianModel.GetCustodianById(custodianId);
@@ -395,10 +395,10 @@ namespace IXVARO.Eda.Models.ImportSets
           if (otherFileCount > 0)
             results.Add(filesOrFolder);
           if (ufdrFiles.Count > 0)
-            results.AddRange((IEnumerable<string>) ufdrFiles);
+            results.AddRange(ufdrFiles);
         }
       }
-      return (IEnumerable<string>) results;
+      return results;
     }
   }
 }

@@ -12,7 +12,7 @@ namespace IXVARO.Eda.Models.Review
         /// </summary>
         public double Calculate(int positiveDocuments, int totalDocuments)
         {
-            return Math.Round((double)((double)positiveDocuments / (double)totalDocuments) * 100, 2);
+            return Math.Round(((double)positiveDocuments / totalDocuments) * 100, 2);
         }
     }
 }

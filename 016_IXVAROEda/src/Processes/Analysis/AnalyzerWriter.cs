@@ -598,7 +598,7 @@ END;
                 if (NumWrites == 0)
                     return 0.0;
                 else
-                    return (double)TotalWriteTime.TotalMilliseconds / (double)NumWrites;
+                    return TotalWriteTime.TotalMilliseconds / NumWrites;
             }
         }
 

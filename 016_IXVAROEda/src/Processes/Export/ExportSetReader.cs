@@ -435,7 +435,7 @@ namespace IXVARO.Eda.Processes.Export
             if (string.IsNullOrEmpty(document.ExportSubDirectory))
             {
                 // Calculate the subdirectory if this document did not get a subdirectory during export.  The subdirectory is used by the UI to open/locate the file.
-                document.ExportSubDirectory = Math.Ceiling(((double)document.Ordinal / (double)exportConfig.DocumentsPerFolder)).ToString().PadLeft(3, '0');
+                document.ExportSubDirectory = Math.Ceiling(((double)document.Ordinal / exportConfig.DocumentsPerFolder)).ToString().PadLeft(3, '0');
             }
         }
 
