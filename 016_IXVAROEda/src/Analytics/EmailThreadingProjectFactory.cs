@@ -23,12 +23,12 @@ namespace IXVARO.Eda.Analytics
 
         public static IEmailThreadingProject Create(IEdaCase edaCase)
         {
-            IEmailThreadingProject obj = new EmailThreadingProject(edaCase);
+            IEmailThreadingProject project = new EmailThreadingProject(edaCase);
             foreach (Func<IEmailThreadingProject, IEmailThreadingProject> func in Decorators)
             {
-                obj = func(obj);
+                project = func(project);
             }
-            return obj;
+            return project;
         }
     }
 }

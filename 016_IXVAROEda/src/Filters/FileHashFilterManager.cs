@@ -94,14 +94,12 @@ namespace IXVARO.Eda.Filters
             catch (System.UnauthorizedAccessException ex)
             {
                 VELMELIA.Logging.Log.Error(("Error counting files in folder. Error: " + VELMELIA.Logging.LoggingExtensions.ToLogMessage(ex, 20)));
-                int num = this.TotalFileCountErrors;
-                this.TotalFileCountErrors = (num + 1);
+                this.TotalFileCountErrors++;
             }
             catch (System.Exception ex)
             {
                 VELMELIA.Logging.Log.Error($"Error counting files in folder: {folderPath}  Error: {VELMELIA.Logging.LoggingExtensions.ToLogMessage(ex, 20)}");
-                int num = this.TotalFileCountErrors;
-                this.TotalFileCountErrors = (num + 1);
+                this.TotalFileCountErrors++;
             }
         }
         /// <summary>
@@ -199,15 +197,13 @@ namespace IXVARO.Eda.Filters
                     // 0-based and counts non-blank lines only.
                     VELMELIA.Logging.Log.Error(("Hash value contains invalid characters or is not exactly 40 characters long. Valid characters are 0" +
                             "-9, a-f, and A-F. Hash was not added. Line: " + this.TotalItemsProcessed.ToString()));
-                    int num = this.TotalErrorCount;
-                    this.TotalErrorCount = (num + 1);
+                    this.TotalErrorCount++;
                 }
                 else
                 {
                     fileHashes.Add(filteredHash);
                 }
-                int num1 = this.TotalItemsProcessed;
-                this.TotalItemsProcessed = (num1 + 1);
+                this.TotalItemsProcessed++;
                 // SendFileHashesToTable clears the list, so a batch holds at most BATCH_SIZE
                 // hashes.
                 if ((fileHashes.Count >= BATCH_SIZE))
@@ -258,8 +254,7 @@ namespace IXVARO.Eda.Filters
             if ((System.IO.Directory.Exists(folderPath) == false))
             {
                 VELMELIA.Logging.Log.Error(("Error occurred hashing folder contents. Error: Folder does not exist: " + folderPath));
-                int num = this.TotalFolderErrorCount;
-                this.TotalFolderErrorCount = (num + 1);
+                this.TotalFolderErrorCount++;
                 return;
             }
             try

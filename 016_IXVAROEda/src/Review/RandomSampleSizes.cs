@@ -25,12 +25,12 @@ namespace IXVARO.Eda.Review
       double fZScore = GetZScore(confidenceLevel);
       // z^2 * .25
       // Should be high enough precision without using bignums
-      double num1 = fZScore * fZScore * .25;
+      double zSquaredQuarter = fZScore * fZScore * .25;
       // I^2
-      double num2 = fConfidenceInterval * fConfidenceInterval;
+      double intervalSquared = fConfidenceInterval * fConfidenceInterval;
 
       // Uses a p of .5
-      double value = (num1 / num2);
+      double value = (zSquaredQuarter / intervalSquared);
       // The finite population correction shrinks the sample for small populations. From the
       // example above, 384.15 / (1 + 383.15/1000) ≈ 277.7.
       value = value / (1 + ((value - 1) / populationSize));
@@ -51,10 +51,10 @@ namespace IXVARO.Eda.Review
     {
       double fZScore = GetZScore(confidenceLevel);
       // Finite population factor (N − n)/(N − 1). For n = 278 and N = 1000 it is 722/999 ≈ 0.7227.
-      double num1 = (double) (populationSize - sampleSize) / (populationSize - 1);
+      double populationCorrection = (double) (populationSize - sampleSize) / (populationSize - 1);
       // The inverse of GetSampleSize with p = 0.5. sqrt(0.9604/278 × 0.7227) ≈ 0.050, which
       // recovers the 5% interval.
-      double fConfidenceInterval = Math.Sqrt((fZScore * fZScore * .25) / sampleSize * num1);
+      double fConfidenceInterval = Math.Sqrt((fZScore * fZScore * .25) / sampleSize * populationCorrection);
 
       return fConfidenceInterval;
     }

@@ -87,25 +87,25 @@ namespace IXVARO.Eda.Processes.Analytics
                 {
                     // Deletions run before ingestion so that threading sees the current document
                     // set; both counts feed the skip decision below.
-                    int num = this.DeleteRemovedDocuments(this.CancelToken);
-                    Log.Info("Removed " + num.ToString("N0") + " deleted documents");
-                    int num2 = this._threadingProject.IngestNewDocuments(this.CancelToken, delegate(int count, Exception ex)
+                    int removedCount = this.DeleteRemovedDocuments(this.CancelToken);
+                    Log.Info("Removed " + removedCount.ToString("N0") + " deleted documents");
+                    int ingestedCount = this._threadingProject.IngestNewDocuments(this.CancelToken, delegate(int count, Exception ex)
 				    {
 					    this.LogDocumentError(count, ex);
 				    });
-                    Log.Info("Ingested " + num2.ToString("N0") + " new documents");
+                    Log.Info("Ingested " + ingestedCount.ToString("N0") + " new documents");
                     // Threading is rebuilt only when at least one document was removed or added;
                     // with zero of each the stored threads stay as they are and no notification is
                     // sent.
-                    if (num + num2 == 0)
+                    if (removedCount + ingestedCount == 0)
                     {
                         Log.Info("Skipping thread analysis: No new or removed documents were found.");
                     }
                     else
                     {
                         this._threadingProject.PerformThreading(this.CancelToken);
-                        Log.Info($"Processed {(num + num2).ToString("N0")} documents in {stopwatch.Elapsed.ToString()}");
-                        this.Notification.DocCount = num2 + num;
+                        Log.Info($"Processed {(removedCount + ingestedCount).ToString("N0")} documents in {stopwatch.Elapsed.ToString()}");
+                        this.Notification.DocCount = ingestedCount + removedCount;
                         // A run cancelled during threading still reaches this point, so the flag
                         // is checked to avoid notifying about unfinished work.
                         if (!this.Cancelled)

@@ -51,10 +51,10 @@ namespace IXVARO.Eda.Processes.Analytics
 
         protected override void MigrateSchema()
         {
-            int num = this._ndProject.MigrateSchema();
-            if (num > 0)
+            int schemaVersion = this._ndProject.MigrateSchema();
+            if (schemaVersion > 0)
             {
-                Log.Info($"Upgraded {this.Activity.GetDescription()} schema to version {num.ToString()}");
+                Log.Info($"Upgraded {this.Activity.GetDescription()} schema to version {schemaVersion.ToString()}");
             }
         }
 

@@ -57,10 +57,10 @@ namespace IXVARO.Eda.Processes.Analytics
 
         protected override void MigrateSchema()
         {
-            int num = this._ndProject.MigrateSchema();
-            if (num > 0)
+            int schemaVersion = this._ndProject.MigrateSchema();
+            if (schemaVersion > 0)
             {
-                Log.Info($"Upgraded {this.Activity.GetDescription()} schema to version {num.ToString()}");
+                Log.Info($"Upgraded {this.Activity.GetDescription()} schema to version {schemaVersion.ToString()}");
             }
         }
 
@@ -73,15 +73,15 @@ namespace IXVARO.Eda.Processes.Analytics
 		    }, null, timeSpan, timeSpan))
             {
                 // Deletion takes no cancel token, so cancelling cannot interrupt this step.
-                int num = this._ndProject.DeleteMissingDocuments();
-                Log.Info($"{this.Activity.GetDescription()}: Finished removing {num.ToString("N0")} deleted documents.");
+                int removedCount = this._ndProject.DeleteMissingDocuments();
+                Log.Info($"{this.Activity.GetDescription()}: Finished removing {removedCount.ToString("N0")} deleted documents.");
                 Stopwatch stopwatch = Stopwatch.StartNew();
-                int num2 = this._ndProject.IngestNewDocuments(this.CancelToken, new EventHandler<EventArgs<IngestionException>>(this.ErrorCallback));
+                int ingestedCount = this._ndProject.IngestNewDocuments(this.CancelToken, new EventHandler<EventArgs<IngestionException>>(this.ErrorCallback));
                 stopwatch.Stop();
-                Log.Info($"{this.Activity.GetDescription()}: Finished loading/updating {num2.ToString("N0")} new documents in {stopwatch.Elapsed.ToString()}.");
+                Log.Info($"{this.Activity.GetDescription()}: Finished loading/updating {ingestedCount.ToString("N0")} new documents in {stopwatch.Elapsed.ToString()}.");
                 // Both conditions are needed to skip: even with no added or removed documents,
                 // comparison still runs when the project says it is not up to date.
-                if (num + num2 == 0 && this._ndProject.GetIsUpToDate())
+                if (removedCount + ingestedCount == 0 && this._ndProject.GetIsUpToDate())
                 {
                     Log.Info(this.Activity.GetDescription() + ": Indexing skipped: No new or removed documents were found.");
                 }
@@ -94,7 +94,7 @@ namespace IXVARO.Eda.Processes.Analytics
                     stopwatch.Stop();
                     Log.Info("Complete comparisons in: " + stopwatch.Elapsed.ToString());
                     Log.Info("Completed near-duplicate analysis");
-                    this.Notification.DocCount = num2 + num;
+                    this.Notification.DocCount = ingestedCount + removedCount;
                     // Only an uncancelled run sends a notification; the document count is set
                     // either way.
                     if (!this.Cancelled)

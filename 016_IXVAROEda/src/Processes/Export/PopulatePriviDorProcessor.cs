@@ -126,8 +126,8 @@ namespace IXVARO.Eda.Processes.Export
                 // The factory type is found by name in an assembly loaded from a configured path,
                 // so the name and the interface must match what that assembly provides.
                 var assy = System.Reflection.Assembly.LoadFrom(lanrozoDocWriter);
-                var obj = Activator.CreateInstance(assy.GetType("LANROZO.Importer.LANROZOCommunicatorFactory"));
-                _lanrozoImportFactory = (IC9RCommunicatorFactory)obj;
+                var communicatorFactory = Activator.CreateInstance(assy.GetType("LANROZO.Importer.LANROZOCommunicatorFactory"));
+                _lanrozoImportFactory = (IC9RCommunicatorFactory)communicatorFactory;
 
                 _lanrozoImporter = _lanrozoImportFactory.GetImporter("Explore");
                 // Subscribed before BeginImport is called, so results from the first pushes are

@@ -27,9 +27,9 @@ namespace IXVARO.Eda.Util.Progress {
             if (totalItems == 0)
                 return 100;
 
-            var num = ((Double)processedItems / (Double)totalItems) * 100D;
+            var percentage = ((Double)processedItems / totalItems) * 100D;
 
-            return (Int32)Math.Round(num);
+            return (Int32)Math.Round(percentage);
         }
     }
 }
