@@ -168,7 +168,7 @@ namespace IXVARO.Eda.Processes.FileExtraction
             {
                 result.FilePath = item.GetFullPath(EdaCase);
             }
-            else if(item.FileCat == 10)
+            else if(item.FileCat == (int)IXVARO.FileIdentification.FileCategory.LotusNotesItem)
             {
                 MessageContent content = extractor.ExtractMessageContent(item);
                 PopulateStandardEmailMetadata(item.Id, content);
