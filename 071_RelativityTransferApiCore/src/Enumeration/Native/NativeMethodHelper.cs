@@ -63,15 +63,15 @@ namespace Relativity.TransferApi.Core.Enumeration.Native
         /// </summary>
         public static bool FileExists(string path)
         {
-            string path2 = path.StartsWith(LongPathHelper.WINDOWS_LONG_LOCAL_PATH_PREFIX, StringComparison.OrdinalIgnoreCase) ? path : LongPathHelper.ToLongPath(path);
-            uint fileAttributes = NativeMethodsFactory.Create().GetFileAttributes(path2);
+            string longPath = path.StartsWith(LongPathHelper.WINDOWS_LONG_LOCAL_PATH_PREFIX, StringComparison.OrdinalIgnoreCase) ? path : LongPathHelper.ToLongPath(path);
+            uint fileAttributes = NativeMethodsFactory.Create().GetFileAttributes(longPath);
             return fileAttributes != _NULL_ATTRIBUTE && !HasDirectoryFlag(fileAttributes);
         }
 
         public static bool DirectoryExists(string path)
         {
-            string path2 = path.StartsWith(LongPathHelper.WINDOWS_LONG_LOCAL_PATH_PREFIX, StringComparison.OrdinalIgnoreCase) ? path : LongPathHelper.ToLongPath(path);
-            uint fileAttributes = NativeMethodsFactory.Create().GetFileAttributes(path2);
+            string longPath = path.StartsWith(LongPathHelper.WINDOWS_LONG_LOCAL_PATH_PREFIX, StringComparison.OrdinalIgnoreCase) ? path : LongPathHelper.ToLongPath(path);
+            uint fileAttributes = NativeMethodsFactory.Create().GetFileAttributes(longPath);
             return fileAttributes != _NULL_ATTRIBUTE && HasDirectoryFlag(fileAttributes);
         }
 

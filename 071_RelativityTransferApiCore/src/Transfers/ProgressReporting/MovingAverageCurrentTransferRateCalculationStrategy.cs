@@ -28,17 +28,16 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 
 		public double CalculateCurrentTransferRate(TransferProgress transferProgress, TransferStatistics previousStatistics)
 		{
-			DateTime? dateTime = _lastProgressTakenIntoAverage?.Timestamp;
-			DateTime dateTime2 = (dateTime.HasValue ? dateTime.GetValueOrDefault() : _transferStartTime);
-			double elapsedSeconds = (transferProgress.Timestamp - dateTime2).TotalSeconds;
+			DateTime? lastSampleTimestamp = _lastProgressTakenIntoAverage?.Timestamp;
+			DateTime intervalStart = lastSampleTimestamp ?? _transferStartTime;
+			double elapsedSeconds = (transferProgress.Timestamp - intervalStart).TotalSeconds;
 			// Too soon since the last sample: the previous rate is repeated, or 0 if there is
 			// none.
 			if (elapsedSeconds < _calculationFrequency.TotalSeconds)
 			{
 				return previousStatistics?.CurrentTransferRateMbps ?? 0.0;
 			}
-			long? bytesTransferred = _lastProgressTakenIntoAverage?.BytesTransferred;
-			long bytesTransferredBeforeLastCalculation = (bytesTransferred.HasValue ? bytesTransferred.GetValueOrDefault() : 0);
+			long bytesTransferredBeforeLastCalculation = _lastProgressTakenIntoAverage?.BytesTransferred ?? 0;
 			// A falling byte count, for example after a restart, is taken as 0 instead of a
 			// negative rate.
 			long normalized = Normalize(transferProgress.BytesTransferred - bytesTransferredBeforeLastCalculation);
