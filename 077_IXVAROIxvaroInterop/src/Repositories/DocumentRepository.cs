@@ -655,12 +655,12 @@ GROUP BY EdaID")
             // Having retrieved the column names from the collection of fields, the columns are converted to qualified ones.
 
             var fields = getFieldCollection();
-            var f0 = fields.ConcreteFields.Where(x => !x.IsExtended());
-            var f1 = f0.Select(x => x.Name);
-            var f2 = f1.Prepend("id");
+            var concreteFields = fields.ConcreteFields.Where(x => !x.IsExtended());
+            var columnNames = concreteFields.Select(x => x.Name);
+            var columnNamesWithId = columnNames.Prepend("id");
             // The ID column is put first because readers take the document ID from ordinal 0.
-            var f3 = f2.Select(x => "d.[" + x + "]");
-            var cols = String.Join(", ", f3);
+            var qualifiedColumns = columnNamesWithId.Select(x => "d.[" + x + "]");
+            var cols = String.Join(", ", qualifiedColumns);
 
             var qText = @"
 SELECT " + cols + @"
@@ -690,13 +690,13 @@ ORDER BY inputIds.[ordinal]";
             // Having retrieved the column names from the collection of fields, the columns are converted to qualified ones.
 
             var fields = getFilesFieldCollection();
-            var f0 = fields.ConcreteFields.Where(x => !x.IsExtended());
-            var f1 = f0.Select(x => x.Name);
-            var f2 = f1.Prepend("id");
-            var f3 = f2.Select(x => "[tblDoc].[" + x + "]");
+            var concreteFields = fields.ConcreteFields.Where(x => !x.IsExtended());
+            var columnNames = concreteFields.Select(x => x.Name);
+            var columnNamesWithId = columnNames.Prepend("id");
+            var qualifiedColumns = columnNamesWithId.Select(x => "[tblDoc].[" + x + "]");
             // TextState and IndexPath come from the text index tables rather than tblDoc, so their
             // columns are swapped for the joined ones.
-            var cols = string.Join(", ", f3)
+            var cols = string.Join(", ", qualifiedColumns)
                 .Replace("[tblDoc].[TextState]", "[tblTextIndexQueue].[TextState]")
                 .Replace("[tblDoc].[IndexPath]", "[tblTextIndexes].[Path] AS [IndexPath]");
 
