@@ -8,17 +8,17 @@ namespace VELMELIA.GenUtils.Extensions
     public static class EnumExtensions
     {
         /// <summary>
-        /// Falls back to the name; flag combinations or undefined values have no field, so fi is
+        /// Falls back to the name; flag combinations or undefined values have no field, so field is
         /// null and this throws.
         /// </summary>
         public static string GetDescription(this Enum enumValue)
         {
-            var str = enumValue.ToString();
-            var fi = enumValue.GetType().GetField(str);
+            var name = enumValue.ToString();
+            var field = enumValue.GetType().GetField(name);
 
             var description =
-                fi.GetCustomAttribute<DescriptionAttribute>();
-            return description?.Description ?? str;
+                field.GetCustomAttribute<DescriptionAttribute>();
+            return description?.Description ?? name;
         }
 
         public static bool HasAnyFlags(this Enum source, params Enum[] flags) => flags.Any(source.HasFlag);

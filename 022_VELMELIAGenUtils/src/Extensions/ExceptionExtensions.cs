@@ -9,8 +9,8 @@ namespace VELMELIA.GenUtils.Extensions
         /// </summary>
         public static bool IsSqlExceptionByName(this Exception ex)
         {
-            var e = ex.GetType().Name;
-            return string.Equals(e, "SqlException");
+            var typeName = ex.GetType().Name;
+            return string.Equals(typeName, "SqlException");
         }
     }
 }
