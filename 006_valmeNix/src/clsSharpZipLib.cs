@@ -451,14 +451,14 @@ namespace valmeNix
             string dirName = Path.GetDirectoryName(BaseZipFile);
             _ = Directory.CreateDirectory(Path.GetDirectoryName(BaseZipFile));
 
-            int c = 1;
+            int copyNumber = 1;
             string fileName = "";
             fileName = Path.GetFileName(BaseZipFile);
             // Existing archives are never overwritten. If "a.zip" exists, "a (1).zip" is tried,
             // then "a (2).zip", and so on.
             while (File.Exists(dirName + "\\" + fileName))
             {
-                fileName = string.Format("{0} ({1}){2}", Path.GetFileNameWithoutExtension(BaseZipFile), c++, Path.GetExtension(BaseZipFile));
+                fileName = string.Format("{0} ({1}){2}", Path.GetFileNameWithoutExtension(BaseZipFile), copyNumber++, Path.GetExtension(BaseZipFile));
             }
 
             newFileName = dirName + "\\" + fileName;
