@@ -577,7 +577,7 @@ namespace IXVARO.PstMsgProcessor
             byte[] assemblyData = normalizedBlocks[0];
             byte clientSignature = assemblyData[2];
             byte wSig = assemblyData[3];
-            if (clientSignature != (byte)ClientSignature.BTreeOnHeapNode && parentType != 0 && parentType != DataStructure.TableContext)
+            if (clientSignature != (byte)ClientSignature.BTreeOnHeapNode && parentType != DataStructure.PropertyContext && parentType != DataStructure.TableContext)
             {
                 // OLE Attachment Data 
                 if (nid.NidType != NidType.OleObjectData)
@@ -925,7 +925,7 @@ namespace IXVARO.PstMsgProcessor
             byte clientSignature = assemblyData[2];
 
             byte[] returnData = null; // Set to the whole data assembly and return it if it's NOT PC or TC type
-            if (clientSignature != (byte)ClientSignature.BTreeOnHeapNode && parentType != 0 && parentType != DataStructure.TableContext)
+            if (clientSignature != (byte)ClientSignature.BTreeOnHeapNode && parentType != DataStructure.PropertyContext && parentType != DataStructure.TableContext)
             {
                 returnData = new byte[storageLength];
                 var position = 0;
@@ -1966,7 +1966,7 @@ namespace IXVARO.PstMsgProcessor
 
                         if (distListOneOff != null && distListOneOff.Count > i)
                             ExtractOneOffDistListData(distListOneOff[i], newDL);
-                        else if (entType == 0)
+                        else if (entType == (int)EntryIdType.OneOff)
                             ExtractOneOffDistListData(entryId, newDL);
                     }
                     else
