@@ -121,15 +121,15 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Processing
             return false;
         }
 
-        private void ErrorHandler(Exception obj)
+        private void ErrorHandler(Exception exception)
         {
-            RaiseIngestionError(new IngestionException(null, "Error occurred during ingestion", obj));
+            RaiseIngestionError(new IngestionException(null, "Error occurred during ingestion", exception));
         }
 
 
-        private static IDocumentInfo PassThrough(IDocumentInfo arg)
+        private static IDocumentInfo PassThrough(IDocumentInfo documentInfo)
         {
-            return arg;
+            return documentInfo;
         }
 
         /// <summary>

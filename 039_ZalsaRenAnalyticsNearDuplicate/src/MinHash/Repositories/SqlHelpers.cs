@@ -17,13 +17,13 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
             result.SetInt32(0, arg) ;
             return result ;
         }
-        internal static SqlDataRecord ToSqlDataRecord(ComparisonResult arg)
+        internal static SqlDataRecord ToSqlDataRecord(ComparisonResult comparison)
         {
             // Entries are stored by falling similarity, so the strongest match comes first in the
             // blob.
-            var bin = arg.Similars.OrderByDescending(x => x.Similarity).SelectMany(BinaryEncode).ToArray() ;
+            var bin = comparison.Similars.OrderByDescending(x => x.Similarity).SelectMany(BinaryEncode).ToArray() ;
             var result = new SqlDataRecord(SimilarMetadata) ;
-            result.SetInt32(0, arg.Id) ;
+            result.SetInt32(0, comparison.Id) ;
             result.SetValue(1, bin) ;
             return result ;
         }
@@ -111,12 +111,12 @@ namespace ZalsaRen.Analytics.NearDuplicate.MinHash.Repositories
                 new SqlMetaData("@fingerprint",SqlDbType.Int),
                 new SqlMetaData("@master", SqlDbType.Int),
         };
-        internal static SqlDataRecord ToSqlDataRecord(SimilarFingerprintRecord arg)
+        internal static SqlDataRecord ToSqlDataRecord(SimilarFingerprintRecord fingerprint)
         {
             var record = new SqlDataRecord(SimilarityRecordMetadata) ;
-            record.SetInt32(0,arg.BaseId) ;
-            record.SetInt32(1,arg.SimilarId) ;
-            record.SetFloat(2,arg.Score) ;
+            record.SetInt32(0,fingerprint.BaseId) ;
+            record.SetInt32(1,fingerprint.SimilarId) ;
+            record.SetFloat(2,fingerprint.Score) ;
 
             return record ;
         }

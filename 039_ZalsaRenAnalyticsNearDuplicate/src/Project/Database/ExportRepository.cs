@@ -106,10 +106,10 @@ ORDER BY [DocID];",
       return result;
     }
 
-    private static SqlDataRecord ToSqlDataRecord(int arg)
+    private static SqlDataRecord ToSqlDataRecord(int id)
     {
       var record = new SqlDataRecord(ExportRepository.Metadata);
-      record.SetInt32(0, arg);
+      record.SetInt32(0, id);
       return record;
     }
 

@@ -255,16 +255,16 @@ WHERE not exists (select * from [Polaris].[Similars] s
       }
     }
 
-    private static SqlDataRecord CreateSqlDataRecord(Similar arg)
+    private static SqlDataRecord CreateSqlDataRecord(Similar similar)
     {
       var record = new SqlDataRecord(IndexingRepository.Metadata);
-      record.SetInt32(0, arg.Hash1Id);
-      record.SetInt32(1, arg.Hash2Id);
-      record.SetByte(2, arg.ClusterScore);
+      record.SetInt32(0, similar.Hash1Id);
+      record.SetInt32(1, similar.Hash2Id);
+      record.SetByte(2, similar.ClusterScore);
       // A missing family score is sent as DBNull.
-      if (arg.FamilyScore.HasValue)
+      if (similar.FamilyScore.HasValue)
       {
-        record.SetByte(3, arg.FamilyScore.Value);
+        record.SetByte(3, similar.FamilyScore.Value);
       }
       else
       {
