@@ -329,12 +329,12 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Ingestion
 			return HexRegex.IsMatch(conversationIndex);
 		}
 
-		private IEnumerable<IEnumerable<IngestionRecord>> PartitionInput(IEnumerable<IngestionRecord> arg)
+		private IEnumerable<IEnumerable<IngestionRecord>> PartitionInput(IEnumerable<IngestionRecord> records)
 		{
-			return arg.Batch(InsertBatchSize);
+			return records.Batch(InsertBatchSize);
 		}
 
-		private void InsertDocumentSet(List<IngestionRecord> arg)
+		private void InsertDocumentSet(List<IngestionRecord> batch)
 		{
 			var insertedDocs = new List<string>();
 			try
@@ -343,7 +343,7 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Ingestion
 
 				// One failing document does not stop the rest of the batch; failures are collected
 				// and handled together.
-				foreach (var doc in arg)
+				foreach (var doc in batch)
 				{
 					try
 					{
@@ -430,11 +430,11 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.Ingestion
 				throw error;
 		}
 
-		private void ReportError(Exception obj)
+		private void ReportError(Exception exception)
 		{
 			// Non-ingestion exceptions are wrapped with a null DocId.
-			var error = obj as IngestionException ??
-			            new IngestionException(_loadName, "Error occurred during ingestion", null, DateTime.Now, obj);
+			var error = exception as IngestionException ??
+			            new IngestionException(_loadName, "Error occurred during ingestion", null, DateTime.Now, exception);
 			
 			ReportError(error);
 		}
