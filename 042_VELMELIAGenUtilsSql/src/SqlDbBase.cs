@@ -479,7 +479,7 @@ namespace VELMELIA.GenUtils.Sql
                 // Above 200000 items even 10% slack is a large block of memory, so the tolerance
                 // is tighter there.
                 var acceptableFill = count > 200000 ? 1.1f : 1.2f;
-                if (((float)capacity / (float)count) > acceptableFill)
+                if (((float)capacity / count) > acceptableFill)
                 {
                     theList.Capacity = count;
                 }
