@@ -94,7 +94,7 @@ ORDER BY [Page]
         {
             // The reader fills StateId with GetByte, so the state Id column has to come back as
             // tinyint.
-            var list = Qex.ReturnsCollection<Tuple<ImagingItemState, int>>(reader =>
+            var stateCounts = Qex.ReturnsCollection<Tuple<ImagingItemState, int>>(reader =>
             new Tuple<ImagingItemState, int>(
                 (ImagingItemState)reader.GetByte("StateId"),
                 reader.GetInt32("StateCount")))
@@ -107,12 +107,12 @@ GROUP BY state.[Id]
             .AddIntParameter("@sessionId", sessionId)
             .Execute();
 
-            return list.ToDictionary();
+            return stateCounts.ToDictionary();
         }
                
         public IDictionary<ResizingItemState, int> GetItemCountByResizingState(int sessionId)
         {
-            var list = Qex.ReturnsCollection<Tuple<ResizingItemState, int>>(reader =>
+            var stateCounts = Qex.ReturnsCollection<Tuple<ResizingItemState, int>>(reader =>
             new Tuple<ResizingItemState, int>(
                 (ResizingItemState)reader.GetByte("StateId"),
                 reader.GetInt32("StateCount")))
@@ -125,7 +125,7 @@ GROUP BY state.[Id]
             .AddIntParameter("@sessionId", sessionId)
             .Execute();
 
-            return list.ToDictionary();
+            return stateCounts.ToDictionary();
         }
 
         /// <summary>
