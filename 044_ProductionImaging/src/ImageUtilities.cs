@@ -74,10 +74,10 @@ namespace Production.Imaging
 			var height = image.Height;
 
 			// Page-media position options to move the media within the larger page 
-			float hh = (float)UnitOfMeasureConverter.ConvertToPixels(headerHeight, UnitOfMeasure.Points, image.Resolution.Vertical);
-			float fh = (float)UnitOfMeasureConverter.ConvertToPixels(footerHeight, UnitOfMeasure.Points, image.Resolution.Vertical);
-			float lw = (float)UnitOfMeasureConverter.ConvertToPixels(leftWidth, UnitOfMeasure.Points, image.Resolution.Horizontal);
-			float rw = (float)UnitOfMeasureConverter.ConvertToPixels(rightWidth, UnitOfMeasure.Points, image.Resolution.Horizontal);
+			float headerPixels = (float)UnitOfMeasureConverter.ConvertToPixels(headerHeight, UnitOfMeasure.Points, image.Resolution.Vertical);
+			float footerPixels = (float)UnitOfMeasureConverter.ConvertToPixels(footerHeight, UnitOfMeasure.Points, image.Resolution.Vertical);
+			float leftPixels = (float)UnitOfMeasureConverter.ConvertToPixels(leftWidth, UnitOfMeasure.Points, image.Resolution.Horizontal);
+			float rightPixels = (float)UnitOfMeasureConverter.ConvertToPixels(rightWidth, UnitOfMeasure.Points, image.Resolution.Horizontal);
 
 
 			Point GetPoint()
@@ -85,16 +85,16 @@ namespace Production.Imaging
 
 				// The content is offset by the larger margin, or by the smaller one when the right
 				// or bottom margin is larger than the left or top.
-				int x = (int)Math.Max(lw, rw);
-				int y = (int)Math.Max(hh, fh);
+				int x = (int)Math.Max(leftPixels, rightPixels);
+				int y = (int)Math.Max(headerPixels, footerPixels);
 
-				if (rw > lw)
+				if (rightPixels > leftPixels)
 				{
-					x = (int)Math.Min(lw, rw);
+					x = (int)Math.Min(leftPixels, rightPixels);
 				}
-				if (fh > hh)
+				if (footerPixels > headerPixels)
 				{
-					y = (int)Math.Min(hh, fh);
+					y = (int)Math.Min(headerPixels, footerPixels);
 				}
 
 				return new Point(x, y);
@@ -104,8 +104,8 @@ namespace Production.Imaging
 			// right 0 give an x shift of 7.
 			var padding = new PointF((float)(leftWidth / 2 - rightWidth / 2), (float)(footerHeight / 2 - headerHeight / 2));
 			// The pixel margins are subtracted from the original pixel size.
-			var newHeight = image.Height - (int)(hh + fh);
-			var newWidth = image.Width - (int)(lw + rw);
+			var newHeight = image.Height - (int)(headerPixels + footerPixels);
+			var newWidth = image.Width - (int)(leftPixels + rightPixels);
 			// Resize canvas
 			if (newWidth > width && newHeight > height)
 			{
@@ -115,8 +115,8 @@ namespace Production.Imaging
 			else
 			{
 				// On this branch the pixel margins are added to the original pixel size.
-				width += (int)(lw + rw);
-				height += (int)(hh + fh);
+				width += (int)(leftPixels + rightPixels);
+				height += (int)(headerPixels + footerPixels);
 			}
 
 			// Execute operation for resizing canvas.

@@ -398,9 +398,9 @@ namespace Production.Imaging.HeaderFooters
 				// Build a bitmap with the same resolution as current image.
 				using (var sourceImage = image.GetAsBitmap())
 				{
-					using (var b2 = new Bitmap((int)sourceImage.Width, (int)sourceImage.Height))
+					using (var measuringBitmap = new Bitmap(sourceImage.Width, sourceImage.Height))
 					{
-						using (Graphics graphics = Graphics.FromImage(b2))
+						using (Graphics graphics = Graphics.FromImage(measuringBitmap))
 						{
 							// Schedule the unit of measurement used when dealing with font.
 							graphics.PageUnit = GraphicsUnit.Point;
