@@ -47,8 +47,8 @@ internal class PowerPoint : HiddenTextExtractorBase
             throw new Exception("Unable to read from the specified file.");
         }
         _textWriter = new Slides.PowerPointTextWriter(this);
-        using var fs = new MemoryStream(DocumentBuffer);
-        ReadHiddentText2007(fs);
+        using var ms = new MemoryStream(DocumentBuffer);
+        ReadHiddentText2007(ms);
     }
 
     #endregion
