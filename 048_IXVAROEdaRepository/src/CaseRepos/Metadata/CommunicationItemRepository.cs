@@ -191,8 +191,8 @@ DROP TABLE #CommHashTemp;
             {
                 return new List<string>();
             }
-            var tmp = JsonConvert.DeserializeObject<List<Md5Wrapper>>(json);
-            var hashes = tmp?.Select(h => h.Md5Hash).ToList();
+            var wrappers = JsonConvert.DeserializeObject<List<Md5Wrapper>>(json);
+            var hashes = wrappers?.Select(h => h.Md5Hash).ToList();
             if (hashes == null) { hashes = new List<string>(); }
             return hashes;
         }

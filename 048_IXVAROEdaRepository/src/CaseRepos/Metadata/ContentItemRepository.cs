@@ -184,7 +184,7 @@ internal sealed class ContentItemRepository(QueryExecutor qex) : IContentItemRep
             var contentInfoProvided = r.GetInt64Nullable("ContentSize") is not null;
             var emailInfoProvided = r.GetStringNullable("Subject") is not null;
 
-            var temp = new EmailThreadingProcessingData()
+            return new EmailThreadingProcessingData()
             {
                 InventoryId = r.GetInt32("InventoryId"),
                 FamilyPid = r.GetInt32("FamilyPid"),
@@ -192,7 +192,6 @@ internal sealed class ContentItemRepository(QueryExecutor qex) : IContentItemRep
                 Email = emailInfoProvided ? EmailRepository.ParseBasicEmailInfo(r) : null,
                 Content = contentInfoProvided ? ParseContentItem(r) : null
             };
-            return temp;
         }
     }
 

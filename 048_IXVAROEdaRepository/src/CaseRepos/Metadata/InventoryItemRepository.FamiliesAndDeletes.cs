@@ -223,7 +223,7 @@ JOIN [dbo].[InventoryItems] [items2] ON [inventory].[FamilyPid] = [items2].[Fami
             // FamilySize is summed once per given id, so passing two members of one family counts
             // that family's size twice. Ids with no matching row add nothing, and no match at all
             // gives 0.
-            var s = Qex.ReturnsScalar(r => r.GetInt64("TotalSize", 0L))
+            var totalSize = Qex.ReturnsScalar(r => r.GetInt64("TotalSize", 0L))
                        .WithText(@"
 SELECT SUM(ii.[FamilySize]) AS [TotalSize]
 FROM [dbo].[InventoryItems] ii
@@ -232,7 +232,7 @@ INNER JOIN @inventoryIds ids ON ids.[Value] = ii.[Id]
                        .AddIntListParameter("@inventoryIds", inventoryIds)
                        .Execute();
 
-            return s;
+            return totalSize;
         }
 
         /// <summary>

@@ -414,13 +414,13 @@ WHERE [ID]=@Id
             // OUTPUT; a value is still bound to @LastExport because the parameter is always added,
             // and SqlDateTime.MinValue keeps it inside the SQL datetime range even though that
             // branch's text never reads it.
-            string str = export.LastExport.HasValue
+            string sql = export.LastExport.HasValue
                 ? "UPDATE [dbo].[Exports] SET [LastExport]=@LastExport, [RunCount]=[RunCount]+1 OUTPUT INSERTED.[RunCount] WHERE [Id]=@Id"
                 : "UPDATE [dbo].[Exports] SET [LastExport]=NULL OUTPUT INSERTED.[RunCount] WHERE [Id]=@Id ";
             // RunCount on the passed object is overwritten with the database value, so callers see
             // the count after this update rather than their own copy.
             export.RunCount = Qex.ReturnsScalar<int>()
-                .WithText(str)
+                .WithText(sql)
                 .AddIntParameter("@Id", export.ID)
                 .AddDateTimeNullableParameter("@LastExport", export.LastExport ?? SqlDateTime.MinValue.Value)
                 .Execute();

@@ -471,18 +471,18 @@ JOIN @Ids [ids]
             // suffixes are 0, 1 and 2, and three row tuples are written.
             foreach (SavedSearchFilter filter in searchFilters)
             {
-                var number_str = number.ToString();
+                var suffix = number.ToString();
                 // Each filter gets its own numbered parameter names, so the first filter is
                 // written as "(@ID, @filterType0, @filterId0, @label0, @includeFulterResults0)"
                 // and the second uses the suffix 1. The row tuple and the parameters added below
                 // must use the same suffix.
-                var str = $"(@ID, @filterType{number_str}, @filterId{number_str}, @label{number_str}, @includeFulterResults{number_str})";
-                valuesList.Add(str);
+                var rowTuple = $"(@ID, @filterType{suffix}, @filterId{suffix}, @label{suffix}, @includeFulterResults{suffix})";
+                valuesList.Add(rowTuple);
                 cmd = cmd
-                    .AddStringParameter("@filterType" + number_str, filter.FilterType.ToString())
-                    .AddIntParameter("@filterId" + number_str, filter.FilterId)
-                    .AddStringParameter("@label" + number_str, filter.Label)
-                    .AddBoolParameter("@includeFulterResults" + number_str, filter.IncludeFilterResults);
+                    .AddStringParameter("@filterType" + suffix, filter.FilterType.ToString())
+                    .AddIntParameter("@filterId" + suffix, filter.FilterId)
+                    .AddStringParameter("@label" + suffix, filter.Label)
+                    .AddBoolParameter("@includeFulterResults" + suffix, filter.IncludeFilterResults);
                 number = number + 1;
             }
 
