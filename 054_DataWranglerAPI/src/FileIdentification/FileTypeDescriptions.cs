@@ -40,8 +40,8 @@ namespace Data.Wrangler.API.FileIdentification
          while (true)
          {
             fileTypeId++;
-            var retVal = _engine.GetDescriptionNET(fileTypeId, 0);
-            if (retVal != ErrorReturnCodes.Success)
+            var returnCode = _engine.GetDescriptionNET(fileTypeId, 0);
+            if (returnCode != ErrorReturnCodes.Success)
                break;
 
             _extensionsCache.Add(fileTypeId, _engine.DescValidExtensionsName);
@@ -114,11 +114,11 @@ namespace Data.Wrangler.API.FileIdentification
          // FileIdentificationException carrying the engine return code.
          if (fileTypeId < ExtendedFileTypesStartAt)
          {
-            var retVal = _engine.GetDescriptionNET(fileTypeId, 0);
-            if (retVal != ErrorReturnCodes.Success)
-               throw new FileIdentificationException((int)retVal);
+            var returnCode = _engine.GetDescriptionNET(fileTypeId, 0);
+            if (returnCode != ErrorReturnCodes.Success)
+               throw new FileIdentificationException((int)returnCode);
 
-            var rs = new DescriptionStruct
+            var engineDescription = new DescriptionStruct
             {
                FileTypeId = fileTypeId,
                DescriptionName = _engine.DescName,
@@ -130,25 +130,25 @@ namespace Data.Wrangler.API.FileIdentification
 
             // Uses the first MIME type the engine lists, or an empty string if there is none.
             if (_engine.DescValidMIMEsName.Length > 0 && _engine.DescValidMIMEsName[0] != null)
-               rs.MimeType = _engine.DescValidMIMEsName[0];
+               engineDescription.MimeType = _engine.DescValidMIMEsName[0];
             else
-               rs.MimeType = String.Empty;
-            return rs;
+               engineDescription.MimeType = String.Empty;
+            return engineDescription;
          }
 
          // An unrecognised code at or above the threshold gives an empty struct with FileTypeId 0;
          // it does not throw. Extended entries take their Extensions from the cache.
-         var extendedFileDesctiptions = GetExtendedDescriptions();
+         var extendedFileDescriptions = GetExtendedDescriptions();
 
          var descriptionStruct = new DescriptionStruct();
-         if (extendedFileDesctiptions.ContainsKey(fileTypeId))
+         if (extendedFileDescriptions.ContainsKey(fileTypeId))
          {
             descriptionStruct.FileTypeId = fileTypeId;
-            descriptionStruct.DescriptionName = extendedFileDesctiptions[fileTypeId].DescriptionName;
-            descriptionStruct.ContentFlags = extendedFileDesctiptions[fileTypeId].ContentFlags;
-            descriptionStruct.PlatformFlags = extendedFileDesctiptions[fileTypeId].PlatformFlags;
-            descriptionStruct.StorageFlags = extendedFileDesctiptions[fileTypeId].StorageFlags;
-            descriptionStruct.MimeType = extendedFileDesctiptions[fileTypeId].MimeType;
+            descriptionStruct.DescriptionName = extendedFileDescriptions[fileTypeId].DescriptionName;
+            descriptionStruct.ContentFlags = extendedFileDescriptions[fileTypeId].ContentFlags;
+            descriptionStruct.PlatformFlags = extendedFileDescriptions[fileTypeId].PlatformFlags;
+            descriptionStruct.StorageFlags = extendedFileDescriptions[fileTypeId].StorageFlags;
+            descriptionStruct.MimeType = extendedFileDescriptions[fileTypeId].MimeType;
             descriptionStruct.Extensions = GetExtensionsForFileId(fileTypeId);
          }
 

@@ -269,18 +269,18 @@ namespace Data.Wrangler.API.Tools
 			// A blank subject becomes "[unknown]". That value has no invalid characters, so it
 			// passes through CreateValidFileName unchanged and the equality test below can detect
 			// it.
-			string s = string.IsNullOrWhiteSpace(subject) ? UnknownFileName : subject.Trim();
-			s = CreateValidFileName(s);
+			string fileName = string.IsNullOrWhiteSpace(subject) ? UnknownFileName : subject.Trim();
+			fileName = CreateValidFileName(fileName);
 
 			string warning = string.Empty;
 
-			if (s == UnknownFileName)
+			if (fileName == UnknownFileName)
 			{
 				warning = "The message did not have a subject, so '[unknown]' will be used.";
 			}
-			else if (s != subject)
+			else if (fileName != subject)
 			{
-				warning = $"The message subject was changed from '{subject}' to '{s}', to remove leading or trailing whitespace, and/or make it valid as part of a Windows file name.";
+				warning = $"The message subject was changed from '{subject}' to '{fileName}', to remove leading or trailing whitespace, and/or make it valid as part of a Windows file name.";
 			}
 
 			if (!string.IsNullOrEmpty(warning))
@@ -289,26 +289,26 @@ namespace Data.Wrangler.API.Tools
 				Log.Warning(warning);
 			}
 
-			string lcs = s.ToLowerInvariant();
-			if (duplicateMessageNames.ContainsKey(lcs))
+			string lowerCaseFileName = fileName.ToLowerInvariant();
+			if (duplicateMessageNames.ContainsKey(lowerCaseFileName))
 			{
 				// The count starts at 1, so the first repeat gets " (2)". The suffixed name is not
 				// registered, so a later subject that literally reads "x (2)" could still clash.
-				duplicateMessageNames[lcs]++;
+				duplicateMessageNames[lowerCaseFileName]++;
 
 				warning =
-					$"A message with the subject name '{s}' already exists in this folder, so '({duplicateMessageNames[lcs]})' will be appended to create a unique file name.";
-				s += $" ({duplicateMessageNames[lcs]})";
+					$"A message with the subject name '{fileName}' already exists in this folder, so '({duplicateMessageNames[lowerCaseFileName]})' will be appended to create a unique file name.";
+				fileName += $" ({duplicateMessageNames[lowerCaseFileName]})";
 
 				warnings.Add(warning);
 				Log.Warning(warning);
 			}
 			else
 			{
-				duplicateMessageNames.Add(lcs, 1);
+				duplicateMessageNames.Add(lowerCaseFileName, 1);
 			}
 
-			string full = string.IsNullOrEmpty(fullFolderPath) ? s : fullFolderPath + "\\" + s;
+			string full = string.IsNullOrEmpty(fullFolderPath) ? fileName : fullFolderPath + "\\" + fileName;
 			full += ".msg";
 
 			return full;
@@ -346,10 +346,10 @@ namespace Data.Wrangler.API.Tools
 
 					if (pst == null)
 					{
-						string s = $"ZipCreator.CreateOneZipFromOnePstImpl(). Error opening PST {outputOptions.InputFilePath}.";
+						string openPstError = $"ZipCreator.CreateOneZipFromOnePstImpl(). Error opening PST {outputOptions.InputFilePath}.";
 						errors.Add(new ErrorData
 						{
-							Description = s,
+							Description = openPstError,
 							Exception = new Exception(stackTrace),
 							InputFile = outputOptions.InputFilePath,
 							OutputFile = outputOptions.OutputFilePath
