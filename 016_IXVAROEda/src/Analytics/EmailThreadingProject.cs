@@ -106,8 +106,7 @@ namespace IXVARO.Eda.Analytics
             // The repository may return members beyond the requested ids, so they are filtered
             // back to the requested set.
             var threadMembers =  this.GetThreadRepository().GetThreadMembers(idStrings).Where(x => idStrings.Contains(x.DocId)).ToList();
-            var list =  BuildEdaThreadItems(threadMembers).ToList();
-            return list;
+            return BuildEdaThreadItems(threadMembers).ToList();
         }
 
         /// <summary>

@@ -32,15 +32,15 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
         /// </summary>
         public IEnumerable<ActivityFamily> CondenseActivities(IEnumerable<Activities> inputActivities)
         {
-            var list = new List<ActivityFamily>();
+            var families = new List<ActivityFamily>();
             foreach (var activity in inputActivities)
                 switch (activity)
                 {
                     case Activities.FileSpaceReclaim:
-                        list.Add(ActivityFamily.Admin);
+                        families.Add(ActivityFamily.Admin);
                         break;
                     case Activities.DocumentDelete:
-                        list.Add(ActivityFamily.Delete);
+                        families.Add(ActivityFamily.Delete);
                         break;
                     case Activities.ItemExtraction:
                     case Activities.FileInventory:
@@ -48,29 +48,29 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     case Activities.VolatilityExtraction:
                     case Activities.SxPreExtractor:
                     case Activities.VolatilityMemoryExtraction:
-                        list.Add(ActivityFamily.Import);
+                        families.Add(ActivityFamily.Import);
                         break;
                     case Activities.BuildHashSets:
                     case Activities.FinalizeHashSets:
-                        list.Add(ActivityFamily.Hashing);
+                        families.Add(ActivityFamily.Hashing);
                         break;
                     case Activities.EdlCompatibilityFile:
                     case Activities.EdlCompatibilityIndex:
                     case Activities.EdlCompatibilitySource:
-                        list.Add(ActivityFamily.EDLCompatibility);
+                        families.Add(ActivityFamily.EDLCompatibility);
                         break;
                     case Activities.DocumentFilter:
                     case Activities.FileFilter:
                     case Activities.SourceFilter:
                     case Activities.DocumentBackupAndSanitize:
-                        list.Add(ActivityFamily.Filtering);
+                        families.Add(ActivityFamily.Filtering);
                         break;
                     case Activities.OcrExe:
                     case Activities.OcrFinalize:
-                        list.Add(ActivityFamily.Ocr);
+                        families.Add(ActivityFamily.Ocr);
                         break;
                     case Activities.LanguageRecognition:
-                        list.Add(ActivityFamily.LanguageIdentification);
+                        families.Add(ActivityFamily.LanguageIdentification);
                         break;
                     case Activities.IndexBuild:
                     case Activities.AddEdit:
@@ -78,15 +78,15 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     case Activities.FullIndexJob:
                     case Activities.ReindexJob:
                     case Activities.RemoveJob:
-                        list.Add(ActivityFamily.Indexing);
+                        families.Add(ActivityFamily.Indexing);
                         break;
                     case Activities.NearDupe:
                     case Activities.DetectDupEmails:
                     case Activities.ClearAnalyticsEngines:
-                        list.Add(ActivityFamily.Analytics);
+                        families.Add(ActivityFamily.Analytics);
                         break;
                     case Activities.SearchEval:
-                        list.Add(ActivityFamily.Search);
+                        families.Add(ActivityFamily.Search);
                         break;
                     case Activities.FileExport:
                     case Activities.FolderExport:
@@ -97,20 +97,20 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                     case Activities.ExportToExternalProcessor:
                     case Activities.ExportDelimeted:
                     case Activities.CreateExternalPopFile:
-                        list.Add(ActivityFamily.Export);
+                        families.Add(ActivityFamily.Export);
                         break;
                     case Activities.FinalizeProcessing:
-                        list.Add(ActivityFamily.FinalizeProcessing);
+                        families.Add(ActivityFamily.FinalizeProcessing);
                         break;
                     case Activities.PrepareImaging:
                     case Activities.ConversionProcessing:
                     case Activities.FinalizeImaging:
-                        list.Add(ActivityFamily.NearNativeImaging);
+                        families.Add(ActivityFamily.NearNativeImaging);
                         break;
                     case Activities.PrepareResizing:
                     case Activities.ResizingProcessing:
                     case Activities.FinalizeResizing:
-                        list.Add(ActivityFamily.Resizing);
+                        families.Add(ActivityFamily.Resizing);
                         break;
                     case Activities.Classification:
                     case Activities.SourceClassification:
@@ -123,7 +123,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
                 }
             // Many activities share one family, so duplicates are removed. For example,
             // FileInventory and ItemExtraction both yield a single Import.
-            return list.Distinct().Select(x => x).ToList();
+            return families.Distinct().ToList();
         }
 
         public ICollection<Activity> GetAllRunning()
