@@ -400,9 +400,9 @@ namespace DiscoveryPortal.Ixvaro.Document
 			{
 				sb.AppendLine();
 				var index = 0;
-				foreach (var duplicateCustodian in DupCustodianPaths)
+				foreach (var duplicateCustodianPath in DupCustodianPaths)
 				{
-					sb.AppendLine($"\t\t[{index}]: \"{duplicateCustodian}\"");
+					sb.AppendLine($"\t\t[{index}]: \"{duplicateCustodianPath}\"");
 					index++;
 				}
 			}
