@@ -292,28 +292,28 @@ namespace IXVARO.EdaData.Inventory
         /// "C:\a\b.txt". If either part is blank, the other is returned unchanged, and two blank
         /// parts return the first one.
         /// </summary>
-        private static string CombinePathSafe(string input1, string input2)
+        private static string CombinePathSafe(string basePath, string relativePath)
         {
-            if (string.IsNullOrWhiteSpace(input2))
+            if (string.IsNullOrWhiteSpace(relativePath))
             {
-                return input1 ?? "";
+                return basePath ?? "";
             }
 
-            if (string.IsNullOrWhiteSpace(input1))
+            if (string.IsNullOrWhiteSpace(basePath))
             {
-                return input2 ?? "";
+                return relativePath ?? "";
             }
 
             // The compiler doesn't understand the above check
-            input1 ??= "";
+            basePath ??= "";
             // Both parts are known to be non-blank here, so these lines only satisfy nullable
             // analysis.
-            input2 ??= "";
+            relativePath ??= "";
 
             // Only backslashes are trimmed, so forward slashes pass through untouched.
-            input2 = input2.TrimStart('\\');
+            relativePath = relativePath.TrimStart('\\');
 
-            return input1.TrimEnd('\\') + "\\" + input2;
+            return basePath.TrimEnd('\\') + "\\" + relativePath;
         }
     }
 }
