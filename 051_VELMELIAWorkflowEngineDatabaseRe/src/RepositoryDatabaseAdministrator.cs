@@ -80,8 +80,8 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository
       var version = await GeneralSettingsRepository.GetIntGeneralSettingAsync( "WorkflowDataSchemaVersion" ).ConfigureAwait(false);
       // The only schema version accepted is 1. An empty string means the versions match; otherwise
       // the text describes the mismatch.
-      if ( version != 1 )
-        retVal = $"Mismatched database schema versions.  Needed is: {1}, actual is: {version}";
+      if ( version != DatabaseRepositoryProvider.DatabaseSchemaVersion )
+        retVal = $"Mismatched database schema versions.  Needed is: {DatabaseRepositoryProvider.DatabaseSchemaVersion}, actual is: {version}";
 
       return retVal;
     }
