@@ -42,7 +42,7 @@ namespace OILink
         private Thread monitorThread = null;
         private Thread m_thread = null;
 
-        private static uint m_ProcessTimeout = 10000;
+        private static uint m_ProcessTimeout = DEFAULT_IDLE_PROCESSTIMEOUT;
         //
         // This property will change the time an OI process will be left alive if not used.
         //
