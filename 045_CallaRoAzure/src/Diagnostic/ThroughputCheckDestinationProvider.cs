@@ -10,7 +10,7 @@ namespace CallaRo.Azure.Diagnostic
         {
             // For example, host "srv" and an id g give "srv\transfer\Throughput-check-g" on
             // Windows.
-            return Path.Combine(fileshareHostName.Host, "transfer", $"Throughput-check-{diagnosticJobId}");
+            return Path.Combine(fileshareHostName.Host, Constants.DIAGNOSTIC_DIRECTORY_NAME, $"Throughput-check-{diagnosticJobId}");
         }
     }
 }

@@ -9,12 +9,12 @@ namespace CallaRo.Azure.Utility.Extensions
     {
         internal static bool IsBlobAddress(this Uri address)
         {
-            return IsAddress(address, "blob");
+            return IsAddress(address, Constants.BLOB_DOMAIN_HINT);
         }
 
         internal static bool IsAdlsAddress(this Uri address)
         {
-            return IsAddress(address, "dfs");
+            return IsAddress(address, Constants.ADLS_DOMAIN_HINT);
         }
 
         internal static IDirectory ToDirectoryNode(this Uri address, ILogger logger)
