@@ -902,11 +902,11 @@ WHERE ei.[ExportID] = @ExportId
 		{
 			var remainder = dupHashes.ToList();
 			// Batching: with 4500 hashes the batches are 2000, 2000 and 500. An empty list sets
-			// cnt to 0 and skips the loop, so no statement is sent.
-			int start = 0, cnt = (remainder.Count > ChunkSize ? ChunkSize : remainder.Count);
+			// batchSize to 0 and skips the loop, so no statement is sent.
+			int start = 0, batchSize = (remainder.Count > ChunkSize ? ChunkSize : remainder.Count);
 			while (start < remainder.Count)
 			{
-				var hashRange = remainder.GetRange(start, cnt);
+				var hashRange = remainder.GetRange(start, batchSize);
 				string queryText = @"
 -- Get FamilyPids of duplicates
 WITH FamilyPids AS 
@@ -936,10 +936,10 @@ WHERE ei.[ExportID] = @exportId
 					.AddIntParameter("@exportId", exportId)
 					.AddStringParameter("@dupData", dupData)
 					.Execute();
-				start += cnt;
+				start += batchSize;
 				// The last batch takes only what is left, so GetRange never reads past the end.
-				// With 4500 hashes, start 4000 gives cnt 500.
-				cnt = (start + ChunkSize > remainder.Count ? remainder.Count - start : ChunkSize);
+				// With 4500 hashes, start 4000 gives batchSize 500.
+				batchSize = (start + ChunkSize > remainder.Count ? remainder.Count - start : ChunkSize);
 			}
 		}
 
