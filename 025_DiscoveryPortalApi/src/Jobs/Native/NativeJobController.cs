@@ -76,26 +76,26 @@ namespace DiscoveryPortal.Api.Jobs.Native
                     case ReviewUploadType.LoadReadyAutoProcessing:
                         // An absent DAT or image load file is passed on as an empty string, not
                         // null.
-                        string datPath1 = request.HasDatFile ? request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First() : string.Empty;
-                        string imageLoadFilePath1 = request.HasImageLoadFile
+                        string autoProcessingDatPath = request.HasDatFile ? request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First() : string.Empty;
+                        string autoProcessingImageLoadFilePath = request.HasImageLoadFile
                             ? request.HasDatFile
                                 ? request.FileGroups.First(g => g.Name == LoadFileGroupName).Files.First()
                                 : request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First()
                             : string.Empty;
-                        SelfServiceLoadFileToReviewUploadConfiguration selfServiceConfiguration1 = request.ToSelfServiceApi(timeZoneManager, datPath1, imageLoadFilePath1);
-                        jobQueuer.Queue(selfServiceConfiguration1);
+                        SelfServiceLoadFileToReviewUploadConfiguration autoProcessingConfiguration = request.ToSelfServiceApi(timeZoneManager, autoProcessingDatPath, autoProcessingImageLoadFilePath);
+                        jobQueuer.Queue(autoProcessingConfiguration);
                         break;
                     // Same path resolution as the native ESI case; the two only differ by the
                     // UploadType the request carries into ToSelfServiceApi.
                     case ReviewUploadType.QuaroVikLoadFile:
-                        string datPath2 = request.HasDatFile ? request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First() : string.Empty;
-                        string imageLoadFilePath2 = request.HasImageLoadFile
+                        string quaroVikDatPath = request.HasDatFile ? request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First() : string.Empty;
+                        string quaroVikImageLoadFilePath = request.HasImageLoadFile
                             ? request.HasDatFile
                                 ? request.FileGroups.First(g => g.Name == LoadFileGroupName).Files.First()
                                 : request.FileGroups.First(g => g.Name == DefaultFileGroupName).Files.First()
                             : string.Empty;
-                        SelfServiceLoadFileToReviewUploadConfiguration selfServiceConfiguration2 = request.ToSelfServiceApi(timeZoneManager, datPath2, imageLoadFilePath2);
-                        jobQueuer.Queue(selfServiceConfiguration2);
+                        SelfServiceLoadFileToReviewUploadConfiguration quaroVikConfiguration = request.ToSelfServiceApi(timeZoneManager, quaroVikDatPath, quaroVikImageLoadFilePath);
+                        jobQueuer.Queue(quaroVikConfiguration);
                         break;
                     default:
                         LoadFileToReviewUploadConfiguration configuration = request.ToLoadFileApi(timeZoneManager);
