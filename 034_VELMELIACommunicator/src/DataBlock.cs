@@ -94,14 +94,14 @@ namespace VELMELIA.Communicator
         /// </summary>
         private async ValueTask Read(IDataReader<TInput> dataSource)
         {
-            if( dataSource is IRequireInitialization r )
-                await r.Initialize();
+            if( dataSource is IRequireInitialization initializable )
+                await initializable.Initialize();
 
             await foreach( var item in dataSource.ReadAll() )
                 await block.SendAsync( item );
 
-            if(dataSource is IRequireCompletion r2)
-                await r2.Complete();
+            if(dataSource is IRequireCompletion completable)
+                await completable.Complete();
         }
     }
 }
