@@ -9,7 +9,7 @@ public sealed class  WorkflowStepInfo : IEquatable<WorkflowStepInfo>
     /// <summary>
     /// Multiplier for combining field hashes; the result may overflow, hence unchecked.
     /// </summary>
-    private const int MagicNumber = -1521134295;
+    private const int HashMultiplier = -1521134295;
 
     /// <summary>
     /// Gets a value indicating whether or not this is a workflow step or not.
@@ -69,8 +69,8 @@ public sealed class  WorkflowStepInfo : IEquatable<WorkflowStepInfo>
         unchecked
         {
             var hash = -931313604;
-            hash = hash * MagicNumber + ParentWorkflowDefinitionId.GetHashCode();
-            hash = hash * MagicNumber + Sequence.GetHashCode();
+            hash = hash * HashMultiplier + ParentWorkflowDefinitionId.GetHashCode();
+            hash = hash * HashMultiplier + Sequence.GetHashCode();
             return hash;
         }
     }
