@@ -238,9 +238,9 @@ namespace Norbenor.Transfer
                     tempfilepath = _order.getSource().TempFileName;
                     File.Delete(tempfilepath);
                 }
-                catch (Exception ex2)
+                catch (Exception deleteException)
                 {
-                    Logger.Log(TraceEventType.Error, "SessionID: " + id + " - Failed to delete temp file [" + tempfilepath + "] on launch failure. Exception: " + ex2);
+                    Logger.Log(TraceEventType.Error, "SessionID: " + id + " - Failed to delete temp file [" + tempfilepath + "] on launch failure. Exception: " + deleteException);
                 }
 
                 throw ex;
