@@ -347,9 +347,7 @@ public class UfdrFile : IDisposable
 
         LogEx.Error($"File {filename} not found in any known locations.");
         flags |= LocationResolutions.KnownLocationsMissing;
-        LocationResolutions locationResolution = flags;
-        SevenZipEntry? fileEntry2 = null;
-        return new LocationEntry(locationResolution, fileEntry2);
+        return new LocationEntry(flags, null);
     }
 
     public class LocationEntry
