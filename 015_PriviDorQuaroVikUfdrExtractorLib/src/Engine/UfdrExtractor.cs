@@ -580,13 +580,13 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                     case "CHAT":
                         if (offsetIncrementCountOnly)
                         {
-                            var tmpCount = GetChatMessageCount(node);
+                            var messageCount = GetChatMessageCount(node);
                             // A whole chat is skipped by count only when all of its messages fall
                             // before the start offset. A chat that straddles the start is parsed,
                             // and its messages are filtered one by one below.
-                            if (currentChunkItemOffset + tmpCount < chunkFilePathItemStart)
+                            if (currentChunkItemOffset + messageCount < chunkFilePathItemStart)
                             {
-                                for (int x = 0; x < (int)tmpCount; ++x)
+                                for (int x = 0; x < (int)messageCount; ++x)
                                 {
                                     IncrementCountReport(ICountReporter.CounterTypes.ChatMessage);
                                 }
@@ -595,21 +595,21 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                             }
                         }
 
-                        var im = new ChatModel();
-                        var result = ((ICellebriteModelConverter)im).ReadXmlToObject(node, ChunkForSearchingRecords, Options, processCancel);
+                        var chat = new ChatModel();
+                        var result = ((ICellebriteModelConverter)chat).ReadXmlToObject(node, ChunkForSearchingRecords, Options, processCancel);
                         // Skipped chats yield nothing and do not advance the offset.
                         if (result == UfdrResponse.Skipped)
                             break;
 
                         if (result == UfdrResponse.Success)
                         {
-                            if(im is IReconcileParticipants parts)
+                            if(chat is IReconcileParticipants parts)
                                 parts.ReconcileParticipants(Options, null);
                             
-                            if(im is ISupportsAttachments attSupported)
+                            if(chat is ISupportsAttachments attSupported)
                                 attSupported.ResolveAttachmentMetadata(Options.UfdrFile);
                             
-                            foreach (var innerItem in im.Messages)
+                            foreach (var innerItem in chat.Messages)
                             {
                                 //Assign offset to chunk offset:
                                 if (innerItem is ISupportChunkOffsets offset)
@@ -634,10 +634,10 @@ namespace PriviDor.QuaroVik.UfdrExtractorLibrary.Engine
                             IncrementCountReport(ICountReporter.CounterTypes.ChatMessage);
                             yield return new ErrorModel()
                             {
-                                ModelId = im.ModelId,
-                                ModelCommunicationType = im.ModelCommunicationType,
+                                ModelId = chat.ModelId,
+                                ModelCommunicationType = chat.ModelCommunicationType,
                                 Response = result,
-                                Model = im
+                                Model = chat
                             };
                         }
 
