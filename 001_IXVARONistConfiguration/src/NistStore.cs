@@ -99,23 +99,23 @@ namespace IXVARO.NistConfiguration
         {
             string fgName = GetFileGroupName();
 
-            var PK = $@"
+            var primaryKeySql = $@"
 ALTER TABLE [dbo].[EdaNsrlHashes] ADD CONSTRAINT [PK_EdaNsrlHashes] PRIMARY KEY CLUSTERED
 ([ID] ASC) WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, SORT_IN_TEMPDB = OFF, IGNORE_DUP_KEY = OFF,
 ONLINE = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [{fgName}]
 ";
             Qex.ReturnsNothing()
-                .WithText(PK)
+                .WithText(primaryKeySql)
                 .WithTimeout(0).Execute();
 
-            var IX = $@"
+            var indexSql = $@"
 IF NOT EXISTS (SELECT * FROM sys.indexes WHERE object_id = OBJECT_ID(N'[dbo].[EdaNsrlHashes]') AND name = N'IX_EdaNsrlHashes_Sha1Hash')
 CREATE NONCLUSTERED INDEX [IX_EdaNsrlHashes_Sha1Hash] ON [dbo].[EdaNsrlHashes]
 ([Sha1Hash] ASC) WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, SORT_IN_TEMPDB = OFF,
     IGNORE_DUP_KEY = OFF, DROP_EXISTING = OFF, ONLINE = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [{fgName}]
 ";
             Qex.ReturnsNothing()
-                .WithText(IX)
+                .WithText(indexSql)
                 .WithTimeout(0)
                 .Execute();
         }
