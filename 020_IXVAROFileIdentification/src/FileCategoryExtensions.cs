@@ -482,15 +482,15 @@ namespace IXVARO.FileIdentification
             if (lastDotIndex > 0)
             {
                 // Searches backwards from just before the last dot to find the dot in front of it.
-                var lastDotIndex2 = fileTitle.LastIndexOf('.', lastDotIndex - 1);
-                if (lastDotIndex2 == -1)
+                var previousDotIndex = fileTitle.LastIndexOf('.', lastDotIndex - 1);
+                if (previousDotIndex == -1)
                 {
                     return fileTitle.GetFileExtensionSafe();
                 }
                 else
                 {
-                    var potential = fileTitle.Substring(lastDotIndex2).ToLower();
-                    if (potential.StartsWith(startsWith, StringComparison.CurrentCultureIgnoreCase) && startsWith.Length >= lastDotIndex - lastDotIndex2)
+                    var potential = fileTitle.Substring(previousDotIndex).ToLower();
+                    if (potential.StartsWith(startsWith, StringComparison.CurrentCultureIgnoreCase) && startsWith.Length >= lastDotIndex - previousDotIndex)
                     {
                         return potential;
                     }
