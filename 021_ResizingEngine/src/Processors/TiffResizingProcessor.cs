@@ -84,9 +84,9 @@ internal class TiffResizingProcessor : ImageResizingProcessor, ITiffResizingProc
                 // nothing can change, so the file is not rewritten.
                 if ((AllPagesUndersize && options.IsProcessingOversized) || (AllPagesOversize && options.IsProcessingUndersized))
                 {
-                    foreach (Dimension d0 in Dimensions)
+                    foreach (Dimension pageDimension in Dimensions)
                     {
-                        LogOriginalPageSize(++i, d0);
+                        LogOriginalPageSize(++i, pageDimension);
                     }
 
                     Log.Debug("    No pages need to be resized.");
