@@ -84,19 +84,19 @@ namespace IXVARO.PstMsgProcessor.Output
 
                     // Ids with no PropertyIdentifier member are printed through Bytes.HexShort
                     // instead of by name.
-                    string s = System.Enum.IsDefined(typeof(PropertyIdentifier), propertyId)
+                    string propertyName = System.Enum.IsDefined(typeof(PropertyIdentifier), propertyId)
                         ? ((PropertyIdentifier)propertyId).ToString()
                         : Bytes.HexShort(propertyId, true);
 
                     // No IsDefined check here, so a type with no member prints as its plain
                     // number.
-                    string t = ((PropertyType)propertyType).ToString();
+                    string typeName = ((PropertyType)propertyType).ToString();
 
                     // Byte arrays are reported by length only. Other values use their own
                     // ToString, which is safe because nulls were skipped above.
                     sb.AppendLine(Properties[key].GetType() == typeof(byte[])
-                        ? $"\t{s}:  [Type = {t}]; Length: {((byte[])Properties[key]).Length} bytes"
-                        : $"\t{s}:  [Type = {t}]  {Properties[key]}");
+                        ? $"\t{propertyName}:  [Type = {typeName}]; Length: {((byte[])Properties[key]).Length} bytes"
+                        : $"\t{propertyName}:  [Type = {typeName}]  {Properties[key]}");
                 }
 
                 if (NamedProperties.Any())
