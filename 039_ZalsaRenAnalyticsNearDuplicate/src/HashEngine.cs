@@ -22,11 +22,11 @@ namespace ZalsaRen.Analytics.NearDuplicate
 		internal static byte[] ProcessFullString(string aString, HashType type, out int byteCount)
 		{
 			// A null string throws here, from GetBytes.
-			var s = Encoding.UTF8.GetBytes(aString);
-			byteCount = s.Length;
+			var bytes = Encoding.UTF8.GetBytes(aString);
+			byteCount = bytes.Length;
 			using (HashAlgorithm hash = CreateCryptoTransform(type))
 			{
-				return hash.ComputeHash(s);
+				return hash.ComputeHash(bytes);
 			}
 		}
 	}

@@ -227,16 +227,16 @@ namespace ZalsaRen.Analytics.NearDuplicate.Families
             IEnumerable<ClusterTreeNode> children,
             IEnumerable<Family> singletons)
         {
-            var c = children.ToArray();
-            var s = singletons.ToArray();
+            var childNodes = children.ToArray();
+            var singletonFamilies = singletons.ToArray();
 
-            IEnumerable<Family> families = c.AsParallel().SelectMany(GetFamilies);
+            IEnumerable<Family> families = childNodes.AsParallel().SelectMany(GetFamilies);
 
-            families = families.Concat(s);
+            families = families.Concat(singletonFamilies);
 
             // With two pieces or fewer nothing is merged, so a parent family that failed as a
             // whole is not rebuilt from just two parts.
-            if (c.Length + s.Length > 2)
+            if (childNodes.Length + singletonFamilies.Length > 2)
             {
                 // can reduce families if there are more than two to merge
                 families = MergeFamilies(families);

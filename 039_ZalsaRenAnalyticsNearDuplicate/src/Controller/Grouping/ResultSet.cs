@@ -183,8 +183,7 @@ namespace ZalsaRen.Analytics.NearDuplicate.Controller.Grouping
         {
             if (!_hashCode.HasValue)
             {
-                var s = _documents.Aggregate(0, (current, id) => current ^ id.GetHashCode());
-                _hashCode = s;
+                _hashCode = _documents.Aggregate(0, (current, id) => current ^ id.GetHashCode());
             }
 
             return _hashCode.Value;
