@@ -39,27 +39,27 @@ namespace IXVARO.Eda
         /// </summary>
         public static bool IsOutlookPstItem(this DpsDocument doc)
         {
-            var tmp = false;
+            var isPstItem = false;
 
             if (doc.FileCat != FileCategory.OutlookItem)
                 return false;
             
-            for (var tmpDoc = doc.Parent; tmpDoc != null; tmpDoc = tmpDoc.Parent)
+            for (var ancestor = doc.Parent; ancestor != null; ancestor = ancestor.Parent)
             {
-                if (tmpDoc.FileType.IsPst())
+                if (ancestor.FileType.IsPst())
                 {
-                    tmp = true;
+                    isPstItem = true;
                     break;
                 }
                 
-                if (tmpDoc.FileType.IsOst())
+                if (ancestor.FileType.IsOst())
                 {
                     break;
                 }
 
             }
 
-            return tmp;
+            return isPstItem;
 
         }
 

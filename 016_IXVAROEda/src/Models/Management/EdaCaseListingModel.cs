@@ -234,10 +234,10 @@ namespace IXVARO.Eda.Models.Management
         {
             HashSet<String> nonTicases = new HashSet<String>(CaseListingRepo.GetNonTiIxvaroCases());
 
-            EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByName(name);
+            EdaCaseListing listing = CaseListingRepo.GetCaseListingWithoutNonTICasesByName(name);
 
             // A null listing from the repository gives null.
-            return retVal == null || nonTicases.Contains(retVal.Name) ? null : retVal;
+            return listing == null || nonTicases.Contains(listing.Name) ? null : listing;
         }
 
         /// <summary>
@@ -247,9 +247,9 @@ namespace IXVARO.Eda.Models.Management
         {
             HashSet<String> nonTicases = new HashSet<String>(CaseListingRepo.GetNonTiIxvaroCases());
 
-            EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByUuid(caseUuid);
+            EdaCaseListing listing = CaseListingRepo.GetCaseListingWithoutNonTICasesByUuid(caseUuid);
 
-            return retVal == null || nonTicases.Contains(retVal.Name) ? null : retVal;
+            return listing == null || nonTicases.Contains(listing.Name) ? null : listing;
         }
 
         /// <summary>
@@ -261,11 +261,11 @@ namespace IXVARO.Eda.Models.Management
 
             // This calls the repository method that excludes non-TI cases, so the name check below
             // decides the result.
-            EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByName(name);
+            EdaCaseListing listing = CaseListingRepo.GetCaseListingWithoutNonTICasesByName(name);
 
             // The filter is reversed: a listing is returned only when its name is in the non-TI
             // set.
-            return retVal != null && nonTicases.Contains(retVal.Name) ? retVal : null;
+            return listing != null && nonTicases.Contains(listing.Name) ? listing : null;
         }
 
         /// <summary>
@@ -275,9 +275,9 @@ namespace IXVARO.Eda.Models.Management
         {
             HashSet<String> nonTicases = new HashSet<String>(CaseListingRepo.GetNonTiIxvaroCases());
 
-            EdaCaseListing retVal = CaseListingRepo.GetCaseListingWithoutNonTICasesByUuid(caseUuid);
+            EdaCaseListing listing = CaseListingRepo.GetCaseListingWithoutNonTICasesByUuid(caseUuid);
 
-            return retVal != null && nonTicases.Contains(retVal.Name) ? retVal : null;
+            return listing != null && nonTicases.Contains(listing.Name) ? listing : null;
         }
 
         public ICollection<EdaCaseListStatusInfo> GetCaseListStatusInfo(string caseId)
