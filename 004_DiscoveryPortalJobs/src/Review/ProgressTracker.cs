@@ -131,7 +131,7 @@ namespace DiscoveryPortal.Jobs.Review
 
                         // Fraction of this container's compressed bytes already written, e.g. 500
                         // of 2,000 bytes gives 0.25.
-                        var percentage = (double)((Draft<long>)bytesWritten).Value / container.CompressedBytes;
+                        var percentage = (double)bytesWritten.Value / container.CompressedBytes;
                         // Scales the byte fraction to files, e.g. 0.25 of a 40-file container
                         // counts as 10 documents uploaded.
                         return (int)Math.Round(container.FileCount * percentage);
