@@ -588,7 +588,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
 
         private void SaveToFile(string filename, IEnumerable<UnifiedException> exceptionItems, bool append = false)
         {
-            var snr = 0;
+            var rowNumber = 0;
 
             var header = string.Join(",", "Number", "Created", "InventoryId", "ExportId", "SourceId", "Type", "SubType", "FileRef", "Message", "Detail");
 
@@ -606,9 +606,9 @@ namespace Ixvaro.EdaIntegration.Exceptions
 
                 foreach (var exceptionItem in exceptionItems)
                 {
-                    snr++;
+                    rowNumber++;
 
-                    line.Append(snr);
+                    line.Append(rowNumber);
 
                     line.Append(',');
 
@@ -676,7 +676,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
                     // Buffered lines are flushed to the writer every 100 rows; for 250 items that
                     // means writes after rows 100 and 200, and the remaining 50 are written after
                     // the loop.
-                    if (snr % 100 == 0)
+                    if (rowNumber % 100 == 0)
                     {
                         tw.Write(stringBuilder.ToString());
 
