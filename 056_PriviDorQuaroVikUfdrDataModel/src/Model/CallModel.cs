@@ -62,7 +62,7 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
             // Only children whose type attribute is PARTY, compared without regard to case, are
             // read; others are ignored.
             var parties = fieldElement.Elements().Where(ele => ele.Attribute("type")?.Value.ToUpper() == "PARTY");
-            int ipc = 1;
+            int participantNumber = 1;
             foreach (var party in parties)
             {
                 if (processCancel.IsCancellationRequested)
@@ -86,12 +86,12 @@ namespace PriviDor.QuaroVik.UfdrDataModel.Model
                 }
                 else
                 {
-                    Log.Warning($"{ToString()} failed to parse participant #{ipc}");
+                    Log.Warning($"{ToString()} failed to parse participant #{participantNumber}");
                     // Parsing stops at the first bad party and its response is returned, though
                     // the owner fill-in below still runs.
                     break;
                 }
-                ipc++;
+                participantNumber++;
             }
             
             // Fill-in runs after all parties are read, so it covers both an absent From and one
