@@ -500,8 +500,8 @@ namespace IXVARO.PstMsgProcessor
 
 			//set the object type
 			var objType = buffer[66];
-			var ot = Enum.IsDefined(typeof(DirectoryObjectType), objType) ? objType : (byte)255;
-			ObjectType = (DirectoryObjectType)ot;
+			var definedObjType = Enum.IsDefined(typeof(DirectoryObjectType), objType) ? objType : (byte)DirectoryObjectType.Invalid;
+			ObjectType = (DirectoryObjectType)definedObjType;
 
 			//set the color flag
 			ColorFlag = (ColorFlag)buffer[67];

@@ -361,14 +361,14 @@ namespace IXVARO.PstMsgProcessor.Util
         {
             using (FileStream fs = FileExtensions.OpenRead(fileName, null, 8096) as FileStream)
             {
-                var ba = new byte[length];
+                var buffer = new byte[length];
 
                 fs.Seek(position, SeekOrigin.Begin);
                 fs.Lock(position, length);
-                fs.Read(ba, 0, length);
+                fs.Read(buffer, 0, length);
                 fs.Unlock(position, length);
 
-                return ba;
+                return buffer;
             }
         }
 
