@@ -92,13 +92,13 @@ namespace IXVARO.Analytics.Common.Database
         {
             // The match is a prefix test on full names, so a generic definition such as "List`1"
             // also matches any type whose name starts with the same text.
-            var g = generic.FullName;
+            var genericName = generic.FullName;
             // Stops at object or null; interfaces are never checked because only BaseType is
             // followed.
             while (t != null && t != typeof(object))
             {
                 var cur = t.IsGenericType ? t.GetGenericTypeDefinition() : t;
-                if (cur.FullName.StartsWith(g))
+                if (cur.FullName.StartsWith(genericName))
                 {
                     typeArgs = t.GetGenericArguments();
                     return true;
