@@ -283,8 +283,8 @@ namespace ZalsaRen.Analytics.NearDuplicate
         {
             // Uses a fresh project instance rather than _project, so the grouping engine does not
             // share its repositories.
-            var p = _sqlProjectFactory.Create(_database);
-            return new GroupingEngine(p.GroupingRepository, clusterThreshold, familyThreshold, exportName, basedOn);
+            var project = _sqlProjectFactory.Create(_database);
+            return new GroupingEngine(project.GroupingRepository, clusterThreshold, familyThreshold, exportName, basedOn);
         }
         public IIndexEngine CreateIndexEngine(IndexEngineType desiredType)
         {
