@@ -94,13 +94,13 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing
 
         private static string DoStripHtmlPiecewise(string input)
         {
-            var b = new StringBuilder();
+            var stripped = new StringBuilder();
             var pieces = GetPieces(input);
             foreach (string piece in pieces)
             {
-                b.Append(DoStripHtml(piece));
+                stripped.Append(DoStripHtml(piece));
             }
-            return b.ToString(); 
+            return stripped.ToString(); 
         }
 
         private static System.Collections.Generic.IEnumerable<string> GetPieces(string input)

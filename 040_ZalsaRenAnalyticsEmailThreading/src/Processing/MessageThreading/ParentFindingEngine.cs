@@ -141,15 +141,15 @@ namespace ZalsaRen.Analytics.EmailThreading.Processing.MessageThreading
             var messageBodies = GetBodyList(msg).Reverse().ToArray();
             var messagesWithBodies = messageList.Select(c => new {Message = c, Bodies = GetBodyList(c).Reverse().ToArray()}).ToArray();
 
-            var q = messagesWithBodies;
+            var matching = messagesWithBodies;
             var previous = messagesWithBodies;
             int i = 0;
             // Narrows the set one level at a time; previous keeps the last non-empty set when a
             // level eliminates everyone.
-            while (i < messageBodies.Length && q.Any())
+            while (i < messageBodies.Length && matching.Any())
             {
-                previous = q;
-                q = previous.Where(c => i < c.Bodies.Length && c.Bodies[i] == messageBodies[i])
+                previous = matching;
+                matching = previous.Where(c => i < c.Bodies.Length && c.Bodies[i] == messageBodies[i])
                     .ToArray();
                 i++;
             }
