@@ -87,9 +87,9 @@ namespace Production.Imaging.Ocr
 
 			if (blackAndWhiteCommand != null)
 			{
-				var l = commands.Length + 1;
-				Array.Resize(ref commands, l);
-				commands[l - 1] = blackAndWhiteCommand;
+				var newLength = commands.Length + 1;
+				Array.Resize(ref commands, newLength);
+				commands[newLength - 1] = blackAndWhiteCommand;
 			}
 
 			var command = new CompositeCommand(commands);
