@@ -81,8 +81,7 @@ internal sealed class JobRepository : IJobRepository
 
     private void WriteJobId(JobDefinitionId jobDefinitionId, IDataStore dataStore)
     {
-        var store = dataStore;
-        store.Store(GenericKey.WithKey("jobDefinitionId"), ValueRecord.String(jobDefinitionId.ToString()));
+        dataStore.Store(GenericKey.WithKey("jobDefinitionId"), ValueRecord.String(jobDefinitionId.ToString()));
     }
 
     /// <summary>
