@@ -410,8 +410,7 @@ namespace DiscoveryPortal.Templates.IxvaroToRelativity
                 {
                     // Sources not found in the remap table keep their original ID. This covers
                     // fields that matched by ID and built-in fields.
-                    var mapping = f with { Source = f.Source with { Id = remapped.GetNewId(f.Source.Id) } };
-                    return mapping;
+                    return f with { Source = f.Source with { Id = remapped.GetNewId(f.Source.Id) } };
                 }).ToList()
             };
         }
