@@ -113,8 +113,7 @@ namespace Relativity.FilePaaS.PathValidator.Models
 
         IList<string> SplitByPathSeparator()
         {
-            var segments = Value.Split(GetPathSeparator()).ToList();
-            return segments;
+            return Value.Split(GetPathSeparator()).ToList();
         }
 
         char GetPathSeparator()
