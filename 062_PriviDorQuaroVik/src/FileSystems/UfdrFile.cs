@@ -338,8 +338,7 @@ public class UfdrFile : IDisposable
             // The flags from this inner search are discarded. The result carries only the caller's
             // flags plus KnownLocationsUsed.
             LocationEntry locationEntry = SearchAttachment(string.Empty, null, guess);
-            SevenZipEntry? fileEntry = locationEntry.ArchiveEntry;
-            if (fileEntry != null)
+            if (locationEntry.ArchiveEntry != null)
             {
                 return new LocationEntry(flags, locationEntry.ArchiveEntry);
             }
