@@ -62,8 +62,7 @@ namespace DiscoveryPortal.Api.Jobs.Native
             {
                 // Only the three listed upload types get dedicated handling; every other value,
                 // including ones added later, falls to the load-file path in default.
-                ReviewUploadType uploadType = request.UploadType;
-                switch (uploadType)
+                switch (request.UploadType)
                 {
                     case ReviewUploadType.Native:
                         NativeToReviewUploadConfiguration nativeConfiguration = request.ToNativeApi(timeZoneManager);
