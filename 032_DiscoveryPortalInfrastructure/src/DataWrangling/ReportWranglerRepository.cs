@@ -89,8 +89,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
         {
             if (!apiResult.Success)
             {
-                IList<string> reportDirectory = new List<string>  { LogFileDirectory.FullPath };
-                return reportDirectory;
+                return new List<string>  { LogFileDirectory.FullPath };
             }
 
             return apiResult.GetReportFilesFullPaths();

@@ -31,8 +31,7 @@ internal class IxvaroCustomFieldRepository
                     // copy and the caller's instances keep their Ids.
                     // Every field gets a new Guid-based Id, so any Id supplied by the caller is
                     // ignored and a repeated call adds duplicates rather than replacing.
-                    IxvaroCustomField f2 = f with { Id = (IxvaroFieldId)Guid.NewGuid().ToString() };
-                    return f2;
+                    return f with { Id = (IxvaroFieldId)Guid.NewGuid().ToString() };
                 })
                 .ToList();
             UpdateFields(ixvaroCaseId, all);
@@ -72,8 +71,7 @@ internal class IxvaroCustomFieldRepository
             IDataStoreKey key = CollectionKey.WithKey(ixvaroCaseId.ToString());
             IxvaroCaseCustomFields? all = dataStore.Read<IxvaroCaseCustomFields>(key);
             // Returns null both when the case has no record and when no field has the given Id.
-            IxvaroCustomField? thisField = all?.Fields.FirstOrDefault(f => f.Id == ixvaroCustomFieldDefinitionId);
-            return thisField;
+            return all?.Fields.FirstOrDefault(f => f.Id == ixvaroCustomFieldDefinitionId);
         }
         finally
         {

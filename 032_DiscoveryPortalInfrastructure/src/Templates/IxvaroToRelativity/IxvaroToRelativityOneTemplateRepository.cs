@@ -50,8 +50,7 @@ namespace DiscoveryPortal.Infrastructure.Templates.IxvaroToRelativity
                 // unrelated JSON files are turned away.
                 if (this.IsValidTemplateFile(json))
                 {
-                    var result = this.jsonConvert.Deserialize<IxvaroToRelativityOneConfigurationSettingsTemplateFile>(content);
-                    return result;
+                    return this.jsonConvert.Deserialize<IxvaroToRelativityOneConfigurationSettingsTemplateFile>(content);
                 }
 
                 Log.Warning("Template file is valid json, but does not match field template criteria");
