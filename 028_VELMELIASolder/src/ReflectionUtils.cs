@@ -10,7 +10,7 @@ namespace VELMELIA.Solder
         /// <summary>
         /// Returns null when the type has no DescriptionAttribute.
         /// </summary>
-        public static string GetDecription(Type type)
+        public static string GetDescription(Type type)
         {
             var descriptionAttribute = typeof(System.ComponentModel.DescriptionAttribute);
             var attribute = type.GetCustomAttribute(descriptionAttribute);

@@ -66,7 +66,7 @@ namespace VELMELIA.Solder
                 if (ReflectionUtils.IsValidPluginType<T>(type))
                 {
                     var guid = ReflectionUtils.GetGuid(type);
-                    var name = ReflectionUtils.GetDecription(type) ?? guid.ToString();
+                    var name = ReflectionUtils.GetDescription(type) ?? guid.ToString();
                     pluginTypes.Add(new PluginTypeDefinition(guid, name, file, GetTypeNameAndAssembly(type)));
                 }
             }
