@@ -20,9 +20,9 @@ namespace CallaRo.TelemetrySinks.OpenTelemetry
 		public IOpenTelemetrySerilogWrapper AddAttribute(string key, object value)
 		{
 			// ForContext returns ILogger, so the cast assumes it yields a concrete Logger.
-			var loggerWithConstrains = (Logger)_logger.ForContext(key, value);
+			var enrichedLogger = (Logger)_logger.ForContext(key, value);
 
-			return new OpenTelemetrySerilogWrapper(loggerWithConstrains);
+			return new OpenTelemetrySerilogWrapper(enrichedLogger);
 		}
 
 		public void SendEvent()
