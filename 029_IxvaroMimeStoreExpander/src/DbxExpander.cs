@@ -276,7 +276,7 @@ namespace IxvaroMimeStoreExpander
             int ptrPrev = 0;
             Segment segment = null;
             List<Segment> masterIndex = new List<Segment>();
-            List<int> tmpIndex = new List<int>();
+            List<int> messageOffsets = new List<int>();
 
             using (FileStream fs = File.OpenRead(sourceFile))
             {
@@ -331,9 +331,9 @@ namespace IxvaroMimeStoreExpander
                                 i = masterIndex[root].ObjectMarker;
                                 this.LinkSegments(root, masterIndex);
                                 root = -1;
-                                if (!tmpIndex.Contains(i))
+                                if (!messageOffsets.Contains(i))
                                 {
-                                    tmpIndex.Add(i);
+                                    messageOffsets.Add(i);
                                 }
                             } // End IF (!segment.Included)
                         } // End FOR (int j = 0; j < masterIndex.Count; j++)
@@ -346,15 +346,15 @@ namespace IxvaroMimeStoreExpander
             }
 
             // Populate the correct index.
-            for (int n = 0; n < tmpIndex.Count; n++)
+            for (int n = 0; n < messageOffsets.Count; n++)
             {
-                Items.Add(new MimeStoreItem((long)tmpIndex[n], 0, Items.Count + 1));
+                Items.Add(new MimeStoreItem((long)messageOffsets[n], 0, Items.Count + 1));
             }
 
             masterIndex.Clear();
-            tmpIndex.Clear();
+            messageOffsets.Clear();
             masterIndex = null;
-            tmpIndex = null;
+            messageOffsets = null;
 
             return Items.Count;
         }
