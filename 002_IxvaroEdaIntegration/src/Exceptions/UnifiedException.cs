@@ -171,7 +171,7 @@ namespace Ixvaro.EdaIntegration.Exceptions
         public static ICollection<UnifiedException> FromExportExpanded(IExport export, bool excludeItems = false)
         {
             // A null export gives an empty list instead of a null or an exception.
-            IEnumerable<IExportError> exportErrors = export?.Errors.All(null as IExceptionFilter, excludeItems) ?? new List<IExportError>();
+            IEnumerable<IExportError> exportErrors = export?.Errors.All(null, excludeItems) ?? new List<IExportError>();
             return ConvertExportErrors(export, exportErrors);
         }
 

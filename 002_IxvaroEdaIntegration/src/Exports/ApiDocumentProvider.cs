@@ -77,7 +77,7 @@ namespace Ixvaro.EdaIntegration.Exports
         {
             // Built only from the ids this provider was given, so any other document is absent
             // from the lookup.
-            TagIdLookup = ((IXVARO.Eda.Models.Tagging.IDocumentTagModifier)EdaCase.TaggingModel).GetDocTagInfo(_documentIds.ToList())
+            TagIdLookup = EdaCase.TaggingModel.GetDocTagInfo(_documentIds.ToList())
                 .ToDictionary(x => x.InventoryId, 
                               y => y.Tags.Select(z => new Tagging.Tag(z.ID, z.Name) as ITag).ToList());
         }

@@ -128,7 +128,7 @@ namespace Ixvaro.EdaIntegration.Exports
         protected override void PreLoadTagIdLookup()
         {
             // Tags are taken for the whole export in one call, not per batch.
-            TagIdLookup = ((IXVARO.Eda.Models.Tagging.IDocumentTagModifier)EdaCase.TaggingModel).GetDocTagInfoForExport(_exportId)
+            TagIdLookup = EdaCase.TaggingModel.GetDocTagInfoForExport(_exportId)
                 .ToDictionary(x => x.InventoryId,
                               y => y.Tags.Select(z => new Tagging.Tag(z.ID, z.Name) as ITag).ToList());
         }

@@ -96,7 +96,7 @@ namespace Ixvaro.EdaIntegration.Exports
         {
             var custodianManager = new CustodianManager(EdaCase);
             CustodianLookup = custodianManager.All()
-                .ToDictionary(x => ((EdaIntegrationContract.IEdaIntegrationUniqueEntity)x).Id);
+                .ToDictionary(x => x.Id);
 
             var importSetMngr = new ImportSetManager(EdaCase);
             ImportSetLookup = importSetMngr.All()

@@ -69,7 +69,7 @@ namespace Ixvaro.EdaIntegration.Statistics
 
             // The cast expects the concrete repository type; any other implementation makes
             // ocrItemRepo null and the next line throws.
-            var ocrItemRepo = EdaCase.OcrItems as IXVARO.Eda.Repositories.OcrItemsRepository;
+            var ocrItemRepo = EdaCase.OcrItems;
             caseStats.FilesToOcr = ocrItemRepo.GetCountQueuedForOcr();
             caseStats.FilesWithOcr = ocrItemRepo.GetInventoryItemsCountWithOcrAttempted();
 
