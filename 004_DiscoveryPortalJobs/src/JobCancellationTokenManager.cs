@@ -23,7 +23,7 @@ internal class JobCancellationTokenManager :
         this.baseToken = baseToken;
         // Subscribes in the constructor, so the manager receives job messages from the moment it
         // is built.
-        messageBus.Subscribe((IMessageListener)this);
+        messageBus.Subscribe(this);
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ internal sealed class JobUpdateWriter : IJobUpdateWriter,
         this.jobManager = jobManager;
         // The cast to the non-generic listener makes a single subscription cover every message
         // type this class listens for.
-        messageBus.Subscribe((IMessageListener)this);
+        messageBus.Subscribe(this);
     }
 
     public void Handle(JobCompleted message)

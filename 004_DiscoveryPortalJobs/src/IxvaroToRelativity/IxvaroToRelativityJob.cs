@@ -66,7 +66,7 @@ internal sealed class IxvaroToRelativityJob : IJob, IFilteredMessageListener<Job
 
         // Subscribing in the constructor means Handle can run before ExecuteAsync assigns
         // progressTracker, which Handle reads without a null check.
-        this.messageBus.Subscribe((IMessageListener<JobProgress>)this);
+        this.messageBus.Subscribe(this);
     }
 
     public JobDefinitionId FilterValue => JobDefinitionId;
