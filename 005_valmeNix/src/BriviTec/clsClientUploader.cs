@@ -83,10 +83,10 @@ namespace BriviTec
 
             
 
-            ServicePointManager.ServerCertificateValidationCallback += (RemoteCertificateValidationCallback)((sender, certificate, chain, sslPolicyErrors) =>
+            ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, sslPolicyErrors) =>
             {
                 return sslPolicyErrors == SslPolicyErrors.None;
-            });
+            };
 
 
         }
