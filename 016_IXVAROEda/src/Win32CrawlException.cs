@@ -16,7 +16,7 @@ namespace IXVARO.Eda
             : this(filename, win32ErrorCode, string.Empty)
         { }
         public Win32CrawlException(string filename, int win32ErrorCode, string message)
-            : this(filename, win32ErrorCode, message, null as Exception)
+            : this(filename, win32ErrorCode, message, null)
         { }
         public Win32CrawlException(string filename, int win32ErrorCode, string message, Exception inner)
             : base(message, inner)

@@ -143,7 +143,7 @@ namespace IXVARO.Eda.SavedSearches
             }
 
             // Searches filtering on a tag that this search carries also depend on it.
-            foreach (var tag in ((IDocumentTagModifier)EdaCase.TaggingModel).GetTags(savedSearch))
+            foreach (var tag in EdaCase.TaggingModel.GetTags(savedSearch))
             {
                 foreach (var ss in AllSavedSearches)
                 {

@@ -1758,7 +1758,7 @@ FROM SearchTotals
 							{
 								SearchCompleted = true,
 								SearchID = currentSearchToExecute.ID,
-								ResultCount = (int)(currentSearchToExecute.ResultCount ?? 0),
+								ResultCount = currentSearchToExecute.ResultCount ?? 0,
 								ElapsedTime = stopwatch.Elapsed
 							};
 							RaiseExecutionInfo(searchExecutionInfo);
@@ -1788,7 +1788,7 @@ FROM SearchTotals
 			// The total comes from the stored ResultCount. A null count gives an empty query.
 			return new LazySqlQuery<InventoryItem>(
 				(p, n) => EdaCase.InventoryItemModel.GetPagedInventoryItemsForSearch(p, n, savedSearch.ID),
-				(int)(savedSearch.ResultCount ?? 0));
+				savedSearch.ResultCount ?? 0);
 		}
 
 		/// <summary>

@@ -287,7 +287,7 @@ namespace IXVARO.Eda.Util
                     fileExpander.CheckForCancel += () => { return canceller(); };
                 }
 
-                fileExpander.ExtractFile(rootFilename, (byte[])null, navigator, true, isOst2013);
+                fileExpander.ExtractFile(rootFilename, null, navigator, true, isOst2013);
             }
         }
 

@@ -38,7 +38,7 @@ public sealed class WorkflowManager
 		ActiveWorkflowMgr = workflowEngineMgr.GetActiveJobsManager();
 		WorkflowEnvMgr = workflowEngineMgr.GetEnvironmentManager();
 
-		var config = ((IConfigurationFactory)new ConfigurationFactory()).GetWorkflowEngineSettings(true);
+		var config = new ConfigurationFactory().GetWorkflowEngineSettings(true);
 		var repoProvider = new DatabaseRepositoryProvider(config.Connector);
 		_jobsRepository = repoProvider.JobsRepository;
 	}

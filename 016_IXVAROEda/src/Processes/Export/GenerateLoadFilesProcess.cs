@@ -35,7 +35,7 @@ namespace IXVARO.Eda.Processes.Export
                 processor.ExportId = job.Parameter;
                 // Runs on a task so the process heartbeat is updated every half second while load
                 // files are built.
-                var routine = Task.Factory.StartNew(() => processor.Execute()) as Task;
+                var routine = Task.Factory.StartNew(() => processor.Execute());
 
                 while (!routine.Wait(500))
                 {

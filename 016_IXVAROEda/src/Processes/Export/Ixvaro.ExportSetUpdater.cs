@@ -76,7 +76,7 @@ FROM [dbo].[ExportItems] EI
 
             // Legacy and Flexible exports leave IsExported and ExportDate untouched here. Every
             // other type is marked exported in this same update.
-            switch ((ExportType)export.Type)
+            switch (export.Type)
             {
                 case ExportType.Legacy:
                 case ExportType.Flexible:

@@ -196,7 +196,7 @@ namespace IXVARO.Eda.Reports.DataDefinitions
             // Keyed by InventoryId cast to int. A duplicate id makes ToDictionary throw, and an id
             // above int.MaxValue overflows the cast.
             var allFamilyInfos = sizesAndCountsForFamilies.ToDictionary(
-                k => (int)k.InventoryId, v => new FamilyInfo
+                k => k.InventoryId, v => new FamilyInfo
                 {
                     FamilyCount = v.FamilyCount,
                     Size = v.Size,

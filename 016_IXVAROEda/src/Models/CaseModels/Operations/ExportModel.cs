@@ -965,7 +965,7 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
             // The export repository must also implement ILegacyUpdateExportRepository, otherwise
             // this cast throws.
-            LegacyExportConfiguration legacyConfig = ((ILegacyUpdateExportRepository)this.ExportRepo).GetLegacyExportConfiguration(export.ID);
+            LegacyExportConfiguration legacyConfig = ExportRepo.GetLegacyExportConfiguration(export.ID);
             ExportConfig config = export.GetExportConfig();
 
             // A table named 'LoadFileOptions' represents configuration that was removed from Release 2

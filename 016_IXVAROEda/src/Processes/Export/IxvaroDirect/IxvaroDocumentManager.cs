@@ -204,7 +204,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             ixvaroDoc.DocID = ixvaroExportDoc.DocID;
             // The cast truncates DocOrder to int, so a value above int.MaxValue would not survive
             // the conversion.
-            ixvaroDoc.DocOrder = (int)ixvaroExportDoc.DocOrder;
+            ixvaroDoc.DocOrder = ixvaroExportDoc.DocOrder;
             ixvaroDoc.EdaId = ixvaroExportDoc.EdaId;
             ixvaroDoc._GUID = ixvaroExportDoc.GUID.ToString().ToUpper();          //Despite what the prop name is, the value is capitalized.
             ixvaroDoc.EdSession = _edSession;
@@ -224,7 +224,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             // DocOrder of zero or less, takes the exported order.
             if (ixvaroDoc.DocOrder <= 0)
             {
-                ixvaroDoc.DocOrder = (int)ixvaroExportDoc.DocOrder;
+                ixvaroDoc.DocOrder = ixvaroExportDoc.DocOrder;
             }
 
             // This is the default volume only. PopulateVolume replaces it later when the document
@@ -249,7 +249,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             ixvaroDoc.OrigExt = ixvaroExportDoc.OrigExt;
             ixvaroDoc.SuspectExt = ixvaroExportDoc.IsSuspectExt;
             ixvaroDoc.DocID = ixvaroExportDoc.DocID;
-            ixvaroDoc._DocCat = (int?)ixvaroExportDoc.DocCat;
+            ixvaroDoc._DocCat = ixvaroExportDoc.DocCat;
             ixvaroDoc.EdaId = ixvaroExportDoc.EdaId;
             ixvaroDoc._GUID = ixvaroExportDoc.GUID.ToString().ToUpper();          //Despite what the prop name is, the value is capitalized.
             ixvaroDoc.EdFolder = ixvaroExportDoc.EdFolder;
@@ -262,7 +262,7 @@ namespace IXVARO.Eda.Processes.Export.IxvaroDirect
             // example, "[No Subject].msg" becomes "(No Subject/Filename).msg".
             ixvaroDoc.Filename = _writerConfig.DirectExportVersion > 1 ? ixvaroExportDoc.Filename.Replace("[No Subject]", "(No Subject/Filename)") : ixvaroExportDoc.Filename;
             ixvaroDoc.Filesize = (int?)ixvaroExportDoc.Filesize;
-            ixvaroDoc.FileType = (int?)ixvaroExportDoc.FileType;
+            ixvaroDoc.FileType = ixvaroExportDoc.FileType;
             ixvaroDoc.From = ixvaroExportDoc.From;
             ixvaroDoc.FromDomain = ixvaroExportDoc.FromDomain;
             ixvaroDoc.HasAnnotations = ixvaroExportDoc.TiffFile?.HasAnnotations;
