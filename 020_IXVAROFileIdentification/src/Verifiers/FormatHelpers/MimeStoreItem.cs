@@ -127,7 +127,7 @@ namespace IXVARO.FileIdentification.Verifiers.FormatHelpers
         {
             get
             {
-                return (double)_offset;
+                return _offset;
             }
             // Setting truncates toward zero, so 12.9 stores 12.
             set
