@@ -33,7 +33,7 @@ namespace IxvaroMimeStoreExpander
         public override bool ExtractItemToFile(MimeStoreItem item, string outputFile)
 		{
 			bool retVal = false;
-            Int64 offset = (Int64)item.Offset;
+            Int64 offset = item.Offset;
 
 			if (item == null)
 			{
@@ -94,7 +94,7 @@ namespace IxvaroMimeStoreExpander
 
         public override byte[] ExtractItemToStream(MimeStoreItem item)
 		{
-            Int64 offset = (Int64)item.Offset;
+            Int64 offset = item.Offset;
 			byte[] messageByteArray = new byte[0];
             
 			if (item == null)
@@ -317,7 +317,7 @@ namespace IxvaroMimeStoreExpander
                         int root = -1;
                         for (int j = 0; j < masterIndex.Count; j++)
                         {
-                            segment = (Segment)masterIndex[j];
+                            segment = masterIndex[j];
                             if (!segment.Included)
                             {
                                 if (segment.Previous >= 0)
@@ -348,7 +348,7 @@ namespace IxvaroMimeStoreExpander
             // Populate the correct index.
             for (int n = 0; n < messageOffsets.Count; n++)
             {
-                Items.Add(new MimeStoreItem((long)messageOffsets[n], 0, Items.Count + 1));
+                Items.Add(new MimeStoreItem(messageOffsets[n], 0, Items.Count + 1));
             }
 
             masterIndex.Clear();
@@ -470,7 +470,7 @@ namespace IxvaroMimeStoreExpander
                                 GetBytes(fs, reader, ref tmp, ptrRecord + ptrMessageBody, 4);
                                 ptrMessageBody = BitConverter.ToInt32(tmp, 0);
                             }
-                            Items.Add(new MimeStoreItem((Int64)ptrMessageBody, 0, (Items.Count + 1)));                            
+                            Items.Add(new MimeStoreItem(ptrMessageBody, 0, (Items.Count + 1)));                            
                         } 
                     } // End IF (BitConverter.ToInt32(treeNodeItemPtrs, 0) != 0)
                     
@@ -552,7 +552,7 @@ namespace IxvaroMimeStoreExpander
                                 System.Array.Copy(this.sourceStream, ptrRecord + ptrMessageBody, tmp, 0, 4);
                                 ptrMessageBody = BitConverter.ToInt32(tmp, 0);
                             }
-                            Items.Add(new MimeStoreItem((Int64)ptrMessageBody, 0, (Items.Count + 1)));
+                            Items.Add(new MimeStoreItem(ptrMessageBody, 0, (Items.Count + 1)));
                         } // End IF (ptrMessageBody != 0)
                         
                     } // End IF (BitConverter.ToInt32(treeNodeItemPtrs, 0) != 0)
@@ -574,7 +574,7 @@ namespace IxvaroMimeStoreExpander
             Segment n = null;
             for (int i = 0; i < lst.Count; i++)
             {
-                n = (Segment)lst[i];
+                n = lst[i];
                 if (!n.Included && n.ObjectMarker == address)
                 {
                     index = i;
@@ -595,7 +595,7 @@ namespace IxvaroMimeStoreExpander
             Segment n = null;
             for (int i = 0; i < lst.Count; i++)
             {
-                n = (Segment)lst[i];
+                n = lst[i];
                 if (!n.Included)
                 {
                     if (n.ObjectMarker == address)
@@ -613,7 +613,7 @@ namespace IxvaroMimeStoreExpander
 
         private void LinkSegments(int root, List<Segment> lst)
         {
-            Segment n = (Segment)lst[root];
+            Segment n = lst[root];
 
             while (n.Next != 0)
             {
@@ -623,7 +623,7 @@ namespace IxvaroMimeStoreExpander
                 {
                     if (!lst[i].Included && lst[i].ObjectMarker == n.Next)
                     {
-                        n = (Segment)lst[i];
+                        n = lst[i];
                         n.Included = true;
                         found = true;
                         break;
