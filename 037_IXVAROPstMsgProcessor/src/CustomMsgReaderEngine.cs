@@ -841,7 +841,7 @@ namespace IXVARO.PstMsgProcessor
         private void GetMiniFatSectorData()
         {
             var miniFatBufferBuffer = new byte[_header.SectorSize];
-            var miniFatCount = (uint)(_header.SectorSize / 4);
+            var miniFatCount = _header.SectorSize / 4;
             var nextInChain = _header.MiniFatSectorStart;
             _miniFatEntries = new List<uint>();
             var sectorsRead = 0;
@@ -970,7 +970,7 @@ namespace IXVARO.PstMsgProcessor
             {
                 case PublicStringsPropertyIdentifier.Keywords:
                     // Get the entries from the multiple byte lists
-                    var tag = Bytes.HexLong((ulong)namedProp.Tag, false);
+                    var tag = Bytes.HexLong(namedProp.Tag, false);
                     _message.Keywords = _multipleStringEntries[tag];
                     break;
 
@@ -1056,7 +1056,7 @@ namespace IXVARO.PstMsgProcessor
                 throw new System.IO.InvalidDataException("Stream size exceeds the available data.");
             var streamData = new byte[streamSize];
             var nextInChain = startingSectorLocation;
-            var checkSize = isMiniStream ? _header.MiniSectorSize : (uint)_header.SectorSize;
+            var checkSize = isMiniStream ? _header.MiniSectorSize : _header.SectorSize;
             var chainCapacity = isMiniStream ? _miniFatEntries.Count : _fatEntries.Count;
 
             uint i = 0;

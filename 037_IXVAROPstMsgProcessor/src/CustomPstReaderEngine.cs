@@ -1066,7 +1066,7 @@ namespace IXVARO.PstMsgProcessor
                 throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             uint i = 0;
-            for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
+            for (var ulCount = 0; ulCount < cEnt; ulCount++)
             {
                 if (cLevel > 0)
                 {
@@ -1557,7 +1557,7 @@ namespace IXVARO.PstMsgProcessor
                             break;
                         case PropertyIdentifier.PidTagIconIndex:
                             var icon = (int)emailValue;
-                            CurrentMessage.IconIndex = icon == -1 ? (long)uint.MaxValue : icon;
+                            CurrentMessage.IconIndex = icon == -1 ? uint.MaxValue : icon;
                             break;
                         case PropertyIdentifier.PidTagInReplyToId:
                             CurrentMessage.InReplyToId = emailValue != null ? emailValue.ToString() : null ?? string.Empty;
@@ -1957,11 +1957,11 @@ namespace IXVARO.PstMsgProcessor
                     if (strUID == "C091ADD3519DCF11A4A900AA0047FAA4")
                     {
                         byte entFlag = entryData[20];
-                        var entType = (int)(entFlag & 0x0F);
+                        var entType = entFlag & 0x0F;
                         newDL.EntryIdType = (EntryIdType)entType;
 
                         //EntryIDContactType
-                        var conType = (int)((entFlag & 0x70) >> 4);
+                        var conType = (entFlag & 0x70) >> 4;
                         newDL.ContactAddressType = (ContactAddressType)conType;
 
                         if (distListOneOff != null && distListOneOff.Count > i)
@@ -1994,7 +1994,7 @@ namespace IXVARO.PstMsgProcessor
                 throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             long location = 0;
-            for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
+            for (var ulCount = 0; ulCount < cEnt; ulCount++)
             {
                 if (cLevel > 0)
                 {
@@ -2079,7 +2079,7 @@ namespace IXVARO.PstMsgProcessor
                 throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             uint location = 0;
-            for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
+            for (var ulCount = 0; ulCount < cEnt; ulCount++)
             {
                 if (cLevel > 0)
                 {
@@ -2154,7 +2154,7 @@ namespace IXVARO.PstMsgProcessor
                 throw new Exception("Unable to get trailer data for page data: /r/n" + Support.StringifyBytes(pageBytes, 0, _pageSize));
 
             uint location = 0;
-            for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
+            for (var ulCount = 0; ulCount < cEnt; ulCount++)
             {
                 if (cLevel > 0)
                 {
@@ -2213,7 +2213,7 @@ namespace IXVARO.PstMsgProcessor
         /// <returns> The bid. </returns>
         private ulong GetBid(byte[] data, int ansiStart, int unicodeStart)
         {
-            var retVal = (ulong)(FileType == FileType.Ansi ? BitConverter.ToUInt32(data, ansiStart) : BitConverter.ToUInt64(data, unicodeStart));
+            var retVal = FileType == FileType.Ansi ? BitConverter.ToUInt32(data, ansiStart) : BitConverter.ToUInt64(data, unicodeStart);
             if (retVal%2 == 1)
                 retVal--;
             return retVal;
@@ -2704,7 +2704,7 @@ namespace IXVARO.PstMsgProcessor
 
             // Go through all the entries and handle those NODE entry types
             uint i = 0;
-            for (var ulCount = 0; ulCount < (long)cEnt; ulCount++)
+            for (var ulCount = 0; ulCount < cEnt; ulCount++)
             {
                 // Non-leaf BTPAGES
                 if (cLevel > 0)

@@ -46,7 +46,7 @@ namespace IXVARO.PstMsgProcessor
             var compSize = BitConverter.ToUInt32(compressed, 0);
             var rawSize = (int)BitConverter.ToUInt32(compressed, 4);
             var type = BitConverter.ToUInt32(compressed, 8);
-            var end = (int)Math.Min((long)compressed.Length, (long)compSize + 4);
+            var end = (int)Math.Min(compressed.Length, (long)compSize + 4);
 
             if (type == UncompressedType)
             {

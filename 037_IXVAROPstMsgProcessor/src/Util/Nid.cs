@@ -83,7 +83,7 @@ namespace IXVARO.PstMsgProcessor.Util
 
 		private void SetValues(uint value)
 		{
-			FullIndex = (uint)(value >> 5);
+			FullIndex = value >> 5;
 			Type = (ushort)(value & 0x1f);
 			Index = FileType == FileType.Ost2013 ? (ushort)((value >> 5) & 0x3fff) : (ushort)((value >> 5) & 0x7ff);
 			BlockIndex = FileType == FileType.Ost2013 ? (ushort)(value >> 19) : (ushort)(value >> 16);
