@@ -238,8 +238,8 @@ namespace IXVARO.Analytics.Common.DataStructures
 		/// </summary>
 		private static int GetHammingWeight(UInt64 val)
 		{
-			val -= (UInt64)((val >> 1) & 0x5555555555555555UL);
-			val = (UInt64)((val & 0x3333333333333333UL) + ((val >> 2) & 0x3333333333333333UL));
+			val -= (val >> 1) & 0x5555555555555555UL;
+			val = (val & 0x3333333333333333UL) + ((val >> 2) & 0x3333333333333333UL);
 
 			unchecked
 			{
