@@ -28,29 +28,29 @@ namespace VELMELIA.GenUtils.Sql
 		{
 			// The connection methods cast to ICrudDatabase. An IDatabase that does not also
 			// implement ICrudDatabase fails here with InvalidCastException.
-			return ((ICrudDatabase)Database).CreateConnection(connectionTimeout);
+			return Database.CreateConnection(connectionTimeout);
 		}
 
 		public DbConnection CreateConnection(Boolean ignoreDatabase = false, int connectionTimeout = -1)
 		{
 			// The returned connection is not kept here, so the caller owns it and must dispose it.
 			// The -1 timeout default is passed through, and its meaning is up to ICrudDatabase.
-			return ((ICrudDatabase)Database).CreateConnection(ignoreDatabase: ignoreDatabase, connectionTimeout: connectionTimeout);
+			return Database.CreateConnection(ignoreDatabase: ignoreDatabase, connectionTimeout: connectionTimeout);
 		}
 		
 		public async Task<DbConnection> CreateConnectionAsync(int connectionTimeout)
 		{
-			return await ((ICrudDatabase)Database).CreateConnectionAsync(connectionTimeout);
+			return await Database.CreateConnectionAsync(connectionTimeout);
 		}
 
 		public async Task<DbConnection> CreateConnectionAsync(Boolean ignoreDatabase = false, int connectionTimeout = -1)
 		{
-			return await ((ICrudDatabase)Database).CreateConnectionAsync(ignoreDatabase: ignoreDatabase, connectionTimeout: connectionTimeout);
+			return await Database.CreateConnectionAsync(ignoreDatabase: ignoreDatabase, connectionTimeout: connectionTimeout);
 		}
 
 		public async Task<DbConnection> CreateConnectionAsync(CancellationToken cancelToken, Boolean ignoreDatabase = false, int connectionTimeout = -1)
 		{
-			return await ((ICrudDatabase)Database).CreateConnectionAsync(cancelToken, ignoreDatabase, connectionTimeout);
+			return await Database.CreateConnectionAsync(cancelToken, ignoreDatabase, connectionTimeout);
 		}
 
 		/// <summary>
