@@ -73,7 +73,7 @@ namespace CallaRo.Azure.Clients
 
             // The cast assumes the Data Lake builder also implements the general client builder;
             // if not, an InvalidCastException is thrown here.
-            ITransferClient transferClient = ((ITransferClientBuilder)dataLakeClientBuilder).Build();
+            ITransferClient transferClient = dataLakeClientBuilder.Build();
             return transferClient;
         }
     }

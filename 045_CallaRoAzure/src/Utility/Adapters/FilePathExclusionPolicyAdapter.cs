@@ -27,7 +27,7 @@ namespace CallaRo.Azure.Utility.Adapters
         {
             // Assumes every reference passed in is an ITransferItemReference; any other type makes
             // the cast throw InvalidCastException.
-            return new FileReference(((ITransferItemReference)sourceItemReference).AbsolutePath, sourceItemReference.SystemProperties);
+            return new FileReference(sourceItemReference.AbsolutePath, sourceItemReference.SystemProperties);
         }
     }
 }
