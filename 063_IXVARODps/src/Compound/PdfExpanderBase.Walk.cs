@@ -80,7 +80,7 @@ namespace IXVARO.Dps.Compound
 
                 foreach (var annotationRef in annotations.ArrayList)
                 {
-                    var annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)annotationRef);
+                    var annot = (PdfDictionary)PdfReader.GetPdfObject(annotationRef);
                     var subType = (PdfName)PdfReader.GetPdfObject(annot.Get(PdfName.Subtype));
                     if (PdfName.Fileattachment.Equals(subType))
                         yield return (PdfDictionary)PdfReader.GetPdfObject(annot.Get(PdfName.Fs));

@@ -173,7 +173,7 @@ namespace IXVARO.Dps.Compound
 
                 foreach (var annotationRef in annotations.ArrayList)
                 {
-                    PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject((PdfObject)annotationRef);
+                    PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject(annotationRef);
                     PdfName subType = (PdfName)PdfReader.GetPdfObject(annot.Get(PdfName.Subtype));
                     // Assumes every annotation has a Subtype; a missing one makes subType null and
                     // throws here.

@@ -165,7 +165,7 @@ namespace IXVARO.Dps.Mail.Mime
             var msg = ISoftMime.ToIndependentSoftMessage("", isoftByteMsg);
 
             var title = MailUtil.FileTitleFromSubject(msg.Subject, "eml");
-            var document = parentDoc.NewEmailFromStore(title, "", parentDoc.EmbedOffset, targetUri.Locator, 0) as DpsEmail;
+            var document = parentDoc.NewEmailFromStore(title, "", parentDoc.EmbedOffset, targetUri.Locator, 0);
 
             document.IsReanalyzedDoc = true;
             document.AppliedProcesses |= SubProcessFlags.Expand;

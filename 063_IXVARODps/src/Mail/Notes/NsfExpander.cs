@@ -75,8 +75,8 @@ namespace IXVARO.Dps.Mail.Notes
         NotesDocument note = FindNotesDocument(dbMgr.NotesDb, targetUri.Locator);
 
         string parentFolder = targetUri.CompositeFolderPart;
-        DpsEmail doc = (DpsEmail)parentDoc.NewEmailFromStore(MailUtil.FileTitleFromSubject(note.GetItemText("Subject"), "lnd"), parentFolder,
-          (int)parentDoc.EmbedOffset, targetUri.Locator);
+        DpsEmail doc = parentDoc.NewEmailFromStore(MailUtil.FileTitleFromSubject(note.GetItemText("Subject"), "lnd"), parentFolder,
+          parentDoc.EmbedOffset, targetUri.Locator);
 
         doc.IsReanalyzedDoc = true;
 
@@ -401,7 +401,7 @@ namespace IXVARO.Dps.Mail.Notes
       {
         // CurrentOffset is the item's embed offset, which ExpandSingle later reads back as
         // EmbedOffset when one message is re-opened by locator.
-        DpsEmail doc = (DpsEmail)parentDoc.NewEmailFromStore(mailFileName, parentFolder, (int)CurrentOffset, locator, note.Size);
+        DpsEmail doc = parentDoc.NewEmailFromStore(mailFileName, parentFolder, CurrentOffset, locator, note.Size);
 
         DocumentExpanded(doc);
 

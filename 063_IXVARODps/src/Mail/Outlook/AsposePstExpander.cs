@@ -46,7 +46,7 @@ namespace IXVARO.Dps.Mail.Outlook
         /// <summary>
         /// Constructor
         /// </summary>
-        public AsposePstExpander() : base((ExpanderBase)null)
+        public AsposePstExpander() : base(null)
         {
         }
 
