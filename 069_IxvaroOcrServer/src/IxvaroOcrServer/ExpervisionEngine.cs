@@ -465,7 +465,7 @@ namespace IxvaroOcrServer
                     if (TextFlag) { Expervision.usPageCur = 0; }
                     else { Expervision.usPageCur = (short)(Global.CurrentPage - 1); }
 
-                    Global.ActualPage = Global.PageNumbers[(int)(Global.CurrentPage - 1)];
+                    Global.ActualPage = Global.PageNumbers[Global.CurrentPage - 1];
                     m_Owner.PageStart(Global.ActualPage);
 
                     ErrCode = SafeInvoke.rtk.RTKClientPageInsert(Expervision.PRTKCLIENT, Expervision.usPageCur);
@@ -745,7 +745,7 @@ namespace IxvaroOcrServer
                         else
                         {
                             Global.CurrentPage += 1;
-                            Global.ActualPage = Global.PageNumbers[(int)(Global.CurrentPage - 1)];
+                            Global.ActualPage = Global.PageNumbers[Global.CurrentPage - 1];
 
                             Global.OutputText = tmpText.ToString() + asPages[i];
                             // A page with no text still produces an entry so page numbering in the
@@ -830,7 +830,7 @@ namespace IxvaroOcrServer
             try
             {
                 //Get the current image to process            
-                string sImage = CShell.GetAnsiFilename(Global.SinglePageFiles[(int)(Global.CurrentPage - 1)], false);
+                string sImage = CShell.GetAnsiFilename(Global.SinglePageFiles[Global.CurrentPage - 1], false);
                 // A multipage image file is read at the document page's index, and single-page
                 // files always at index 0.
                 int nPageIndex = (Global.IsMultipageImage ? Global.ActualPage - 1 : 0);
