@@ -31,7 +31,7 @@ namespace Relativity.TransferApi.Core.Utility
 				// One of them failed: the other is pointless, stop it and wait for it to end.
 				_logger.Warning(finished.Exception?.GetBaseException(), "One of two essential tasks failed; cancelling the other.");
 				linkedSource.Cancel();
-				Task other = finished == firstTask ? (Task)secondTask : firstTask;
+				Task other = finished == firstTask ? secondTask : firstTask;
 				try
 				{
 					await other.ConfigureAwait(false);

@@ -86,7 +86,7 @@ namespace Relativity.TransferApi.Core.Telemetry.Producers
 		private static IEnumerable<KeyValuePair<string, object>> MergeDimensions(
 			IList<ITelemetryEvent> telemetryEvents) =>
 			telemetryEvents
-				.Select(x => (IReadOnlyDictionary<string, object>) x.Dimensions)
+				.Select(x => x.Dimensions)
 				.SelectMany(dict => dict)
 				.Where(x => x.Key != "UtcTimestamp" && x.Key != "CorrelationID" && x.Key != "job.id" &&
 				            x.Key != "service.name");

@@ -48,7 +48,7 @@ namespace Relativity.TransferApi.Core.Transfers.ProgressReporting
 		{
 			// Casts the source and destination; a value of another type throws here, inside the
 			// caller's catch.
-			_logger.WithSensitiveData(LoggerProperty.Source, ((ITransferItemReference)transferProgress.Source).AbsolutePath).WithSensitiveData(LoggerProperty.Destination, ((ITransferItemReference)transferProgress.Destination).AbsolutePath).Error(exception, "Unknown exception occurred when reporting an item");
+			_logger.WithSensitiveData(LoggerProperty.Source, transferProgress.Source.AbsolutePath).WithSensitiveData(LoggerProperty.Destination, transferProgress.Destination.AbsolutePath).Error(exception, "Unknown exception occurred when reporting an item");
 		}
 
 		public void LogItemNotTransferred(TransferElementState transferElementState, string reason)
