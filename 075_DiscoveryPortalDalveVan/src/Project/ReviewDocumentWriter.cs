@@ -39,7 +39,7 @@ public class ReviewDocumentWriter : IDataProcessor<ReviewTargetDocument[], FileG
 		this.outputDirectory = DirectoryPath.TempPath().CombineDirectory(new string[] { jobDefinitionId.ToString() });
 		this.outputDirectory.EnsureExists();
 		this.fields = fields;
-		this.parquetWriter = new CommunicatorParquetWriter(this.fields, (CommunicatorParquetWriterOptions)null);
+		this.parquetWriter = new CommunicatorParquetWriter(this.fields, null);
 	}
 
 	public async Task<FileGroup> Process(ReviewTargetDocument[] input)
