@@ -26,7 +26,7 @@ namespace IXVARO.IxvaroInterop.Document
 		{
 			// The cast requires the retriever to also be an enumerable of batches; if it is not,
 			// enumeration throws InvalidCastException.
-			return ((IEnumerable<IList<ConcreteIxvaroDocument>>)_retriever).SelectMany((IList<ConcreteIxvaroDocument> x) => x).GetEnumerator();
+			return _retriever.SelectMany((IList<ConcreteIxvaroDocument> x) => x).GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()

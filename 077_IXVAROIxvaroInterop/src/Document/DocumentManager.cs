@@ -234,7 +234,7 @@ namespace IXVARO.IxvaroInterop.Document
             // FieldCollection, the cast yields null.
             return new ConcreteIxvaroDocument(
                 id
-                , doc.Fields as FieldCollection
+                , doc.Fields
                 ,
                 _getFileManager(id, doc.RecordPath, PageManager.Empty
                         , (MemoField)doc.Fields["TextFilePath"], TextState.Unknown, ""),

@@ -109,7 +109,7 @@ namespace IXVARO.IxvaroInterop.Fields
 
 		public IEnumerator<FieldDefinition> GetEnumerator()
 		{
-			return ((IEnumerable<FieldDefinition>)FieldDefinitions).GetEnumerator();
+			return FieldDefinitions.GetEnumerator();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()

@@ -29,7 +29,7 @@ namespace IXVARO.IxvaroInterop.FileTypeManagement
         public FileTypeManager Open()
         {
             // With no argument, the connection string is read from the shared properties service.
-            string connectionString = ((ISharedPropertiesService)new SharedPropertiesService()).GetFileTypeManagementConnectionString();
+            string connectionString = new SharedPropertiesService().GetFileTypeManagementConnectionString();
             return Open(connectionString);
         }
 

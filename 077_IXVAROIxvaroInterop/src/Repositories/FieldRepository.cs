@@ -21,7 +21,7 @@ namespace IXVARO.IxvaroInterop.Repositories
                 throw new ArgumentNullException(nameof(database));
             }
 
-            Qex = QueryStart.WithDatabase((ICrudDatabase)database);
+            Qex = QueryStart.WithDatabase(database);
         }
 
         public void Create(FieldDefinition definition)

@@ -18,7 +18,7 @@ namespace IXVARO.IxvaroInterop.Repositories
                 throw new ArgumentNullException(nameof(database));
             }
 
-            Qex = QueryStart.WithDatabase((ICrudDatabase)database);
+            Qex = QueryStart.WithDatabase(database);
         }
 
         public IList<KeyValuePair<string, string>> GetAllProps()

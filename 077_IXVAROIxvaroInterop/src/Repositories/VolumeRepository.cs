@@ -14,7 +14,7 @@ namespace IXVARO.IxvaroInterop.Repositories
         /// </summary>
         internal VolumeRepository(IDatabase database)
         {
-            Qex = QueryStart.WithDatabase((ICrudDatabase)database);
+            Qex = QueryStart.WithDatabase(database);
         }
 
         public Volume.Volume Create(string path)
