@@ -433,12 +433,12 @@ namespace OutsideIn
 
 					// Global options must be set before the document is opened. Input options can
 					// only be set once a handle exists, on the line after the switch.
-					SetOptions( ( IOIHandle ) null, OptionScopeValue.Global );
+					SetOptions(null, OptionScopeValue.Global );
 					SetCustomOptions();
 					// The open flags are the source format id (0 when no format is forced), with
 					// the archive-only bit OR-ed in for non-sequential access. For example, an id
 					// of 5 with non-sequential access gives 5 | 67108864 = 67108869.
-					int DocumentFlags = m_srcInfo.exporterOpts.SourceFormat == null ? (int) 0 : m_srcInfo.exporterOpts.SourceFormat.GetId();
+					int DocumentFlags = m_srcInfo.exporterOpts.SourceFormat == null ? 0 : m_srcInfo.exporterOpts.SourceFormat.GetId();
 
 					DocumentFlags |= ( ( m_cumulativeInfo.m_bOpenForNonSequentialAccess ) ? ( int ) OPENDOCUMENT_ARCHIVEONLY : 0 );
 

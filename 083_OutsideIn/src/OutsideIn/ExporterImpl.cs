@@ -415,7 +415,7 @@ namespace OutsideIn
 
 			foreach (var value in m_GroupExportMetrics.Values)
 			{
-				MetricsCollector metrics = value as MetricsCollector;
+				MetricsCollector metrics = value;
 
 				string metricsasJson = metrics.GetOIMetricsAsJson();
 

@@ -135,14 +135,14 @@ namespace OutsideIn
             // day, 11-15 the hour, 5-10 the minute, 0-4 the seconds halved. Example: 0x5A2B6C3E
             // gives 2025-01-11 13:33:60? No: low five bits 30 double to 60 seconds, which carry
             // into the next minute.
-            int year = (int)((DOSTime >> 25 & 127) + 1980);
-            int month = (int)((DOSTime >> 21) & 15);
-            int day = (int)((DOSTime >> 16) & 31);
-            int hour = (int)((DOSTime >> 11) & 31);
-            int minute = (int)((DOSTime >> 5) & 63);
+            int year = (DOSTime >> 25 & 127) + 1980;
+            int month = (DOSTime >> 21) & 15;
+            int day = (DOSTime >> 16) & 31;
+            int hour = (DOSTime >> 11) & 31;
+            int minute = (DOSTime >> 5) & 63;
             // The seconds field stores seconds divided by two, so only even seconds can be
             // represented.
-            int second = (int)((DOSTime & 31) << 1);
+            int second = (DOSTime & 31) << 1;
             // A zero month or day is read as 1, and fields past their range carry into the next
             // unit, so a zero packed time converts to the start of 1980.
             return new DateTime(year, 1, 1).AddMonths(Math.Max(month, 1) - 1).AddDays(Math.Max(day, 1) - 1)

@@ -759,7 +759,7 @@ namespace OutsideIn.Options
 		/// Built with true and an explicit null dictionary. The cast picks the dictionary overload
 		/// of FontAliases.
 		/// </summary>
-		public static OptFontAliasList FontAliasList = new OptFontAliasList(new FontAliases(true, (Dictionary<string, string>)null));
+		public static OptFontAliasList FontAliasList = new OptFontAliasList(new FontAliases(true, null));
 
 		public enum EmbedFontsValue
 		{
