@@ -201,9 +201,9 @@ GROUP BY ImagingSessionId, ItemStateId
 SELECT ISP.Id, ISP.SessionName, ISP.StateId, ISP.TotalDocsToBeImaged, ISP.ProcessedDocuments, ISP.ProcessedPages,
 ISP.Created, ISP.SessionStartTime, ISP.Creator,
 ISNULL(CTE.TotalFailures, 0) AS TotalFailures,
-IIF (ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL, 0,
+IIF (ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL OR DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime) = 0, 0,
 CAST (CAST (ISP.ProcessedPages AS DECIMAL) / ABS(DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime)) AS FLOAT) ) AS PageThroughput,
-IIF (ISP.ProcessedDocuments = 0 OR ISP.ProcessedDocuments = ISP.TotalDocsToBeImaged OR ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL, 0,
+IIF (ISP.ProcessedDocuments = 0 OR ISP.ProcessedDocuments = ISP.TotalDocsToBeImaged OR ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL OR DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime) = 0, 0,
 CAST ((CAST (ISP.ProcessedPages AS DECIMAL) / ( ABS(DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime)))
  * ISP.TotalDocsToBeImaged * (CAST (ISP.ProcessedPages AS DECIMAL)/ISP.ProcessedDocuments)) AS FLOAT) ) AS TimeRemainingInSeconds
 FROM [img].[ImagingSessions] ISP
