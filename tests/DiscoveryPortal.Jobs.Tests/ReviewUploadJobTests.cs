@@ -188,6 +188,20 @@ namespace DiscoveryPortal.Jobs.Tests
         }
 
         [Fact]
+        public async Task A_directory_group_of_two_folders_hands_out_each_folders_own_files()
+        {
+            string first = Path.GetDirectoryName(Write(Path.Combine("two", "first", "a.txt"), "a"));
+            string second = Path.GetDirectoryName(Write(Path.Combine("two", "second", "b.txt"), "b"));
+            var reader = new DiscoveryPortal.Jobs.Review.DirectoryGroupReader(new[] { new DirectoryGroup("custodian 1", new[] { new NativeDirectory(first), new NativeDirectory(second) }) });
+
+            var groups = new List<FileGroup>();
+            await foreach (var group in reader.ReadAll()) groups.Add(group);
+
+            Assert.Equal(new[] { "a.txt" }, groups[0].Files.Select(f => Path.GetFileName((string)f)));
+            Assert.Equal(new[] { "b.txt" }, groups[1].Files.Select(f => Path.GetFileName((string)f)));
+        }
+
+        [Fact]
         public void Pause_resume_cancel_and_delete_move_a_job_through_the_store_and_the_queue()
         {
             string share = Path.Combine(root, "share");

@@ -43,10 +43,9 @@ namespace DiscoveryPortal.Jobs.Review
             await Task.CompletedTask;
             foreach (var (name, directories) in this.directoryGroups)
             {
-                var files = new List<NativeFile>();
-
                 foreach (var directory in directories)
                 {
+                    var files = new List<NativeFile>();
                     var directoryInfo = new DirectoryInfo((string)directory);
 
                     var filesInDirectory = directoryInfo.EnumerateFiles("*.*", SearchOption.AllDirectories);
