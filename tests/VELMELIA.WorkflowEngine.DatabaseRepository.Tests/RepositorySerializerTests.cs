@@ -127,6 +127,22 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository.Tests
         }
 
         [Fact]
+        public void TextHoldingTheSeparatorReadsBack()
+        {
+            var serializer = new TaskDefinitionsSerializer();
+            var task = new TaskDefinitionData(new TaskDefinitionId(7), "Extract", "text | images", "Agent", false, new BaseAgentLibraryPathId(2), @"C:\agents\",
+                                              BaseAgentLibraryPathId.EmptyPathId, "extract.dll", true, 3, 4, FailedTaskAction.Retry, false);
+
+            var read = serializer.DeserializeWorkflowData(serializer.SerializeWorkflowData(task));
+
+            Assert.Equal("text | images", read.Description);
+            Assert.Equal(@"C:\agents\", read.AgentWrapperExePath);
+            Assert.Equal("extract.dll", read.TaskLibraryFileLocation);
+            // A row that needs no escaping is written and read as before.
+            Assert.Equal(@"2|Agents|C:\agents\", new BaseAgentLibraryPathsSerializer().SerializeWorkflowData(new BaseAgentLibraryPath(new BaseAgentLibraryPathId(2), "Agents", @"C:\agents\")));
+        }
+
+        [Fact]
         public async Task UnreachableRepositoryOrBadRowsStopTheImport()
         {
             var json = await ExportAsync();

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using VELMELIA.WorkflowEngine.Repository;
 
 namespace VELMELIA.WorkflowEngine.DatabaseRepository.Serializers
@@ -26,11 +28,13 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository.Serializers
         }
 
         /// <summary>
-        /// Nothing is escaped, so a value that holds '|' produces one more field when read back,
-        /// and the field-count check then rejects the row.
+        /// Only a row whose values hold a '|' is escaped ('\' and '|' each get a '\' before them),
+        /// so every other row is written as before, backslashes in paths included.
         /// </summary>
         internal static string ToSerializedString(params string[] values)
         {
+            if (values.Any(x => x != null && x.Contains(SeparatorString)))
+                values = values.Select(x => x?.Replace("\\", "\\\\").Replace(SeparatorString, "\\" + SeparatorString)).ToArray();
             return string.Join(SeparatorString, values);
         }
 
@@ -61,6 +65,10 @@ namespace VELMELIA.WorkflowEngine.DatabaseRepository.Serializers
             // Split keeps empty entries, so an optional field that was written as empty keeps its
             // position.
             string[] deserializedValues = SerializedString.Split(Separator);
+            // More fields than expected means an escaped row: it splits only at a '|' that is
+            // not escaped, and each field drops its escapes.
+            if (deserializedValues.Length > expectedNumberOfValues)
+                deserializedValues = Regex.Split(SerializedString, @"(?<=(?<!\\)(?:\\\\)*)\|").Select(x => Regex.Replace(x, @"\\([\\|])", "$1")).ToArray();
 
             if (deserializedValues.Length != expectedNumberOfValues)
             {
