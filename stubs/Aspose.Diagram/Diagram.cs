@@ -19,6 +19,9 @@ namespace Aspose.Diagram
     public class CustomValue
     {
         public DateTime ValueDate { get; set; }
+        public string ValueString { get; set; }
+        public double ValueNumber { get; set; }
+        public bool ValueBool { get; set; }
     }
 
     public class CustomProp

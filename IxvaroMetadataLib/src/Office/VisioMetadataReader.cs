@@ -58,8 +58,8 @@ namespace IxvaroMetadataLib.Office
                 // the custom marker set.
                 foreach (CustomProp item in document.DocumentProps.CustomProps)
                 {
-                    // Only date properties get a value; every other custom type is added with an
-                    // empty string.
+                    // Date, string, number and boolean properties get a value; any other custom
+                    // type is added with an empty string.
                     DateTime propDate = DateTime.MinValue;
                     PropertyType type = GetPropertyType(item.PropType);
                     string value = string.Empty;
@@ -78,6 +78,18 @@ namespace IxvaroMetadataLib.Office
                         // Custom dates keep only the day, e.g. 2021-03-04 23:30 becomes
                         // "2021-03-04", so a zone shift can change the date shown.
                         value = propDate.ToString("yyyy-MM-dd");
+                    }
+                    else if (type == PropertyType.String)
+                    {
+                        value = item.CustomValue.ValueString;
+                    }
+                    else if (type == PropertyType.Number)
+                    {
+                        value = item.CustomValue.ValueNumber.ToString();
+                    }
+                    else if (type == PropertyType.Boolean)
+                    {
+                        value = item.CustomValue.ValueBool ? "Yes" : "No";
                     }
                     _items.Add(new DocumentProperty(item.Name, value, GetPropertyType(item.PropType), "Custom Metadata", true));
                 }
