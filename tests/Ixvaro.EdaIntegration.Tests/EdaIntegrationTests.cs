@@ -87,6 +87,26 @@ namespace Ixvaro.EdaIntegration.Tests
         }
 
         [Fact]
+        public void CaseStatisticsSumTheSourcesWarnings()
+        {
+            var edaCase = new Mock<IEdaCase> { DefaultValue = DefaultValue.Mock };
+            edaCase.Setup(c => c.Properties).Returns(new CaseProperties());
+            edaCase.Setup(c => c.EdaEnvironment.SharedProperties).Returns(new EdaSharedProperties());
+            // Nothing listens on port 1, so the OCR counts come back as -1.
+            edaCase.Setup(c => c.Connector).Returns(new DbConnector("127.0.0.1,1", "Case", "sa", "pw"));
+            edaCase.Setup(c => c.OcrItems).Returns(() => new IXVARO.Eda.Repositories.OcrItemsRepository(edaCase.Object));
+            edaCase.Setup(c => c.SourceModel.GetAllSources()).Returns(new[]
+            {
+                new IXVARO.EdaData.Sources.Source { Id = 1, ImportSessionId = 3, Errors = 1, Exceptions = 2 },
+                new IXVARO.EdaData.Sources.Source { Id = 2, ImportSessionId = 3, Exceptions = 5 }
+            });
+
+            var stats = new Statistics.StatisticsManager(null, edaCase.Object).CaseStatistics();
+
+            Assert.Equal((2, 1, 1, 7), (stats.NumSources, stats.NumImportSets, stats.Errors, stats.Warnings));
+        }
+
+        [Fact]
         public void ExceptionFiltersCompareByTypeAndIdListsInOrder()
         {
             var filter = new UnifiedExceptionFilter

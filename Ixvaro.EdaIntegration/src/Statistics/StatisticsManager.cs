@@ -46,6 +46,7 @@ namespace Ixvaro.EdaIntegration.Statistics
                 caseStats.AnalysisYieldSize += sourceStatistics.AnalysisYieldSize;
                 caseStats.Errors += sourceStatistics.Errors;
                 caseStats.Failures += sourceStatistics.Failures;
+                caseStats.Warnings += sourceStatistics.Warnings;
                 caseStats.Inventoried += sourceStatistics.Inventoried;
                 caseStats.InventoriedSize += sourceStatistics.InventoriedSize;
             }
