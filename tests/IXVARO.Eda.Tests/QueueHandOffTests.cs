@@ -12,7 +12,10 @@ using IXVARO.Eda.Processes.Export;
 using IXVARO.Eda.Processes.Indexing;
 using IXVARO.Eda.Roots;
 using IXVARO.EdaData;
+using IXVARO.EdaData.Exceptions;
 using IXVARO.EdaData.Exports;
+using IXVARO.EdaData.Indexing;
+using IXVARO.EdaData.Inventory;
 using IXVARO.EdaData.Management;
 using IXVARO.EdaRepository;
 using Moq;
@@ -112,6 +115,31 @@ namespace IXVARO.Eda.Tests
             Assert.Equal(JobAddedBy(c => new ExceptionManager(c).QueueForReFiltering(true, 0)), JobTakenBy(Activities.Nist));
             Assert.Equal(JobAddedBy(c => new ExportModel(new Mock<IEdaCaseRepository> { DefaultValue = DefaultValue.Mock }.Object, c).QueueExportJob(new Export { ID = 7, Type = ExportType.IXVARODirect }, false, 5)),
                 JobTakenBy(Activities.GenerateExport));
+        }
+
+        [Fact]
+        public void A_cancelled_indexer_commits_only_the_items_it_handed_to_the_engine()
+        {
+            var edaCase = Case();
+            edaCase.Object.Properties.MaxIndexerAttempts = 1; // an item not indexed on its first try fails
+            Mock.Get(edaCase.Object.CustodianModel).Setup(m => m.GetAllCustodianNamesWithId()).Returns(new SortedList<int, string> { { 1, "c" } });
+            Mock.Get(edaCase.Object.SourceModel).Setup(m => m.GetAllSourceLabels()).Returns(new SortedList<int, string> { { 1, "s" } });
+            Mock.Get(edaCase.Object.ImportSessionsModel).Setup(m => m.GetSessionLabelsBySource()).Returns(new SortedList<int, string> { { 1, "i" } });
+            Mock.Get(edaCase.Object.DirectoryEntryModel).Setup(m => m.GetDirectoryEntries(It.IsAny<IEnumerable<int>>())).Returns(new[] { new DirectoryEntry { Id = 1, Path = "d" } });
+            Mock.Get(edaCase.Object.InventoryItemLanguageModel).Setup(m => m.GetLanguagesForDocuments(It.IsAny<IEnumerable<int>>())).Returns(new InventoryItemLanguage[0]);
+            Mock.Get(edaCase.Object.IndexerQueueModel).Setup(m => m.GetItemDataToBeIndexed(5, 0, 1, It.IsAny<int>())).Returns(new[] { 1, 2 }
+                .Select(id => new IndexerItem { InventoryId = id, CustodianID = 1, SourceId = 1, DirectoryID = 1, Content = "text" }).ToList());
+            var failed = new List<ExceptionItem>();
+            Mock.Get(edaCase.Object.ExceptionsModel).Setup(m => m.AddExceptions(It.IsAny<IEnumerable<ExceptionItem>>())).Callback<IEnumerable<ExceptionItem>>(failed.AddRange);
+
+            var source = new IndexerDataSource(edaCase.Object, 5, 1, 0);
+            Assert.True(source.GetNextDoc());
+            typeof(dtSearch.Engine.DataSource).GetProperty("DocId").SetValue(source, 10); // the engine indexed item 1
+            source.Cancel();
+            try { source.GetNextDoc(); } catch (Exception) { } // no case database takes the commit here
+
+            // item 2 was never handed to the engine: it stays queued and is not failed
+            Assert.Empty(failed);
         }
 
         [Fact]

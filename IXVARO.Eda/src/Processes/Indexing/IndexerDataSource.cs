@@ -169,9 +169,9 @@ public class IndexerDataSource : dtSearch.Engine.DataSource
             {
                 if (_indexerQueueBatch != null)
                 {
-                    // The partial batch is committed so that documents already indexed are not
-                    // re-queued.
-                    CommitBatch();
+                    // The partial batch is committed up to the item last handed to the engine, so
+                    // documents already indexed are not re-queued and the rest stay queued untouched.
+                    CommitBatch(_indexerQueueBatch.Current);
                 }
 
                 Log.Info("Indexer [" + _indexId + "] is cancelling");
@@ -386,9 +386,10 @@ public class IndexerDataSource : dtSearch.Engine.DataSource
     /// <summary>
     /// Each item in the batch gets exactly one of three outcomes: indexed (status 1, removed from
     /// the queue), retried (attempt count increased in the queue), or failed permanently (status 3,
-    /// exception logged, removed from the queue).
+    /// exception logged, removed from the queue). Given the item last handed to the engine, the
+    /// items after it are left in the queue as they are.
     /// </summary>
-    private void CommitBatch()
+    private void CommitBatch(IndexerItem lastHandedItem = null)
     {
         _performanceMetrics.CommitBatchSW.Start();
         var updateInventoryItemSB = new StringBuilder();
@@ -439,6 +440,9 @@ public class IndexerDataSource : dtSearch.Engine.DataSource
             if (delete)
                 deleteFromQueueSB.AppendLine(
                     $"DELETE FROM [dbo].[IndexerQueueItems] WHERE [InventoryId]={current.InventoryId};");
+
+            if (current == lastHandedItem)
+                break;
         }
 
         // Commit exceptions first in case of failure
