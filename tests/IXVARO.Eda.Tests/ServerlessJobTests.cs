@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using dtSearch.Engine;
 using IXVARO.Dps;
@@ -10,6 +11,8 @@ using IXVARO.Eda.Models;
 using IXVARO.Eda.Models.CaseModels.Operations;
 using IXVARO.Eda.Models.ImportSets;
 using IXVARO.Eda.Models.Management;
+using IXVARO.Eda.Processes;
+using IXVARO.Eda.Processes.Analytics;
 using IXVARO.Eda.Processes.Export;
 using IXVARO.Eda.Processes.Export.LoadFiles;
 using IXVARO.Eda.Processes.Inventory.Crawlers;
@@ -19,6 +22,7 @@ using IXVARO.EdaData;
 using IXVARO.EdaData.Audit;
 using IXVARO.EdaData.Exceptions;
 using IXVARO.EdaData.Exports;
+using IXVARO.EdaData.Inventory;
 using IXVARO.EdaData.Management;
 using IXVARO.EdaRepository.CaseRepos.Operations;
 using IXVARO.EdaRepository.Management;
@@ -234,6 +238,18 @@ namespace IXVARO.Eda.Tests
             model.SaveExceptionsToFile(file, new[] { item });
 
             Assert.EndsWith(",\"a.txt\",\"Bad \"\"x\"\" value\",\"d\"", File.ReadAllLines(file)[1]);
+        }
+
+        [Fact]
+        public void An_analytics_error_on_a_document_is_stored_against_that_document()
+        {
+            var edaCase = new Mock<IEdaCase> { DefaultValue = DefaultValue.Mock };
+            Mock.Get(edaCase.Object.InventoryItemModel).Setup(m => m.GetInventoryItem(5)).Returns(new InventoryItem { Id = 5, SourceId = 2, CompositeName = "a.msg" });
+            var process = new Mock<AnalyticsProcessBase>(edaCase.Object, new ProcessConfig()) { CallBase = true }.Object;
+
+            typeof(AnalyticsProcessBase).GetMethod("LogDocumentError", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(process, new object[] { 5, new Exception("bad") });
+
+            Mock.Get(edaCase.Object.ExceptionsModel).Verify(m => m.AddException(It.Is<ExceptionItem>(e => e.InventoryId == 5 && e.SourceId == 2 && e.FileRef == "a.msg" && e.Message == "bad")));
         }
 
         [Fact]

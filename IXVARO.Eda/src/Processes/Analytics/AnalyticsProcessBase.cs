@@ -196,12 +196,14 @@ namespace IXVARO.Eda.Processes.Analytics
 
         private void LogExceptionItem(ExceptionItem exceptionItem)
         {
+            // A document's earlier exception for this activity is replaced by the new one.
             // LogException leaves InventoryId null and LogFailure sets it to 0. Both fail this
             // test, because a lifted comparison with null is false, so only their message is
             // logged.
             if (exceptionItem.InventoryId > 0)
             {
                 EdaCase.ExceptionsModel.DeleteException(exceptionItem.InventoryId!.Value, exceptionItem.Activity);
+                EdaCase.ExceptionsModel.AddException(exceptionItem);
             }
             else
             {
