@@ -111,6 +111,20 @@ namespace DiscoveryPortal.Api.Tests
         }
 
         [Fact]
+        public void Load_file_field_mapping_replaces_an_existing_file_only_when_asked()
+        {
+            using (var portal = new PortalHost())
+            {
+                var file = portal.WriteFile("mapping.json", "kept");
+                var mapping = new[] { new { datFieldName = "DOCID", reviewField = new { name = "ControlNumber", displayName = "Control Number" } } };
+                Assert.False((bool)portal.PostJson("api/loadfile/mappings/save", new { fieldMappingsFilePath = file, fieldMappingList = mapping })["success"]);
+                Assert.Equal("kept", File.ReadAllText(file));
+                Assert.True((bool)portal.PostJson("api/loadfile/mappings/save", new { fieldMappingsFilePath = file, fieldMappingList = mapping, overwriteExistingFile = true })["success"]);
+                Assert.Contains("Control Number", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
         public void Review_host_configuration_is_saved_and_read()
         {
             using (var portal = new PortalHost())

@@ -134,7 +134,10 @@ namespace DiscoveryPortal.Api.LoadFiles
         [HttpPost()]
         public IHttpActionResult SaveFieldMappings([FromBody] SaveFieldMappingsRequest request)
         {
-            string fieldMappingsFilePath = loadFileManager.SaveFieldMappings(request.FieldMappingList, request.FieldMappingsFilePath, out long fileSize);
+            long fileSize = 0;
+            string fieldMappingsFilePath = request.OverwriteExistingFile || !File.Exists(request.FieldMappingsFilePath)
+                ? loadFileManager.SaveFieldMappings(request.FieldMappingList, request.FieldMappingsFilePath, out fileSize)
+                : string.Empty;
 
             Responses.SaveFieldMappingsResponse response = new Responses.SaveFieldMappingsResponse
             {
