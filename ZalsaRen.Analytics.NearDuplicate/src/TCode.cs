@@ -253,7 +253,7 @@ namespace ZalsaRen.Analytics.NearDuplicate
             while ((line = reader.ReadLine()) != null)
             {
                 // Lowercased before splitting, so every token is lowercase. StopWords holds
-                // uppercase strings with an ordinal comparer, so none of them match here.
+                // uppercase strings and compares ignoring case, so they still match.
                 line = line.ToLowerInvariant();
                 // The count is taken before splitting, so punctuation and whitespace inside a line
                 // count; line breaks do not.
@@ -375,7 +375,7 @@ namespace ZalsaRen.Analytics.NearDuplicate
             return Hash16Jenkins(UnicodeEncoding.Unicode.GetBytes(data));
         }
 
-        private static readonly HashSet<string> StopWords = new HashSet<string>
+        private static readonly HashSet<string> StopWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "AN", "AND", "ANY", "ARE", "AS", "BE", "BEEN", "BEING", "BUT", "BY", "DO",
             "DOES", "FOR", "HAD", "HAS", "HAVE", "HAVING", "HE", "HER", "HERE",

@@ -116,6 +116,12 @@ namespace ZalsaRen.Analytics.NearDuplicate.Tests
         }
 
         [Fact]
+        public void StopWordsLeaveNoHashInTheTCode()
+        {
+            Assert.Equal(TCode.GenerateTCode("quarterly report").Code, TCode.GenerateTCode("The quarterly report").Code);
+        }
+
+        [Fact]
         public void GroupingReportsARepositoryFailureInsteadOfAnEmptyResultSet()
         {
             Framework.InitializeFramework();
