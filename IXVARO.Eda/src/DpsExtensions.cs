@@ -81,7 +81,7 @@ namespace IXVARO.Eda
                 if (px.FileCat.IsArchive()) exType = EdaExceptionType.ExtractingArchiveFailed;
                 else if (px.FileCat.IsForensicImage()) exType = EdaExceptionType.ExtractingForensicImageFailed;
                 else if (px.FileCat.IsMailStore()) exType = EdaExceptionType.ParseMailLogFailed;
-                else if (px.FileCat.IsUfdr()) exType = EdaExceptionType.UnsupportedUnicodePstMessagage;
+                else if (px.FileCat.IsUfdr()) exType = EdaExceptionType.ExtractionError;
                 else if (px.FileCat.IsEmail()) exType = EdaExceptionType.ParseEmailFailed;
                 // Else - default value stands.
             }

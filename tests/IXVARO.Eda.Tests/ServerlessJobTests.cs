@@ -241,6 +241,14 @@ namespace IXVARO.Eda.Tests
         }
 
         [Fact]
+        public void A_UFDR_parse_failure_is_recorded_as_an_extraction_error()
+        {
+            var item = new ParseException(FileCategory.Ufdr, SubProcessFlags.Expand, "report.xml file may be invalid.").ToExceptionItem(inventoryId: 4);
+
+            Assert.Equal(EdaExceptionType.ExtractionError, item.ExceptionType);
+        }
+
+        [Fact]
         public void An_analytics_error_on_a_document_is_stored_against_that_document()
         {
             var edaCase = new Mock<IEdaCase> { DefaultValue = DefaultValue.Mock };
