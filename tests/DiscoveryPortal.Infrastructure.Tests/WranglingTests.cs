@@ -72,6 +72,26 @@ namespace DiscoveryPortal.Infrastructure.Tests
         }
 
         [Fact]
+        public void Each_source_retrieval_gives_its_own_pst_paths()
+        {
+            using var portal = new Portal();
+            var repository = portal.Get<ISourceFileWranglerRepository>();
+            JobDefinitionId Retrieve(string name)
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(portal.Root, name)).FullName;
+                File.WriteAllText(Path.Combine(folder, name + ".pst"), "x");
+                var job = repository.RequestRetrieveSources(new RetrieveSourcesConfiguration { SelectedSourcesPaths = new List<string> { folder } });
+                Poll(() => (repository.GetRetrievalRequestResults(job, out _, out _), true));
+                return job;
+            }
+            var first = Retrieve("first");
+            Retrieve("second");
+
+            Assert.True(repository.GetRequestedPstFilePaths(first, out var paths));
+            Assert.EndsWith("first.pst", paths.Single());
+        }
+
+        [Fact]
         public void A_cancelled_source_retrieval_and_its_reports_answer_could_not_get_results()
         {
             using var portal = new Portal();

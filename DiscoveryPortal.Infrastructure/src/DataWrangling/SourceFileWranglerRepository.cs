@@ -105,9 +105,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             }
             
             var pstIds = result.Files.Where(f => f.Filetype == ApiUtilities.TypeString(Filetype.PST)).Select(f => f.Id);
-            // Paths come from fileDataByFileId, which holds the most recently completed retrieval,
-            // not necessarily this job's.
-            pstFilePaths = pstIds.Select(pstId => fileDataByFileId[pstId].FullPath).ToList();
+            pstFilePaths = pstIds.Select(pstId => result.FileMetadataByFileId[pstId].FullPath).ToList();
             
             return true;
         }
@@ -163,7 +161,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
         }
 
         /// <summary>
-        /// Also replaces fileDataByFileId, which the PST path lookup reads.
+        /// Also replaces fileDataByFileId with this retrieval's files.
         /// </summary>
         private WranglerRetrieveSourcesResult CreateRetrieveSourcesResult(RetrieveFilesResult apiResult)
         {
