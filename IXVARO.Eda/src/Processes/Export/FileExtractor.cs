@@ -450,7 +450,7 @@ namespace IXVARO.Eda.Processes.Export
                 // There was an issue parsing the message content, so we'll need to fallback and do an HTML extraction to get the body
                 if (extractor is PstExtractor && fileCat != FileCategory.MailFileMsg)
                 {
-                    return FallbackExtractPstMessageContent(sourceFileName, navigator, compositeUri, compositeName, mailstoreId);
+                    return FallbackExtractPstMessageContent(nativeFile, navigator, compositeUri, compositeName, mailstoreId);
                 }
 
                 throw;
