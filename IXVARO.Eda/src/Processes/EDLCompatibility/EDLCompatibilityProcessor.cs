@@ -203,6 +203,15 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
 											// container holding email messages was opened.
 											newContainerClaimed = invItemFileCategory == FileCategory.OutlookItem;
 										}
+										else
+										{
+											// An OST or mbox store of the previous container is
+											// closed, so the new container's store is opened.
+											asposeStore?.Dispose();
+											asposeStore = null;
+											mboxExpander = null;
+											mimeStoreItems = null;
+										}
 									}
 								}
 
