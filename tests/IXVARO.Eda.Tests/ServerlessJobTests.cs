@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using dtSearch.Engine;
 using IXVARO.Dps;
@@ -272,6 +275,27 @@ namespace IXVARO.Eda.Tests
             Assert.Null(model.GetCaseListingNonTICasesOnlyByName("none"));
             Assert.Null(model.GetCaseListingNonTICasesOnlyByUuid("none"));
             Assert.Null(model.GetCaseStatistics("none"));
+        }
+
+        [Fact]
+        public void Smtp_validation_gives_up_on_a_server_that_never_greets()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                string reply = null;
+                var validation = Task.Run(() => new EmailNotificationModel(null, null).ValidateConfiguration("127.0.0.1", port, "", "", false, out reply));
+
+                Assert.True(validation.Wait(TimeSpan.FromSeconds(60)));
+                Assert.False(validation.Result);
+                Assert.NotNull(reply);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

@@ -23,6 +23,12 @@ namespace IXVARO.Eda.Models.Management
         private readonly IEmailNotificationRepository EmailNotificationRepo;
 
         /// <summary>
+        /// Milliseconds a read waits for the SMTP server, so a server that never replies fails
+        /// the session instead of blocking it.
+        /// </summary>
+        private const int SmtpReadTimeout = 30000;
+
+        /// <summary>
         /// Default class constructor.
         /// </summary>
         /// <param name="emailNotificationRepository">The email notification repository to use.</param>
@@ -388,7 +394,7 @@ namespace IXVARO.Eda.Models.Management
         /// <returns>True if we were able to successfully establish a connection to the SMTP server.</returns>
         private static bool ValidateConnectionWithoutSsl(string server, int port, string userId, string passwordRaw, out string replyMessage)
         {
-            using var client = new TcpClient();
+            using var client = new TcpClient { ReceiveTimeout = SmtpReadTimeout };
 
             try
             {
@@ -448,7 +454,7 @@ namespace IXVARO.Eda.Models.Management
         private static bool ValidateConnectionWithSsl(string server, int port, string userId, string passwordRaw, out string replyMessage)
         {
             var useStartTls = UseStartTls(port);
-            using var client = new TcpClient();
+            using var client = new TcpClient { ReceiveTimeout = SmtpReadTimeout };
             try
             {
                 client.Connect(server, port);
@@ -578,7 +584,7 @@ namespace IXVARO.Eda.Models.Management
         private bool SendEmailWithoutSsl(string emailAddresses, string subject, string bodyText, string server, int port,
             string userId, string passwordRaw, out string replyMessage)
         {
-            using var client = new TcpClient();
+            using var client = new TcpClient { ReceiveTimeout = SmtpReadTimeout };
             try
             {
                 client.Connect(server, port);
@@ -641,7 +647,7 @@ namespace IXVARO.Eda.Models.Management
         private bool SendEmailWithSsl(string emailAddresses, string subject, string bodyText, string server, int port, string userId, string passwordRaw, out string replyMessage)
         {
             var useStartTls = UseStartTls(port);
-            using var client = new TcpClient();
+            using var client = new TcpClient { ReceiveTimeout = SmtpReadTimeout };
             try
             {
                 client.Connect(server, port);
