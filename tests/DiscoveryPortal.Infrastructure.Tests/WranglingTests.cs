@@ -111,5 +111,19 @@ namespace DiscoveryPortal.Infrastructure.Tests
                 new SourceSelectionReportConfiguration(job, new Dictionary<string, IList<int>> { ["Plain Text"] = new List<int> { 0 } }, portal.Root));
             Assert.Equal((false, text), (report.Success, report.Errors));
         }
+
+        [Fact]
+        public void A_source_retrieval_with_enhanced_identification_that_is_cancelled_ends_and_leaves_the_job_list()
+        {
+            using var portal = new Portal();
+            var repository = portal.Get<ISourceFileWranglerRepository>();
+            var sources = Directory.CreateDirectory(Path.Combine(portal.Root, "many")).FullName;
+            for (var i = 0; i < 2000; i++) File.WriteAllText(Path.Combine(sources, i + ".txt"), "x");
+
+            var job = repository.RequestRetrieveSources(new RetrieveSourcesConfiguration { SelectedSourcesPaths = new List<string> { sources }, UseEnhancedIdentification = true, EnhancedFileIdentificationThreads = 1 });
+            Assert.True(repository.CancelRequest(job));
+            Assert.False(Poll(() => (repository.RetrieveSourcesResults.ContainsKey(job), repository.GetRetrievalRequestResults(job, out _, out _))));
+            Assert.True(Poll(() => (!repository.GetJobs().Any(), true)));
+        }
     }
 }

@@ -371,8 +371,8 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 
         /// <summary>
         /// Polls every 50 ms until the monitor reports progress, then every 250 ms. Ends when
-        /// identification completes, or, without enhanced identification, when retrieval completes
-        /// or is cancelled.
+        /// identification completes, or, without enhanced identification, when retrieval completes,
+        /// or when retrieval is cancelled.
         /// </summary>
         private async Task WaitForRetrieveSourceComplete(JobDefinitionId jobId)
         {
@@ -398,11 +398,11 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                 {
                     finishedLoading = identificationProgressDefinition.Status == JobStatusEnum.Complete;
                 }
-                else if (retrievalProgressDefinition != null && !retrievalProgressDefinition.EnhancedFileIdentification)
+                else if (retrievalProgressDefinition != null && (!retrievalProgressDefinition.EnhancedFileIdentification || retrievalProgressDefinition.RetrievalCancelled))
                 {
                     var status = retrievalProgressDefinition.Status;
-                    // With enhanced identification on, a retrieval-only Cancelled status does not
-                    // end the loop; only identification reaching Completed does.
+                    // A cancelled retrieval never starts identification, so its Cancelled status
+                    // ends the loop with enhanced identification on too.
                     finishedLoading = status == JobStatusEnum.Complete || status == JobStatusEnum.Cancelled;
                 }
                 await Task.Delay(delay);
