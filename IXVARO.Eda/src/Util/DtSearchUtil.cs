@@ -14,6 +14,9 @@ namespace IXVARO.Eda.Util
     {
         public static void ConfigureOptions(IEdaCase currentCase)
         {
+            // The engine path is set before the options object is created, so the engine loads
+            // from there.
+            SetDtSearchEnginePath();
             using (Options options = new Options())
             {
                 options.Hyphens = (HyphenFlags)currentCase.Properties.Hyphens;
@@ -45,11 +48,9 @@ namespace IXVARO.Eda.Util
                     options.TextFlags = options.TextFlags | TextFlags.dtsoTfAutoRecognizeDates;
                 }
 
-                // Save persists the options for the engine. The engine path is set only after the
-                // options are saved and disposed.
+                // Save persists the options for the engine.
                 options.Save();
             }
-            SetDtSearchEnginePath();
         }
 
         public static bool DtConfigPathIsValid(string dtConfigDir)
