@@ -481,11 +481,13 @@ namespace IXVARO.Dps.Content
         }
 
         /// <summary>
-        /// Saves global converter options. The home directory and override table are set only if
-        /// the configured directory exists, otherwise the defaults apply.
+        /// Sets the engine path first, then saves global converter options. The home directory and
+        /// override table are set only if the configured directory exists, otherwise the defaults
+        /// apply.
         /// </summary>
         private void Configure()
         {
+            Util.SetDtSearchEnginePath();
             var opt = new Options
             {
                 BinaryFiles = BinaryFilesSettings.AutoDetect | BinaryFilesSettings.ByContent,
@@ -501,7 +503,6 @@ namespace IXVARO.Dps.Content
             }
 
             opt.Save();
-            Util.SetDtSearchEnginePath();
         }
 
         /// <summary>
