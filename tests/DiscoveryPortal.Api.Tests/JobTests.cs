@@ -192,6 +192,34 @@ namespace DiscoveryPortal.Api.Tests
         }
 
         [Fact]
+        public void A_template_file_from_another_workspace_is_imported_with_a_field_it_cannot_match_left_open()
+        {
+            using (var platform = Platform())
+            using (var portal = new PortalHost())
+            {
+                LogIn(portal, platform);
+                var caseId = Guid.NewGuid();
+                var fields = new[] { "DocID", "Custodian" }.Select(name => (string)portal.PostJson($"api/ixvaro/cases/{caseId}/fields",
+                    new { name, type = "CustomFieldLookup", fieldIds = new string[0] })["createdField"]["id"]).ToArray();
+                foreach (var form in new[] { "relativity", "relativityOne" })
+                {
+                    var file = Path.Combine(portal.Root, form + ".l2r");
+                    portal.PostJson($"api/jobs/ixvaro/{form}/fieldmap/template/export", new
+                    {
+                        file, ixvaroCaseId = caseId, relativityWorkspaceId = 1001,
+                        mappedFields = fields.Select(f => new { source = f, target = 1003 }),
+                        ixvaroRelativityConfiguration = new { name = "export", relativityDocumentsOptions = new { includeNatives = true } }
+                    });
+                    // As if saved in another workspace: fields are matched by name, and the second
+                    // mapping finds no field left to match.
+                    File.WriteAllText(file, File.ReadAllText(file).Replace("\"workspaceId\": 1001", "\"workspaceId\": 2001"));
+                    var map = portal.GetJson($"api/jobs/ixvaro/{form}/fieldmap/template/import?file={file}&ixvaroCaseId={caseId}&relativityWorkspaceId=1001")["fieldMap"];
+                    Assert.Equal(new[] { "Control Number", "Control Number", null }, map.Select(m => (string)m.SelectToken("target.name")));
+                }
+            }
+        }
+
+        [Fact]
         public void A_running_job_is_paused_resumed_cancelled_and_deleted_and_the_runner_shut_down()
         {
             var release = new ManualResetEventSlim();

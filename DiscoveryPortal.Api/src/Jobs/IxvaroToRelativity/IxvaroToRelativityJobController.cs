@@ -283,7 +283,7 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity
 						: template.FieldMappings.Select(f => new FieldIdMapping
 						{
 							Source = IxvaroField.Create(f.Source)
-							, Target = RelativityField.Create(f.Target)
+							, Target = f.Target == null ? null : RelativityField.Create(f.Target)
 						}).ToList()
 					, RelativityFields = this.relativity.GetFields(request.RelativityWorkspaceId).Select(RelativityField.Create).ToList()
 					, IxvaroRelativityConfiguration = template?.IxvaroToRelativityConfiguration

@@ -302,7 +302,7 @@ namespace DiscoveryPortal.Api.Jobs.IxvaroToRelativity
                         : template.FieldMappings.Select(f => new FieldIdMapping<DiscoveryPortal.Api.Ixvaro.IxvaroField, RelativityField>
                         {
                             Source = DiscoveryPortal.Api.Ixvaro.IxvaroField.Create(f.Source),
-                            Target = RelativityField.Create(f.Target)
+                            Target = f.Target == null ? null : RelativityField.Create(f.Target)
                         }).ToList(),
                     RelativityFields = relativity.GetFields(request.RelativityWorkspaceId).Select(RelativityField.Create).ToList(),
                     IxvaroRelativityConfiguration = template?.IxvaroToRelativityConfiguration
