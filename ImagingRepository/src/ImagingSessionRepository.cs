@@ -189,7 +189,8 @@ WHERE [Id]=@sessionId
             // Failed items are counted per session in the CTE. "--SqlPlaceholder" and
             // "--SessionIdPlaceholder" are SQL comments, so with sessionId 0 they stay inert and
             // every session in the listed states is returned. A nonzero id narrows both the
-            // failure count and the session row to that one session.
+            // failure count and the session row to that one session. Time remaining is the pages
+            // still to do (at the average pages per document so far) divided by the page throughput.
             string reText = @"
         ;WITH CTE AS
 (SELECT ImagingSessionId, ItemStateId, COUNT(*) as TotalFailures
@@ -203,9 +204,9 @@ ISP.Created, ISP.SessionStartTime, ISP.Creator,
 ISNULL(CTE.TotalFailures, 0) AS TotalFailures,
 IIF (ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL OR DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime) = 0, 0,
 CAST (CAST (ISP.ProcessedPages AS DECIMAL) / ABS(DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime)) AS FLOAT) ) AS PageThroughput,
-IIF (ISP.ProcessedDocuments = 0 OR ISP.ProcessedDocuments = ISP.TotalDocsToBeImaged OR ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL OR DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime) = 0, 0,
-CAST ((CAST (ISP.ProcessedPages AS DECIMAL) / ( ABS(DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime)))
- * ISP.TotalDocsToBeImaged * (CAST (ISP.ProcessedPages AS DECIMAL)/ISP.ProcessedDocuments)) AS FLOAT) ) AS TimeRemainingInSeconds
+IIF (ISP.ProcessedDocuments = 0 OR ISP.ProcessedPages = 0 OR ISP.ProcessedDocuments = ISP.TotalDocsToBeImaged OR ISP.SessionStartTime IS NULL OR ISP.LastUpdated IS NULL OR DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime) = 0, 0,
+CAST ((ISP.TotalDocsToBeImaged - ISP.ProcessedDocuments) * (CAST (ISP.ProcessedPages AS DECIMAL)/ISP.ProcessedDocuments)
+ / (CAST (ISP.ProcessedPages AS DECIMAL) / ( ABS(DATEDIFF (SECOND, ISP.LastUpdated, ISP.SessionStartTime)))) AS FLOAT) ) AS TimeRemainingInSeconds
 FROM [img].[ImagingSessions] ISP
 LEFT JOIN CTE 
 ON ISP.Id = CTE.ImagingSessionId
