@@ -696,8 +696,8 @@ namespace IXVARO.PstMsgProcessor
         {
             byte[] guids;
             DirectoryEntry entry;
-            // GUIDs are written in the SortedList's key order, which is by hash code. That
-            // position is the index used in SaveNumericalNamedPropertyData and
+            // GUIDs are written in the SortedList's key order, which is the order they were added.
+            // That position is the index used in SaveNumericalNamedPropertyData and
             // SaveStringNamedPropertyData.
             if (_nameIds.Any())
             {
@@ -1131,7 +1131,7 @@ namespace IXVARO.PstMsgProcessor
                 default:
                     if (guid == default(Guid)) guid = PropertySets.GetGuidForName(propSetName);
 
-                    if (!_guids.ContainsValue(guid)) _guids.Add(guid.GetHashCode(), guid);
+                    if (!_guids.ContainsValue(guid)) _guids.Add(_guids.Count, guid);
 
                     guidIndex = (ushort)(_guids.IndexOfValue(guid) + 3);
 
@@ -1183,7 +1183,7 @@ namespace IXVARO.PstMsgProcessor
             }
             else
             {
-                if (!_guids.ContainsValue(guid)) _guids.Add(guid.GetHashCode(), guid);
+                if (!_guids.ContainsValue(guid)) _guids.Add(_guids.Count, guid);
 
                 guidIndex = (ushort)(_guids.IndexOfValue(guid) + 3);
             }

@@ -184,6 +184,20 @@ namespace IXVARO.PstMsgProcessor.Tests
         }
 
         [Fact]
+        public void WrittenMsg_KeepsNamedPropertiesOfTwoPropertySetsApart()
+        {
+            // PSETID_Appointment (the label), added after PSETID_Address, has the smaller GUID hash code.
+            var email = new Email { Subject = "Call", MessageClass = "IPM.Note", Label = 3 };
+            email.ContactData.ContactEmail = "bob@example.com";
+
+            var writer = CustomMsgWriterEngine.CreateWriter(email);
+            writer.WriteMsg();
+            var read = CustomMsgReaderEngine.FromBuffer(writer.MessageBytes);
+            Assert.Equal("bob@example.com", read.ContactData.ContactEmail);
+            Assert.Equal(3, read.Label);
+        }
+
+        [Fact]
         public void CompressedRtf_MatchesTheFormatAndHandlesEveryHeaderType()
         {
             var codec = RtfInMsgCompresserDecompresser.GetInstance();
