@@ -112,6 +112,34 @@ namespace IxvaroOcrServer.Tests
         }
 
         [Fact]
+        public void Recognize_WithARange_NumbersThePickedRecordsByTheirPositions()
+        {
+            var events = new List<string>();
+            var server = NewServer(events);
+            server.PopulateEngines(OcrEngines.OCR_ENGINE_VINTASOFT);
+            server.SetActiveEngine(OcrEngines.OCR_ENGINE_VINTASOFT);
+            server.InitializeEngine();
+            server.ActiveEngine.SetTextOutput();
+
+            // Records 1 and 3 of a three-page file are picked.
+            var pages = (object[,])Array.CreateInstance(typeof(object), new[] { 3, 3 }, new[] { 1, 1 });
+            for (int i = 1; i <= 3; i++)
+            {
+                pages[1, i] = i != 2;
+                pages[2, i] = Tiff;
+                pages[3, i] = i;
+            }
+            string output = Path.Combine(_dir, "range.txt");
+            server.ActiveEngine.Recognize(output, 3, "1,3", pages);
+
+            Assert.Equal(new[] { "start 1", "start 3" }, events.Where(e => e.StartsWith("start")).ToArray());
+            string[] text = File.ReadAllText(output).Split('\f');
+            Assert.Equal(3, text.Length);
+            Assert.Contains("(Page was not flagged for OCR)", text[1]);
+            Assert.Contains("(Error occurred while OCRing this page)", text[2]);
+        }
+
+        [Fact]
         public void ConvertToFileFromBuffer_GoesThroughATempFile()
         {
             var events = new List<string>();

@@ -748,7 +748,7 @@ namespace IxvaroOcrServer
                 for (int pageNumber = 0; pageNumber < Global.TotalPages; pageNumber++)
                 {
                     // Fire event
-                    RaisePageStart(pageNumber + 1);
+                    RaisePageStart(Global.PageNumbers[pageNumber]);
                     // Log page start time
                     dtPageStart = DateTime.Now;
                     // Reset params for next page

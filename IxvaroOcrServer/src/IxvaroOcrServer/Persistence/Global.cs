@@ -229,9 +229,8 @@ namespace IxvaroOcrServer.Persistence
 
 
             SinglePageFiles = (from s in RecCount select Convert.ToString(Files[2, s])).ToArray(); // 2 = full path, in each row store full path per record
-            // Numbered 1 to TotalPages whatever the record positions. Picking records 2 and 5
-            // gives {1, 2}.
-            PageNumbers = (from x in Enumerable.Range(1, TotalPages) select (short)x).ToArray();
+            // Numbered by the picked records' positions. Picking records 2 and 5 gives {2, 5}.
+            PageNumbers = (from x in RecCount select (short)x).ToArray();
             BatesNumbers = (from x in Enumerable.Range(1, nTotalRecords) select Convert.ToString(Files[3, x])).ToArray();// 3 = bates from Metadata, Files: 3 columns x rec#
 
             int result = TotalPages;
