@@ -290,6 +290,22 @@ namespace DiscoveryPortal.DalveVan.Tests
             Assert.Equal(9, (int)finalizeRequest["receipt"]["uploadRequestID"]);
         }
 
+        [Fact]
+        public async Task A_beta_users_containers_point_at_the_beta_imports_folder()
+        {
+            using var service = new ReviewServiceStandIn(r => r.Query["method"] == "get.userdata"
+                ? (200, "{\"bValidLogin\":true,\"userID\":7,\"userName\":\"jdoe\",\"BetaMode\":true}")
+                : (200, "{\"FtpURL\":\"ftp://127.0.0.1/\",\"uploadPath\":\"/123/\"}"));
+            using var provider = Services(new ReviewSettings { AuthenticationUrl = service.Url, UploadType = UploadType.Ftp });
+            var manifest = provider.GetRequiredService<IReviewProcessorFactory>()
+                .CreateManifestProcessor(Upload(), new JobDefinitionId(Guid.NewGuid()), null, CancellationToken.None);
+
+            await manifest.Initialize();
+            var container = await manifest.Process(new UploadContainer { ArchivePath = new FilePath(Path.Combine(root, "Case_A.zip")), CompressedBytes = 1 });
+
+            Assert.Equal(new Uri("ftp://127.0.0.1/_ImportsBeta/jdoe/123"), container.UploadUri);
+        }
+
         private string Archive(string name, int size, int seed) => WriteFile(Path.Combine("staging", name), size, seed);
 
         [Fact]

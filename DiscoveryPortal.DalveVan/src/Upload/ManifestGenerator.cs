@@ -141,7 +141,7 @@ namespace DiscoveryPortal.DalveVan.Upload
                 // with path "/123/" gives root\_ImportsBeta\jdoe\123.
                 var path = new DirectoryPath(uploadUri.LocalPath).CombineDirectory(
                     uploadUri.LocalPath,
-                    uploadData.userData.BetaMode ? "_ImportsBeta" : string.Empty,
+                    uploadData.manifest.bBetaMode ? "_ImportsBeta" : string.Empty,
                     uploadData.manifest.userName,
                     uploadData.receipt.uploadPath.Trim(new char[] { '/' }));
                 uploadUri = new Uri(uploadUri, path.FullPath);
@@ -150,7 +150,7 @@ namespace DiscoveryPortal.DalveVan.Upload
             {
                 var path = new DirectoryPath(uploadUri.LocalPath).CombineDirectory(
                     uploadUri.LocalPath,
-                    uploadData.userData.BetaMode ? "_ImportsBeta" : "",
+                    uploadData.manifest.bBetaMode ? "_ImportsBeta" : "",
                     uploadData.manifest.userName,
                     uploadData.receipt.uploadPath.Trim(new char[] { '/' }));
                 uploadUri = new Uri(uploadUri, path.FullPath);
