@@ -219,6 +219,21 @@ namespace NearNativeImagingLib.Tests
         }
 
         [Fact]
+        public void FinalizeImaging_WithResizingWhereEveryItemFailed_LeavesSessionFailed()
+        {
+            int id = Client().CreateSession(new NewImagingSession("Resizing", "CASE1", "me", workDir) { ResizingType = ResizingTypes.EightFiveByEleven });
+            Client().AddItems(new List<INewImagingItem> { Item(id, "memo.txt") });
+            store.Sessions[id].State = ImagingSessionState.InProgress;
+            store.Items.Single().ItemState = ImagingItemState.Fail;
+
+            // Resizing cannot start after a failed imaging pass, so finalization still reports an error.
+            Assert.Throws<NearNativeImagingException>(() => Worker().FinalizeImagingSession(id));
+            Assert.Equal(ImagingSessionState.Failed, State(id));
+            Assert.Equal("All 1 items had errors.", store.Sessions[id].ErrorMessage);
+            Assert.True(store.Sessions[id].IsFinalized);
+        }
+
+        [Fact]
         public void ResizingProvider_MapsEngineResultsOntoItemStates()
         {
             string letter = Copy("OnePage9x12.tif");

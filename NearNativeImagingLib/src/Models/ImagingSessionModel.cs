@@ -223,9 +223,9 @@ namespace NearNativeImagingLib.Models
                 const string eMessage = "Failed to finalize session Id: ";
                 string sessiomErrorMessage = eMessage + sessionId + " Error: " + ex.ToLogMessage();
                 Log.Error(sessiomErrorMessage);
-                // Only a session read as InProgress is downgraded; otherwise the null state and
-                // message are passed on unchanged.
-                if (imagingSession != null && imagingSession.State == ImagingSessionState.InProgress)
+                // Only a session read as InProgress and not already found Failed is downgraded;
+                // otherwise the state and message are passed on unchanged.
+                if (imagingSession != null && imagingSession.State == ImagingSessionState.InProgress && newState != ImagingSessionState.Failed)
                 {
                     newState = ImagingSessionState.CompletedWithErrors;
                     message = sessiomErrorMessage;
