@@ -114,7 +114,7 @@ namespace Norbenor.Transfer
 		// a tcp socket used for sending message from the client to server
 		private Socket writeSocket;
 
-		// start time of the transfer (mili sec)
+		// start time of the transfer (mili sec, as System.Environment.TickCount)
 		private int _startTime;
 		protected internal string id;
 		protected bool debugEnabled;
@@ -146,7 +146,7 @@ namespace Norbenor.Transfer
 			_order = order;
 			id = jobId;
 			debugEnabled = debug;
-			_startTime = DateTime.Now.Millisecond;
+			_startTime = System.Environment.TickCount;
 		}
 
 		/// <summary>  Constructor for Gateway.
@@ -156,7 +156,7 @@ namespace Norbenor.Transfer
 		/// </param>
 		protected Session(bool debug)
 		{
-			this._startTime = DateTime.Now.Millisecond;
+			this._startTime = System.Environment.TickCount;
 			this.debugEnabled = debug;
 		}
 

@@ -27,6 +27,12 @@ namespace Norbenor.Transfer.Tests
             }
         }
 
+        private sealed class BareSession : Session
+        {
+            public BareSession() : base(false) { }
+            public override void handleAscpCrash() { }
+        }
+
         private readonly string work = Path.Combine(Path.GetTempPath(), "norbenor-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string outDir;
         private readonly FaspManager fm;
@@ -105,6 +111,14 @@ namespace Norbenor.Transfer.Tests
             Assert.Throws<FaspManagerException>(() => fm.startTransfer(new JobOrder(new RemoteFileLocation("h", "u", "p"), new RemoteFileLocation("h", "u", "p"), new XferParams()), null));
             var persistent = new JobOrder(new LocalFileLocation(), new RemoteFileLocation("h", "u", "p"), new XferParams { persist = true });
             Assert.Throws<FaspManagerException>(() => fm.startTransfer(persistent, 2));
+        }
+
+        [Fact]
+        public void StartTimesOfSessionsMadeOneAndAHalfSecondsApartDifferByThat()
+        {
+            int first = new BareSession().getStartTime();
+            Thread.Sleep(1500);
+            Assert.InRange(new BareSession().getStartTime() - first, 1400, 10000);
         }
 
         [Fact]
