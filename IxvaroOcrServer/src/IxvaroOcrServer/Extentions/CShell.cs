@@ -57,7 +57,7 @@ namespace IxvaroOcrServer.Extentions
             IntPtr ptr1 = hstr1.AddrOfPinnedObject();
             GCHandle hstr2 = GCHandle.Alloc(sAnsiFilename, GCHandleType.Pinned);
             IntPtr ptr2 = hstr2.AddrOfPinnedObject();
-            lResult = IxvaroOcrServer.WinAPI.SafeInvoke.kernel32.GetShortPathNameW(ptr1.ToInt32(), ptr2.ToInt32(), lLen);
+            lResult = IxvaroOcrServer.WinAPI.SafeInvoke.kernel32.GetShortPathNameW(ptr1, ptr2, lLen);
             hstr1.Free();
             hstr2.Free();
 

@@ -47,7 +47,7 @@ namespace IxvaroOcrServer.WinAPI
 
             public static void Sleep(int dwMilliseconds) => UnSafe.kernel32.Sleep(dwMilliseconds);
 
-            public static int GetShortPathNameW(int lpszLongPath, int lpszShortPath, int cchBuffer) => UnSafe.kernel32.GetShortPathNameW(lpszLongPath, lpszShortPath, cchBuffer);
+            public static int GetShortPathNameW(IntPtr lpszLongPath, IntPtr lpszShortPath, int cchBuffer) => UnSafe.kernel32.GetShortPathNameW(lpszLongPath, lpszShortPath, cchBuffer);
 
             public static int IsBadCodePtr(int lpfn) => UnSafe.kernel32.IsBadCodePtr(lpfn);
         }

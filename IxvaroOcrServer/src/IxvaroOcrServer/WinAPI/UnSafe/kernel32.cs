@@ -13,9 +13,9 @@ namespace IxvaroOcrServer.WinAPI.UnSafe
     public static class kernel32
     {
         /// <summary>
-        /// The wide-character entry points in this class take the path as an int address rather
-        /// than a string, so callers must pin and pass a pointer themselves, and this only works in
-        /// a 32-bit process.
+        /// The wide-character entry points in this class take the path as an address rather than a
+        /// string, so callers must pin and pass a pointer themselves. All but GetShortPathNameW take
+        /// it as an int, which only works in a 32-bit process.
         /// </summary>
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         public static extern int DeleteFileW(int lpFileName);
@@ -45,7 +45,7 @@ namespace IxvaroOcrServer.WinAPI.UnSafe
 
 
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern int GetShortPathNameW(int lpszLongPath, int lpszShortPath, int cchBuffer);
+        public static extern int GetShortPathNameW(IntPtr lpszLongPath, IntPtr lpszShortPath, int cchBuffer);
 
         /// <summary>
         /// The caller must pre-fill lpBuffer to at least nSize characters; the return value is the
