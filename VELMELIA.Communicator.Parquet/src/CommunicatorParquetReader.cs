@@ -169,10 +169,12 @@ namespace VELMELIA.Communicator.Parquet
                 // otherwise.
                 Type sourceType = fieldsToRead.First(f => f.FieldId == new FieldId(column.Field.Name)).Type;
                 // A column that allows nulls is looked up by its nullable CLR type, so int columns
-                // with nulls match int? converters.
+                // with nulls match int? converters. A list column falls back to its plain type,
+                // since the writer holds value-type items as nullable for its empty lists.
                 Type parquetType = column.Field.ClrNullableIfHasNullsType ?? column.Field.ClrType;
                 ParquetConverterDelegate convertBack = ParquetUtils.GetConvertBack(
-                    options.GetConvertBackConverter(sourceType, parquetType, column.Field.IsArray)!);
+                    (options.GetConvertBackConverter(sourceType, parquetType, column.Field.IsArray)
+                        ?? (column.Field.IsArray ? options.GetConvertBackConverter(sourceType, column.Field.ClrType, true) : null))!);
 
                 if (column.Field.IsArray)
                 {

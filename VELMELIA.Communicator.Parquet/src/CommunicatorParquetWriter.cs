@@ -131,6 +131,13 @@ namespace VELMELIA.Communicator.Parquet
             ParquetConverterDelegate converter,
             Type enumerableType)
         {
+            // Items of a value type are held as nullable, so the null of an empty list stays a
+            // null rather than becoming a default item.
+            if (enumerableType.IsValueType && Nullable.GetUnderlyingType(enumerableType) == null)
+            {
+                enumerableType = typeof(Nullable<>).MakeGenericType(enumerableType);
+                field = new DataField(field.Name, typeof(IEnumerable<>).MakeGenericType(enumerableType));
+            }
             Array values = Array.CreateInstance(enumerableType, 0);
             List<int> repetitions = new List<int>();
 

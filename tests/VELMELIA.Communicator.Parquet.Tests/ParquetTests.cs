@@ -107,6 +107,24 @@ namespace VELMELIA.Communicator.Parquet.Tests
             Assert.Throws<ArgumentException>(() => new UriConverter());
         }
 
+
+        [Fact]
+        public void An_empty_list_of_integers_reads_back_empty()
+        {
+            var counts = new FieldDefinition(new FieldId("Counts"), typeof(IEnumerable<int>));
+            var full = new Document(new[] { counts });
+            full.SetValue<IEnumerable<int>>(counts.FieldId, new[] { 1, 2 });
+            var empty = new Document(new[] { counts });
+            empty.SetValue<IEnumerable<int>>(counts.FieldId, new int[0]);
+
+            var stream = new MemoryStream();
+            new CommunicatorParquetWriter(new[] { counts }).Write(stream, new[] { full, empty });
+            var read = new CommunicatorParquetReader(new[] { counts }).Read(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(new[] { 1, 2 }, read[0].GetValue<IEnumerable<int>>(counts.FieldId));
+            Assert.Empty(read[1].GetValue<IEnumerable<int>>(counts.FieldId));
+        }
+
         private sealed class UriConverter : ParquetConverter<Uri, Uri>
         {
             public override Uri ConvertBack(Uri output) => output;
