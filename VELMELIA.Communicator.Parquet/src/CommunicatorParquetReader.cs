@@ -83,13 +83,14 @@ namespace VELMELIA.Communicator.Parquet
 
         /// <summary>
         /// Splits a list column's flat values into one array per document, cutting where the
-        /// repetition level returns to 0.
+        /// repetition level returns to 0. Each array holds the item type that the column's
+        /// converter takes, so a list of int? gives int?[] and a list of int gives int[].
         /// </summary>
-        private Array GetDocValues(Type sourceType, DataColumn column)
+        private Array GetDocValues(Type itemType, DataColumn column)
         {
             int documentCount = GetDocumentCount(column);
 
-            Array values = Array.CreateInstance(column.Field.ClrType.MakeArrayType(), documentCount);
+            Array values = Array.CreateInstance(itemType.MakeArrayType(), documentCount);
 
             int repetitionIndex = 0;
             for (int i = 0; i < documentCount; i++)
@@ -101,7 +102,7 @@ namespace VELMELIA.Communicator.Parquet
                     throw new InvalidOperationException("First element of a repetition level should be 0");
 
                 Array arrayValue = Array.CreateInstance(
-                    column.Field.ClrType,
+                    itemType,
                     0);
 
                 do
@@ -172,13 +173,13 @@ namespace VELMELIA.Communicator.Parquet
                 // with nulls match int? converters. A list column falls back to its plain type,
                 // since the writer holds value-type items as nullable for its empty lists.
                 Type parquetType = column.Field.ClrNullableIfHasNullsType ?? column.Field.ClrType;
-                ParquetConverterDelegate convertBack = ParquetUtils.GetConvertBack(
-                    (options.GetConvertBackConverter(sourceType, parquetType, column.Field.IsArray)
-                        ?? (column.Field.IsArray ? options.GetConvertBackConverter(sourceType, column.Field.ClrType, true) : null))!);
+                ParquetConverter converter = (options.GetConvertBackConverter(sourceType, parquetType, column.Field.IsArray)
+                    ?? (column.Field.IsArray ? options.GetConvertBackConverter(sourceType, column.Field.ClrType, true) : null))!;
+                ParquetConverterDelegate convertBack = ParquetUtils.GetConvertBack(converter);
 
                 if (column.Field.IsArray)
                 {
-                    Array docValues = GetDocValues(sourceType, column);
+                    Array docValues = GetDocValues(ParquetUtils.GetConverterTypeMap(converter).ParquetType.GetEnumerableType()!, column);
                     for (int i = 0; i < docValues.Length; i++)
                     {
                         // currentSize offsets writes past documents from earlier row groups.

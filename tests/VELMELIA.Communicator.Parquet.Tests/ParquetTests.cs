@@ -107,7 +107,6 @@ namespace VELMELIA.Communicator.Parquet.Tests
             Assert.Throws<ArgumentException>(() => new UriConverter());
         }
 
-
         [Fact]
         public void An_empty_list_of_integers_reads_back_empty()
         {
@@ -123,6 +122,20 @@ namespace VELMELIA.Communicator.Parquet.Tests
 
             Assert.Equal(new[] { 1, 2 }, read[0].GetValue<IEnumerable<int>>(counts.FieldId));
             Assert.Empty(read[1].GetValue<IEnumerable<int>>(counts.FieldId));
+        }
+
+        [Fact]
+        public void A_list_of_nullable_integers_reads_back()
+        {
+            var counts = new FieldDefinition(new FieldId("Counts"), typeof(IEnumerable<int?>));
+            var document = new Document(new[] { counts });
+            document.SetValue<IEnumerable<int?>>(counts.FieldId, new int?[] { 4, 5 });
+
+            var stream = new MemoryStream();
+            new CommunicatorParquetWriter(new[] { counts }).Write(stream, new[] { document });
+            var read = new CommunicatorParquetReader(new[] { counts }).Read(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(new int?[] { 4, 5 }, Assert.Single(read).GetValue<IEnumerable<int?>>(counts.FieldId));
         }
 
         private sealed class UriConverter : ParquetConverter<Uri, Uri>
