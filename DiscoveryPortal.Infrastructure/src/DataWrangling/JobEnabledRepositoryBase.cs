@@ -3,6 +3,7 @@ using DiscoveryPortal.Domain.DataWrangling;
 using DiscoveryPortal.Domain.DataWrangling.Definitions;
 using DiscoveryPortal.Domain.Jobs;
 using VELMELIA.Logging;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 namespace DiscoveryPortal.Infrastructure.DataWrangling
@@ -10,13 +11,13 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
     public abstract class JobEnabledRepositoryBase : IJobEnabledRepositoryBase
     {
         /// <summary>
-        /// Subclasses add and remove entries; the dictionary itself is not thread-safe.
+        /// Subclasses add and remove entries from request and worker threads, so the dictionary is concurrent.
         /// </summary>
         protected readonly IDictionary<JobDefinitionId, ICancelToken> CancelTokens;
         public abstract IList<WranglerBaseJobDefinition> GetJobs();
         protected JobEnabledRepositoryBase()
         {
-            CancelTokens = new Dictionary<JobDefinitionId, ICancelToken>();
+            CancelTokens = new ConcurrentDictionary<JobDefinitionId, ICancelToken>();
         }
 
         public bool CancelRequest(JobDefinitionId jobId)

@@ -27,8 +27,8 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 {
     /// <summary>
     /// Runs source retrieval jobs in the background, polls their progress monitors and publishes
-    /// progress on the message bus. The dictionaries are plain and shared between the worker task
-    /// and the polling loop, and the file lookup and logging flag are per repository, not per job.
+    /// progress on the message bus. The dictionaries are concurrent, as the worker task, the polling
+    /// loop and callers share them, and the file lookup and logging flag are per repository, not per job.
     /// </summary>
     internal class SourceFileWranglerRepository : JobEnabledRepositoryBase, ISourceFileWranglerRepository
     {
@@ -55,9 +55,9 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             this.sourceFileWrangler = sourceFileWrangler;
             this.messageBus = messageBus;
 
-            enhancedFileIdentificationProgressDefinitions = new Dictionary<JobDefinitionId, EnhancedFileIdentificationProgressDefinition>();
-            retrieveSourcesProgressMonitors = new Dictionary<JobDefinitionId, IRetrieveSourcesProgressMonitor>();
-            retrieveSourcesProgressDefinitions = new Dictionary<JobDefinitionId, RetrieveSourcesProgressDefinition>();
+            enhancedFileIdentificationProgressDefinitions = new ConcurrentDictionary<JobDefinitionId, EnhancedFileIdentificationProgressDefinition>();
+            retrieveSourcesProgressMonitors = new ConcurrentDictionary<JobDefinitionId, IRetrieveSourcesProgressMonitor>();
+            retrieveSourcesProgressDefinitions = new ConcurrentDictionary<JobDefinitionId, RetrieveSourcesProgressDefinition>();
             RetrieveSourcesResults = new ConcurrentDictionary<JobDefinitionId, WranglerRetrieveSourcesResult>();
         }
 
