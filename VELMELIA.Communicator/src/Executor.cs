@@ -6,19 +6,21 @@ namespace VELMELIA.Communicator
 {
     /// <summary>
     /// Runs a built pipeline: initializers in order, then the reader, then waits until the last
-    /// block completes.
+    /// block completes and, after it, the writer's Complete hook when there is one.
     /// </summary>
     internal class Executor : IExecutor
     {
         protected readonly IDataflowBlock final;
         private readonly IReadOnlyCollection<IRequireInitialization> initializers;
         private readonly IDataReaderReader source;
+        private readonly Task? completed;
 
-        public Executor( IDataReaderReader source, IDataflowBlock final, IReadOnlyCollection<IRequireInitialization> initializers )
+        public Executor( IDataReaderReader source, IDataflowBlock final, IReadOnlyCollection<IRequireInitialization> initializers, Task? completed = null )
         {
             this.source = source;
             this.final = final;
             this.initializers = initializers;
+            this.completed = completed;
         }
 
         public async Task Execute()
@@ -35,6 +37,10 @@ namespace VELMELIA.Communicator
             // receive items before they are set up.
             await this.source.Read();
             await this.final.Completion;
+            if ( this.completed != null )
+            {
+                await this.completed;
+            }
         }
     }
 }

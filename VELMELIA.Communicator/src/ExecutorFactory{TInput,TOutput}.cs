@@ -52,22 +52,24 @@ namespace VELMELIA.Communicator
             {
                 PropagateCompletion = true
             } );
+            Task? completed = null;
             if ( writer is IRequireCompletion completion )
             {
-                // The writer's Complete hook runs only after every item was written successfully.
-                nextBlock.Completion.ContinueWith( async ( _ ) =>
+                // The writer's Complete hook runs only after every item was written successfully,
+                // and Execute awaits it.
+                completed = nextBlock.Completion.ContinueWith( async ( _ ) =>
                 {
                     await completion.Complete();
-                }, TaskContinuationOptions.OnlyOnRanToCompletion );
+                }, TaskContinuationOptions.OnlyOnRanToCompletion ).Unwrap();
             }
             if ( writer is IRequireInitialization initializerWork )
             {
                 // The writer's initializer is appended last, so it runs after those of the
                 // processors before it.
-                return new Executor( this.source, nextBlock, this.initializers.Add( initializerWork ) );
+                return new Executor( this.source, nextBlock, this.initializers.Add( initializerWork ), completed );
             }
 
-            return new Executor( this.source, nextBlock, this.initializers );
+            return new Executor( this.source, nextBlock, this.initializers, completed );
         }
 
         #region Private

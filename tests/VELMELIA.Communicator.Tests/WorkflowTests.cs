@@ -150,6 +150,23 @@ namespace VELMELIA.Communicator.Tests
             Assert.False(writer.Completed.Task.IsCompleted);
         }
 
+        private sealed class FailingCompletion : IDataWriter<Document<DocKey>>, IRequireCompletion
+        {
+            public Task Write(Document<DocKey> input) => Task.CompletedTask;
+            public async Task Complete() { await Task.Delay(50); throw new InvalidOperationException("flush failed"); }
+        }
+
+        [Fact]
+        public async Task A_writer_completion_that_fails_fails_the_execution()
+        {
+            var execution = Workflow.WithDataSource(new Reader("W", 1), CancellationToken.None)
+                .WriteTo(new FailingCompletion(), WorkflowOptions.Single)
+                .Execute();
+
+            var error = await Record.ExceptionAsync(() => execution);
+            Assert.Equal("flush failed", Assert.IsType<InvalidOperationException>(error).Message);
+        }
+
         [Fact]
         public void Documents_keep_to_their_field_definitions()
         {
