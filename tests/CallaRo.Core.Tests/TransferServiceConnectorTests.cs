@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using CallaRo.Core;
@@ -95,6 +96,26 @@ namespace CallaRo.Core.Tests
 			await connector.RegisterDownloadFileJobAsync(downloadId, @"\\files\T001\Exports", "a.txt");
 			Assert.Equal("a.txt", _service.Jobs[downloadId].Tags["filename"]);
 			Assert.True(_service.Jobs[downloadId].Tags.ContainsKey("download"));
+		}
+
+		private sealed class PassThroughHandler : DelegatingHandler { }
+
+		[Fact]
+		public async Task AFactoryWithAnExtraHandlerBuildsASecondWorkingClient()
+		{
+			ILogger logger = new LoggerConfiguration().CreateLogger();
+			var factory = new TransferServiceConnectorFactory(new RestServiceFactory<ITransferService>(
+				new AuthenticationRetryPolicyProvider(logger),
+				new TransientHttpErrorPolicyProvider(logger, 3, null),
+				new TimeoutRetryPolicyProvider(logger),
+				TimeSpan.FromSeconds(30),
+				logger,
+				() => new PassThroughHandler()));
+			var provider = new TokenProvider(_service.BaseAddress, () => "t0k3n");
+			factory.Create(provider, 1017);
+
+			GetConfigurationResult configuration = await factory.Create(provider, 1017).GetConfigurationAsync(Guid.NewGuid());
+			Assert.Equal("http://127.0.0.1:4318", configuration.OpenTelemetryUri);
 		}
 
 		[Fact]

@@ -18,7 +18,7 @@ namespace CallaRo.Core.Backend.Connectors
     internal sealed class RestServiceFactory<TService> : IRestServiceFactory<TService> where TService : class
     {
         private readonly IAuthenticationRetryPolicyProvider _authenticationRetryPolicyProvider;
-        private readonly DelegatingHandler _delegatingHandler;
+        private readonly Func<DelegatingHandler> _delegatingHandler;
         private readonly ILogger _logger;
         private readonly ITransientHttpErrorPolicyProvider _transientHttpErrorPolicyProvider;
         private readonly ITimeoutRetryPolicyProvider _timeoutRetryPolicyProvider;
@@ -35,7 +35,8 @@ namespace CallaRo.Core.Backend.Connectors
         }
         
         /// <summary>
-        /// A null delegatingHandler means no extra handler is appended to the pipeline.
+        /// A null delegatingHandler means no extra handler is appended to the pipeline; otherwise it
+        /// is called for a new handler each time the pipeline is built.
         /// </summary>
         internal RestServiceFactory(
             IAuthenticationRetryPolicyProvider authenticationRetryPolicyProvider,
@@ -43,7 +44,7 @@ namespace CallaRo.Core.Backend.Connectors
             ITimeoutRetryPolicyProvider timeoutRetryPolicyProvider,
             TimeSpan requestTimeout,
             ILogger logger,
-            DelegatingHandler delegatingHandler)
+            Func<DelegatingHandler> delegatingHandler)
         {
             _authenticationRetryPolicyProvider = authenticationRetryPolicyProvider;
             _transientHttpErrorPolicyProvider = transientHttpErrorPolicyProvider;
@@ -100,15 +101,15 @@ namespace CallaRo.Core.Backend.Connectors
         }
 
         /// <summary>
-        /// The same handler instance is returned for every pipeline build, rather than a new one
-        /// each time.
+        /// Each pipeline build gets a new handler from the factory, as a handler instance can sit
+        /// in only one pipeline.
         /// </summary>
         private void AddHandlerIfExists(IHttpClientBuilder httpClientBuilder)
         {
             if (_delegatingHandler == null)
                 return;
 
-            httpClientBuilder.AddHttpMessageHandler(() => _delegatingHandler);
+            httpClientBuilder.AddHttpMessageHandler(_delegatingHandler);
         }
 
         private static IHttpClientBuilder AddRefitClientWithSettings(IServiceCollection services, Refit.RefitSettings refitSettings)
