@@ -174,9 +174,9 @@ namespace OILink
 
             while (!monitorDone)
             {
-                Thread.Sleep(1000);
                 try
                 {
+                    Thread.Sleep(1000);
                     lock (this)
                     {
                         try
