@@ -187,10 +187,11 @@ namespace VELMELIA.Solder
                 }
 
                 // This falls back to the runtime's own binding by name when no lookup location
-                // holds the file.
+                // holds the file. The result is cached under the requested name, as a miss is
+                // below, since its full name may be cached already.
                 if (TryLoadAssemblyName(identifier, assemblyLoader, out var fromName))
                 {
-                    cache.Cache(fromName);
+                    cache.Cache(identifier, fromName);
                     return fromName;
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.CSharp;
 using VELMELIA.Solder;
 using Xunit;
@@ -95,6 +96,26 @@ namespace Plugins
             var definition = new PluginManager<ICalculator>().GetPluginDefinitionsFromFile(renamed, testDir).Single();
             Assert.Equal(5, definition.CreateInstance(testDir).Add(2, 3));
             definition.Dispose();
+        }
+
+        [Fact]
+        public void AResolveByShortNameGivesTheLoadedAssemblyCachedUnderItsFullName()
+        {
+            // The resolver caches the domain's assemblies under their full names when it is made.
+            var resolverType = typeof(PluginManager<>).Assembly.GetType("VELMELIA.Solder.AssemblyResolver");
+            var resolver = Activator.CreateInstance(resolverType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { AppDomain.CurrentDomain, new string[0] }, null);
+            var resolve = (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), resolver, "ResolveAssembly");
+            var reflectionOnlyResolve = (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), resolver, "ReflectionOnlyAssemblyResolve");
+            try
+            {
+                var expected = typeof(Assert).Assembly;
+                Assert.Same(expected, resolve(null, new ResolveEventArgs(expected.GetName().Name)));
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= resolve;
+                AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= reflectionOnlyResolve;
+            }
         }
 
         [Fact]
