@@ -60,6 +60,9 @@ namespace IXVARO.IxvaroInterop.FileTypeManagement
 
             var process = new Process {StartInfo = startInfo};
             process.Start();
+            // Stderr is read to its end before the wait, so output larger than the pipe buffer
+            // cannot keep the tool from exiting.
+            var errorMessage = process.StandardError.ReadToEnd();
             // The call blocks until the tool exits. Exit code 7000 means the user cancelled and is
             // not treated as an error.
             process.WaitForExit();
@@ -68,9 +71,6 @@ namespace IXVARO.IxvaroInterop.FileTypeManagement
                 return;
             }
 
-            // Stderr is read only after the process has exited. Output large enough to fill the
-            // pipe buffer could keep the tool from exiting.
-            var errorMessage = process.StandardError.ReadToEnd();
             if (string.IsNullOrEmpty(errorMessage))
             {
                 errorMessage = "No error specified";
