@@ -81,10 +81,10 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             this.messageBus = messageBus;
 
             scanPstStatus = pstWrangler.ScanPstInstallationStatus;
-            retrievePstFoldersProgressDefinitions = new Dictionary<JobDefinitionId, RetrievePstFoldersProgressDefinition>();
-            retrievePstFoldersProgressMonitors = new Dictionary<JobDefinitionId, IRetrievePstFoldersProgressMonitor>();
-            scanPstProgressDefinitions = new Dictionary<JobDefinitionId, ScanPstProgressDefinition>();
-            scanPstProgressMonitors = new Dictionary<JobDefinitionId, IScanPstProgressMonitor>();
+            retrievePstFoldersProgressDefinitions = new ConcurrentDictionary<JobDefinitionId, RetrievePstFoldersProgressDefinition>();
+            retrievePstFoldersProgressMonitors = new ConcurrentDictionary<JobDefinitionId, IRetrievePstFoldersProgressMonitor>();
+            scanPstProgressDefinitions = new ConcurrentDictionary<JobDefinitionId, ScanPstProgressDefinition>();
+            scanPstProgressMonitors = new ConcurrentDictionary<JobDefinitionId, IScanPstProgressMonitor>();
             retrievePstFoldersResults = new ConcurrentDictionary<JobDefinitionId, WranglerRetrievePstFoldersResult>();
             scanAndRepairPstsResults = new ConcurrentDictionary<JobDefinitionId, WranglerScanAndRepairPstsResult>();
             pstFoldersByFilePath = new ConcurrentDictionary<string, IList<IPstFolder>>();
