@@ -31,6 +31,7 @@ namespace IXVARO.Dps
 
             Object sync = new Object();
             Boolean isCompleted = false;
+            Boolean isTimedOut = false;
 
             WaitCallback watcher = obj =>
             {
@@ -42,9 +43,11 @@ namespace IXVARO.Dps
                     {
                         Monitor.Wait(sync, this._timeout);
                     }
+
+                    isTimedOut = !isCompleted;
                 }
 
-                if (!isCompleted)
+                if (isTimedOut)
                 {
                     watchedThread.Abort();
                 }
@@ -53,7 +56,22 @@ namespace IXVARO.Dps
             try
             {
                 ThreadPool.QueueUserWorkItem(watcher, Thread.CurrentThread);
-                return function();
+                TResult result = function();
+
+                // Completion is marked under the watcher's lock while still inside the try: after
+                // this the watcher cannot decide to abort, and an abort it has already decided on
+                // is awaited here, so it ends as a timeout rather than in the caller's later code.
+                lock (sync)
+                {
+                    isCompleted = true;
+
+                    if (isTimedOut)
+                    {
+                        Monitor.Wait(sync);
+                    }
+                }
+
+                return result;
             }
             catch (ThreadAbortException)
             {
