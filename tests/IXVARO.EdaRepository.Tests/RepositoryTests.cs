@@ -244,6 +244,20 @@ namespace IXVARO.EdaRepository.Tests
         }
 
         [Fact]
+        public void Queued_ixvaro_documents_send_each_ixvaro_id_together_with_its_eda_id()
+        {
+            Db.Results.Enqueue(new[] { FakeCaseDatabase.Scalar(2) });
+
+            var queued = new DocumentDeleteQueueItemRepository(Qex).EnqueueIxvaroDocuments(
+                new[] { new IxvaroDocumentIdentifier { IxvaroId = 5, EdaId = 70 }, new IxvaroDocumentIdentifier { IxvaroId = 6 } }, "ann", 4);
+
+            var q = Db.Commands.Single();
+            Assert.Equal(2, queued);
+            Assert.DoesNotContain("ROW_NUMBER", q.Text);
+            Assert.Equal(new[] { "5,70", "6,-1" }, ((DataTable)Param(q, "@IxvaroEdaIds")).Rows.Cast<DataRow>().Select(r => (string)r["Value"]));
+        }
+
+        [Fact]
         public void Extracted_file_stream_reads_the_binary_column_in_chunks_and_owns_the_reader()
         {
             var table = FakeCaseDatabase.Table(("FileData", typeof(byte[])));

@@ -151,6 +151,8 @@ SELECT @@ROWCOUNT;
             int queued = 0;
             int queuedRowsCount = 0;
 
+            // Each identifier is sent as one "IxvaroId,EdaId" row, so the two ids stay paired
+            // whatever order the server reads the rows in; a missing EdaId is sent as -1.
             ICollection<IxvaroDocumentIdentifier> ids = ixvaroDocIds.Take(5000).ToList();
             while (ids.Count > 0)
             {
@@ -158,17 +160,14 @@ SELECT @@ROWCOUNT;
                 @"
 INSERT INTO [dbo].[DocumentDeleteQueueItems] ([InventoryId], [IxvaroId], [UserName], [ProcSessId])
 SELECT 
-    CASE WHEN EE.[EdaId] = -1 THEN NULL ELSE EE.[EdaId] END, 
+    CASE WHEN LL.[EdaId] = -1 THEN NULL ELSE LL.[EdaId] END, 
     LL.[IxvaroId], @UserName, @ProcSessId
-FROM (SELECT ROW_NUMBER() OVER (ORDER BY (SELECT 1)) AS [Num], [Value] AS [IxvaroId] from @IxvaroIds) LL
-JOIN 
-(SELECT ROW_NUMBER() OVER (ORDER BY (SELECT 1)) AS [Num], [Value] AS [EdaId] from @EdaIds) EE
-ON LL.[Num] = EE.[Num];
+FROM (SELECT CAST(LEFT([Value], CHARINDEX(',', [Value]) - 1) AS INT) AS [IxvaroId], 
+             CAST(SUBSTRING([Value], CHARINDEX(',', [Value]) + 1, 11) AS INT) AS [EdaId] from @IxvaroEdaIds) LL;
 SELECT @@ROWCOUNT
 ";
                 queuedRowsCount += Qex.ReturnsScalar<int>().WithText( query )
-                     .AddIntListParameter("@IxvaroIds", ids.Select(x => x.IxvaroId).ToList())
-                     .AddIntListParameter("@EdaIds", ids.Select(x => x.EdaId.GetValueOrDefault(-1)).ToList())
+                     .AddStringListParameter("@IxvaroEdaIds", ids.Select(x => string.Format(CultureInfo.InvariantCulture, "{0},{1}", x.IxvaroId, x.EdaId.GetValueOrDefault(-1))).ToList())
                      .AddStringParameter("@UserName", userName)
                      .AddIntParameter("@ProcSessId", procSessId)
                   .Execute();
