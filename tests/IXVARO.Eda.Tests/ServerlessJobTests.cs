@@ -278,6 +278,19 @@ namespace IXVARO.Eda.Tests
         }
 
         [Fact]
+        public void Finalizing_mail_stores_fails_when_the_case_database_cannot_be_reached()
+        {
+            var edaCase = new Mock<IEdaCase>();
+            // nothing listens on port 1 of this machine
+            edaCase.Setup(c => c.Connector).Returns(new VELMELIA.GenUtils.Sql.DbConnector("Server=127.0.0.1,1;Database=EdaCase;User Id=sa;Password=x;Connect Timeout=2"));
+            var processor = new IXVARO.Eda.Processes.EDLCompatibility.FinalizeEDLCompatibilityProcessor { EdaCase = edaCase.Object, ProcessingSessionId = 3 };
+
+            var failure = Record.Exception(() => processor.Execute());
+
+            Assert.Contains("SqlException", failure?.GetType().Name);
+        }
+
+        [Fact]
         public void Smtp_validation_gives_up_on_a_server_that_never_greets()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -51,6 +51,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
             catch (Exception ex)
             {
                 Log.Error($"Error finalizing EDLCompatibility: {ex.ToLogMessage()}");
+                throw;
             }
         }
 
@@ -142,7 +143,7 @@ namespace IXVARO.Eda.Processes.EDLCompatibility
                 {
                     Log.Error($"Failed to remove stores: {ex.ToLogMessage()}");
                     // Errors in logon or enumeration are rethrown, not retried. Execute logs them
-                    // and does not rethrow.
+                    // and rethrows, so the job is marked aborted.
                     throw;
                 }
                 finally
