@@ -278,6 +278,20 @@ namespace IXVARO.Eda.Tests
         }
 
         [Fact]
+        public void Deleting_the_exceptions_of_one_item_lowers_its_source_counter()
+        {
+            var repo = new Mock<IExceptionItemRepository>();
+            repo.Setup(r => r.GetSourceIdInformation(EdaExceptionType.EmailHashError, It.Is<IEnumerable<int>>(ids => ids.Single() == 9)))
+                .Returns(new List<SourceIdInformation> { new SourceIdInformation { SourceId = 3, SourceIdCount = 2 } });
+            var edaCase = new Mock<IEdaCase> { DefaultValue = DefaultValue.Mock };
+
+            new ExceptionsModel(repo.Object, edaCase.Object).DeleteExceptions(EdaExceptionType.EmailHashError, 9);
+
+            Mock.Get(edaCase.Object.SourceModel).Verify(m => m.AdjustAnalysisExceptionCounter(3, -2));
+            repo.Verify(r => r.DeleteExceptions(EdaExceptionType.EmailHashError, It.Is<IEnumerable<int>>(ids => ids.Single() == 9)));
+        }
+
+        [Fact]
         public void Finalizing_mail_stores_fails_when_the_case_database_cannot_be_reached()
         {
             var edaCase = new Mock<IEdaCase>();

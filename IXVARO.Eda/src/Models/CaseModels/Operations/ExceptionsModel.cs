@@ -101,9 +101,8 @@ namespace IXVARO.Eda.Models.CaseModels.Operations
 
         public void DeleteExceptions(EdaExceptionType exceptionType, int inventoryId)
         {
-            // This overload goes straight to the repository. It does not go through the enumerable
-            // overload below, so no source counter is adjusted here.
-            ExceptionItemsRepo.DeleteExceptions(exceptionType, new[] { inventoryId });
+            // Goes through the enumerable overload below, so the source counters are lowered too.
+            DeleteExceptions(exceptionType, new[] { inventoryId });
         }
 
         public void DeleteExceptions(EdaExceptionType exceptionType, IEnumerable<int> inventoryIds)
