@@ -107,7 +107,9 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
     private DpsDocument AnalyzeAttachedDocument(InventoryItem item)
     {
         // RequestOriginatingContainer and RequestUuid are invoked without a null check, so both
-        // must be set before attached items are analysed.
+        // must be set before attached items are analysed. The uuid is assigned first, as the
+        // container request may rely on it.
+        RequestUuid(item);
         var doc = RequestOriginatingContainer(item);
         doc.OriginalFile = doc.OriginalFile.AddLongPath();
 
@@ -123,7 +125,6 @@ public class DpsFileProcessor : IDpsFileProcessor, IDisposable
         if (!doc.Mapped)
             _expander.MapCategory(doc, null);
 
-        RequestUuid(item);
         var point = UriNavigator.CreateNavigator(item.CompositeUri, item.CompositeName).CurrentPoint;
         var docPassInUuid = _expander.ExpandSingle(doc, buffer, point);
         // The expanded document takes the uuid that RequestUuid placed on the inventory item.

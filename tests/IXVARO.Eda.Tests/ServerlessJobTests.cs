@@ -292,6 +292,23 @@ namespace IXVARO.Eda.Tests
         }
 
         [Fact]
+        public void An_attached_item_gets_its_uuid_before_its_container_is_requested()
+        {
+            var calls = new List<string>();
+            var processor = new DpsFileProcessor(null, SubProcessFlags.Expand, 0)
+            {
+                RequestUuid = i => calls.Add("uuid"),
+                RequestOriginatingContainer = i => { calls.Add("container"); return new DpsDocument { OriginalFile = Path.Combine(_dir, "gone.pst") }; }
+            };
+
+            // the container's file is missing, so the analysis stops right after the requests
+            var call = Assert.Throws<TargetInvocationException>(() => typeof(DpsFileProcessor).GetMethod("AnalyzeAttachedDocument", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(processor, new object[] { new InventoryItem() }));
+
+            Assert.IsType<FileNotFoundException>(call.InnerException);
+            Assert.Equal(new[] { "uuid", "container" }, calls);
+        }
+
+        [Fact]
         public void Finalizing_mail_stores_fails_when_the_case_database_cannot_be_reached()
         {
             var edaCase = new Mock<IEdaCase>();
