@@ -50,6 +50,32 @@ namespace IXVARO.Dps.Tests
             Assert.Equal(x400, doc.From.X400Address);
         }
 
+        /// <summary>
+        /// A Notes document whose every item reads as the given text; the document interface is a
+        /// COM interop type, so it is stood in for by a proxy.
+        /// </summary>
+        private class Note : System.Runtime.Remoting.Proxies.RealProxy, Domino.NotesItem
+        {
+            public Note(string text) : base(typeof(Mail.Notes.NsfExpander).Assembly.GetType("Domino.NotesDocument")) => Text = text;
+            public string Text { get; }
+            public int ValueLength => Text.Length;
+            public Domino.IT_TYPE type => Domino.IT_TYPE.Text;
+
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg) =>
+                new System.Runtime.Remoting.Messaging.ReturnMessage(this, null, 0, null, (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg);
+        }
+
+        [Fact]
+        public void NotesTimestamp_KeepsADateThatFallsToday()
+        {
+            var posted = DateTime.Today.AddHours(9);
+
+            var read = typeof(Mail.Notes.NsfExpander).GetMethod("GetTimestamp", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { new Note(posted.ToString()).GetTransparentProxy(), "PostedDate" });
+
+            Assert.Equal(posted.ToUniversalTime(), read);
+        }
+
         [Fact]
         public void PresentationMeta_FlagsASlideHiddenFromTheShow()
         {

@@ -1405,11 +1405,11 @@ namespace IXVARO.Dps.Mail.Notes
       }
 
       DateTime temp;
-      if (DateTime.TryParse(val, out temp))
+      if (DateTime.TryParse(val, null, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out temp))
       {
-    	// A parsed date falling on today's local date is dropped and the default DateTime returned
-    	// instead, so any real timestamp dated today is lost as well.
-    	if (temp.Date != DateTime.Now.Date)
+    	// A value with a time but no date parses onto the first day of year 1 and is dropped, the
+    	// default DateTime being returned instead; any real date, today's included, is kept.
+    	if (temp.Date != DateTime.MinValue)
     	{
     		return temp.ToUniversalTime();
     	}
