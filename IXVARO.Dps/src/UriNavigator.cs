@@ -246,9 +246,9 @@ namespace IXVARO.Dps
 
         /// <summary>
         /// Returns a <see cref="UriNavigator"/> instance from a composite uri.
-        /// A composite uri is a pipe delimited (|) series of provider specific uri sources and lengths.
+        /// A composite uri is a question mark delimited (?) series of provider specific uri sources and lengths.
         /// Example: 
-        /// ntfs://C:\work\myImage.001|ewf:///0/1048576
+        /// ntfs://C:\work\myImage.001?ewf:///0/1048576
         /// Describes where to retrieve the next store as a file location at location 
         /// ntfs://C:\work\myImage.001 which will have the first 1048576 bytes skipped.
         /// </summary>
@@ -262,9 +262,9 @@ namespace IXVARO.Dps
         /// <summary>
         /// Returns a <see cref="UriNavigator"/> instance from a composite uri and assigns
         /// the output path wherein extracted files will be stored.
-        /// A composite uri is a pipe delimited (|) series of provider specific uri sources and lengths.
+        /// A composite uri is a question mark delimited (?) series of provider specific uri sources and lengths.
         /// Example: 
-        /// ntfs://C:\work\myImage.001|ewf:///0/1048576
+        /// ntfs://C:\work\myImage.001?ewf:///0/1048576
         /// Describes where to retrieve the next store as a file location at location 
         /// ntfs://C:\work\myImage.001 which will have the first 1048576 bytes skipped.
         /// </summary>
