@@ -37,7 +37,7 @@ namespace IxvaroOcrServer.Tests
             var server = new OcrServer { TempDir = Path.Combine(_dir, "tmp") };
             server.pageStart += p => events.Add("start " + p);
             server.pageFinish += (p, code, msg) => events.Add("finish " + p + " " + (code != 0) + " " + msg);
-            server.ocrProgress += (pct, cancel) => events.Add("progress " + pct);
+            server.ocrProgress += (int pct, ref bool cancel) => events.Add("progress " + pct);
             server.saveStart += () => events.Add("save");
             server.docFinish += (code, msg) => events.Add("doc " + (code != 0) + " " + msg);
             return server;
@@ -137,6 +137,25 @@ namespace IxvaroOcrServer.Tests
             Assert.Equal(3, text.Length);
             Assert.Contains("(Page was not flagged for OCR)", text[1]);
             Assert.Contains("(Error occurred while OCRing this page)", text[2]);
+        }
+
+        [Fact]
+        public void ConvertToFileFromFile_StopsWhenTheProgressHandlerAsksToCancel()
+        {
+            var events = new List<string>();
+            var server = NewServer(events);
+            server.ocrProgress += (int pct, ref bool cancel) => cancel = true;
+            server.PopulateEngines(OcrEngines.OCR_ENGINE_VINTASOFT);
+            server.SetActiveEngine(OcrEngines.OCR_ENGINE_VINTASOFT);
+            server.InitializeEngine();
+            server.ActiveEngine.SetTextOutput();
+            string source = Path.Combine(_dir, "doc.tif");
+            File.Copy(Tiff, source);
+
+            server.ConvertToFileFromFile(source, Path.Combine(_dir, "doc.txt"));
+
+            Assert.DoesNotContain(events, e => e.StartsWith("start"));
+            Assert.Equal("doc True Recognition process was cancelled by user", events.Last());
         }
 
         [Fact]

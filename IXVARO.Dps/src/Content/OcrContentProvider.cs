@@ -172,10 +172,9 @@ namespace IXVARO.Dps.Content
             _ocrServer.ActiveEngine.SetTextOutput();
         }
 
-        private void OnOcrEngineProgress(int pct, bool cancel)
+        private void OnOcrEngineProgress(int pct, ref bool cancel)
         {
-            // The cancel parameter is passed by value, so this assignment is not seen by the
-            // caller.
+            // The cancel parameter is passed by reference, so the engine sees a cancel request.
             cancel = _cancel;
 
             if (OcrProgress != null)

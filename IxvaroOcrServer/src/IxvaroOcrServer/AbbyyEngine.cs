@@ -825,7 +825,7 @@ namespace IxvaroOcrServer
                     LogTime(dtPageStart, dtPageEnd, "PAGEPROCESSED[" + Global.PageNumbers[pageNumber].ToString() + "]", true);
                     // Fire Event
                     pctProgress = Convert.ToInt16(pageNumber / Global.TotalPages * 100);
-                    RaiseOcrProgress(pctProgress, miCancel);
+                    RaiseOcrProgress(pctProgress, ref miCancel);
                     // Pumps the message queue so a cancel request can set miCancel before it is
                     // checked below.
                     System.Windows.Forms.Application.DoEvents();
@@ -1676,9 +1676,9 @@ namespace IxvaroOcrServer
             moOwner.DocFinish(ErrCode, ErrMessage);
         }
 
-        private void RaiseOcrProgress(int Pct, bool Cancel)
+        private void RaiseOcrProgress(int Pct, ref bool Cancel)
         {
-            moOwner.OcrProgress(Pct, Cancel);
+            moOwner.OcrProgress(Pct, ref Cancel);
         }
 
         private void RaisePageFinish(int PageNbr, int ErrCode, string ErrMessage)

@@ -452,11 +452,12 @@ namespace IxvaroOcrServer
                 for (Global.CurrentPage = StartPage; Global.CurrentPage <= totalPages; Global.CurrentPage += 1)
                 {
                     //Progress Stuff
-                    m_Owner.OcrProgress((Global.CurrentPage / Global.TotalPages) * 100, Cancel);
+                    m_Owner.OcrProgress((Global.CurrentPage / Global.TotalPages) * 100, ref Cancel);
                     if (Cancel)
                     {
                         m_Owner.DocFinish(-1, "Recognition process was cancelled by user");
                         CleanUp();
+                        return;
                     }
 
                     // Text output keeps only one engine page, at index 0, because each page is

@@ -37,7 +37,7 @@ namespace IxvaroOcrServer
         [field: NonSerialized]
         public event DocFinishHandler docFinish;
 
-        public delegate void OcrProgressHandler(int PctComplete, bool Cancel);
+        public delegate void OcrProgressHandler(int PctComplete, ref bool Cancel);
         [field: NonSerialized]
         public event OcrProgressHandler ocrProgress;
 
@@ -424,9 +424,9 @@ namespace IxvaroOcrServer
             pageFinish(PageNbr, ErrCode, ErrMessage);
         }
 
-        void IOCRClient.OcrProgress(int PctComplete, bool Cancel)
+        void IOCRClient.OcrProgress(int PctComplete, ref bool Cancel)
         {
-            ocrProgress(PctComplete, Cancel);
+            ocrProgress(PctComplete, ref Cancel);
         }
 
         void IOCRClient.DocFinish(int ErrCode, string ErrMessage)

@@ -248,10 +248,16 @@ namespace IxvaroOcrServer
         {
             int errCode = 0;
             int failedPages = 0;
+            bool cancel = false;
 
             for (Global.CurrentPage = startPage; Global.CurrentPage <= Global.TotalPages; Global.CurrentPage += 1)
             {
-                m_Owner.OcrProgress((Global.CurrentPage - 1) * 100 / Global.TotalPages, false);
+                m_Owner.OcrProgress((Global.CurrentPage - 1) * 100 / Global.TotalPages, ref cancel);
+                if (cancel)
+                {
+                    m_Owner.DocFinish(-1, "Recognition process was cancelled by user");
+                    return;
+                }
 
                 Global.ActualPage = Global.PageNumbers[Global.CurrentPage - 1];
                 m_Owner.PageStart(Global.ActualPage);

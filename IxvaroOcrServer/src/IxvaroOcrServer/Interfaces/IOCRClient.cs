@@ -17,9 +17,10 @@ namespace IxvaroOcrServer.Interfaces
         void PageStart(int PageNbr);
         void PageFinish(int PageNbr, int ErrCode = 0, string ErrMessage = "");
         /// <summary>
-        /// The Cancel flag travels alongside the percentage in the same progress call.
+        /// The Cancel flag travels alongside the percentage in the same progress call; a client sets
+        /// it to ask the engine to stop.
         /// </summary>
-        void OcrProgress(int PctComplete, bool Cancel);
+        void OcrProgress(int PctComplete, ref bool Cancel);
 
         void SaveStart();
 
