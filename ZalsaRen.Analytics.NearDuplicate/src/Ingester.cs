@@ -168,13 +168,16 @@ namespace ZalsaRen.Analytics.NearDuplicate
                 foreach (var ex in ae.InnerExceptions)
                 {
                     // Cancellation surfaces as OperationCanceledException in each stage and is
-                    // skipped; other failures are reported.
+                    // skipped; other failures are reported, or rethrown when not reported.
                     if (ex is OperationCanceledException) //this is the expected cancellation, not a problem.
                     {
                         continue;
                     }
 
-                    ReportError(ex);
+                    if (!ReportError(ex))
+                    {
+                        throw;
+                    }
                 }
             }
         }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using IXVARO.Analytics.Common.TextProcessing.Cleaning;
 using ZalsaRen.Analytics.NearDuplicate;
 using ZalsaRen.Analytics.NearDuplicate.Controller.Grouping;
+using ZalsaRen.Analytics.NearDuplicate.Controller.Ingest;
 using ZalsaRen.Analytics.NearDuplicate.Grouping;
 using ZalsaRen.Analytics.NearDuplicate.MinHash.Algorithm;
 using ZalsaRen.Analytics.NearDuplicate.MinHash.Processing;
@@ -137,6 +139,27 @@ namespace ZalsaRen.Analytics.NearDuplicate.Tests
             var repository = new MemoryMinHashRepository(new SimilarFingerprintRecord(1, 2, 0.9f), new SimilarFingerprintRecord(1, 3, 0.9f));
             new MinHashGroupEngine(repository, repository).GroupDocuments("set", new[] { "A", "C" });
             Assert.Equal(new[] { 1, 1 }, new[] { repository.Clusters[1], repository.Clusters[3] });
+        }
+
+        [Fact]
+        public void IngestionFailsWhenTheDocumentListCannotBeRead()
+        {
+            Framework.InitializeFramework();
+            IEnumerable<IDocumentInfo> Documents()
+            {
+                yield return new DocumentInfo("A", Report, true);
+                throw new IOException("document list unreadable");
+            }
+            var ingester = new Ingester(new MemoryIngestionRepository(), HashType.Sha1);
+            ingester.IngestionError += (sender, e) => { };
+            var error = Assert.Throws<AggregateException>(() => ingester.IngestDocuments(Documents()));
+            Assert.IsType<IOException>(error.Flatten().InnerException);
+        }
+
+        private sealed class MemoryIngestionRepository : IIngestionRepository
+        {
+            public IList<string> CreateDocSet(IList<IngestionRecord> documents) => new List<string>();
+            public IEnumerable<string> GetDocumentIds() => Enumerable.Empty<string>();
         }
 
         private sealed class MemoryMinHashRepository : IMinHashGroupRepository, ISimilarityRepository
