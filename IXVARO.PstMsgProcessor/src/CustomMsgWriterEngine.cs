@@ -1935,7 +1935,7 @@ namespace IXVARO.PstMsgProcessor
             if (!email.TaskData.PercentComplete.Equals(0d))
             {
                 newPropTag = SaveNumericalNamedPropertyData(PsTask, 0x8102);
-                CreateStreamEntry(BitConverter.GetBytes(email.TaskData.PercentComplete), newPropTag,
+                CreatePropertyEntry(BitConverter.GetBytes(email.TaskData.PercentComplete), newPropTag,
                     PropertyType.PtypFloating64, type, itemPos, indexes);
             }
 

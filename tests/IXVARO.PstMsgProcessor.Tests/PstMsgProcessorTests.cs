@@ -198,6 +198,17 @@ namespace IXVARO.PstMsgProcessor.Tests
         }
 
         [Fact]
+        public void WrittenTask_KeepsItsPercentComplete()
+        {
+            var email = new Email { Subject = "Report", MessageClass = "IPM.Task" };
+            email.TaskData.PercentComplete = 0.5;
+
+            var writer = CustomMsgWriterEngine.CreateWriter(email);
+            writer.WriteMsg();
+            Assert.Equal(0.5, CustomMsgReaderEngine.FromBuffer(writer.MessageBytes).TaskData.PercentComplete);
+        }
+
+        [Fact]
         public void CompressedRtf_MatchesTheFormatAndHandlesEveryHeaderType()
         {
             var codec = RtfInMsgCompresserDecompresser.GetInstance();
