@@ -174,6 +174,23 @@ namespace IxvaroOcrServer.Tests
         }
 
         [Fact]
+        public void ConvertToFileFromFile_RunsWithOnlyTheDocFinishHandler()
+        {
+            string finished = null;
+            var server = new OcrServer { TempDir = Path.Combine(_dir, "tmp") };
+            server.docFinish += (code, msg) => finished = msg;
+            server.PopulateEngines(OcrEngines.OCR_ENGINE_VINTASOFT);
+            server.SetActiveEngine(OcrEngines.OCR_ENGINE_VINTASOFT);
+            server.InitializeEngine();
+            string source = Path.Combine(_dir, "doc.tif");
+            File.Copy(Tiff, source);
+
+            server.ConvertToFileFromFile(source, Path.Combine(_dir, "doc.txt"));
+
+            Assert.Equal("Insufficient OCR content was recognized for document", finished);
+        }
+
+        [Fact]
         public void LoadSharedSettings_ReadsTheOcrSectionOfTheIniFile()
         {
             Environment.CurrentDirectory = _dir;

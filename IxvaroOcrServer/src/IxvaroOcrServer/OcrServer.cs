@@ -411,32 +411,32 @@ namespace IxvaroOcrServer
             return null;
         }
         /// <summary>
-        /// Each of these forwards an engine callback to the matching COM event. With no subscriber
-        /// the event is null and the call throws NullReferenceException.
+        /// Each of these forwards an engine callback to the matching COM event. An event with no
+        /// subscriber is skipped.
         /// </summary>
         void IOCRClient.PageStart(int PageNbr)
         {
-            pageStart(PageNbr);
+            pageStart?.Invoke(PageNbr);
         }
 
         void IOCRClient.PageFinish(int PageNbr, int ErrCode, string ErrMessage)
         {
-            pageFinish(PageNbr, ErrCode, ErrMessage);
+            pageFinish?.Invoke(PageNbr, ErrCode, ErrMessage);
         }
 
         void IOCRClient.OcrProgress(int PctComplete, ref bool Cancel)
         {
-            ocrProgress(PctComplete, ref Cancel);
+            ocrProgress?.Invoke(PctComplete, ref Cancel);
         }
 
         void IOCRClient.DocFinish(int ErrCode, string ErrMessage)
         {
-            docFinish(ErrCode, ErrMessage);
+            docFinish?.Invoke(ErrCode, ErrMessage);
         }
 
         void IOCRClient.SaveStart()
         {
-            saveStart();
+            saveStart?.Invoke();
         }
     }
 }
