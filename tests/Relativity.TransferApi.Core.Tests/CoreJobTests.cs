@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Relativity.DataTransfer.Nodes;
 using Relativity.TransferApi.Core.Dto;
 using Relativity.TransferApi.Core.Enumeration.Adapters;
+using Relativity.TransferApi.Core.Exceptions.Adapters;
 using Relativity.TransferApi.Core.Enumeration.Enumerators;
 using Relativity.TransferApi.Core.Enumeration.Native;
 using Relativity.TransferApi.Core.Interfaces.Dto;
@@ -140,6 +141,17 @@ namespace Relativity.TransferApi.Core.Tests
 				() => NodeBuilder.Instance.WithAbsolutePath(Path.Combine(_root, "nope")).Create<IDirectory>());
 			IFile file = NodeBuilder.Instance.WithAbsolutePath(Path.Combine(_root, "src", "a.txt")).Create<IFile>();
 			Assert.Equal(5, file.Size);
+		}
+
+		[Fact]
+		public void AFileHeldOpenElsewhereIsReportedAsUsedByAnotherProcess()
+		{
+			string path = Path.Combine(_root, "src", "a.txt");
+			using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+			{
+				IOException held = Assert.ThrowsAny<IOException>(() => new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read));
+				Assert.IsType<Relativity.TransferApi.Interfaces.Exceptions.FileUsedByAnotherProcessException>(new IoExceptionAdapter(Log.Logger).Adapt(held));
+			}
 		}
 
 		private sealed class FakeTransfer : ITransfer

@@ -34,7 +34,6 @@ namespace Relativity.TransferApi.Core.Exceptions.Adapters
 		private const int _CANNOT_ACCESS_FILE_ERROR_CODE = 0x780;
 		private const int _BLOCKED_BY_ANTIVIRUS_ERROR_CODE = 0xE1;
 		private const int _DEVICE_NOT_EXISTS_ERROR_CODE = 0x1B1;
-		private const int _SHARING_VIOLATION_ERROR_CODE = 0x20;
 		private const int _INVALID_PARAMETER_ERROR_CODE = 0x57;
 		private const int _LOGON_FAILURE_ERROR_CODE = 0x52E;
 		private const int _INVALID_FUNCTION_ERROR_CODE = 0x1;
@@ -43,7 +42,7 @@ namespace Relativity.TransferApi.Core.Exceptions.Adapters
 		private const int _FILE_CORRUPT_ERROR_CODE = 0x570;
 		private const int _NET_NAME_DELETED_ERROR_CODE = 0x40;
 		private const int _FILE_ALREADY_EXISTS_ERROR_CODE = 0xB7;
-		private const int _FILE_USED_BY_ANOTHER_PROCESS = 0xB;
+		private const int _FILE_USED_BY_ANOTHER_PROCESS = 0x20;
 		private const int _ANOTHER_PROCESS_LOCKED_PORTION_OF_THE_FILE = 0x21;
 
 		public IoExceptionAdapter(ILogger logger)
@@ -107,8 +106,6 @@ namespace Relativity.TransferApi.Core.Exceptions.Adapters
 					return new IOTapiException(Resources.BlockedByAntivirusNativeError, ex);
 				case _DEVICE_NOT_EXISTS_ERROR_CODE:
 					return new IOTapiException(Resources.DeviceNotExistsNativeError, ex, FailureCategory.NoRetry);
-				case _SHARING_VIOLATION_ERROR_CODE:
-					return new IOTapiException(Resources.SharingViolationNativeError, ex);
 				case _INVALID_PARAMETER_ERROR_CODE:
 					return new IOTapiException(Resources.InvalidParameterNativeError, ex);
 				case _LOGON_FAILURE_ERROR_CODE:
