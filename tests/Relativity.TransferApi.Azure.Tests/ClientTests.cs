@@ -9,6 +9,8 @@ using Relativity.TransferApi.Azure.Interfaces.Authentication;
 using Relativity.TransferApi.Azure.Journal;
 using Relativity.TransferApi.Azure.Nodes;
 using Relativity.TransferApi.Azure.Toggles;
+using Relativity.TransferApi.Core.Toggles;
+using Relativity.TransferApi.Core.Utility;
 using Serilog;
 using Xunit;
 
@@ -47,6 +49,19 @@ namespace Relativity.TransferApi.Azure.Tests
 			Assert.Equal("container", directory.Context.FileshareName);
 			Assert.Equal("http://127.0.0.1:10000/devstoreaccount1/container/a/b", AzureNodeHelper.ToAzureAbsolutePath(directory));
 			Assert.True(root.IsDrive());
+		}
+
+		[Fact]
+		public void Toggles_FallBackToTheDefaultsOnABadValueInTheConfigFile()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "t072", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "Relativity.TransferApi.Azure.dll.config"), "<configuration><configSections>" +
+				"<section name=\"featureToggles\" type=\"System.Configuration.AppSettingsSection, System.Configuration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a\"/>" +
+				"</configSections><featureToggles><add key=\"FileTelemetryFeature\" value=\"yes\"/></featureToggles></configuration>");
+			var factory = new TogglesSourceFactory(new ConfigurationProvider(dir, dir), new AzureAssemblyInfoProvider(), Logger);
+
+			Assert.True(new InMemoryToggleProvider(Logger, factory.CreateSource()).IsEnabled<FileTelemetryFeature>());
 		}
 
 		[Fact]

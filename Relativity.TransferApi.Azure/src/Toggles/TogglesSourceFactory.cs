@@ -33,8 +33,11 @@ namespace Relativity.TransferApi.Azure.Toggles
 			try
 			{
 				// A missing config file is not an error; the defaults apply. Any failure while
-				// loading the file is logged and also falls back to the defaults.
-				return File.Exists(configurationFilePath) ? new AppConfigTogglesSource(configurationFilePath, _logger) : new DefaultTogglesSource();
+				// loading the file is logged and also falls back to the defaults; the source reads
+				// the file only on first use, so it is read here, inside the try.
+				ITogglesSource source = File.Exists(configurationFilePath) ? new AppConfigTogglesSource(configurationFilePath, _logger) : new DefaultTogglesSource();
+				_ = source.FeatureToggles;
+				return source;
 			}
 			catch (Exception exception)
 			{
