@@ -33,6 +33,7 @@ namespace IXVARO.PstMsgProcessor
 
         private List<byte[]> _data;
         private List<int> _dataSectors;
+        private List<byte[]> _difatSectors;
         private SortedDictionary<uint, DirectoryEntry> _directoryEntriesById;
         private int _directoryEntrySectorCount;
         private Dictionary<uint, int> _fatDataIndexes;
@@ -247,14 +248,15 @@ namespace IXVARO.PstMsgProcessor
         }
 
         /// <summary>
-        /// Lays out the file: header sector, FAT, mini FAT, mini stream, directory, then each large
-        /// stream. This order must match the sector numbers assigned in
+        /// Lays out the file: header sector, FAT, DIFAT, mini FAT, mini stream, directory, then each
+        /// large stream. This order must match the sector numbers assigned in
         /// CreateFatEntriesAndSaveData.
         /// </summary>
         private void AssembleTheDocument()
         {
             int length = Sizes.SectorSize;
             length += _fatSectors.Count * Sizes.SectorSize;
+            length += _difatSectors.Count * Sizes.SectorSize;
             length += _miniFatSectors.Count * Sizes.SectorSize;
             length += _directoryEntrySectorCount * Sizes.SectorSize;
             length += _miniStreamSectorCount * Sizes.SectorSize;
@@ -270,6 +272,13 @@ namespace IXVARO.PstMsgProcessor
             // FAT Sectors:
             int position = Sizes.SectorSize;
             foreach (byte[] sector in _fatSectors)
+            {
+                Array.Copy(sector, 0, MessageBytes, position, Sizes.SectorSize);
+                position += Sizes.SectorSize;
+            }
+
+            // DIFAT sectors:
+            foreach (byte[] sector in _difatSectors)
             {
                 Array.Copy(sector, 0, MessageBytes, position, Sizes.SectorSize);
                 position += Sizes.SectorSize;
@@ -476,9 +485,9 @@ namespace IXVARO.PstMsgProcessor
         }
 
         /// <summary>
-        /// Gives every sector after the header a number, in this order: FAT sectors, mini FAT, mini
-        /// stream, directory, then each large stream. It writes their chains into the FAT and
-        /// records starting sectors in the header and the directory.
+        /// Gives every sector after the header a number, in this order: FAT sectors, DIFAT sectors,
+        /// mini FAT, mini stream, directory, then each large stream. It writes their chains into the
+        /// FAT and records starting sectors in the header and the directory.
         /// </summary>
         private void CreateFatEntriesAndSaveData()
         {
@@ -516,7 +525,16 @@ namespace IXVARO.PstMsgProcessor
             int fatSectors = totalSectors / 127;
             if (totalSectors % 127 != 0) fatSectors++;
 
-            totalSectors += fatSectors;
+            // The header lists 109 FAT sectors. Each DIFAT sector lists 127 more and is itself
+            // mapped by the FAT.
+            int difatSectors = 0;
+            while (fatSectors > 109 + difatSectors * 127)
+            {
+                difatSectors++;
+                fatSectors = (totalSectors + difatSectors + 126) / 127;
+            }
+
+            totalSectors += fatSectors + difatSectors;
 
             // Creates ceil(total / 128) FAT sectors, all starting as free. For 202 sectors that is
             // 2.
@@ -530,12 +548,28 @@ namespace IXVARO.PstMsgProcessor
                 totalSectors -= 128;
             }
 
+            // DIFAT sectors follow the FAT sectors. The last entry of each is the number of the
+            // next one.
+            for (int i = 0; i < difatSectors; i++)
+            {
+                byte[] newDifatSector = new byte[Sizes.SectorSize];
+
+                for (int j = 0; j < 127; j++) Array.Copy(BitConverter.GetBytes((uint)SectorName.FreeSect), 0, newDifatSector, j * 4, 4);
+                Array.Copy(BitConverter.GetBytes(i == difatSectors - 1 ? (uint)SectorName.EndOfChain : (uint)(fatSectors + i + 1)), 0, newDifatSector, 127 * 4, 4);
+
+                _difatSectors.Add(newDifatSector);
+                Array.Copy(BitConverter.GetBytes((uint)SectorName.DifSect), 0, _fatSectors[(fatSectors + i) / 128], (fatSectors + i) % 128 * 4, 4);
+            }
+
+            if (difatSectors > 0) _header.DiFatSectorStart = (uint)fatSectors;
+            _header.DiFatSectorCount = (uint)difatSectors;
+
             int fatStart = 0;
 
             int fatEnd = fatSectors - 1;
 
             // FAT sectors are numbered first, from 0. Each is marked as a FAT sector in the table
-            // and listed in the header.
+            // and listed in the header, or past its first 109 in a DIFAT sector.
             for (int i = fatStart; i <= fatEnd; i++)
             {
                 int sectorIndex = i / 128;
@@ -551,13 +585,14 @@ namespace IXVARO.PstMsgProcessor
                     4);
 
                 _header.AddFatSectorLocation((uint)i);
+                if (i >= 109) Array.Copy(BitConverter.GetBytes(i), 0, _difatSectors[(i - 109) / 127], (i - 109) % 127 * 4, 4);
             }
 
-            // The mini FAT chain starts right after the FAT sectors. fatEnd is inclusive, so each
-            // range runs from fatStart to fatEnd.
-            fatStart += fatSectors;
+            // The mini FAT chain starts right after the FAT and DIFAT sectors. fatEnd is inclusive,
+            // so each range runs from fatStart to fatEnd.
+            fatStart += fatSectors + difatSectors;
             _header.MiniFatSectorStart = (uint)fatStart;
-            fatEnd += miniFatSectorUsed;
+            fatEnd += difatSectors + miniFatSectorUsed;
 
             for (int i = fatStart; i <= fatEnd; i++)
             {
@@ -998,6 +1033,7 @@ namespace IXVARO.PstMsgProcessor
             _miniFatSectors = new List<byte[]>();
             _data = new List<byte[]>();
             _dataSectors = new List<int>();
+            _difatSectors = new List<byte[]>();
         }
 
         private void LinkDirectoryEntries()

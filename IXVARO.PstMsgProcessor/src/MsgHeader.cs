@@ -90,7 +90,9 @@ namespace IXVARO.PstMsgProcessor
 
 		public void AddFatSectorLocation(uint location)
 		{
-			FatSectorLocations[(int)FatSectorCount] = location;
+			// The header holds the first 109; the writer lists the rest in DIFAT sectors.
+			if (FatSectorCount < FatSectorLocations.Count)
+				FatSectorLocations[(int)FatSectorCount] = location;
 			FatSectorCount++;
 		}
 

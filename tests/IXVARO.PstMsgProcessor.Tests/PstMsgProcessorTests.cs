@@ -164,8 +164,10 @@ namespace IXVARO.PstMsgProcessor.Tests
             email.Attachments.Add(new EmailAttachment { LongFilename = "Inner note.msg", AttachmentMethod = AttachmentMethod.EmbeddedMessage, EmbeddedMessage = inner });
             // Its sectors just fill the reach of one FAT sector, so the FAT needs a second one.
             var large = new Email { Subject = new string('s', 32), MessageClass = "IPM.Note", Content = new string('x', 31328) };
+            // It needs more FAT sectors than the header lists, so a DIFAT sector lists the rest.
+            var huge = new Email { Subject = "Huge", MessageClass = "IPM.Note", Content = new string('x', 3600000) };
 
-            foreach (var item in new[] { email, large })
+            foreach (var item in new[] { email, large, huge })
             {
                 var writer = CustomMsgWriterEngine.CreateWriter(item);
                 writer.WriteMsg();
@@ -173,7 +175,7 @@ namespace IXVARO.PstMsgProcessor.Tests
                 {
                     Assert.Equal(item.Subject, read.Subject);
                     Assert.Equal(item.Content, read.BodyText.TrimEnd());
-                    if (item == large) continue;
+                    if (item != email) continue;
                     Assert.Equal(new[] { "bob@example.com", "carol@example.com" }, read.Recipients.Select(r => r.Email));
                     Assert.Equal("attached text", Encoding.ASCII.GetString(read.Attachments.OfType<MsgReader.Outlook.Storage.Attachment>().Single().Data));
                     var embedded = read.Attachments.OfType<MsgReader.Outlook.Storage.Message>().Single();
