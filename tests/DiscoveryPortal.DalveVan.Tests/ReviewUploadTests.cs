@@ -173,6 +173,22 @@ namespace DiscoveryPortal.DalveVan.Tests
             Assert.Equal("00000002", (string)(await writer.Process(documents)).Name);
         }
 
+        [Fact]
+        public async Task Natives_of_one_name_from_two_folders_go_into_the_zip_under_their_load_file_names()
+        {
+            var first = Document(WriteFile("a/report.pdf", 100, 1), "DOC1.txt", ExtractedText.InMemory("one"), 1);
+            var second = Document(WriteFile("b/report.pdf", 200, 2), "DOC2.txt", ExtractedText.InMemory("two"), 2);
+            first.SetValue(FieldIds.NativeFileName, "DOC1.pdf");
+            second.SetValue(FieldIds.NativeFileName, "DOC2.pdf");
+            var fields = ReviewTargetDocument.FieldDefinitions.Where(f => f.FieldId != FieldIds.Text).ToList();
+
+            var group = await new ReviewDocumentWriter(new JobDefinitionId(Guid.NewGuid()), fields).Process(new[] { first, second });
+
+            using var natives = ZipFile.OpenRead(group.Files.Select(f => (string)f).ElementAt(1));
+            Assert.Equal(new[] { "DOC1.pdf", "DOC2.pdf" }, natives.Entries.Select(e => e.FullName));
+            Assert.Equal(new long[] { 100, 200 }, natives.Entries.Select(e => e.Length));
+        }
+
         private static async Task<List<UploadContainer>> Compress(ICompressionProcessor processor, FileGroup group)
         {
             var containers = new List<UploadContainer>();

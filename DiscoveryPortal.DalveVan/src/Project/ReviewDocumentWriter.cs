@@ -72,9 +72,9 @@ public class ReviewDocumentWriter : IDataProcessor<ReviewTargetDocument[], FileG
 				foreach (ReviewTargetDocument reviewTargetDocument in input)
 				{
 					FilePath nativeFile = new FilePath(reviewTargetDocument.NativeFileFullPath);
-					// Entries are named by the bare file name, so two natives with the same name
-					// in one batch produce duplicate entry names in the zip.
-					using (Stream entryStream = zipArchive.CreateEntry(nativeFile.FileName).Open())
+					// Entries are named by the document's NativeFileName, the name its load-file
+					// row gives, as text entries are named by TextFileName.
+					using (Stream entryStream = zipArchive.CreateEntry(reviewTargetDocument.NativeFileName).Open())
 					{
 						nativeFile.CopyTo(entryStream);
 						// The event is raised only after the native bytes have been copied into
