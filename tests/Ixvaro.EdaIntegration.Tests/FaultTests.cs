@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EdaIntegrationContract;
@@ -116,6 +117,21 @@ namespace Ixvaro.EdaIntegration.Tests
 
             Assert.True(properties.ReindexingRequired);
             Assert.Equal(IndexItemFields.Custodian, caseProperties.ExcludedIndexFields);
+        }
+
+        [Fact]
+        public void ProcessingCountLeavingOutExcludedDocumentsSubtractsOnlyTheirOwnCriticalErrors()
+        {
+            // 10 errors, 2 of them critical; excluded documents add 3 more errors, all critical.
+            var edaCase = new Mock<IEdaCase> { DefaultValue = DefaultValue.Mock };
+            edaCase.Setup(c => c.ExceptionsModel.CountFilteredExceptions(It.IsAny<IEnumerable<IXVARO.EdaData.EdaExceptionType>>(), It.IsAny<IEnumerable<IXVARO.EdaData.Exceptions.ExceptionFilter>>(), It.IsAny<bool>(), false))
+                .Returns((IEnumerable<IXVARO.EdaData.EdaExceptionType> types, IEnumerable<IXVARO.EdaData.Exceptions.ExceptionFilter> filters, bool withExcluded, bool excludeItems)
+                    => (types.Any() ? 2 : 10) + (withExcluded ? 3 : 0));
+            var manager = new Exceptions.UnifiedExceptionManager(null, edaCase.Object);
+
+            var count = manager.Count(new Exceptions.UnifiedExceptionFilter { ExceptionFilter = new Exceptions.ExceptionFilter { IncludeExceptionsForExcludedDocuments = false } });
+
+            Assert.Equal(8, count);
         }
 
         [Fact]

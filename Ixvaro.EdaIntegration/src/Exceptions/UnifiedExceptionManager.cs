@@ -498,13 +498,13 @@ namespace Ixvaro.EdaIntegration.Exceptions
                 {
                     CustodianIds = unifiedExceptionFilter?.ExceptionFilter?.CustodianIds,
                     FileTypeIds = unifiedExceptionFilter?.ExceptionFilter?.FileTypeIds,
+                    ImportSetIds = unifiedExceptionFilter?.ExceptionFilter?.ImportSetIds,
+                    SourceIds = unifiedExceptionFilter?.ExceptionFilter?.SourceIds,
                     Types = UnifiedException.CriticalExceptionTypes,
-                    IncludeExceptionsForExcludedDocuments = true
+                    IncludeExceptionsForExcludedDocuments = unifiedExceptionFilter?.ExceptionFilter?.IncludeExceptionsForExcludedDocuments ?? true
                 };
 
-                // The critical filter always includes exceptions for excluded documents; if the
-                // caller's filter does not, the subtraction can remove more than the total
-                // actually contained.
+                // The critical count covers the same documents as the total it is taken from.
                 return _exceptionManager.Count(unifiedExceptionFilter?.ExceptionFilter, excludeItems) -
                        _exceptionManager.Count(processingCriticalFilter, excludeItems);
             }
