@@ -784,12 +784,22 @@ namespace IXVARO.PstMsgProcessor
             _header = MsgHeader.CreateMsgHeader(headerBuffer);
 
             _sectorCount = (_header.MajorVersion == 3) ? 128 : 1024;
-            ulong offset = 76;
             _fatEntries = new List<uint>();
 
-            for (var i = 0; i < 109; i++)
+            // The header lists the first 109 FAT sectors; DIFAT sectors list the rest, each one
+            // ending with the number of the next DIFAT sector.
+            var fatSectorNumbers = new List<uint>(_header.FatSectorLocations);
+            var difatSector = _header.DiFatSectorStart;
+            for (var i = 0; i < _header.DiFatSectorCount; i++)
             {
-                var nextSectorNumber = BitConverter.ToUInt32(headerBuffer, (int)offset);
+                var difatLocation = (int)((difatSector + 1) * _header.SectorSize);
+                for (var j = 0; j < _sectorCount - 1; j++)
+                    fatSectorNumbers.Add(BitConverter.ToUInt32(_buffer, difatLocation + j * 4));
+                difatSector = BitConverter.ToUInt32(_buffer, difatLocation + (_sectorCount - 1) * 4);
+            }
+
+            foreach (var nextSectorNumber in fatSectorNumbers)
+            {
                 if (nextSectorNumber == uint.MaxValue)
                     break;
                 var byteLocation = (nextSectorNumber + 1) * _header.SectorSize;
@@ -799,7 +809,6 @@ namespace IXVARO.PstMsgProcessor
                     _fatEntries.Add(sectorNumber);
                     byteLocation += 4;
                 }
-                offset += 4;
             }
         }
 

@@ -211,6 +211,17 @@ namespace IXVARO.PstMsgProcessor.Tests
         }
 
         [Fact]
+        public void LargeWrittenMsg_ReadsBack()
+        {
+            // Its FAT needs more sectors than the header lists, so a DIFAT sector lists the rest.
+            var email = new Email { Subject = "Huge", MessageClass = "IPM.Note", Content = new string('x', 3600000) };
+
+            var writer = CustomMsgWriterEngine.CreateWriter(email);
+            writer.WriteMsg();
+            Assert.Equal(email.Content, CustomMsgReaderEngine.FromBuffer(writer.MessageBytes).Content);
+        }
+
+        [Fact]
         public void CompressedRtf_MatchesTheFormatAndHandlesEveryHeaderType()
         {
             var codec = RtfInMsgCompresserDecompresser.GetInstance();
