@@ -142,11 +142,14 @@ internal sealed class PdfResizingProcessor : ImageResizingProcessor, IPdfResizin
       {
          if (i > 2)
          {
+            tempStream.Position = 0;
+            outStream.SetLength(0);
             tempStream.CopyTo(outStream);
             outStream.Position = 0;
-            tempStream.Position = 0;
+            tempStream.SetLength(0);
          }
 
+         inStream.SetLength(0);
          CreateFlattenedPdfFromPage(inStream, options, pages[i], Dimensions[i - 1].IsOversize);
          inStream.Position = 0;
          ConcatenatePdfStreams(outStream, inStream, tempStream);
