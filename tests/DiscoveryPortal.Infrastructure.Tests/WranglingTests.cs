@@ -3,11 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Data.Wrangler.API.Interfaces;
+using Data.Wrangler.API.Interfaces.Common;
+using Data.Wrangler.API.Interfaces.DataObjects;
+using Data.Wrangler.API.Interfaces.Monitors;
+using Data.Wrangler.API.Results;
+using Data.Wrangler.API.Status;
 using DiscoveryPortal.Domain.DataWrangling;
 using DiscoveryPortal.Domain.DataWrangling.Configs;
 using DiscoveryPortal.Domain.Jobs;
 using DiscoveryPortal.Domain.Messages;
 using DiscoveryPortal.Domain.Native;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace DiscoveryPortal.Infrastructure.Tests
@@ -123,6 +130,37 @@ namespace DiscoveryPortal.Infrastructure.Tests
             var job = repository.RequestRetrieveSources(new RetrieveSourcesConfiguration { SelectedSourcesPaths = new List<string> { sources }, UseEnhancedIdentification = true, EnhancedFileIdentificationThreads = 1 });
             Assert.True(repository.CancelRequest(job));
             Assert.False(Poll(() => (repository.RetrieveSourcesResults.ContainsKey(job), repository.GetRetrievalRequestResults(job, out _, out _))));
+            Assert.True(Poll(() => (!repository.GetJobs().Any(), true)));
+        }
+
+        /// <summary>A walk that reports its first folder, then loses its source.</summary>
+        private sealed class FailingWrangler : ISourceFileWrangler
+        {
+            public int EnhancedIdentificationThreadCount => 0;
+            public CopyFilesResult CopyFilesToOutput(ICollection<IFileData> files, string output, ICancelToken c, ICopyFilesMonitor m) => throw new NotSupportedException();
+            public RetrieveFilesResult RetrieveSources(ICollection<string> s, uint l, bool a, bool o, string e, uint f, ICancelToken c, IRetrieveFilesMonitor m) => Fail(m);
+            public RetrieveFilesResult RetrieveSources(ICollection<string> s, uint l, uint t, bool a, bool o, string e, uint f, ICancelToken c, IRetrieveFilesMonitor m) => Fail(m);
+            public RetrieveFilesResult RetrieveSources(ICollection<string> s, IDictionary<string, DateTime> x, uint l, bool a, bool o, string e, uint f, ICancelToken c, IRetrieveFilesMonitor m) => Fail(m);
+            public RetrieveFilesResult RetrieveSources(ICollection<string> s, IDictionary<string, DateTime> x, uint l, uint t, bool a, bool o, string e, uint f, ICancelToken c, IRetrieveFilesMonitor m) => Fail(m);
+
+            private static RetrieveFilesResult Fail(IRetrieveFilesMonitor monitor)
+            {
+                monitor.UpdateStatus(new RetrieveFilesStatus { DirectoriesVisited = 1 });
+                throw new IOException("The network path was not found.");
+            }
+        }
+
+        [Fact]
+        public void A_source_retrieval_whose_wrangler_throws_stores_the_failure_and_leaves_the_job_list()
+        {
+            using var portal = new Portal(services => services.AddSingleton<ISourceFileWrangler>(new FailingWrangler()));
+            var repository = portal.Get<ISourceFileWranglerRepository>();
+            var job = repository.RequestRetrieveSources(new RetrieveSourcesConfiguration { SelectedSourcesPaths = new List<string> { portal.Root } });
+            Assert.True(Poll(() => (repository.GetJobs().Any(), true)));
+
+            Poll(() => (repository.RetrieveSourcesResults.ContainsKey(job), true));
+            Assert.False(repository.GetRetrievalRequestResults(job, out _, out var text));
+            Assert.Contains("The network path was not found.", text);
             Assert.True(Poll(() => (!repository.GetJobs().Any(), true)));
         }
     }

@@ -210,7 +210,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 
         /// <summary>
         /// Runs the retrieval and the progress polling loop side by side; the loop ends on its own
-        /// once completion is seen.
+        /// once completion is seen or the job's result is stored.
         /// </summary>
         private async void DoRetrieveSources(RetrieveSourcesConfiguration retrieveConfig, JobDefinitionId jobId)
         {
@@ -224,7 +224,10 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
 
             await Task.Run(() => 
             {
-                var apiResult = retrieveConfig.UseEnhancedIdentification ? 
+                RetrieveFilesResult apiResult;
+                try
+                {
+                    apiResult = retrieveConfig.UseEnhancedIdentification ? 
                       sourceFileWrangler.RetrieveSources(retrieveConfig.SelectedSourcesPaths,
                       retrieveConfig.CustodianMaxNameLength,
                       retrieveConfig.EnhancedFileIdentificationThreads, 
@@ -243,6 +246,15 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                       retrieveConfig.FileIdOffset,
                       CancelTokens[jobId],
                       retrieveSourcesProgressMonitors[jobId]);
+                }
+                catch (Exception ex)
+                {
+                    // A run that throws stores a failed result with its message, so readers get the
+                    // error and the polling loop ends.
+                    RetrieveSourcesResults.Add(jobId, new WranglerRetrieveSourcesResult(false, ex.Message, new List<string>(),
+                        new List<WranglerFile>(), new Dictionary<int, FileMetadata>()));
+                    return;
+                }
 
                 // A cancelled run stores null, so ContainsKey still reports the job as finished to
                 // the polling loop.
@@ -372,12 +384,13 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
         /// <summary>
         /// Polls every 50 ms until the monitor reports progress, then every 250 ms. Ends when
         /// identification completes, or, without enhanced identification, when retrieval completes,
-        /// or when retrieval is cancelled.
+        /// or when retrieval is cancelled, or once the job's result is stored (a failed run).
         /// </summary>
         private async Task WaitForRetrieveSourceComplete(JobDefinitionId jobId)
         {
             var delay = 50;
             bool finishedLoading;
+            bool resultStored;
 
             RetrieveSourcesProgressDefinition retrievalProgressDefinition;
             EnhancedFileIdentificationProgressDefinition identificationProgressDefinition;
@@ -385,6 +398,9 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
             do
             {
                  finishedLoading = false;
+                // Read before the poll, so the poll after the result is stored sees the monitor's
+                // final state.
+                resultStored = RetrieveSourcesResults.ContainsKey(jobId);
                 retrievalProgressDefinition = null;
                 identificationProgressDefinition = null;
                  
@@ -406,7 +422,7 @@ namespace DiscoveryPortal.Infrastructure.DataWrangling
                     finishedLoading = status == JobStatusEnum.Complete || status == JobStatusEnum.Cancelled;
                 }
                 await Task.Delay(delay);
-            } while (!finishedLoading);
+            } while (!finishedLoading && !resultStored);
 
             Log.Debug("SourceFileWranglerRepository().WaitForRetrieveSourcesComplete(). finishedScanning == true");
 
