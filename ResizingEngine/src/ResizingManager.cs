@@ -38,8 +38,8 @@ public sealed class ResizingManager
       {
          try
          {
-            // Cancellation aborts the worker thread itself; the ThreadAbortException surfaces in
-            // the continuation as the Canceled status.
+            // Cancellation aborts the worker thread itself; the abort is ended below, since a task
+            // whose thread is aborted never completes under Mono, and the worker returns Canceled.
             using (cancellationToken.Register(Thread.CurrentThread.Abort))
             {
                var options = (ResizingOptions)o;
@@ -53,6 +53,12 @@ public sealed class ResizingManager
                               : Factory.PdfResizingProcessor.ProcessFile(options);
                }
             }
+         }
+         catch (ThreadAbortException)
+         {
+            Thread.ResetAbort();
+            status.SetStatus(ResizingErrorCodes.Canceled, "Task Canceled");
+            Log.Warning(status.ToString());
          }
          catch (Exception ex)
          {
@@ -71,8 +77,8 @@ public sealed class ResizingManager
                   var resultStatus = new ResultStatus(ResizingErrorCodes.AllPagesResized, "All pages were resized");
                   try
                   {
-                     // Reading Result on a faulted task throws AggregateException, which the catch
-                     // below classifies as cancel or error.
+                     // Reading Result on a faulted or canceled task throws AggregateException, which
+                     // the catch below classifies as cancel or error.
                      resultStatus.Copy(task.Result);
                      if (task.Status == TaskStatus.Faulted)
                      {
@@ -84,7 +90,7 @@ public sealed class ResizingManager
 #pragma warning restore CA1031
                   {
                      if (ex is AggregateException aex && aex.InnerExceptions.Count > 0 &&
-                         aex.InnerExceptions.Any(ie => ie is ThreadAbortException))
+                         aex.InnerExceptions.Any(ie => ie is ThreadAbortException or TaskCanceledException))
                      {
                         resultStatus.SetStatus(ResizingErrorCodes.Canceled, "Task Canceled");
                         Log.Warning(resultStatus.ToString());

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using ResizingEngine;
 using ResizingEngine.DataObjects;
 using Xunit;
@@ -37,6 +39,24 @@ namespace ResizingEngine.Tests
             Assert.Equal(ResizingErrorCodes.Exception, result.Error);
             Assert.Equal("Cannot find license 'Aspose.Total.NET.lic'.", result.Description);
             Assert.Equal(before, File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void CancelWhileWaitingForTheOptionsEndsAsCanceled()
+        {
+            // Another resize on the same options holds them; this one is cancelled while it waits.
+            var options = new ResizingOptions(1);
+            var cancel = new CancellationTokenSource();
+            Task<ResultStatus> task;
+            lock (options)
+            {
+                task = new ResizingManager(options).ResizeImageAsync(Path.Combine(workDir, "page.tif"), cancel.Token);
+                Thread.Sleep(500);
+                cancel.Cancel();
+            }
+
+            Assert.True(task.Wait(10000), "The resize did not end.");
+            Assert.Equal(ResizingErrorCodes.Canceled, task.Result.Error);
         }
 
         [Fact]
