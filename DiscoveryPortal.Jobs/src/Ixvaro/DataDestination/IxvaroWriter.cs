@@ -173,9 +173,10 @@ internal sealed class IxvaroWriter : IIxvaroWriter, IDataWriter<IxvaroImportDocu
 		}
 
 		// Running totals are added only after the batch completes, so later progress reports build
-		// on them.
+		// on them; listeners then get the totals so far as the batch's upload completion.
 		totalDocumentsProcessed += ixvaroWriterProgress.DocumentsProcessed;
 		totalBytesProcessed += ixvaroWriterProgress.BytesProcessed;
 		totalDocuments += ixvaroWriterProgress.DocumentCount;
+		UploadComplete?.Invoke(totalDocumentsProcessed, totalBytesProcessed);
 	}
 }

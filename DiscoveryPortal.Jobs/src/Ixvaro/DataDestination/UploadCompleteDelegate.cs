@@ -1,6 +1,6 @@
 namespace DiscoveryPortal.Jobs.Ixvaro.DataDestination;
 
 /// <summary>
-/// Counts and sizes passed here are the amounts added by this event, not running totals.
+/// Raised as each batch completes, with the running totals of documents and bytes uploaded so far.
 /// </summary>
 public delegate void UploadCompleteDelegate(int newUploadCount, long newUploadSize);
